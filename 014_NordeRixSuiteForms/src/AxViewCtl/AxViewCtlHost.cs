@@ -1,0 +1,1 @@
+namespace NordeRixSuiteForms.AxViewCtl{internal interface IAxViewCtlHostParent{void HandleTransparentPanelDrop(string[] entryIds);}public delegate void ViewCtlEvents_BeforeViewSwitchEventHandler(object sender,ViewCtlEvents_BeforeViewSwitchEvent e);}

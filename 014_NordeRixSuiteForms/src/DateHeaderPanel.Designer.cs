@@ -1,0 +1,44 @@
+using System.Drawing;
+using Microsoft.Win32;
+
+namespace NordeRixSuiteForms
+{
+    /// <summary>
+    /// Summary description for DateHeaderPanel.
+    /// </summary>
+    public class DateHeaderPanel : System.Windows.Forms.UserControl
+    {
+        private System.ComponentModel.IContainer components;
+
+        public DateHeaderPanel()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary> 
+        /// Clean up any resources being used.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Component Designer generated code
+        
+        /// <summary> 
+        /// Required method for Designer support - do not modify 
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+        }
+		#endregion
+
+	}
+}

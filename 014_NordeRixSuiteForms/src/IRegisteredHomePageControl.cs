@@ -1,0 +1,2 @@
+using System;
+namespace NordeRixSuiteForms{public interface IRegisteredHomePageControl{void SetHomePageId(Guid homePageId);}}
