@@ -10,6 +10,7 @@ namespace Garviria.Common.Controls
 	public enum TextDirection
 	{
 		LeftToRight,
+		Horizontal = LeftToRight,
 		TopToBottom,
 		BottomToTop
 	}

@@ -2,7 +2,7 @@
  * Event data carrying one tab index, which a handler can read and also overwrite through Tab.
  */
 using System;
-namespace Garviria.OnCourse
+namespace Garviria.Common.Controls
 {
 	/// <summary> Summary description for TabEventArgs.</summary>
 	public class TabEventArgs : EventArgs
