@@ -270,6 +270,8 @@ namespace Garviria.Win32 {
         
         Theme = 262144,
         
+        THEME = Theme,
+        
         ImeEnableReconversion = 131072,
         
         EnableInplaceNavigation = 65536,

@@ -720,6 +720,7 @@ namespace Garviria.Win32
 			// Casts the raw download-control value from the native control site to the enum; the
 			// value is not validated.
 			get { return (DownloadControl)(m_pControlSite->sDownloadControl); }
+			set { m_pControlSite->sDownloadControl = (int)value; }
 		}
 
 		unsafe
@@ -728,6 +729,7 @@ namespace Garviria.Win32
 			// Any nonzero site value counts as user mode; for example, 1 and -1 both give true and
 			// 0 gives false.
 			get { return (m_pControlSite->sUserMode != 0); }
+			set { m_pControlSite->sUserMode = (short)(value ? -1 : 0); }
 		}
 
 		/// <summary>
