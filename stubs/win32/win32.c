@@ -137,3 +137,263 @@ BOOL CloseServiceHandle(HANDLE handle)
 {
     return handle == &scmanager_handle || handle == &spooler_handle;
 }
+
+/* ---------------------------------------------------------------- shell32 / shlwapi: file operations ---------- */
+/* SHFileOperationW over the file system: move, copy, delete, rename of the (double-null-terminated) pFrom list.
+ * FOF_ALLOWUNDO on a delete moves the item into the freedesktop trash ($XDG_DATA_HOME/Trash/files, else
+ * ~/.local/share/Trash/files), the Linux counterpart of the Recycle Bin. FOF_RENAMEONCOLLISION picks "name (2)".
+ * No dialogs are shown, whatever the flags ask. */
+
+#include <dirent.h>
+#include <errno.h>
+#include <libgen.h>
+#include <wctype.h>
+
+#define FO_MOVE 1
+#define FO_COPY 2
+#define FO_DELETE 3
+#define FO_RENAME 4
+#define FOF_RENAMEONCOLLISION 0x0008
+#define FOF_ALLOWUNDO 0x0040
+
+typedef struct
+{
+    void *hwnd;
+    uint32_t wFunc;
+    const uint16_t *pFrom;
+    const uint16_t *pTo;
+    uint16_t fFlags;
+    int fAnyOperationsAborted;
+    void *hNameMappings;
+    const uint16_t *lpszProgressTitle;
+} SHFILEOPSTRUCTW;
+
+/* One UTF-16 string (up to its null) to UTF-8. */
+static const uint16_t *utf16_to_utf8(const uint16_t *s, char *out, size_t size)
+{
+    size_t n = 0;
+    for (; *s != 0; s++)
+    {
+        uint32_t c = *s;
+        if (c >= 0xD800 && c < 0xDC00 && s[1] >= 0xDC00 && s[1] < 0xE000)
+            c = 0x10000 + ((c - 0xD800) << 10) + (*++s - 0xDC00);
+        if (n + 4 >= size)
+            break;
+        if (c < 0x80) out[n++] = (char)c;
+        else if (c < 0x800) { out[n++] = 0xC0 | (c >> 6); out[n++] = 0x80 | (c & 0x3F); }
+        else if (c < 0x10000) { out[n++] = 0xE0 | (c >> 12); out[n++] = 0x80 | ((c >> 6) & 0x3F); out[n++] = 0x80 | (c & 0x3F); }
+        else { out[n++] = 0xF0 | (c >> 18); out[n++] = 0x80 | ((c >> 12) & 0x3F); out[n++] = 0x80 | ((c >> 6) & 0x3F); out[n++] = 0x80 | (c & 0x3F); }
+    }
+    out[n] = '\0';
+    return s + 1;
+}
+
+static int is_dir(const char *path)
+{
+    struct stat st;
+    return stat(path, &st) == 0 && S_ISDIR(st.st_mode);
+}
+
+static int remove_tree(const char *path)
+{
+    struct stat st;
+    if (lstat(path, &st) != 0)
+        return -1;
+    if (S_ISDIR(st.st_mode))
+    {
+        DIR *dir = opendir(path);
+        struct dirent *entry;
+        if (dir == NULL)
+            return -1;
+        while ((entry = readdir(dir)) != NULL)
+        {
+            char child[4096];
+            if (strcmp(entry->d_name, ".") == 0 || strcmp(entry->d_name, "..") == 0)
+                continue;
+            snprintf(child, sizeof child, "%s/%s", path, entry->d_name);
+            remove_tree(child);
+        }
+        closedir(dir);
+    }
+    return remove(path);
+}
+
+static int copy_tree(const char *from, const char *to)
+{
+    struct stat st;
+    if (lstat(from, &st) != 0)
+        return -1;
+    if (S_ISDIR(st.st_mode))
+    {
+        DIR *dir;
+        struct dirent *entry;
+        int result = 0;
+        if (mkdir(to, st.st_mode & 0777) != 0 && errno != EEXIST)
+            return -1;
+        if ((dir = opendir(from)) == NULL)
+            return -1;
+        while (result == 0 && (entry = readdir(dir)) != NULL)
+        {
+            char a[4096], b[4096];
+            if (strcmp(entry->d_name, ".") == 0 || strcmp(entry->d_name, "..") == 0)
+                continue;
+            snprintf(a, sizeof a, "%s/%s", from, entry->d_name);
+            snprintf(b, sizeof b, "%s/%s", to, entry->d_name);
+            result = copy_tree(a, b);
+        }
+        closedir(dir);
+        return result;
+    }
+    else
+    {
+        char buffer[65536];
+        size_t n;
+        FILE *in = fopen(from, "rb"), *out;
+        if (in == NULL)
+            return -1;
+        if ((out = fopen(to, "wb")) == NULL) { fclose(in); return -1; }
+        while ((n = fread(buffer, 1, sizeof buffer, in)) > 0)
+            fwrite(buffer, 1, n, out);
+        fclose(in);
+        return fclose(out);
+    }
+}
+
+/* "dir/name.ext" taken: "dir/name (2).ext", "dir/name (3).ext" ... */
+static void unique_name(char *path, size_t size)
+{
+    char base[4096], ext[256] = "";
+    char *dot, *slash;
+    int i;
+    struct stat st;
+    if (lstat(path, &st) != 0)
+        return;
+    snprintf(base, sizeof base, "%s", path);
+    dot = strrchr(base, '.');
+    slash = strrchr(base, '/');
+    if (dot != NULL && (slash == NULL || dot > slash + 1) && !is_dir(path))
+    {
+        snprintf(ext, sizeof ext, "%s", dot);
+        *dot = '\0';
+    }
+    for (i = 2; ; i++)
+    {
+        snprintf(path, size, "%s (%d)%s", base, i, ext);
+        if (lstat(path, &st) != 0)
+            return;
+    }
+}
+
+static int trash(const char *path)
+{
+    char dir[4096], target[4096], copy[4096];
+    const char *data = getenv("XDG_DATA_HOME");
+    if (data != NULL && *data != '\0')
+        snprintf(dir, sizeof dir, "%s/Trash/files", data);
+    else
+        snprintf(dir, sizeof dir, "%s/.local/share/Trash/files", getenv("HOME") ? getenv("HOME") : "/tmp");
+    snprintf(copy, sizeof copy, "%s", dir);
+    {   /* mkdir -p */
+        char *p;
+        for (p = copy + 1; *p; p++)
+            if (*p == '/') { *p = '\0'; mkdir(copy, 0700); *p = '/'; }
+        mkdir(copy, 0700);
+    }
+    snprintf(copy, sizeof copy, "%s", path);
+    snprintf(target, sizeof target, "%s/%s", dir, basename(copy));
+    unique_name(target, sizeof target);
+    if (rename(path, target) == 0)
+        return 0;
+    if (copy_tree(path, target) != 0)
+        return -1;
+    return remove_tree(path);
+}
+
+static int move_or_copy(const char *from, const char *to, int move, int flags)
+{
+    char target[4096], copy[4096];
+    snprintf(copy, sizeof copy, "%s", from);
+    if (is_dir(to) && !(move && strcmp(from, to) == 0))
+        snprintf(target, sizeof target, "%s/%s", to, basename(copy));
+    else
+        snprintf(target, sizeof target, "%s", to);
+    if (strcmp(from, target) == 0 && move)
+        return 0;
+    if (flags & FOF_RENAMEONCOLLISION)
+        unique_name(target, sizeof target);
+    if (move)
+    {
+        if (rename(from, target) == 0)
+            return 0;
+        if (errno != EXDEV || copy_tree(from, target) != 0)
+            return -1;
+        return remove_tree(from);
+    }
+    return copy_tree(from, target);
+}
+
+int SHFileOperationW(SHFILEOPSTRUCTW *op)
+{
+    const uint16_t *from = op->pFrom, *to = op->pTo;
+    char source[4096], dest[4096] = "";
+    int result = 0;
+    if (from == NULL)
+        return 0x7C; /* DE_INVALIDFILES */
+    if (to != NULL && *to != 0)
+        utf16_to_utf8(to, dest, sizeof dest);
+    while (*from != 0 && result == 0)
+    {
+        struct stat st;
+        from = utf16_to_utf8(from, source, sizeof source);
+        if (lstat(source, &st) != 0)
+            return 0x7C;
+        switch (op->wFunc)
+        {
+        case FO_DELETE:
+            result = (op->fFlags & FOF_ALLOWUNDO) ? trash(source) : remove_tree(source);
+            break;
+        case FO_MOVE:
+        case FO_RENAME:
+            result = move_or_copy(source, dest, 1, op->fFlags);
+            break;
+        case FO_COPY:
+            result = move_or_copy(source, dest, 0, op->fFlags);
+            break;
+        default:
+            return 0x7C;
+        }
+    }
+    op->fAnyOperationsAborted = 0;
+    return result == 0 ? 0 : 0x402; /* an unknown error */
+}
+
+/* StrCmpLogicalW: case-insensitive, with runs of digits compared as numbers ("Note 2" before "Note 10"). */
+int StrCmpLogicalW(const uint16_t *a, const uint16_t *b)
+{
+    while (*a != 0 && *b != 0)
+    {
+        if (*a >= '0' && *a <= '9' && *b >= '0' && *b <= '9')
+        {
+            const uint16_t *ea = a, *eb = b;
+            while (*a == '0') a++;
+            while (*b == '0') b++;
+            ea = a; eb = b;
+            while (*ea >= '0' && *ea <= '9') ea++;
+            while (*eb >= '0' && *eb <= '9') eb++;
+            if (ea - a != eb - b)
+                return (ea - a) < (eb - b) ? -1 : 1;
+            for (; a < ea; a++, b++)
+                if (*a != *b)
+                    return *a < *b ? -1 : 1;
+        }
+        else
+        {
+            wint_t ca = towlower(*a), cb = towlower(*b);
+            if (ca != cb)
+                return ca < cb ? -1 : 1;
+            a++;
+            b++;
+        }
+    }
+    return (*a == 0 && *b == 0) ? 0 : (*a == 0 ? -1 : 1);
+}

@@ -1,0 +1,53 @@
+/*
+ * The start of the application. Initialize takes the single-instance lock, starts the
+ * command-line channel and the local web server; the instance that holds the lock then sets up
+ * the notes, media, safe-saving, search and print-capture services and opens the main frame.
+ * A later launch only hands its arguments (note paths, URLs) to the running instance.
+ */
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Garviria.OnCourse.Notes;
+
+namespace Garviria.OnCourse
+{
+	public static class Program
+	{
+		public const string ProductName = "OnCourse";
+		public const string UserSettingsPath = @"Software\Garviria\OnCourse";
+
+		[STAThread]
+		public static void Main(string[] args)
+		{
+			Application.EnableVisualStyles();
+			ApplicationHelper.Initialize(ProductName, UserSettingsPath, false, args);
+
+			if (ApplicationHelper.HasLock)
+			{
+				string dataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ProductName);
+				Directory.CreateDirectory(dataFolder);
+
+				NoteSettings.Initialize(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Notes"));
+				MediaHandler.Initialize();
+				DataFile.Initialize(dataFolder);
+				Searcher.RegisterDocumentProvider(new NotesProvider(NoteSettings.RootFilePath, string.Empty));
+				TabbedBrowser.NewNavWindow += new NewNavWindowEventHandler(TabbedBrowser_NewNavWindow);
+				PrintSpoolMonitor.LoadPrinters(ProductName);
+			}
+
+			ApplicationHelper.Run(typeof(MainFrame), args);
+		}
+
+		/// <summary>
+		/// A page asked for a new window: it opens as another main frame.
+		/// </summary>
+		private static void TabbedBrowser_NewNavWindow(object sender, NewNavWindowEventArgs e)
+		{
+			if (MultiFormApplicationContext.Instance != null)
+			{
+				MultiFormApplicationContext.Instance.AddFrame(new string[] { e.Uri.AbsoluteUri });
+				e.Handled = true;
+			}
+		}
+	}
+}
