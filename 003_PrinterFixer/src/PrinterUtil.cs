@@ -763,7 +763,7 @@ namespace PrinterFixer
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey(fSpoolRegistryPath, true))
                 {
                     // Each subkey name is a queue name. A key counts as orphaned when no name in
-                    // PrinterSettings.InstalledPrinters equals it exactly.
+                    // PrinterSettings.InstalledPrinters equals it, ignoring case as registry key names do.
                     String[] driverNames = key.GetSubKeyNames();
 
                     foreach (String registryDriver in driverNames)
@@ -778,7 +778,7 @@ namespace PrinterFixer
                         //  GoBinder, etc.
                         foreach (String printer in PrinterSettings.InstalledPrinters)
                         {
-                            if (printer == registryDriver)
+                            if (String.Compare(printer, registryDriver, true) == 0)
                             {
                                 keyExists = true;
                                 break;
@@ -834,7 +834,7 @@ namespace PrinterFixer
                     //  GoBinder, etc.
                     foreach (String printer in PrinterSettings.InstalledPrinters)
                     {
-                        if (printer == registryDriver)
+                        if (String.Compare(printer, registryDriver, true) == 0)
                         {
                             keyExists = true;
                             break;
@@ -844,8 +844,8 @@ namespace PrinterFixer
                     // If the printer doesn't exist in the Printers collection, return true.
                     if (!keyExists)
                     {
-                        // Unlike the cleanup, the port is not checked here, so any key without an
-                        // exact match in the installed list returns true at once.
+                        // Unlike the cleanup, the port is not checked here, so any key without a
+                        // match in the installed list returns true at once.
                         return true;
                     }
                 }

@@ -400,9 +400,7 @@ namespace PrinterInstall
                 StartSpooler();
 
                 // If printer isn't valid reinstall
-                PrintDocument pd = new PrintDocument();
-                pd.PrinterSettings.PrinterName = fPrinter;
-                if (!pd.PrinterSettings.IsValid)
+                if (!CheckIfPrinterIsValid())
                 {
                     String subArgs = " printui.dll,PrintUIEntry /if /b \"" + fPrinter.Replace("\"", string.Empty) + "\" /f \"";
                     if (fUseCommonFiles)
@@ -540,7 +538,7 @@ namespace PrinterInstall
                         bool found = false;
                         foreach (String installedPrinter in PrinterSettings.InstalledPrinters)
                         {
-                            if (installedPrinter == regValue)
+                            if (String.Compare(installedPrinter, regValue, true) == 0)
                             {
                                 found = true;
                                 break;
@@ -582,7 +580,7 @@ namespace PrinterInstall
                         bool found = false;
                         foreach (String installedPrinter in PrinterSettings.InstalledPrinters)
                         {
-                            if (installedPrinter == regValue)
+                            if (String.Compare(installedPrinter, regValue, true) == 0)
                             {
                                 found = true;
                                 break;

@@ -65,7 +65,8 @@ static DWORD spooler_state(void)
     FILE *f = fopen(path, "r");
     if (f == NULL)
         return SERVICE_RUNNING;
-    fgets(text, sizeof text, f);
+    if (fgets(text, sizeof text, f) == NULL)
+        text[0] = '\0';
     fclose(f);
     return strncmp(text, "stopped", 7) == 0 ? SERVICE_STOPPED : SERVICE_RUNNING;
 }
