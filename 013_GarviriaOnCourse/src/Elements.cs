@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using Garviria.OnCourse.Ink;
 
 namespace Garviria.OnCourse
 {

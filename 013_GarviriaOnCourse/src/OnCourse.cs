@@ -27,6 +27,7 @@ using Garviria.OnCourse.Ink;
 using Garviria.OnCourse.Tree.NodeControls;
 using Garviria.OnCourse.Ink.Tools;
 using Garviria.OnCourse.Properties;
+using Garviria.Common.Controls;
 using Telbetec.UtilityLibrary.Controls;
 
 namespace Garviria.OnCourse
@@ -211,53 +212,6 @@ namespace Garviria.OnCourse
        Down = 0,
        Right = 1
     }
-    /// <summary>
-    /// A table of hotkey prefix display filter strings.
-    /// </summary>
-    internal enum HotKeyFormat
-    {
-        /// <summary>
-        /// The OS provided culture specific filter string.
-        /// </summary>
-        Culture,
-
-        /// <summary>
-        /// This is essentially a repaint of the OS filter where the hotkey is embedded in the window text.
-        /// </summary>
-        /// <example>&amp;File</example>
-        Embedded,
-
-        /// <summary>
-        /// This is like <see cref="Embedded"/>, but is more succinct for languages which omit spaces between
-        /// words or hotkeys.
-        /// </summary>
-        /// <example>&amp;File</example>
-        SimpleEmbedded,
-
-        /// <summary>
-        /// The hotkey is displayed in brackets after the text.
-        /// </summary>
-        /// <example>File [&amp;F]</example>
-        BracketedSuffix,
-        
-        /// <summary>
-        /// The hotkey is displayed in brackets before the text.
-        /// </summary>
-        /// <example>[&amp;F] File</example>
-        BracketedPrefix,
-        
-        /// <summary>
-        /// The localized textual letter embedded in the window text is also provided after the text.
-        /// </summary>
-        /// <example>File [F]</example>
-        BracketedSuffixEmbedded,
-        
-        /// <summary>
-        /// The localized textual letter embedded in the window text is also provided before the text.
-        /// </summary>
-        /// <example>[F] File</example>
-        BracketedPrefixEmbedded
-    }
 
     internal delegate void ControlCanHaveHotKeyEventHandler(object sender, ControlCanHaveHotKeyEventArgs args);
 
@@ -400,9 +354,6 @@ namespace Garviria.OnCourse.Notes
 
     public delegate void PrintJobEventHandler(object sender, PrintJobEventArgs e);
 
-    public delegate void PathCancelEventHandler(object sender, PathCancelEventArgs e);
-    public delegate void PathHandledEventHandler(object sender, PathHandledEventArgs e);
-    public delegate void PathEventHandler(object sender, PathEventArgs e);
 
     [Flags]
     internal enum DragDropKeyState

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.ComponentModel;
 
-using Garviria.OnCourse.CustomControls;
 
 using System.Drawing;
 using Garviria.OnCourse.Notes;

@@ -19,6 +19,7 @@ namespace Garviria.OnCourse {
     using System.Drawing.Drawing2D;
     using System.Windows.Forms;
     using Garviria.OnCourse.Ink;
+    using Garviria.Common.Controls;
     using System.Runtime.CompilerServices;
 
     [ToolboxItem(false)]

@@ -161,7 +161,7 @@ namespace Garviria.OnCourse
 			public int nTrackPos;
 		}
 
-		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+		[StructLayout(LayoutKind.Sequential, CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
 		public struct LOGFONT
 		{
 			public int lfHeight;
@@ -181,7 +181,7 @@ namespace Garviria.OnCourse
 			public string lfFaceName;
 		}
 
-		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+		[StructLayout(LayoutKind.Sequential, CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
 		public struct ENUMLOGFONTEX
 		{
 			public LOGFONT elfLogFont;
@@ -193,7 +193,7 @@ namespace Garviria.OnCourse
 			public string elfScript;
 		}
 
-		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+		[StructLayout(LayoutKind.Sequential, CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
 		public struct TEXTMETRIC
 		{
 			public int tmHeight;
@@ -218,7 +218,7 @@ namespace Garviria.OnCourse
 			public byte tmCharSet;
 		}
 
-		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+		[StructLayout(LayoutKind.Sequential, CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
 		public struct NEWTEXTMETRIC
 		{
 			public TEXTMETRIC tm;
@@ -316,7 +316,7 @@ namespace Garviria.OnCourse
 			public uint ihObject;
 		}
 
-		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+		[StructLayout(LayoutKind.Sequential, CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
 		public struct EXTLOGFONT
 		{
 			public LOGFONT elfLogFont;
@@ -326,14 +326,14 @@ namespace Garviria.OnCourse
 			public string elfStyle;
 		}
 
-		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+		[StructLayout(LayoutKind.Sequential, CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
 		public struct EMREXTCREATEFONTINDIRECT
 		{
 			public uint ihFont;
 			public EXTLOGFONT elfw;
 		}
 
-		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+		[StructLayout(LayoutKind.Sequential, CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
 		public struct SHFILEOPSTRUCT
 		{
 			public IntPtr hwnd;
@@ -365,11 +365,11 @@ namespace Garviria.OnCourse
 		[DllImport("gdi32.dll")] public static extern uint SetTextColor(IntPtr hdc, uint color);
 		[DllImport("gdi32.dll")] public static extern bool SetViewportOrgEx(IntPtr hdc, int x, int y, ref POINT oldOrigin);
 		[DllImport("gdi32.dll")] public static extern bool MoveToEx(IntPtr hdc, int x, int y, ref Point oldPoint);
-		[DllImport("gdi32.dll", CharSet = CharSet.Unicode)] public static extern bool GetTextExtentPoint32(IntPtr hdc, char[] text, int count, ref Size size);
-		[DllImport("gdi32.dll", CharSet = CharSet.Unicode)] public static extern bool GetTextMetrics(IntPtr hdc, ref TEXTMETRIC metrics);
-		[DllImport("gdi32.dll", CharSet = CharSet.Unicode)] public static extern int EnumFontFamiliesExW(IntPtr hdc, ref LOGFONT logFont, EnumFontFamiliesExProc proc, IntPtr lParam, uint flags);
-		[DllImport("gdi32.dll", CharSet = CharSet.Unicode)] public static extern int AddFontResourceEx(string path, uint flags, IntPtr reserved);
-		[DllImport("gdi32.dll", CharSet = CharSet.Unicode)] public static extern bool RemoveFontResourceEx(string path, uint flags, IntPtr reserved);
+		[DllImport("gdi32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)] public static extern bool GetTextExtentPoint32(IntPtr hdc, char[] text, int count, ref Size size);
+		[DllImport("gdi32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)] public static extern bool GetTextMetrics(IntPtr hdc, ref TEXTMETRIC metrics);
+		[DllImport("gdi32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)] public static extern int EnumFontFamiliesExW(IntPtr hdc, ref LOGFONT logFont, EnumFontFamiliesExProc proc, IntPtr lParam, uint flags);
+		[DllImport("gdi32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)] public static extern int AddFontResourceEx(string path, uint flags, IntPtr reserved);
+		[DllImport("gdi32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)] public static extern bool RemoveFontResourceEx(string path, uint flags, IntPtr reserved);
 		[DllImport("gdi32.dll")] public static extern int SaveDC(IntPtr hdc);
 		[DllImport("gdi32.dll")] public static extern bool RestoreDC(IntPtr hdc, int savedDC);
 		[DllImport("gdi32.dll")] public static extern int SetGraphicsMode(IntPtr hdc, int mode);
@@ -400,10 +400,10 @@ namespace Garviria.OnCourse
 
 		#region shell32, shlwapi
 
-		[DllImport("shell32.dll", CharSet = CharSet.Unicode, EntryPoint = "SHFileOperationW")]
+		[DllImport("shell32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, EntryPoint = "SHFileOperationW")]
 		public static extern int SHFileOperation(ref SHFILEOPSTRUCT op);
 
-		[DllImport("shlwapi.dll", CharSet = CharSet.Unicode)]
+		[DllImport("shlwapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
 		public static extern int StrCmpLogicalW(string a, string b);
 
 		#endregion

@@ -18,7 +18,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using Garviria.OnCourse;
-using Garviria.OnCourse.Controllers;
 using Garviria.OnCourse.Dialogs;
 using Garviria.OnCourse.Ink;
 using Garviria.OnCourse.Ink.Converters;
