@@ -144,7 +144,7 @@ namespace Garviria.OnCourse {
 				| HostFlags.No3DOuterBorder;
                 
             fBrowser.TitleChanged += new TitleChangedEventHandler(Browser_TitleChanged);
-            fBrowser.BeforeNavigate += new BeforeNavigateEventHandler(Browser_BeforeNavigate);
+            fBrowser.BeforeNavigate += new Garviria.Win32.BeforeNavigateEventHandler(Browser_BeforeNavigate);
             fBrowser.NavigateComplete += new NavigateCompleteEventHandler(Browser_NavigateComplete);
             fBrowser.StatusTextChanged += new StatusTextChangedEventHandler(Browser_StatusTextChanged);
             fBrowser.NavigateError += new NavigateErrorEventHandler(Browser_NavigateError);
@@ -650,7 +650,7 @@ namespace Garviria.OnCourse {
         /// Overridable filter; returning false lets the navigation through with none of this page's
         /// routing.
         /// </summary>
-        protected virtual bool PreviewBeforeNavigate(object sender, BeforeNavigateEventArgs e) {
+        protected virtual bool PreviewBeforeNavigate(object sender, Garviria.Win32.BeforeNavigateEventArgs e) {
             return true;
         }
 
@@ -662,7 +662,7 @@ namespace Garviria.OnCourse {
         /// through the host: the main browser by URL, post data and headers, and a frame with its
         /// NavData as state, so Navigate sends it back to that frame only.
         /// </summary>
-        private void Browser_BeforeNavigate(object sender, BeforeNavigateEventArgs e) {
+        private void Browser_BeforeNavigate(object sender, Garviria.Win32.BeforeNavigateEventArgs e) {
             if (!PreviewBeforeNavigate(sender, e)) {
                 return;
             }

@@ -33,7 +33,7 @@ namespace Garviria.OnCourse
 				sMainThreadControl.CreateControl();
 
 				sServerChannel = new IpcServerChannel(channelName + "-" + System.Environment.UserName);
-				ChannelServices.RegisterChannel(sServerChannel, true);
+				ChannelServices.RegisterChannel(sServerChannel, false);
 				RemotingConfiguration.RegisterWellKnownServiceType(
 					typeof(CommandLine),
 					"commandline",
@@ -46,7 +46,7 @@ namespace Garviria.OnCourse
 			// A fresh client channel is registered and always unregistered in finally, so Execute
 			// can be called more than once.
 			IpcClientChannel clientChannel = new IpcClientChannel();
-			ChannelServices.RegisterChannel(clientChannel, true);
+			ChannelServices.RegisterChannel(clientChannel, false);
 
 			try
 			{

@@ -1255,7 +1255,7 @@ namespace Garviria.OnCourse
                                 Encoding encoding = HtmlReader.DetectEncoding(buffer, 0, count, "text/html");
 
                                 stream.Position = 0;
-                                StreamReader reader = new StreamReader(stream, encoding);
+                                System.IO.StreamReader reader = new System.IO.StreamReader(stream, encoding);
                                 string html = reader.ReadToEnd();
 
                                 searcher.SearchTokenizer(fFields,
@@ -1273,7 +1273,7 @@ namespace Garviria.OnCourse
                                 Encoding encoding = HtmlReader.DetectEncoding(buffer, 0, count, "text/html");
 
                                 stream.Position = 0;
-                                StreamReader reader = new StreamReader(stream, encoding);
+                                System.IO.StreamReader reader = new System.IO.StreamReader(stream, encoding);
                                 string text = reader.ReadToEnd();
 
                                 searcher.SearchTokenizer(fFields,

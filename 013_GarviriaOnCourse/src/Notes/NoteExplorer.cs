@@ -435,7 +435,7 @@ namespace Garviria.OnCourse.Notes
 		private void InitializeComponent()
 		{
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Garviria.OnCourse.Notes.NoteExplorer));
-			this.fSplitNavTarget = new Garviria.OnCourse.Notes.SplitNavTarget();
+			this.fSplitNavTarget = new Garviria.OnCourse.SplitNavTarget();
 			this.fToolContainer = new System.Windows.Forms.ToolStripContainer();
 			this.fTools = new System.Windows.Forms.ToolStrip();
 			this.fNewFolder = new System.Windows.Forms.ToolStripButton();

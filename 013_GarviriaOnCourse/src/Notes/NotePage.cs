@@ -573,7 +573,7 @@ namespace Garviria.OnCourse.Notes
                     // into lines and words before it is read.
                     this.fScribble.Document.WaitForBackgroundAnalysis();
                     Stationery stationery = page.Stationery;
-                    if ((stationery.TitleRectangleStyle != StationeryTitleRectangleStyle.None) && !stationery.TitleRectangle.IsEmpty)
+                    if ((stationery.TitleRectangleStyle != StationeryRectangleStyle.None) && !stationery.TitleRectangle.IsEmpty)
                     {
                         StringBuilder builder = new StringBuilder();
                         ArrayList list = new ArrayList();

@@ -7,7 +7,6 @@
  * folder. Their paths go into one shared list whose finalizer deletes them.
  */
 using System;
-using Garviria.Web;
 using System.Windows.Forms;
 using System.IO;
 using System.Globalization;

@@ -38,6 +38,8 @@ namespace Garviria.Win32 {
         OpenInNewWindow = 1,
         
         None = 0,
+        
+        Null = None,
     }
     
     public enum ChunkState {
@@ -233,6 +235,19 @@ namespace Garviria.Win32 {
         Videos = 32,
         
         Images = 16,
+        
+        // The names the callers use for these flags; the ALLOW_ ones have no engine flag of their own.
+        ImageDownload = Images,
+        DownloadImages = Images,
+        DOWNLOAD_IMAGES = Images,
+        DLCTL_DLIMAGES = Images,
+        VideoDownload = Videos,
+        DOWNLOAD_VIDEOS = Videos,
+        DLCTL_VIDEOS = Videos,
+        DLCTL_BGSOUNDS = BackgroundSounds,
+        SILENT = Silent,
+        ALLOW_ACTIVEX = 1048576,
+        ALLOW_RESIZE = 2097152,
     }
     
     public delegate void EnableModelessEventHandler(object sender, EnableModelessEventArgs e);
@@ -305,6 +320,20 @@ namespace Garviria.Win32 {
         DisableHelpMenu = 2,
         
         None = 0,
+        
+        // The names the callers use for these flags; the last three have no engine flag of their own.
+        No3DBorder = No3dBorder,
+        No3DOuterBorder = No3dOuterBorder,
+        NO3DBORDER = No3dBorder,
+        NO3DOUTERBORDER = No3dOuterBorder,
+        DOCHOSTUIFLAG_NO3DBORDER = No3dBorder,
+        DOCHOSTUIFLAG_NO3DOUTERBORDER = No3dOuterBorder,
+        ScrollNo = NoScroll,
+        UseThemes = Theme,
+        Flat = FlatScrollBar,
+        NoCustomDialogs = 4194304,
+        DLG_MODELESS = 8388608,
+        BORDER = 16777216,
     }
     
     /// <summary>
