@@ -793,6 +793,8 @@ namespace PrinterFixer
 			// Flag that we need to reboot...
 			fFixedSomething = true;
 
+			textBox1.Text += pUtil.logText;
+
 		}
 
 
@@ -821,6 +823,7 @@ namespace PrinterFixer
 			// Its result is stored directly, so true here means cleanup is needed, the reverse of
 			// the other flags.
 			fIsRegCleanupNeeded = pUtil.IsRegCleanupNeeded();
+			textBox1.Text += pUtil.logText;
 
 			// Hide the Hour Glass back to normal
 			this.Cursor = hourglass;
