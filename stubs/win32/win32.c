@@ -7,9 +7,9 @@
  * reached through <dllmap dll="advapi32.dll" target="libwin32.so"/> lines in that assembly's .config file.
  *
  * Adding a function: put it under the section of its DLL (add the section if missing) with the name the
- * [DllImport] binds to (Mono tries "Name", then "NameW"/"NameA" for CharSet.Auto/Unicode), plain C types for the
- * marshalled ones (LPWSTR arrives as UTF-16 when the import says CharSet.Unicode, UTF-8 otherwise), and map the DLL
- * in the calling assembly's .config (both "x.dll" and "x" when the code names it both ways).
+ * [DllImport] binds to (its EntryPoint, else the method's name; Mono also tries it with an A or W suffix), plain C
+ * types for the marshalled ones (strings arrive as UTF-16 when the import says CharSet.Unicode, UTF-8 otherwise),
+ * and map the DLL in the calling assembly's .config (both "x.dll" and "x" when the code names it both ways).
  */
 #include <stdio.h>
 #include <stdlib.h>
