@@ -391,6 +391,7 @@ namespace Garviria.Mapi {
         /// If logon fails, prompt user to attempt to change their password on the screen.
         /// </summary>
         PasswordUI = 0x00020000, // Password expired; ask if it should be changed.
+        None = Default, // The name the callers use for no flags.
     }
     #endregion
 
@@ -477,6 +478,10 @@ namespace Garviria.Mapi {
         /// No flags.
         /// </summary>
         Default = 0,
+        // The names the callers use for a plain and a forced save.
+        SaveChanges = Default,
+        UpdateForce = ForceSave,
+        ResolveAndOverwrite = ForceSave,
     }
     #endregion
 
@@ -508,6 +513,11 @@ namespace Garviria.Mapi {
         /// Instructs the object to create the property if it does not already exist.
         /// </summary>
         Create = 0x00000002,
+        // The names the callers use for read-write access and creating properties.
+        ReadWrite = Modify,
+        Write = Modify,
+        MapiModify = Modify,
+        CreateProps = Create,
     }
     #endregion
 

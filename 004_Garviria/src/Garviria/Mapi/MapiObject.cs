@@ -156,7 +156,7 @@ namespace Garviria.Mapi
     /// <summary>
     /// Generic MAPI property enabled API
     /// </summary>
-    public class MapiProp : MapiObject
+    public partial class MapiProp : MapiObject
     {
         /// <summary>
         /// The store support mask is kept per object and passed on to attachments and messages made
@@ -224,7 +224,7 @@ namespace Garviria.Mapi
     /// <summary>
     /// enables access to a MAPI attachment of a message
     /// </summary>
-    public sealed class Attachment : MapiProp
+    public sealed partial class Attachment : MapiProp
     {
         /// <summary>
         /// Kept from construction so callers can read the attachment number without a MAPI call.
@@ -276,7 +276,7 @@ namespace Garviria.Mapi
     /// <summary>
     /// enables access to MAPI IMAPITable API
     /// </summary>
-    public sealed class MapiTable : MapiObject
+    public sealed partial class MapiTable : MapiObject
     {
         private unsafe IMAPIProp* m_pIMAPIPropOwner;
 
@@ -301,7 +301,7 @@ namespace Garviria.Mapi
     /// <summary>
     /// enables explicity access to MAPI APIs of IMessage, open a message from a folder to use this
     /// </summary>
-    public sealed class Message : MapiProp
+    public sealed partial class Message : MapiProp
     {
         private bool m_bAttachedMessage;
 
