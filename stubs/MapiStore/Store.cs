@@ -24,8 +24,18 @@
  *           .GetRowCount, .SeekRow, .QueryRows(n) -> object[][] (one value per column, null if absent),
  *           .QueryRowSources(n) -> the rows as IPropertySource
  * Entry ids are 36 bytes: 4 zero flag bytes, the store's GUID, the object's GUID; record keys are
- * the object's GUID (16 bytes). Outlook user properties are named properties in PS_PUBLIC_STRINGS
- * under their name.
+ * the object's GUID (16 bytes).
+ * Properties as Garviria.Mapi.MapiFields reads them (both host stand-ins keep to this):
+ *   user properties (Outlook UserProperties): string-named in PSETID_Task under their name, text
+ *   PT_UNICODE, number PT_DOUBLE, yes/no PT_BOOLEAN, date PT_SYSTIME; categories: PS_PUBLIC_STRINGS
+ *   "Keywords" PT_MV_UNICODE; task (PSETID_Task LIDs): status 0x8101 PT_LONG, percent complete 0x8102
+ *   PT_DOUBLE (0..1), start 0x8104 and due 0x8105 PT_SYSTIME (the local date at midnight, kept as
+ *   if UTC), date completed 0x810F PT_SYSTIME (UTC), actual work 0x8110 and total work 0x8111
+ *   PT_LONG, complete 0x811C PT_BOOLEAN; appointment (PSETID_Appointment): location 0x8208, start
+ *   0x820D, end 0x820E, all day 0x8215, recurring 0x8223, recurrence start 0x8235 and end 0x8236;
+ *   reminder set PSETID_Common 0x8503; journal start PSETID_Log 0x8706; e-mail 1 display name
+ *   PSETID_Address 0x8080; RTF body PR_RTF_COMPRESSED 0x10090102 in the compressed-RTF container's
+ *   uncompressed ('MELA') form; importance PR_IMPORTANCE 0x00170003 (0 low, 1 normal, 2 high).
  *
  * On disk: <dir>/store.xml (store properties, named-property map, default folders) and one file
  * <dir>/objects/<guid>.xml per folder and message (attachments inside their message's file).
