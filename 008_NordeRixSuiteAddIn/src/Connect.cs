@@ -1270,13 +1270,13 @@ namespace NordeRixSuiteAddIn
 		}
 
 		/// <summary>
-		/// Releases the runtime callable wrapper of a COM object once and ignores null; the object
-		/// must not be used afterwards, and Marshal.ReleaseComObject throws for an object that is
-		/// not a COM object.
+		/// Releases the runtime callable wrapper of a COM object once and ignores null and objects
+		/// that are not COM objects (Marshal.ReleaseComObject throws for those); the object must
+		/// not be used afterwards.
 		/// </summary>
 		public static void CleanlyReleaseComObject(object obj)
 		{
-			if ( obj != null )
+			if ( obj != null && System.Runtime.InteropServices.Marshal.IsComObject(obj) )
 			{
 				System.Runtime.InteropServices.Marshal.ReleaseComObject(obj);
 				obj = null;

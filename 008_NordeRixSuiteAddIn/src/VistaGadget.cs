@@ -400,7 +400,7 @@ namespace NordeRixSuiteAddIn
                     {
                         if (task != null)
                         {
-                            Marshal.ReleaseComObject(task);
+                            Connect.CleanlyReleaseComObject(task);
                             task = null;
                         }
                     }
@@ -439,7 +439,7 @@ namespace NordeRixSuiteAddIn
                     {
                         if (task != null)
                         {
-                            Marshal.ReleaseComObject(task);
+                            Connect.CleanlyReleaseComObject(task);
                             task = null;
                         }
                     }
@@ -525,7 +525,7 @@ namespace NordeRixSuiteAddIn
                             {
                                 if (task != null)
                                 {
-                                    Marshal.ReleaseComObject(task);
+                                    Connect.CleanlyReleaseComObject(task);
                                     task = null;
                                 }
                             }
@@ -549,7 +549,7 @@ namespace NordeRixSuiteAddIn
                             {
                                 if (task != null)
                                 {
-                                    Marshal.ReleaseComObject(task);
+                                    Connect.CleanlyReleaseComObject(task);
                                     task = null;
                                 }
                             }
@@ -605,7 +605,7 @@ namespace NordeRixSuiteAddIn
                         {
                             if (task != null)
                             {
-                                Marshal.ReleaseComObject(task);
+                                Connect.CleanlyReleaseComObject(task);
                                 task = null;
                             }
                         }
@@ -903,7 +903,7 @@ namespace NordeRixSuiteAddIn
                 // because the caller never receives it, and then the exception is rethrown.
                 if (task != null)
                 {
-                    Marshal.ReleaseComObject(task);
+                    Connect.CleanlyReleaseComObject(task);
                     task = null;
                 }
 
@@ -1197,7 +1197,7 @@ namespace NordeRixSuiteAddIn
                 {
                     if (task != null)
                     {
-                        Marshal.ReleaseComObject(task);
+                        Connect.CleanlyReleaseComObject(task);
                         task = null;
                     }
                 }
@@ -1247,7 +1247,7 @@ namespace NordeRixSuiteAddIn
                 {
                     if (task != null)
                     {
-                        Marshal.ReleaseComObject(task);
+                        Connect.CleanlyReleaseComObject(task);
                         task = null;
                     }
                 }
@@ -1303,7 +1303,7 @@ namespace NordeRixSuiteAddIn
                 {
                     if (task != null)
                     {
-                        Marshal.ReleaseComObject(task);
+                        Connect.CleanlyReleaseComObject(task);
                         task = null;
                     }
                 }

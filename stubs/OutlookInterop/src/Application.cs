@@ -134,13 +134,15 @@ namespace Microsoft.Office.Interop.Outlook
             }
         }
 
-        /// <summary>Raised by the host when the user opens Tools, Options.</summary>
-        internal void RaiseOptionsPagesAdd(PropertyPages pages)
+        /// <summary>The pages of Tools, Options: raises OptionsPagesAdd to collect them (for the host).</summary>
+        internal PropertyPages CreatePropertyPages()
         {
+            PropertyPages pages = new PropertyPages();
             if (OptionsPagesAdd != null)
             {
                 OptionsPagesAdd(pages);
             }
+            return pages;
         }
     }
 
