@@ -127,6 +127,7 @@ namespace Garviria.OnCourse
 			Controls.Add(fStatus);
 			MainMenuStrip = fMenu;
 
+			I18N.LocalizeControl(this);
 			Browser_BackForwardChanged(this, EventArgs.Empty);
 			Application.Idle += new EventHandler(Application_Idle);
 		}
