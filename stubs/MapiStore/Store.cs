@@ -26,9 +26,9 @@
  * Entry ids are 36 bytes: 4 zero flag bytes, the store's GUID, the object's GUID; record keys are
  * the object's GUID (16 bytes).
  * Properties as Garviria.Mapi.MapiFields reads them (both host stand-ins keep to this):
- *   user properties (Outlook UserProperties): string-named in PSETID_Task under their name, text
- *   PT_UNICODE, number PT_DOUBLE, yes/no PT_BOOLEAN, date PT_SYSTIME; categories: PS_PUBLIC_STRINGS
- *   "Keywords" PT_MV_UNICODE; task (PSETID_Task LIDs): status 0x8101 PT_LONG, percent complete 0x8102
+ *   user properties (Outlook UserProperties): string-named in PS_PUBLIC_STRINGS under their name,
+ *   text PT_UNICODE, number PT_DOUBLE, yes/no PT_BOOLEAN, date PT_SYSTIME; categories:
+ *   PS_PUBLIC_STRINGS "Keywords" PT_MV_UNICODE; task (PSETID_Task LIDs): status 0x8101 PT_LONG, percent complete 0x8102
  *   PT_DOUBLE (0..1), start 0x8104 and due 0x8105 PT_SYSTIME (the local date at midnight, kept as
  *   if UTC), date completed 0x810F PT_SYSTIME (UTC), actual work 0x8110 and total work 0x8111
  *   PT_LONG, complete 0x811C PT_BOOLEAN; appointment (PSETID_Appointment): location 0x8208, start

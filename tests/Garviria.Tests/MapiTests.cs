@@ -81,7 +81,7 @@ namespace Garviria.Tests
 
                 // What MAPI wrote, the store keeps under the named properties the object model reads.
                 MapiStore.Store standIn = MapiStore.Store.Open(m_directory);
-                ushort a1 = standIn.GetIdFromName(new NamedProperty(PropTag.PSETID_Task, "A1"), false);
+                ushort a1 = standIn.GetIdFromName(new NamedProperty(PropTag.PS_PUBLIC_STRINGS, "A1"), false);
                 Assert.Equal("A1", standIn.OpenMessage(entryId).GetProp(PropTag.Make(a1, PropTag.PT_UNICODE)));
 
                 using (Garviria.Mapi.Message message = (Garviria.Mapi.Message)store.OpenEntry(entryId, AccessFlags.ReadWrite))

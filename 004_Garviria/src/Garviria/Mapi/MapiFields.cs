@@ -2,7 +2,7 @@
  * The data layer's fields of the mail store, each tied to the MAPI property tag or named property it
  * stands for, with the type its values have in a Row. Named properties use the public property sets
  * of Outlook items (task, appointment, common, journal, contact); the product's own user properties
- * are string-named properties in the user-property namespace that UserPropertyEncoder also uses,
+ * are string-named properties in PS_PUBLIC_STRINGS, where Outlook keeps an item's user properties,
  * under the name Outlook shows them by. A second set of names for the product's user properties
  * stands for the same fields (the same instances). Also holds the names of the MAPI property types
  * used in the text form of named properties.
@@ -23,9 +23,9 @@ namespace Garviria.Mapi
         private static readonly Guid PSETID_Log = new Guid("0006200A-0000-0000-C000-000000000046");
         private static readonly Guid PS_PUBLIC_STRINGS = new Guid("00020329-0000-0000-C000-000000000046");
         /// <summary>
-        /// Namespace of the user properties (see UserPropertyEncoder).
+        /// Namespace in which Outlook keeps the user properties of items.
         /// </summary>
-        private static readonly Guid UserPropertyNamespace = PSETID_Task;
+        private static readonly Guid UserPropertyNamespace = PS_PUBLIC_STRINGS;
 
         private const ushort PT_SHORT = 0x0002;
         private const ushort PT_LONG = 0x0003;
