@@ -92,7 +92,7 @@ namespace Garviria.OnCourse
 
         public static void HandleMediaHttpRequest(LocalHttpRequest request, LocalHttpResponse response)
         {
-            string path = Uri.UnescapeDataString(request.LocalPath).Replace('/', '\\');
+            string path = Uri.UnescapeDataString(request.LocalPath).Replace('/', Path.DirectorySeparatorChar);
             while (path.StartsWith(@"\"))
             {
                 path = path.Substring(1);
@@ -127,7 +127,7 @@ namespace Garviria.OnCourse
                     {
                         if (extension == ".zip")
                         {
-                            string zipFilePath = path.Replace('/', '\\');
+                            string zipFilePath = path.Replace('/', Path.DirectorySeparatorChar);
                             ZipFile zf = new ZipFile(zipFilePath);
                             try
                             {
@@ -197,7 +197,7 @@ namespace Garviria.OnCourse
 
                     if (pathName != null && pathName.Length > 0)
                     {
-                        pathName = pathName.Replace('/', '\\');
+                        pathName = pathName.Replace('/', Path.DirectorySeparatorChar);
                         pathExtra = pathExtra.Replace('\\', '/').Trim('/');
 
                         ZipFile zf = new ZipFile(pathName);

@@ -62,6 +62,7 @@ namespace Garviria.OnCourse
             /// </summary>
             Satisfied = 0,
             NotStatisfied = 1,
+            NotSatisfied = 1,
             Unknown = 2
         }
 
@@ -142,7 +143,9 @@ namespace Garviria.OnCourse
             Attempted = 5,
             AttemptLimitExceeded = 6,
             TimeLimitExceeded = 7,
-            OutsideAvailableTimeRange = 8
+            OutsideAvailableTimeRange = 8,
+            /// <summary>No condition read: Load refuses a rollupCondition left at it.</summary>
+            Unknown = 9
         }
 
         /// <summary>Indicates a restriction on including activities in a rollup rule</summary>
@@ -172,6 +175,7 @@ namespace Garviria.OnCourse
             /// 0xF), so (value &amp; AllPreCondition) keeps only the pre-condition actions.
             /// </summary>
             AllPreCondition = 0x000f,  // bits 0 - 3
+            PreConditionActions = 0x000f,
 
             ExitParent = 0x0010,
 
@@ -181,13 +185,19 @@ namespace Garviria.OnCourse
             /// outside AllPreCondition, so neither mask test sees it.
             /// </summary>
             AllPostCondition = 0x3f0,  // bits 4 - 9
+            PostConditionActions = 0x3f0,
 
             ExitAll = 0x0020,
             Retry = 0x0040,
             RetryAll = 0x0080,
             Continue = 0x0100,
             Previous = 0x0200,
-            Exit = 0x0400
+            Exit = 0x0400,
+            /// <summary>
+            /// No action read; its bit lies outside both masks and is not Exit, so every rule type
+            /// refuses it.
+            /// </summary>
+            Unknown = 0x0800
         }
 
         /// <summary>

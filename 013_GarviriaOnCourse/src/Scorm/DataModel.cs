@@ -1409,7 +1409,7 @@ namespace Garviria.OnCourse.Scorm
         /// Parses a stored duration in the active mode's format: hh:mm:ss in older mode, otherwise
         /// the ISO 8601 duration form through XmlConvert.
         /// </summary>
-        private TimeSpan StringToTimeSpan(string val)
+        internal TimeSpan StringToTimeSpan(string val)
         {
             if (fVersion12)
             {

@@ -20,7 +20,6 @@ using System.Threading;
 using System.Web;
 using System.Windows.Forms;
 using Garviria.Win32;
-using Garviria.OnCourse.Services;
 using Garviria.OnCourse.Web;
 
 namespace Garviria.OnCourse.Scorm

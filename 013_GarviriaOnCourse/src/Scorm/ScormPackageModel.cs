@@ -10,7 +10,6 @@
 using System;
 using System.Xml;
 using System.Globalization;
-using Garviria.OnCourse.ContentPackage;
 
 namespace Garviria.OnCourse.Scorm
 {
@@ -1224,6 +1223,249 @@ namespace Garviria.OnCourse.Scorm
 
             // Returns the reader to the element node without skipping past it, unlike
             // ObjectiveProgress.Load.
+            xml.MoveToElement();
+        }
+    }
+
+    #endregion
+
+    #region AttemptProgress
+    /// <summary>
+    /// Tracks the completion of the current attempt on one activity: whether it is known and
+    /// whether it is completed. For a leaf the content's cmi.completion_status feeds it through
+    /// UpdateFromData; for a cluster rollup sets it. Dirty records a status read from the content
+    /// since SetCurrentDataValid last cleared it.
+    /// </summary>
+    public class AttemptProgress: ICloneable
+    {
+        /// <summary>
+        /// Bit values of the "attempt" attribute in Save and Load.
+        /// </summary>
+        private const int FLAG_PROGRESS_STATUS = 0x00000001;
+        private const int FLAG_COMPLETED = 0x00000002;
+        private const int FLAG_VALID = 0x00000004;
+        private const int FLAG_DIRTY = 0x00000008;
+
+        internal Activity fActivity = null;
+        internal DataModel fData = null;
+        private Sequence fSequencer = null;
+
+        private bool fProgressStatus = false;
+        private bool fCompletionStatus = false;
+        private bool fCurrentDataValid = false;
+        private bool fDirty = false;
+
+        public AttemptProgress(Activity activity, Sequence sequencer)
+        {
+            fActivity = activity;
+            fData = activity.Data;
+            fSequencer = sequencer;
+        }
+
+        public Object Clone()
+        {
+            using ( new ActivityLock(fActivity) )
+            {
+                AttemptProgress newProgress = new AttemptProgress(fActivity, fSequencer);
+                newProgress.fData = fData;
+                newProgress.fProgressStatus = fProgressStatus;
+                newProgress.fCompletionStatus = fCompletionStatus;
+                newProgress.fCurrentDataValid = fCurrentDataValid;
+                newProgress.fDirty = fDirty;
+                return newProgress;
+            }
+        }
+
+        internal bool CurrentDataValid
+        {
+            get { return fCurrentDataValid; }
+            set { fCurrentDataValid = value; }
+        }
+
+        internal bool Dirty
+        {
+            get { return fDirty; }
+            set { fDirty = value; }
+        }
+
+        /// <summary>
+        /// Pulls the content's completion status (as the content would read it back, so a
+        /// completion threshold and progress measure decide it when set) into the fields. Empty or
+        /// "unknown" leaves them as they are.
+        /// </summary>
+        public void UpdateFromData()
+        {
+            using ( new ActivityLock(fActivity) )
+            {
+                if (fData == null)
+                    return;
+                string val = fData.GetCompletionStatus(fData.InternalGetValue("cmi.completion_status"));
+                if (!String.IsNullOrEmpty(val) && val != "unknown" && val != "not attempted")
+                {
+                    AttemptCompletionStatus = (val == "completed") ? Scorm.CompletionStatus.Completed : Scorm.CompletionStatus.Incomplete;
+                    fDirty = true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// False for an untracked activity, whatever is stored.
+        /// </summary>
+        public bool ProgressStatus
+        {
+            get
+            {
+                using ( new ActivityLock(fActivity) )
+                {
+                    if (!fActivity.Item.Sequencing.DeliveryControls.Tracked)
+                    {
+                        return false;
+                    }
+                    return fProgressStatus;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sets the attempt completed (true) or incomplete (false); either way its progress is known.
+        /// </summary>
+        public bool CompletionStatus
+        {
+            set
+            {
+                AttemptCompletionStatus = value ? Scorm.CompletionStatus.Completed : Scorm.CompletionStatus.Incomplete;
+            }
+        }
+
+        /// <summary>
+        /// Unknown while no progress is recorded. Setting a value marks Dirty only when it changes;
+        /// an untracked activity ignores it.
+        /// </summary>
+        public CompletionStatus AttemptCompletionStatus
+        {
+            get
+            {
+                using ( new ActivityLock(fActivity) )
+                {
+                    if (!ProgressStatus)
+                        return Scorm.CompletionStatus.Unknown;
+                    return fCompletionStatus ? Scorm.CompletionStatus.Completed : Scorm.CompletionStatus.Incomplete;
+                }
+            }
+            set
+            {
+                using ( new ActivityLock(fActivity) )
+                {
+                    if (!fActivity.Item.Sequencing.DeliveryControls.Tracked)
+                    {
+                        return;
+                    }
+                    bool progress = value != Scorm.CompletionStatus.Unknown;
+                    bool completed = value == Scorm.CompletionStatus.Completed;
+                    if (progress != fProgressStatus || completed != fCompletionStatus)
+                    {
+                        fDirty = true;
+                        fProgressStatus = progress;
+                        fCompletionStatus = completed;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Completion as rollup sees it: under the parent's UseCurrentAttemptProgressInfo, a status
+        /// left from an earlier attempt, or one read while the parent is not active, counts as
+        /// Unknown. In extended rollup the plain status is used.
+        /// </summary>
+        public CompletionStatus AttemptCompletionStatusForRollup
+        {
+            get
+            {
+                using ( new ActivityLock(fActivity) )
+                {
+                    CompletionStatus status = AttemptCompletionStatus;
+                    if (fSequencer != null && fSequencer.InExtendedRollup)
+                        return status;
+
+                    if (fActivity.Parent != null &&
+                        fActivity.Parent.Item.Sequencing.ControlMode.UseCurrentAttemptProgressInfo &&
+                        (!fCurrentDataValid || !fActivity.Parent.Active))
+                    {
+                        return Scorm.CompletionStatus.Unknown;
+                    }
+                    return status;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The time spent in the attempt, as the data model's cmi.total_time holds it.
+        /// </summary>
+        public TimeSpan AbsoluteDuration
+        {
+            get
+            {
+                using ( new ActivityLock(fActivity) )
+                {
+                    if (fData == null)
+                        return new TimeSpan(0);
+                    string total = fData.InternalGetValue("cmi.total_time");
+                    try
+                    {
+                        return String.IsNullOrEmpty(total) ? new TimeSpan(0) : fData.StringToTimeSpan(total);
+                    }
+                    catch (FormatException)
+                    {
+                        return new TimeSpan(0);
+                    }
+                }
+            }
+        }
+
+        internal bool NeedsSave()
+        {
+            return fProgressStatus || fCurrentDataValid || fDirty;
+        }
+
+        /// <summary>
+        /// Writes one "attempt" attribute (hex flags) onto the activity element the writer has
+        /// open, and nothing when NeedsSave finds no state.
+        /// </summary>
+        internal void Save(XmlWriter writer)
+        {
+            if (NeedsSave())
+            {
+                int flags = 0;
+                if (fProgressStatus)
+                    flags |= FLAG_PROGRESS_STATUS;
+                if (fCompletionStatus)
+                    flags |= FLAG_COMPLETED;
+                if (fCurrentDataValid)
+                    flags |= FLAG_VALID;
+                if (fDirty)
+                    flags |= FLAG_DIRTY;
+                writer.WriteAttributeString("attempt", flags.ToString("x", CultureInfo.InvariantCulture));
+            }
+        }
+
+        /// <summary>
+        /// Reads the "attempt" attribute of the activity element and returns the reader to that
+        /// element.
+        /// </summary>
+        internal void Load(XmlTextReader xml)
+        {
+            while (xml.MoveToNextAttribute())
+            {
+                if (xml.Name == "attempt")
+                {
+                    int flags = 0;
+                    int.TryParse(xml.Value, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out flags);
+                    fProgressStatus = (flags & FLAG_PROGRESS_STATUS) != 0;
+                    fCompletionStatus = (flags & FLAG_COMPLETED) != 0;
+                    fCurrentDataValid = (flags & FLAG_VALID) != 0;
+                    fDirty = (flags & FLAG_DIRTY) != 0;
+                }
+            }
             xml.MoveToElement();
         }
     }

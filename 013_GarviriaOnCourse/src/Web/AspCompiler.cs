@@ -549,7 +549,7 @@ namespace Garviria.OnCourse.Web {
 		}
 
 		/// <summary>
-		/// Compiles the source into an in-memory library. It references system.dll, the assembly
+		/// Compiles the source into an in-memory library. It references System.dll, the assembly
 		/// holding AspPage so pages can derive from it, the caller's list (null allowed) and any
 		/// assembly directives.
 		/// </summary>
@@ -557,7 +557,7 @@ namespace Garviria.OnCourse.Web {
 			CompilerParameters parameters = new CompilerParameters();
 			parameters.GenerateInMemory = true;
 			parameters.GenerateExecutable = false;
-			parameters.ReferencedAssemblies.Add("system.dll");
+			parameters.ReferencedAssemblies.Add("System.dll");
 			parameters.ReferencedAssemblies.Add(typeof(AspScript).Assembly.Location);
 			if (referencedAssemblies != null) {
 				parameters.ReferencedAssemblies.AddRange(referencedAssemblies);

@@ -1292,9 +1292,9 @@ namespace Garviria.OnCourse.Web
                 if (request.HttpMethod == "GET" || request.HttpMethod == "POST")
                 {
                     string path = request.LocalPath;
-                    // Turns URL separators into Windows ones before the extension and file name
+                    // Turns URL separators into the system's before the extension and file name
                     // are worked out.
-                    path = path.Replace('/', '\\');
+                    path = path.Replace('/', Path.DirectorySeparatorChar);
                     string extension = System.IO.Path.GetExtension(path);
                     // The result is null when the path leaves the folder, and File.Exists(null)
                     // returns false, so such requests get 404.
@@ -1398,18 +1398,18 @@ namespace Garviria.OnCourse.Web
         /// Maps a request path into the folder, or returns null when the result lies outside it.
         /// With folder "C:\site", "/a/b.htm" gives "C:\site\a\b.htm", while "..\x" resolves to
         /// "C:\x" and gives null. Comparing against the base plus a backslash keeps "C:\site2" from
-        /// matching "C:\site".
+        /// matching "C:\site". The system's separator is used, so it works the same with '/'.
         /// </summary>
         private string GetFileName(string path)
         {
-            path = path.Replace('/', '\\');
+            path = path.Replace('/', Path.DirectorySeparatorChar);
             // Leading separators are trimmed, because Path.Combine would otherwise treat the path
             // as rooted and drop the folder.
-            path = path.Trim(new char[] { '\\' });
-            string basePath = Path.GetFullPath(String.IsNullOrEmpty(fSystemPath) ? "." : fSystemPath).TrimEnd('\\');
+            path = path.Trim(new char[] { Path.DirectorySeparatorChar });
+            string basePath = Path.GetFullPath(String.IsNullOrEmpty(fSystemPath) ? "." : fSystemPath).TrimEnd(Path.DirectorySeparatorChar);
             path = Path.GetFullPath(Path.Combine(fSystemPath, path));
             if (String.Compare(path, basePath, StringComparison.OrdinalIgnoreCase) != 0 &&
-                !path.StartsWith(basePath + "\\", StringComparison.OrdinalIgnoreCase))
+                !path.StartsWith(basePath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
             {
                 return null;
             }
