@@ -1,0 +1,1607 @@
+/*
+ * Stand-in for DevExpress.XtraGrid.Views.Grid.GridView: a table view over a bound list (a DataTable,
+ * a DataView or any IList). Rows are addressed by row handles: 0..RowCount-1 in the view's sort
+ * order, plus the new-item row (GridControl.NewItemRowHandle) while a row is being added. The view
+ * keeps the focused row and column, the selected rows, the sort (with CustomColumnSort for custom
+ * columns), opens the column's repository editor in the focused cell, answers hit tests and draws
+ * plain text cells, raising RowStyle and CustomDrawCell with the real cell bounds. Layouts are
+ * saved to and restored from the current user's registry.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Drawing;
+using System.Windows.Forms;
+using DevExpress.Data;
+using DevExpress.Utils;
+using DevExpress.XtraEditors;
+using DevExpress.XtraEditors.Repository;
+using DevExpress.XtraGrid.Columns;
+using DevExpress.XtraGrid.Views.Base;
+using DevExpress.XtraGrid.Views.Grid.ViewInfo;
+using Microsoft.Win32;
+
+namespace DevExpress.XtraGrid.Views.Grid
+{
+	public class GridView : BaseView
+	{
+		private const int HeaderHeight = 20;
+		private const int DefaultRowHeight = 18;
+
+		private GridColumnCollection fColumns;
+		private GridColumnSortInfoCollection fSortInfo;
+		private GridViewAppearances fAppearance = new GridViewAppearances();
+		private GridOptionsView fOptionsView = new GridOptionsView();
+		private GridOptionsSelection fOptionsSelection = new GridOptionsSelection();
+		private GridOptionsBehavior fOptionsBehavior = new GridOptionsBehavior();
+		private GridOptionsCustomization fOptionsCustomization = new GridOptionsCustomization();
+		private GridOptionsHint fOptionsHint = new GridOptionsHint();
+		private GridOptionsLayout fOptionsLayout = new GridOptionsLayout();
+		private GridOptionsMenu fOptionsMenu = new GridOptionsMenu();
+		private GridOptionsNavigation fOptionsNavigation = new GridOptionsNavigation();
+		private GridOptionsFilter fOptionsFilter = new GridOptionsFilter();
+
+		private IList fList;
+		private List<object> fRows = new List<object>();
+		private List<object> fSelection = new List<object>();
+		private object fNewRow;
+		private int fFocusedRowHandle = GridControl.InvalidRowHandle;
+		private GridColumn fFocusedColumn;
+		private int fTopRowIndex;
+		private bool fRowModified;
+		private int fDataUpdateCount;
+		private bool fSortSuspended;
+		private Dictionary<object, Dictionary<string, object>> fUnboundValues = new Dictionary<object, Dictionary<string, object>>();
+
+		private BaseEdit fActiveEditor;
+		private int fEditorRowHandle;
+		private GridColumn fEditorColumn;
+		private bool fClosingEditor;
+		private Form fCustomization;
+
+		public GridView()
+		{
+			fColumns = new GridColumnCollection(this);
+			fSortInfo = new GridColumnSortInfoCollection(this);
+			NewItemRowText = "";
+			HorzScrollStep = 3;
+			RowHeight = -1;
+		}
+
+		public GridView(GridControl grid)
+			: this()
+		{
+			GridControl = grid;
+		}
+
+		public GridColumnCollection Columns { get { return fColumns; } }
+		public GridColumnSortInfoCollection SortInfo { get { return fSortInfo; } }
+		public GridViewAppearances Appearance { get { return fAppearance; } }
+		public GridOptionsView OptionsView { get { return fOptionsView; } }
+		public GridOptionsSelection OptionsSelection { get { return fOptionsSelection; } }
+		public GridOptionsBehavior OptionsBehavior { get { return fOptionsBehavior; } }
+		public GridOptionsCustomization OptionsCustomization { get { return fOptionsCustomization; } }
+		public GridOptionsHint OptionsHint { get { return fOptionsHint; } }
+		public GridOptionsLayout OptionsLayout { get { return fOptionsLayout; } }
+		public GridOptionsMenu OptionsMenu { get { return fOptionsMenu; } }
+		public GridOptionsNavigation OptionsNavigation { get { return fOptionsNavigation; } }
+		public GridOptionsFilter OptionsFilter { get { return fOptionsFilter; } }
+
+		public string NewItemRowText { get; set; }
+		public ScrollVisibility HorzScrollVisibility { get; set; }
+		public ScrollVisibility VertScrollVisibility { get; set; }
+		public int HorzScrollStep { get; set; }
+		public DrawFocusRectStyle FocusRectStyle { get; set; }
+		public int RowHeight { get; set; }
+
+		public event FocusedRowChangedEventHandler FocusedRowChanged;
+		public event EventHandler FocusedColumnChanged;
+		public event CellValueChangedEventHandler CellValueChanged;
+		public event CellValueChangedEventHandler CellValueChanging;
+		public event CustomColumnSortEventHandler CustomColumnSort;
+		public event RowCellCustomDrawEventHandler CustomDrawCell;
+		public event RowStyleEventHandler RowStyle;
+		public event InitNewRowEventHandler InitNewRow;
+		public event RowObjectEventHandler RowUpdated;
+		public event CancelEventHandler ShowingEditor;
+		public event EventHandler ShownEditor;
+		public event EventHandler HiddenEditor;
+		public event CustomRowCellEditEventHandler CustomRowCellEdit;
+		public event CustomRowCellEditEventHandler CustomRowCellEditForEditing;
+		public event EventHandler SelectionChanged;
+
+		// ---- data ----
+
+		internal override void SetDataSource(object dataSource, string dataMember)
+		{
+			CloseEditor();
+			if (fList is IBindingList) ((IBindingList)fList).ListChanged -= List_ListChanged;
+			fList = ResolveList(dataSource, dataMember);
+			if (fList is IBindingList) ((IBindingList)fList).ListChanged += List_ListChanged;
+			fNewRow = null;
+			fSelection.Clear();
+			fUnboundValues.Clear();
+			fTopRowIndex = 0;
+			Rebuild();
+			int previous = fFocusedRowHandle;
+			fFocusedRowHandle = fRows.Count > 0 ? 0 : GridControl.InvalidRowHandle;
+			if (previous != fFocusedRowHandle) RaiseFocusedRowChanged(previous, fFocusedRowHandle);
+			LayoutChanged();
+		}
+
+		private static IList ResolveList(object dataSource, string dataMember)
+		{
+			if (dataSource == null) return null;
+			if (dataSource is DataSet)
+			{
+				DataSet set = (DataSet)dataSource;
+				DataTable table = string.IsNullOrEmpty(dataMember) ? (set.Tables.Count > 0 ? set.Tables[0] : null) : set.Tables[dataMember];
+				return table == null ? null : table.DefaultView;
+			}
+			if (dataSource is DataTable) return ((DataTable)dataSource).DefaultView;
+			if (dataSource is IListSource) return ((IListSource)dataSource).GetList();
+			return dataSource as IList;
+		}
+
+		private void List_ListChanged(object sender, ListChangedEventArgs e)
+		{
+			if (fDataUpdateCount > 0) return;
+			if (e.ListChangedType == ListChangedType.ItemChanged)
+			{
+				Invalidate();
+				return;
+			}
+			if (fNewRow != null && e.ListChangedType == ListChangedType.ItemAdded) return;
+			Resync();
+		}
+
+		/// <summary>Reads the rows again from the list, sorts them and keeps focus on the same row where it stays.</summary>
+		private void Resync()
+		{
+			object focused = fFocusedRowHandle >= 0 && fFocusedRowHandle < fRows.Count ? RowKey(fRows[fFocusedRowHandle]) : null;
+			int previous = fFocusedRowHandle;
+			Rebuild();
+			if (fFocusedRowHandle != GridControl.NewItemRowHandle)
+			{
+				int handle = focused == null ? -1 : FindRowByKey(focused);
+				if (handle < 0) handle = fRows.Count == 0 ? GridControl.InvalidRowHandle : Math.Min(Math.Max(previous, 0), fRows.Count - 1);
+				fFocusedRowHandle = handle;
+				if (handle != previous) RaiseFocusedRowChanged(previous, handle);
+			}
+			LayoutChanged();
+		}
+
+		private void Rebuild()
+		{
+			fRows.Clear();
+			if (fList != null)
+			{
+				foreach (object item in fList)
+				{
+					if (item == fNewRow) continue;
+					if (item is DataRowView && ((DataRowView)item).IsNew) continue;
+					fRows.Add(item);
+				}
+			}
+			List<object> kept = new List<object>();
+			foreach (object item in fSelection)
+			{
+				if (FindRowByKey(RowKey(item)) >= 0) kept.Add(item);
+			}
+			fSelection = kept;
+			Sort();
+		}
+
+		private static object RowKey(object item)
+		{
+			return item is DataRowView ? ((DataRowView)item).Row : item;
+		}
+
+		private int FindRowByKey(object key)
+		{
+			for (int i = 0; i < fRows.Count; i++)
+			{
+				if (RowKey(fRows[i]) == key) return i;
+			}
+			return -1;
+		}
+
+		private void Sort()
+		{
+			if (fSortInfo.Count == 0 || fSortSuspended) return;
+			List<object> order = new List<object>(fRows);
+			Dictionary<object, int> listIndex = new Dictionary<object, int>();
+			for (int i = 0; i < order.Count; i++) listIndex[RowKey(order[i])] = i;
+			Dictionary<object, int> sourceIndex = new Dictionary<object, int>();
+			for (int i = 0; fList != null && i < fList.Count; i++) sourceIndex[RowKey(fList[i])] = i;
+			order.Sort(delegate(object a, object b)
+			{
+				foreach (GridColumnSortInfo info in fSortInfo)
+				{
+					int result = CompareValues(info.Column, info.SortOrder, a, b, SourceIndex(sourceIndex, a), SourceIndex(sourceIndex, b), listIndex[RowKey(a)], listIndex[RowKey(b)]);
+					if (result != 0) return info.SortOrder == ColumnSortOrder.Descending ? -result : result;
+				}
+				return listIndex[RowKey(a)].CompareTo(listIndex[RowKey(b)]);
+			});
+			fRows = order;
+		}
+
+		private static int SourceIndex(Dictionary<object, int> sourceIndex, object row)
+		{
+			int index;
+			return sourceIndex.TryGetValue(RowKey(row), out index) ? index : -1;
+		}
+
+		private int CompareValues(GridColumn column, ColumnSortOrder order, object rowA, object rowB, int indexA, int indexB, int handleA, int handleB)
+		{
+			object a = GetValue(rowA, column);
+			object b = GetValue(rowB, column);
+			if (column.SortMode == ColumnSortMode.Custom && CustomColumnSort != null)
+			{
+				CustomColumnSortEventArgs e = new CustomColumnSortEventArgs(column, a, b, indexA, indexB, handleA, handleB, order);
+				CustomColumnSort(this, e);
+				if (e.Handled) return e.Result;
+			}
+			if (column.SortMode == ColumnSortMode.DisplayText)
+			{
+				return string.Compare(GetDisplayText(column, a), GetDisplayText(column, b), StringComparison.CurrentCulture);
+			}
+			return CompareObjects(a, b);
+		}
+
+		private static int CompareObjects(object a, object b)
+		{
+			bool aNull = a == null || a is DBNull;
+			bool bNull = b == null || b is DBNull;
+			if (aNull || bNull) return aNull == bNull ? 0 : (aNull ? -1 : 1);
+			if (a.GetType() == b.GetType() && a is IComparable) return ((IComparable)a).CompareTo(b);
+			return string.Compare(a.ToString(), b.ToString(), StringComparison.CurrentCulture);
+		}
+
+		internal void OnSortInfoChanged()
+		{
+			if (fList == null) return;
+			Resync();
+		}
+
+		internal void OnColumnSortChanged(GridColumn column)
+		{
+			fSortInfo.Set(column, column.SortOrder);
+			OnSortInfoChanged();
+		}
+
+		public void BeginSort()
+		{
+			fSortSuspended = true;
+		}
+
+		public void EndSort()
+		{
+			fSortSuspended = false;
+			OnSortInfoChanged();
+		}
+
+		public void BeginDataUpdate()
+		{
+			fDataUpdateCount++;
+		}
+
+		public void EndDataUpdate()
+		{
+			if (fDataUpdateCount > 0) fDataUpdateCount--;
+			if (fDataUpdateCount == 0 && fList != null) Resync();
+		}
+
+		public void BeginUpdate()
+		{
+			if (GridControl != null) GridControl.BeginUpdate();
+		}
+
+		public void EndUpdate()
+		{
+			if (GridControl != null) GridControl.EndUpdate();
+		}
+
+		public void RefreshData()
+		{
+			if (fList != null) Resync();
+		}
+
+		public override int RowCount
+		{
+			get { return fRows.Count; }
+		}
+
+		public int DataRowCount
+		{
+			get { return fRows.Count; }
+		}
+
+		public bool IsValidRowHandle(int rowHandle)
+		{
+			return (rowHandle >= 0 && rowHandle < fRows.Count) || (rowHandle == GridControl.NewItemRowHandle && fNewRow != null);
+		}
+
+		public bool IsNewItemRow(int rowHandle)
+		{
+			return rowHandle == GridControl.NewItemRowHandle;
+		}
+
+		public override object GetRow(int rowHandle)
+		{
+			if (rowHandle == GridControl.NewItemRowHandle) return fNewRow;
+			return rowHandle >= 0 && rowHandle < fRows.Count ? fRows[rowHandle] : null;
+		}
+
+		public DataRow GetDataRow(int rowHandle)
+		{
+			DataRowView view = GetRow(rowHandle) as DataRowView;
+			return view == null ? null : view.Row;
+		}
+
+		public int GetRowHandle(int dataSourceIndex)
+		{
+			if (fList == null || dataSourceIndex < 0 || dataSourceIndex >= fList.Count) return GridControl.InvalidRowHandle;
+			int handle = FindRowByKey(RowKey(fList[dataSourceIndex]));
+			return handle >= 0 ? handle : GridControl.InvalidRowHandle;
+		}
+
+		public int GetDataSourceRowIndex(int rowHandle)
+		{
+			object row = GetRow(rowHandle);
+			return row == null || fList == null ? -1 : fList.IndexOf(row);
+		}
+
+		private object GetValue(object row, GridColumn column)
+		{
+			return column == null ? null : GetValue(row, column.FieldName);
+		}
+
+		private object GetValue(object row, string fieldName)
+		{
+			if (row == null || string.IsNullOrEmpty(fieldName)) return null;
+			if (row is DataRowView)
+			{
+				DataRowView view = (DataRowView)row;
+				if (view.Row.Table.Columns.Contains(fieldName))
+				{
+					if (view.Row.RowState == DataRowState.Detached || view.Row.RowState == DataRowState.Deleted) return view.Row.HasVersion(DataRowVersion.Proposed) ? view.Row[fieldName, DataRowVersion.Proposed] : null;
+					return view[fieldName];
+				}
+			}
+			else
+			{
+				PropertyDescriptor property = TypeDescriptor.GetProperties(row).Find(fieldName, true);
+				if (property != null) return property.GetValue(row);
+			}
+			Dictionary<string, object> unbound;
+			object value;
+			if (fUnboundValues.TryGetValue(RowKey(row), out unbound) && unbound.TryGetValue(fieldName, out value)) return value;
+			return null;
+		}
+
+		private void SetValue(object row, string fieldName, object value)
+		{
+			if (row is DataRowView)
+			{
+				DataRowView view = (DataRowView)row;
+				if (view.Row.Table.Columns.Contains(fieldName))
+				{
+					DataColumn column = view.Row.Table.Columns[fieldName];
+					view[fieldName] = ConvertTo(value, column.DataType);
+					return;
+				}
+			}
+			else
+			{
+				PropertyDescriptor property = TypeDescriptor.GetProperties(row).Find(fieldName, true);
+				if (property != null && !property.IsReadOnly)
+				{
+					property.SetValue(row, ConvertTo(value, property.PropertyType));
+					return;
+				}
+			}
+			Dictionary<string, object> unbound;
+			if (!fUnboundValues.TryGetValue(RowKey(row), out unbound))
+			{
+				unbound = new Dictionary<string, object>();
+				fUnboundValues[RowKey(row)] = unbound;
+			}
+			unbound[fieldName] = value;
+		}
+
+		private static object ConvertTo(object value, Type type)
+		{
+			if (value == null || value is DBNull) return DBNull.Value;
+			if (type.IsInstanceOfType(value)) return value;
+			if (value is string && ((string)value).Length == 0 && type != typeof(string)) return DBNull.Value;
+			try
+			{
+				return Convert.ChangeType(value, Nullable.GetUnderlyingType(type) ?? type);
+			}
+			catch (Exception)
+			{
+				return value;
+			}
+		}
+
+		public object GetRowCellValue(int rowHandle, GridColumn column)
+		{
+			return GetValue(GetRow(rowHandle), column);
+		}
+
+		public object GetRowCellValue(int rowHandle, string fieldName)
+		{
+			return GetValue(GetRow(rowHandle), fieldName);
+		}
+
+		public void SetRowCellValue(int rowHandle, GridColumn column, object value)
+		{
+			if (column != null) SetRowCellValue(rowHandle, column.FieldName, value);
+		}
+
+		public void SetRowCellValue(int rowHandle, string fieldName, object value)
+		{
+			object row = GetRow(rowHandle);
+			if (row == null) return;
+			SetValue(row, fieldName, value);
+			if (rowHandle == fFocusedRowHandle) fRowModified = true;
+			if (CellValueChanged != null) CellValueChanged(this, new CellValueChangedEventArgs(rowHandle, fColumns.ColumnByFieldName(fieldName), value));
+			Invalidate();
+		}
+
+		public string GetRowCellDisplayText(int rowHandle, GridColumn column)
+		{
+			return column == null ? "" : GetDisplayText(column, GetRowCellValue(rowHandle, column));
+		}
+
+		public string GetRowCellDisplayText(int rowHandle, string fieldName)
+		{
+			return GetRowCellDisplayText(rowHandle, fColumns.ColumnByFieldName(fieldName));
+		}
+
+		private string GetDisplayText(GridColumn column, object value)
+		{
+			if (column.ColumnEdit != null && !(column.ColumnEdit is RepositoryItemCheckEdit)) return column.ColumnEdit.GetDisplayText(value);
+			if (value == null || value is DBNull) return "";
+			return value.ToString();
+		}
+
+		public object GetFocusedRow()
+		{
+			return GetRow(fFocusedRowHandle);
+		}
+
+		public DataRow GetFocusedDataRow()
+		{
+			return GetDataRow(fFocusedRowHandle);
+		}
+
+		public object GetFocusedRowCellValue(GridColumn column)
+		{
+			return GetRowCellValue(fFocusedRowHandle, column);
+		}
+
+		public object GetFocusedRowCellValue(string fieldName)
+		{
+			return GetRowCellValue(fFocusedRowHandle, fieldName);
+		}
+
+		public string GetFocusedDisplayText()
+		{
+			return GetRowCellDisplayText(fFocusedRowHandle, fFocusedColumn);
+		}
+
+		public object FocusedValue
+		{
+			get { return GetRowCellValue(fFocusedRowHandle, fFocusedColumn); }
+		}
+
+		public void SetFocusedValue(object value)
+		{
+			SetRowCellValue(fFocusedRowHandle, fFocusedColumn, value);
+		}
+
+		public void SetFocusedRowCellValue(GridColumn column, object value)
+		{
+			SetRowCellValue(fFocusedRowHandle, column, value);
+		}
+
+		public void SetFocusedRowCellValue(string fieldName, object value)
+		{
+			SetRowCellValue(fFocusedRowHandle, fieldName, value);
+		}
+
+		/// <summary>Adds a row to the bound list, focuses it as the new-item row and raises InitNewRow.</summary>
+		public void AddNewRow()
+		{
+			CloseEditor();
+			UpdateCurrentRow();
+			IBindingList list = fList as IBindingList;
+			if (list == null || !list.AllowNew) return;
+			fNewRow = list.AddNew();
+			int previous = fFocusedRowHandle;
+			fFocusedRowHandle = GridControl.NewItemRowHandle;
+			if (InitNewRow != null) InitNewRow(this, new InitNewRowEventArgs(GridControl.NewItemRowHandle));
+			RaiseFocusedRowChanged(previous, fFocusedRowHandle);
+			Invalidate();
+		}
+
+		/// <summary>Ends the edit of the focused row: a new row joins the list; RowUpdated is raised for a changed row.</summary>
+		public bool UpdateCurrentRow()
+		{
+			PostEditor();
+			if (fNewRow != null)
+			{
+				object row = fNewRow;
+				fNewRow = null;
+				if (row is IEditableObject) ((IEditableObject)row).EndEdit();
+				fRowModified = false;
+				Rebuild();
+				int handle = FindRowByKey(RowKey(row));
+				int previous = fFocusedRowHandle;
+				fFocusedRowHandle = handle >= 0 ? handle : (fRows.Count > 0 ? 0 : GridControl.InvalidRowHandle);
+				if (RowUpdated != null) RowUpdated(this, new RowObjectEventArgs(fFocusedRowHandle, row));
+				if (previous != fFocusedRowHandle) RaiseFocusedRowChanged(previous, fFocusedRowHandle);
+				LayoutChanged();
+				return true;
+			}
+			if (fRowModified)
+			{
+				fRowModified = false;
+				object row = GetRow(fFocusedRowHandle);
+				if (row is IEditableObject) ((IEditableObject)row).EndEdit();
+				if (RowUpdated != null) RowUpdated(this, new RowObjectEventArgs(fFocusedRowHandle, row));
+			}
+			return true;
+		}
+
+		public void CancelUpdateCurrentRow()
+		{
+			CloseEditorCore(false);
+			if (fNewRow != null)
+			{
+				object row = fNewRow;
+				fNewRow = null;
+				if (row is IEditableObject) ((IEditableObject)row).CancelEdit();
+				int previous = fFocusedRowHandle;
+				fFocusedRowHandle = fRows.Count > 0 ? 0 : GridControl.InvalidRowHandle;
+				RaiseFocusedRowChanged(previous, fFocusedRowHandle);
+			}
+			fRowModified = false;
+			Invalidate();
+		}
+
+		public void DeleteRow(int rowHandle)
+		{
+			object row = GetRow(rowHandle);
+			if (row == null) return;
+			if (rowHandle == GridControl.NewItemRowHandle)
+			{
+				CancelUpdateCurrentRow();
+				return;
+			}
+			CloseEditorCore(false);
+			fSelection.Remove(row);
+			if (row is DataRowView) ((DataRowView)row).Delete();
+			else if (fList != null && !fList.IsReadOnly && !fList.IsFixedSize) fList.Remove(row);
+			if (fDataUpdateCount > 0 || !(fList is IBindingList)) Resync();
+		}
+
+		public void DeleteSelectedRows()
+		{
+			List<object> rows = new List<object>();
+			foreach (int handle in GetSelectedRows()) rows.Add(GetRow(handle));
+			foreach (object row in rows)
+			{
+				int handle = FindRowByKey(RowKey(row));
+				if (handle >= 0) DeleteRow(handle);
+			}
+		}
+
+		// ---- focus and selection ----
+
+		public int FocusedRowHandle
+		{
+			get { return fFocusedRowHandle; }
+			set
+			{
+				if (value != GridControl.NewItemRowHandle && value != GridControl.InvalidRowHandle && value != GridControl.AutoFilterRowHandle)
+				{
+					if (fRows.Count == 0) value = GridControl.InvalidRowHandle;
+					else value = Math.Max(0, Math.Min(value, fRows.Count - 1));
+				}
+				if (value == fFocusedRowHandle) return;
+				CloseEditor();
+				if (fFocusedRowHandle == GridControl.NewItemRowHandle && fNewRow != null) UpdateCurrentRow();
+				else UpdateCurrentRow();
+				int previous = fFocusedRowHandle;
+				fFocusedRowHandle = value;
+				if (!fOptionsSelection.MultiSelect) fSelection.Clear();
+				MakeRowVisible(value);
+				RaiseFocusedRowChanged(previous, value);
+				Invalidate();
+			}
+		}
+
+		private void RaiseFocusedRowChanged(int previous, int current)
+		{
+			if (FocusedRowChanged != null) FocusedRowChanged(this, new FocusedRowChangedEventArgs(previous, current));
+		}
+
+		public GridColumn FocusedColumn
+		{
+			get { return fFocusedColumn; }
+			set
+			{
+				if (fFocusedColumn == value) return;
+				CloseEditor();
+				fFocusedColumn = value;
+				if (FocusedColumnChanged != null) FocusedColumnChanged(this, EventArgs.Empty);
+				Invalidate();
+			}
+		}
+
+		public bool IsRowSelected(int rowHandle)
+		{
+			if (!fOptionsSelection.MultiSelect) return rowHandle == fFocusedRowHandle && rowHandle != GridControl.InvalidRowHandle;
+			object row = GetRow(rowHandle);
+			return row != null && fSelection.Contains(row);
+		}
+
+		public int SelectedRowsCount
+		{
+			get { return GetSelectedRows().Length; }
+		}
+
+		/// <summary>The handles of the selected rows; with single selection, the focused row.</summary>
+		public int[] GetSelectedRows()
+		{
+			List<int> handles = new List<int>();
+			if (!fOptionsSelection.MultiSelect)
+			{
+				if (IsValidRowHandle(fFocusedRowHandle)) handles.Add(fFocusedRowHandle);
+				return handles.ToArray();
+			}
+			for (int i = 0; i < fRows.Count; i++)
+			{
+				if (fSelection.Contains(fRows[i])) handles.Add(i);
+			}
+			return handles.ToArray();
+		}
+
+		public void SelectRow(int rowHandle)
+		{
+			object row = GetRow(rowHandle);
+			if (row == null || fSelection.Contains(row)) return;
+			if (!fOptionsSelection.MultiSelect)
+			{
+				FocusedRowHandle = rowHandle;
+				return;
+			}
+			fSelection.Add(row);
+			RaiseSelectionChanged();
+		}
+
+		public void UnselectRow(int rowHandle)
+		{
+			if (fSelection.Remove(GetRow(rowHandle))) RaiseSelectionChanged();
+		}
+
+		public void SelectRange(int startRowHandle, int endRowHandle)
+		{
+			if (!fOptionsSelection.MultiSelect) return;
+			int from = Math.Max(0, Math.Min(startRowHandle, endRowHandle));
+			int to = Math.Min(fRows.Count - 1, Math.Max(startRowHandle, endRowHandle));
+			for (int i = from; i <= to; i++)
+			{
+				if (!fSelection.Contains(fRows[i])) fSelection.Add(fRows[i]);
+			}
+			RaiseSelectionChanged();
+		}
+
+		public void SelectAll()
+		{
+			SelectRange(0, fRows.Count - 1);
+		}
+
+		public void ClearSelection()
+		{
+			fSelection.Clear();
+			RaiseSelectionChanged();
+		}
+
+		private void RaiseSelectionChanged()
+		{
+			if (SelectionChanged != null) SelectionChanged(this, EventArgs.Empty);
+			Invalidate();
+		}
+
+		public void MoveFirst()
+		{
+			FocusedRowHandle = 0;
+		}
+
+		public void MoveLast()
+		{
+			FocusedRowHandle = fRows.Count - 1;
+		}
+
+		public void MoveNext()
+		{
+			FocusedRowHandle = fFocusedRowHandle + 1;
+		}
+
+		public void MovePrev()
+		{
+			FocusedRowHandle = fFocusedRowHandle - 1;
+		}
+
+		/// <summary>The handle of the first row whose column holds the value, or InvalidRowHandle.</summary>
+		public int LocateByValue(int startRowHandle, GridColumn column, object value)
+		{
+			for (int i = Math.Max(startRowHandle, 0); i < fRows.Count; i++)
+			{
+				if (Equals(GetRowCellValue(i, column), value) || (value != null && Equals(Convert.ToString(GetRowCellValue(i, column)), value.ToString()))) return i;
+			}
+			return GridControl.InvalidRowHandle;
+		}
+
+		// ---- columns ----
+
+		public List<GridColumn> VisibleColumns
+		{
+			get
+			{
+				List<GridColumn> columns = new List<GridColumn>();
+				foreach (GridColumn column in fColumns)
+				{
+					if (column.Visible) columns.Add(column);
+				}
+				columns.Sort(delegate(GridColumn a, GridColumn b) { return a.RawVisibleIndex.CompareTo(b.RawVisibleIndex); });
+				return columns;
+			}
+		}
+
+		/// <summary>Puts a column at a place among the visible columns (or hides it) and renumbers the others.</summary>
+		internal void OnColumnVisibilityChanged(GridColumn column, int visibleIndex)
+		{
+			List<GridColumn> visible = VisibleColumns;
+			visible.Remove(column);
+			if (visibleIndex >= 0) visible.Insert(Math.Min(visibleIndex, visible.Count), column);
+			else column.RawVisibleIndex = -1;
+			for (int i = 0; i < visible.Count; i++) visible[i].RawVisibleIndex = i;
+			if (fFocusedColumn == column && visibleIndex < 0) fFocusedColumn = null;
+			LayoutChanged();
+		}
+
+		public GridColumn GetVisibleColumn(int visibleIndex)
+		{
+			List<GridColumn> visible = VisibleColumns;
+			return visibleIndex >= 0 && visibleIndex < visible.Count ? visible[visibleIndex] : null;
+		}
+
+		public void PopulateColumns()
+		{
+			PropertyDescriptorCollection properties = fList is ITypedList ? ((ITypedList)fList).GetItemProperties(null) : null;
+			if (properties == null) return;
+			foreach (PropertyDescriptor property in properties)
+			{
+				if (fColumns.ColumnByFieldName(property.Name) == null) fColumns.AddVisible(property.Name, property.Name);
+			}
+		}
+
+		// ---- layout and hit testing ----
+
+		private int ActualRowHeight
+		{
+			get { return RowHeight > 0 ? RowHeight : DefaultRowHeight; }
+		}
+
+		private int HeaderBottom
+		{
+			get { return fOptionsView.ShowColumnHeaders ? HeaderHeight : 0; }
+		}
+
+		private bool ShowNewItemRowTop
+		{
+			get { return fOptionsView.NewItemRowPosition == NewItemRowPosition.Top; }
+		}
+
+		private int RowsTop
+		{
+			get { return HeaderBottom + (ShowNewItemRowTop ? ActualRowHeight : 0); }
+		}
+
+		private int ClientWidth
+		{
+			get
+			{
+				if (GridControl == null) return 0;
+				return GridControl.ClientSize.Width - (GridControl.ScrollBar.Visible ? GridControl.ScrollBar.Width : 0);
+			}
+		}
+
+		private int VisibleRowCapacity
+		{
+			get { return GridControl == null ? 0 : Math.Max(1, (GridControl.ClientSize.Height - RowsTop) / ActualRowHeight); }
+		}
+
+		public int TopRowIndex
+		{
+			get { return fTopRowIndex; }
+			set
+			{
+				int top = Math.Max(0, Math.Min(value, fRows.Count - VisibleRowCapacity));
+				if (top == fTopRowIndex) return;
+				fTopRowIndex = top;
+				CloseEditor();
+				UpdateScrollBar();
+				Invalidate();
+			}
+		}
+
+		public void MakeRowVisible(int rowHandle)
+		{
+			if (rowHandle < 0) return;
+			if (rowHandle < fTopRowIndex) TopRowIndex = rowHandle;
+			else if (rowHandle >= fTopRowIndex + VisibleRowCapacity) TopRowIndex = rowHandle - VisibleRowCapacity + 1;
+		}
+
+		private void UpdateScrollBar()
+		{
+			if (GridControl == null) return;
+			VScrollBar bar = GridControl.ScrollBar;
+			int capacity = VisibleRowCapacity;
+			bool needed = fRows.Count > capacity;
+			if (bar.Visible != needed) bar.Visible = needed;
+			if (!needed) return;
+			bar.Minimum = 0;
+			bar.Maximum = Math.Max(0, fRows.Count - 1);
+			bar.LargeChange = Math.Max(1, capacity);
+			if (bar.Value != fTopRowIndex) bar.Value = Math.Min(fTopRowIndex, bar.Maximum);
+		}
+
+		/// <summary>The left edge and width of each visible column; with ColumnAutoWidth the columns share the width.</summary>
+		private List<KeyValuePair<GridColumn, Rectangle>> ColumnBounds()
+		{
+			List<KeyValuePair<GridColumn, Rectangle>> bounds = new List<KeyValuePair<GridColumn, Rectangle>>();
+			List<GridColumn> visible = VisibleColumns;
+			int total = 0;
+			foreach (GridColumn column in visible) total += column.Width;
+			int available = ClientWidth;
+			int x = 0;
+			for (int i = 0; i < visible.Count; i++)
+			{
+				int width = visible[i].Width;
+				if (fOptionsView.ColumnAutoWidth && total > 0 && available > 0)
+				{
+					width = i == visible.Count - 1 ? available - x : (int)((long)visible[i].Width * available / total);
+				}
+				bounds.Add(new KeyValuePair<GridColumn, Rectangle>(visible[i], new Rectangle(x, 0, Math.Max(width, 1), 0)));
+				x += width;
+			}
+			return bounds;
+		}
+
+		private Rectangle RowBounds(int rowHandle)
+		{
+			if (rowHandle == GridControl.NewItemRowHandle && ShowNewItemRowTop) return new Rectangle(0, HeaderBottom, ClientWidth, ActualRowHeight);
+			if (rowHandle < 0) return Rectangle.Empty;
+			return new Rectangle(0, RowsTop + (rowHandle - fTopRowIndex) * ActualRowHeight, ClientWidth, ActualRowHeight);
+		}
+
+		/// <summary>The bounds of a cell in the grid control's client coordinates.</summary>
+		public Rectangle GetCellBounds(int rowHandle, GridColumn column)
+		{
+			Rectangle row = RowBounds(rowHandle);
+			foreach (KeyValuePair<GridColumn, Rectangle> pair in ColumnBounds())
+			{
+				if (pair.Key == column) return new Rectangle(pair.Value.X, row.Y, pair.Value.Width, row.Height);
+			}
+			return Rectangle.Empty;
+		}
+
+		public GridHitInfo CalcHitInfo(int x, int y)
+		{
+			return CalcHitInfo(new Point(x, y));
+		}
+
+		public GridHitInfo CalcHitInfo(Point point)
+		{
+			GridHitInfo info = new GridHitInfo();
+			info.HitPoint = point;
+			if (GridControl == null || !GridControl.ClientRectangle.Contains(point)) return info;
+			if (point.X >= ClientWidth)
+			{
+				info.HitTest = GridHitTest.VScrollBar;
+				return info;
+			}
+			GridColumn column = null;
+			foreach (KeyValuePair<GridColumn, Rectangle> pair in ColumnBounds())
+			{
+				if (point.X >= pair.Value.Left && point.X < pair.Value.Right) column = pair.Key;
+			}
+			info.Column = column;
+			if (point.Y < HeaderBottom)
+			{
+				info.HitTest = column != null ? GridHitTest.Column : GridHitTest.None;
+				return info;
+			}
+			int handle;
+			if (ShowNewItemRowTop && point.Y < RowsTop)
+			{
+				handle = GridControl.NewItemRowHandle;
+			}
+			else
+			{
+				handle = fTopRowIndex + (point.Y - RowsTop) / ActualRowHeight;
+				if (handle >= fRows.Count)
+				{
+					info.HitTest = GridHitTest.EmptyRow;
+					info.Column = null;
+					return info;
+				}
+			}
+			info.RowHandle = handle;
+			info.HitTest = column != null ? GridHitTest.RowCell : GridHitTest.Row;
+			return info;
+		}
+
+		public override void LayoutChanged()
+		{
+			UpdateScrollBar();
+			if (fActiveEditor != null) fActiveEditor.Bounds = GetCellBounds(fEditorRowHandle, fEditorColumn);
+			base.LayoutChanged();
+		}
+
+		// ---- drawing ----
+
+		internal override void Draw(Graphics g)
+		{
+			Color gridLine = SystemColors.ControlLight;
+			List<KeyValuePair<GridColumn, Rectangle>> columns = ColumnBounds();
+			Font font = GridControl.Font;
+			if (fOptionsView.ShowColumnHeaders)
+			{
+				foreach (KeyValuePair<GridColumn, Rectangle> pair in columns)
+				{
+					Rectangle header = new Rectangle(pair.Value.X, 0, pair.Value.Width, HeaderHeight);
+					ControlPaint.DrawButton(g, header, ButtonState.Normal);
+					string caption = pair.Key.OptionsColumn.ShowCaption ? pair.Key.GetTextCaption() : "";
+					if (pair.Key.SortOrder != ColumnSortOrder.None) caption += pair.Key.SortOrder == ColumnSortOrder.Ascending ? " \u25B2" : " \u25BC";
+					TextRenderer.DrawText(g, caption, font, Rectangle.Inflate(header, -3, 0), SystemColors.ControlText, TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
+				}
+			}
+			if (ShowNewItemRowTop)
+			{
+				Rectangle newRow = RowBounds(GridControl.NewItemRowHandle);
+				if (fNewRow != null) DrawRow(g, GridControl.NewItemRowHandle, newRow, columns, font, gridLine);
+				else TextRenderer.DrawText(g, NewItemRowText, font, Rectangle.Inflate(newRow, -3, 0), SystemColors.GrayText, TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
+				g.DrawLine(SystemPens.ControlDark, 0, newRow.Bottom - 1, newRow.Right, newRow.Bottom - 1);
+			}
+			for (int handle = fTopRowIndex; handle < fRows.Count; handle++)
+			{
+				Rectangle row = RowBounds(handle);
+				if (row.Top > GridControl.ClientSize.Height) break;
+				DrawRow(g, handle, row, columns, font, gridLine);
+			}
+		}
+
+		private void DrawRow(Graphics g, int handle, Rectangle row, List<KeyValuePair<GridColumn, Rectangle>> columns, Font font, Color gridLine)
+		{
+			bool focused = handle == fFocusedRowHandle;
+			bool selected = IsRowSelected(handle);
+			bool hasFocus = GridControl.ContainsFocus;
+			AppearanceObject appearance = new AppearanceObject();
+			appearance.Assign(fAppearance.Row);
+			if (selected || (focused && fOptionsSelection.EnableAppearanceFocusedRow))
+			{
+				if (!hasFocus && fOptionsSelection.EnableAppearanceHideSelection) appearance.Assign(fAppearance.HideSelectionRow);
+				else if (focused && fOptionsSelection.EnableAppearanceFocusedRow) appearance.Assign(fAppearance.FocusedRow);
+				else appearance.Assign(fAppearance.SelectedRow);
+				if (!appearance.Options.UseBackColor) appearance.BackColor = SystemColors.Highlight;
+				if (!appearance.Options.UseForeColor) appearance.ForeColor = SystemColors.HighlightText;
+			}
+			if (RowStyle != null) RowStyle(this, new RowStyleEventArgs(handle, appearance));
+			foreach (KeyValuePair<GridColumn, Rectangle> pair in columns)
+			{
+				GridColumn column = pair.Key;
+				Rectangle cell = new Rectangle(pair.Value.X, row.Y, pair.Value.Width, row.Height);
+				Color back = GridControl.BackColor;
+				Color fore = GridControl.ForeColor;
+				Font cellFont = font;
+				AppearanceObject cellAppearance = new AppearanceObject();
+				cellAppearance.Assign(column.AppearanceCell);
+				if (appearance.Options.UseBackColor) cellAppearance.BackColor = appearance.BackColor;
+				if (appearance.Options.UseForeColor) cellAppearance.ForeColor = appearance.ForeColor;
+				if (appearance.Options.UseFont) cellAppearance.Font = appearance.Font;
+				if (focused && column == fFocusedColumn && fOptionsSelection.EnableAppearanceFocusedCell) cellAppearance.Combine(ref back, ref fore, ref cellFont);
+				object value = GetRowCellValue(handle, column);
+				RowCellCustomDrawEventArgs e = new RowCellCustomDrawEventArgs(g, cell, cellAppearance, handle, column, value, GetDisplayText(column, value));
+				if (CustomDrawCell != null) CustomDrawCell(this, e);
+				if (!e.Handled)
+				{
+					cellAppearance.Combine(ref back, ref fore, ref cellFont);
+					using (SolidBrush brush = new SolidBrush(back)) g.FillRectangle(brush, cell);
+					DrawCellContent(g, cell, column, value, e.DisplayText, fore, cellFont);
+				}
+				if (fOptionsView.ShowVertLines)
+				{
+					using (Pen pen = new Pen(gridLine)) g.DrawLine(pen, cell.Right - 1, cell.Top, cell.Right - 1, cell.Bottom - 1);
+				}
+			}
+			if (fOptionsView.ShowHorzLines)
+			{
+				using (Pen pen = new Pen(gridLine)) g.DrawLine(pen, row.Left, row.Bottom - 1, row.Right, row.Bottom - 1);
+			}
+			if (focused && FocusRectStyle != DrawFocusRectStyle.None && GridControl.Focused) ControlPaint.DrawFocusRectangle(g, row);
+		}
+
+		private static void DrawCellContent(Graphics g, Rectangle cell, GridColumn column, object value, string text, Color fore, Font font)
+		{
+			RepositoryItemCheckEdit check = column.ColumnEdit as RepositoryItemCheckEdit;
+			if (check != null)
+			{
+				CheckState state = check.GetCheckState(value);
+				Rectangle box = new Rectangle(cell.X + (cell.Width - 13) / 2, cell.Y + (cell.Height - 13) / 2, 13, 13);
+				ControlPaint.DrawCheckBox(g, box, state == CheckState.Checked ? ButtonState.Checked | ButtonState.Flat : (state == CheckState.Indeterminate ? ButtonState.Inactive | ButtonState.Flat : ButtonState.Flat));
+				return;
+			}
+			if (value is Image)
+			{
+				Image image = (Image)value;
+				g.DrawImage(image, cell.X + Math.Max(0, (cell.Width - image.Width) / 2), cell.Y + Math.Max(0, (cell.Height - image.Height) / 2), Math.Min(image.Width, cell.Width), Math.Min(image.Height, cell.Height));
+				return;
+			}
+			TextFormatFlags flags = TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine;
+			if (column.AppearanceCell.TextOptions.HAlignment == HorzAlignment.Center) flags |= TextFormatFlags.HorizontalCenter;
+			else if (column.AppearanceCell.TextOptions.HAlignment == HorzAlignment.Far) flags |= TextFormatFlags.Right;
+			TextRenderer.DrawText(g, text ?? "", font, Rectangle.Inflate(cell, -2, 0), fore, flags);
+		}
+
+		// ---- editing ----
+
+		public BaseEdit ActiveEditor
+		{
+			get { return fActiveEditor; }
+		}
+
+		public override bool IsEditing
+		{
+			get { return fActiveEditor != null; }
+		}
+
+		public object EditingValue
+		{
+			get { return fActiveEditor == null ? null : fActiveEditor.EditValue; }
+			set { if (fActiveEditor != null) fActiveEditor.EditValue = value; }
+		}
+
+		private bool CanEdit(GridColumn column)
+		{
+			return column != null && fOptionsBehavior.Editable && column.OptionsColumn.AllowEdit && !column.OptionsColumn.ReadOnly && !fOptionsBehavior.ReadOnly;
+		}
+
+		/// <summary>Opens the focused column's editor in the focused cell, unless ShowingEditor cancels.</summary>
+		public void ShowEditor()
+		{
+			if (GridControl == null || fActiveEditor != null || !CanEdit(fFocusedColumn)) return;
+			int handle = fFocusedRowHandle;
+			if (handle == GridControl.NewItemRowHandle && fNewRow == null)
+			{
+				AddNewRow();
+				handle = fFocusedRowHandle;
+				if (handle != GridControl.NewItemRowHandle) return;
+			}
+			if (!IsValidRowHandle(handle)) return;
+			CancelEventArgs showing = new CancelEventArgs();
+			if (ShowingEditor != null) ShowingEditor(this, showing);
+			if (showing.Cancel) return;
+			RepositoryItem item = fFocusedColumn.ColumnEdit ?? new RepositoryItemTextEdit();
+			CustomRowCellEditEventArgs custom = new CustomRowCellEditEventArgs(handle, fFocusedColumn, item);
+			if (CustomRowCellEditForEditing != null) CustomRowCellEditForEditing(this, custom);
+			BaseEdit editor = (custom.RepositoryItem ?? item).CreateEditor();
+			editor.EditValue = GetRowCellValue(handle, fFocusedColumn);
+			editor.IsModified = false;
+			editor.Bounds = GetCellBounds(handle, fFocusedColumn);
+			fEditorRowHandle = handle;
+			fEditorColumn = fFocusedColumn;
+			fActiveEditor = editor;
+			editor.EditValueChanged += Editor_EditValueChanged;
+			editor.KeyDown += Editor_KeyDown;
+			editor.KeyUp += delegate(object s, KeyEventArgs e) { if (GridControl != null) GridControl.RaiseEditorKeyUp(e); };
+			editor.KeyPress += delegate(object s, KeyPressEventArgs e) { if (GridControl != null) GridControl.RaiseEditorKeyPress(e); };
+			editor.Leave += Editor_Leave;
+			GridControl.Controls.Add(editor);
+			editor.BringToFront();
+			editor.Focus();
+			editor.SelectAll();
+			if (ShownEditor != null) ShownEditor(this, EventArgs.Empty);
+		}
+
+		private void Editor_EditValueChanged(object sender, EventArgs e)
+		{
+			if (CellValueChanging != null && sender == fActiveEditor) CellValueChanging(this, new CellValueChangedEventArgs(fEditorRowHandle, fEditorColumn, fActiveEditor.EditValue));
+		}
+
+		private void Editor_KeyDown(object sender, KeyEventArgs e)
+		{
+			if (GridControl != null) GridControl.RaiseEditorKeyDown(e);
+			if (e.Handled) return;
+			if (e.KeyCode == Keys.Enter)
+			{
+				e.Handled = true;
+				CloseEditor();
+				GridControl.Focus();
+			}
+			else if (e.KeyCode == Keys.Escape)
+			{
+				e.Handled = true;
+				HideEditor();
+				GridControl.Focus();
+			}
+		}
+
+		private void Editor_Leave(object sender, EventArgs e)
+		{
+			if (sender == fActiveEditor) CloseEditor();
+		}
+
+		/// <summary>Writes the editor's value into its cell, if the user changed it.</summary>
+		public bool PostEditor()
+		{
+			if (fActiveEditor == null || !fActiveEditor.IsModified) return true;
+			fActiveEditor.IsModified = false;
+			SetRowCellValue(fEditorRowHandle, fEditorColumn, fActiveEditor.EditValue);
+			if (fEditorRowHandle == fFocusedRowHandle) fRowModified = true;
+			return true;
+		}
+
+		public void CloseEditor()
+		{
+			CloseEditorCore(true);
+		}
+
+		public void HideEditor()
+		{
+			CloseEditorCore(false);
+		}
+
+		private void CloseEditorCore(bool post)
+		{
+			if (fActiveEditor == null || fClosingEditor) return;
+			fClosingEditor = true;
+			try
+			{
+				if (post) PostEditor();
+				BaseEdit editor = fActiveEditor;
+				fActiveEditor = null;
+				if (editor.Parent != null) editor.Parent.Controls.Remove(editor);
+				editor.Dispose();
+				if (HiddenEditor != null) HiddenEditor(this, EventArgs.Empty);
+				Invalidate();
+			}
+			finally
+			{
+				fClosingEditor = false;
+			}
+		}
+
+		// ---- input ----
+
+		internal override void OnGridMouseDown(MouseEventArgs e)
+		{
+			base.OnGridMouseDown(e);
+			GridHitInfo info = CalcHitInfo(e.Location);
+			if (info.InColumn && e.Button == MouseButtons.Left)
+			{
+				ToggleSort(info.Column);
+				return;
+			}
+			if (!info.InRow) return;
+			CloseEditor();
+			if ((Control.ModifierKeys & Keys.Control) != 0 && fOptionsSelection.MultiSelect && info.RowHandle >= 0)
+			{
+				object row = GetRow(info.RowHandle);
+				if (!fSelection.Remove(row)) fSelection.Add(row);
+				FocusedRowHandle = info.RowHandle;
+				RaiseSelectionChanged();
+				return;
+			}
+			if ((Control.ModifierKeys & Keys.Shift) != 0 && fOptionsSelection.MultiSelect && info.RowHandle >= 0 && fFocusedRowHandle >= 0)
+			{
+				int anchor = fFocusedRowHandle;
+				fSelection.Clear();
+				FocusedRowHandle = info.RowHandle;
+				SelectRange(anchor, info.RowHandle);
+				return;
+			}
+			bool wasFocused = info.RowHandle == fFocusedRowHandle && info.Column == fFocusedColumn;
+			if (e.Button == MouseButtons.Left || !IsRowSelected(info.RowHandle))
+			{
+				if (fOptionsSelection.MultiSelect)
+				{
+					fSelection.Clear();
+					if (info.RowHandle >= 0) fSelection.Add(GetRow(info.RowHandle));
+				}
+				FocusedRowHandle = info.RowHandle;
+				if (fOptionsSelection.MultiSelect) RaiseSelectionChanged();
+			}
+			if (info.Column != null && info.Column.OptionsColumn.AllowFocus) FocusedColumn = info.Column;
+			if (e.Button != MouseButtons.Left || info.Column != fFocusedColumn) return;
+			EditorShowMode mode = fOptionsBehavior.EditorShowMode;
+			if (mode == EditorShowMode.MouseDown || (mode == EditorShowMode.Default && (wasFocused || info.Column.ColumnEdit is RepositoryItemCheckEdit)) || (mode == EditorShowMode.MouseDownFocused && wasFocused))
+			{
+				ShowEditor();
+				ToggleCheckEditor();
+			}
+		}
+
+		internal override void OnGridMouseUp(MouseEventArgs e)
+		{
+			base.OnGridMouseUp(e);
+			if (e.Button != MouseButtons.Left || fActiveEditor != null) return;
+			GridHitInfo info = CalcHitInfo(e.Location);
+			if (info.InRowCell && info.RowHandle == fFocusedRowHandle && info.Column == fFocusedColumn && fOptionsBehavior.EditorShowMode == EditorShowMode.MouseUp)
+			{
+				ShowEditor();
+				ToggleCheckEditor();
+			}
+		}
+
+		internal override void OnGridClick(EventArgs e)
+		{
+			base.OnGridClick(e);
+			if (fActiveEditor != null || fOptionsBehavior.EditorShowMode != EditorShowMode.Click || GridControl == null) return;
+			GridHitInfo info = CalcHitInfo(GridControl.PointToClient(Control.MousePosition));
+			if (info.InRowCell && info.Column == fFocusedColumn)
+			{
+				ShowEditor();
+				ToggleCheckEditor();
+			}
+		}
+
+		private void ToggleCheckEditor()
+		{
+			CheckEdit check = fActiveEditor as CheckEdit;
+			if (check != null) check.Toggle();
+		}
+
+		private void ToggleSort(GridColumn column)
+		{
+			if (column == null || column.OptionsColumn.AllowSort == DefaultBoolean.False || !fOptionsCustomization.AllowSort) return;
+			CloseEditor();
+			ColumnSortOrder order = column.SortOrder == ColumnSortOrder.Ascending ? ColumnSortOrder.Descending : ColumnSortOrder.Ascending;
+			fSortInfo.ClearAndAddRange(new GridColumnSortInfo[] { new GridColumnSortInfo(column, order) });
+		}
+
+		internal override void OnGridKeyDown(KeyEventArgs e)
+		{
+			base.OnGridKeyDown(e);
+			if (e.Handled) return;
+			switch (e.KeyCode)
+			{
+				case Keys.Up:
+					if (fFocusedRowHandle > 0) FocusedRowHandle = fFocusedRowHandle - 1;
+					else if (fFocusedRowHandle == 0 && ShowNewItemRowTop) FocusedRowHandle = GridControl.NewItemRowHandle;
+					e.Handled = true;
+					break;
+				case Keys.Down:
+					if (fFocusedRowHandle == GridControl.NewItemRowHandle) FocusedRowHandle = 0;
+					else if (fFocusedRowHandle < fRows.Count - 1) FocusedRowHandle = fFocusedRowHandle + 1;
+					e.Handled = true;
+					break;
+				case Keys.Home:
+					MoveFirst();
+					e.Handled = true;
+					break;
+				case Keys.End:
+					MoveLast();
+					e.Handled = true;
+					break;
+				case Keys.Left:
+				case Keys.Right:
+					MoveFocusedColumn(e.KeyCode == Keys.Left ? -1 : 1);
+					e.Handled = true;
+					break;
+				case Keys.Enter:
+				case Keys.F2:
+					ShowEditor();
+					e.Handled = true;
+					break;
+			}
+		}
+
+		private void MoveFocusedColumn(int step)
+		{
+			List<GridColumn> visible = VisibleColumns;
+			int index = visible.IndexOf(fFocusedColumn);
+			for (int i = index + step; i >= 0 && i < visible.Count; i += step)
+			{
+				if (visible[i].OptionsColumn.AllowFocus)
+				{
+					FocusedColumn = visible[i];
+					return;
+				}
+			}
+		}
+
+		internal override void OnGridLostFocus(EventArgs e)
+		{
+			if (GridControl != null && GridControl.ContainsFocus) return;
+			base.OnGridLostFocus(e);
+		}
+
+		// ---- customization and layout ----
+
+		/// <summary>Shows a small window that lists the columns; checking one shows it.</summary>
+		public void ColumnsCustomization()
+		{
+			DestroyCustomization();
+			fCustomization = new Form();
+			fCustomization.Text = "Customization";
+			fCustomization.FormBorderStyle = FormBorderStyle.SizableToolWindow;
+			fCustomization.ShowInTaskbar = false;
+			fCustomization.Size = new Size(180, 240);
+			CheckedListBox list = new CheckedListBox();
+			list.Dock = DockStyle.Fill;
+			list.CheckOnClick = true;
+			foreach (GridColumn column in fColumns)
+			{
+				if (column.OptionsColumn.ShowInCustomizationForm) list.Items.Add(column, column.Visible);
+			}
+			list.ItemCheck += delegate(object s, ItemCheckEventArgs e) { ((GridColumn)list.Items[e.Index]).Visible = e.NewValue == CheckState.Checked; };
+			fCustomization.Controls.Add(list);
+			if (GridControl != null) fCustomization.Owner = GridControl.FindForm();
+			fCustomization.Show();
+		}
+
+		public void DestroyCustomization()
+		{
+			if (fCustomization != null) fCustomization.Close();
+			fCustomization = null;
+		}
+
+		public Form CustomizationForm
+		{
+			get { return fCustomization; }
+		}
+
+		private static RegistryKey OpenLayoutKey(string path, bool write)
+		{
+			string subKey = path ?? "";
+			foreach (string prefix in new string[] { "HKEY_CURRENT_USER\\", "HKCU\\" })
+			{
+				if (subKey.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)) subKey = subKey.Substring(prefix.Length);
+			}
+			return write ? Registry.CurrentUser.CreateSubKey(subKey) : Registry.CurrentUser.OpenSubKey(subKey);
+		}
+
+		/// <summary>Saves each column's visibility, place, width and sort order under the registry key.</summary>
+		public void SaveLayoutToRegistry(string path)
+		{
+			using (RegistryKey key = OpenLayoutKey(path, true))
+			{
+				if (key == null) return;
+				foreach (GridColumn column in fColumns)
+				{
+					key.SetValue(LayoutName(column), string.Format("{0};{1};{2};{3}", column.VisibleIndex, column.Width, (int)column.SortOrder, column.SortIndex));
+				}
+			}
+		}
+
+		public void RestoreLayoutFromRegistry(string path)
+		{
+			using (RegistryKey key = OpenLayoutKey(path, false))
+			{
+				if (key == null) return;
+				List<KeyValuePair<int, GridColumn>> visible = new List<KeyValuePair<int, GridColumn>>();
+				List<KeyValuePair<int, GridColumnSortInfo>> sorts = new List<KeyValuePair<int, GridColumnSortInfo>>();
+				foreach (GridColumn column in fColumns)
+				{
+					string text = key.GetValue(LayoutName(column)) as string;
+					if (text == null) continue;
+					string[] parts = text.Split(';');
+					int visibleIndex, width, sortOrder, sortIndex;
+					if (parts.Length < 4 || !int.TryParse(parts[0], out visibleIndex) || !int.TryParse(parts[1], out width) || !int.TryParse(parts[2], out sortOrder) || !int.TryParse(parts[3], out sortIndex)) continue;
+					column.Width = width;
+					column.Visible = false;
+					if (visibleIndex >= 0) visible.Add(new KeyValuePair<int, GridColumn>(visibleIndex, column));
+					if (sortOrder != 0) sorts.Add(new KeyValuePair<int, GridColumnSortInfo>(sortIndex, new GridColumnSortInfo(column, (ColumnSortOrder)sortOrder)));
+				}
+				visible.Sort(delegate(KeyValuePair<int, GridColumn> a, KeyValuePair<int, GridColumn> b) { return a.Key.CompareTo(b.Key); });
+				foreach (KeyValuePair<int, GridColumn> pair in visible) pair.Value.VisibleIndex = pair.Key;
+				if (sorts.Count > 0)
+				{
+					sorts.Sort(delegate(KeyValuePair<int, GridColumnSortInfo> a, KeyValuePair<int, GridColumnSortInfo> b) { return a.Key.CompareTo(b.Key); });
+					List<GridColumnSortInfo> infos = new List<GridColumnSortInfo>();
+					foreach (KeyValuePair<int, GridColumnSortInfo> pair in sorts) infos.Add(pair.Value);
+					fSortInfo.ClearAndAddRange(infos.ToArray());
+				}
+			}
+		}
+
+		private static string LayoutName(GridColumn column)
+		{
+			return "Column_" + (string.IsNullOrEmpty(column.Name) ? column.FieldName : column.Name);
+		}
+	}
+
+	public class GridViewAppearances
+	{
+		public GridViewAppearances()
+		{
+			Row = new AppearanceObject();
+			Empty = new AppearanceObject();
+			FocusedRow = new AppearanceObject();
+			FocusedCell = new AppearanceObject();
+			SelectedRow = new AppearanceObject();
+			HideSelectionRow = new AppearanceObject();
+			HeaderPanel = new AppearanceObject();
+			ColumnFilterButton = new AppearanceObject();
+			ColumnFilterButtonActive = new AppearanceObject();
+			VertLine = new AppearanceObject();
+			HorzLine = new AppearanceObject();
+			EvenRow = new AppearanceObject();
+			OddRow = new AppearanceObject();
+			GroupRow = new AppearanceObject();
+			GroupPanel = new AppearanceObject();
+			FooterPanel = new AppearanceObject();
+			Preview = new AppearanceObject();
+		}
+
+		public AppearanceObject Row { get; private set; }
+		public AppearanceObject Empty { get; private set; }
+		public AppearanceObject FocusedRow { get; private set; }
+		public AppearanceObject FocusedCell { get; private set; }
+		public AppearanceObject SelectedRow { get; private set; }
+		public AppearanceObject HideSelectionRow { get; private set; }
+		public AppearanceObject HeaderPanel { get; private set; }
+		public AppearanceObject ColumnFilterButton { get; private set; }
+		public AppearanceObject ColumnFilterButtonActive { get; private set; }
+		public AppearanceObject VertLine { get; private set; }
+		public AppearanceObject HorzLine { get; private set; }
+		public AppearanceObject EvenRow { get; private set; }
+		public AppearanceObject OddRow { get; private set; }
+		public AppearanceObject GroupRow { get; private set; }
+		public AppearanceObject GroupPanel { get; private set; }
+		public AppearanceObject FooterPanel { get; private set; }
+		public AppearanceObject Preview { get; private set; }
+	}
+
+	public class GridOptionsView
+	{
+		public GridOptionsView()
+		{
+			ShowGroupPanel = true;
+			ShowIndicator = true;
+			ColumnAutoWidth = true;
+			ShowVertLines = true;
+			ShowHorzLines = true;
+			ShowColumnHeaders = true;
+			ShowDetailButtons = true;
+		}
+
+		public bool ShowGroupPanel { get; set; }
+		public bool ShowIndicator { get; set; }
+		public bool ColumnAutoWidth { get; set; }
+		public bool ShowVertLines { get; set; }
+		public bool ShowHorzLines { get; set; }
+		public bool ShowColumnHeaders { get; set; }
+		public bool ShowDetailButtons { get; set; }
+		public bool ShowFooter { get; set; }
+		public bool ShowAutoFilterRow { get; set; }
+		public bool EnableAppearanceEvenRow { get; set; }
+		public bool EnableAppearanceOddRow { get; set; }
+		public NewItemRowPosition NewItemRowPosition { get; set; }
+	}
+
+	public class GridOptionsSelection
+	{
+		public GridOptionsSelection()
+		{
+			EnableAppearanceFocusedRow = true;
+			EnableAppearanceFocusedCell = true;
+			EnableAppearanceHideSelection = true;
+			UseIndicatorForSelection = true;
+		}
+
+		public bool MultiSelect { get; set; }
+		public bool EnableAppearanceFocusedRow { get; set; }
+		public bool EnableAppearanceFocusedCell { get; set; }
+		public bool EnableAppearanceHideSelection { get; set; }
+		public bool UseIndicatorForSelection { get; set; }
+		public bool InvertSelection { get; set; }
+	}
+
+	public class GridOptionsBehavior
+	{
+		public GridOptionsBehavior()
+		{
+			Editable = true;
+			AutoUpdateTotalSummary = true;
+			KeepFocusedRowOnUpdate = true;
+		}
+
+		public bool Editable { get; set; }
+		public bool ReadOnly { get; set; }
+		public EditorShowMode EditorShowMode { get; set; }
+		public bool AutoUpdateTotalSummary { get; set; }
+		public bool KeepFocusedRowOnUpdate { get; set; }
+		public bool KeepGroupExpandedOnSorting { get; set; }
+		public bool FocusLeaveOnTab { get; set; }
+		public bool AllowIncrementalSearch { get; set; }
+		public bool ImmediateUpdateRowPosition { get; set; }
+	}
+
+	public class GridOptionsCustomization
+	{
+		public GridOptionsCustomization()
+		{
+			AllowGroup = true;
+			AllowFilter = true;
+			AllowSort = true;
+			AllowColumnMoving = true;
+			AllowColumnResizing = true;
+		}
+
+		public bool AllowGroup { get; set; }
+		public bool AllowFilter { get; set; }
+		public bool AllowSort { get; set; }
+		public bool AllowColumnMoving { get; set; }
+		public bool AllowColumnResizing { get; set; }
+	}
+
+	public class GridOptionsHint
+	{
+		public bool ShowCellHints { get; set; }
+		public bool ShowColumnHeaderHints { get; set; }
+	}
+
+	public class OptionsColumnLayout
+	{
+		public bool RemoveOldColumns { get; set; }
+		public bool AddNewColumns { get; set; }
+		public bool StoreAppearance { get; set; }
+		public bool StoreLayout { get; set; }
+	}
+
+	public class GridOptionsLayout
+	{
+		private OptionsColumnLayout fColumns = new OptionsColumnLayout();
+
+		public OptionsColumnLayout Columns
+		{
+			get { return fColumns; }
+		}
+
+		public bool StoreAllOptions { get; set; }
+		public bool StoreAppearance { get; set; }
+		public bool StoreDataSettings { get; set; }
+		public bool StoreVisualOptions { get; set; }
+	}
+
+	public class GridOptionsMenu
+	{
+		public bool EnableColumnMenu { get; set; }
+		public bool EnableFooterMenu { get; set; }
+		public bool EnableGroupPanelMenu { get; set; }
+	}
+
+	public class GridOptionsNavigation
+	{
+		public bool AutoFocusNewRow { get; set; }
+		public bool EnterMoveNextColumn { get; set; }
+		public bool AutoMoveRowFocus { get; set; }
+	}
+
+	public class GridOptionsFilter
+	{
+		public bool AllowMRUFilterList { get; set; }
+		public bool AllowFilterEditor { get; set; }
+		public bool AllowColumnMRUFilterList { get; set; }
+	}
+}
