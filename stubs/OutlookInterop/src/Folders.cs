@@ -447,7 +447,22 @@ namespace Microsoft.Office.Interop.Outlook
             }
             Message message = m_folder.StoreFolder.CreateMessage(false);
             message.SetProp(PropTag.PR_MESSAGE_CLASS, messageClass);
-            return OutlookItem.Wrap(m_folder.Session, message, false);
+            OutlookItem item = OutlookItem.Wrap(m_folder.Session, message, false);
+            // The fields a new item of the kind starts with in Outlook, so that MAPI queries
+            // comparing them (e.g. "not recurring", "not complete") see a value.
+            item.Importance = OlImportance.olImportanceNormal;
+            if (item is TaskItem)
+            {
+                item.Set(Props.TaskStatus, (int)OlTaskStatus.olTaskNotStarted);
+                item.Set(Props.PercentComplete, 0.0);
+                item.Set(Props.TaskComplete, false);
+            }
+            else if (item is AppointmentItem)
+            {
+                item.Set(Props.IsRecurring, false);
+                item.Set(Props.AllDayEvent, false);
+            }
+            return item;
         }
 
         public object GetFirst()

@@ -510,17 +510,21 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>The item's pattern; asking for it makes the item recurring, as in Outlook.</summary>
         public RecurrencePattern GetRecurrencePattern()
         {
+            RecurrencePattern pattern = new RecurrencePattern(this);
             if (!IsRecurring)
             {
                 Set(Props.IsRecurring, true);
+                pattern.UpdateRange();
             }
-            return new RecurrencePattern(this);
+            return pattern;
         }
 
         public void ClearRecurrencePattern()
         {
             Set(Props.IsRecurring, false);
             Set(Props.Recurrence, null);
+            Set(Props.ClipStart, null);
+            Set(Props.ClipEnd, null);
         }
 
         public bool IsOnlineMeeting
@@ -566,10 +570,15 @@ namespace Microsoft.Office.Interop.Outlook
             get { return GetDate(Props.ReceivedTime); }
         }
 
+        /// <summary>Kept as UTF-8 bytes in PR_HTML, as MAPI readers take it.</summary>
         public string HTMLBody
         {
-            get { return Props.GetString(m_message, Props.HTMLBody); }
-            set { Set(Props.HTMLBody, value); }
+            get
+            {
+                byte[] html = Get(Props.HTMLBody) as byte[];
+                return html == null ? "" : System.Text.Encoding.UTF8.GetString(html);
+            }
+            set { Set(Props.HTMLBody, value == null ? null : System.Text.Encoding.UTF8.GetBytes(value)); }
         }
 
         /// <summary>No transport: sending keeps the mail in Sent Items.</summary>
@@ -916,6 +925,17 @@ namespace Microsoft.Office.Interop.Outlook
                 pairs.Add(pair.Key + "=" + pair.Value);
             }
             m_item.Set(Props.Recurrence, string.Join(";", pairs.ToArray()));
+            UpdateRange();
+        }
+
+        /// <summary>
+        /// Writes the series' first and last day where MAPI readers look for them (no end: the
+        /// last day MAPI knows, 31 August 4500).
+        /// </summary>
+        internal void UpdateRange()
+        {
+            m_item.SetDate(Props.ClipStart, PatternStartDate);
+            m_item.SetDate(Props.ClipEnd, NoEndDate ? new DateTime(4500, 8, 31, 23, 59, 0) : PatternEndDate);
         }
 
         private int ReadInt(string name, int defaultValue)

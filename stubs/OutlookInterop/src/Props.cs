@@ -63,7 +63,7 @@ namespace Microsoft.Office.Interop.Outlook
         public static readonly PropDef CC = new PropDef(0x0E03001F);
         public static readonly PropDef SentOn = new PropDef(0x00390040);
         public static readonly PropDef ReceivedTime = new PropDef(0x0E060040);
-        public static readonly PropDef HTMLBody = new PropDef(0x1013001F);
+        public static readonly PropDef HTMLBody = new PropDef(0x10130102);
         public static readonly PropDef MessageFlags = new PropDef(0x0E070003);
         public static readonly PropDef BusinessPhone = new PropDef(0x3A08001F);
         public static readonly PropDef HomePhone = new PropDef(0x3A09001F);
@@ -101,6 +101,8 @@ namespace Microsoft.Office.Interop.Outlook
         public static readonly PropDef MeetingStatus = new PropDef(PropTag.PSETID_Appointment, 0x8217, PropTag.PT_LONG);
         public static readonly PropDef IsRecurring = new PropDef(PropTag.PSETID_Appointment, 0x8223, PropTag.PT_BOOLEAN);
         public static readonly PropDef RequiredAttendees = new PropDef(PropTag.PSETID_Appointment, 0x823B, PropTag.PT_UNICODE);
+        public static readonly PropDef ClipStart = new PropDef(PropTag.PSETID_Appointment, 0x8235, PropTag.PT_SYSTIME);
+        public static readonly PropDef ClipEnd = new PropDef(PropTag.PSETID_Appointment, 0x8236, PropTag.PT_SYSTIME);
         /// <summary>The recurrence pattern, kept in this stand-in's own text form.</summary>
         public static readonly PropDef Recurrence = new PropDef(PropTag.PSETID_Appointment, "RecurrencePattern", PropTag.PT_UNICODE);
 
