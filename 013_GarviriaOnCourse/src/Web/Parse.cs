@@ -1,27 +1,37 @@
 /*
  * The generic source parsing class that HtmlParser extends: a cursor over a source string with
- * single-character look-ahead, white-space skipping, and the parsing of one attribute (a name, then
- * an optional quoted, unquoted or white-space delimited value) into the attribute list it is.
- * Past the end of the source the current character reads as '>', so an unterminated tag ends there.
+ * peeking, advancing and whitespace skipping, and the attribute name/value scanner that fills
+ * ParseName, ParseValue and ParseDelim and adds the result to the inherited attribute list.
+ * Values may be quoted with ' or " (the quote becomes ParseDelim) or unquoted, ending at
+ * whitespace or '>'; a name with no '=' after it gets a null value.
  */
 using System;
 
 namespace Garviria.OnCourse.Web
 {
+	/// <summary>
+	/// Generic source parsing class
+	/// </summary>
 	internal class Parse : AttributeList
 	{
 		private string fSource = string.Empty;
-		private int fIndex;
+		private int fIndex = 0;
 		private bool fParseEntities = true;
 
+		/// <summary>
+		/// Name of the current tag
+		/// </summary>
 		protected string fTag = string.Empty;
 
+		/// <summary>
+		/// Name, value and delimiter of the attribute being parsed
+		/// </summary>
 		public string ParseName = string.Empty;
 		public string ParseValue = string.Empty;
 		public char ParseDelim = '\0';
 
 		/// <summary>
-		/// The text being parsed; setting it starts again at its beginning.
+		/// The text to parse; setting it starts again at its beginning.
 		/// </summary>
 		public string Source
 		{
@@ -33,35 +43,47 @@ namespace Garviria.OnCourse.Web
 			}
 		}
 
+		/// <summary>
+		/// Position of the current character in Source
+		/// </summary>
 		public int Index
 		{
 			get { return fIndex; }
 			set { fIndex = value; }
 		}
 
+		/// <summary>
+		/// Whether character entities are decoded
+		/// </summary>
 		public bool ParseEntities
 		{
 			get { return fParseEntities; }
 			set { fParseEntities = value; }
 		}
 
+		/// <summary>
+		/// True once the whole source has been consumed
+		/// </summary>
 		public bool Eof()
 		{
 			return fIndex >= fSource.Length;
 		}
 
+		/// <summary>
+		/// The current character, or '\0' past the end
+		/// </summary>
 		public char GetCurrentChar()
 		{
 			return GetCurrentChar(0);
 		}
 
+		/// <summary>
+		/// The character peek places ahead of the current one, or '\0' past the end
+		/// </summary>
 		public char GetCurrentChar(int peek)
 		{
-			if (fIndex + peek < fSource.Length)
-			{
-				return fSource[fIndex + peek];
-			}
-			return '>';
+			int i = fIndex + peek;
+			return (i >= 0 && i < fSource.Length) ? fSource[i] : '\0';
 		}
 
 		public void Advance()
@@ -74,16 +96,19 @@ namespace Garviria.OnCourse.Web
 			fIndex = Math.Min(fIndex + count, fSource.Length);
 		}
 
+		/// <summary>
+		/// Returns the current character and moves past it
+		/// </summary>
 		public char AdvanceCurrentChar()
 		{
-			char ch = GetCurrentChar();
+			char c = GetCurrentChar();
 			Advance();
-			return ch;
+			return c;
 		}
 
 		public static bool IsWhiteSpace(char ch)
 		{
-			return "\t\n\r ".IndexOf(ch) != -1;
+			return ch == ' ' || ch == '\t' || ch == '\r' || ch == '\n';
 		}
 
 		public void EatWhiteSpace()
@@ -95,28 +120,27 @@ namespace Garviria.OnCourse.Web
 		}
 
 		/// <summary>
-		/// Reads a name up to white space, '=' or '>' (a lone '/' before '>' is skipped).
+		/// Reads an attribute name up to whitespace, '=' or '>', then skips the whitespace after it
 		/// </summary>
 		public void ParseAttributeName()
 		{
 			EatWhiteSpace();
+			int start = fIndex;
 			while (!Eof() && !IsWhiteSpace(GetCurrentChar()) && GetCurrentChar() != '=' && GetCurrentChar() != '>')
 			{
-				if (GetCurrentChar() != '/' || GetCurrentChar(1) != '>')
-				{
-					ParseName += GetCurrentChar();
-				}
 				Advance();
 			}
+			ParseName = fSource.Substring(start, fIndex - start);
 			EatWhiteSpace();
 		}
 
 		/// <summary>
-		/// After '=', reads a value delimited by quotes (ParseDelim is the quote) or by white
-		/// space or '>' (ParseDelim stays '\0'). Without '=', the attribute has no value.
+		/// Reads the value after '=': quoted (ParseDelim holds the quote) or up to whitespace or '>'.
+		/// Without '=' the value is null.
 		/// </summary>
 		public void ParseAttributeValue()
 		{
+			ParseDelim = '\0';
 			if (GetCurrentChar() != '=')
 			{
 				ParseValue = null;
@@ -124,33 +148,38 @@ namespace Garviria.OnCourse.Web
 			}
 			Advance();
 			EatWhiteSpace();
-			char ch = GetCurrentChar();
-			if (ch == '"' || ch == '\'')
+			int start;
+			char c = GetCurrentChar();
+			if (c == '"' || c == '\'')
 			{
-				ParseDelim = ch;
+				ParseDelim = c;
 				Advance();
+				start = fIndex;
 				while (!Eof() && GetCurrentChar() != ParseDelim)
 				{
-					ParseValue += AdvanceCurrentChar();
+					Advance();
 				}
+				ParseValue = fSource.Substring(start, fIndex - start);
 				Advance();
 			}
 			else
 			{
+				start = fIndex;
 				while (!Eof() && !IsWhiteSpace(GetCurrentChar()) && GetCurrentChar() != '>')
 				{
-					ParseValue += AdvanceCurrentChar();
+					Advance();
 				}
+				ParseValue = fSource.Substring(start, fIndex - start);
 			}
 			EatWhiteSpace();
 		}
 
+		/// <summary>
+		/// Adds the parsed name, value and delimiter to the attribute list
+		/// </summary>
 		public void AddAttribute()
 		{
-			if (ParseName.Length > 0)
-			{
-				Add(new Attribute(ParseName, ParseValue, ParseDelim));
-			}
+			Add(new Attribute(ParseName, ParseValue, ParseDelim));
 		}
 	}
 }
