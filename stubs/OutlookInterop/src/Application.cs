@@ -267,7 +267,7 @@ namespace Microsoft.Office.Interop.Outlook
             }
             string[] parts = path.Trim('\\').Split('\\');
             MapiStore.Folder current = m_store.GetDefaultFolder(MapiStore.DefaultFolder.IpmSubtree);
-            int start = parts.Length > 0 && parts[0] == current.Name ? 1 : 0;
+            int start = parts.Length > 0 && (parts[0] == m_store.DisplayName || parts[0] == current.Name) ? 1 : 0;
             for (int i = start; i < parts.Length && current != null; i++)
             {
                 current = current.FindFolder(parts[i]);
@@ -381,7 +381,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         public string Caption
         {
-            get { return m_currentFolder == null ? "Outlook" : m_currentFolder.Name + " - Outlook"; }
+            get { return (m_currentFolder == null ? "" : m_currentFolder.Name + " - ") + "Microsoft Outlook"; }
         }
 
         public CommandBars CommandBars
@@ -550,7 +550,7 @@ namespace Microsoft.Office.Interop.Outlook
             get
             {
                 OutlookItem item = m_item as OutlookItem;
-                return (item == null ? "" : item.Subject) + " - Outlook";
+                return (item == null ? "" : item.Subject) + " - Microsoft Outlook";
             }
         }
 

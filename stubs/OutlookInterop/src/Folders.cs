@@ -53,10 +53,16 @@ namespace Microsoft.Office.Interop.Outlook
             get { return Props.ToHex(m_session.Store.EntryId); }
         }
 
+        /// <summary>A folder's name; the top folder shows the store's name, as in Outlook.</summary>
         public string Name
         {
-            get { return m_folder.Name; }
+            get { return IsTop ? m_session.Store.DisplayName : m_folder.Name; }
             set { m_folder.SetProp(PropTag.PR_DISPLAY_NAME, value); }
+        }
+
+        private bool IsTop
+        {
+            get { return Store.CompareEntryIds(m_folder.EntryId, m_session.Store.GetDefaultFolderId(DefaultFolder.IpmSubtree)); }
         }
 
         public string Description
@@ -71,8 +77,7 @@ namespace Microsoft.Office.Interop.Outlook
             get
             {
                 Folder parent = m_folder.Parent;
-                Folder top = m_session.Store.GetDefaultFolder(DefaultFolder.IpmSubtree);
-                if (parent == null || Store.CompareEntryIds(m_folder.EntryId, top.EntryId))
+                if (parent == null || IsTop)
                 {
                     return m_session;
                 }
