@@ -2,7 +2,8 @@
  * The stand-in Outlook program's part of Outlook's start and end, without any window: it opens
  * the store, creates the add-in's connect class by name (as Outlook does from the registry), calls
  * OnConnection, opens the first explorer (raising NewExplorer) and calls OnStartupComplete; at the
- * end the explorer closes (raising its Close) and OnBeginShutdown and OnDisconnection follow.
+ * end the open inspectors and the explorer close (raising their Close) and OnBeginShutdown and
+ * OnDisconnection follow.
  */
 using System;
 using System.IO;
@@ -77,10 +78,17 @@ namespace OutlookHost
             }
         }
 
-        /// <summary>Closes the explorer (raising Close), then disconnects the add-in.</summary>
+        /// <summary>
+        /// Closes the open inspectors and the explorer (each raising Close), then disconnects the
+        /// add-in.
+        /// </summary>
         public void Shutdown()
         {
             Array custom = new object[0];
+            foreach (Inspector inspector in m_application.Inspectors)
+            {
+                inspector.Close(OlInspectorClose.olDiscard);
+            }
             if (m_explorer != null)
             {
                 m_explorer.Close();
