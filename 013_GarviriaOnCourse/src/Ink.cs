@@ -288,7 +288,10 @@ namespace Garviria.OnCourse
             OutlineRoundRectangle,
 
             /// <summary>solid round rectangle dotted baseline</summary>
-            SolidRoundRectangleDottedBaseline
+            SolidRoundRectangleDottedBaseline,
+
+            /// <summary>no title rectangle and no title baseline</summary>
+            Hidden
         }
 
         /// <summary>Specifies the defaults for the StationeryColorStyle</summary>
@@ -350,6 +353,12 @@ namespace Garviria.OnCourse
             /// <summary> Specifies the property for all format.strokes or
             /// Bold, Italic, Underline, Strikeout properties.</summary>
             AllStyles         = 0x00000F,
+
+            /// <summary>Bold given to ink strokes by a text format, not by the pen</summary>
+            BoldByTextFormat  = 0x000010,
+
+            /// <summary>Italic given to ink strokes by a text format, not by the pen</summary>
+            ItalicByTextFormat = 0x000020,
             
             // above bits match font.style.(bold, italic, underline, strikethrough),
             // so font.style flags and charformatflags style flags are compatible
@@ -369,6 +378,9 @@ namespace Garviria.OnCourse
 
             /// <summary> Specifies the property for the format.url</summary>
             Link              = 0x0001000,
+
+            /// <summary>The hyperlink property: the same bit as Link</summary>
+            Hyperlink         = Link,
 
             /// <summary>Specifies the property for the baseline</summary>
             Baseline          = 0x0002000,
@@ -438,7 +450,10 @@ namespace Garviria.OnCourse
 
             /// <summary>Always substitute a font, regardless of whether 
             /// the font exists or not</summary>
-            ForceReplace
+            ForceReplace,
+
+            /// <summary>Look for a similar font, then force the replacement font</summary>
+            FindSimilarWithForce = ForceReplace
         }
 
         /// <summary>Specifies the flags to be used in the Find method</summary>

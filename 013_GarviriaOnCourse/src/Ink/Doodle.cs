@@ -1141,7 +1141,7 @@ namespace Garviria.OnCourse.Ink
         /// </remarks>
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         [Browsable(false)]
-        public virtual Renderer Renderer
+        public virtual Microsoft.Ink.Renderer Renderer
         {
             get { return fRenderer; }
             // PaintStrokes sets the renderer's transforms on every paint, so a replacement
@@ -3999,7 +3999,7 @@ namespace Garviria.OnCourse.Ink
         /// <summary>
         /// Used to render ink stokes.
         /// </summary>
-        private Renderer fRenderer = new Renderer();
+        private Microsoft.Ink.Renderer fRenderer = new Microsoft.Ink.Renderer();
 
         /// <summary>
         /// Context menu and its items; Popup enables each item from the matching Can* method.

@@ -309,7 +309,7 @@ internal class ElementData: Data {
             // Rewinds so the reader starts at the bytes ExportToHtml just wrote; those bytes are
             // decoded as ASCII.
             htmlStream.Position = 0;
-            StreamReader htmlReader = new StreamReader(htmlStream, new ASCIIEncoding());
+            System.IO.StreamReader htmlReader = new System.IO.StreamReader(htmlStream, new ASCIIEncoding());
             return htmlReader.ReadToEnd();
         }
         if (format == DataFormats.Bitmap.ToString()) {
@@ -499,7 +499,7 @@ internal class ElementData: Data {
                     } else {
                         elementBounds = Rectangle.Union(elementBounds, bounds);
                     }
-                    Renderer renderer = new Renderer();
+                    Microsoft.Ink.Renderer renderer = new Microsoft.Ink.Renderer();
                     // The renderer's move applies the same pad offset to strokes as to elements,
                     // without changing the stored strokes.
                     renderer.Move(pad - boundingBox.X, pad - boundingBox.Y);
@@ -682,7 +682,7 @@ internal class ElementData: Data {
                         Matrix cm2P = graphics.Transform;
                         graphics.SmoothingMode = SmoothingMode.AntiAlias;
                         graphics.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
-                        Renderer renderer = new Renderer();
+                        Microsoft.Ink.Renderer renderer = new Microsoft.Ink.Renderer();
                         renderer.Move(pad - boundingBox.X, pad - boundingBox.Y);
                         renderer.Draw(graphics, pageData.Ink.Strokes);
                     }

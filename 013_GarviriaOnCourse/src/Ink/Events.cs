@@ -123,4 +123,33 @@ namespace Garviria.OnCourse.Ink {
 			}
 		}
 	}
+	/// <summary>A rectangle in ink space that the notes control is about to show or has shown.</summary>
+	public class RectangleEventArgs : EventArgs {
+		private Rectangle fRectangle;
+
+		public Rectangle Rectangle {
+			get {
+				return fRectangle;
+			}
+		}
+
+		public RectangleEventArgs(Rectangle rectangle) {
+			fRectangle = rectangle;
+		}
+	}
+
+	/// <summary>A hyperlink about to be launched; a handler sets Cancel to stop it.</summary>
+	public class HyperlinkCancelEventArgs : System.ComponentModel.CancelEventArgs {
+		private string fUrl;
+
+		public string Url {
+			get {
+				return fUrl;
+			}
+		}
+
+		public HyperlinkCancelEventArgs(string url) {
+			fUrl = url;
+		}
+	}
 }

@@ -113,7 +113,7 @@ namespace Garviria.OnCourse.Ink
                 stream.Write(fHtml, 0, fHtml.Length);
 
                 stream.Position = 0;
-                StreamReader reader = new StreamReader(stream, new ASCIIEncoding());
+                System.IO.StreamReader reader = new System.IO.StreamReader(stream, new ASCIIEncoding());
 
                 return reader.ReadToEnd();
             }

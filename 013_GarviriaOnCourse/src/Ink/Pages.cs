@@ -13,10 +13,6 @@ using System.Runtime.CompilerServices;
 
 namespace Garviria.OnCourse.Ink
 {
-	public delegate void PageEventHandler(
-		object  sender,
-		PageEventArgs e
-		);
 
 	public class PageEventArgs : EventArgs
 	{

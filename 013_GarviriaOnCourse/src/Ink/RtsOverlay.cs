@@ -104,7 +104,7 @@ namespace Garviria.OnCourse.Ink
     private bool fCanRecognize = true;
 
     // Available recognizable gestures
-    private ApplicationGesture[] fApplicationGestures = new ApplicationGesture[] {ApplicationGesture.AllGestures};
+    private ApplicationGesture[] fApplicationGestures = new ApplicationGesture[] {Microsoft.Ink.ApplicationGesture.AllGestures};
 
     // Ink packets for the current stroke in ink space
     private ArrayList fCurrentPackets = new ArrayList();

@@ -74,7 +74,7 @@ namespace Garviria.OnCourse.Ink
 			} else if( fPage == e.Page ){
 				if( fPage.Size != fLastPageSize ){
 					fLastPageSize = fPage.Size;
-					if( fPage.Stationery.BackgroundImageStyle != ImageStyle.Normal && !fPage.Stationery.AlignImageWithMinSize ){
+					if( fPage.Stationery.BackgroundImageStyle != StationeryImageStyle.None && !fPage.Stationery.AlignImageWithMinSize ){
 						Invalidate();
 					}
 				}

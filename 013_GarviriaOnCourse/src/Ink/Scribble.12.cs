@@ -607,7 +607,7 @@ namespace Garviria.OnCourse.Ink
 					{
 						using (FontFamily family = new FontFamily(format.FontName))
 						{
-							style = Format.GetSafeFontStyle(family, style);
+							style = Garviria.OnCourse.Ink.Format.GetSafeFontStyle(family, style);
 						}
 					}
 					catch (Exception)
@@ -913,7 +913,7 @@ namespace Garviria.OnCourse.Ink
 					try
 					{
 						FontFamily family = new FontFamily(format.FontName);
-						style = Format.GetSafeFontStyle(family, style);
+						style = Garviria.OnCourse.Ink.Format.GetSafeFontStyle(family, style);
 					}
 					catch (Exception)
 					{
@@ -970,7 +970,7 @@ namespace Garviria.OnCourse.Ink
 						format.ColorValid = false;
 					}
 
-					FormatFlags style = Format.GetStyle(stroke.DrawingAttributes);
+					FormatFlags style = Garviria.OnCourse.Ink.Format.GetStyle(stroke.DrawingAttributes);
 
 					if ((initialized & FormatFlags.AllStyles) == 0)
 					{

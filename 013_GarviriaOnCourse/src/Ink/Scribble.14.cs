@@ -20,11 +20,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using Microsoft.Ink;
-using Garviria.Application;
-using Garviria.Ink.Plugin;
-using XmlTree = Garviria.Xml.Dom.XmlTree;
-using XmlNode = Garviria.Xml.Dom.XmlNode;
-using XmlResolver = Garviria.Xml.Dom.XmlResolver;
 namespace Garviria.OnCourse.Ink
 {
 	public partial class Scribble
@@ -222,6 +217,29 @@ namespace Garviria.OnCourse.Ink
 		#endregion
 		//--------------------------------------------------------------------------
 		#region Internal Types
+
+		/// <summary>Edges of a rectangle that snap: Horizontal is the left and right edges, Vertical the top and bottom.</summary>
+		[Flags]
+		internal enum SnapLocations
+		{
+			None = 0,
+			Left = 1,
+			Right = 2,
+			Top = 4,
+			Bottom = 8,
+			Horizontal = Left | Right,
+			Vertical = Top | Bottom,
+			All = Horizontal | Vertical
+		}
+
+		/// <summary>What an axis snapped to: nothing, the default grid, another element or a ruled line.</summary>
+		internal enum SnapType
+		{
+			None,
+			Default,
+			Element,
+			Line
+		}
 
 		internal class SnapInfo
 		{

@@ -24,8 +24,6 @@ using Garviria.Win32;
 using Garviria.OnCourse.Ink.EditOperations;
 using Garviria.OnCourse.Dialogs;
 using Garviria.OnCourse.Properties;
-using Garviria.OnCourse.Ink.Renderers;
-using Janus.Windows.Schedule;
 
 namespace Garviria.OnCourse.Ink
 {
@@ -164,7 +162,7 @@ public partial class Scribble : Garviria.OnCourse.Ink.Doodle
             }
 
             EditElements edit = new EditElements(this);
-            this.Selection = edit.Insert(this.Selection, (this.Selection as ScribbleSelection).CursorPage.DrawElements.Count, element);
+            this.Selection = edit.Insert(this.Selection, (this.Selection as ScribbleSelection).CursorPage.DrawElements.Count, new DrawElement[] { element });
             PushEdit(edit);
             EnsureSelectionVisible();
         }

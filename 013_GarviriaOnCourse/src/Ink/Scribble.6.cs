@@ -21,7 +21,6 @@ using System.Drawing.Design;
 using System.Drawing.Drawing2D;
 using Microsoft.Ink;
 using Microsoft.Win32;
-using Garviria.UI;
 using Garviria.OnCourse.Ink.EditOperations;
 
 namespace Garviria.OnCourse.Ink {

@@ -414,6 +414,9 @@ namespace Garviria.OnCourse.Ink {
                 return CreateSelection(selection);
             }
         }
+        internal Selection CreateSelection(Selection selection, Strokes strokes, DrawElement element){
+            return CreateSelection(selection, strokes, new DrawElement[] { element });
+        }
         internal Selection CreateSelection(Selection selection, ElementSelectionPage[] pages) {
             return ElementSelection.CreateSelection((selection as ScribbleSelection).CursorPage, pages);
         }

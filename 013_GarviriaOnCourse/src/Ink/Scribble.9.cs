@@ -463,7 +463,7 @@ namespace Garviria.OnCourse.Ink {
 		/// </summary>
 		protected override void OnOverlayApplicationGesture(ApplicationGestureEventArgs e) {
 			base.OnOverlayApplicationGesture (e);
-			if (e.Gesture == ApplicationGesture.Tap) {
+			if (e.Gesture == Microsoft.Ink.ApplicationGesture.Tap) {
 				Point cursor = e.Strokes.GetBoundingBox().Location;
 				Rectangle flagRect = GetFlagRectangle(cursor.X, cursor.Y);
 				Flag flag = null;

@@ -214,6 +214,22 @@ namespace Garviria.OnCourse.Ink
         private Size fLastPageSize = Size.Empty;
         private bool fInModalDialog = false;
 
+        // Handler lists of the public events declared in Scribble.10.cs.
+        private EventHandler da;
+        private EventHandler db;
+        private EventHandler dc;
+        private EventHandler dd;
+        private HyperlinkCancelEventHandler de;
+        private EventHandler df;
+
+        // Ink space units (HIMETRIC) in one inch.
+        internal const int HIMETRIC_PER_INCH = 2540;
+
+        // Calls posted to the control's thread.
+        private delegate void ScrollHandler(int code);
+        private delegate void SetDocumentDelegate(Document document);
+        private delegate void HyperlinkDelegate(string url);
+
         #endregion
 
         #region Constructor ... Destructors

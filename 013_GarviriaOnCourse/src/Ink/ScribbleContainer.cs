@@ -276,7 +276,7 @@ namespace Garviria.OnCourse.Ink
       this.components = new System.ComponentModel.Container();
       System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ScribbleContainer));
       this.fTabPanel = new System.Windows.Forms.Panel();
-      this.fTabs = new Garviria.OnCourse.Ink.Tabs();
+      this.fTabs = new Garviria.OnCourse.Tabs();
       this.fTabContextMenu = new System.Windows.Forms.ContextMenu();
       this.fInsertPageMenuItem = new System.Windows.Forms.MenuItem();
       this.fDeletePageMenuItem = new System.Windows.Forms.MenuItem();
@@ -316,8 +316,8 @@ namespace Garviria.OnCourse.Ink
       this.fTabs.ScrollWait = 500;
       this.fTabs.TabHeight = 25;
       this.fTabs.TabStop = false;
-      this.fTabs.TextDirection = Garviria.OnCourse.Ink.TextDirection.LeftToRight;
-      this.fTabs.DragStartDetected += new Garviria.OnCourse.Ink.TabEventHandler(this.Tabs_DragStartDetected);
+      this.fTabs.TextDirection = Garviria.OnCourse.TextDirection.LeftToRight;
+      this.fTabs.DragStartDetected += new Garviria.OnCourse.TabEventHandler(this.Tabs_DragStartDetected);
       this.fTabs.DragOver += new System.Windows.Forms.DragEventHandler(this.Tabs_DragOver);
       this.fTabs.SelectionChanged += new System.EventHandler(this.Tabs_SelectionChanged);
       this.fTabs.DragDrop += new System.Windows.Forms.DragEventHandler(this.Tabs_DragDrop);
@@ -1587,7 +1587,7 @@ namespace Garviria.OnCourse.Ink
     /// </summary>
     /// <param name="sender"></param>
     /// <param name="e"></param>
-    private void Tabs_DragStartDetected(object sender, TabEventArgs e)
+    private void Tabs_DragStartDetected(object sender, Garviria.Common.Controls.TabEventArgs e)
     {
       // Copies the selected pages into a data object and records the tab under the mouse.
       // DoDragDrop blocks until the drop ends, so fDraggingTab is only set while this drag runs

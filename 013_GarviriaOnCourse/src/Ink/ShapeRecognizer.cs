@@ -66,7 +66,7 @@ namespace Garviria.OnCourse.Ink
                         // shape is filled.
                         for (int i = fScribble.Page.DrawElements.Count - 1; i >= 0; i--)
                         {
-                            DrawElement element2 = fScribble.Page.DrawElements[i];
+                            DrawElement element2 = (DrawElement)fScribble.Page.DrawElements[i];
                             if (element2 is ShapeElement)
                             {
                                 ShapeElement shape = element2 as ShapeElement;

@@ -758,7 +758,7 @@ namespace Garviria.OnCourse.Ink.Converters
 			/// </summary>
 			void NewParagraph()
 			{
-				fText.Insert(fText.Length, NewLine, new TextAttributes(fFormat.Font, fFormat.Color, null, fFormat.Baseline, fFormat.Alignment, fFormat.ListFormat, 0, 0));
+				fText.Insert(fText.Length, RichText.NewLine, new TextAttributes(fFormat.Font, fFormat.Color, null, fFormat.Baseline, fFormat.Alignment, fFormat.ListFormat, 0, 0));
 				fText.SuspendFormatter = false;
 				
 				if (( fText.BoundingBox.Height >= fPageSize.Height ))

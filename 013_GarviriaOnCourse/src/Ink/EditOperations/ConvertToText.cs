@@ -280,7 +280,7 @@ namespace Garviria.OnCourse.Ink.EditOperations
 						}
 
 					// automatic group still left? if so, regroup
-					ScribbleSelection selection = fScribble.CreateSelection(page);
+					ScribbleSelection groupSelection = (ScribbleSelection)fScribble.CreateSelection(page);
 					// The index is read before the delete, so a regroup goes back at the group's
 					// old place in the drawing order.
 					int index = page.DrawElements.IndexOf(currentGroup);
@@ -293,7 +293,7 @@ namespace Garviria.OnCourse.Ink.EditOperations
 						InkClipboardFormats.InkSerializedFormat, InkClipboardModes.ExtractOnly);
 					EditElements editElementsDelete;
 					editElementsDelete = new EditElements(fScribble);
-					editElementsDelete.Delete(fScribble.CreateSelection(selection, (Strokes)null, new DrawElement[] { currentGroup }));
+					editElementsDelete.Delete(fScribble.CreateSelection(groupSelection, (Strokes)null, new DrawElement[] { currentGroup }));
 					fBatch.PushBack(editElementsDelete);
 					// A new group is built only when non-text elements remain; otherwise the text
 					// fully replaces the group. Automatic is set and the flags are copied so a
@@ -306,7 +306,7 @@ namespace Garviria.OnCourse.Ink.EditOperations
 						groupElement.SetFlags(currentGroup.GetFlags());
 						EditElements editElementsInsert;
 						editElementsInsert = new EditElements(fScribble);
-						editElementsInsert.Insert(selection, index, new DrawElement[] { groupElement });
+						editElementsInsert.Insert(groupSelection, index, new DrawElement[] { groupElement });
 						fBatch.PushBack(editElementsInsert);
 						pageSelection.Add(new ElementSelectionElement(groupElement));
 					}

@@ -16,10 +16,7 @@ using System.Threading;
 
 using Microsoft.Ink;
 
-using Garviria.OnCourse.Dom;
-using Garviria.OnCourse.Xml;
 using Garviria.OnCourse.Web;
-using Garviria.OnCourse.Web.Css;
 using Garviria.OnCourse.Properties;
 
 namespace Garviria.OnCourse.Ink.EditOperations

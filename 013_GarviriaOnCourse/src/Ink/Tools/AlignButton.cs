@@ -11,7 +11,6 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using Garviria.Web.Ink.Tools;
 
 namespace Garviria.OnCourse.Ink.Tools
 {
@@ -115,13 +114,13 @@ namespace Garviria.OnCourse.Ink.Tools
                     switch (fType)
                     {
                         case AlignButtonType.Left:
-                            alignment = Garviria.Web.Ink.Tools.Alignment.Left;
+                            alignment = Garviria.OnCourse.Ink.Alignment.Left;
                             break;
                         case AlignButtonType.Right:
-                            alignment = Garviria.Web.Ink.Tools.Alignment.Right;
+                            alignment = Garviria.OnCourse.Ink.Alignment.Right;
                             break;
                         case AlignButtonType.Center:
-                            alignment = Garviria.Web.Ink.Tools.Alignment.Center;
+                            alignment = Garviria.OnCourse.Ink.Alignment.Center;
                             break;
                     }
                     FormatCommand command = new FormatCommand();
@@ -169,13 +168,13 @@ namespace Garviria.OnCourse.Ink.Tools
                 switch (fType)
                 {
                     case AlignButtonType.Left:
-                        check = format.Alignment == Garviria.Web.Ink.Tools.Alignment.Left && format.AlignmentValid && enabled;
+                        check = format.Alignment == Garviria.OnCourse.Ink.Alignment.Left && format.AlignmentValid && enabled;
                         break;
                     case AlignButtonType.Right:
-                        check = format.Alignment == Garviria.Web.Ink.Tools.Alignment.Right && format.AlignmentValid && enabled;
+                        check = format.Alignment == Garviria.OnCourse.Ink.Alignment.Right && format.AlignmentValid && enabled;
                         break;
                     case AlignButtonType.Center:
-                        check = format.Alignment == Garviria.Web.Ink.Tools.Alignment.Center && format.AlignmentValid && enabled;
+                        check = format.Alignment == Garviria.OnCourse.Ink.Alignment.Center && format.AlignmentValid && enabled;
                         break;
                     default:
                         check = false;

@@ -14,7 +14,7 @@ namespace Garviria.OnCourse.Ink.Converters.RtfParser
 {
 	internal class RtfLex
 	{
-		public RtfLex(StreamReader rtffile)
+		public RtfLex(System.IO.StreamReader rtffile)
 		{
 			rtf = rtffile;
 		}

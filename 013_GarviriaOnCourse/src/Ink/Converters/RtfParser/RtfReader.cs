@@ -41,10 +41,10 @@ namespace Garviria.OnCourse.Ink.Converters.RtfParser {
             int ret = 0;
 
             // open a reader on the RTF input stream.
-            rtf = new StreamReader(stream);
+            rtf = new System.IO.StreamReader(stream);
 
             // create the lexical analyzer that reads from the input stream.
-            lex = new RtfLex((StreamReader)rtf);
+            lex = new RtfLex((System.IO.StreamReader)rtf);
        
             return(ret);
         }

@@ -1,0 +1,113 @@
+/*
+ * Base of the notes control's clipboard and drag objects. A subclass announces the formats it can
+ * serve with AddFormat and builds each one only when a consumer asks for it, in GetDelayedData.
+ * Values set later with SetData are served as given.
+ */
+using System;
+using System.Collections;
+using System.Windows.Forms;
+
+namespace Garviria.OnCourse.Ink
+{
+	internal abstract class Data : System.Windows.Forms.IDataObject
+	{
+		private ArrayList fFormats = new ArrayList();
+		private Hashtable fValues = new Hashtable();
+
+		protected Data()
+		{
+		}
+
+		protected void AddFormat(string format)
+		{
+			if (!fFormats.Contains(format))
+			{
+				fFormats.Add(format);
+			}
+		}
+
+		/// <summary>Builds the data of one announced format; null when it cannot.</summary>
+		public abstract object GetDelayedData(string format, bool autoConvert);
+
+		public object GetData(string format, bool autoConvert)
+		{
+			if (fValues.ContainsKey(format))
+			{
+				return fValues[format];
+			}
+			if (fFormats.Contains(format))
+			{
+				return GetDelayedData(format, autoConvert);
+			}
+			if (autoConvert && (format == DataFormats.Text || format == DataFormats.StringFormat) && fFormats.Contains(DataFormats.UnicodeText))
+			{
+				return GetDelayedData(DataFormats.UnicodeText, autoConvert);
+			}
+			return null;
+		}
+
+		public object GetData(string format)
+		{
+			return GetData(format, true);
+		}
+
+		public object GetData(Type format)
+		{
+			return GetData(format.FullName, true);
+		}
+
+		public bool GetDataPresent(string format, bool autoConvert)
+		{
+			return fValues.ContainsKey(format) || fFormats.Contains(format)
+				|| (autoConvert && (format == DataFormats.Text || format == DataFormats.StringFormat) && fFormats.Contains(DataFormats.UnicodeText));
+		}
+
+		public bool GetDataPresent(string format)
+		{
+			return GetDataPresent(format, true);
+		}
+
+		public bool GetDataPresent(Type format)
+		{
+			return GetDataPresent(format.FullName, true);
+		}
+
+		public string[] GetFormats(bool autoConvert)
+		{
+			ArrayList formats = new ArrayList(fFormats);
+			foreach (string format in fValues.Keys)
+			{
+				if (!formats.Contains(format))
+				{
+					formats.Add(format);
+				}
+			}
+			return (string[])formats.ToArray(typeof(string));
+		}
+
+		public string[] GetFormats()
+		{
+			return GetFormats(true);
+		}
+
+		public void SetData(string format, bool autoConvert, object data)
+		{
+			fValues[format] = data;
+		}
+
+		public void SetData(string format, object data)
+		{
+			fValues[format] = data;
+		}
+
+		public void SetData(Type format, object data)
+		{
+			fValues[format.FullName] = data;
+		}
+
+		public void SetData(object data)
+		{
+			fValues[data.GetType().FullName] = data;
+		}
+	}
+}
