@@ -148,6 +148,7 @@ namespace mshtml
 	{
 		object createRange();
 		string type { get; }
+		void empty();
 	}
 
 	public interface IHTMLTxtRange

@@ -591,10 +591,19 @@ namespace Garviria.Win32 {
 namespace Garviria.Win32 {
 
     /// <summary>
-    /// Holds no state and has only a public parameterless constructor.
+    /// Holds no state: PlayRecord plays one enumerated metafile record.
     /// </summary>
     public class Emf {
         public Emf() {}
+
+        public static void PlayRecord(System.Drawing.Imaging.Metafile metafile, System.Drawing.Imaging.EmfPlusRecordType recordType, int flags, int dataSize, System.IntPtr data) {
+            byte[] buffer = null;
+            if (data != System.IntPtr.Zero && dataSize > 0) {
+                buffer = new byte[dataSize];
+                System.Runtime.InteropServices.Marshal.Copy(data, buffer, 0, dataSize);
+            }
+            metafile.PlayRecord(recordType, flags, dataSize, buffer);
+        }
     }
 
     /// <summary>

@@ -157,6 +157,18 @@ namespace Garviria.Win32
 		/// </summary>
 		virtual public object Document { get { return null; } }
 
+		/// <summary>
+		/// Paints the page into a device context. The renderer stand-in keeps no drawn page, so
+		/// the rectangle is filled white.
+		/// </summary>
+		virtual public void DrawDocument(IntPtr hdc, System.Drawing.Rectangle rectangle)
+		{
+			using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromHdc(hdc))
+			{
+				graphics.FillRectangle(System.Drawing.Brushes.White, rectangle);
+			}
+		}
+
 		virtual public bool TopLevelContainer { get { return true; } }
 
 		int IWebBrowser.Width { get { return base.Width; } set { base.Width = value; } }
