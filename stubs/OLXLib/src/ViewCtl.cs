@@ -125,13 +125,8 @@ namespace OLXLib
                 {
                     items.Add(row.Tag);
                 }
-                return RunningApplication.ActiveExplorer() == null ? null : MakeSelection(items.ToArray());
+                return new Microsoft.Office.Interop.Outlook.Selection(items.ToArray());
             }
-        }
-
-        private static Microsoft.Office.Interop.Outlook.Selection MakeSelection(object[] items)
-        {
-            return new Microsoft.Office.Interop.Outlook.Selection(items);
         }
 
         /// <summary>Reads the folder's items again.</summary>
