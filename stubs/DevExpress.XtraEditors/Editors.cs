@@ -371,8 +371,6 @@ namespace DevExpress.XtraEditors
 			if (content == null) return;
 			fPopup = new ToolStripDropDown();
 			ToolStripControlHost host = new ToolStripControlHost(content);
-			host.AutoSize = false;
-			host.Size = content.Size;
 			fPopup.Items.Add(host);
 			Properties.RaisePopup(this);
 			fPopup.Show(this, new Point(0, Height));
@@ -519,7 +517,7 @@ namespace DevExpress.XtraEditors
 		public CheckEdit()
 		{
 			fBox.Dock = DockStyle.Fill;
-			fBox.CheckStateChanged += delegate
+			fBox.CheckedChanged += delegate
 			{
 				UserChangedValue(StateToValue(fBox.CheckState));
 				Properties.RaiseCheckedChanged(this);

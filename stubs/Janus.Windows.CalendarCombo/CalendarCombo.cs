@@ -237,8 +237,6 @@ namespace Janus.Windows.CalendarCombo
 				fCalendar.SetDate(fIsNullDate ? (fCalendar.FirstMonth == DateTime.MinValue ? DateTime.Today : DateTime.Today) : fValue);
 				fPopup = new ToolStripDropDown();
 				ToolStripControlHost host = new ToolStripControlHost(fCalendar);
-				host.AutoSize = false;
-				host.Size = fCalendar.Size;
 				fPopup.Items.Add(host);
 				fPopup.Closed += delegate { fPopup = null; };
 				if (DropDown != null) DropDown(this, EventArgs.Empty);

@@ -658,6 +658,23 @@ namespace Janus.Windows.Schedule
 					}
 					timed.Add(appointment);
 				}
+				// Appointments that overlap in time share the day's width side by side.
+				List<DateTime> laneEnds = new List<DateTime>();
+				int[] lanes = new int[timed.Count];
+				for (int j = 0; j < timed.Count; j++)
+				{
+					int lane = laneEnds.FindIndex(delegate(DateTime end) { return end <= timed[j].StartTime; });
+					if (lane < 0)
+					{
+						lane = laneEnds.Count;
+						laneEnds.Add(timed[j].EndTime);
+					}
+					else
+					{
+						laneEnds[lane] = timed[j].EndTime;
+					}
+					lanes[j] = lane;
+				}
 				for (int j = 0; j < timed.Count; j++)
 				{
 					ScheduleAppointment appointment = timed[j];
@@ -665,8 +682,8 @@ namespace Janus.Windows.Schedule
 					DateTime end = appointment.EndTime > days[i].AddDays(1) ? days[i].AddDays(1) : appointment.EndTime;
 					double top = ((start - days[i]) - fFirstVisibleTime).TotalMinutes * minuteHeight;
 					double height = Math.Max(SlotHeight, (end - start).TotalMinutes * minuteHeight);
-					int width = Math.Max(8, (column.Width - 8) / timed.Count);
-					Rectangle box = new Rectangle(column.X + 4 + j * width, ContentTop + (int)top, width - 2, (int)height - 1);
+					int width = Math.Max(8, (column.Width - 8) / laneEnds.Count);
+					Rectangle box = new Rectangle(column.X + 4 + lanes[j] * width, ContentTop + (int)top, width - 2, (int)height - 1);
 					if (box.Bottom > ContentTop && box.Top < ClientSize.Height) bounds.Add(new KeyValuePair<ScheduleAppointment, Rectangle>(appointment, box));
 				}
 			}
