@@ -63,6 +63,11 @@ namespace Garviria.OnCourse
                 {
                     path = path.Substring(1);
                 }
+                else if (path.StartsWith("/"))
+                {
+                    // A rooted path of this system: /home/a.txt becomes file:///home/a.txt.
+                    path = path.Substring(1);
+                }
 
                 path = String.Format(CultureInfo.InvariantCulture, "file:///{0}", path.Replace('\\', '/'));
             }
@@ -181,7 +186,7 @@ namespace Garviria.OnCourse
                     if (!Path.IsPathRooted(path))
                     {
                         string codeBase = Assembly.GetExecutingAssembly().CodeBase;
-                        codeBase = codeBase.Replace("file:///", "");
+                        codeBase = new Uri(codeBase).LocalPath;
                         path = Path.Combine(Path.GetDirectoryName(codeBase), path);
                     }
 

@@ -416,7 +416,7 @@ namespace Garviria.OnCourse {
 						Assembly myAssembly = Assembly.GetExecutingAssembly();
 						string myCodeBase = myAssembly.CodeBase;
 						if(myCodeBase.StartsWith("file:///"))
-							myCodeBase = myCodeBase.Substring("file:///".Length);
+							myCodeBase = new Uri(myCodeBase).LocalPath;
 
 						myCodeBase = Path.GetDirectoryName(myCodeBase);
 						myCodeBase = Path.Combine(myCodeBase, uri.Host);
@@ -553,7 +553,7 @@ namespace Garviria.OnCourse {
                         Assembly myAssembly  = Assembly.GetExecutingAssembly();
                         string   myCodeBase  = myAssembly.CodeBase;
                         if(myCodeBase.StartsWith("file:///"))
-                            myCodeBase = myCodeBase.Substring("file:///".Length);
+                            myCodeBase = new Uri(myCodeBase).LocalPath;
 
                         myCodeBase = Path.GetDirectoryName(myCodeBase);
 						myCodeBase = Path.Combine(myCodeBase, uri.Host);

@@ -95,7 +95,7 @@ namespace Garviria.OnCourse
             xtw.Close();
 
             string execPath = asm.CodeBase;
-            execPath = execPath.Replace("file:///", "");
+            execPath = new Uri(execPath).LocalPath;
             execPath = Path.GetDirectoryName(execPath);
             execPath = Path.Combine(execPath, "WxAutoUpdate.exe");
 

@@ -387,9 +387,9 @@ namespace Garviria.OnCourse.Notes
 		{
 			// Location 1: Load Stationeries from the "Stationeries" directory.
 			string path=Assembly.GetExecutingAssembly().CodeBase;
-			// Turns the assembly's CodeBase URI into a file path by stripping the scheme prefix,
-			// then takes its folder and appends the stationery subdirectory.
-			path=path.Replace("file:///", "");
+			// Turns the assembly's CodeBase URI into a file path, then takes its folder and
+			// appends the stationery subdirectory.
+			path=new Uri(path).LocalPath;
 			path=Path.GetDirectoryName(path);
             path=Path.Combine(path, Resources.StationerySubDirectory);
 

@@ -1,0 +1,95 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace OnCourse.Tests
+{
+	/// <summary>
+	/// Runs the message loop for the program's windows and answers its modal dialogs the way a
+	/// user would.
+	/// </summary>
+	internal static class Ui
+	{
+		public static void Pump(int milliseconds)
+		{
+			DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+			while (DateTime.Now < end)
+			{
+				Application.DoEvents();
+				Thread.Sleep(10);
+			}
+		}
+
+		public static bool PumpUntil(Func<bool> done, int milliseconds)
+		{
+			DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+			while (!done())
+			{
+				if (DateTime.Now > end)
+				{
+					return false;
+				}
+				Application.DoEvents();
+				Thread.Sleep(10);
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// While action runs, each modal dialog that opens is handed to answer and then closed with
+		/// the result answer gives.
+		/// </summary>
+		public static void Answering(Func<Form, DialogResult> answer, Action action)
+		{
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timer.Interval = 100;
+			timer.Tick += delegate
+			{
+				foreach (Form form in new ArrayList(Application.OpenForms))
+				{
+					if (form.Modal && form.Visible)
+					{
+						form.DialogResult = answer(form);
+					}
+				}
+			};
+			timer.Start();
+			try
+			{
+				action();
+			}
+			finally
+			{
+				timer.Stop();
+				timer.Dispose();
+			}
+		}
+
+		public static T Find<T>(Control root) where T : Control
+		{
+			foreach (Control child in root.Controls)
+			{
+				if (child is T)
+				{
+					return (T)child;
+				}
+				T found = Find<T>(child);
+				if (found != null)
+				{
+					return found;
+				}
+			}
+			return null;
+		}
+
+		public static string TempFolder(string name)
+		{
+			string path = Path.Combine(Path.GetTempPath(), "oncourse-tests-" + Guid.NewGuid().ToString("N").Substring(0, 8), name);
+			Directory.CreateDirectory(path);
+			return path;
+		}
+	}
+}
