@@ -103,6 +103,10 @@ namespace DevExpress.XtraGrid.Views.Base
 			if (LostFocus != null) LostFocus(this, e);
 		}
 
+		internal virtual void OnGridLeave()
+		{
+		}
+
 		public virtual void LayoutChanged()
 		{
 			if (fGridControl != null) fGridControl.Invalidate();

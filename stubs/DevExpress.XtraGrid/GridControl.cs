@@ -250,6 +250,12 @@ namespace DevExpress.XtraGrid
 			Invalidate();
 		}
 
+		protected override void OnLeave(EventArgs e)
+		{
+			base.OnLeave(e);
+			if (fMainView != null) fMainView.OnGridLeave();
+		}
+
 		protected override void OnResize(EventArgs e)
 		{
 			base.OnResize(e);

@@ -462,9 +462,11 @@ namespace DevExpress.XtraGrid.Views.Grid
 			return GetRowCellDisplayText(rowHandle, fColumns.ColumnByFieldName(fieldName));
 		}
 
+		/// <summary>A cell's text: the editor's text, or for a bool value (shown as a check box) "Checked"/"Unchecked".</summary>
 		private string GetDisplayText(GridColumn column, object value)
 		{
-			if (column.ColumnEdit != null && !(column.ColumnEdit is RepositoryItemCheckEdit)) return column.ColumnEdit.GetDisplayText(value);
+			if (column.ColumnEdit != null) return column.ColumnEdit.GetDisplayText(value);
+			if (value is bool) return (bool)value ? "Checked" : "Unchecked";
 			if (value == null || value is DBNull) return "";
 			return value.ToString();
 		}
@@ -1043,6 +1045,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 		private static void DrawCellContent(Graphics g, Rectangle cell, GridColumn column, object value, string text, Color fore, Font font)
 		{
 			RepositoryItemCheckEdit check = column.ColumnEdit as RepositoryItemCheckEdit;
+			if (check == null && column.ColumnEdit == null && value is bool) check = new RepositoryItemCheckEdit();
 			if (check != null)
 			{
 				CheckState state = check.GetCheckState(value);
@@ -1135,6 +1138,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 			{
 				e.Handled = true;
 				CloseEditor();
+				UpdateCurrentRow();
 				GridControl.Focus();
 			}
 			else if (e.KeyCode == Keys.Escape)
@@ -1333,6 +1337,13 @@ namespace DevExpress.XtraGrid.Views.Grid
 		{
 			if (GridControl != null && GridControl.ContainsFocus) return;
 			base.OnGridLostFocus(e);
+		}
+
+		/// <summary>Focus left the grid and its editor: the edited row is ended.</summary>
+		internal override void OnGridLeave()
+		{
+			CloseEditor();
+			UpdateCurrentRow();
 		}
 
 		// ---- customization and layout ----

@@ -231,9 +231,8 @@ namespace DevExpress.XtraTreeList
 			node.Tag = tag;
 			TreeListNodes owner = parentNode == null ? fNodes : parentNode.Nodes;
 			owner.InsertInternal(owner.Count, node);
-			if (fFocusedNode == null && fOptionsBehavior.AutoFocusNewNode == false && fUpdateCount == 0 && fNodes.Count == 1 && parentNode == null) SetFocusedNodeCore(node);
-			if (fOptionsBehavior.AutoFocusNewNode) FocusedNode = node;
 			NodesChanged();
+			if (fOptionsBehavior.AutoFocusNewNode) FocusedNode = node;
 			return node;
 		}
 
@@ -446,10 +445,17 @@ namespace DevExpress.XtraTreeList
 			InvalidateNode(node);
 		}
 
+		/// <summary>After nodes are added, moved or removed: the first node takes the focus when none has it.</summary>
 		private void NodesChanged()
 		{
 			fVisibleNodes = null;
-			if (fUpdateCount == 0) LayoutChanged();
+			if (fUpdateCount > 0) return;
+			if (fFocusedNode == null && fNodes.Count > 0)
+			{
+				SetFocusedNodeCore(fNodes[0]);
+				fSelection.Set(fNodes[0]);
+			}
+			LayoutChanged();
 		}
 
 		public void ExpandAll()
