@@ -90,7 +90,8 @@ namespace NordeRixSuiteAddIn
 		private static MapiSession s_mapiSession;
 		private static MsgStore s_messageStore;
 		private static VistaGadget s_VistaGadget;
-		private static System.Windows.Window m_dailyNotesWindow;
+		// Typed object so that Connect loads where WPF is missing (Mono); the property casts.
+		private static object m_dailyNotesWindow;
 		private static Form m_thoughtOfTheDayForm;
 		/// <summary>
 		/// Maps each Folder value to a MAPIFolderInfo holding the folder's entry and store IDs
@@ -173,7 +174,7 @@ namespace NordeRixSuiteAddIn
 		{
 			get
 			{
-				return m_dailyNotesWindow;
+				return (System.Windows.Window)m_dailyNotesWindow;
 			}
 			set
 			{
@@ -242,7 +243,7 @@ namespace NordeRixSuiteAddIn
 				ClearCachedNordeRixHomePage ();
 				try
 				{
-					m_dailyNotesWindow.Close ();
+					CloseDailyNotesWindow ();
 				}
 				catch
 				{
@@ -288,6 +289,15 @@ namespace NordeRixSuiteAddIn
 
 				s_initialized = false;
 			}
+		}
+
+		/// <summary>
+		/// Closes the daily notes window; kept apart so that UninitializeProducts runs where WPF is
+		/// missing.
+		/// </summary>
+		private static void CloseDailyNotesWindow()
+		{
+			((System.Windows.Window)m_dailyNotesWindow).Close ();
 		}
 
 		#region "--- Fun with Infinotes ---"
@@ -670,7 +680,7 @@ namespace NordeRixSuiteAddIn
 				// 2.2 Cache away the product folder.
 				s_folderInfo[Folder.FranklinCovey] = InitializeFolder
 					(
-					Resources.FranklinCovey,
+					Resources.QuadeLin,
 					rootfolder,
 					Outlook.OlDefaultFolders.olFolderInbox,
 					Outlook.OlItemType.olMailItem,

@@ -126,6 +126,127 @@ namespace NordeRixSuiteAddIn
         #region Initialization
 
         /// <summary>
+        /// Wraps an Explorer: hooks its Close event, adds the add-in's toolbar buttons, its menu
+        /// under Tools and its Outlook Bar shortcuts.
+        /// </summary>
+        /// <param name="explorer">The Explorer window to wrap.</param>
+        /// <param name="suppressInitializationErrors">True to swallow errors while the shortcuts are made.</param>
+        public ExplorerWrapper(Explorer explorer, bool suppressInitializationErrors)
+        {
+            m_explorerId = Guid.NewGuid();
+            m_explorer = explorer;
+            m_suppressInitializationErrors = suppressInitializationErrors;
+
+            m_explorerEvents = (ExplorerEvents_Event)explorer;
+            m_explorerEvents.Close += new ExplorerEvents_CloseEventHandler(ExplorerEvents_Close);
+
+            InitializeToolbar();
+            InitializeMenu();
+            InitializeShortcuts();
+        }
+
+        /// <summary>
+        /// Adds the add-in's buttons to the Explorer's Standard toolbar; each folder button only
+        /// when the product that creates its folder may run.
+        /// </summary>
+        private void InitializeToolbar()
+        {
+            try
+            {
+                bool plusPlusLicensed = LicenseHelper.AllowProductToRun(ProductHelper.Product.NordeRixOutlook);
+                bool projectsLicensed = plusPlusLicensed || LicenseHelper.AllowProductToRun(ProductHelper.Product.ProjectsPlus);
+
+                m_commandBar = m_explorer.CommandBars["Standard"];
+                int position = m_commandBar.Controls.Count;
+
+                if (plusPlusLicensed)
+                {
+                    InitializeToolbarButton(ref m_commandBar, ref m_NordeRixHomeButton, Properties.Resources.NordeRixHome, Properties.Resources.NordeRixHomeButtonTooltip, new _CommandBarButtonEvents_ClickEventHandler(NordeRixHome_Click), ToolbarImages.ImageIndex.ImgNordeRixHome, position++);
+                    InitializeToolbarButton(ref m_commandBar, ref m_WeeklyPlanningButton, Properties.Resources.WeeklyPlanning, Properties.Resources.WeeklyPlanningButtonTooltip, new _CommandBarButtonEvents_ClickEventHandler(WeeklyPlanning_Click), ToolbarImages.ImageIndex.ImgWeeklyPlanning, position++);
+                }
+                if (projectsLicensed)
+                {
+                    InitializeToolbarButton(ref m_commandBar, ref m_ProjectsButton, Properties.Resources.Projects, Properties.Resources.ProjectsButtonTooltip, new _CommandBarButtonEvents_ClickEventHandler(Projects_Click), ToolbarImages.ImageIndex.ImgProjects, position++);
+                }
+                if (plusPlusLicensed)
+                {
+                    InitializeToolbarButton(ref m_commandBar, ref m_QuickPrioritizeButton, Properties.Resources.QuickPrioritize, Properties.Resources.QuickPrioritizeButtonToolTip, new _CommandBarButtonEvents_ClickEventHandler(QuickPrioritize_Click), ToolbarImages.ImageIndex.ImgQuickPrioritize, position++);
+                    InitializeToolbarButton(ref m_commandBar, ref m_PrintButton, Properties.Resources.Print, Properties.Resources.PrintButtonTooltip, new _CommandBarButtonEvents_ClickEventHandler(Print_Click), ToolbarImages.ImageIndex.ImgToolbarButtonPrint, position++);
+                }
+                InitializeToolbarButton(ref m_commandBar, ref m_CoachMeButton, Properties.Resources.CoachMe, Properties.Resources.CoachMeButtonTooltip, new _CommandBarButtonEvents_ClickEventHandler(CoachMe_Click), ToolbarImages.ImageIndex.ImgCoachMe, position++);
+                InitializeToolbarButton(ref m_commandBar, ref m_OptionsButton, Properties.Resources.OptionsMenuItemName, Properties.Resources.QuadeLinOptions, new _CommandBarButtonEvents_ClickEventHandler(StandAloneOptions_Click), ToolbarImages.ImageIndex.ImgNordeRixHome, position++);
+            }
+            catch (System.Exception ex)
+            {
+                ErrorReporting.ReportErrorToGarviria(ex, Properties.Resources.ErrorMessageInitializeToolbar);
+            }
+        }
+
+        /// <summary>
+        /// Adds the add-in's popup menu to the Tools menu of the Explorer's menu bar and fills it;
+        /// items for unlicensed products are left out.
+        /// </summary>
+        private void InitializeMenu()
+        {
+            try
+            {
+                bool plusPlusLicensed = LicenseHelper.AllowProductToRun(ProductHelper.Product.NordeRixOutlook);
+                bool projectsLicensed = plusPlusLicensed || LicenseHelper.AllowProductToRun(ProductHelper.Product.ProjectsPlus);
+                MsoButtonStyle style = MsoButtonStyle.msoButtonIconAndCaption;
+
+                CommandBar menuBar = m_explorer.CommandBars[Properties.Resources.LocalizedOutlookMenuBarName];
+                Popup toolsMenu = (Popup)menuBar.Controls[Properties.Resources.LocalizedOutlookToolsMenuCaption];
+                m_menu = (Popup)toolsMenu.Controls.Add(MsoControlType.msoControlPopup, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, true);
+                m_menu.Caption = Properties.Resources.QuadeLinMenuName;
+                m_menu.Tag = Properties.Resources.QuadeLinMenuName;
+
+                if (plusPlusLicensed)
+                {
+                    InitializeMenuItem(ref m_menu, ref m_TodayMenuItem, Properties.Resources.TodayMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(Today_Click), style, false, ToolbarImages.ImageIndex.ImgToday);
+                    InitializeMenuItem(ref m_menu, ref m_NordeRixHomeMenuItem, Properties.Resources.NordeRixHomeMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(NordeRixHome_Click), style, false, ToolbarImages.ImageIndex.ImgNordeRixHome);
+                    InitializeMenuItem(ref m_menu, ref m_WeeklyPlanningMenuItem, Properties.Resources.WeeklyPlanningMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(WeeklyPlanning_Click), style, false, ToolbarImages.ImageIndex.ImgWeeklyPlanning);
+                    InitializeMenuItem(ref m_menu, ref m_GoalsMenuItem, Properties.Resources.GoalsMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(Goals_Click), style, false, ToolbarImages.ImageIndex.ImgGoals);
+                    InitializeMenuItem(ref m_menu, ref m_CompassMenuItem, Properties.Resources.CompassMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(Compass_Click), style, false, ToolbarImages.ImageIndex.ImgCompass);
+                    InitializeMenuItem(ref m_menu, ref m_MissionValuesMenuItem, Properties.Resources.MissionValuesMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(MissionValues_Click), style, false, ToolbarImages.ImageIndex.ImgMissionValues);
+                }
+                if (projectsLicensed)
+                {
+                    InitializeMenuItem(ref m_menu, ref m_ProjectsMenuItem, Properties.Resources.ProjectsMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(Projects_Click), style, false, ToolbarImages.ImageIndex.ImgProjects);
+                }
+                if (plusPlusLicensed)
+                {
+                    InitializeMenuItem(ref m_menu, ref m_DailyNotesMenuItem, Properties.Resources.DailyNotesMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(DailyNotes_Click), style, true, ToolbarImages.ImageIndex.ImgDailyNotes);
+                    InitializeMenuItem(ref m_menu, ref m_QuickPrioritizeMenuItem, Properties.Resources.QuickPrioritizeMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(QuickPrioritize_Click), style, false, ToolbarImages.ImageIndex.ImgQuickPrioritize);
+                    InitializeMenuItem(ref m_menu, ref m_ThoughtOfTheDayMenuItem, Properties.Resources.ThoughtOfTheDayMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(ThoughtOfTheDay_Click), style, false, ToolbarImages.ImageIndex.ImgThoughtOfTheDay);
+                    InitializeMenuItem(ref m_menu, ref m_ProductivityReportMenuItem, Properties.Resources.ProductivityReportMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(ProductivityReport_Click), style, false);
+                    InitializeMenuItem(ref m_menu, ref m_PrintMenuItem, Properties.Resources.PrintMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(Print_Click), style, false, ToolbarImages.ImageIndex.ImgToolbarButtonPrint);
+
+                    InitializeWizardMenuItem(ref m_menu, ref m_WeeklyPlanningWizardMenuItem, Properties.Resources.WeeklyPlanningWizardMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(WeeklyPlanningWizard_Click), style, ToolbarImages.ImageIndex.ImgWeeklyPlanning);
+                    InitializeWizardMenuItem(ref m_menu, ref m_GoalsWizardMenuItem, Properties.Resources.GoalsWizardMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(GoalsWizard_Click), style, ToolbarImages.ImageIndex.ImgGoals);
+                    InitializeWizardMenuItem(ref m_menu, ref m_CompassWizardMenuItem, Properties.Resources.CompassWizardMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(CompassWizard_Click), style, ToolbarImages.ImageIndex.ImgCompass);
+                    InitializeWizardMenuItem(ref m_menu, ref m_MissionValuesWizardMenuItem, Properties.Resources.MissionValuesWizardMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(MissionValuesWizard_Click), style, ToolbarImages.ImageIndex.ImgMissionValues);
+                }
+
+                InitializeMenuItem(ref m_menu, ref m_CoachMeMenuItem, Properties.Resources.CoachMeMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(CoachMe_Click), style, true, ToolbarImages.ImageIndex.ImgCoachMe);
+                InitializeMenuItem(ref m_menu, ref m_OptionsMenuItem, Properties.Resources.OptionsMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(StandAloneOptions_Click), style, false);
+                InitializeMenuItem(ref m_menu, ref m_ProductFeedbackMenuItem, Properties.Resources.ProductFeedbackMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(ProductFeedback_Click), style, false);
+                if (!plusPlusLicensed)
+                {
+                    InitializeMenuItem(ref m_menu, ref m_UpgradeToNordeRixOutlookMenuItem, Properties.Resources.UpgradeToNordeRixOutlookMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(UpgradeToNordeRixOutlook_Click), style, false);
+                }
+                if (LicenseHelper.AtLeastOneInstalledProductNotFullyLicensed())
+                {
+                    InitializeMenuItem(ref m_menu, ref m_EnterProductKey, Properties.Resources.EnterProductKeyMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(EnterProductKey_Click), style, false);
+                }
+                InitializeMenuItem(ref m_menu, ref m_AboutMenuItem, Properties.Resources.AboutMenuItemName, new _CommandBarButtonEvents_ClickEventHandler(About_Click), style, false);
+            }
+            catch (System.Exception ex)
+            {
+                ErrorReporting.ReportErrorToGarviria(ex, Properties.Resources.ErrorMessageInitializeToolbar);
+            }
+        }
+
+        /// <summary>
         /// Initializes the buttons that get added to the existing toolbar.
         /// </summary>
         private void InitializeToolbarButton(ref CommandBar commandBar,
@@ -388,6 +509,63 @@ namespace NordeRixSuiteAddIn
         #endregion
 
         #region Cleanup
+
+        /// <summary>
+        /// The Explorer is closing: the buttons and menu items drop their handlers, the Close event
+        /// is unhooked and Explorer_Close tells Connect which window closed.
+        /// </summary>
+        private void ExplorerEvents_Close()
+        {
+            try
+            {
+                m_explorerEvents.Close -= new ExplorerEvents_CloseEventHandler(ExplorerEvents_Close);
+            }
+            catch
+            {
+            }
+
+            UnInitializeToolbarButtonOrMenuItem(ref m_NordeRixHomeButton, new _CommandBarButtonEvents_ClickEventHandler(NordeRixHome_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_WeeklyPlanningButton, new _CommandBarButtonEvents_ClickEventHandler(WeeklyPlanning_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_ProjectsButton, new _CommandBarButtonEvents_ClickEventHandler(Projects_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_QuickPrioritizeButton, new _CommandBarButtonEvents_ClickEventHandler(QuickPrioritize_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_PrintButton, new _CommandBarButtonEvents_ClickEventHandler(Print_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_CoachMeButton, new _CommandBarButtonEvents_ClickEventHandler(CoachMe_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_OptionsButton, new _CommandBarButtonEvents_ClickEventHandler(StandAloneOptions_Click));
+
+            UnInitializeToolbarButtonOrMenuItem(ref m_TodayMenuItem, new _CommandBarButtonEvents_ClickEventHandler(Today_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_NordeRixHomeMenuItem, new _CommandBarButtonEvents_ClickEventHandler(NordeRixHome_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_WeeklyPlanningMenuItem, new _CommandBarButtonEvents_ClickEventHandler(WeeklyPlanning_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_GoalsMenuItem, new _CommandBarButtonEvents_ClickEventHandler(Goals_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_CompassMenuItem, new _CommandBarButtonEvents_ClickEventHandler(Compass_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_MissionValuesMenuItem, new _CommandBarButtonEvents_ClickEventHandler(MissionValues_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_ProjectsMenuItem, new _CommandBarButtonEvents_ClickEventHandler(Projects_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_DailyNotesMenuItem, new _CommandBarButtonEvents_ClickEventHandler(DailyNotes_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_QuickPrioritizeMenuItem, new _CommandBarButtonEvents_ClickEventHandler(QuickPrioritize_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_ThoughtOfTheDayMenuItem, new _CommandBarButtonEvents_ClickEventHandler(ThoughtOfTheDay_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_ProductivityReportMenuItem, new _CommandBarButtonEvents_ClickEventHandler(ProductivityReport_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_PrintMenuItem, new _CommandBarButtonEvents_ClickEventHandler(Print_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_WeeklyPlanningWizardMenuItem, new _CommandBarButtonEvents_ClickEventHandler(WeeklyPlanningWizard_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_GoalsWizardMenuItem, new _CommandBarButtonEvents_ClickEventHandler(GoalsWizard_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_CompassWizardMenuItem, new _CommandBarButtonEvents_ClickEventHandler(CompassWizard_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_MissionValuesWizardMenuItem, new _CommandBarButtonEvents_ClickEventHandler(MissionValuesWizard_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_CoachMeMenuItem, new _CommandBarButtonEvents_ClickEventHandler(CoachMe_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_OptionsMenuItem, new _CommandBarButtonEvents_ClickEventHandler(StandAloneOptions_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_ProductFeedbackMenuItem, new _CommandBarButtonEvents_ClickEventHandler(ProductFeedback_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_UpgradeToNordeRixOutlookMenuItem, new _CommandBarButtonEvents_ClickEventHandler(UpgradeToNordeRixOutlook_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_EnterProductKey, new _CommandBarButtonEvents_ClickEventHandler(EnterProductKey_Click));
+            UnInitializeToolbarButtonOrMenuItem(ref m_AboutMenuItem, new _CommandBarButtonEvents_ClickEventHandler(About_Click));
+
+            Connect.CleanlyReleaseComObject(m_menu);
+            Connect.CleanlyReleaseComObject(m_commandBar);
+
+            if (Explorer_Close != null)
+            {
+                Explorer_Close(this, new ExplorerCloseEventArgs(m_explorerId));
+            }
+
+            m_explorerEvents = null;
+            m_explorer = null;
+        }
 
         // Clean up event associations.
         private void UnInitializeToolbarButtonOrMenuItem(ref CommandBarButton buttonOrMenuItem, _CommandBarButtonEvents_ClickEventHandler clickEventHandler)

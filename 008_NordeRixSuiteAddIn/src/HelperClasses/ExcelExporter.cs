@@ -51,6 +51,18 @@ namespace NordeRixSuiteAddIn.HelperClasses
 		public const int XLS_PERCENT			= 0x4000;					// float
 
 		/// <summary>
+		/// Horizontal alignments by name, with the style bits AddStyle takes; SetStyle knows no
+		/// fill alignment, so HFill leaves Excel's general alignment.
+		/// </summary>
+		public enum eAlignmentType
+		{
+			HFill = XLS_NOSTYLE,
+			HCenter = XLS_HCENTER,
+			HLeft = XLS_HLEFT,
+			HRight = XLS_HRIGHT,
+		}
+
+		/// <summary>
 		/// Immutable style record; a FontSize of -1 and a Transparent Color mean no size and no
 		/// fill are written.
 		/// </summary>

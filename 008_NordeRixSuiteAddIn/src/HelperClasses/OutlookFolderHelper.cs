@@ -87,7 +87,7 @@ namespace NordeRixSuiteAddIn.HelperClasses
           // Looks for FCFolderName among the direct subfolders of the QuadeLin folder; any failure,
           // including a name that does not exist, becomes an exception telling the user to reset
           // views.
-          folderToMatch = Connect.GetFolderThatMustBeReleased(Connect.Folder.QuadeLin);
+          folderToMatch = Connect.GetFolderThatMustBeReleased(Connect.Folder.FranklinCovey);
           foldersToMatch = folderToMatch.Folders;
           fFolder = foldersToMatch[FCFolderName];
         }

@@ -1,0 +1,45 @@
+/*
+ * Rules for planner tasks: the flag a task carries, and the Outlook importance that follows from
+ * its priority letter (A high, B normal, C low) in a priority-and-rank code such as "A1".
+ */
+using System;
+using Microsoft.Office.Interop.Outlook;
+
+namespace NordeRixSuiteAddIn.HelperClasses
+{
+    public sealed partial class TaskHelper
+    {
+        /// <summary>
+        /// The flag of a task, kept as a number in its FLAG user property.
+        /// </summary>
+        public enum FlagType
+        {
+            None = 0,
+            Red = 1,
+            Yellow = 2,
+            Green = 3,
+            Clear = 4,
+            NotFlagged = 5,
+        }
+
+        /// <summary>
+        /// High for an A priority, Low for a C priority, Normal for anything else.
+        /// </summary>
+        public static OlImportance GetImportanceFromPriorityAndRank(string priorityAndRank)
+        {
+            if (priorityAndRank == null || priorityAndRank.Length == 0)
+            {
+                return OlImportance.olImportanceNormal;
+            }
+            switch (Char.ToUpper(priorityAndRank[0]))
+            {
+                case 'A':
+                    return OlImportance.olImportanceHigh;
+                case 'C':
+                    return OlImportance.olImportanceLow;
+                default:
+                    return OlImportance.olImportanceNormal;
+            }
+        }
+    }
+}
