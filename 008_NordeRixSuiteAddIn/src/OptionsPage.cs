@@ -117,19 +117,36 @@ namespace NordeRixSuiteAddIn
             comboBoxStartupFolder.Items.Add(Resources.Goals);
             comboBoxStartupFolder.Items.Add(Resources.WeeklyPlanning);
 
-            // Throwing is enabled, so a missing assembly or type makes construction fail. The
-            // static no-argument method must return exactly this list type or the cast throws.
-            Type t = Type.GetType("NordeRixSuiteWPF.NordeRixHomeLoader, NordeRixSuiteWPF", true, false);
-            Reflect.MethodInfo m = t.GetMethod("GetInformationForAllHomePages");
-            // Binding selects the first item and fires SelectedValueChanged while m_loading is
-            // still true.
-            this.comboBoxSelectedHomePage.DataSource = (List<HomePageInformation>)m.Invoke(null, null);
+            // The layouts and themes come from the WPF part; where WPF cannot load (Mono) each
+            // list holds only the stored choice, so applying the page keeps it. The static
+            // no-argument method must return exactly this list type or the cast throws.
+            try
+            {
+                Type t = Type.GetType("NordeRixSuiteWPF.NordeRixHomeLoader, NordeRixSuiteWPF", true, false);
+                Reflect.MethodInfo m = t.GetMethod("GetInformationForAllHomePages");
+                // Binding selects the first item and fires SelectedValueChanged while m_loading is
+                // still true.
+                this.comboBoxSelectedHomePage.DataSource = (List<HomePageInformation>)m.Invoke(null, null);
+            }
+            catch (System.Exception)
+            {
+                string selectedHomePage = RegistryHelper.GetStringUserValue("SelectedHomePage", "HomePage1");
+                this.comboBoxSelectedHomePage.DataSource = new List<HomePageInformation> { new HomePageInformation(selectedHomePage, selectedHomePage, "") };
+            }
             this.comboBoxSelectedHomePage.DisplayMember = "Title";
             this.comboBoxSelectedHomePage.ValueMember = "TypeName";
 
-            Type t2 = Type.GetType("NordeRixSuiteWPF.HelperClasses.UIHelper, NordeRixSuiteWPF", true, false);
-            Reflect.MethodInfo m2 = t2.GetMethod("GetThemeInfoForAllThemes");
-            this.comboBoxTheme.DataSource = (List<ThemeInfo>)m2.Invoke(null, null);
+            try
+            {
+                Type t2 = Type.GetType("NordeRixSuiteWPF.HelperClasses.UIHelper, NordeRixSuiteWPF", true, false);
+                Reflect.MethodInfo m2 = t2.GetMethod("GetThemeInfoForAllThemes");
+                this.comboBoxTheme.DataSource = (List<ThemeInfo>)m2.Invoke(null, null);
+            }
+            catch (System.Exception)
+            {
+                string theme = RegistryHelper.GetStringUserValue("Theme", ThemeInfo.s_defaultTheme);
+                this.comboBoxTheme.DataSource = new List<ThemeInfo> { new ThemeInfo(theme, "", theme) };
+            }
             this.comboBoxTheme.DisplayMember = "Title";
             this.comboBoxTheme.ValueMember = "ThemePath";
         }

@@ -138,3 +138,60 @@ BOOL CloseServiceHandle(HANDLE handle)
 {
     return handle == &scmanager_handle || handle == &spooler_handle;
 }
+
+/* ---------------------------------------------------------------- user32: windows ------------------------------ */
+/* There are no Windows windows here: the desktop window is NULL and has no children, so a walk of the top-level
+ * windows (008 WindowHelper.GetOutlookWindow) finds none and gives NULL. */
+
+HANDLE GetDesktopWindow(void)
+{
+    return NULL;
+}
+
+HANDLE GetWindow(HANDLE hwnd, DWORD cmd)
+{
+    return NULL;
+}
+
+int GetWindowTextLength(HANDLE hwnd)
+{
+    return 0;
+}
+
+int GetWindowText(HANDLE hwnd, char *text, int maxCount)
+{
+    if (text != NULL && maxCount > 0)
+        text[0] = '\0';
+    return 0;
+}
+
+HANDLE GetParent(HANDLE hwnd)
+{
+    return NULL;
+}
+
+/* ---------------------------------------------------------------- PrintPress: the planner forms' print routine -- */
+/* 008's print button hands a planner form, a date (an OLE date: days since 1899-12-30) and which products may run
+ * to the native print routine. The stand-in prints nothing: it puts the request as a job file into
+ * <print system>/printpress/ (one file per call, numbered), as a spooler would queue it, and returns 0. */
+
+int PrintPress(const char *formName, double date, HANDLE hwnd, void *outlookNamespace,
+               BOOL plusPlusLicensed, BOOL projectsPlusLicensed, BOOL tasksPlusLicensed)
+{
+    char dir[4096], path[4200];
+    print_system_file("printpress", dir, sizeof dir);
+    mkdir(dir, 0777);
+    for (int n = 1; n < 100000; n++)
+    {
+        snprintf(path, sizeof path, "%s/job%05d.txt", dir, n);
+        if (access(path, F_OK) != 0)
+            break;
+    }
+    FILE *f = fopen(path, "w");
+    if (f == NULL)
+        return -1;
+    fprintf(f, "form=%s\ndate=%.0f\nnordeRixOutlook=%d\nprojectsPlus=%d\ntasksPlus=%d\n",
+            formName ? formName : "", date, plusPlusLicensed != 0, projectsPlusLicensed != 0, tasksPlusLicensed != 0);
+    fclose(f);
+    return 0;
+}
