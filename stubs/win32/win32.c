@@ -398,3 +398,118 @@ int StrCmpLogicalW(const uint16_t *a, const uint16_t *b)
     }
     return (*a == 0 && *b == 0) ? 0 : (*a == 0 ? -1 : 1);
 }
+
+/* ---------------------------------------------------------------- user32: caret, scroll bars, icons ---------- */
+/* The notes canvas draws its own ink and text; what it asks of the window system here is kept as plain state.
+ * There is no system caret (the caret calls succeed and show nothing). Scroll bar ranges and positions are kept per
+ * window and bar, so the canvas reads back what it set; no native bar is drawn. */
+typedef struct { DWORD cbSize, fMask; int nMin, nMax; DWORD nPage; int nPos, nTrackPos; } SCROLLINFO;
+#define SIF_RANGE 0x1
+#define SIF_PAGE 0x2
+#define SIF_POS 0x4
+#define SIF_TRACKPOS 0x10
+
+static struct { void *hwnd; int bar; SCROLLINFO info; } scroll_bars[64];
+
+static SCROLLINFO *scroll_bar(void *hwnd, int bar)
+{
+    int i, free_slot = -1;
+    for (i = 0; i < 64; i++)
+    {
+        if (scroll_bars[i].hwnd == hwnd && scroll_bars[i].bar == bar)
+            return &scroll_bars[i].info;
+        if (scroll_bars[i].hwnd == NULL && free_slot < 0)
+            free_slot = i;
+    }
+    if (free_slot < 0)
+        free_slot = (int)(((uintptr_t)hwnd + bar) % 64);
+    memset(&scroll_bars[free_slot], 0, sizeof scroll_bars[free_slot]);
+    scroll_bars[free_slot].hwnd = hwnd;
+    scroll_bars[free_slot].bar = bar;
+    return &scroll_bars[free_slot].info;
+}
+
+int SetScrollInfo(void *hwnd, int bar, SCROLLINFO *info, BOOL redraw)
+{
+    SCROLLINFO *s = scroll_bar(hwnd, bar);
+    int last;
+    if (info->fMask & SIF_RANGE) { s->nMin = info->nMin; s->nMax = info->nMax; }
+    if (info->fMask & SIF_PAGE) s->nPage = info->nPage;
+    if (info->fMask & SIF_POS) s->nPos = info->nPos;
+    if (info->fMask & SIF_TRACKPOS) s->nTrackPos = info->nTrackPos;
+    last = s->nMax - (s->nPage > 0 ? (int)s->nPage - 1 : 0);
+    if (s->nPos > last) s->nPos = last;
+    if (s->nPos < s->nMin) s->nPos = s->nMin;
+    return s->nPos;
+}
+
+BOOL GetScrollInfo(void *hwnd, int bar, SCROLLINFO *info)
+{
+    SCROLLINFO *s = scroll_bar(hwnd, bar);
+    if (info->fMask & SIF_RANGE) { info->nMin = s->nMin; info->nMax = s->nMax; }
+    if (info->fMask & SIF_PAGE) info->nPage = s->nPage;
+    if (info->fMask & SIF_POS) info->nPos = s->nPos;
+    if (info->fMask & SIF_TRACKPOS) info->nTrackPos = s->nPos;
+    return 1;
+}
+
+BOOL ShowScrollBar(void *hwnd, int bar, BOOL show) { return 1; }
+
+/* SM_CXVSCROLL (2) and SM_CYHSCROLL (3): 16 pixels; double-click and drag sizes as Windows' defaults. */
+int GetSystemMetrics(int index)
+{
+    switch (index)
+    {
+        case 2: case 3: case 20: case 21: return 16;
+        case 36: case 37: return 4;
+        case 68: case 69: return 4;
+        default: return 0;
+    }
+}
+
+BOOL CreateCaret(void *hwnd, void *bitmap, int width, int height) { return 1; }
+BOOL DestroyCaret(void) { return 1; }
+BOOL ShowCaret(void *hwnd) { return 1; }
+BOOL HideCaret(void *hwnd) { return 1; }
+BOOL SetCaretPos(int x, int y) { return 1; }
+BOOL DestroyIcon(void *icon) { return 1; }
+BOOL DrawFocusRect(void *hdc, void *rect) { return 1; }
+
+/* ---------------------------------------------------------------- gdi32: device context state ---------- */
+/* There are no GDI device contexts: the calls on them succeed and change nothing, a pixel reads as white, and text
+ * metrics are those of a 16-pixel line (ascent 13, descent 3). The canvas itself paints through GDI+. */
+typedef struct { int32_t tmHeight, tmAscent, tmDescent, tmInternalLeading, tmExternalLeading, tmAveCharWidth,
+    tmMaxCharWidth, tmWeight, tmOverhang, tmDigitizedAspectX, tmDigitizedAspectY; } TEXTMETRICW_HEAD;
+
+BOOL GetTextMetricsW(void *hdc, TEXTMETRICW_HEAD *tm)
+{
+    tm->tmHeight = 16; tm->tmAscent = 13; tm->tmDescent = 3; tm->tmInternalLeading = 2; tm->tmExternalLeading = 0;
+    tm->tmAveCharWidth = 7; tm->tmMaxCharWidth = 14; tm->tmWeight = 400; tm->tmOverhang = 0;
+    tm->tmDigitizedAspectX = 96; tm->tmDigitizedAspectY = 96;
+    return 1;
+}
+
+/* LOGPIXELSX (88) and LOGPIXELSY (90): 96; HORZRES (8) and VERTRES (10): the size of the Xvfb screen. */
+int GetDeviceCaps(void *hdc, int index)
+{
+    switch (index)
+    {
+        case 88: case 90: return 96;
+        case 8: return 1280;
+        case 10: return 1024;
+        default: return 0;
+    }
+}
+
+void *SelectObject(void *hdc, void *object) { return object; }
+BOOL DeleteObject(void *object) { return 1; }
+int SaveDC(void *hdc) { return 1; }
+BOOL RestoreDC(void *hdc, int saved) { return 1; }
+int SetGraphicsMode(void *hdc, int mode) { return 1; }
+BOOL SetWorldTransform(void *hdc, void *xform) { return 1; }
+int IntersectClipRect(void *hdc, int left, int top, int right, int bottom) { return 2; }
+int SetBkMode(void *hdc, int mode) { return 1; }
+DWORD SetBkColor(void *hdc, DWORD color) { return 0xFFFFFF; }
+DWORD SetTextColor(void *hdc, DWORD color) { return 0; }
+int GetPixel(void *hdc, int x, int y) { return 0xFFFFFF; }
+int SetPixel(void *hdc, int x, int y, int color) { return color; }
