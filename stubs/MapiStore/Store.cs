@@ -10,7 +10,9 @@
  *   Store.Open(dir)                   the store kept in dir (one instance per folder and process)
  *     .GetDefaultFolder(DefaultFolder), .RootFolder, .OpenEntry/OpenFolder/OpenMessage(entryId)
  *     .GetIdFromName(NamedProperty, create) / .GetNameFromId(id)   named properties (ids 0x8000+)
- *     .Changed                        raised after a folder or message is created, changed or deleted
+ *     .Changed                        raised after a folder or message is created, changed or deleted,
+ *                                     on the thread that made the change (MAPI writes: the MAPI
+ *                                     worker thread), outside the store's lock
  *   PropertyObject                    (Store, Folder, Message, Attachment) a property bag keyed by
  *     .GetProp(tag) / .SetProp(tag, value) / .DeleteProp(tag) / .GetPropTags() / .OpenPropertyStream
  *     tags are MAPI property tags (id << 16 | type), see PropTag; a named tag uses the id from

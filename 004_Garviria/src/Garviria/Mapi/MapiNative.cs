@@ -9,6 +9,7 @@
 using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Threading;
 using MapiStore;
 
 namespace Garviria.Mapi
@@ -74,6 +75,9 @@ namespace Garviria.Mapi
         /// </summary>
         private void ThreadMain()
         {
+            // A native host ends its process whatever threads remain; a managed host must not
+            // wait on this one either.
+            Thread.CurrentThread.IsBackground = true;
             while (!fExitThread)
             {
                 fInvokeBegin.WaitOne();
