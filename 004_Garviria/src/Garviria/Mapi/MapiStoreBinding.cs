@@ -336,9 +336,9 @@ namespace Garviria.Mapi
 
         /// <summary>
         /// Writes the columns whose current value was set (null or DBNull deletes the property),
-        /// then saves unless the flags defer it.
+        /// then saves unless the flags defer it (no flags: a plain save).
         /// </summary>
-        public void UpdateProps(Row row, SaveChangesFlags saveChangesFlags)
+        public void UpdateProps(Row row, SaveChangesFlags saveChangesFlags = SaveChangesFlags.Default)
         {
             if (m_pThread.InvokeRequired)
             {
