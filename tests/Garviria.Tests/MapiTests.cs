@@ -61,7 +61,14 @@ namespace Garviria.Tests
                     Row row = new Row();
                     row[MapiFields.Field_PR_SUBJECT] = "Other";
                     row[MapiFields.Field_QuadeLin_A1] = "B2";
+                    row[MapiFields.Field_PR_BODY] = "Call {Ann}\r\nat 5";
                     other.UpdateProps(row, MapiFields.Flags_Save);
+                    // A plain-text body reads as an RTF body of that text.
+                    Blob rtf = (Blob)other.GetProps(new ColumnMap(true, MapiFields.FieldBody_Rtf))[MapiFields.FieldBody_Rtf];
+                    using (StreamReader reader = new StreamReader(rtf.Open(BlobAccess.Read, FileShare.Read)))
+                    {
+                        Assert.Contains("Call \\{Ann\\}\\par at 5}", reader.ReadToEnd());
+                    }
                 }
 
                 using (MapiTable table = tasks.GetContentsTable())
@@ -87,7 +94,8 @@ namespace Garviria.Tests
                 using (Garviria.Mapi.Message message = (Garviria.Mapi.Message)store.OpenEntry(entryId, AccessFlags.ReadWrite))
                 {
                     Row read = message.GetProps(new ColumnMap(true, MapiFields.FieldBody_Rtf, MapiFields.Field_QuadeLin_A1, MapiFields.Field_PR_BODY));
-                    Assert.Equal("", read.GetField(MapiFields.Field_PR_BODY, ""));
+                    // The plain-text body follows the RTF body written.
+                    Assert.Equal("plan", read.GetField(MapiFields.Field_PR_BODY, ""));
                     using (StreamReader reader = new StreamReader(((Blob)read[MapiFields.FieldBody_Rtf]).Open(BlobAccess.Read, FileShare.Read)))
                     {
                         Assert.Equal("{\\rtf1 plan}", reader.ReadToEnd());

@@ -120,6 +120,167 @@ namespace Garviria.Mapi
     }
     #endregion
 
+    #region RTFSync
+    /// <summary>
+    /// What mapi32's RTFSync does for a message: the plain-text body follows the RTF body. A
+    /// message with a plain-text body only reads an RTF body made from that text.
+    /// </summary>
+    internal static class RtfSync
+    {
+        private static readonly string[] s_skippedDestinations =
+        {
+            "fonttbl", "colortbl", "stylesheet", "info", "pict", "object", "header", "footer", "listtable", "listoverridetable", "themedata", "datastore",
+        };
+
+        /// <summary>
+        /// The text of an RTF document: groups marked \* and the document's tables left out,
+        /// paragraphs as line breaks.
+        /// </summary>
+        public static string TextFromRtf(string rtf)
+        {
+            System.Text.StringBuilder text = new System.Text.StringBuilder();
+            System.Collections.Generic.Stack<bool> groups = new System.Collections.Generic.Stack<bool>();
+            bool skipping = false;
+            int unicodeSkip = 1;
+            int i = 0;
+            while (i < rtf.Length)
+            {
+                char c = rtf[i++];
+                if (c == '{')
+                {
+                    groups.Push(skipping);
+                }
+                else if (c == '}')
+                {
+                    skipping = groups.Count > 0 && groups.Pop();
+                }
+                else if (c == '\\' && i < rtf.Length)
+                {
+                    c = rtf[i];
+                    if (c == '\\' || c == '{' || c == '}')
+                    {
+                        i++;
+                        Append(text, skipping, c.ToString());
+                    }
+                    else if (c == '\'')
+                    {
+                        int code;
+                        if (i + 2 < rtf.Length && int.TryParse(rtf.Substring(i + 1, 2), System.Globalization.NumberStyles.HexNumber, null, out code))
+                        {
+                            Append(text, skipping, ((char)code).ToString());
+                        }
+                        i += 3;
+                    }
+                    else if (c == '*')
+                    {
+                        i++;
+                        skipping = true;
+                    }
+                    else if (c == '\r' || c == '\n')
+                    {
+                        i++;
+                        Append(text, skipping, "\r\n");
+                    }
+                    else if (char.IsLetter(c))
+                    {
+                        int start = i;
+                        while (i < rtf.Length && char.IsLetter(rtf[i]))
+                        {
+                            i++;
+                        }
+                        string word = rtf.Substring(start, i - start);
+                        int paramStart = i;
+                        if (i < rtf.Length && rtf[i] == '-')
+                        {
+                            i++;
+                        }
+                        while (i < rtf.Length && char.IsDigit(rtf[i]))
+                        {
+                            i++;
+                        }
+                        int parameter;
+                        bool hasParameter = int.TryParse(rtf.Substring(paramStart, i - paramStart), out parameter);
+                        if (i < rtf.Length && rtf[i] == ' ')
+                        {
+                            i++;
+                        }
+                        if (word == "par" || word == "line")
+                        {
+                            Append(text, skipping, "\r\n");
+                        }
+                        else if (word == "tab")
+                        {
+                            Append(text, skipping, "\t");
+                        }
+                        else if (word == "uc" && hasParameter)
+                        {
+                            unicodeSkip = parameter;
+                        }
+                        else if (word == "u" && hasParameter)
+                        {
+                            Append(text, skipping, ((char)(parameter < 0 ? parameter + 65536 : parameter)).ToString());
+                            i = Math.Min(rtf.Length, i + unicodeSkip);
+                        }
+                        else if (Array.IndexOf(s_skippedDestinations, word) >= 0)
+                        {
+                            skipping = true;
+                        }
+                    }
+                    else
+                    {
+                        i++;
+                    }
+                }
+                else if (c != '\r' && c != '\n')
+                {
+                    Append(text, skipping, c.ToString());
+                }
+            }
+            return text.ToString().TrimEnd('\r', '\n');
+        }
+
+        private static void Append(System.Text.StringBuilder text, bool skipping, string value)
+        {
+            if (!skipping)
+            {
+                text.Append(value);
+            }
+        }
+
+        /// <summary>
+        /// A plain RTF document holding the text.
+        /// </summary>
+        public static string RtfFromText(string text)
+        {
+            System.Text.StringBuilder rtf = new System.Text.StringBuilder("{\\rtf1\\ansi\\deff0{\\fonttbl{\\f0 Arial;}}\\f0\\fs20 ");
+            foreach (char c in text.Replace("\r\n", "\n"))
+            {
+                if (c == '\\' || c == '{' || c == '}')
+                {
+                    rtf.Append('\\').Append(c);
+                }
+                else if (c == '\n')
+                {
+                    rtf.Append("\\par ");
+                }
+                else if (c == '\t')
+                {
+                    rtf.Append("\\tab ");
+                }
+                else if (c > 0x7F)
+                {
+                    rtf.Append("\\u").Append(((int)(short)c).ToString(System.Globalization.CultureInfo.InvariantCulture)).Append('?');
+                }
+                else
+                {
+                    rtf.Append(c);
+                }
+            }
+            return rtf.Append('}').ToString();
+        }
+    }
+    #endregion
+
     #region MapiException
     public partial class MapiException
     {

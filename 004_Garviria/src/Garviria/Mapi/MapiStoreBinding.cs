@@ -5,7 +5,8 @@
  * attachments, profiles and table queries. A query's where clause is translated into a restriction
  * the store's table applies row by row. Values move between the store and Rows in the field's
  * type: binary values of Blob fields become TempBlobs, multi-valued ones object arrays; the RTF
- * body is kept in the compressed-RTF container's uncompressed form.
+ * body is kept in the compressed-RTF container's uncompressed form, and the plain-text body
+ * follows it (RTFSync).
  */
 using System;
 using System.Collections.Generic;
@@ -194,7 +195,12 @@ namespace Garviria.Mapi
         }
 
         #region Values
-        private const uint PR_RTF_COMPRESSED = 0x10090102;
+        internal const uint PR_RTF_COMPRESSED = 0x10090102;
+        internal const uint PR_BODY = 0x1000001F;
+        /// <summary>
+        /// RTF is 8-bit text; its bytes are read one character each.
+        /// </summary>
+        internal static readonly Encoding RtfEncoding = Encoding.GetEncoding(28591);
         /// <summary>
         /// 'MELA': a compressed-RTF container holding the RTF uncompressed.
         /// </summary>
@@ -329,6 +335,11 @@ namespace Garviria.Mapi
                     {
                         row[fieldId, ValueInstance.Original] = FieldMap.ToFieldValue(fieldId, propTag, value);
                     }
+                    else if (propTag == FieldMap.PR_RTF_COMPRESSED && standIn.GetProp(FieldMap.PR_BODY) is string)
+                    {
+                        string rtf = RtfSync.RtfFromText((string)standIn.GetProp(FieldMap.PR_BODY));
+                        row[fieldId, ValueInstance.Original] = new TempBlob(FieldMap.RtfEncoding.GetBytes(rtf));
+                    }
                 }
             }
             return row;
@@ -369,7 +380,12 @@ namespace Garviria.Mapi
                 }
                 else
                 {
-                    standIn.SetProp(propTag, FieldMap.ToStoreValue(propTag, value));
+                    object storeValue = FieldMap.ToStoreValue(propTag, value);
+                    standIn.SetProp(propTag, storeValue);
+                    if (propTag == FieldMap.PR_RTF_COMPRESSED && !row.IsChanged(MapiFields.Field_PR_BODY))
+                    {
+                        standIn.SetProp(FieldMap.PR_BODY, RtfSync.TextFromRtf(FieldMap.RtfEncoding.GetString(((Blob)value).ToArray())));
+                    }
                 }
             }
             if ((saveChangesFlags & SaveChangesFlags.DeferSaveChanges) == 0)
