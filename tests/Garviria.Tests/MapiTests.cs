@@ -1,13 +1,15 @@
 /*
  * Garviria.Mapi over the stand-in message store, the way the add-in and the wizard data layer use
  * it: log on, find folders, write messages through Rows (named and user properties, blobs,
- * deletions) and query them back through tables.
+ * deletions) and query them back through tables; tasks the object model saves are found by their
+ * user properties, and what MAPI writes the object model reads.
  */
 using System;
 using System.IO;
 using Garviria.Data;
 using Garviria.Mapi;
 using MapiStore;
+using Outlook = Microsoft.Office.Interop.Outlook;
 using Xunit;
 
 namespace Garviria.Tests
@@ -108,6 +110,40 @@ namespace Garviria.Tests
 
                 tasks.DeleteMessage(entryId);
                 Assert.Throws<MapiException>(() => store.OpenEntry(entryId, AccessFlags.BestAccess));
+            }
+        }
+
+        [Fact]
+        public void TasksSavedThroughTheObjectModelAreQueriedByTheirUserProperties()
+        {
+            Outlook.NameSpace outlook = new Outlook.Application(m_directory).GetNamespace("MAPI");
+            Outlook.MAPIFolder tasks = outlook.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderTasks);
+            Outlook.TaskItem task = (Outlook.TaskItem)tasks.Items.Add(Outlook.OlItemType.olTaskItem);
+            task.Subject = "Draft the plan";
+            task.DueDate = DateTime.Today;
+            task.Categories = "Work, Home";
+            task.UserProperties.Add(((MapiNamedPropertyAttribute)MapiFields.Field_QuadeLin_PROJECTID.Attributes[typeof(MapiNamedPropertyAttribute)]).Name,
+                Outlook.OlUserPropertyType.olText, true, 1).Value = "P1";
+            task.Save();
+
+            using (MapiSession session = MapiSession.MapiLogonEx("@SHARED", null, LogonFlags.None))
+            using (MsgStore store = session.OpenDefaultMsgStore(OpenMsgStoreFlags.BestAccess))
+            using (MapiFolder folder = (MapiFolder)store.OpenEntry(store.GetFolderId("@TASKS"), AccessFlags.BestAccess))
+            using (MapiTable table = folder.GetContentsTable())
+            {
+                RowCollection rows = Query(table, new SqlSelect(MapiFields.Field_PR_ENTRYID, MapiFields.Field_PR_SUBJECT),
+                    string.Format("{0} = {{0}} AND {1} = 'Home' AND {2} = LocalTodayWithUTCKind()",
+                        MapiFields.Field_FranklinCovey_PROJECTID, MapiFields.Field_Categories, MapiFields.Field_Task_DateDue), "P1");
+                Assert.Equal("Draft the plan", rows[0][MapiFields.Field_PR_SUBJECT]);
+
+                using (Garviria.Mapi.Message message = (Garviria.Mapi.Message)store.OpenEntry((byte[])rows[0][MapiFields.Field_PR_ENTRYID], AccessFlags.Modify))
+                {
+                    Row row = new Row();
+                    row[MapiFields.Field_QuadeLin_A1] = "B3";
+                    message.UpdateProps(row);
+                }
+                Outlook.TaskItem read = (Outlook.TaskItem)outlook.GetItemFromID(task.EntryID, tasks.StoreID);
+                Assert.Equal("B3", read.UserProperties["A1"].Value);
             }
         }
 
