@@ -53,10 +53,16 @@ namespace Microsoft.Office.Interop.Outlook
             get { return Props.ToHex(m_session.Store.EntryId); }
         }
 
+        /// <summary>A folder's name; the top folder shows the store's name, as in Outlook.</summary>
         public string Name
         {
-            get { return m_folder.Name; }
+            get { return IsTop ? m_session.Store.DisplayName : m_folder.Name; }
             set { m_folder.SetProp(PropTag.PR_DISPLAY_NAME, value); }
+        }
+
+        private bool IsTop
+        {
+            get { return Store.CompareEntryIds(m_folder.EntryId, m_session.Store.GetDefaultFolderId(DefaultFolder.IpmSubtree)); }
         }
 
         public string Description
@@ -71,8 +77,7 @@ namespace Microsoft.Office.Interop.Outlook
             get
             {
                 Folder parent = m_folder.Parent;
-                Folder top = m_session.Store.GetDefaultFolder(DefaultFolder.IpmSubtree);
-                if (parent == null || Store.CompareEntryIds(m_folder.EntryId, top.EntryId))
+                if (parent == null || IsTop)
                 {
                     return m_session;
                 }
@@ -447,7 +452,22 @@ namespace Microsoft.Office.Interop.Outlook
             }
             Message message = m_folder.StoreFolder.CreateMessage(false);
             message.SetProp(PropTag.PR_MESSAGE_CLASS, messageClass);
-            return OutlookItem.Wrap(m_folder.Session, message, false);
+            OutlookItem item = OutlookItem.Wrap(m_folder.Session, message, false);
+            // The fields a new item of the kind starts with in Outlook, so that MAPI queries
+            // comparing them (e.g. "not recurring", "not complete") see a value.
+            item.Importance = OlImportance.olImportanceNormal;
+            if (item is TaskItem)
+            {
+                item.Set(Props.TaskStatus, (int)OlTaskStatus.olTaskNotStarted);
+                item.Set(Props.PercentComplete, 0.0);
+                item.Set(Props.TaskComplete, false);
+            }
+            else if (item is AppointmentItem)
+            {
+                item.Set(Props.IsRecurring, false);
+                item.Set(Props.AllDayEvent, false);
+            }
+            return item;
         }
 
         public object GetFirst()
