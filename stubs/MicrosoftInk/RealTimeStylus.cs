@@ -299,17 +299,23 @@ namespace Microsoft.StylusInput
 			Dispatch(DataInterestMask.StylusUp, Packet(e.Location, false));
 		}
 
+		/// <summary>
+		/// The synchronous plug-ins share one data object, in order, so each sees what the ones
+		/// before it changed; the asynchronous ones then share a copy of it.
+		/// </summary>
 		private void Dispatch(DataInterestMask kind, int[] packets)
 		{
 			int count = fDescription.Length;
+			StylusDataBase data = Packets(kind, count, packets);
 			foreach (IStylusSyncPlugin plugin in Snapshot(fSync))
 			{
-				Call(plugin, kind, Packets(kind, count, (int[])packets.Clone()));
+				Call(plugin, kind, data);
 			}
 			DrainQueue(fInputQueue, true);
+			data = Packets(kind, count, (int[])data.GetData().Clone());
 			foreach (IStylusAsyncPlugin plugin in Snapshot(fAsync))
 			{
-				Call(plugin, kind, Packets(kind, count, (int[])packets.Clone()));
+				Call(plugin, kind, data);
 			}
 			DrainQueue(fOutputQueue, false);
 		}

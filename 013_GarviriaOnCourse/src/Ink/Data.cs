@@ -1,7 +1,7 @@
 /*
  * Base of the notes control's clipboard and drag objects. A subclass announces the formats it can
  * serve with AddFormat and builds each one only when a consumer asks for it, in GetDelayedData.
- * Values set later with SetData are served as given.
+ * Values set later with SetData are served as given; a format that fails to build is served as null.
  */
 using System;
 using System.Collections;
@@ -37,13 +37,27 @@ namespace Garviria.OnCourse.Ink
 			}
 			if (fFormats.Contains(format))
 			{
-				return GetDelayedData(format, autoConvert);
+				return Delayed(format, autoConvert);
 			}
 			if (autoConvert && (format == DataFormats.Text || format == DataFormats.StringFormat) && fFormats.Contains(DataFormats.UnicodeText))
 			{
-				return GetDelayedData(DataFormats.UnicodeText, autoConvert);
+				return Delayed(DataFormats.UnicodeText, autoConvert);
 			}
 			return null;
+		}
+
+		/// <summary>A format that cannot be built here (a picture of the selection, say) is served as null, so the others still go.</summary>
+		private object Delayed(string format, bool autoConvert)
+		{
+			try
+			{
+				return GetDelayedData(format, autoConvert);
+			}
+			catch (Exception exception)
+			{
+				System.Diagnostics.Trace.WriteLine(format + ": " + exception.Message);
+				return null;
+			}
 		}
 
 		public object GetData(string format)

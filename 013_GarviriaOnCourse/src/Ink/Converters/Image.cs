@@ -47,6 +47,7 @@ namespace Garviria.OnCourse.Ink.Converters {
 
 		/// <summary>Renders the page on white at 96 dpi and writes it as PNG, leaving the stream at its start.</summary>
 		public static void ExportPage(Document document, int pageNumber, Stream stream, Renderer renderer) {
+			if (renderer.Document == null) renderer.Document = document;
 			Size extent = document.Pages[pageNumber].Size;
 			int width = Math.Max(1, (int)Math.Ceiling(extent.Width * ExportDpi / HIMETRIC_PER_INCH));
 			int height = Math.Max(1, (int)Math.Ceiling(extent.Height * ExportDpi / HIMETRIC_PER_INCH));
