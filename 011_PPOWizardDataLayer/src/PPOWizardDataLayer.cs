@@ -184,9 +184,9 @@ namespace PPOWizardDataLayer
 			}
 			finally
 			{
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(eventCalendar);
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(outlookNameSpace);
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(outlookApplication);
+				CleanlyReleaseComObject(eventCalendar);
+				CleanlyReleaseComObject(outlookNameSpace);
+				CleanlyReleaseComObject(outlookApplication);
 			}
 		}
 
@@ -246,10 +246,10 @@ namespace PPOWizardDataLayer
 			}
 			finally
 			{
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(recurrencePattern);
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(eventCalendar);
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(outlookNameSpace);
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(outlookApplication);
+				CleanlyReleaseComObject(recurrencePattern);
+				CleanlyReleaseComObject(eventCalendar);
+				CleanlyReleaseComObject(outlookNameSpace);
+				CleanlyReleaseComObject(outlookApplication);
 			}
 		}
 
@@ -606,6 +606,15 @@ namespace PPOWizardDataLayer
 			}
 			return entryIDString.ToString();
 	}
+
+		// Releases a COM object; null and objects that are not COM objects are left alone
+		private static void CleanlyReleaseComObject(object obj)
+		{
+			if (obj != null && System.Runtime.InteropServices.Marshal.IsComObject(obj))
+			{
+				System.Runtime.InteropServices.Marshal.ReleaseComObject(obj);
+			}
+		}
 
 		private void SetTaskDateCompleted(ref Row row, DateTime date)
 		{
