@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
-using System.Runtime.Serialization;
 
 namespace DevExpress.Utils
 {
@@ -58,11 +57,19 @@ namespace DevExpress.Utils
 		}
 	}
 
-	/// <summary>The images of an ImageCollection as one horizontal strip, as a designer stores them.</summary>
-	[Serializable]
-	public class ImageCollectionStreamer : ISerializable
+	/// <summary>The images of an ImageCollection as one horizontal strip, as a designer stores them.
+	/// A resource may also give the strip as an image file (a file reference builds it from the file's stream).</summary>
+	public class ImageCollectionStreamer
 	{
 		private Bitmap fStrip;
+
+		public ImageCollectionStreamer(System.IO.Stream stream)
+		{
+			using (Bitmap image = new Bitmap(stream))
+			{
+				fStrip = new Bitmap(image);
+			}
+		}
 
 		public ImageCollectionStreamer(ImageCollection collection)
 		{
@@ -78,19 +85,9 @@ namespace DevExpress.Utils
 			}
 		}
 
-		protected ImageCollectionStreamer(SerializationInfo info, StreamingContext context)
-		{
-			fStrip = (Bitmap)info.GetValue("Strip", typeof(Bitmap));
-		}
-
 		public Bitmap Strip
 		{
 			get { return fStrip; }
-		}
-
-		public void GetObjectData(SerializationInfo info, StreamingContext context)
-		{
-			info.AddValue("Strip", fStrip);
 		}
 	}
 }
