@@ -1,0 +1,160 @@
+using System;
+using System.Drawing;
+using System.IO;
+using Garviria.OnCourse.Ink;
+using Microsoft.Ink;
+using Xunit;
+
+namespace OnCourseInk.Tests
+{
+	/// <summary>
+	/// O4: a note page is written on, erased, lassoed and moved, typed into and given a page, then
+	/// saved and reopened with everything kept; and the rules those edits rest on.
+	/// </summary>
+	public class NotePageTests
+	{
+		[Fact]
+		public void WriteEraseSelectTypeAddPageSaveAndReopen()
+		{
+			string file = NotePad.TempFile("job.ant");
+			Point[] written;
+			using (NotePad pad = new NotePad())
+			{
+				Scribble scribble = pad.Scribble;
+				scribble.StylusMode = new PenMode();
+				pad.Stroke(new Point(100, 100), new Point(150, 120), new Point(200, 100), new Point(250, 130));
+				pad.Stroke(new Point(100, 200), new Point(300, 210));
+				Assert.Equal(2, pad.Page.Ink.Strokes.Count);
+
+				// The stroke eraser takes the whole stroke it crosses.
+				scribble.StylusMode = new EraserMode();
+				pad.Stroke(new Point(200, 185), new Point(200, 235));
+				Assert.Single(pad.Page.Ink.Strokes);
+
+				// A lasso round the first stroke selects it; moving the selection moves the ink.
+				scribble.StylusMode = new LassoMode();
+				pad.Stroke(new Point(80, 80), new Point(280, 80), new Point(280, 170), new Point(80, 170), new Point(80, 82));
+				Assert.IsType<ElementSelection>(scribble.Selection);
+				Assert.False(scribble.Selection.IsEmpty);
+				Rectangle before = pad.Page.Ink.Strokes[0].GetBoundingBox();
+				Rectangle after = new Rectangle(before.X + 1000, before.Y + 500, before.Width, before.Height);
+				scribble.MoveSelection(before, after);
+				Assert.Equal(after.Location, pad.Page.Ink.Strokes[0].GetBoundingBox().Location);
+
+				scribble.StylusMode = new MouseMode();
+				pad.Click(120, 400);
+				scribble.InsertText("Hello ink world");
+				Assert.Equal("Hello ink world", pad.Text);
+
+				scribble.InsertPage(1);
+				Assert.Equal(2, pad.Document.Pages.Count);
+				written = pad.Page.Ink.Strokes[0].GetPoints();
+				pad.Document.Save(file, true);
+			}
+
+			Document reopened = new Document();
+			reopened.Load(file);
+			Assert.Equal(2, reopened.Pages.Count);
+			Assert.Single(reopened.Pages[0].Ink.Strokes);
+			Assert.Equal(written, reopened.Pages[0].Ink.Strokes[0].GetPoints());
+			TextElement text = null;
+			foreach (object element in reopened.Pages[0].DrawElements)
+			{
+				text = element as TextElement ?? text;
+			}
+			Assert.NotNull(text);
+			Assert.Equal("Hello ink world", text.GetPlainText());
+		}
+
+		[Fact]
+		public void UndoAndRedoTakeBackTypingAndInk()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				Scribble scribble = pad.Scribble;
+				scribble.StylusMode = new PenMode();
+				pad.Stroke(new Point(100, 100), new Point(300, 120));
+				scribble.StylusMode = new MouseMode();
+				pad.Click(120, 300);
+				scribble.InsertText("abc");
+				Assert.True(scribble.Modified);
+
+				scribble.Undo();
+				Assert.Equal(string.Empty, pad.Text.Trim());
+				scribble.Undo();
+				Assert.Empty(pad.Page.Ink.Strokes);
+
+				scribble.Redo();
+				Assert.Single(pad.Page.Ink.Strokes);
+				scribble.Redo();
+				Assert.Equal("abc", pad.Text);
+			}
+		}
+
+		[Fact]
+		public void PointEraserCutsAStrokeInTwo()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				Scribble scribble = pad.Scribble;
+				scribble.StylusMode = new PenMode();
+				pad.Stroke(new Point(100, 200), new Point(200, 200), new Point(300, 200), new Point(400, 200));
+				scribble.Overlay.EraserMode = InkOverlayEraserMode.PointErase;
+				scribble.StylusMode = new EraserMode();
+				scribble.Overlay.EraserMode = InkOverlayEraserMode.PointErase;
+				pad.Stroke(new Point(250, 170), new Point(250, 185), new Point(250, 200), new Point(250, 215), new Point(250, 230));
+
+				Strokes strokes = pad.Page.Ink.Strokes;
+				Assert.Equal(2, strokes.Count);
+				int middle = scribble.PixelToInkSpace(new Point(250, 200)).X;
+				foreach (Stroke stroke in strokes)
+				{
+					Point[] points = stroke.GetPoints();
+					int left = Math.Min(points[0].X, points[points.Length - 1].X);
+					int right = Math.Max(points[0].X, points[points.Length - 1].X);
+					Assert.False(left < middle && middle < right, "a piece still crosses the erased place");
+				}
+			}
+		}
+
+		[Fact]
+		public void ARectangleDrawnInShapeModeBecomesARectangleElement()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				pad.Scribble.StylusMode = new ShapeMode();
+				pad.Stroke(NotePad.Rectangle(500, 100, 700, 250));
+				Assert.Empty(pad.Page.Ink.Strokes);
+				Assert.Single(pad.Page.DrawElements);
+				Assert.IsType<RectangleElement>(pad.Page.DrawElements[0]);
+			}
+		}
+
+		[Fact]
+		public void TextKeepsParagraphsLevelsAndFontsThroughSaveAndLoad()
+		{
+			Document document = new Document();
+			Page page = new Page(document);
+			document.Pages.Add(page);
+			Font bold = new Font("Arial", 14, FontStyle.Bold);
+			TextElement text = new TextElement(page, 1000, 1000, 0, TextAttributes.Default);
+			text.Insert(0, "first\nsecond line", new TextAttributes(bold));
+			text.ShiftLevel(text.GetStartOfParagraphCursor(1), 0, 2);
+			page.DrawElements.Add(text);
+			Assert.Equal(2, text.Paragraphs);
+			Assert.True(text.BoundingBox.Width > 0 && text.BoundingBox.Height > 0);
+
+			string file = NotePad.TempFile("text.ant");
+			document.Save(file, true);
+			Document loaded = new Document();
+			loaded.Load(file);
+			TextElement back = (TextElement)loaded.Pages[0].DrawElements[0];
+			Assert.Equal("first\r\nsecond line", back.GetPlainText());
+			Assert.Equal(0, back.GetParagraphLevel(0));
+			Assert.Equal(2, back.GetParagraphLevel(1));
+			Assert.True(back.GetCursorAttributes(3).Font.Bold);
+			Assert.Equal(14f, back.GetCursorAttributes(3).Font.SizeInPoints);
+			Assert.Equal(text.BoundingBox, back.BoundingBox);
+		}
+	}
+}
