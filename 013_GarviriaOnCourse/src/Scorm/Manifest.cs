@@ -2,8 +2,9 @@
  * Loads a content package's imsmanifest.xml, from a package folder or from a .zip file, into its
  * organizations, resources and manifest-level metadata. After the parse every item is tied to its
  * parent item and to the resource its identifierref names, and every sequencing block that names
- * an entry of the sequencingCollection by IDRef is merged with that entry. Organizations keeps the
- * organizations in document order and knows which one is the default.
+ * an entry of the sequencingCollection by IDRef is merged with that entry, and an item with no
+ * primary objective gets the implied one. Organizations keeps the organizations in document order
+ * and knows which one is the default.
  */
 using System;
 using System.Collections.Generic;
@@ -273,8 +274,8 @@ namespace Garviria.OnCourse.Scorm
         }
 
         /// <summary>
-        /// Ties the items of every organization to their parents and resources, and merges the
-        /// sequencing blocks that refer to the collection.
+        /// Ties the items of every organization to their parents and resources, merges the
+        /// sequencing blocks that refer to the collection and adds implied primary objectives.
         /// </summary>
         private void Resolve()
         {
@@ -300,6 +301,11 @@ namespace Garviria.OnCourse.Scorm
                 }
             }
             item.Sequencing = ResolveSequencing(item.Sequencing);
+            // An activity with no primary objective has an implied one, which rollup reads.
+            if (item.Sequencing.PrimaryObjective == null)
+            {
+                item.Sequencing.Objectives.Add(new Objective(true));
+            }
             foreach (Item child in item.Items)
             {
                 Resolve(child, item);

@@ -6,6 +6,10 @@
  * whitespace or '>'; a name with no '=' after it gets a null value.
  */
 using System;
+using System.Runtime.CompilerServices;
+
+// The course player's tests reach the tag parser, as the ink paste does.
+[assembly: InternalsVisibleTo("CoursePlayer.Tests")]
 
 namespace Garviria.OnCourse.Web
 {

@@ -1,0 +1,237 @@
+/*
+ * The course player's engine as the player drives it: a manifest loaded from a folder or a zip,
+ * a Sequence over its default organization with a player that starts each delivered activity on
+ * its own data model (as PlayerPage.StartActivity does), continue/previous/choice, the data model
+ * the content script calls, suspend and resume through the sequence store, and completion rolled
+ * up and kept between runs.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Garviria.OnCourse.Scorm;
+using Xunit;
+
+namespace CoursePlayer.Tests
+{
+    /// <summary>The player side of the sequencer, without a window.</summary>
+    internal class Player : IScormPlayer
+    {
+        public Sequence Seq;
+        public Activity Current;
+        public List<string> Started = new List<string>();
+        public bool Closed;
+
+        public void PostClose() { Closed = true; }
+        public void PostClearActivity() { Current = null; }
+        public bool NextValid { get { return Seq.CanNavigateContinue(); } }
+        public bool PreviousValid { get { return Seq.CanNavigatePrevious(); } }
+        public void SequenceRequest(NavigationRequest request, object argument) { Seq.OverallSequencing(request, argument); }
+        public Sequence Sequencer { get { return Seq; } }
+
+        public void StartActivity(Activity activity)
+        {
+            Current = activity;
+            Started.Add(activity.Item.Id);
+            if (activity.Data == null)
+            {
+                activity.Data = new DataModel(activity, Seq, this);
+            }
+            activity.Data.Player = this;
+            activity.Data.ResetState();
+        }
+    }
+
+    [Collection("Scorm")]
+    public class SequencingTests : IDisposable
+    {
+        private readonly string fRoot = Packages.NewRoot();
+
+        public SequencingTests()
+        {
+            Settings.ScormRootPath = fRoot;
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(fRoot, true); } catch (IOException) { }
+        }
+
+        private static Player Open(Manifest manifest)
+        {
+            Player player = new Player();
+            player.Seq = new Sequence(manifest.Organizations.GetDefault(), player);
+            return player;
+        }
+
+        [Fact]
+        public void Manifest_LoadsFolderAndZipWithItemsTiedToResources()
+        {
+            foreach (string path in new[] { Packages.Folder(fRoot, "pkg"), Packages.Zip(fRoot, "pkg") })
+            {
+                Manifest manifest = Manifest.Load(path, string.Empty);
+                Assert.NotNull(manifest);
+                Assert.Equal("2004 3rd Edition", manifest.Metadata.SchemaVersion);
+                Assert.Equal("1.0", manifest.Version);
+                Organization org = manifest.Organizations.GetDefault();
+                Assert.Equal("ORG", org.Id);
+                Assert.Same(manifest, org.Manifest);
+                Assert.Equal(new[] { "I1", "I2" }, new[] { org.Items[0].Id, org.Items[1].Id });
+                Assert.Equal("two.html", org.Items[1].Resource.ResolveHref(manifest));
+                Assert.True(org.Sequencing.ControlMode.Flow);
+            }
+            Assert.Null(Manifest.Load(Path.Combine(fRoot, "none"), string.Empty));
+        }
+
+        [Fact]
+        public void Manifest_ResolvesSequencingCollectionBasesAndNestedItems()
+        {
+            string manifest = Packages.Manifest
+                .Replace("<resources>", "<resources xml:base=\"content/\">")
+                .Replace("<manifest identifier=\"M1\"", "<manifest xml:base=\"course/\" identifier=\"M1\"")
+                .Replace("<item identifier=\"I2\" identifierref=\"R2\"><title>Two</title></item>",
+                    "<item identifier=\"C\"><title>Cluster</title><item identifier=\"I2\" identifierref=\"R2\"><title>Two</title>"
+                    + "<imsss:sequencing IDRef=\"shared\"><imsss:deliveryControls tracked=\"false\"/></imsss:sequencing></item></item>")
+                .Replace("</organizations>", "</organizations><imsss:sequencingCollection><imsss:sequencing ID=\"shared\">"
+                    + "<imsss:controlMode flow=\"true\" forwardOnly=\"true\"/><adlseq:constrainedChoiceConsiderations preventActivation=\"true\"/>"
+                    + "</imsss:sequencing></imsss:sequencingCollection>");
+            Manifest m = Manifest.Load(Packages.Folder(fRoot, "pkg", manifest), string.Empty);
+            Item cluster = m.Organizations.GetDefault().Items[1];
+            Item two = cluster.Items[0];
+            Assert.Same(cluster, two.Parent);
+            Assert.Equal("course/content/two.html", two.Resource.ResolveHref(m));
+            Assert.True(two.Sequencing.ControlMode.ForwardOnly);
+            Assert.True(two.Sequencing.ConstrainedChoiceConsiderations.PreventActivation);
+            Assert.False(two.Sequencing.DeliveryControls.Tracked);
+        }
+
+        [Fact]
+        public void Sequencer_StartContinuePreviousChoice_MoveThroughThePackage()
+        {
+            Player player = Open(Manifest.Load(Packages.Zip(fRoot, "pkg"), string.Empty));
+            player.SequenceRequest(NavigationRequest.Start, null);
+            Assert.Equal("I1", player.Current.Item.Id);
+            Assert.True(player.NextValid);
+            Assert.False(player.PreviousValid);
+
+            player.SequenceRequest(NavigationRequest.Continue, null);
+            Assert.Equal("I2", player.Current.Item.Id);
+            Assert.True(player.PreviousValid);
+            player.SequenceRequest(NavigationRequest.Previous, null);
+            Assert.Equal("I1", player.Current.Item.Id);
+
+            bool hidden, visible;
+            Assert.True(player.Seq.CanChoose("I2", out hidden, out visible));
+            player.SequenceRequest(NavigationRequest.Choose, "I2");
+            Assert.Equal("I2", player.Current.Item.Id);
+            Assert.Equal(new[] { "I1", "I2", "I1", "I2" }, player.Started.ToArray());
+        }
+
+        [Fact]
+        public void Sequencer_PreConditionSkipAndForwardOnly_AreObeyed()
+        {
+            string manifest = Packages.Manifest
+                .Replace("<item identifier=\"I2\" identifierref=\"R2\"><title>Two</title></item>",
+                    "<item identifier=\"I2\" identifierref=\"R2\"><title>Two</title><imsss:sequencing><imsss:sequencingRules><imsss:preConditionRule>"
+                    + "<imsss:ruleConditions><imsss:ruleCondition condition=\"always\"/></imsss:ruleConditions><imsss:ruleAction action=\"skip\"/>"
+                    + "</imsss:preConditionRule></imsss:sequencingRules></imsss:sequencing></item>"
+                    + "<item identifier=\"I3\" identifierref=\"R1\"><title>Three</title></item>")
+                .Replace("flow=\"true\"", "flow=\"true\" forwardOnly=\"true\"");
+            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg", manifest), string.Empty));
+            player.SequenceRequest(NavigationRequest.Start, null);
+            player.SequenceRequest(NavigationRequest.Continue, null);
+            Assert.Equal("I3", player.Current.Item.Id);
+            Assert.False(player.PreviousValid);
+            player.SequenceRequest(NavigationRequest.Previous, null);
+            Assert.Equal("I3", player.Current.Item.Id);
+        }
+
+        [Fact]
+        public void DataModel_ValuesValidationAndErrorCodes()
+        {
+            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));
+            player.SequenceRequest(NavigationRequest.Start, null);
+            DataModel api = player.Current.Data;
+
+            Assert.Equal("", api.GetValue("cmi.location"));
+            Assert.Equal("122", api.GetLastError());
+            Assert.Equal("true", api.Initialize(""));
+            Assert.Equal("false", api.Initialize(""));
+            Assert.Equal("103", api.GetLastError());
+            Assert.Equal(Environment.UserName, api.GetValue("cmi.learner_id"));
+
+            Assert.Equal("true", api.SetValue("cmi.location", "page-3"));
+            Assert.Equal("page-3", api.GetValue("cmi.location"));
+            Assert.Equal("false", api.SetValue("cmi.completion_status", "done"));
+            Assert.Equal("406", api.GetLastError());
+            Assert.Equal("false", api.SetValue("cmi.learner_id", "x"));
+            Assert.Equal("404", api.GetLastError());
+            Assert.Equal("false", api.SetValue("cmi.nothing", "x"));
+            Assert.Equal("401", api.GetLastError());
+            Assert.Equal("false", api.SetValue("cmi.score.scaled", "2"));
+            Assert.Equal("407", api.GetLastError());
+            Assert.Equal("true", api.SetValue("cmi.score.scaled", "0.5"));
+            Assert.Equal("0.5", api.GetValue("cmi.score.scaled"));
+
+            Assert.Equal("true", api.Terminate(""));
+            Assert.Equal("false", api.SetValue("cmi.location", "x"));
+            Assert.Equal("133", api.GetLastError());
+        }
+
+        [Fact]
+        public void DataModel_TerminateWithNavRequest_ContinuesAndCompletionRollsUp()
+        {
+            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));
+            player.SequenceRequest(NavigationRequest.Start, null);
+            foreach (string id in new[] { "I1", "I2" })
+            {
+                Assert.Equal(id, player.Current.Item.Id);
+                DataModel api = player.Current.Data;
+                api.Initialize("");
+                api.SetValue("cmi.completion_status", "completed");
+                api.SetValue("adl.nav.request", id == "I1" ? "continue" : "exitAll");
+                api.Terminate("");
+            }
+            Assert.True(player.Seq.Done);
+            Assert.Equal(CompletionStatus.Completed, player.Seq.RootActivity.GetAttemptProgress(player.Seq).AttemptCompletionStatus);
+        }
+
+        [Fact]
+        public void SequenceStore_SuspendAndReopen_ResumesWithValuesAndCompletionKept()
+        {
+            string path = Packages.Folder(fRoot, "pkg");
+            Player player = Open(Manifest.Load(path, string.Empty));
+            SequenceStore.Add(path, string.Empty, player.Seq);
+            player.SequenceRequest(NavigationRequest.Start, null);
+            DataModel api = player.Current.Data;
+            api.Initialize("");
+            api.SetValue("cmi.completion_status", "completed");
+            api.SetValue("adl.nav.request", "continue");
+            api.Terminate("");
+            api = player.Current.Data;
+            api.Initialize("");
+            api.SetValue("cmi.location", "p2");
+            api.SetValue("cmi.suspend_data", "state");
+            api.SetValue("cmi.exit", "suspend");
+            api.SetValue("adl.nav.request", "suspendAll");
+            api.Terminate("");
+            Assert.True(player.Seq.Suspended);
+            SequenceStore.Save(path, string.Empty, player.Seq);
+
+            // A new run reads the stored session from the package's data file.
+            Sequence stored = new MemorySequenceStore().Get(path, string.Empty);
+            Assert.NotNull(stored);
+            Player again = new Player { Seq = stored };
+            stored.Player = again;
+            Assert.True(stored.Suspended);
+            again.SequenceRequest(NavigationRequest.ResumeAll, null);
+            Assert.Equal("I2", again.Current.Item.Id);
+            api = again.Current.Data;
+            api.Initialize("");
+            Assert.Equal("resume", api.GetValue("cmi.entry"));
+            Assert.Equal("p2", api.GetValue("cmi.location"));
+            Assert.Equal("state", api.GetValue("cmi.suspend_data"));
+            Activity one = Sequence.FindActivity(stored.RootActivity, "I1");
+            Assert.Equal(CompletionStatus.Completed, one.GetAttemptProgress(stored).AttemptCompletionStatus);
+        }
+    }
+}
