@@ -33,6 +33,8 @@ namespace OutlookHost
                 addInPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, addInPath);
             }
             Application.EnableVisualStyles();
+            // The add-in runs on the window thread, as in Outlook: item events it subscribes to reach it there.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             Host host = new Host(store);
             try
             {

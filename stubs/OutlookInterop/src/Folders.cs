@@ -1,7 +1,8 @@
 /*
  * Stand-in for the Outlook object model, part of the Outlook host stand-in: folders, their
  * subfolder and item collections (Restrict, Find, Sort and the ItemAdd/ItemChange/ItemRemove
- * events, raised from the store's change notices, so that changes made through MAPI are seen too)
+ * events, raised from the store's change notices, so that changes made through MAPI are seen too;
+ * like Outlook, they reach the window thread that subscribed after the save, not the saving thread)
  * and the web view that a folder shows in place of its items.
  */
 using System;
@@ -344,6 +345,7 @@ namespace Microsoft.Office.Interop.Outlook
         private ItemsEvents_ItemChangeEventHandler m_itemChange;
         private ItemsEvents_ItemRemoveEventHandler m_itemRemove;
         private bool m_listening;
+        private System.Threading.SynchronizationContext m_windowThread;
 
         internal Items(MAPIFolder folder, Filter restriction)
         {
@@ -550,6 +552,7 @@ namespace Microsoft.Office.Interop.Outlook
             bool wanted = m_itemAdd != null || m_itemChange != null || m_itemRemove != null;
             if (wanted && !m_listening)
             {
+                m_windowThread = System.Threading.SynchronizationContext.Current as System.Windows.Forms.WindowsFormsSynchronizationContext;
                 m_folder.Session.Store.Changed += Store_Changed;
             }
             else if (!wanted && m_listening)
@@ -560,6 +563,16 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         private void Store_Changed(object sender, StoreChangedEventArgs e)
+        {
+            if (m_windowThread != null)
+            {
+                m_windowThread.Post(delegate { Deliver(e); }, null);
+                return;
+            }
+            Deliver(e);
+        }
+
+        private void Deliver(StoreChangedEventArgs e)
         {
             if (e.IsFolder || e.IsAssociated || e.ParentEntryId == null
                 || !Store.CompareEntryIds(e.ParentEntryId, m_folder.StoreFolder.EntryId))

@@ -139,7 +139,9 @@ namespace Microsoft.Office.Interop.Outlook
         public string Body
         {
             get { return Props.GetString(m_message, Props.Body); }
-            set { Set(Props.Body, value); }
+            // A new plain-text body replaces the RTF one, as Outlook's does; MAPI readers then
+            // build the RTF from the text.
+            set { Set(Props.Body, value); Set(Props.RtfCompressed, null); }
         }
 
         public string MessageClass

@@ -64,6 +64,7 @@ namespace Microsoft.Office.Interop.Outlook
         public static readonly PropDef SentOn = new PropDef(0x00390040);
         public static readonly PropDef ReceivedTime = new PropDef(0x0E060040);
         public static readonly PropDef HTMLBody = new PropDef(0x10130102);
+        public static readonly PropDef RtfCompressed = new PropDef(0x10090102);
         public static readonly PropDef MessageFlags = new PropDef(0x0E070003);
         public static readonly PropDef BusinessPhone = new PropDef(0x3A08001F);
         public static readonly PropDef HomePhone = new PropDef(0x3A09001F);
