@@ -76,6 +76,7 @@ namespace Garviria.Spitfile
         private readonly object m_sync = new object();
         private readonly Dictionary<string, KnownFile> m_known = new Dictionary<string, KnownFile>(StringComparer.OrdinalIgnoreCase);
         private Timer m_timer;
+        private readonly object m_polling = new object();
 
         public event DatabaseFileChangedEvent Created;
         public event DatabaseFileChangedEvent Updated;
@@ -240,9 +241,18 @@ namespace Garviria.Spitfile
 
         /// <summary>
         /// Compares the folder with what this instance knows and raises an event for each record
-        /// created, changed or deleted from outside.
+        /// created, changed or deleted from outside. One poll at a time, events included, so that
+        /// Flush returns only after the changes seen so far were raised.
         /// </summary>
         private void Poll()
+        {
+            lock (m_polling)
+            {
+                PollAndRaise();
+            }
+        }
+
+        private void PollAndRaise()
         {
             List<KeyValuePair<DatabaseFileChangedEvent, DatabaseFileChangedEventArgs>> changes =
                 new List<KeyValuePair<DatabaseFileChangedEvent, DatabaseFileChangedEventArgs>>();
