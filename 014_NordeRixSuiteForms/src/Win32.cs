@@ -65,8 +65,12 @@ namespace NordeRixSuiteForms
         public const uint WM_USER = 0x0400;
 
         public const uint VK_RETURN = 0x0D;
+        public const uint VK_ESCAPE = 0x1B;
+        public const uint VK_LEFT = 0x25;
         public const uint VK_UP = 0x26;
+        public const uint VK_RIGHT = 0x27;
         public const uint VK_DOWN = 0x28;
+        public const uint VK_INSERT = 0x2D;
         public const uint VK_DELETE = 0x2E;
         public const uint VK_D = 0x44;
         public const uint VK_I = 0x49;
@@ -86,6 +90,7 @@ namespace NordeRixSuiteForms
         /// procedure.
         /// </summary>
         public const int GWLP_WNDPROC = -4;
+        public const int GWL_WNDPROC = GWLP_WNDPROC;
 
         #region Structures
 
@@ -127,6 +132,12 @@ namespace NordeRixSuiteForms
 
         [DllImport("User32.Dll")]
         public static extern bool IsWindowVisible(IntPtr hWnd);
+
+        [DllImport("User32.dll")]
+        public static extern IntPtr GetParent(IntPtr hWnd);
+
+        [DllImport("User32.dll")]
+        public static extern IntPtr GetForegroundWindow();
 
         /// <summary>
         /// Sends synchronously and returns the target's result; the StringBuilder overload passes a

@@ -196,9 +196,9 @@ namespace NordeRixSuiteForms.Outliner
 
 				IxdedorProjectTrace("NewTaskData: " + taskData.ToString());
 
-				if (this.TaskContentChanged != null)
+				if (this.TaskChangedOutsideOfProjects != null)
 				{
-					this.TaskContentChanged(entryID);
+					this.TaskChangedOutsideOfProjects(entryID);
 				}
 			}
 		}
@@ -667,9 +667,9 @@ namespace NordeRixSuiteForms.Outliner
 				ProjectTaskData taskData = (ProjectTaskData)this.treeList.Selection[i].Tag;
 
 				string entryID = (string)taskData.GetValue(TaskField.EntryID);
-				if (this.TaskOpening != null)
+				if (this.OpeningTask != null)
 				{
-					this.TaskOpening(entryID);
+					this.OpeningTask(entryID);
 				}
 				openingTaskEntryID = entryID;
 				openingTaskTimer.Start();

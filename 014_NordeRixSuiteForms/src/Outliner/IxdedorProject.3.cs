@@ -683,10 +683,12 @@ namespace NordeRixSuiteForms.Outliner {
                 // we are adding a new node.  add it, then let the FixUp pass add the associated item/row.
                 return TreeListAppendNode(subject, priorityAndRank, flag, startDate, dueDate, percentComplete, entryID, fullpath, type, outlookStatus,
                     newSortKey, ownership, expanded, owner, categories, myID, startDateEdit, dueDateEdit, parent);
-            } else {
+            }
+            TreeListNode existingNode;
+            {
                 // A placeholder made earlier for this MyID has an empty subject, so the date check
                 // is skipped and the real row fills it.
-                TreeListNode existingNode = FindMyID(myID);
+                existingNode = FindMyID(myID);
                 if (existingNode is object) {
                     // we found the node in existing tree!
                     ProjectTaskData data = (ProjectTaskData)existingNode.Tag;

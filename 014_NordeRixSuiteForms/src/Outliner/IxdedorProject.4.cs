@@ -266,7 +266,7 @@ namespace NordeRixSuiteForms.Outliner
 
 		/// <summary>
 		/// Collects EntryIDs depth-first and only from leaves; an internal node adds none of its
-		/// own, only its leaves in tree order. Whatever takes every leaf, while the other values
+		/// own, only its leaves in tree order. All takes every leaf, while the other values
 		/// filter on Status and PercentComplete.
 		/// </summary>
 		public ArrayList GetLeafEntryIDsFromNodeTraverse(TreeListNode node, NodeCompletionStatus completionStatus)
@@ -276,7 +276,7 @@ namespace NordeRixSuiteForms.Outliner
 			{
 				if (node.Nodes == null || node.Nodes.Count == 0) // Node is a leaf
 				{
-					if (completionStatus == NodeCompletionStatus.Whatever)
+					if (completionStatus == NodeCompletionStatus.All)
 					{
 						list.Add((string)((ProjectTaskData)node.Tag).GetValue(TaskField.EntryID));
 					}

@@ -59,6 +59,7 @@ namespace NordeRixSuiteForms.Outliner
 			ProjectTaskData data = (ProjectTaskData)node.Tag;
 			string subject = (string)node.GetValue("Outline");
 			Outlook.TaskItem outlookItem = null;
+			TaskChangedOutsideOfProjectsDelegate r = TaskChangedOutsideOfProjects;
 			// Paired with ResumeEvents in the finally block, and this also happens inside each
 			// recursive call made below.
 			outlookHelper.SuspendEvents();

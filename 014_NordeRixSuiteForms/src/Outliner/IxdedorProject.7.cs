@@ -1057,6 +1057,7 @@ namespace NordeRixSuiteForms.Outliner
 
         private void treeList_SelectionChanged(object sender, System.EventArgs e)
         {
+            TaskSelectionChangedDelegate p = TaskSelectionChanged;
             if (p != null)
             {
                 p();

@@ -100,6 +100,7 @@ namespace NordeRixSuiteForms.Outliner
 			Expanded = 14,
 			Owner = 15,
 			Categories = 16,
+			Nothing = -1,
 		} ;
 
 		#endregion
@@ -817,14 +818,6 @@ namespace NordeRixSuiteForms.Outliner
 		#endregion
 		
 		//*********************************************************************		
-		#region WindowState
-		private enum WindowState
-		{
-			NoProjectsLoaded,
-			EmptyProject,
-			Project
-		};
-		#endregion
 
 		//*********************************************************************		
 		#region NodeCompletionStatus

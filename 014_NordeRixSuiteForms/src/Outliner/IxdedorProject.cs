@@ -181,29 +181,17 @@ namespace NordeRixSuiteForms.Outliner
 		//
 
 		/// <summary>
-		/// Delegate for handling task selection changed event.
-		/// </summary>
-		public delegate void TaskSelectionChangedDelegate();
-		/// <summary>
 		/// Fired when a task is selected.  This happens when the user selects a
 		/// task using the mouse or keyboard.
 		/// </summary>
 		public event TaskSelectionChangedDelegate TaskSelectionChanged;
 
 		/// <summary>
-		/// Delegate for handling the opening task event.
-		/// </summary>
-		public delegate void OpeningTaskDelegate();
-		/// <summary>
 		/// Fired when the user chooses to display detailed data about a specified task.  Only
 		/// the "Project Item" option currently does this (Activity/Project Tasks view).
 		/// </summary>
 		public event OpeningTaskDelegate OpeningTask;
 
-		/// <summary>
-		/// Delegate for handling the task changed outside of projects event.
-		/// </summary>
-		public delegate void TaskChangedOutsideOfProjectsDelegate(string entryID, string leafKey, string field);
 		/// <summary>
 		/// Fired when a task that is loaded in the project outliner is modified elsewhere.
 		/// The definition of "field" is in the code that fires the event.
