@@ -1,7 +1,8 @@
 /*
  * Stand-in for the HTML engine's document object model (mshtml). The renderer stand-in has no
  * DOM, so no object implements these interfaces here: they let the callers compile, and their
- * casts of a browser's Document give null.
+ * casts of a browser's Document give null. The one exception is HTMLDocument, which the
+ * AxSHDocVw stand-in's document implements for 014's preview.
  */
 using System;
 
@@ -25,6 +26,7 @@ namespace mshtml
 
 	public interface IHTMLElement
 	{
+		string innerHTML { get; set; }
 	}
 
 	public interface IHTMLElement2
@@ -59,7 +61,7 @@ namespace mshtml
 	{
 	}
 
-	public interface IHTMLElementCollection
+	public interface IHTMLElementCollection : System.Collections.IEnumerable
 	{
 	}
 
@@ -69,6 +71,22 @@ namespace mshtml
 
 	public interface IHTMLWindow2
 	{
+		void scrollTo(int x, int y);
+	}
+
+	/// <summary>
+	/// The document that 014's preview writes into (AxSHDocVw's stand-in implements it).
+	/// </summary>
+	public interface HTMLDocument
+	{
+		IHTMLElement body { get; }
+		IHTMLWindow2 parentWindow { get; }
+		IHTMLElementCollection images { get; }
+	}
+
+	public interface IHTMLImgElement
+	{
+		string src { get; set; }
 	}
 
 	public interface IHTMLTextRangeMetrics2
