@@ -1106,7 +1106,7 @@ namespace NordeRixSuiteForms
 		{
 			string[] TaskIDs = null;
             Outlook.MAPIFolder defaultTasksFolder = Connect.OutlookNamespace.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderTasks);
-			if (NordeRixSuiteAddIn.HelperClasses.HomePageHelper.GetFCTaskDataObject(e.Data, out TaskIDs, defaultTasksFolder.StoreID))
+			if (NordeRixSuiteAddIn.HelperClasses.HomePageHelper.GetFCTaskDataObject(e.Data, ref TaskIDs, defaultTasksFolder.StoreID))
 			{
 				if (bDrop)
 				{

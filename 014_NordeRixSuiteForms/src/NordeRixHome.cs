@@ -59,7 +59,7 @@ namespace NordeRixSuiteForms
                 if( !ProductHelper.CheckAccessRights(prdctAry) )
                 {
                     //switch to default page 
-                    Connect.SwitchFolders( Connect.Folder.Default);
+                    Connect.SwitchFolders( Connect.Folder.Inbox);
                     return;
                 }
 

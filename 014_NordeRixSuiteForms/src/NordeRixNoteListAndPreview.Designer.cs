@@ -29,7 +29,7 @@ namespace NordeRixSuiteForms
             ProductHelper.Product[] products = new ProductHelper.Product[] { ProductHelper.Product.NordeRix };
             if (!ProductHelper.CheckAccessRights(products))
             {
-                Connect.SwitchFolders(Connect.Folder.Home);
+                Connect.SwitchFolders(Connect.Folder.NordeRixHome);
                 return;
             }
 

@@ -364,7 +364,7 @@ namespace NordeRixSuiteForms {
 			// InitializeComponent, so no child controls are created and the load timer is never
 			// started.
 			if (! ProductHelper.CheckAccessRights(ProductHelper.Product.TaskPlus)) {
-				Connect.SwitchFolders(Connect.Folder.Suite);
+				Connect.SwitchFolders(Connect.Folder.NordeRixHome);
 				return;
 			}
 

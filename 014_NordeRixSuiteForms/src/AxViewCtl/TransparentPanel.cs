@@ -100,7 +100,7 @@ namespace NordeRixSuiteForms.AxViewCtl
             Microsoft.Office.Interop.Outlook.MAPIFolder tasksFolder = NordeRixSuiteAddIn.Connect.OutlookNamespace.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderTasks);
             // GetFCTaskDataObject decides whether the data is accepted and, when it is, fills
             // beginAndEndDate.
-            if (NordeRixSuiteAddIn.HelperClasses.HomePageHelper.GetFCTaskDataObject(e.Data, out beginAndEndDate, tasksFolder.StoreID))
+            if (NordeRixSuiteAddIn.HelperClasses.HomePageHelper.GetFCTaskDataObject(e.Data, ref beginAndEndDate, tasksFolder.StoreID))
             {
                 // Only the actual drop hands the dates on, and the Parent must implement
                 // IAxViewCtlHostParent or the cast throws. While hovering, Move is returned so the

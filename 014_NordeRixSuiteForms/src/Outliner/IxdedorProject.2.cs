@@ -114,13 +114,13 @@ namespace NordeRixSuiteForms.Outliner
 					int prog = (int)(100.0 * (double)row.GetField(MapiFields.Field_Task_FractionComplete, 0.0));
 					string id = OutlookHelper.GetGlobalStringEntryID(row);
 					OlTaskStatus status = (OlTaskStatus)(int)row.GetField(MapiFields.Field_Task_Status, 0);
-					OutlookHelper.OutlinerType oType = OutlookHelper.OutlinerType.Bullets;
+					OutlookHelper.OutlinerType oType = OutlookHelper.OutlinerType.FCTask;
 					try
 					{
 						// The default passed to GetField is an enum, not a double. When the field
 						// is absent, unboxing it as double throws, and the empty catch leaves the
 						// type as Bullets.
-						oType = (OutlookHelper.OutlinerType)(int)(double)row.GetField(MapiFields.Field_QuadeLin_TYPE, OutlookHelper.OutlinerType.Bullets);
+						oType = (OutlookHelper.OutlinerType)(int)(double)row.GetField(MapiFields.Field_QuadeLin_TYPE, OutlookHelper.OutlinerType.FCTask);
 					}
 					catch
 					{
@@ -497,31 +497,31 @@ namespace NordeRixSuiteForms.Outliner
 		{
 			this.fCommands = new CommandBarItemCollection();
 
-			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.GaugeIcon), "Show as &Gauge", new System.EventHandler(this.PopupMenu_Click));
-			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ArrowRight), "Show as &Heading", new System.EventHandler(this.PopupMenu_Click));
-			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.FlagIcon), "&Normal", new System.EventHandler(this.PopupMenu_Click));
-			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.CompleteIcon), "&Completed", new System.EventHandler(this.PopupMenu_Click));
-			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ForwardIcon), "&Forward", new System.EventHandler(this.PopupMenu_Click));
-			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.DeleteIcon), "&Delete", new System.EventHandler(this.PopupMenu_Click));
-			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.DelegateIcon), "Dele&gate", new System.EventHandler(this.PopupMenu_Click));
-			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.InProcessIcon), "&In Process", new System.EventHandler(this.PopupMenu_Click));
-			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.Print), "&Delete", new System.EventHandler(this.PopupMenu_Click),(Keys.Control|Keys.D));
-			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.Cut), "Cu&t", new System.EventHandler(this.PopupMenu_Click));
-			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.Copy), "&Copy", new System.EventHandler(this.PopupMenu_Click));
-			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.Paste), "&Paste", new System.EventHandler(this.PopupMenu_Click));
+			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgShowAsGauge), "Show as &Gauge", new System.EventHandler(this.PopupMenu_Click));
+			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgShowAsHeading), "Show as &Heading", new System.EventHandler(this.PopupMenu_Click));
+			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgGestureNotComplete), "&Normal", new System.EventHandler(this.PopupMenu_Click));
+			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgGestureComplete), "&Completed", new System.EventHandler(this.PopupMenu_Click));
+			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgGestureForward), "&Forward", new System.EventHandler(this.PopupMenu_Click));
+			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgGestureDelete), "&Delete", new System.EventHandler(this.PopupMenu_Click));
+			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgGestureDelegate), "Dele&gate", new System.EventHandler(this.PopupMenu_Click));
+			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgGestureInProcess), "&In Process", new System.EventHandler(this.PopupMenu_Click));
+			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgPrint), "&Delete", new System.EventHandler(this.PopupMenu_Click),(Keys.Control|Keys.D));
+			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgCut), "Cu&t", new System.EventHandler(this.PopupMenu_Click));
+			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgCopy), "&Copy", new System.EventHandler(this.PopupMenu_Click));
+			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgPaste), "&Paste", new System.EventHandler(this.PopupMenu_Click));
 			this.fCommands.AddButton("&Open", new System.EventHandler(this.PopupMenu_Click));
-			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.Undo), "&Undo", new System.EventHandler(this.PopupMenu_Click));
+			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgUndo), "&Undo", new System.EventHandler(this.PopupMenu_Click));
 			this.fCommands.AddButton("Select &All", new System.EventHandler(this.PopupMenu_Click));
 			this.fCommands.AddButton("Delete &Text", new System.EventHandler(this.PopupMenu_Click));
-			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.Magnify), "&Print", new System.EventHandler(this.PopupMenu_Click));
-			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.Schedule), "&Schedule Time", new System.EventHandler(this.PopupMenu_Click));
-			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.AssignProject), "&Insert Task...", new System.EventHandler(this.PopupMenu_Click));
-			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.Assign), "&Assign Task...", new System.EventHandler(this.PopupMenu_Click));
+			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgFind), "&Print", new System.EventHandler(this.PopupMenu_Click));
+			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgAppointment), "&Schedule Time", new System.EventHandler(this.PopupMenu_Click));
+			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgAddTasksToProject), "&Insert Task...", new System.EventHandler(this.PopupMenu_Click));
+			this.fCommands.AddButton(ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgAssignTask), "&Assign Task...", new System.EventHandler(this.PopupMenu_Click));
 			this.fCommands.AddButton("&Remove From Project", new System.EventHandler(this.PopupMenu_Click));
 			this.fCommands.AddButton("Field Chooser", new System.EventHandler(this.PopupMenu_Click));
 
-			this.fCommands[0].Tag = new ShowAs(OutlookHelper.OutlinerType.Gage);
-			this.fCommands[1].Tag = new ShowAs(OutlookHelper.OutlinerType.Heading);
+			this.fCommands[0].Tag = new ShowAs(OutlookHelper.OutlinerType.FCGauge);
+			this.fCommands[1].Tag = new ShowAs(OutlookHelper.OutlinerType.FCHeading);
 			this.fCommands[2].Tag = new Gesture(OlTaskStatus.olTaskNotStarted);
 			this.fCommands[3].Tag = new Gesture(OlTaskStatus.olTaskComplete);
 			this.fCommands[4].Tag = new Gesture(OlTaskStatus.olTaskDeferred);
@@ -566,7 +566,7 @@ namespace NordeRixSuiteForms.Outliner
 			this.dateEditDueDate.ContextMenu = this.fRightClickMenu;
 			this.dateEditStartDate.ContextMenu = this.fRightClickMenu;
 
-			this.buttonEditAlreadyAssigned.Buttons[0].Image = ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.Copy);
+			this.buttonEditAlreadyAssigned.Buttons[0].Image = ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgCopy);
 
 
 		}

@@ -322,7 +322,7 @@ namespace NordeRixSuiteForms.Outliner {
                     outlookHelper.SuspendEvents();
                     try {
                         outlookHelper.CreateOutlinerTask("", OlImportance.olImportanceNormal, startDate, dueDate, fullpath, fProject.ProjectID, sortKey,
-                            OutlookHelper.OutlinerType.None, "", TaskHelper.FlagType.NotFlagged, out EntryID);
+                            OutlookHelper.OutlinerType.FCTask, "", TaskHelper.FlagType.NotFlagged, out EntryID);
                     } catch (System.Exception e) {
                         ShowUnhandledException(e, "Failed to create a new task step.");
                     } finally {
@@ -334,7 +334,7 @@ namespace NordeRixSuiteForms.Outliner {
                     UpdateItem(TaskField.Subject, node, "<Item was deleted outside of Projects>");
                     UpdateItem(TaskField.StartDate, node, startDate);
                     UpdateItem(TaskField.DueDate, node, dueDate);
-                    UpdateItem(TaskField.Type, node, OutlookHelper.OutlinerType.SummaryStep);
+                    UpdateItem(TaskField.Type, node, OutlookHelper.OutlinerType.FCGauge);
                     UpdateItem(TaskField.Expanded, node, true);
                 }
                 OutlookHelper.OutlinerType actualType = (OutlookHelper.OutlinerType)(Int32)data.GetValue(TaskField.Type);
@@ -342,12 +342,12 @@ namespace NordeRixSuiteForms.Outliner {
                 // SummaryStep. A leaf must be Step. Types are only written when bMakeChanges is
                 // true.
                 if (node.HasChildren) {
-                    if (actualType != OutlookHelper.OutlinerType.SummaryStep && actualType != OutlookHelper.OutlinerType.Summary) {
-                        if (bMakeChanges) UpdateItem(TaskField.Type, node, OutlookHelper.OutlinerType.SummaryStep);
+                    if (actualType != OutlookHelper.OutlinerType.FCGauge && actualType != OutlookHelper.OutlinerType.FCHeading) {
+                        if (bMakeChanges) UpdateItem(TaskField.Type, node, OutlookHelper.OutlinerType.FCGauge);
                     }
                 } else {
-                    if (actualType != OutlookHelper.OutlinerType.Step) {
-                        if (bMakeChanges) UpdateItem(TaskField.Type, node, OutlookHelper.OutlinerType.Step);
+                    if (actualType != OutlookHelper.OutlinerType.FCTask) {
+                        if (bMakeChanges) UpdateItem(TaskField.Type, node, OutlookHelper.OutlinerType.FCTask);
                     }
                 }
                 if (node.Nodes.Count > 0) { // if it has children, traverse them
@@ -574,7 +574,7 @@ namespace NordeRixSuiteForms.Outliner {
             if (fullpath.Length > 2048) {
                 return null;
             }
-            OutlookHelper.OutlinerType type = OutlookHelper.OutlinerType.Step;
+            OutlookHelper.OutlinerType type = OutlookHelper.OutlinerType.FCTask;
             System.DateTime startDate = OutlookHelper.NULL_DATE;
             System.DateTime dueDate = OutlookHelper.NULL_DATE;
             string EntryID = "";
@@ -628,10 +628,10 @@ namespace NordeRixSuiteForms.Outliner {
             // A task counts as delegated exactly when its display-to field is non-empty.
             OlTaskOwnership ownership = (assignedTo == "" ? OlTaskOwnership.olOwnTask : OlTaskOwnership.olDelegatedTask);
 
-            OutlookHelper.OutlinerType type = OutlookHelper.OutlinerType.None;
+            OutlookHelper.OutlinerType type = OutlookHelper.OutlinerType.FCTask;
             // Any failure while reading or converting the stored type leaves the type as None.
             try {
-                type = (OutlookHelper.OutlinerType)((Int32)(double)row.GetField(MapiFields.Field_QuadeLin_TYPE, OutlookHelper.OutlinerType.Step));
+                type = (OutlookHelper.OutlinerType)((Int32)(double)row.GetField(MapiFields.Field_QuadeLin_TYPE, OutlookHelper.OutlinerType.FCTask));
             } catch {
             }
             TreeListNode node = InsertNodeInTree(subject, priorityAndRank, flags, startDate, dueDate, percentComplete, EntryID, fullPath, type, status, sortKey,
@@ -728,7 +728,7 @@ namespace NordeRixSuiteForms.Outliner {
                             // uses to create a task for it.
                             if (node is null) {
                                 existingNode = TreeListAppendNode("", "", TaskHelper.FlagType.NotFlagged, OutlookHelper.NULL_DATE, OutlookHelper.NULL_DATE, 0, "",
-                                    fullpath, OutlookHelper.OutlinerType.Step, outlookStatus, sortKey, OlTaskOwnership.olOwnTask, expanded,
+                                    fullpath, OutlookHelper.OutlinerType.FCTask, outlookStatus, sortKey, OlTaskOwnership.olOwnTask, expanded,
                                     OutlookHelper.GetDefaultUser(), string.Empty, myID, "", "", existingNode);
                             } else {
                                 existingNode = node;

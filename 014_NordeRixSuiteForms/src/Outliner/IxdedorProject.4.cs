@@ -143,14 +143,14 @@ namespace NordeRixSuiteForms.Outliner
 					// with no later siblings the node keeps its type.
 					if (ok)
 					{
-						UpdateItem(TaskField.Type, current, OutlookHelper.OutlinerType.Parent);
+						UpdateItem(TaskField.Type, current, OutlookHelper.OutlinerType.FCGauge);
 					}
 
 					// When the node was its parent's first child, every sibling is now under it,
 					// so once it leaves the parent has no children and is retyped Task.
 					if (index == 0)
 					{
-						UpdateItem(TaskField.Type, current.ParentNode, OutlookHelper.OutlinerType.Task);
+						UpdateItem(TaskField.Type, current.ParentNode, OutlookHelper.OutlinerType.FCTask);
 					}
 
 					// Moves the node out to sit beside its old parent, under the node
@@ -561,7 +561,7 @@ namespace NordeRixSuiteForms.Outliner
 				{
 					// Only after a real move is the new parent retyped Parent and expanded, which
 					// keeps the moved node visible.
-					UpdateItem(TaskField.Type, newParentNode, OutlookHelper.OutlinerType.Parent);
+					UpdateItem(TaskField.Type, newParentNode, OutlookHelper.OutlinerType.FCGauge);
 
 					if (newParentNode != null)
 					{
@@ -615,7 +615,7 @@ namespace NordeRixSuiteForms.Outliner
 					// childless.
 					if (node.Level > 0 && parentNodes.Count <= 1)
 					{
-						UpdateItem(TaskField.Type, node.ParentNode, OutlookHelper.OutlinerType.Task); // kills two birds with one stone ...
+						UpdateItem(TaskField.Type, node.ParentNode, OutlookHelper.OutlinerType.FCTask); // kills two birds with one stone ...
 					}
 
 					TreeListDeleteNode(node); // ... by making this work.
@@ -820,21 +820,21 @@ namespace NordeRixSuiteForms.Outliner
 			// Handle Expand/Collapse image
 			if (!e.Node.HasChildren)
 			{
-				e.Graphics.DrawImageUnscaled(NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.BranchHasOnlyData), e.SelectRect);
+				e.Graphics.DrawImageUnscaled(NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.ImgBullet), e.SelectRect);
 			}
 			else
 			{
 				Rectangle r = e.SelectRect;
 				// The expand glyph is drawn 2 pixels right of and below the select area.
 				r.Offset(2, 2);
-				e.Graphics.DrawImageUnscaled(NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(e.Node.Expanded ? NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.BranchExpanded : NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.BranchCollapsed), r);
+				e.Graphics.DrawImageUnscaled(NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(e.Node.Expanded ? NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.ImgExpanded : NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.ImgCollapsed), r);
 			}
 
 			// Handle State Image.
 			OutlookHelper.OutlinerType nodeType = (OutlookHelper.OutlinerType)(int)ptd.GetValue(TaskField.Type);
 			// Task rows show an icon chosen from Status and Ownership, Parent rows a progress bar,
 			// and Group rows a fixed icon.
-			if (nodeType == OutlookHelper.OutlinerType.Task)
+			if (nodeType == OutlookHelper.OutlinerType.FCTask)
 			{
 				// make status image for cloned Owned tasks
 				Outlook.OlTaskStatus status = (Outlook.OlTaskStatus)ptd.GetValue(TaskField.Status);
@@ -844,7 +844,7 @@ namespace NordeRixSuiteForms.Outliner
 
 				DrawBitmapWithColor(e.Graphics, Color.Black, Color.Black, (Bitmap)NordeRixSuiteAddIn.Images.ToolbarImages.SmallImages.Images[(int)curImage], e.StateRect);
 			}
-			else if (nodeType == OutlookHelper.OutlinerType.Parent)
+			else if (nodeType == OutlookHelper.OutlinerType.FCGauge)
 			{
 				// The bar is 5 pixels tall, centred vertically, and one pixel narrower than the
 				// state area so its outline fits.
@@ -890,9 +890,9 @@ namespace NordeRixSuiteForms.Outliner
 				Pen linePen = new Pen(Color.FromArgb(0, 0, 0), 1);
 				e.Graphics.DrawRectangle(linePen, r);
 			}
-			else if (nodeType == OutlookHelper.OutlinerType.Group)
+			else if (nodeType == OutlookHelper.OutlinerType.FCHeading)
 			{
-				e.Graphics.DrawImageUnscaled(NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.GroupNode), e.StateRect);
+				e.Graphics.DrawImageUnscaled(NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.ImgShowAsHeading), e.StateRect);
 			}
 
 			// Marking the event handled replaces the control's default image drawing.

@@ -301,7 +301,7 @@ namespace NordeRixSuiteForms.Outliner
 						// Stake and Outline types get the summary message class and all other
 						// types get the plain task class; the type number and the class go out in
 						// one MAPI update.
-						if (oType == OutlookHelper.OutlinerType.Stake || oType == OutlookHelper.OutlinerType.Outline)
+						if (oType == OutlookHelper.OutlinerType.FCHeading || oType == OutlookHelper.OutlinerType.FCGauge)
 						{
 							outlookHelper.UpdateMAPIProperties(entryId, MapiFields.Field_QuadeLin_TYPE, (double)(int)oType, MapiFields.Field_PR_MESSAGE_CLASS, "IPM.Task.FCSummary");
 						}
@@ -311,7 +311,7 @@ namespace NordeRixSuiteForms.Outliner
 						}
 						// A node that becomes an Outline has its own progress recomputed, not its
 						// parent's.
-						if (oType == OutlookHelper.OutlinerType.Outline)
+						if (oType == OutlookHelper.OutlinerType.FCGauge)
 						{
 							UpdatePercentComplete(node);						
 						}
@@ -682,7 +682,7 @@ namespace NordeRixSuiteForms.Outliner
 					int length = Math.Min((i+1)*5, entryIDs.Length)-(lowOffset);
 					string[] currEntryIDs = new string[length];
 					Array.Copy(entryIDs, lowOffset, currEntryIDs, 0, length);
-					QueryHelper.GetProjectTasksWhereEntryIDs(currEntryIDs, ref sqlQuery);
+					QueryHelper.GetProjectTasksWhereEntryIDs(currEntryIDs, out sqlQuery);
 					RowCollection rc = outlookHelper.GetItems(sqlQuery);
 					// Rows are matched back by entry ID, so items keep the order of entryIDs and
 					// not the query's order; IDs with no row are skipped.

@@ -55,7 +55,7 @@ namespace NordeRixSuiteForms.Outliner
 			string[] entryIDs = null;
 			// Data that GetFCTaskDataObject cannot read as task entry IDs for the current store is
 			// rejected here, before anything is drawn or inserted.
-			if ( !HomePageHelper.GetFCTaskDataObject( e.Data, out entryIDs, outlookHelper.StoreID ) ) { return System.Windows.Forms.DragDropEffects.None; }
+			if ( !HomePageHelper.GetFCTaskDataObject( e.Data, ref entryIDs, outlookHelper.StoreID ) ) { return System.Windows.Forms.DragDropEffects.None; }
 
 			TreeList list = sender as TreeList;
 
@@ -276,7 +276,7 @@ namespace NordeRixSuiteForms.Outliner
 									fOwnerAlertSubject = subject;
 									ownerAlertTimer.Start();
 								}
-								fProject.PutItemInProject( task, nextSortKey, OutlookHelper.OutlinerType.Project );
+								fProject.PutItemInProject( task, nextSortKey, OutlookHelper.OutlinerType.FCProject );
 								task.Save();
 								tasksAdded++;
 							}
@@ -385,9 +385,9 @@ namespace NordeRixSuiteForms.Outliner
 			if ( IsClear() ) {return false;}
 
 			if ( treeList.FocusedNode == null ) { return false; }
-			string[] entryIDs;
+			string[] entryIDs = null;
 			// The clipboard must hold task entry IDs for the current store.
-			return ( HomePageHelper.GetFCTaskDataObject( Clipboard.GetDataObject(), out entryIDs, outlookHelper.StoreID ) );
+			return ( HomePageHelper.GetFCTaskDataObject( Clipboard.GetDataObject(), ref entryIDs, outlookHelper.StoreID ) );
 		}
 
 		#endregion
@@ -453,11 +453,11 @@ namespace NordeRixSuiteForms.Outliner
 		}
 		private void OnPaste()
 		{
-			string[] entryIDs;
-			bool linked;
+			string[] entryIDs = null;
+			bool linked = false;
 			// The pasted tasks go right after the focused node, by the same child-or-sibling rule
 			// as a drop. The call always passes copyNodes false and allowLinked true.
-			if ( HomePageHelper.GetFCTaskDataObject( Clipboard.GetDataObject(), out entryIDs, out linked, outlookHelper.StoreID ) )
+			if ( HomePageHelper.GetFCTaskDataObject( Clipboard.GetDataObject(), ref entryIDs, ref linked, outlookHelper.StoreID ) )
 			{
 				TreeListNode newNextNode = treeList.GetNodeByVisibleIndex( treeList.GetVisibleIndexByNode( treeList.FocusedNode ) + 1 );
 				TreeListNode newParentNode = null;

@@ -574,7 +574,7 @@ namespace NordeRixSuiteForms.Outliner
 				dataSet.Tables.Add(tasksTable);
 
 				// Create the query
-				QueryHelper.GetProjectTasksQuery(ProjectID, ref orderedTasks);
+				QueryHelper.GetProjectTasksQuery(ProjectID, out orderedTasks);
 
 				// Add the tasks to the path
 				RowCollection collection = outlookHelper.GetItems(orderedTasks);
@@ -590,7 +590,7 @@ namespace NordeRixSuiteForms.Outliner
 					newRow["fullpath"] = fullpath;
 					// Type is stored as a double, and the cast through int drops any fraction
 					// before the value goes back into the double column.
-					newRow["type"] = (int)(double)row.GetField(MapiFields.Field_QuadeLin_TYPE, OutlookHelper.OutlinerType.Task);
+					newRow["type"] = (int)(double)row.GetField(MapiFields.Field_QuadeLin_TYPE, OutlookHelper.OutlinerType.FCTask);
 					// A task without a start or due date falls back to NULL_DATE, which is written
 					// in the same yyyy-MM-dd form as a real date.
 					newRow["startDate"] = ((DateTime)row.GetField(MapiFields.Field_Task_DateStart, OutlookHelper.NULL_DATE)).ToString("yyyy-MM-dd");

@@ -535,7 +535,7 @@ namespace NordeRixSuiteForms.Outliner
                         params1 = entryIDs.GetRange(i, entryIDs.Count - i);
                     else
                         params1 = entryIDs.GetRange(i, 10);
-                    AddIn.HelperClasses.QueryHelper.GetProjectTasksWhereEntryIDs((string[])params1.ToArray(typeof(string)), ref query);
+                    AddIn.HelperClasses.QueryHelper.GetProjectTasksWhereEntryIDs((string[])params1.ToArray(typeof(string)), out query);
 
                     // Each batch's result set is summed into the running totals before the next
                     // batch is queried.

@@ -1978,25 +1978,25 @@ namespace NordeRixSuiteForms.Outliner
 			fCommands = new CommandBarItemCollection();
 			// The order of these AddButton calls defines the indexes named by the Action enum;
 			// inserting a button elsewhere than at the end shifts every later command.
-			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.SmallTasksNormal), "&Normal", new System.EventHandler(PopupMenu_Click) );
-			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.SmallTaskComplete), "&Completed", new System.EventHandler(PopupMenu_Click) );
-			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.SmallTaskInProcess), "&Forward", new System.EventHandler(PopupMenu_Click) );
-			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.SmallTaskWaiting), "&Delete", new System.EventHandler(PopupMenu_Click) );
-			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.SmallTaskDeferred), "Dele&gate", new System.EventHandler(PopupMenu_Click) );
-			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.DailyTaskActive), "&In Process", new System.EventHandler(PopupMenu_Click) );
+			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgGestureNotComplete), "&Normal", new System.EventHandler(PopupMenu_Click) );
+			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgGestureComplete), "&Completed", new System.EventHandler(PopupMenu_Click) );
+			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgGestureForward), "&Forward", new System.EventHandler(PopupMenu_Click) );
+			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgGestureDelete), "&Delete", new System.EventHandler(PopupMenu_Click) );
+			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgGestureDelegate), "Dele&gate", new System.EventHandler(PopupMenu_Click) );
+			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgGestureInProcess), "&In Process", new System.EventHandler(PopupMenu_Click) );
 
-			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.EditClear), "&Delete", new System.EventHandler(PopupMenu_Click), Keys.Control|Keys.D );
-			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.EditCut), "Cu&t", new System.EventHandler(PopupMenu_Click) );
-			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.EditCopy), "&Copy", new System.EventHandler(PopupMenu_Click) );
-			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.EditPaste), "&Paste", new System.EventHandler(PopupMenu_Click) );
+			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgDeleteBlack), "&Delete", new System.EventHandler(PopupMenu_Click), Keys.Control|Keys.D );
+			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgCut), "Cu&t", new System.EventHandler(PopupMenu_Click) );
+			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgCopy), "&Copy", new System.EventHandler(PopupMenu_Click) );
+			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgPaste), "&Paste", new System.EventHandler(PopupMenu_Click) );
 			fCommands.AddButton( "&Open", new EventHandler(PopupMenu_Click) );
-			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.EditUndo), "&Undo", new EventHandler(PopupMenu_Click) );
+			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgUndo), "&Undo", new EventHandler(PopupMenu_Click) );
 			fCommands.AddButton( "Select &All", new EventHandler(PopupMenu_Click) );
 			fCommands.AddButton( "Delete &Text", new EventHandler(PopupMenu_Click) );
-			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.FilePrint), "&Print", new EventHandler(PopupMenu_Click) );
-			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ToolAssign), "&Assign Task...", new EventHandler(PopupMenu_Click) );
+			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgPrint), "&Print", new EventHandler(PopupMenu_Click) );
+			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgAssignTask), "&Assign Task...", new EventHandler(PopupMenu_Click) );
 			fCommands.AddButton( "Field Chooser", new EventHandler(PopupMenu_Click) );
-			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ToolNew), "New Task", new EventHandler(PopupMenu_Click) );
+			fCommands.AddButton( ToolbarImages.GetSmallImage(ToolbarImages.ImageIndex.ImgNewTask), "New Task", new EventHandler(PopupMenu_Click) );
 
 			// Fill in the commands and set the tags so we will know what
 			// command to process for a given menu item.
@@ -3091,7 +3091,7 @@ namespace NordeRixSuiteForms.Outliner
 			string [] entryIDs = null;
 			// Only task data from this store counts as a Task drag; anything else must be a
 			// view-control selection or text, or the drop is refused.
-			if (NordeRixSuiteAddIn.HelperClasses.HomePageHelper.GetFCTaskDataObject( e.Data, out entryIDs, this.outlookHelper.StoreID))
+			if (NordeRixSuiteAddIn.HelperClasses.HomePageHelper.GetFCTaskDataObject( e.Data, ref entryIDs, this.outlookHelper.StoreID))
 			{
 				type = DragDropType.Task;
 			}
@@ -3351,7 +3351,7 @@ namespace NordeRixSuiteForms.Outliner
 			string[] entryIDs = null;
 			if (treeList.FocusedNode == null)
 				return false;
-			return NordeRixSuiteAddIn.HelperClasses.HomePageHelper.GetFCTaskDataObject( Clipboard.GetDataObject(), out entryIDs, this.outlookHelper.StoreID);
+			return NordeRixSuiteAddIn.HelperClasses.HomePageHelper.GetFCTaskDataObject( Clipboard.GetDataObject(), ref entryIDs, this.outlookHelper.StoreID);
 		}
 	
 		/// <summary>
@@ -3408,7 +3408,7 @@ namespace NordeRixSuiteForms.Outliner
 			// open editor.
 			string [] entryIDs = null;
 			bool bCopy = false;
-			if (NordeRixSuiteAddIn.HelperClasses.HomePageHelper.GetFCTaskDataObject( Clipboard.GetDataObject(), out entryIDs, out bCopy, this.outlookHelper.StoreID))
+			if (NordeRixSuiteAddIn.HelperClasses.HomePageHelper.GetFCTaskDataObject( Clipboard.GetDataObject(), ref entryIDs, ref bCopy, this.outlookHelper.StoreID))
 			{
 				System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
 				string[] newEntryIDs = InsertTaskClipboardData( entryIDs, bCopy );
@@ -3894,13 +3894,13 @@ namespace NordeRixSuiteForms.Outliner
 			{
 				object value1 = e.Node1.GetValue( "Status" );
 				object value2 = e.Node2.GetValue( "Status" );
-				ToolbarImages.ImageIndex i1 = value1 is ToolbarImages.ImageIndex ? (ToolbarImages.ImageIndex) value1 : ToolbarImages.ImageIndex.SmallTasksNormal;
-				ToolbarImages.ImageIndex i2 = value2 is ToolbarImages.ImageIndex ? (ToolbarImages.ImageIndex) value2 : ToolbarImages.ImageIndex.SmallTasksNormal;
-				if (i1 == ToolbarImages.ImageIndex.SmallTaskComplete && i2 != ToolbarImages.ImageIndex.SmallTaskComplete)
+				ToolbarImages.ImageIndex i1 = value1 is ToolbarImages.ImageIndex ? (ToolbarImages.ImageIndex) value1 : ToolbarImages.ImageIndex.ImgGestureNotComplete;
+				ToolbarImages.ImageIndex i2 = value2 is ToolbarImages.ImageIndex ? (ToolbarImages.ImageIndex) value2 : ToolbarImages.ImageIndex.ImgGestureNotComplete;
+				if (i1 == ToolbarImages.ImageIndex.ImgGestureComplete && i2 != ToolbarImages.ImageIndex.ImgGestureComplete)
 				{
 					e.Result = e.SortOrder == SortOrder.Ascending ? 1 : -1;
 				}
-				else if (i1 != ToolbarImages.ImageIndex.SmallTaskComplete && i2 == ToolbarImages.ImageIndex.SmallTaskComplete)
+				else if (i1 != ToolbarImages.ImageIndex.ImgGestureComplete && i2 == ToolbarImages.ImageIndex.ImgGestureComplete)
 				{
 					e.Result = e.SortOrder == SortOrder.Ascending ? -1 : 1;
 				}
@@ -3949,7 +3949,7 @@ namespace NordeRixSuiteForms.Outliner
 				string rtf = OutlookHelper.GetRTFBody( ((TaskListTaskData) e.Node.Tag).GetValue( TaskField.EntryID ) as string );
 				if (! IsEmptyRTF(rtf))
 				{
-					Bitmap bitmap = (Bitmap) ToolbarImages.GetSmallImage( ToolbarImages.ImageIndex.Notepad );
+					Bitmap bitmap = (Bitmap) ToolbarImages.GetSmallImage( ToolbarImages.ImageIndex.ImgNote );
 					int x = e.Bounds.X + e.Bounds.Width - 16;
 					int y = e.Bounds.Y + (e.Bounds.Height - 16) / 2;
 					e.Graphics.DrawImage( bitmap, x, y, 16, 16 );

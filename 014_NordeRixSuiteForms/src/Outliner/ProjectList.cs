@@ -99,7 +99,7 @@ namespace NordeRixSuiteForms.Outliner
 						// starts out visible.
 						newItem.Complete = false;
 
-						OutlookHelper.SetOutlinerUserProperties(newItem, "", projectID, "", OutlookHelper.OutlinerType.Project, TaskHelper.FlagType.None);
+						OutlookHelper.SetOutlinerUserProperties(newItem, "", projectID, "", OutlookHelper.OutlinerType.FCProject, TaskHelper.FlagType.None);
 					
 						// The project is saved before the import starts, because the imported
 						// tasks are created against projectID.
@@ -181,7 +181,7 @@ namespace NordeRixSuiteForms.Outliner
 									// never empty.
 									association = association.Substring(0, association.Length - 1);// remove the trailing '.'
 
-									OutlookHelper.OutlinerType type = OutlookHelper.OutlinerType.Task;
+									OutlookHelper.OutlinerType type = OutlookHelper.OutlinerType.FCTask;
 									try
 									{
 										// Example: "2" becomes 2.0, which is cast to the enum

@@ -31,7 +31,7 @@ namespace NordeRixSuiteForms.TodayPageHacks
             if( !ProductHelper.CheckAccessRights(prdctAry) )
             {
                 //switch to default page 
-                Connect.SwitchFolders( Connect.Folder.Default);
+                Connect.SwitchFolders( Connect.Folder.Inbox);
                 return;
             }
 
