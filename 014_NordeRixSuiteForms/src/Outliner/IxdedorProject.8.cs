@@ -28,7 +28,6 @@ using DevExpress.XtraTreeList.StyleFormatConditions;
 using DevExpress.XtraTreeList.ViewInfo;
 using Microsoft.Win32;
 using DevExpress.Utils;
-using Degenkolb.ShellUtility;
 using System.Collections.Generic;
 
 namespace NordeRixSuiteForms.Outliner

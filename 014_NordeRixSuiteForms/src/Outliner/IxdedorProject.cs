@@ -33,7 +33,6 @@ using Microsoft.Office.Interop.Outlook;
 using Fields = Microsoft.Office.Interop.Outlook.Fields;
 using NordeRixSuiteAddIn.HelperClasses;
 using NordeRixSuiteAddIn.Images;
-using Action = NordeRixSuiteAddIn.HelperClasses.Action;
 
 namespace NordeRixSuiteForms.Outliner
 {

@@ -30,8 +30,6 @@ using NordeRixSuiteAddIn;
 using NordeRixSuiteAddIn.HelperClasses;
 using NordeRixSuiteAddIn.Licensing;
 using NordeRixSuiteAddIn.Images;
-using NordeRixSuiteAddIn.Images.ImgClasses;
-using NordeRixSuiteAddIn.Toolbars;
 using Microsoft.Office.Interop.Outlook;
 using Garviria.Data;
 using Garviria.Common;

@@ -10,7 +10,6 @@ using System.Windows.Forms;
 
 using NordeRixSuiteAddIn;
 using NordeRixSuiteAddIn.HelperClasses;
-using NordeRixSuiteAddIn.Resource;
 
 namespace NordeRixSuiteForms.TodayPageHacks
 {
