@@ -138,3 +138,69 @@ BOOL CloseServiceHandle(HANDLE handle)
 {
     return handle == &scmanager_handle || handle == &spooler_handle;
 }
+
+/* ---------------------------------------------------------------- user32: windows (014's page controls) ---- */
+/* Mono's Windows Forms windows are not native windows that this library can see: a window walk finds no child,
+ * sibling or parent, a window has no class name, caption or rectangle here, subclassing installs nothing (the
+ * caller's own procedure keeps running) and painting is never locked. Registered messages get real, stable
+ * numbers from 0xC000 up, one per name. */
+
+typedef intptr_t LONG_PTR;
+
+typedef struct
+{
+    int32_t left;
+    int32_t top;
+    int32_t right;
+    int32_t bottom;
+} RECT;
+
+#define MAX_REGISTERED_MESSAGES 256
+static char *registered_messages[MAX_REGISTERED_MESSAGES];
+static unsigned int registered_message_count;
+
+unsigned int RegisterWindowMessage(const char *name)
+{
+    unsigned int i;
+    if (name == NULL || *name == '\0')
+        return 0;
+    for (i = 0; i < registered_message_count; i++)
+        if (strcasecmp(registered_messages[i], name) == 0)
+            return 0xC000 + i;
+    if (registered_message_count == MAX_REGISTERED_MESSAGES)
+        return 0;
+    registered_messages[registered_message_count] = strdup(name);
+    return 0xC000 + registered_message_count++;
+}
+
+BOOL LockWindowUpdate(HANDLE window) { return 1; }
+HANDLE GetWindow(HANDLE window, unsigned int command) { return NULL; }
+HANDLE GetParent(HANDLE window) { return NULL; }
+HANDLE GetForegroundWindow(void) { return NULL; }
+BOOL IsWindowVisible(HANDLE window) { return 0; }
+BOOL GetWindowRect(HANDLE window, RECT *rect) { return 0; }
+BOOL MessageBeep(unsigned int type) { return 1; }
+BOOL SetWindowText(HANDLE window, const char *text) { return 1; }
+LONG_PTR GetWindowLongPtr(HANDLE window, int index) { return 0; }
+LONG_PTR SetWindowLongPtr(HANDLE window, int index, LONG_PTR value) { return 0; }
+
+int GetClassName(HANDLE window, char *name, int size)
+{
+    if (name != NULL && size > 0)
+        name[0] = '\0';
+    return 0;
+}
+
+int GetWindowText(HANDLE window, char *text, int size)
+{
+    if (text != NULL && size > 0)
+        text[0] = '\0';
+    return 0;
+}
+
+typedef int (*WNDPROC)(HANDLE, int, int, int);
+
+int CallWindowProc(WNDPROC procedure, HANDLE window, int message, int wParam, int lParam)
+{
+    return procedure != NULL ? procedure(window, message, wParam, lParam) : 0;
+}
