@@ -294,16 +294,16 @@ namespace NordeRixSuiteForms
 		/// </summary>
 		private void InitializeToolbar()
 		{
-			PrevDayToolbar.ImageList = Images.ToolbarImages.SmallImages;
+			PrevDayToolbar.ImageList = NordeRixSuiteAddIn.Images.ToolbarImages.SmallImages;
 			PrevDay.ImageIndex = 13;
 			PrevDayToolbar.ButtonClick += new System.Windows.Forms.ToolBarButtonClickEventHandler(this.tb_ButtonClick);
 
-			NextDayToolbar.ImageList = Images.ToolbarImages.SmallImages;
+			NextDayToolbar.ImageList = NordeRixSuiteAddIn.Images.ToolbarImages.SmallImages;
 			NextDay.ImageIndex = 14;
 			NextDayToolbar.ButtonClick += new System.Windows.Forms.ToolBarButtonClickEventHandler(this.tb_ButtonClick);
 
 
-			tb2.ImageList = Images.ToolbarImages.SmallImages;
+			tb2.ImageList = NordeRixSuiteAddIn.Images.ToolbarImages.SmallImages;
 
 			tbbColor.ImageIndex = 56;
 			tbbBold.ImageIndex = 51;

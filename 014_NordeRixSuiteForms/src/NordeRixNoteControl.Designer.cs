@@ -192,7 +192,7 @@ namespace NordeRixSuiteForms
             this.stylusStateButton3.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
             resources.ApplyResources(this.stylusStateButton3, "stylusStateButton3");
             this.stylusStateButton3.Name = "stylusStateButton3";
-            this.stylusStateButton3.StylusStateButtonType = Garviria.OnCourse.Ink.Tools.StylusStateButtonType.Text;
+            this.stylusStateButton3.StylusStateButtonType = Garviria.OnCourse.Ink.Tools.StylusStateButtonType.Mouse;
             //
             // toolStripSeparator3
             // 
@@ -317,7 +317,7 @@ namespace NordeRixSuiteForms
             this.listStyleButton1.AccessibleRole = System.Windows.Forms.AccessibleRole.PushButton;
             this.listStyleButton1.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
             resources.ApplyResources(this.listStyleButton1, "listStyleButton1");
-            this.listStyleButton1.ListStyleButtonType = Garviria.OnCourse.Ink.Tools.ListStyleButtonType.Bulleted;
+            this.listStyleButton1.ListStyleButtonType = Garviria.OnCourse.Ink.Tools.ListStyleButtonType.Bullets;
             this.listStyleButton1.Name = "listStyleButton1";
             //
             // listStyleButton2
@@ -325,7 +325,7 @@ namespace NordeRixSuiteForms
             this.listStyleButton2.AccessibleRole = System.Windows.Forms.AccessibleRole.PushButton;
             this.listStyleButton2.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
             resources.ApplyResources(this.listStyleButton2, "listStyleButton2");
-            this.listStyleButton2.ListStyleButtonType = Garviria.OnCourse.Ink.Tools.ListStyleButtonType.Numbered;
+            this.listStyleButton2.ListStyleButtonType = Garviria.OnCourse.Ink.Tools.ListStyleButtonType.Numbering;
             this.listStyleButton2.Name = "listStyleButton2";
             //
             // fontNameCombo1
@@ -475,7 +475,7 @@ namespace NordeRixSuiteForms
 
                             // This is a new note
                             fScribble.Stationery = Garviria.OnCourse.Ink.Stationery.CreateStockStationeryWithTitle(
-                                Garviria.OnCourse.Ink.StationeryStockType.Plain, 15000);
+                                Garviria.OnCourse.Ink.StationeryStockType.Blank, 15000);
                         }
                         else
                         {
