@@ -114,68 +114,96 @@ namespace AxSHDocVw
 		}
 
 		/// <summary>
-		/// The document: its body holds the HTML written to it.
+		/// The document: its body holds the HTML written to it, and its images are the img tags
+		/// of that HTML.
 		/// </summary>
-		private class HtmlDocument : HTMLDocument, IHTMLElement, IHTMLWindow2, IHTMLElementCollection
+		private class HtmlDocument : HTMLDocument, IHTMLWindow2
 		{
-			private AxWebBrowser fOwner;
-			private string fHtml = "";
-			private ArrayList fImages = new ArrayList();
+			private Element fBody;
+			private ElementCollection fImages = new ElementCollection();
 
 			public HtmlDocument(AxWebBrowser owner)
 			{
-				fOwner = owner;
+				fBody = new Element(this, owner);
 			}
 
-			public IHTMLElement body { get { return this; } }
+			public IHTMLElement body { get { return fBody; } }
 			public IHTMLWindow2 parentWindow { get { return this; } }
-			public IHTMLElementCollection images { get { return this; } }
-
-			public string innerHTML
-			{
-				get { return fHtml; }
-				set { SetHtml(value); fOwner.ShowHtml(fHtml); }
-			}
+			public IHTMLElementCollection images { get { return fImages; } }
+			public IHTMLLocation location { get { return null; } }
+			public IHTMLDocument2 document { get { return null; } }
 
 			public void SetHtml(string html)
 			{
-				fHtml = html == null ? "" : html;
+				fBody.SetHtml(html);
 				fImages.Clear();
-				foreach (Match m in Regex.Matches(fHtml, "<img\\b[^>]*?\\bsrc\\s*=\\s*[\"']?([^\"' >]*)", RegexOptions.IgnoreCase))
+				foreach (Match m in Regex.Matches(fBody.innerHTML, "<img\\b[^>]*?\\bsrc\\s*=\\s*[\"']?([^\"' >]*)", RegexOptions.IgnoreCase))
 				{
-					fImages.Add(new Image(m.Groups[1].Value));
+					Element image = new Element(this, null);
+					image.src = m.Groups[1].Value;
+					fImages.Add(image);
 				}
 			}
 
 			public void scrollTo(int x, int y)
 			{
 			}
-
-			public IEnumerator GetEnumerator()
-			{
-				return fImages.GetEnumerator();
-			}
 		}
 
-		private class Image : IHTMLElement, IHTMLImgElement
+		/// <summary>
+		/// An element: the body (with an owner, whose renderer shows what is written to it) or an
+		/// image. Only the text, the source and the tag name are kept.
+		/// </summary>
+		private class Element : IHTMLElement, IHTMLImgElement
 		{
-			private string fSrc;
+			private HtmlDocument fDocument;
+			private AxWebBrowser fOwner;
+			private string fHtml = "";
 
-			public Image(string src)
+			public Element(HtmlDocument document, AxWebBrowser owner)
 			{
-				fSrc = src;
+				fDocument = document;
+				fOwner = owner;
 			}
 
-			public string src
+			public void SetHtml(string html)
 			{
-				get { return fSrc; }
-				set { fSrc = value; }
+				fHtml = html == null ? "" : html;
 			}
 
 			public string innerHTML
 			{
-				get { return ""; }
-				set { }
+				get { return fHtml; }
+				set
+				{
+					fDocument.SetHtml(value);
+					fOwner.ShowHtml(fHtml);
+				}
+			}
+
+			public string src { get; set; }
+			public string tagName { get { return fOwner != null ? "BODY" : "IMG"; } }
+			public string innerText { get { return Regex.Replace(fHtml, "<[^>]*>", ""); } set { innerHTML = value; } }
+			public string outerHTML { get { return fHtml; } set { innerHTML = value; } }
+			public IHTMLElementCollection children { get { return new ElementCollection(); } }
+			public string className { get; set; }
+			public string id { get; set; }
+			public int offsetHeight { get { return 0; } }
+			public int offsetLeft { get { return 0; } }
+			public int offsetTop { get { return 0; } }
+			public int offsetWidth { get { return 0; } }
+			public IHTMLElement offsetParent { get { return null; } }
+			public IHTMLElement parentElement { get { return null; } }
+			public IHTMLStyle style { get { return null; } }
+		}
+
+		private class ElementCollection : ArrayList, IHTMLElementCollection
+		{
+			public int length { get { return Count; } }
+
+			public object item(object name, object index)
+			{
+				return this[Convert.ToInt32(index == null ? name : index)];
 			}
 		}
 	}

@@ -2,8 +2,8 @@ namespace NordeRixSuiteForms.AxViewCtl{internal interface IAxViewCtlHostParent{v
 /*
  * Hosts the Outlook View Control (OLXLib.ViewCtl) on a page the way the ActiveX wrapper did: it
  * creates the control, docks it, and passes the folder, view, view XML, selection and the item
- * commands through to it. BeforeViewSwitch is raised before the view changes, and a handler can
- * cancel the switch.
+ * commands through to it. The control's BeforeViewSwitch is raised again as this wrapper's, and a
+ * handler can cancel the switch.
  */
 namespace NordeRixSuiteForms.AxViewCtl
 {
@@ -35,6 +35,7 @@ namespace NordeRixSuiteForms.AxViewCtl
 			ocx = new OLXLib.ViewCtl();
 			ocx.Dock = DockStyle.Fill;
 			ocx.PreviewKeyDown += new PreviewKeyDownEventHandler(Ocx_PreviewKeyDown);
+			ocx.BeforeViewSwitch += new OLXLib.ViewCtlEvents_BeforeViewSwitchEventHandler(Ocx_BeforeViewSwitch);
 			Controls.Add(ocx);
 		}
 
@@ -62,22 +63,12 @@ namespace NordeRixSuiteForms.AxViewCtl
 		}
 
 		/// <summary>
-		/// The name of the view shown; a switch to another name raises BeforeViewSwitch first.
+		/// The name of the view shown.
 		/// </summary>
 		public object View
 		{
 			get { return ocx.View; }
-			set
-			{
-				if (BeforeViewSwitch != null && (string)value != ocx.View)
-				{
-					ViewCtlEvents_BeforeViewSwitchEvent e = new ViewCtlEvents_BeforeViewSwitchEvent(value, false);
-					BeforeViewSwitch(this, e);
-					if (e.cancel)
-						return;
-				}
-				ocx.View = (string)value;
-			}
+			set { ocx.View = (string)value; }
 		}
 
 		public string ViewXML
@@ -111,6 +102,16 @@ namespace NordeRixSuiteForms.AxViewCtl
 		public void SendAndReceive() { ocx.SendAndReceive(); }
 		public void PrintItem() { ocx.PrintItem(); }
 		public void AdvancedFind() { ocx.AdvancedFind(); }
+
+		private void Ocx_BeforeViewSwitch(object newView, ref bool cancel)
+		{
+			if (BeforeViewSwitch != null)
+			{
+				ViewCtlEvents_BeforeViewSwitchEvent e = new ViewCtlEvents_BeforeViewSwitchEvent(newView, cancel);
+				BeforeViewSwitch(this, e);
+				cancel = e.cancel;
+			}
+		}
 
 		/// <summary>
 		/// Keys pressed in the hosted control reach the page's handlers as this control's own.
