@@ -141,7 +141,8 @@ BOOL CloseServiceHandle(HANDLE handle)
 
 /* ---------------------------------------------------------------- user32: windows (014's page controls) ---- */
 /* Mono's Windows Forms windows are not native windows that this library can see: a window walk finds no child,
- * sibling or parent, a window has no class name, caption or rectangle here, subclassing installs nothing (the
+ * sibling or parent (GetWindow, GetParent and GetWindowText are in the section above), a window has no class name
+ * or rectangle here, subclassing installs nothing (the
  * caller's own procedure keeps running) and painting is never locked. Registered messages get real, stable
  * numbers from 0xC000 up, one per name. */
 
@@ -174,8 +175,6 @@ unsigned int RegisterWindowMessage(const char *name)
 }
 
 BOOL LockWindowUpdate(HANDLE window) { return 1; }
-HANDLE GetWindow(HANDLE window, unsigned int command) { return NULL; }
-HANDLE GetParent(HANDLE window) { return NULL; }
 HANDLE GetForegroundWindow(void) { return NULL; }
 BOOL IsWindowVisible(HANDLE window) { return 0; }
 BOOL GetWindowRect(HANDLE window, RECT *rect) { return 0; }
@@ -188,13 +187,6 @@ int GetClassName(HANDLE window, char *name, int size)
 {
     if (name != NULL && size > 0)
         name[0] = '\0';
-    return 0;
-}
-
-int GetWindowText(HANDLE window, char *text, int size)
-{
-    if (text != NULL && size > 0)
-        text[0] = '\0';
     return 0;
 }
 
