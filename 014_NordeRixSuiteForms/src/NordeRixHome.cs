@@ -53,7 +53,7 @@ namespace NordeRixSuiteForms
             try
             {
                 //Check for valid access rights
-                ProductHelper.Product[] prdctAry = new ProductHelper.Product[] { ProductHelper.Product.NordeRix };
+                ProductHelper.Product[] prdctAry = new ProductHelper.Product[] { ProductHelper.Product.NordeRixOutlook };
                 // Without access rights the constructor returns with control still null, so
                 // OnPaint shows the message with an empty reason.
                 if( !ProductHelper.CheckAccessRights(prdctAry) )

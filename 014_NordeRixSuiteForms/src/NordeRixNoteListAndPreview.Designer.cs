@@ -26,7 +26,7 @@ namespace NordeRixSuiteForms
 
         public NordeRixNoteListAndPreview()
         {
-            ProductHelper.Product[] products = new ProductHelper.Product[] { ProductHelper.Product.NordeRix };
+            ProductHelper.Product[] products = new ProductHelper.Product[] { ProductHelper.Product.NordeRixOutlook };
             if (!ProductHelper.CheckAccessRights(products))
             {
                 Connect.SwitchFolders(Connect.Folder.NordeRixHome);

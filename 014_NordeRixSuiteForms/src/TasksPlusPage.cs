@@ -363,7 +363,7 @@ namespace NordeRixSuiteForms {
 			// If the access check fails, the page switches folders and returns before
 			// InitializeComponent, so no child controls are created and the load timer is never
 			// started.
-			if (! ProductHelper.CheckAccessRights(ProductHelper.Product.TaskPlus)) {
+			if (! ProductHelper.CheckAccessRights(ProductHelper.Product.TasksPlus)) {
 				Connect.SwitchFolders(Connect.Folder.NordeRixHome);
 				return;
 			}
@@ -511,7 +511,7 @@ namespace NordeRixSuiteForms {
 		#endregion
 
 		#region Protected and Public methods
-		protected override void WndProc(ref Message m) {
+		protected override void WndProc(ref System.Windows.Forms.Message m) {
 			// Settings are saved when the window is destroyed.
 			if (m.Msg == 0x0002) { // WM_DESTROY
 				SaveSettings();

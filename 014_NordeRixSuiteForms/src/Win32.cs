@@ -51,7 +51,7 @@ namespace NordeRixSuiteForms
         public const uint WM_CONTEXTMENU = 0x007b;
         public const uint WM_GETDLGCODE = 0x0087;
         public const uint EM_SETSEL = 0x00B1;
-        public const uint WM_KEYDOWN = 0x0100;
+        public const int WM_KEYDOWN = 0x0100;
         public const uint WM_KEYUP = 0x0101;
         public const uint WM_CHAR = 0x0102;
         public const uint WM_SYSKEYDOWN = 0x0104;
@@ -64,19 +64,19 @@ namespace NordeRixSuiteForms
         public const uint WM_PARENTNOTIFY = 0x0210;
         public const uint WM_USER = 0x0400;
 
-        public const uint VK_RETURN = 0x0D;
-        public const uint VK_ESCAPE = 0x1B;
-        public const uint VK_LEFT = 0x25;
-        public const uint VK_UP = 0x26;
-        public const uint VK_RIGHT = 0x27;
-        public const uint VK_DOWN = 0x28;
-        public const uint VK_INSERT = 0x2D;
-        public const uint VK_DELETE = 0x2E;
-        public const uint VK_D = 0x44;
-        public const uint VK_I = 0x49;
-        public const uint VK_N = 0x4E;
-        public const uint VK_T = 0x54;
-        public const uint VK_CONTROL = 0x11;
+        public const int VK_RETURN = 0x0D;
+        public const int VK_ESCAPE = 0x1B;
+        public const int VK_LEFT = 0x25;
+        public const int VK_UP = 0x26;
+        public const int VK_RIGHT = 0x27;
+        public const int VK_DOWN = 0x28;
+        public const int VK_INSERT = 0x2D;
+        public const int VK_DELETE = 0x2E;
+        public const int VK_D = 0x44;
+        public const int VK_I = 0x49;
+        public const int VK_N = 0x4E;
+        public const int VK_T = 0x54;
+        public const int VK_CONTROL = 0x11;
 
         public const uint MK_LBUTTON = 0x0001;
         public const uint MK_RBUTTON = 0x0002;

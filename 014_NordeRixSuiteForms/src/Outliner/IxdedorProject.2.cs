@@ -232,7 +232,7 @@ namespace NordeRixSuiteForms.Outliner
 		/// Returning true consumes the key. Keys with no match here, and keys pressed while the
 		/// tree is empty or absent, go to the base handling.
 		/// </summary>
-		protected override bool ProcessCmdKey(ref Message m, Keys keyData)
+		protected override bool ProcessCmdKey(ref System.Windows.Forms.Message m, Keys keyData)
 		{
 			try
 			{

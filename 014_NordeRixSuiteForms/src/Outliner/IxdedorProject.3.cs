@@ -25,7 +25,7 @@ namespace NordeRixSuiteForms.Outliner {
 	using DevExpress.XtraTreeList.Columns;
     using Garviria.Data.ProfileManager;
 
-    public partial class IxdedorProject : System.Windows.Forms.UserControl, ICommandTarget {
+    public partial class IxdedorProject : System.Windows.Forms.UserControl, Garviria.Common.ICommandTarget {
 
         /// <summary>
         /// Schedule-time is enabled only when a project is loaded and at least one node is

@@ -45,7 +45,7 @@ using NordeRixSuiteForms.Outliner;
 
 namespace NordeRixSuiteForms.Outliner
 {
-	public partial class IxdedorProject : System.Windows.Forms.UserControl, ICommandTarget
+	public partial class IxdedorProject : System.Windows.Forms.UserControl, Garviria.Common.ICommandTarget
 	{
 		/// <summary>
 		/// Saves one edited field of a node: the node's ProjectTaskData is set through SetValue,

@@ -10,7 +10,6 @@
  */
 using System;
 using System.Data;
-using System.Windows;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.Windows.Forms;
@@ -355,7 +354,7 @@ namespace NordeRixSuiteForms.Outliner
 			// into an open editor on the focused node.
 			if ( CanPasteBranch() ) { return true; }
 
-			IDataObject dataObject = Clipboard.GetDataObject();
+			System.Windows.Forms.IDataObject dataObject = Clipboard.GetDataObject();
 
 			if ( (treeList.FocusedNode != null) && (treeList.ActiveEditor != null)
 				&& ( dataObject != null ) && dataObject.GetDataPresent( DataFormats.Text ) ) { return true; }

@@ -33,6 +33,7 @@ using Microsoft.Office.Interop.Outlook;
 using Fields = Microsoft.Office.Interop.Outlook.Fields;
 using NordeRixSuiteAddIn.HelperClasses;
 using NordeRixSuiteAddIn.Images;
+using Color = System.Drawing.Color;
 
 namespace NordeRixSuiteForms.Outliner
 {
@@ -234,9 +235,9 @@ namespace NordeRixSuiteForms.Outliner
 			imageComboFlag.SmallImages = ToolbarImages.SmallImages;
 			// Item 0 keeps no image, so flag value 0 shows blank, and items 1 to 3 get red, yellow
 			// and green, the same values ExportToExcel colours.
-			imageComboFlag.Items[1].ImageIndex = (int)ImageId.EditorFlagRed;
-			imageComboFlag.Items[2].ImageIndex = (int)ImageId.EditorFlagYellow;
-			imageComboFlag.Items[3].ImageIndex = (int)ImageId.EditorFlagGreen;
+			imageComboFlag.Items[1].ImageIndex = (int)ToolbarImages.ImageIndex.ImgRedFlag;
+			imageComboFlag.Items[2].ImageIndex = (int)ToolbarImages.ImageIndex.ImgYellowFlag;
+			imageComboFlag.Items[3].ImageIndex = (int)ToolbarImages.ImageIndex.ImgGreenFlag;
 
 			// Register for events
 			outlookHelper = new OutlookFolderHelper(OlDefaultFolders.olFolderTasks);
@@ -926,7 +927,7 @@ namespace NordeRixSuiteForms.Outliner
 		/// The caller must use SendMessage and pointers to guarantee the
 		/// outstanding XML string isn't re-entered in a multi-threaded sense.
 		/// </remarks>
-		protected override void WndProc(ref Message m)
+		protected override void WndProc(ref System.Windows.Forms.Message m)
 		{
 			// Note: Message is really a structure, not a class, so you can't compare with null
 			if (m.Msg == s_msgNordeRixTesting)

@@ -306,12 +306,12 @@ namespace NordeRixSuiteForms.Outliner
 		    try
 		    {
                 // License check - ensure the user has access to this part of the application
-                AddIn.HelperClasses.ProductHelper.Product[] products = { AddIn.HelperClasses.ProductHelper.Product.Suite, AddIn.HelperClasses.ProductHelper.Product.Outline };
+                AddIn.HelperClasses.ProductHelper.Product[] products = { AddIn.HelperClasses.ProductHelper.Product.NordeRixOutlook, AddIn.HelperClasses.ProductHelper.Product.ProjectsPlus };
                 // Switches Outlook back to the Tasks folder and leaves this control empty when the
                 // user has neither product.
                 if (!AddIn.HelperClasses.ProductHelper.CheckAccessRights(products))
                 {
-                    AddIn.Connect.SwitchFolders(AddIn.Connect.Folder.Tasks);
+                    AddIn.Connect.SwitchFolders(AddIn.Connect.Folder.Inbox);
                     return;
                 }
                 
@@ -2363,7 +2363,7 @@ namespace NordeRixSuiteForms.Outliner
                                 completeStatusEntryIDs, out actualWork, out estimatedWork, out redCount, out yellowCount, out greenCount);
                             // As in the preview, remaining work is clamped at zero and remaining
                             // duration is capped at the total duration.
-                            decimal remainingWork = (estimatedWork - actualWork) >= 0 ? (estimatedWork - actualWork) : 0;
+                            int remainingWork = (estimatedWork - actualWork) >= 0 ? (estimatedWork - actualWork) : 0;
 
                             decimal remainingDuration = TaskHelper.CalculateDuration(DateTime.Now.Date, taskItem.DueDate) - 1;
                             decimal totalDuration = TaskHelper.CalculateDuration(taskItem.StartDate, taskItem.DueDate);

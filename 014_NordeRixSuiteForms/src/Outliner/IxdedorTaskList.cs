@@ -37,6 +37,7 @@ using Garviria.Mapi;
 using Application = Microsoft.Office.Interop.Outlook.Application;
 using Exception = System.Exception;
 using Row = Garviria.Data.Row;
+using Color = System.Drawing.Color;
 using DevExpress.XtraEditors;
 
 namespace NordeRixSuiteForms.Outliner
@@ -584,7 +585,7 @@ namespace NordeRixSuiteForms.Outliner
 
 
 			// Do not show Project column unless the user is using NordeRix
-			m_hideProjectColumn = !NordeRixSuiteAddIn.Licensing.LicenseHelper.AllowProductToRun(ProductHelper.Product.NordeRix) &&	!NordeRixSuiteAddIn.Licensing.LicenseHelper.AllowProductToRun(ProductHelper.Product.NordeRixProfessional);
+			m_hideProjectColumn = !NordeRixSuiteAddIn.Licensing.LicenseHelper.AllowProductToRun(ProductHelper.Product.NordeRixOutlook) &&	!NordeRixSuiteAddIn.Licensing.LicenseHelper.AllowProductToRun(ProductHelper.Product.ProjectsPlus);
 
 			// Separate registry keys keep the layouts with and without the Project column apart.
 			m_layoutRegistryString = m_hideProjectColumn ? "TasksPlusTaskList" : "NordeRixOutlookTaskList";
@@ -3326,7 +3327,7 @@ namespace NordeRixSuiteForms.Outliner
 			if (this.CanPasteBranch())
 				return true;
 			
-			IDataObject dataObj = Clipboard.GetDataObject();
+			System.Windows.Forms.IDataObject dataObj = Clipboard.GetDataObject();
 			if (treeList.FocusedNode != null && treeList.ActiveEditor != null  && dataObj != null && dataObj.GetDataPresent(DataFormats.Text))
 				return true;
 			 

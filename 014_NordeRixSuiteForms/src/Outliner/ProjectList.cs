@@ -18,7 +18,7 @@ using Garviria.Data;
 using Garviria.Mapi;
 using NordeRixSuiteAddIn;
 using NordeRixSuiteAddIn.HelperClasses;
-using ExpandedStateTracker = IxdedorProject.ExpandedStateTracker;
+using ExpandedStateTracker = NordeRixSuiteForms.Outliner.IxdedorProject.ExpandedStateTracker;
 
 namespace NordeRixSuiteForms.Outliner
 {	
@@ -143,7 +143,7 @@ namespace NordeRixSuiteForms.Outliner
 								// This local variable hides the field of the same name. It points
 								// at the default folder and is closed only after every row has
 								// been processed.
-								OutlookFolderHelper fOutlookHelper = new OutlookFolderHelper(OutlookHelper.GetDefaultSdtFolderID());
+								OutlookFolderHelper fOutlookHelper = new OutlookFolderHelper(Outlook.OlDefaultFolders.olFolderTasks);
 
 								SqlQueryWithParameters query;
 								string sort;

@@ -204,14 +204,14 @@ namespace NordeRixSuiteForms.Outliner
             this.tb2.ImageList = NordeRixSuiteAddIn.Images.ToolbarImages.SmallImages;
 
             // Update the toolbar buttons with the indices into the image list
-            this.tbbColor.ImageIndex = (int) ToolbarButtons.Color;
-            this.tbbBold.ImageIndex = (int) ToolbarButtons.Bold;
-            this.tbbItalic.ImageIndex = (int) ToolbarButtons.Italics;
-            this.tbbUnderline.ImageIndex = (int) ToolbarButtons.Underline;
-            this.tbbBullet.ImageIndex = (int) ToolbarButtons.Bullet;
-            this.tbbIncreaseIndent.ImageIndex = (int) ToolbarButtons.IncreaseIndent;
-            this.tbbDecreaseIndent.ImageIndex = (int) ToolbarButtons.DecreaseIndent;
-			this.tbbStamp.ImageIndex = (int) ToolbarButtons.Stamp;			
+            this.tbbColor.ImageIndex = (int) NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.ImgColors;
+            this.tbbBold.ImageIndex = (int) NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.ImgBold;
+            this.tbbItalic.ImageIndex = (int) NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.ImgItalic;
+            this.tbbUnderline.ImageIndex = (int) NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.ImgUnderline;
+            this.tbbBullet.ImageIndex = (int) NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.ImgBullets;
+            this.tbbIncreaseIndent.ImageIndex = (int) NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.ImgIncreaseIndent;
+            this.tbbDecreaseIndent.ImageIndex = (int) NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.ImgDecreaseIndent;
+			this.tbbStamp.ImageIndex = (int) NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.ImgStamp;			
 
             // Set up a handler routine for when the buttons are clicked
             tb2.ButtonClick += new ToolBarButtonClickEventHandler(tb_ButtonClick);

@@ -23,13 +23,13 @@ namespace NordeRixSuiteForms.TodayPageHacks
 
     public TodayPageHackDailyQuote()
     {
-      ProductHelper.Product[] products = { ProductHelper.Product.OutlookPlanner };
+      ProductHelper.Product[] products = { ProductHelper.Product.NordeRixOutlook };
 
       // Returns before InitializeComponent, so labelQuote stays null and the control has no
       // children.
       if (!ProductHelper.CheckAccessRights(products))
       {
-        Connect.SwitchFolders(Connect.Folder.Tasks);
+        Connect.SwitchFolders(Connect.Folder.Inbox);
         return;
       }
 

@@ -27,7 +27,7 @@ namespace NordeRixSuiteForms.TodayPageHacks
 		public TodayPageHackLaunchCoachMe()
 		{
             //Check for valid access rights
-            ProductHelper.Product[] prdctAry = new ProductHelper.Product[] { ProductHelper.Product.NordeRix };
+            ProductHelper.Product[] prdctAry = new ProductHelper.Product[] { ProductHelper.Product.NordeRixOutlook };
             if( !ProductHelper.CheckAccessRights(prdctAry) )
             {
                 //switch to default page 
