@@ -165,6 +165,7 @@ namespace mshtml
 	{
 		object createRange();
 		string type { get; }
+		void empty();
 	}
 
 	public interface IHTMLTxtRange
