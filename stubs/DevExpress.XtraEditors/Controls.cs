@@ -144,7 +144,7 @@ namespace DevExpress.XtraEditors.Controls
 			return List.Add(item);
 		}
 
-		public void AddRange(object[] items)
+		public void AddRange(ICollection items)
 		{
 			foreach (object item in items) List.Add(item);
 		}
@@ -196,6 +196,12 @@ namespace DevExpress.XtraEditors.Controls
 
 	public class ImageComboBoxItemCollection : ComboBoxItemCollection
 	{
+		public new ImageComboBoxItem this[int index]
+		{
+			get { return (ImageComboBoxItem)List[index]; }
+			set { List[index] = value; }
+		}
+
 		public ImageComboBoxItem GetItem(object value)
 		{
 			foreach (ImageComboBoxItem item in List)

@@ -1227,12 +1227,11 @@ namespace DevExpress.XtraTreeList
 			fCustomizationForm.Controls.Add(list);
 			fCustomizationForm.Owner = FindForm();
 			fCustomizationForm.Show();
+			if (ShowCustomizationForm != null) ShowCustomizationForm(this, EventArgs.Empty);
 		}
 
-		public void ShowCustomizationForm()
-		{
-			ColumnsCustomization();
-		}
+		/// <summary>Raised when the customization window has been shown.</summary>
+		public event EventHandler ShowCustomizationForm;
 
 		public void DestroyCustomization()
 		{
