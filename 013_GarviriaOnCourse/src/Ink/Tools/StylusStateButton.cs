@@ -78,6 +78,16 @@ namespace Garviria.OnCourse.Ink.Tools {
                     this.ToolTipText = Properties.Resources.Shape1;
                     fMode = new ShapeMode();
                     break;
+                case StylusStateButtonType.Ink:
+                    this.Image = Properties.Resources.Pen;
+                    this.ToolTipText = Properties.Resources.Pen1;
+                    fMode = NoteSettings.WritingInstruments.Pens[0];
+                    break;
+                case StylusStateButtonType.Eraser:
+                    this.Image = Properties.Resources.eraser;
+                    this.ToolTipText = Properties.Resources.Eraser1;
+                    fMode = NoteSettings.StylusState.EraserMode;
+                    break;
                 // For None or any unlisted type, the tooltip text is left as it was.
                 default:
                     this.Image = null;
@@ -115,6 +125,12 @@ namespace Garviria.OnCourse.Ink.Tools {
                     break;
                 case StylusStateButtonType.Shapes:
                     isChecked = mode is ShapeMode;
+                    break;
+                case StylusStateButtonType.Ink:
+                    isChecked = mode is PenMode;
+                    break;
+                case StylusStateButtonType.Eraser:
+                    isChecked = mode is EraserMode;
                     break;
                 default:
                     isChecked = false;

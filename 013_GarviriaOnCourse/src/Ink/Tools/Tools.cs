@@ -34,6 +34,10 @@ namespace Garviria.OnCourse.Ink.Tools
         Mouse,
         Lasso,
         Shapes,
+        /// <summary>Writes with the first pen (014's ink notes).</summary>
+        Ink,
+        /// <summary>Erases with the current eraser (014's ink notes).</summary>
+        Eraser,
     }
 
     /// <summary>
