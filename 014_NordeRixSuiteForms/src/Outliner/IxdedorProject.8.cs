@@ -428,10 +428,10 @@ namespace NordeRixSuiteForms.Outliner
 		public class ExpandedStateTracker
 		{
 			/// <summary>
-			/// A path relative to the ApplicationData folder. It ends with a backslash, so a file
+			/// A path relative to the ApplicationData folder. It ends with a separator, so a file
 			/// name can be appended to it by plain concatenation.
 			/// </summary>
-			private const string c_projectExpandedStateDirectory = @"PlannerVendor\NordeRix for Microsoft Outlook\ProjectExpandedState\";
+			private const string c_projectExpandedStateDirectory = @"PlannerVendor/NordeRix for Microsoft Outlook/ProjectExpandedState/";
 			
 			/// <summary>
 			/// Maps a row ID string to a boxed bool. The constructor always replaces it with a
