@@ -33,7 +33,7 @@ using Microsoft.Office.Interop.Outlook;
 using Fields = Microsoft.Office.Interop.Outlook.Fields;
 using NordeRixSuiteAddIn.HelperClasses;
 using NordeRixSuiteAddIn.Images;
-using Action = NordeRixSuiteAddIn.HelperClasses.Action;
+using Color = System.Drawing.Color;
 
 namespace NordeRixSuiteForms.Outliner
 {
@@ -181,29 +181,17 @@ namespace NordeRixSuiteForms.Outliner
 		//
 
 		/// <summary>
-		/// Delegate for handling task selection changed event.
-		/// </summary>
-		public delegate void TaskSelectionChangedDelegate();
-		/// <summary>
 		/// Fired when a task is selected.  This happens when the user selects a
 		/// task using the mouse or keyboard.
 		/// </summary>
 		public event TaskSelectionChangedDelegate TaskSelectionChanged;
 
 		/// <summary>
-		/// Delegate for handling the opening task event.
-		/// </summary>
-		public delegate void OpeningTaskDelegate();
-		/// <summary>
 		/// Fired when the user chooses to display detailed data about a specified task.  Only
 		/// the "Project Item" option currently does this (Activity/Project Tasks view).
 		/// </summary>
 		public event OpeningTaskDelegate OpeningTask;
 
-		/// <summary>
-		/// Delegate for handling the task changed outside of projects event.
-		/// </summary>
-		public delegate void TaskChangedOutsideOfProjectsDelegate(string entryID, string leafKey, string field);
 		/// <summary>
 		/// Fired when a task that is loaded in the project outliner is modified elsewhere.
 		/// The definition of "field" is in the code that fires the event.
@@ -247,9 +235,9 @@ namespace NordeRixSuiteForms.Outliner
 			imageComboFlag.SmallImages = ToolbarImages.SmallImages;
 			// Item 0 keeps no image, so flag value 0 shows blank, and items 1 to 3 get red, yellow
 			// and green, the same values ExportToExcel colours.
-			imageComboFlag.Items[1].ImageIndex = (int)ImageId.EditorFlagRed;
-			imageComboFlag.Items[2].ImageIndex = (int)ImageId.EditorFlagYellow;
-			imageComboFlag.Items[3].ImageIndex = (int)ImageId.EditorFlagGreen;
+			imageComboFlag.Items[1].ImageIndex = (int)ToolbarImages.ImageIndex.ImgRedFlag;
+			imageComboFlag.Items[2].ImageIndex = (int)ToolbarImages.ImageIndex.ImgYellowFlag;
+			imageComboFlag.Items[3].ImageIndex = (int)ToolbarImages.ImageIndex.ImgGreenFlag;
 
 			// Register for events
 			outlookHelper = new OutlookFolderHelper(OlDefaultFolders.olFolderTasks);
@@ -586,7 +574,7 @@ namespace NordeRixSuiteForms.Outliner
 				dataSet.Tables.Add(tasksTable);
 
 				// Create the query
-				QueryHelper.GetProjectTasksQuery(ProjectID, ref orderedTasks);
+				QueryHelper.GetProjectTasksQuery(ProjectID, out orderedTasks);
 
 				// Add the tasks to the path
 				RowCollection collection = outlookHelper.GetItems(orderedTasks);
@@ -602,7 +590,7 @@ namespace NordeRixSuiteForms.Outliner
 					newRow["fullpath"] = fullpath;
 					// Type is stored as a double, and the cast through int drops any fraction
 					// before the value goes back into the double column.
-					newRow["type"] = (int)(double)row.GetField(MapiFields.Field_QuadeLin_TYPE, OutlookHelper.OutlinerType.Task);
+					newRow["type"] = (int)(double)row.GetField(MapiFields.Field_QuadeLin_TYPE, OutlookHelper.OutlinerType.FCTask);
 					// A task without a start or due date falls back to NULL_DATE, which is written
 					// in the same yyyy-MM-dd form as a real date.
 					newRow["startDate"] = ((DateTime)row.GetField(MapiFields.Field_Task_DateStart, OutlookHelper.NULL_DATE)).ToString("yyyy-MM-dd");
@@ -939,7 +927,7 @@ namespace NordeRixSuiteForms.Outliner
 		/// The caller must use SendMessage and pointers to guarantee the
 		/// outstanding XML string isn't re-entered in a multi-threaded sense.
 		/// </remarks>
-		protected override void WndProc(ref Message m)
+		protected override void WndProc(ref System.Windows.Forms.Message m)
 		{
 			// Note: Message is really a structure, not a class, so you can't compare with null
 			if (m.Msg == s_msgNordeRixTesting)
