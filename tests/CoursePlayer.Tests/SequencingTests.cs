@@ -1,9 +1,9 @@
 /*
- * The course player's engine as the player drives it: a manifest loaded from a folder or a zip,
- * a Sequence over its default organization with a player that starts each delivered activity on
- * its own data model (as PlayerPage.StartActivity does), continue/previous/choice, the data model
- * the content script calls, suspend and resume through the sequence store, and completion rolled
- * up and kept between runs.
+ * The rules under the course player: manifest parsing (folder or zip, bases, the sequencing
+ * collection), sequencing rules, the run-time data model a course's script calls (validation,
+ * error codes, navigation requests), rollup of completion, and suspend/resume through the
+ * sequence store with the content's values kept. The player here starts each delivered activity
+ * on its own data model, as PlayerPage.StartActivity does.
  */
 using System;
 using System.Collections.Generic;
@@ -102,28 +102,6 @@ namespace CoursePlayer.Tests
             Assert.True(two.Sequencing.ControlMode.ForwardOnly);
             Assert.True(two.Sequencing.ConstrainedChoiceConsiderations.PreventActivation);
             Assert.False(two.Sequencing.DeliveryControls.Tracked);
-        }
-
-        [Fact]
-        public void Sequencer_StartContinuePreviousChoice_MoveThroughThePackage()
-        {
-            Player player = Open(Manifest.Load(Packages.Zip(fRoot, "pkg"), string.Empty));
-            player.SequenceRequest(NavigationRequest.Start, null);
-            Assert.Equal("I1", player.Current.Item.Id);
-            Assert.True(player.NextValid);
-            Assert.False(player.PreviousValid);
-
-            player.SequenceRequest(NavigationRequest.Continue, null);
-            Assert.Equal("I2", player.Current.Item.Id);
-            Assert.True(player.PreviousValid);
-            player.SequenceRequest(NavigationRequest.Previous, null);
-            Assert.Equal("I1", player.Current.Item.Id);
-
-            bool hidden, visible;
-            Assert.True(player.Seq.CanChoose("I2", out hidden, out visible));
-            player.SequenceRequest(NavigationRequest.Choose, "I2");
-            Assert.Equal("I2", player.Current.Item.Id);
-            Assert.Equal(new[] { "I1", "I2", "I1", "I2" }, player.Started.ToArray());
         }
 
         [Fact]

@@ -661,11 +661,12 @@ namespace Garviria.OnCourse.Scorm
 
         /// <summary>
         /// The close is posted, so it runs after the current call returns. It is dropped while
-        /// Navigate is running.
+        /// Navigate is running, and when the handle is gone (Mono destroys it before disposing the
+        /// page, whose session end asks for a close).
         /// </summary>
         public void PostClose()
         {
-            if (!fInNavigate) {
+            if (!fInNavigate && this.IsHandleCreated) {
                 BeginInvoke(new VoidDelegate(Close));
             }
         }
