@@ -27,11 +27,11 @@ namespace NordeRixSuiteForms.TodayPageHacks
 		public TodayPageHackLaunchCoachMe()
 		{
             //Check for valid access rights
-            ProductHelper.Product[] prdctAry = new ProductHelper.Product[] { ProductHelper.Product.NordeRix };
+            ProductHelper.Product[] prdctAry = new ProductHelper.Product[] { ProductHelper.Product.NordeRixOutlook };
             if( !ProductHelper.CheckAccessRights(prdctAry) )
             {
                 //switch to default page 
-                Connect.SwitchFolders( Connect.Folder.Default);
+                Connect.SwitchFolders( Connect.Folder.Inbox);
                 return;
             }
 
