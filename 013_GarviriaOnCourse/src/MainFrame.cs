@@ -74,10 +74,15 @@ namespace Garviria.OnCourse
 			edit.DropDownItems.Add(new ToolStripSeparator());
 			AddCommand(edit, "&Find...", Keys.Control | Keys.F, new FindCommand());
 			AddCommand(edit, "Find &Next", Keys.F3, new FindNextCommand());
+			AddCommand(edit, "&Go To...", Keys.Control | Keys.G, new ShowGoToCommand());
+			edit.DropDownItems.Add(new ToolStripSeparator());
+			AddCommand(edit, "&Open Item", Keys.Control | Keys.O, new OpenItemCommand());
+			AddCommand(edit, "De&lete Item", Keys.Control | Keys.D, new DeleteItemCommand());
 
 			ToolStripMenuItem view = AddMenu(fMenu, "&View");
 			AddItem(view, Resources.ExplorerTitle, Keys.None, delegate { Open(NoteSettings.CreateNoteExplorerUri(string.Empty), NavigationFlags.None); });
 			AddItem(view, Resources.Search, Keys.None, delegate { fSearchBox.Focus(); });
+			AddItem(view, Resources.CalendarTitle, Keys.None, delegate { Open(TabbedBrowser.CreateUriFromType(typeof(Calendar.CalendarPage)), NavigationFlags.None); });
 			AddItem(view, "&Split View", Keys.None, delegate { SplitView(); });
 			view.DropDownItems.Add(new ToolStripSeparator());
 			ZoomCommand zoomIn = new ZoomCommand();

@@ -1,7 +1,7 @@
 /*
  * The start of the application. Initialize takes the single-instance lock, starts the
  * command-line channel and the local web server; the instance that holds the lock then sets up
- * the notes, media, course-player, safe-saving, search and print-capture services and opens the main frame.
+ * the notes, media, course-player, safe-saving, calendar, search and print-capture services and opens the main frame.
  * A later launch only hands its arguments (note paths, URLs) to the running instance.
  */
 using System;
@@ -31,6 +31,7 @@ namespace Garviria.OnCourse
 				MediaHandler.Initialize();
 				Scorm.Settings.Initialize(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Courses"));
 				DataFile.Initialize(dataFolder);
+				Calendar.Calendar.Initialize(new Calendar.InitializeCalendarDelegate(new Calendar.CalendarFile(Path.Combine(dataFolder, "Calendar.xml")).Load));
 				Searcher.RegisterDocumentProvider(new NotesProvider(NoteSettings.RootFilePath, string.Empty));
 				TabbedBrowser.NewNavWindow += new NewNavWindowEventHandler(TabbedBrowser_NewNavWindow);
 				PrintSpoolMonitor.LoadPrinters(ProductName);

@@ -1,0 +1,184 @@
+/*
+ * Hosts a single TaskDetail control in a top-level window, as TaskForm does for
+ * appointments: every INavTarget member goes straight to the control, the window's icon comes from
+ * the control's image, and its title follows the control's text.
+ */
+using System;
+using System.Globalization;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace Garviria.OnCourse.Calendar
+{
+    /// <summary>
+    /// This form contains the UI for creating and modifying tasks.
+    /// </summary>
+    public class TaskForm : Form, INavTarget
+    {
+        /// <summary>
+        /// Standard control.
+        /// </summary>
+        private TaskDetail fDetail;
+        /// <summary>
+        /// Required designer variable.
+        /// </summary>
+		private System.ComponentModel.IContainer components = null;
+
+        /// <summary>
+        /// Constructor.
+        /// </summary>
+        public TaskForm()
+        {
+            InitializeComponent();
+            I18N.LocalizeControl(this);
+            //We need an icon for the taskbar
+            this.Icon = Icon.FromHandle((fDetail.Image as Bitmap).GetHicon());
+            // The title is set once here because Detail_TextChanged runs only on later changes.
+            this.Text = fDetail.Text;
+        }
+
+        /// <summary>
+        /// Whenever the text changes in the detail control we update our title.
+        /// </summary>
+        private void Detail_TextChanged(object sender, EventArgs e)
+        {
+            // Keeps the window title equal to the detail control's text whenever that text
+            // changes.
+            this.Text = fDetail.Text;
+        }
+
+		#region INavTarget Members
+
+        /// <summary>
+        /// Pass to detail control.
+        /// </summary>
+		public string Title
+		{
+			get
+			{
+				return fDetail.Title;
+			}
+		}
+
+        /// <summary>
+        /// Pass to detail control.
+        /// </summary>
+        public System.Drawing.Image Image
+		{
+			get
+			{
+				return fDetail.Image;
+			}
+		}
+
+        /// <summary>
+        /// Pass to detail control.
+        /// </summary>
+		public Uri LocationUri
+		{
+			get
+			{
+				return fDetail.LocationUri;
+			}
+		}
+
+		public void Initialize(INavHost navHost)
+		{
+			// The host goes only to the detail control, which is the part that navigates.
+			fDetail.Initialize(navHost);
+		}
+
+        /// <summary>
+        /// Pass to detail control.
+        /// </summary>
+		public bool CanNavigateAway()
+		{
+			// A false result from the detail control keeps navigation on this task.
+			return fDetail.CanNavigateAway();
+		}
+
+        /// <summary>
+        /// Pass to detail control.
+        /// </summary>
+		public void Navigate(Uri uri, NavigationArgs args)
+		{
+			fDetail.Navigate(uri, args);
+		}
+
+        /// <summary>
+        /// Pass to detail control.
+        /// </summary>
+		public void PerformRefresh()
+		{
+			fDetail.PerformRefresh();
+		}
+
+        /// <summary>
+        /// Pass to detail control.
+        /// </summary>
+		public string Find(string targetName)
+		{
+			return fDetail.Find(targetName);
+		}
+
+        /// <summary>
+        /// Pass to detail control.
+        /// </summary>
+		public object GetState()
+		{
+			return fDetail.GetState();
+		}
+
+		#endregion
+
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">true if managed resources should be disposed; false otherwise.</param>
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				if (components != null)
+				{
+					components.Dispose();
+				}
+			}
+			base.Dispose(disposing);
+		}
+
+        #region Component Designer generated code
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+		private void InitializeComponent()
+		{
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TaskForm));
+			this.fDetail = new TaskDetail();
+			this.SuspendLayout();
+			// 
+			// fDetail
+			// 
+			this.fDetail.AccessibleRole = AccessibleRole.None;
+			resources.ApplyResources(this.fDetail, "fDetail");
+			this.fDetail.MinimumSize = new Size(400, 300);
+			this.fDetail.Name = "fDetail";
+			this.fDetail.TextChanged += new EventHandler(Detail_TextChanged);
+			// 
+			// TaskForm
+			// 
+			this.AccessibleRole = AccessibleRole.Dialog;
+			resources.ApplyResources(this, "$this");
+			this.AutoScaleMode = AutoScaleMode.Font;
+			this.Controls.Add(this.fDetail);
+			this.Name = "TaskForm";
+			this.ResumeLayout(false);
+			this.PerformLayout();
+
+		}
+        #endregion
+    }
+}
