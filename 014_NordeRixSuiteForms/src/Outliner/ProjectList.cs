@@ -18,7 +18,7 @@ using Garviria.Data;
 using Garviria.Mapi;
 using NordeRixSuiteAddIn;
 using NordeRixSuiteAddIn.HelperClasses;
-using ExpandedStateTracker = IxdedorProject.ExpandedStateTracker;
+using ExpandedStateTracker = NordeRixSuiteForms.Outliner.IxdedorProject.ExpandedStateTracker;
 
 namespace NordeRixSuiteForms.Outliner
 {	
@@ -99,7 +99,7 @@ namespace NordeRixSuiteForms.Outliner
 						// starts out visible.
 						newItem.Complete = false;
 
-						OutlookHelper.SetOutlinerUserProperties(newItem, "", projectID, "", OutlookHelper.OutlinerType.Project, TaskHelper.FlagType.None);
+						OutlookHelper.SetOutlinerUserProperties(newItem, "", projectID, "", OutlookHelper.OutlinerType.FCProject, TaskHelper.FlagType.None);
 					
 						// The project is saved before the import starts, because the imported
 						// tasks are created against projectID.
@@ -143,7 +143,7 @@ namespace NordeRixSuiteForms.Outliner
 								// This local variable hides the field of the same name. It points
 								// at the default folder and is closed only after every row has
 								// been processed.
-								OutlookFolderHelper fOutlookHelper = new OutlookFolderHelper(OutlookHelper.GetDefaultSdtFolderID());
+								OutlookFolderHelper fOutlookHelper = new OutlookFolderHelper(Outlook.OlDefaultFolders.olFolderTasks);
 
 								SqlQueryWithParameters query;
 								string sort;
@@ -181,7 +181,7 @@ namespace NordeRixSuiteForms.Outliner
 									// never empty.
 									association = association.Substring(0, association.Length - 1);// remove the trailing '.'
 
-									OutlookHelper.OutlinerType type = OutlookHelper.OutlinerType.Task;
+									OutlookHelper.OutlinerType type = OutlookHelper.OutlinerType.FCTask;
 									try
 									{
 										// Example: "2" becomes 2.0, which is cast to the enum
