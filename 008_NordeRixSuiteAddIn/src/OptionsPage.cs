@@ -157,19 +157,28 @@ namespace NordeRixSuiteAddIn
             // System.Windows.Forms. The assembly's full name is built from the file next to
             // mscorlib, with the file URL prefix stripped, and the member is invoked on this
             // control. The returned site is cast to PropertyPageSite.
+            // Where Windows Forms has no OLE site (Mono) the page runs without one and the host
+            // asks Dirty when its dialog closes.
             if (!m_isStandalone)
             {
-                Type t = typeof(object);
-                string assemblyCodeBase = Regex.Replace(t.Assembly.CodeBase, "mscorlib.dll", "System.Windows.Forms.dll");
-                assemblyCodeBase = Regex.Replace(assemblyCodeBase, "file:///", "");
-                string fullInfo = Reflect.AssemblyName.GetAssemblyName(assemblyCodeBase).FullName;
+                try
+                {
+                    Type t = typeof(object);
+                    string assemblyCodeBase = Regex.Replace(t.Assembly.CodeBase, "mscorlib.dll", "System.Windows.Forms.dll");
+                    assemblyCodeBase = Regex.Replace(assemblyCodeBase, "file:///", "");
+                    string fullInfo = Reflect.AssemblyName.GetAssemblyName(assemblyCodeBase).FullName;
 
-                Type t1 = Type.GetType(Reflect.Assembly.CreateQualifiedName(fullInfo, "System.Windows.Forms.UnsafeNativeMethods"));
-                Type t2 = t1.GetNestedType("IOleObject");
+                    Type t1 = Type.GetType(Reflect.Assembly.CreateQualifiedName(fullInfo, "System.Windows.Forms.UnsafeNativeMethods"));
+                    Type t2 = t1.GetNestedType("IOleObject");
 
-                Reflect.MethodInfo m = t2.GetMethod("GetClientSite");
-                Object o = m.Invoke(this, null);
-                m_propertyPageSite = (PropertyPageSite)o;
+                    Reflect.MethodInfo m = t2.GetMethod("GetClientSite");
+                    Object o = m.Invoke(this, null);
+                    m_propertyPageSite = (PropertyPageSite)o;
+                }
+                catch (System.Exception)
+                {
+                    m_propertyPageSite = null;
+                }
             }
 
             // The startup folder is stored as display text, so the saved value is whatever the
@@ -254,7 +263,7 @@ namespace NordeRixSuiteAddIn
             {
                 m_dirty = true;
 
-                if (!m_isStandalone)
+                if (!m_isStandalone && m_propertyPageSite != null)
                 {
                     m_propertyPageSite.OnStatusChange();
                 }

@@ -439,6 +439,8 @@ int PrintPress(const char *formName, double date, HANDLE hwnd, void *outlookName
                BOOL plusPlusLicensed, BOOL projectsPlusLicensed, BOOL tasksPlusLicensed)
 {
     char dir[4096], path[4200];
+    print_system_file("", dir, sizeof dir);
+    mkdir(dir, 0777);
     print_system_file("printpress", dir, sizeof dir);
     mkdir(dir, 0777);
     for (int n = 1; n < 100000; n++)

@@ -1,9 +1,11 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Garviria.Spitfile;
 using MapiStore;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
@@ -29,6 +31,13 @@ namespace NordeRixSuiteAddIn.Tests
 		public AddInTests()
 		{
 			Profiles.SetStorePath(Profiles.DefaultProfile, m_store);
+			Environment.SetEnvironmentVariable("SPITFILE_ROOT", Path.Combine(m_store, "spitfile"));
+			Environment.SetEnvironmentVariable("PRINT_SYSTEM_DIR", Path.Combine(m_store, "print"));
+			// The licence dialogs of the start were shown today already: the start is not stopped by them.
+			foreach (ProductHelper.Product product in ProductHelper.ProductList)
+			{
+				RegistryHelper.SetStringNordeRixSuiteValue(RegistryHelper.GetLastCheckedRegistryName(product), DateTime.Today.ToString("yyyy-MM-dd"));
+			}
 		}
 
 		public void Dispose()
@@ -69,6 +78,178 @@ namespace NordeRixSuiteAddIn.Tests
 			MAPIFolder root = (MAPIFolder)m_host.Application.Session.GetDefaultFolder(OlDefaultFolders.olFolderInbox).Parent;
 			MAPIFolder product = root.Folders["QuadeLin"];
 			return name == null ? product : product.Folders[name];
+		}
+
+		private CommandBarButton Button(string caption)
+		{
+			return (CommandBarButton)m_host.Explorer.CommandBars["Standard"].Controls[caption];
+		}
+
+		private CommandBarButton MenuItem(string caption)
+		{
+			CommandBarPopup tools = (CommandBarPopup)m_host.Explorer.CommandBars["Menu Bar"].Controls["&Tools"];
+			return (CommandBarButton)((CommandBarPopup)tools.Controls["&QuadeLin"]).Controls[caption];
+		}
+
+		private static void WaitFor(Func<bool> condition)
+		{
+			DateTime end = DateTime.Now.AddSeconds(15);
+			while (!condition() && DateTime.Now < end)
+			{
+				System.Windows.Forms.Application.DoEvents();
+				System.Threading.Thread.Sleep(50);
+			}
+		}
+
+		[Fact]
+		public void ToolbarMenuAndShortcutsSwitchToTheFoldersThatShowTheirPages()
+		{
+			Start();
+			Button("Weekly Planning").Execute();
+			Assert.Equal(ProductFolder("Weekly Planning").EntryID, m_host.Explorer.CurrentFolder.EntryID);
+			MenuItem("Compass").Execute();
+			Assert.Equal(ProductFolder("Compass").EntryID, m_host.Explorer.CurrentFolder.EntryID);
+			MenuItem("Today").Execute();
+			Assert.Equal(ProductFolder("Today").EntryID, m_host.Explorer.CurrentFolder.EntryID);
+			OutlookBarShortcut shortcut = ((OutlookBarPane)m_host.Explorer.Panes["OutlookBar"]).Contents.Groups["QuadeLin"].Shortcuts["Mission and Values"];
+			Assert.Equal(ProductFolder("Mission").EntryID, ((MAPIFolder)shortcut.Target).EntryID);
+
+			// Each page names the control that shows its folder.
+			string page = File.ReadAllText(WebView.PagePath(m_host.Explorer.CurrentFolder.WebViewURL));
+			Assert.Contains("classid=\"NordeRixSuiteForms.dll#NordeRixSuiteForms.TodayPageHacks.TodayPageHackDailyQuote\"", page);
+			page = File.ReadAllText(WebView.PagePath(ProductFolder("Compass").WebViewURL));
+			Assert.Contains("classid=\"WeeklyPlanning.dll#WeeklyPlanning.WeeklyPlanningPages.CompassPage\"", page);
+		}
+
+		[Fact]
+		public void OptionsAreAppliedAndKept()
+		{
+			Start();
+			Modal.Answer(() => Button("Options").Execute(), form =>
+			{
+				Modal.Find<ComboBox>(form, "comboBoxStartupFolder").Text = "Compass";
+				Modal.Find<RadioButton>(form, "radioButtonStartWithBlankCompass").Checked = true;
+				Modal.Find<CheckBox>(form, "checkBoxPromptSaveInQuickPrioritize").Checked = false;
+				Modal.Find<Button>(form, "buttonOK").PerformClick();
+				return true;
+			});
+			Assert.Equal("Compass", RegistryHelper.GetStringUserValue("StartupFolder", ""));
+			Assert.False(RegistryHelper.GetBooleanUserValue("KeepCompassRoles", true));
+			Assert.False(RegistryHelper.GetBooleanUserValue("KeepCompassBigRocks", true));
+			Assert.False(RegistryHelper.GetBooleanUserValue("PromptSaveInQuickPrioritize", true));
+
+			// Outlook's Tools, Options shows the same page with the kept values.
+			PropertyPages pages = (PropertyPages)typeof(Microsoft.Office.Interop.Outlook.Application).GetMethod("CreatePropertyPages", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m_host.Application, null);
+			OptionsPage optionsPage = (OptionsPage)pages[1];
+			using (Form form = new Form())
+			{
+				form.Controls.Add(optionsPage);
+				form.Show();
+				Assert.Equal("Compass", Modal.Find<ComboBox>(optionsPage, "comboBoxStartupFolder").Text);
+				Assert.True(Modal.Find<RadioButton>(optionsPage, "radioButtonStartWithBlankCompass").Checked);
+				Assert.False(optionsPage.Dirty);
+				Modal.Find<CheckBox>(optionsPage, "checkBoxPromptSaveInQuickPrioritize").Checked = true;
+				Assert.True(optionsPage.Dirty);
+				optionsPage.Apply();
+			}
+			Assert.True(RegistryHelper.GetBooleanUserValue("PromptSaveInQuickPrioritize", false));
+			RegistryHelper.SetStringUserValue("StartupFolder", "Outlook Default");
+			RegistryHelper.SetBooleanUserValue("KeepCompassRoles", true);
+		}
+
+		[Fact]
+		public void EnteredKeysAreRefusedAndTheTrialGoesOn()
+		{
+			Start();
+			List<string> seen = new List<string>();
+			Modal.Answer(() => MenuItem("Enter Product Key...").Execute(), form =>
+			{
+				LicenseForm licenseForm = form as LicenseForm;
+				seen.Add(form.GetType().Name);
+				if (licenseForm != null && seen.Count == 1)
+				{
+					Modal.Find<TextBox>(form, "textBoxKey").Text = "ABCDEF-123456-GHJKLM-789012";
+					form.AcceptButton.PerformClick();
+				}
+				else if (licenseForm != null)
+				{
+					form.CancelButton.PerformClick();
+				}
+				else
+				{
+					seen[seen.Count - 1] += ": " + form.Text;
+					form.Close();
+				}
+				return true;
+			});
+			Assert.Equal("LicenseForm", seen[0]);
+			Assert.Equal("MessageBoxForm: Invalid NordeRix Outlook Product Key", seen[1]);
+			Assert.Equal(new string[] { "LicenseForm", "LicenseForm", "LicenseForm" }, seen.Skip(2).ToArray());
+			Assert.Equal(LicenseStatus.ShowDialog, LicenseHelper.GetLicenseStatus());
+			Assert.Equal("", LicenseHelper.GetLicenseKey(ProductHelper.Product.NordeRixOutlook));
+
+			string about = null;
+			Modal.Answer(() => MenuItem("About").Execute(), form =>
+			{
+				about = Modal.Find<Label>(form, "labelLicenses").Text;
+				form.Close();
+				return true;
+			});
+			Assert.Contains("NordeRix Outlook: Trial, 30 days left", about);
+		}
+
+		[Fact]
+		public void PrintHandsTheFormToThePrintPress()
+		{
+			Start();
+			Button("Print").Execute();
+			string[] jobs = Directory.GetFiles(Path.Combine(Path.Combine(m_store, "print"), "printpress"));
+			Assert.Single(jobs);
+			string job = File.ReadAllText(jobs[0]);
+			Assert.Contains("form=Weekly Compass", job);
+			Assert.Contains("nordeRixOutlook=1", job);
+			Assert.True(File.Exists(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"QuadeLin\PPOPrintForms"), "Weekly Compass.txt")));
+		}
+
+		[Fact]
+		public void GadgetTasksAndOutlookTasksFollowEachOther()
+		{
+			Start();
+			string gadget = Database.GetAllDatabases().Single(d => d != "NordeRixOutlook" && d != "NordeRixWindows");
+
+			// Outlook to the gadget: a task saved in the Tasks folder becomes a record.
+			TaskItem task = (TaskItem)m_host.Application.Session.GetDefaultFolder(OlDefaultFolders.olFolderTasks).Items.Add(OlItemType.olTaskItem);
+			task.Subject = "Call the printer";
+			task.UserProperties.Add("A1", OlUserPropertyType.olText, true, 1).Value = "A2";
+			task.Save();
+			using (Database database = new Database(gadget))
+			{
+				IDictionary record = null;
+				WaitFor(() => (record = database.Files.Select(f => database[f]).FirstOrDefault(r => (string)((IDictionary)r["Task"])["Name"] == "Call the printer")) != null);
+				Assert.NotNull(record);
+				IDictionary fields = (IDictionary)record["Task"];
+				Assert.Equal(task.EntryID, fields["OutlookEntryID"]);
+				Assert.Equal("High", fields["PriorityLevel"]);
+				Assert.Equal("2", fields["PriorityRank"]);
+
+				// The gadget to Outlook: a record another program writes becomes a task.
+				Hashtable fromGadget = new Hashtable();
+				fromGadget["Name"] = "Water the plants";
+				fromGadget["PriorityLevel"] = "Low";
+				fromGadget["PriorityRank"] = "4";
+				fromGadget["PriorityAndRankSet"] = "True";
+				fromGadget["CompletionStatus"] = "InProgress";
+				Hashtable data = new Hashtable();
+				data["Task"] = fromGadget;
+				database[Guid.NewGuid() + ".xml"] = data;
+			}
+			Items tasks = m_host.Application.Session.GetDefaultFolder(OlDefaultFolders.olFolderTasks).Items;
+			TaskItem created = null;
+			WaitFor(() => (created = (TaskItem)tasks.Find("[Subject] = \"Water the plants\"")) != null);
+			Assert.NotNull(created);
+			Assert.Equal("C4", created.UserProperties["A1"].Value);
+			Assert.Equal(OlImportance.olImportanceLow, created.Importance);
+			Assert.Equal(OlTaskStatus.olTaskInProgress, created.Status);
 		}
 
 		[Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -14,19 +15,18 @@ namespace NordeRixSuiteAddIn.Tests
 	{
 		public static void Answer(Action showModal, Func<Form, bool> answer)
 		{
+			// A form shown again (a dialog reused after it closed) is answered again.
+			HashSet<Form> answered = new HashSet<Form>();
 			Timer timer = new Timer();
 			timer.Interval = 50;
 			timer.Tick += delegate
 			{
+				answered.RemoveWhere(form => !form.Visible);
 				foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
 				{
-					if (form.Visible && form.Tag as string != "answered")
+					if (form.Visible && !answered.Contains(form) && answer(form))
 					{
-						form.Tag = "answered";
-						if (!answer(form))
-						{
-							form.Tag = null;
-						}
+						answered.Add(form);
 					}
 				}
 			};

@@ -26,6 +26,11 @@ namespace NordeRixSuiteAddIn.Tests
 			RegistryHelper.SetVersionSpecificIntUserValue(name, 5);
 			Assert.Equal(5, RegistryHelper.GetVersionSpecificIntUserValue(name, 0));
 			Assert.Equal(42, RegistryHelper.GetIntUserValue(name, 0));
+			using (Microsoft.Win32.RegistryKey options = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\QuadeLin\NordeRixSuite\Options", true))
+			{
+				options.DeleteValue(name);
+				options.OpenSubKey("7.0", true).DeleteValue(name);
+			}
 		}
 	}
 

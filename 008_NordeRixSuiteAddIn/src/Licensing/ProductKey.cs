@@ -66,8 +66,12 @@ namespace NordeRixSuiteAddIn.Licensing
                 }
             }
 
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(KeyName))
+            using (RegistryKey key = m_trialDays > 0 ? Registry.CurrentUser.CreateSubKey(KeyName) : Registry.CurrentUser.OpenSubKey(KeyName, true))
             {
+                if (key == null)
+                {
+                    return 0;
+                }
                 string productKey = key.GetValue(cProductKey) as string;
                 if (productKey != null && TestKey(productKey) == KeyState.Activate)
                 {
