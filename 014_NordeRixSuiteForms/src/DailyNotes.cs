@@ -294,16 +294,16 @@ namespace NordeRixSuiteForms
 		/// </summary>
 		private void InitializeToolbar()
 		{
-			PrevDayToolbar.ImageList = Images.ToolbarImages.SmallImages;
+			PrevDayToolbar.ImageList = NordeRixSuiteAddIn.Images.ToolbarImages.SmallImages;
 			PrevDay.ImageIndex = 13;
 			PrevDayToolbar.ButtonClick += new System.Windows.Forms.ToolBarButtonClickEventHandler(this.tb_ButtonClick);
 
-			NextDayToolbar.ImageList = Images.ToolbarImages.SmallImages;
+			NextDayToolbar.ImageList = NordeRixSuiteAddIn.Images.ToolbarImages.SmallImages;
 			NextDay.ImageIndex = 14;
 			NextDayToolbar.ButtonClick += new System.Windows.Forms.ToolBarButtonClickEventHandler(this.tb_ButtonClick);
 
 
-			tb2.ImageList = Images.ToolbarImages.SmallImages;
+			tb2.ImageList = NordeRixSuiteAddIn.Images.ToolbarImages.SmallImages;
 
 			tbbColor.ImageIndex = 56;
 			tbbBold.ImageIndex = 51;
@@ -1106,7 +1106,7 @@ namespace NordeRixSuiteForms
 		{
 			string[] TaskIDs = null;
             Outlook.MAPIFolder defaultTasksFolder = Connect.OutlookNamespace.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderTasks);
-			if (NordeRixSuiteAddIn.HelperClasses.HomePageHelper.GetFCTaskDataObject(e.Data, out TaskIDs, defaultTasksFolder.StoreID))
+			if (NordeRixSuiteAddIn.HelperClasses.HomePageHelper.GetFCTaskDataObject(e.Data, ref TaskIDs, defaultTasksFolder.StoreID))
 			{
 				if (bDrop)
 				{
