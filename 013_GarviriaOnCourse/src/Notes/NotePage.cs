@@ -288,6 +288,11 @@ namespace Garviria.OnCourse.Notes
                     // is rooted, while "/Math/a.ant" becomes "Math\a.ant" and is joined to the
                     // notes root.
                     this.fFileRelativePath = HttpUtility.UrlDecode(uri.AbsolutePath).Replace('/', '\\').Replace('|', ':').Trim(new char[] { '/', '\\' });
+                    // Where paths start at '/', a path that names an existing file from the root is that file.
+                    if ((Path.DirectorySeparatorChar == '/') && File.Exists(HttpUtility.UrlDecode(uri.AbsolutePath)))
+                    {
+                        this.fFileRelativePath = HttpUtility.UrlDecode(uri.AbsolutePath);
+                    }
                     if (Path.IsPathRooted(this.fFileRelativePath))
                     {
                         this.fFileFullPath = this.fFileRelativePath;
