@@ -5,7 +5,9 @@
  * and cmi.objectives.N, and the local fields. ReadGlobalValues copies global values into the
  * fields and the data model. UpdateFromData copies data model values into the fields and marks
  * them dirty, and Flush writes dirty values back to the globals. The rollup getters choose among
- * these sources, and Save and Load keep the fields as hex flag bits and attributes.
+ * these sources, and Save and Load keep the fields as hex flag bits and attributes. AttemptProgress
+ * keeps the completion of the activity's current attempt, read from cmi.completion_status or set by
+ * rollup.
  */
 using System;
 using System.Xml;
