@@ -114,10 +114,16 @@ namespace NordeRixSuiteAddIn.Tests
 			OutlookBarShortcut shortcut = ((OutlookBarPane)m_host.Explorer.Panes["OutlookBar"]).Contents.Groups["QuadeLin"].Shortcuts["Mission and Values"];
 			Assert.Equal(ProductFolder("Mission").EntryID, ((MAPIFolder)shortcut.Target).EntryID);
 
-			// Each page names the control that shows its folder.
-			string page = File.ReadAllText(WebView.PagePath(m_host.Explorer.CurrentFolder.WebViewURL));
-			Assert.Contains("classid=\"NordeRixSuiteForms.dll#NordeRixSuiteForms.TodayPageHacks.TodayPageHackDailyQuote\"", page);
-			page = File.ReadAllText(WebView.PagePath(ProductFolder("Compass").WebViewURL));
+			// Each folder's web view shows the page control its page names.
+			using (Control today = WebView.CreateControl(m_host.Explorer.CurrentFolder.WebViewURL))
+			{
+				Assert.Equal("NordeRixSuiteForms.TodayPageHacks.TodayPageHackDailyQuote", today.GetType().FullName);
+			}
+			using (Control projects = WebView.CreateControl(ProductFolder("Projects").WebViewURL))
+			{
+				Assert.Equal("NordeRixSuiteForms.Outliner.IxdedorProjectBox", projects.GetType().FullName);
+			}
+			string page = File.ReadAllText(WebView.PagePath(ProductFolder("Compass").WebViewURL));
 			Assert.Contains("classid=\"WeeklyPlanning.dll#WeeklyPlanning.WeeklyPlanningPages.CompassPage\"", page);
 		}
 
