@@ -156,5 +156,31 @@ namespace OnCourseInk.Tests
 			Assert.Equal(14f, back.GetCursorAttributes(3).Font.SizeInPoints);
 			Assert.Equal(text.BoundingBox, back.BoundingBox);
 		}
+
+		[Fact]
+		public void TypedTextIsFoundFormattedAndTheFormatUndone()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				Scribble scribble = pad.Scribble;
+				scribble.StylusMode = new MouseMode();
+				pad.Click(120, 200);
+				scribble.InsertText("Find this word please");
+				scribble.InsertParagraphBreak();
+				scribble.InsertText("second");
+				TextElement text = (TextElement)pad.Page.DrawElements[0];
+				Assert.Equal(2, text.Paragraphs);
+
+				Assert.NotNull(scribble.Find("second"));
+
+				scribble.SelectAll();
+				Format format = new Format();
+				format.Bold = true;
+				scribble.Format(format);
+				Assert.True(text.GetCursorAttributes(3).Font.Bold);
+				scribble.Undo();
+				Assert.False(text.GetCursorAttributes(3).Font.Bold);
+			}
+		}
 	}
 }

@@ -320,7 +320,7 @@ namespace Garviria.OnCourse.Ink
 						paragraphs.Add(((ParagraphInfo)(p < fParagraphs.Count ? fParagraphs[p] : fParagraphs[fParagraphs.Count - 1])).Clone());
 					}
 				}
-				return new TextRange(fText.ToString(cursor, length), fCharacters.GetRange(cursor, length), paragraphs);
+				return new TextRange(fText.ToString(cursor, length), new ArrayList(fCharacters.GetRange(cursor, length)), paragraphs);
 			}
 		}
 
@@ -498,7 +498,7 @@ namespace Garviria.OnCourse.Ink
 			return character + 1;
 		}
 
-		/// <summary>The word (letters and digits, or a run of other non-blank characters) at the cursor.</summary>
+		/// <summary>The word (letters and digits, or a run of other non-blank characters, or one break) at the cursor.</summary>
 		public CursorRange GetCursorWord(int cursor)
 		{
 			lock (SyncRoot)
@@ -506,9 +506,14 @@ namespace Garviria.OnCourse.Ink
 				int length = fText.Length - 1;
 				cursor = Math.Max(0, Math.Min(cursor, length));
 				int at = cursor < length ? cursor : cursor - 1;
-				if (at < 0 || IsBreak(fText[at]))
+				if (at < 0)
 				{
 					return new CursorRange(cursor, 0);
+				}
+				if (IsBreak(fText[at]))
+				{
+					// A paragraph or line break is a word of its own, so a walk by words moves on.
+					return new CursorRange(at, 1);
 				}
 				int kind = Kind(fText[at]);
 				int start = at, end = at + 1;
@@ -620,7 +625,7 @@ namespace Garviria.OnCourse.Ink
 			lock (SyncRoot)
 			{
 				Clip(ref start, ref length);
-				return new CharacterRange(fCharacters.GetRange(start, length), start, length);
+				return new CharacterRange(new ArrayList(fCharacters.GetRange(start, length)), start, length);
 			}
 		}
 
