@@ -60,6 +60,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 		private GridColumn fEditorColumn;
 		private bool fClosingEditor;
 		private Form fCustomization;
+		private int fInitCount;
 
 		public GridView()
 		{
@@ -762,7 +763,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 				{
 					if (column.Visible) columns.Add(column);
 				}
-				columns.Sort(delegate(GridColumn a, GridColumn b) { return a.RawVisibleIndex.CompareTo(b.RawVisibleIndex); });
+				columns.Sort(delegate(GridColumn a, GridColumn b) { int order = a.RawVisibleIndex.CompareTo(b.RawVisibleIndex); return order != 0 ? order : fColumns.IndexOf(a).CompareTo(fColumns.IndexOf(b)); });
 				return columns;
 			}
 		}
@@ -770,6 +771,12 @@ namespace DevExpress.XtraGrid.Views.Grid
 		/// <summary>Puts a column at a place among the visible columns (or hides it) and renumbers the others.</summary>
 		internal void OnColumnVisibilityChanged(GridColumn column, int visibleIndex)
 		{
+			if (fInitCount > 0)
+			{
+				// A designer sets the places in any order: they are sorted out in EndInit.
+				column.RawVisibleIndex = visibleIndex;
+				return;
+			}
 			List<GridColumn> visible = VisibleColumns;
 			visible.Remove(column);
 			if (visibleIndex >= 0) visible.Insert(Math.Min(visibleIndex, visible.Count), column);
@@ -1344,6 +1351,20 @@ namespace DevExpress.XtraGrid.Views.Grid
 		{
 			CloseEditor();
 			UpdateCurrentRow();
+		}
+
+		public override void BeginInit()
+		{
+			fInitCount++;
+		}
+
+		public override void EndInit()
+		{
+			if (fInitCount > 0) fInitCount--;
+			if (fInitCount > 0) return;
+			List<GridColumn> visible = VisibleColumns;
+			for (int i = 0; i < visible.Count; i++) visible[i].RawVisibleIndex = i;
+			LayoutChanged();
 		}
 
 		// ---- customization and layout ----

@@ -54,6 +54,7 @@ namespace DevExpress.XtraTreeList
 		private Form fCustomizationForm;
 		private Point fMouseDownPoint;
 		private TreeListNode fMouseDownNode;
+		private int fInitCount;
 
 		public TreeList()
 		{
@@ -150,7 +151,7 @@ namespace DevExpress.XtraTreeList
 				{
 					if (column.Visible) columns.Add(column);
 				}
-				columns.Sort(delegate(TreeListColumn a, TreeListColumn b) { return a.RawVisibleIndex.CompareTo(b.RawVisibleIndex); });
+				columns.Sort(delegate(TreeListColumn a, TreeListColumn b) { int order = a.RawVisibleIndex.CompareTo(b.RawVisibleIndex); return order != 0 ? order : fColumns.IndexOf(a).CompareTo(fColumns.IndexOf(b)); });
 				return columns;
 			}
 		}
@@ -162,6 +163,12 @@ namespace DevExpress.XtraTreeList
 
 		internal void OnColumnVisibilityChanged(TreeListColumn column, int visibleIndex)
 		{
+			if (fInitCount > 0)
+			{
+				// A designer sets the places in any order: they are sorted out in EndInit.
+				column.RawVisibleIndex = visibleIndex;
+				return;
+			}
 			List<TreeListColumn> visible = VisibleColumns;
 			visible.Remove(column);
 			if (visibleIndex >= 0) visible.Insert(Math.Min(visibleIndex, visible.Count), column);
@@ -1294,10 +1301,16 @@ namespace DevExpress.XtraTreeList
 
 		public void BeginInit()
 		{
+			fInitCount++;
 		}
 
 		public void EndInit()
 		{
+			if (fInitCount > 0) fInitCount--;
+			if (fInitCount > 0) return;
+			List<TreeListColumn> visible = VisibleColumns;
+			for (int i = 0; i < visible.Count; i++) visible[i].RawVisibleIndex = i;
+			LayoutChanged();
 		}
 	}
 

@@ -238,7 +238,11 @@ namespace Janus.Windows.CalendarCombo
 				fPopup = new ToolStripDropDown();
 				ToolStripControlHost host = new ToolStripControlHost(fCalendar);
 				fPopup.Items.Add(host);
-				fPopup.Closed += delegate { fPopup = null; };
+				fPopup.Closed += delegate
+				{
+					fPopup = null;
+					if (CloseUp != null) CloseUp(this, EventArgs.Empty);
+				};
 				if (DropDown != null) DropDown(this, EventArgs.Empty);
 				fPopup.Show(this, new Point(0, Height));
 			}
@@ -251,15 +255,10 @@ namespace Janus.Windows.CalendarCombo
 			ClosePopup();
 		}
 
+		/// <summary>Closes the drop-down; its Closed event raises CloseUp.</summary>
 		private void ClosePopup()
 		{
-			if (fPopup != null)
-			{
-				ToolStripDropDown popup = fPopup;
-				fPopup = null;
-				popup.Close();
-			}
-			if (CloseUp != null) CloseUp(this, EventArgs.Empty);
+			if (fPopup != null) fPopup.Close();
 		}
 
 		public void BeginInit()

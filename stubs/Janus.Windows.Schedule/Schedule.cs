@@ -28,7 +28,7 @@ namespace Janus.Windows.Schedule
 
 		private ScheduleAppointmentCollection fAppointments;
 		private SelectedAppointmentCollection fSelected = new SelectedAppointmentCollection();
-		private List<DateTime> fDates = new List<DateTime>();
+		private DateCollection fDates;
 		private VisualStyleAreas fVisualStyleAreas = new VisualStyleAreas();
 		private ScheduleView fView = ScheduleView.Day;
 		private DateTime fDate = DateTime.Today;
@@ -50,6 +50,7 @@ namespace Janus.Windows.Schedule
 			SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.Selectable, true);
 			BackColor = SystemColors.Window;
 			fAppointments = new ScheduleAppointmentCollection(this);
+			fDates = new DateCollection(this);
 			FirstDayOfWeek = ScheduleDayOfWeek.Sunday;
 			WorkStartTime = new TimeSpan(8, 0, 0);
 			WorkEndTime = new TimeSpan(17, 0, 0);
@@ -67,7 +68,7 @@ namespace Janus.Windows.Schedule
 
 		public ScheduleAppointmentCollection Appointments { get { return fAppointments; } }
 		public SelectedAppointmentCollection SelectedAppointments { get { return fSelected; } }
-		public List<DateTime> Dates { get { return fDates; } }
+		public DateCollection Dates { get { return fDates; } }
 		public VisualStyleAreas VisualStyleAreas { get { return fVisualStyleAreas; } }
 
 		public ScheduleDayOfWeek FirstDayOfWeek { get; set; }
@@ -168,7 +169,7 @@ namespace Janus.Windows.Schedule
 			get { return new SelectedDays(fSelectionStart, fSelectionEnd); }
 		}
 
-		private void OnDatesChanged()
+		internal void OnDatesChanged()
 		{
 			UpdateScrollBar();
 			Invalidate();
@@ -987,6 +988,41 @@ namespace Janus.Windows.Schedule
 		public void EndInit()
 		{
 			UpdateScrollBar();
+		}
+	}
+
+	/// <summary>The days a chosen-days view shows; changing them redraws the schedule.</summary>
+	public class DateCollection : System.Collections.ObjectModel.Collection<DateTime>
+	{
+		private Schedule fSchedule;
+
+		internal DateCollection(Schedule schedule)
+		{
+			fSchedule = schedule;
+		}
+
+		protected override void InsertItem(int index, DateTime item)
+		{
+			base.InsertItem(index, item);
+			fSchedule.OnDatesChanged();
+		}
+
+		protected override void SetItem(int index, DateTime item)
+		{
+			base.SetItem(index, item);
+			fSchedule.OnDatesChanged();
+		}
+
+		protected override void RemoveItem(int index)
+		{
+			base.RemoveItem(index);
+			fSchedule.OnDatesChanged();
+		}
+
+		protected override void ClearItems()
+		{
+			base.ClearItems();
+			fSchedule.OnDatesChanged();
 		}
 	}
 }
