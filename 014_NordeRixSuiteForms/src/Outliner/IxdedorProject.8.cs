@@ -28,7 +28,6 @@ using DevExpress.XtraTreeList.StyleFormatConditions;
 using DevExpress.XtraTreeList.ViewInfo;
 using Microsoft.Win32;
 using DevExpress.Utils;
-using Degenkolb.ShellUtility;
 using System.Collections.Generic;
 
 namespace NordeRixSuiteForms.Outliner
@@ -100,6 +99,7 @@ namespace NordeRixSuiteForms.Outliner
 			Expanded = 14,
 			Owner = 15,
 			Categories = 16,
+			Nothing = -1,
 		} ;
 
 		#endregion
@@ -428,10 +428,10 @@ namespace NordeRixSuiteForms.Outliner
 		public class ExpandedStateTracker
 		{
 			/// <summary>
-			/// A path relative to the ApplicationData folder. It ends with a backslash, so a file
+			/// A path relative to the ApplicationData folder. It ends with a separator, so a file
 			/// name can be appended to it by plain concatenation.
 			/// </summary>
-			private const string c_projectExpandedStateDirectory = @"PlannerVendor\NordeRix for Microsoft Outlook\ProjectExpandedState\";
+			private const string c_projectExpandedStateDirectory = @"PlannerVendor/NordeRix for Microsoft Outlook/ProjectExpandedState/";
 			
 			/// <summary>
 			/// Maps a row ID string to a boxed bool. The constructor always replaces it with a
@@ -817,14 +817,6 @@ namespace NordeRixSuiteForms.Outliner
 		#endregion
 		
 		//*********************************************************************		
-		#region WindowState
-		private enum WindowState
-		{
-			NoProjectsLoaded,
-			EmptyProject,
-			Project
-		};
-		#endregion
 
 		//*********************************************************************		
 		#region NodeCompletionStatus
