@@ -128,6 +128,19 @@ namespace NordeRixSuiteAddIn.Tests
 		}
 
 		[Fact]
+		public void AFolderDeletedWhileRunningIsMadeAgainWhenItIsOpened()
+		{
+			Start();
+			string deleted = ProductFolder("Goals").EntryID;
+			ProductFolder("Goals").Delete();
+			MenuItem("Goals").Execute();
+			MAPIFolder goals = ProductFolder("Goals");
+			Assert.NotEqual(deleted, goals.EntryID);
+			Assert.Equal(goals.EntryID, m_host.Explorer.CurrentFolder.EntryID);
+			Assert.EndsWith("Goals.htm", goals.WebViewURL);
+		}
+
+		[Fact]
 		public void OptionsAreAppliedAndKept()
 		{
 			Start();
@@ -303,6 +316,21 @@ namespace NordeRixSuiteAddIn.Tests
 
 			// The startup folder chosen in the options is the one shown.
 			Assert.Equal(ProductFolder("Goals").EntryID, explorer.CurrentFolder.EntryID);
+
+			// An inspector is tracked until it closes; a task's close is told to the task lists.
+			TaskItem task = (TaskItem)m_host.Application.Session.GetDefaultFolder(OlDefaultFolders.olFolderTasks).Items.Add(OlItemType.olTaskItem);
+			task.Subject = "Plan the week";
+			task.Save();
+			string closedTask = null;
+			Connect.TaskInspectorClosedDelegate closed = entryId => closedTask = entryId;
+			Connect.TaskInspectorClosed += closed;
+			Inspector inspector = m_host.Application.Inspectors.Add(task);
+			Hashtable openInspectors = (Hashtable)typeof(Connect).GetField("s_openInspectors", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			Assert.Equal(1, openInspectors.Count);
+			inspector.Close(OlInspectorClose.olDiscard);
+			Connect.TaskInspectorClosed -= closed;
+			Assert.Equal(0, openInspectors.Count);
+			Assert.Equal(task.EntryID, closedTask);
 
 			m_host.Shutdown();
 			Assert.False((bool)typeof(Connect).GetField("s_initialized", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
