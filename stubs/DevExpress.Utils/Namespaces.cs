@@ -22,3 +22,39 @@ namespace DevExpress.Utils.Paint
 	{
 	}
 }
+
+// The layout-control and printing libraries' namespaces (010 names them in using directives only).
+namespace DevExpress.XtraLayout
+{
+	internal class NamespaceMarker
+	{
+	}
+}
+
+namespace DevExpress.XtraPrinting.Drawing
+{
+	internal class NamespaceMarker
+	{
+	}
+}
+
+namespace DevExpress.XtraPrinting.Preview
+{
+	internal class NamespaceMarker
+	{
+	}
+}
+
+namespace DevExpress.XtraPrinting.Localization
+{
+	internal class NamespaceMarker
+	{
+	}
+}
+
+namespace DevExpress.XtraPrinting.Native
+{
+	internal class NamespaceMarker
+	{
+	}
+}
