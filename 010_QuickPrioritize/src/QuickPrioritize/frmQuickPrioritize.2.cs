@@ -84,15 +84,15 @@ namespace QuickPrioritize
 
 			// The rights check runs before InitializeComponent, so when it fails no controls or
 			// menus are built and the constructor returns early.
-			if (!ProductHelper.CheckAccessRights(ProductHelper.Product.Project, ProductHelper.Product.Planner))
+			if (!ProductHelper.CheckAccessRights(ProductHelper.Product.ProjectsPlus, ProductHelper.Product.NordeRixOutlook))
 			{
 				this.Close();
 				return;
 			}
 			// The project columns are hidden only when neither the Project nor the Suite product
 			// may run; either one being allowed keeps them visible.
-			m_hideProjectColumn = !NordeRixSuiteAddIn.Licensing.LicenseHelper.AllowProductToRun(ProductHelper.Product.Project) &&
-				!NordeRixSuiteAddIn.Licensing.LicenseHelper.AllowProductToRun(ProductHelper.Product.Suite);
+			m_hideProjectColumn = !NordeRixSuiteAddIn.Licensing.LicenseHelper.AllowProductToRun(ProductHelper.Product.ProjectsPlus) &&
+				!NordeRixSuiteAddIn.Licensing.LicenseHelper.AllowProductToRun(ProductHelper.Product.NordeRixOutlook);
 
 			InitializeComponent();
 			
@@ -501,12 +501,12 @@ namespace QuickPrioritize
                 // to the default branch and resets the rank to Normal.
                 fCommands = new CommandBarItemCollection();
 
-                fCommands.AddButton(NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.Unchecked), "Normal", this.PopupMenu_Click);
-                fCommands.AddButton(NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.Check), "Completed", this.PopupMenu_Click);
-                fCommands.AddButton(NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.EmailForward), "Forward", this.PopupMenu_Click);
-                fCommands.AddButton(NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.Delete), "Delete", this.PopupMenu_Click);
-                fCommands.AddButton(NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.Move), "Delegate", this.PopupMenu_Click);
-                fCommands.AddButton(NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.CalendarDrafts), "In Process", this.PopupMenu_Click);
+                fCommands.AddButton(NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.ImgGestureNotComplete), "Normal", this.PopupMenu_Click);
+                fCommands.AddButton(NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.ImgGestureComplete), "Completed", this.PopupMenu_Click);
+                fCommands.AddButton(NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.ImgGestureForward), "Forward", this.PopupMenu_Click);
+                fCommands.AddButton(NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.ImgGestureDelete), "Delete", this.PopupMenu_Click);
+                fCommands.AddButton(NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.ImgGestureDelegate), "Delegate", this.PopupMenu_Click);
+                fCommands.AddButton(NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.ImgGestureInProcess), "In Process", this.PopupMenu_Click);
 				
 				// The context menu starts empty and is filled on its first popup.
 				fGestureMenu=new CommandBarContextMenu();

@@ -690,6 +690,27 @@ namespace QuickPrioritize
         }
 
         /// <summary>
+        /// Writes the project chosen in a list's project combo into the focused row: its name into
+        /// Project and its ID, looked up by name in m_dtProjects, into ProjId. The blank entry
+        /// clears both. The row is flagged IsChanged so the next save writes the project back.
+        /// </summary>
+        private void _ProjectComboActions(CloseUpEventArgs e, GridView gridView, DevExpress.XtraEditors.Repository.RepositoryItemComboBox comboBox)
+        {
+            string sProjectName = e.Value.ToString().Trim();
+            string sProjectID = "";
+            DataRow[] drs = m_dtProjects.Select("ProjectName='" + sProjectName.Replace("'", "''") + "'");
+
+            if (drs.Length > 0)
+            {
+                sProjectID = drs[0][0].ToString();
+            }
+            gridView.SetRowCellValue(gridView.FocusedRowHandle, gridView.Columns["Project"], sProjectName);
+            gridView.SetRowCellValue(gridView.FocusedRowHandle, gridView.Columns["ProjId"], sProjectID);
+            gridView.SetRowCellValue(gridView.FocusedRowHandle, gridView.Columns["IsChanged"], true);
+            isChanged = true;
+        }
+
+        /// <summary>
         /// Runs repeatedly while a drag moves over a list. It repaints this grid, invalidates the
         /// other two so stale lines vanish, sets the drop effect, and paints a red line with a rank
         /// label at the pointer.
@@ -953,7 +974,7 @@ namespace QuickPrioritize
                         
                         if (imgCount.Equals(4))
                         {
-                            img = NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.label_foward);
+                            img = NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.ImgGestureForward);
                         }
                         else
                         {
