@@ -896,7 +896,6 @@ namespace QuickPrioritize
 			// 
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-			this.CancelButton = this.btnCancel;
 			this.ClientSize = new System.Drawing.Size(920, 624);
 			this.Controls.Add(this.planCalendar);
 			this.Controls.Add(this.usrCalendar1);
