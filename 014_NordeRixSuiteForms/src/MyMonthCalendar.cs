@@ -53,6 +53,16 @@ namespace NordeRixSuiteForms
             this.DateSelected += new DateRangeEventHandler(MyMonthCalendar_DateSelected);
         }
 
+        /// <summary>
+        /// Mono sizes the calendar to its months only when its bounds are set, so they are set
+        /// again: the height read next is that of the new number of months, as on Windows.
+        /// </summary>
+        public new System.Drawing.Size CalendarDimensions
+        {
+            get { return base.CalendarDimensions; }
+            set { base.CalendarDimensions = value; this.Size = this.Size; }
+        }
+
         public void SetHomePageId(Guid homePageId)
         {
             m_homePageId = homePageId;
