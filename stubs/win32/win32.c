@@ -368,6 +368,21 @@ int SHFileOperationW(SHFILEOPSTRUCTW *op)
     return result == 0 ? 0 : 0x402; /* an unknown error */
 }
 
+/* SHGetSettings: the view settings of the file manager; file name extensions are shown (SSF_SHOWEXTENSIONS, 2). */
+void SHGetSettings(int16_t *settings, DWORD mask)
+{
+    *settings = (mask & 2) ? 2 : 0;
+}
+
+/* SHGetFileInfo: there are no per-type shell icons here, so no icon is given (hIcon, the first field, is NULL). */
+void *SHGetFileInfo(const char *path, DWORD attributes, void **info, DWORD size, DWORD flags)
+{
+    (void)path; (void)attributes; (void)size; (void)flags;
+    if (info != NULL)
+        *info = NULL;
+    return NULL;
+}
+
 /* StrCmpLogicalW: case-insensitive, with runs of digits compared as numbers ("Note 2" before "Note 10"). */
 int StrCmpLogicalW(const uint16_t *a, const uint16_t *b)
 {

@@ -1142,9 +1142,9 @@ namespace Garviria.OnCourse.Notes
                     }
                 }
 
-                // Normalizes separators and trims backslashes at both ends so the comparisons
-                // below see no trailing backslash.
-                itemPath = itemPath.Replace('/', '\\').Trim(new char[] { '\\' });
+                // Normalizes separators and trims a trailing separator so the comparisons below
+                // see none.
+                itemPath = itemPath.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
                 if (Directory.Exists(itemPath))
                 {
                     bool ok = true;

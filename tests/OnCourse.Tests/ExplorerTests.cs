@@ -1,0 +1,100 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Garviria.OnCourse;
+using Garviria.OnCourse.Dialogs;
+using Garviria.OnCourse.Notes;
+using Xunit;
+
+namespace OnCourse.Tests
+{
+	/// <summary>
+	/// O3: the note explorer over the notes root: folder tree and file list; new folder, rename,
+	/// drag to move, delete to the recycle area.
+	/// </summary>
+	public class ExplorerTests
+	{
+		private static void Raise(Control control, string method, EventArgs e)
+		{
+			control.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null,
+				new Type[] { e.GetType() }, null).Invoke(control, new object[] { e });
+		}
+
+		private static ListViewItem Item(ListView list, string text)
+		{
+			foreach (ListViewItem item in list.Items)
+			{
+				if (item.Text == text)
+				{
+					return item;
+				}
+			}
+			return null;
+		}
+
+		[Fact]
+		public void ExplorerCreatesRenamesMovesAndRecyclesNotes()
+		{
+			string root = Ui.TempFolder("Notes");
+			string trash = Path.Combine(Path.GetDirectoryName(root), "share");
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", trash);
+			File.WriteAllText(Path.Combine(root, "plan.txt"), "week plan");
+			NoteSettings.Initialize(root);
+
+			using (MainFrame frame = new MainFrame())
+			{
+				frame.Show();
+				frame.ProcessCommandLine(new string[0]);
+				Assert.True(Ui.PumpUntil(delegate { return frame.Browser.NavTarget is NoteExplorer; }, 10000));
+				NoteExplorer explorer = (NoteExplorer)frame.Browser.NavTarget;
+				FileList files = Ui.Find<FileList>(explorer);
+				ListView list = Ui.Find<ListView>(files);
+				Assert.True(Ui.PumpUntil(delegate { return Item(list, "plan.txt") != null; }, 10000));
+
+				// New folder: the explorer asks for the name.
+				ToolStripItem newFolder = Ui.Find<ToolStrip>(explorer).Items["fNewFolder"];
+				Ui.Answering(delegate(Form dialog)
+				{
+					((RenameDialog)dialog).Value = "Maths";
+					return DialogResult.OK;
+				}, delegate { newFolder.PerformClick(); });
+				Assert.True(Directory.Exists(Path.Combine(root, "Maths")));
+
+				frame.Browser.Navigate(NoteSettings.CreateNoteExplorerUri(string.Empty));
+				Assert.True(Ui.PumpUntil(delegate { return Item(list, "Maths") != null; }, 10000));
+
+				// Rename in place: the label edit renames the file.
+				ListViewItem plan = Item(list, "plan.txt");
+				Raise(list, "OnBeforeLabelEdit", new LabelEditEventArgs(plan.Index, plan.Text));
+				Raise(list, "OnAfterLabelEdit", new LabelEditEventArgs(plan.Index, "agenda.txt"));
+				Assert.True(File.Exists(Path.Combine(root, "agenda.txt")));
+				Assert.False(File.Exists(Path.Combine(root, "plan.txt")));
+				Assert.True(Ui.PumpUntil(delegate { return Item(list, "agenda.txt") != null; }, 10000));
+
+				// Drag the note onto the folder: it moves there.
+				ListViewItem maths = Item(list, "Maths");
+				Rectangle bounds = maths.GetBounds(ItemBoundsPortion.Label);
+				Point drop = list.PointToScreen(new Point(bounds.X + 2, bounds.Y + bounds.Height / 2));
+				DataObject data = new DataObject(DataFormats.FileDrop, new string[] { Path.Combine(root, "agenda.txt") });
+				Raise(list, "OnDragDrop", new DragEventArgs(data, 1, drop.X, drop.Y, DragDropEffects.Move | DragDropEffects.Copy, DragDropEffects.Move));
+				Assert.True(File.Exists(Path.Combine(root, "Maths", "agenda.txt")));
+				Assert.False(File.Exists(Path.Combine(root, "agenda.txt")));
+
+				// Delete, confirmed: the folder goes to the recycle area with what it holds.
+				Assert.True(Ui.PumpUntil(delegate { return Item(list, "agenda.txt") == null; }, 10000));
+				list.SelectedItems.Clear();
+				Item(list, "Maths").Selected = true;
+				Ui.Answering(delegate { return DialogResult.Yes; }, delegate { files.ExecuteCommand(new DeleteCommand()); });
+				Assert.False(Directory.Exists(Path.Combine(root, "Maths")));
+				Assert.True(File.Exists(Path.Combine(trash, "Trash", "files", "Maths", "agenda.txt")));
+
+				// New note: a note page opens for the selected folder.
+				Ui.Find<ToolStrip>(explorer).Items["fNewNote"].PerformClick();
+				Assert.True(Ui.PumpUntil(delegate { return frame.Browser.NavTarget is NotePage; }, 10000));
+				frame.Close();
+			}
+		}
+	}
+}
