@@ -233,6 +233,9 @@ div.n{margin-top:1ex}
                         query += string.Format(CultureInfo.InvariantCulture, " context:{0}", HttpUtility.UrlEncode(fContext));
                     }
 
+                    // The searcher reports through BeginInvoke, which needs this page's handle: a
+                    // short search can end before the tab shows the page.
+                    CreateControl();
                     fSearcher = new Searcher();
                     fSearcher.SearchProgress += new SearchProgressEventHandler(Searcher_SearchProgress);
                     fSearcher.Searched += new EventHandler(Searcher_Searched);

@@ -1091,21 +1091,21 @@ namespace Garviria.OnCourse
         { }
 
         /// <summary>
-        /// A trailing backslash is added so Substring(fBasePath.Length) on a full child path leaves
+        /// A trailing separator is added so Substring(fBasePath.Length) on a full child path leaves
         /// the relative part; e.g. base C:\Notes and file C:\Notes\Math\a.ant give Math\a.ant.
-        /// fPath loses its outer backslashes, because a leading one would make Path.Combine return
+        /// fPath loses its outer separators, because a leading one would make Path.Combine return
         /// fPath alone.
         /// </summary>
         public NotesProvider(string basePath, string baseContext, string path)
         {
             fBasePath = basePath;
 
-            if (fBasePath[fBasePath.Length - 1] != '\\')
-                fBasePath += '\\';
+            if (fBasePath[fBasePath.Length - 1] != Path.DirectorySeparatorChar)
+                fBasePath += Path.DirectorySeparatorChar;
 
             fBaseContext = baseContext;
 
-            this.fPath = path.Trim('\\');
+            this.fPath = path.Trim(Path.DirectorySeparatorChar);
         }
 
 

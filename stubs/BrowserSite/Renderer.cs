@@ -53,6 +53,20 @@ namespace BrowserSite
 		}
 
 		public string Source { get { return fSource; } }
+
+		/// <summary>
+		/// The shown document, as far as pages look into it: elements found by id, whose HTML
+		/// can be replaced.
+		/// </summary>
+		public object Document { get { return fSource.Length > 0 ? new HtmlDocument(this) : null; } }
+
+		/// <summary>
+		/// Replaces part of the document source and shows the result.
+		/// </summary>
+		internal void Replace(int start, int length, string html)
+		{
+			Show(fSource.Substring(0, start) + html + fSource.Substring(start + length), true);
+		}
 		public string Title { get { return fTitle; } }
 		public string PlainText { get { return fText.Text; } }
 

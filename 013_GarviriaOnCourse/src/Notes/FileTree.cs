@@ -440,8 +440,9 @@ public class FileTree : System.Windows.Forms.UserControl, INavTarget, ICommandTa
         string fullPath = null;
         // Selection is kept by label path (TreeNode.FullPath), since the node objects are thrown
         // away by Clear. If that path no longer exists, FindNode returns null and the selection is
-        // cleared.
-        if (fTree.SelectedNode != null)
+        // cleared. Mono's tree keeps a removed node as its selection, so one no longer in the tree
+        // counts as none.
+        if (fTree.SelectedNode != null && fTree.SelectedNode.TreeView != null)
             fullPath = fTree.SelectedNode.FullPath;
 
         fTree.BeginUpdate();

@@ -2,7 +2,8 @@
  * The managed half of WebBrowser that the original kept in its native control site. The engine
  * itself is not rebuilt: a plain renderer stand-in (stubs/BrowserSite) loads the document text,
  * and this half raises the navigation events around each load, keeps the travel log for
- * GoBack/GoForward, and answers the command queries. Document stays null: there is no DOM.
+ * GoBack/GoForward, and answers the command queries. Document is the stand-in's document, which
+ * finds elements by id and replaces their HTML, no more.
  */
 using System;
 using System.Collections.Generic;
@@ -153,9 +154,9 @@ namespace Garviria.Win32
 		}
 
 		/// <summary>
-		/// The renderer stand-in has no document object model.
+		/// The document the renderer stand-in shows (see stubs/BrowserSite/HtmlDocument.cs).
 		/// </summary>
-		virtual public object Document { get { return null; } }
+		virtual public object Document { get { return m_Renderer.Document; } }
 
 		/// <summary>
 		/// Paints the page into a device context. The renderer stand-in keeps no drawn page, so
