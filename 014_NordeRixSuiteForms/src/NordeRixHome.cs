@@ -53,13 +53,13 @@ namespace NordeRixSuiteForms
             try
             {
                 //Check for valid access rights
-                ProductHelper.Product[] prdctAry = new ProductHelper.Product[] { ProductHelper.Product.NordeRix };
+                ProductHelper.Product[] prdctAry = new ProductHelper.Product[] { ProductHelper.Product.NordeRixOutlook };
                 // Without access rights the constructor returns with control still null, so
                 // OnPaint shows the message with an empty reason.
                 if( !ProductHelper.CheckAccessRights(prdctAry) )
                 {
                     //switch to default page 
-                    Connect.SwitchFolders( Connect.Folder.Default);
+                    Connect.SwitchFolders( Connect.Folder.Inbox);
                     return;
                 }
 
