@@ -114,11 +114,30 @@ namespace NordeRixSuiteAddIn.Tests
 			OutlookBarShortcut shortcut = ((OutlookBarPane)m_host.Explorer.Panes["OutlookBar"]).Contents.Groups["QuadeLin"].Shortcuts["Mission and Values"];
 			Assert.Equal(ProductFolder("Mission").EntryID, ((MAPIFolder)shortcut.Target).EntryID);
 
-			// Each page names the control that shows its folder.
-			string page = File.ReadAllText(WebView.PagePath(m_host.Explorer.CurrentFolder.WebViewURL));
-			Assert.Contains("classid=\"NordeRixSuiteForms.dll#NordeRixSuiteForms.TodayPageHacks.TodayPageHackDailyQuote\"", page);
-			page = File.ReadAllText(WebView.PagePath(ProductFolder("Compass").WebViewURL));
+			// Each folder's web view shows the page control its page names.
+			using (Control today = WebView.CreateControl(m_host.Explorer.CurrentFolder.WebViewURL))
+			{
+				Assert.Equal("NordeRixSuiteForms.TodayPageHacks.TodayPageHackDailyQuote", today.GetType().FullName);
+			}
+			using (Control projects = WebView.CreateControl(ProductFolder("Projects").WebViewURL))
+			{
+				Assert.Equal("NordeRixSuiteForms.Outliner.IxdedorProjectBox", projects.GetType().FullName);
+			}
+			string page = File.ReadAllText(WebView.PagePath(ProductFolder("Compass").WebViewURL));
 			Assert.Contains("classid=\"WeeklyPlanning.dll#WeeklyPlanning.WeeklyPlanningPages.CompassPage\"", page);
+		}
+
+		[Fact]
+		public void AFolderDeletedWhileRunningIsMadeAgainWhenItIsOpened()
+		{
+			Start();
+			string deleted = ProductFolder("Goals").EntryID;
+			ProductFolder("Goals").Delete();
+			MenuItem("Goals").Execute();
+			MAPIFolder goals = ProductFolder("Goals");
+			Assert.NotEqual(deleted, goals.EntryID);
+			Assert.Equal(goals.EntryID, m_host.Explorer.CurrentFolder.EntryID);
+			Assert.EndsWith("Goals.htm", goals.WebViewURL);
 		}
 
 		[Fact]
@@ -297,6 +316,21 @@ namespace NordeRixSuiteAddIn.Tests
 
 			// The startup folder chosen in the options is the one shown.
 			Assert.Equal(ProductFolder("Goals").EntryID, explorer.CurrentFolder.EntryID);
+
+			// An inspector is tracked until it closes; a task's close is told to the task lists.
+			TaskItem task = (TaskItem)m_host.Application.Session.GetDefaultFolder(OlDefaultFolders.olFolderTasks).Items.Add(OlItemType.olTaskItem);
+			task.Subject = "Plan the week";
+			task.Save();
+			string closedTask = null;
+			Connect.TaskInspectorClosedDelegate closed = entryId => closedTask = entryId;
+			Connect.TaskInspectorClosed += closed;
+			Inspector inspector = m_host.Application.Inspectors.Add(task);
+			Hashtable openInspectors = (Hashtable)typeof(Connect).GetField("s_openInspectors", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			Assert.Equal(1, openInspectors.Count);
+			inspector.Close(OlInspectorClose.olDiscard);
+			Connect.TaskInspectorClosed -= closed;
+			Assert.Equal(0, openInspectors.Count);
+			Assert.Equal(task.EntryID, closedTask);
 
 			m_host.Shutdown();
 			Assert.False((bool)typeof(Connect).GetField("s_initialized", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
