@@ -141,6 +141,63 @@ namespace NordeRixSuiteAddIn.Tests
 		}
 
 		[Fact]
+		public void TaskListQueriesPickTheSameTasksThroughMapiAndThroughOutlook()
+		{
+			Start();
+			Items items = m_host.Application.Session.GetDefaultFolder(OlDefaultFolders.olFolderTasks).Items;
+			Action<string, DateTime?, DateTime?, bool, string> add = (subject, start, due, complete, category) =>
+			{
+				TaskItem task = (TaskItem)items.Add(OlItemType.olTaskItem);
+				task.Subject = subject;
+				if (start.HasValue) task.StartDate = start.Value;
+				if (due.HasValue) task.DueDate = due.Value;
+				if (category != null) task.Categories = category;
+				if (complete) task.Complete = true;
+				task.Save();
+			};
+			DateTime today = DateTime.Today;
+			add("Due today", today, today, false, "Work");
+			add("Overdue", today.AddDays(-2), today.AddDays(-1), false, null);
+			add("Next week", today.AddDays(7), today.AddDays(8), false, "Work");
+			add("Master", null, null, false, "Work");
+			add("Done today", today, today, true, null);
+
+			OutlookFolderHelper folder = new OutlookFolderHelper(OlDefaultFolders.olFolderTasks);
+			Func<bool, DateTime, bool, string, string[]> viaMapi = (daily, date, completed, category) =>
+			{
+				SqlQueryWithParametersHolder holder = new SqlQueryWithParametersHolder(daily, date, completed, category);
+				return folder.GetItems(holder.Sql, holder.Outlook).Cast<Garviria.Data.Row>()
+					.Select(r => (string)r.GetField(Garviria.Mapi.MapiFields.Field_PR_SUBJECT, "")).OrderBy(x => x).ToArray();
+			};
+			Func<bool, DateTime, bool, string, string[]> viaOutlook = (daily, date, completed, category) =>
+			{
+				SqlQueryWithParametersHolder holder = new SqlQueryWithParametersHolder(daily, date, completed, category);
+				return items.Restrict(holder.Outlook).Cast<TaskItem>().Select(t => t.Subject).OrderBy(x => x).ToArray();
+			};
+
+			Assert.Equal(new string[] { "Done today", "Due today", "Overdue" }, viaMapi(true, today, true, null));
+			Assert.Equal(viaMapi(true, today, true, null), viaOutlook(true, today, true, null));
+			Assert.Equal(new string[] { "Due today" }, viaMapi(true, today, false, "Work"));
+			Assert.Equal(viaMapi(true, today, false, "Work"), viaOutlook(true, today, false, "Work"));
+			Assert.Equal(new string[] { "Next week" }, viaMapi(true, today.AddDays(7), false, null));
+			Assert.Equal(viaMapi(true, today.AddDays(7), false, null), viaOutlook(true, today.AddDays(7), false, null));
+			Assert.Equal(new string[] { "Master" }, viaMapi(false, today, false, null));
+			Assert.Equal(viaMapi(false, today, false, null), viaOutlook(false, today, false, null));
+			folder.Close();
+		}
+
+		private sealed class SqlQueryWithParametersHolder
+		{
+			public readonly Garviria.Data.SqlQueryWithParameters Sql;
+			public readonly string Outlook;
+
+			public SqlQueryWithParametersHolder(bool daily, DateTime date, bool completed, string category)
+			{
+				QueryHelper.GetTaskListQueries(daily, date, completed, category, out Sql, out Outlook);
+			}
+		}
+
+		[Fact]
 		public void OptionsAreAppliedAndKept()
 		{
 			Start();
