@@ -30,6 +30,8 @@ namespace NordeRixSuiteForms.Tests
 		public Pages()
 		{
 			Profiles.SetStorePath(Profiles.DefaultProfile, m_store);
+			// The add-in's gadget sync keeps a database per profile: one per store, or a later run imports this one's tasks.
+			Environment.SetEnvironmentVariable("SPITFILE_ROOT", Path.Combine(m_store, "spitfile"));
 			Answer = form =>
 			{
 				Dialogs.Add(form.GetType().Name + ": " + Texts(form));
