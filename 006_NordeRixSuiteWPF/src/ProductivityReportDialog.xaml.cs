@@ -11,7 +11,7 @@ namespace NordeRixSuiteWPF
     using Garviria.Data;
     using Garviria.Mapi;
     using Microsoft.Win32;
-    using Microsoft.Windows.Controls;
+    using System.Windows.Controls;
     using NordeRixSuiteAddIn;
     using NordeRixSuiteAddIn.HelperClasses;
     using System;
@@ -24,8 +24,8 @@ namespace NordeRixSuiteWPF
 
     public class ProductivityReportDialog : Window, IComponentConnector
     {
-        internal Microsoft.Windows.Controls.DatePicker m_startDatePicker;
-        internal Microsoft.Windows.Controls.DatePicker m_endDatePicker;
+        internal System.Windows.Controls.DatePicker m_startDatePicker;
+        internal System.Windows.Controls.DatePicker m_endDatePicker;
         internal TextBox m_filename;
         internal Button m_browse;
         private bool _contentLoaded;
@@ -177,11 +177,11 @@ namespace NordeRixSuiteWPF
             switch (connectionId)
             {
                 case 1:
-                    this.m_startDatePicker = (Microsoft.Windows.Controls.DatePicker)target;
+                    this.m_startDatePicker = (System.Windows.Controls.DatePicker)target;
                     return;
 
                 case 2:
-                    this.m_endDatePicker = (Microsoft.Windows.Controls.DatePicker)target;
+                    this.m_endDatePicker = (System.Windows.Controls.DatePicker)target;
                     return;
 
                 case 3:

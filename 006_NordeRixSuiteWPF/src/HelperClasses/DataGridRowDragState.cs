@@ -5,7 +5,7 @@
  * value defaults to false.
  */
 using System.Windows;
-using Microsoft.Windows.Controls;
+using System.Windows.Controls;
 
 namespace NordeRixSuiteWPF.HelperClasses
 {

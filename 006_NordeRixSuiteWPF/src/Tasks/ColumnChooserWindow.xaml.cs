@@ -23,7 +23,7 @@ namespace NordeRixSuiteWPF.Tasks
         /// The columns are passed in, so the window edits exactly the columns it was given; the
         /// four bindings are built the same way and differ only in source and target.
         /// </summary>
-        public ColumnChooserWindow(Microsoft.Windows.Controls.DataGridColumn ownerColumn, Microsoft.Windows.Controls.DataGridColumn dueDateColumn, Microsoft.Windows.Controls.DataGridColumn projectColumn, Microsoft.Windows.Controls.DataGridColumn categoriesColumn)
+        public ColumnChooserWindow(System.Windows.Controls.DataGridColumn ownerColumn, System.Windows.Controls.DataGridColumn dueDateColumn, System.Windows.Controls.DataGridColumn projectColumn, System.Windows.Controls.DataGridColumn categoriesColumn)
         {
             InitializeComponent();
 
