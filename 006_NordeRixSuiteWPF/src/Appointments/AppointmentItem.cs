@@ -32,7 +32,6 @@ using System.ComponentModel;
 using Garviria.Mapi;
 using NordeRixSuiteAddIn;
 using NordeRixSuiteAddIn.HelperClasses;
-using NordeRixSuiteAddIn.HelperClasses.components;
 
 namespace NordeRixSuiteWPF.Appointments
 {

@@ -15,10 +15,8 @@ using System.Windows.Forms.Integration;
 using Garviria.Data.DTOs;
 using NordeRixSuiteAddIn.HelperClasses;
 using NordeRixSuiteForms.Outliner;
-using NordeRixSuiteAddIn.Dialogs;
 using System.Drawing.Design;
 using Microsoft.Office.Interop.Outlook;
-using NordeRixSuiteAddIn.Dialogs.ProjectTaskWindow;
 
 namespace NordeRixSuiteWPF.HomePageControls
 {

@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Shapes;
 using Microsoft.Office.Interop.Outlook;
-using OLServices;
 using NordeRixSuiteWPF.HelperClasses;
 
 namespace NordeRixSuiteWPF.NordeRixHome

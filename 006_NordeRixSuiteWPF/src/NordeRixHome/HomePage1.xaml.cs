@@ -7,8 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using NordeRixSuiteAddIn;
 using NordeRixSuiteAddIn.HelperClasses;
-using NordeRixSuiteAddIn.Models;
-using NordeRixSuiteForms.Models;
 using NordeRixSuiteWPF.HelperClasses;
 
 namespace NordeRixSuiteWPF.NordeRixHome

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
-using NordeRixSuiteAddIn.DataClasses;
 using NordeRixSuiteWPF.HelperClasses;
 using NordeRixSuiteWPF.HomePageControls;
 using NordeRixSuiteAddIn;

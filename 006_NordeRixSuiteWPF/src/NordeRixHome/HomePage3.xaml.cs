@@ -12,7 +12,6 @@ using System.Windows.Interop;
 using NordeRixSuiteAddIn;
 using NordeRixSuiteAddIn.HelperClasses;
 using System.Windows.Threading;
-using NordeRixSuiteAddIn.Hooks;
 using Garviria.Data;
 
 namespace NordeRixSuiteWPF.NordeRixHome

@@ -5,7 +5,6 @@
 
 using System.Windows.Controls;
 using Microsoft.Office.Interop.Outlook;
-using NordeRixSuiteAddIn.Dialogs;
 using NordeRixSuiteAddIn.HelperClasses;
 
 #endregion

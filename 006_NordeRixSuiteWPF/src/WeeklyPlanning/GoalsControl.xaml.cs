@@ -19,7 +19,6 @@ using System.Xml.XPath;
 // Other
 using NordeRixSuiteAddIn.Images;
 using NordeRixSuiteWPF.HelperClasses;
-using NordeRixSuiteForms.Dialogs;
 
 
 namespace NordeRixSuiteWPF.WeeklyPlanning
