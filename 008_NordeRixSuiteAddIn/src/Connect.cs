@@ -68,6 +68,7 @@ namespace NordeRixSuiteAddIn
 			Infinotes = 8,
 			Projects = 9,
 			Today = 10,
+			Calendar = 11,
 		}
 
 		private static Outlook.Application s_applicationObject;
@@ -670,6 +671,7 @@ namespace NordeRixSuiteAddIn
 				// 2.1A  Cache away the mailbox's inbox folder.
 				notesDefaultFolder = s_outlookNamespace.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox);
 				s_folderInfo[Folder.Inbox] = new MAPIFolderInfo(notesDefaultFolder);
+				s_folderInfo[Folder.Calendar] = new MAPIFolderInfo(s_outlookNamespace.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderCalendar));
 
 				// 2.1B  Cache away the mailbox's root folder and store ID.
 				rootfolder = (Outlook.MAPIFolder)notesDefaultFolder.Parent;

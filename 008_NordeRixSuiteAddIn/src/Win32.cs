@@ -8,10 +8,17 @@ using System.Text;
 
 namespace NordeRixSuiteAddIn
 {
-    internal sealed class Win32
+    public sealed class Win32
     {
         public const uint GW_HWNDNEXT = 2;
         public const uint GW_CHILD = 5;
+
+        [Flags]
+        public enum WindowStyles : uint
+        {
+            WS_VISIBLE = 0x10000000,
+            WS_CHILD = 0x40000000,
+        }
 
         [DllImport("user32.dll")]
         public static extern IntPtr GetDesktopWindow();

@@ -23,6 +23,29 @@ namespace NordeRixSuiteAddIn.HelperClasses
         }
 
         /// <summary>
+        /// Splits a priority-and-rank such as "B4" into its priority letter and its rank; a missing
+        /// or unreadable rank gives 0, an empty value gives an empty priority.
+        /// </summary>
+        public static void SeparatePriorityAndRank(string priorityAndRank, out string priority, out int rank)
+        {
+            priority = "";
+            rank = 0;
+            if (!string.IsNullOrEmpty(priorityAndRank))
+            {
+                priority = priorityAndRank.Substring(0, 1);
+                int.TryParse(priorityAndRank.Substring(1), out rank);
+            }
+        }
+
+        /// <summary>
+        /// Joins a priority letter and a rank, as "B4"; a rank of 0 or less gives the letter alone.
+        /// </summary>
+        public static string CombinePriorityAndRank(string priority, int rank)
+        {
+            return rank > 0 ? priority + rank : priority;
+        }
+
+        /// <summary>
         /// High for an A priority, Low for a C priority, Normal for anything else.
         /// </summary>
         public static OlImportance GetImportanceFromPriorityAndRank(string priorityAndRank)
