@@ -41,18 +41,18 @@ namespace NordeRixSuiteWPF
             InitializeComponent();
 
             // Image sources
-            fPreviousDayImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.LeftArrow);
-            fNextDayImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.RightArrow);
-            fColorImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.FontColor);
-            fBoldImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.TextBold);
-            fItalicImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.TextItalic);
-            fUnderlineImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.TextUnderline);
-            fBulletsImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.Bull);
-            fNumberingImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.Num);
-            fLeftAlignImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.AlignLeft);
-            fCenterAlignImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.AlignCentre);
-            fRightAlignImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.AlignRight);
-            fTimestampImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.Time);
+            fPreviousDayImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.ImgMoveBranchLeft);
+            fNextDayImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.ImgMoveBranchRight);
+            fColorImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.ImgColors);
+            fBoldImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.ImgBold);
+            fItalicImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.ImgItalic);
+            fUnderlineImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.ImgUnderline);
+            fBulletsImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.ImgBullets);
+            fNumberingImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.ImgNumbering);
+            fLeftAlignImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.ImgAlignLeft);
+            fCenterAlignImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.ImgAlignCenter);
+            fRightAlignImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.ImgAlignRight);
+            fTimestampImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.ImgStamp);
 
             // Every installed font family is listed; a selection font that is not among them is
             // appended later by UpdateButtons.

@@ -24,7 +24,7 @@ namespace NordeRixSuiteWPF
         {
             // Returning early skips all handler wiring, so no page is ever loaded and InstanceId
             // stays Guid.Empty.
-            if (!ProductHelper.CheckAccessRights(ProductHelper.Product.NordeRixSuite))
+            if (!ProductHelper.CheckAccessRights(ProductHelper.Product.NordeRixOutlook))
             {
                 Connect.SwitchFolders(Connect.Folder.Calendar);
                 return;

@@ -29,8 +29,8 @@ namespace NordeRixSuiteWPF.HomePageControls
         {
             // The images are set in code because they come from the add-in's image table through
             // ImageHelper rather than from XAML resources.
-            MoveOverdueTasksToTodayImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.OutlookMove);
-            QuickPrioritizeImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.Home3dAlphaImage);
+            MoveOverdueTasksToTodayImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.ImgMoveOverdueTasksToToday);
+            QuickPrioritizeImage.Source = ImageHelper.GetImage(ToolbarImages.ImageIndex.ImgQuickPrioritize);
         }
 
         public void SetHomePageId(System.Guid homePageId)

@@ -105,7 +105,7 @@ namespace NordeRixSuiteWPF.Projects
         /// <summary>
         /// Each call makes a new GUID as the plan position, so tagging the same item twice gives it
         /// two different positions; the item also gets this project's ID, the sort key, the
-        /// outliner type and the ftv24 flag type.
+        /// outliner type and no flag.
         /// </summary>
         public string PutItemInProject(Microsoft.Office.Interop.Outlook.TaskItem item, String sortkey, OutlookHelper.OutlinerType type)
         {
@@ -115,7 +115,7 @@ namespace NordeRixSuiteWPF.Projects
                                                  this.fProjectID,
                                                  sortkey,
                                                  type,
-                                                 TaskHelper.FlagType.ftv24);
+                                                 TaskHelper.FlagType.None);
             return planPos.ToString();
         }
 

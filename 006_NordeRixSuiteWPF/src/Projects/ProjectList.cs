@@ -181,7 +181,7 @@ namespace NordeRixSuiteWPF.Projects
                     newTaskItem.Complete = false;
                     // Marks the new item as a PROJECT outliner entry that carries the project ID
                     // and a cleared flag. It is saved before any import starts.
-                    OutlookHelper.SetOutlinerUserProperties(newTaskItem, "", projectID, "", OutlookHelper.OutlinerType.PROJECT, TaskHelper.FlagType.Clear);
+                    OutlookHelper.SetOutlinerUserProperties(newTaskItem, "", projectID, "", OutlookHelper.OutlinerType.FCProject, TaskHelper.FlagType.Clear);
                     newTaskItem.Save();
                 }
                 catch (System.Exception e)
@@ -264,7 +264,7 @@ namespace NordeRixSuiteWPF.Projects
                                 // Defaults to TASK_OR_GOAL when the type column is missing or not
                                 // numeric. Parsing as a double and casting truncates, so "2" and
                                 // "2.0" give the same type.
-                                OutlookHelper.OutlinerType outlinerType = OutlookHelper.OutlinerType.TASK_OR_GOAL;
+                                OutlookHelper.OutlinerType outlinerType = OutlookHelper.OutlinerType.FCTask;
                                 try
                                 {
                                     outlinerType = (OutlookHelper.OutlinerType)double.Parse((string)dr["type"]);

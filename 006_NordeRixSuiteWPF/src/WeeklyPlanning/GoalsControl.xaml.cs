@@ -38,7 +38,7 @@ namespace NordeRixSuiteWPF.WeeklyPlanning
         {
             InitializeComponent();
 
-            DeleteButtonImage.Source = HelperClasses.ImageHelper.GetImage(ToolbarImages.ImageIndex.DeleteTaskPad);
+            DeleteButtonImage.Source = HelperClasses.ImageHelper.GetImage(ToolbarImages.ImageIndex.ImgDeleteBlack);
 
             // Create binding SelectedItem to m_goalsTreeView SelectedItem
             Binding binding = new Binding();

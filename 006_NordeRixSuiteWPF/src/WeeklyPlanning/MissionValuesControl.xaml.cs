@@ -23,7 +23,7 @@ namespace NordeRixSuiteWPF.WeeklyPlanning
             // Set in code after InitializeComponent, because the image element exists only once
             // the markup has loaded.
             DeleteButtonImage.Source =
-                    NordeRixSuiteWPF.HelperClasses.ImageHelper.GetImage(ToolbarImages.ImageIndex.Edit_Delete);
+                    NordeRixSuiteWPF.HelperClasses.ImageHelper.GetImage(ToolbarImages.ImageIndex.ImgDeleteBlack);
 
 		}
 

@@ -22,7 +22,7 @@ namespace NordeRixSuiteWPF.WeeklyPlanning
             {
                 // The folder is needed only for its entry ID and name, and it is released in
                 // finally even when setup fails.
-                folder = NordeRixSuiteAddIn.Connect.GetFolderThatMustBeReleased(NordeRixSuiteAddIn.Connect.Folder.MissionsValues);
+                folder = NordeRixSuiteAddIn.Connect.GetFolderThatMustBeReleased(NordeRixSuiteAddIn.Connect.Folder.MissionValues);
                 m_folderHelper = new OutlookFolderHelper(folder.EntryID, folder.Name);
 
                 m_folderHelper.ItemAdd += new ItemAddEventHandler(m_folderHelper_ItemAdd);
@@ -73,7 +73,7 @@ namespace NordeRixSuiteWPF.WeeklyPlanning
             bool found = false;
             // A linear check by entry ID keeps an item that is already loaded from being listed
             // twice.
-            foreach (WeeklyPlanning.TaskItem item2 in Items)
+            foreach (TaskItem item2 in Items)
             {
                 if (item2.EntryId == entryID)
                 {
