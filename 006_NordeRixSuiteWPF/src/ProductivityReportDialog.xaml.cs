@@ -90,7 +90,7 @@ namespace NordeRixSuiteWPF
                             int num3 = 0;
                             OutlookFolderHelper helper = new OutlookFolderHelper(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderTasks);
                             Garviria.Data.SqlQueryWithParameters parms = null;
-                            QueryHelper.GetTasksCompletedInDateRange(date, time2, ref parms);
+                            QueryHelper.GetTasksCompletedInDateRange(date, time2, out parms);
                             Garviria.Data.RowCollection items = helper.GetItems(parms);
                             foreach (Garviria.Data.Row row in items)
                             {
@@ -116,7 +116,7 @@ namespace NordeRixSuiteWPF
                             int num4 = 0;
                             int num5 = 0;
                             int num6 = 0;
-                            QueryHelper.GetTasksDueInDateRange(date, time2, ref parms);
+                            QueryHelper.GetTasksDueInDateRange(date, time2, out parms);
                             items = helper.GetItems(parms);
                             foreach (Garviria.Data.Row row2 in items)
                             {

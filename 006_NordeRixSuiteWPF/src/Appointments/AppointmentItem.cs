@@ -536,7 +536,7 @@ namespace NordeRixSuiteWPF.Appointments
                 // Deleted exceptions are skipped entirely. An error on one exception is ignored so
                 // the rest are still copied, and each exception's COM objects are released in
                 // finally.
-                foreach(Microsoft.Office.Interop.Outlook.Exception exception in exceptions)
+                foreach(Microsoft.Office.Interop.Outlook.OccurrenceException exception in exceptions)
                 {
                     Microsoft.Office.Interop.Outlook.AppointmentItem exceptionAppointmentItem = null;
                     try

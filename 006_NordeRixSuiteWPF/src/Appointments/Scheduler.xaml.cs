@@ -497,6 +497,21 @@ namespace NordeRixSuiteWPF.Appointments {
 			e.Handled = true;
 		}
 
+		private void m_scheduler_UserAddingAppointment(object sender, C1.WPF.Schedule.AppointmentActionEventArgs e)
+		{
+			// Don't want the scheduler's own dialog: open a new Outlook appointment for the same
+			// time instead, and bring its inspector to the front with the timers
+			Microsoft.Office.Interop.Outlook.AppointmentItem appt = (Microsoft.Office.Interop.Outlook.AppointmentItem)(Connect.ApplicationObject.CreateItem(OlItemType.olAppointmentItem));
+			appt.Start = e.Appointment.Start;
+			appt.End = e.Appointment.End;
+			appt.AllDayEvent = e.Appointment.AllDayEvent;
+			appt.Display(false);
+			m_inspector = appt.GetInspector as Microsoft.Office.Interop.Outlook.InspectorClass;
+			timerOneSecondCount = 0;
+			timerInstantaneous.Start();
+			e.Handled = true;
+		}
+
 		private void m_scheduler_UserDeletingAppointment(object sender, C1.WPF.Schedule.AppointmentActionEventArgs e)
 		{
 			// Handle the deleting of the appointment manually
@@ -566,16 +581,16 @@ namespace NordeRixSuiteWPF.Appointments {
 						// Dropped appointments are moved to the slot; mail and notes become new
 						// appointments with the item's subject and a body built by HomePageHelper;
 						// other item types are skipped.
-						if (obj is AppointmentItem)
+						if (obj is Microsoft.Office.Interop.Outlook.AppointmentItem)
 						{
-							AppointmentItem appt = (AppointmentItem)obj;
+							Microsoft.Office.Interop.Outlook.AppointmentItem appt = (Microsoft.Office.Interop.Outlook.AppointmentItem)obj;
 							appt.Start = startTime;
 							appt.End = endTime;
 							appt.Save();
 						}
 						else if (obj is MailItem)
 						{
-							AppointmentItem appt = (AppointmentItem)(Connect.ApplicationObject.CreateItem(OlItemType.olAppointmentItem));
+							Microsoft.Office.Interop.Outlook.AppointmentItem appt = (Microsoft.Office.Interop.Outlook.AppointmentItem)(Connect.ApplicationObject.CreateItem(OlItemType.olAppointmentItem));
 							appt.Start = startTime;
 							appt.End = endTime;
 							appt.Subject = ((MailItem)obj).Subject;
@@ -584,7 +599,7 @@ namespace NordeRixSuiteWPF.Appointments {
 						}
 						else if (obj is NoteItem)
 						{
-							AppointmentItem appt = (AppointmentItem)(Connect.ApplicationObject.CreateItem(OlItemType.olAppointmentItem));
+							Microsoft.Office.Interop.Outlook.AppointmentItem appt = (Microsoft.Office.Interop.Outlook.AppointmentItem)(Connect.ApplicationObject.CreateItem(OlItemType.olAppointmentItem));
 							appt.Start = startTime;
 							appt.End = endTime;
 							appt.Subject = ((NoteItem)obj).Subject;
@@ -614,7 +629,7 @@ namespace NordeRixSuiteWPF.Appointments {
 						// Reads the subject and body of each dropped file, passing "" as the
 						// default for a missing field.
 						Garviria.Data.Row processItemProps = OutlookHelper.GetItemProperties(fileName, Garviria.Mapi.MapiFields.Field_PR_SUBJECT, Garviria.Mapi.MapiFields.Field_PR_BODY);
-						AppointmentItem newAppointmentForFile = (AppointmentItem)(Connect.ApplicationObject.CreateItem(OlItemType.olAppointmentItem));
+						Microsoft.Office.Interop.Outlook.AppointmentItem newAppointmentForFile = (Microsoft.Office.Interop.Outlook.AppointmentItem)(Connect.ApplicationObject.CreateItem(OlItemType.olAppointmentItem));
 						newAppointmentForFile.Subject = (string)processItemProps.GetField(Garviria.Mapi.MapiFields.Field_PR_SUBJECT, "");
 						newAppointmentForFile.Body = (string)processItemProps.GetField(Garviria.Mapi.MapiFields.Field_PR_BODY, "");
 						DependencyObject originalSource = e.OriginalSource as DependencyObject;
@@ -639,7 +654,7 @@ namespace NordeRixSuiteWPF.Appointments {
 					string text = e.Data.GetData(DataFormats.Text).ToString();
 					if (bDrop)
 					{
-						AppointmentItem newAppointment = (AppointmentItem)(Connect.ApplicationObject.CreateItem(OlItemType.olAppointmentItem));
+						Microsoft.Office.Interop.Outlook.AppointmentItem newAppointment = (Microsoft.Office.Interop.Outlook.AppointmentItem)(Connect.ApplicationObject.CreateItem(OlItemType.olAppointmentItem));
 						// The first line becomes the subject: "Call\r\nAgenda" splits into "Call",
 						// "" and "Agenda", so the subject is "Call" and the body keeps the whole
 						// text.

@@ -33,7 +33,7 @@ namespace NordeRixSuiteWPF.HelperClasses
             return false;
         }
         
-        public static bool GetFCTaskDataObject(IDataObject data, 
+        public static bool GetFCTaskDataObject(System.Windows.IDataObject data, 
             ref string[] astrEntryIDs,
             string storeID)
         {
@@ -45,7 +45,7 @@ namespace NordeRixSuiteWPF.HelperClasses
         /// <summary>
         /// Get data for a task.
         /// </summary>
-        public static bool GetFCTaskDataObject(IDataObject data,
+        public static bool GetFCTaskDataObject(System.Windows.IDataObject data,
             ref string[] astrEntryIDs,
             ref bool bCopy,
             string storeID)

@@ -162,10 +162,10 @@ namespace NordeRixSuiteWPF.Projects
         /// Method for creating a new Project
         /// </summary>
         /// <returns>Returns the taskitem to be created newly</returns>
-        public TaskItem CreateProject(out string projectID)
+        public Microsoft.Office.Interop.Outlook.TaskItem CreateProject(out string projectID)
         {
             // When the dialog is cancelled, the method returns null and leaves projectID as "".
-            TaskItem newTaskItem = null;
+            Microsoft.Office.Interop.Outlook.TaskItem newTaskItem = null;
             projectID = "";
 
             NordeRixSuiteForms.Outliner.CreateProject scf_createproject = new NordeRixSuiteForms.Outliner.CreateProject();
@@ -176,7 +176,7 @@ namespace NordeRixSuiteWPF.Projects
                     // This new GUID string becomes the project ID. It links every imported task to
                     // the project and also names the tracker's state file.
                     projectID = System.Guid.NewGuid().ToString();
-                    newTaskItem = (TaskItem)m_folderHelper.CreateItem("IPM.Task");
+                    newTaskItem = (Microsoft.Office.Interop.Outlook.TaskItem)m_folderHelper.CreateItem("IPM.Task");
                     newTaskItem.Subject = scf_createproject.ProjectName;
                     newTaskItem.Complete = false;
                     // Marks the new item as a PROJECT outliner entry that carries the project ID
@@ -293,7 +293,7 @@ namespace NordeRixSuiteWPF.Projects
                                 outlinerType,
                                 scf_createproject.ImportPriorityAndRank ? (string)dr["priorityAndRank"] : "",
                                 (TaskHelper.FlagType)(scf_createproject.ImportFlag ? int.Parse((string)dr["flag"]) : 0),
-                                ref entryID);
+                                out entryID);
 
                                 // Expanded state is keyed by the item's own ID taken from its
                                 // fullpath. It defaults to expanded when that option is off. State
@@ -304,10 +304,10 @@ namespace NordeRixSuiteWPF.Projects
                                 // setting, which avoids a COM fetch per row otherwise.
                                 if (scf_createproject.ImportCategories || scf_createproject.ImportNotes)
                                 {
-                                    TaskItem taskItem = null;
+                                    Microsoft.Office.Interop.Outlook.TaskItem taskItem = null;
                                     try
                                     {
-                                        taskItem = (TaskItem)folderHelper.GetItemByID(entryID);
+                                        taskItem = (Microsoft.Office.Interop.Outlook.TaskItem)folderHelper.GetItemByID(entryID);
                                         // Import the categories:
                                         if (scf_createproject.ImportCategories)
                                         {

@@ -214,9 +214,9 @@ namespace NordeRixSuiteWPF.Tasks
             {
                 bool isDataAvailable = false;
 
-                IDataObject dataObject = Clipboard.GetDataObject();
+                System.Windows.IDataObject dataObject = Clipboard.GetDataObject();
                 List<string> taskEntryIds = null;
-                if (HomePageHelper.GetFCTaskDataFromDataObject(dataObject, out taskEntryIds, m_taskList.StoreId))
+                if (HomePageHelper.GetFCTaskDataFromDataObject(dataObject, ref taskEntryIds, m_taskList.StoreId))
                 {
                     isDataAvailable = true;
                 }
@@ -240,8 +240,8 @@ namespace NordeRixSuiteWPF.Tasks
             {
                 List<string> taskEntryIds = null;
                 bool isCopy = false;
-                IDataObject dataObject = Clipboard.GetDataObject();
-                if (HomePageHelper.GetFCTaskDataFromDataObject(dataObject, out taskEntryIds, out isCopy, m_taskList.StoreId))
+                System.Windows.IDataObject dataObject = Clipboard.GetDataObject();
+                if (HomePageHelper.GetFCTaskDataFromDataObject(dataObject, ref taskEntryIds, ref isCopy, m_taskList.StoreId))
                 {
                     InsertTaskClipboardData(taskEntryIds, isCopy, "", 0);
                 }
@@ -683,7 +683,7 @@ namespace NordeRixSuiteWPF.Tasks
             List<string> entryIds = null;
             // Task data is recognised only for the list's own store. On a drop, the entry IDs it
             // yields also exclude the dragged tasks from renumbering.
-            if (HomePageHelper.GetFCTaskDataFromDataObject(e.Data, out entryIds, m_taskList.StoreId))
+            if (HomePageHelper.GetFCTaskDataFromDataObject(e.Data, ref entryIds, m_taskList.StoreId))
             {
                 dragDropType = DragDropType.Task;
             }

@@ -177,12 +177,12 @@ namespace NordeRixSuiteWPF.Tasks
             {
                 //  Do this in the row loop.  We create and destroy to only hold memory while actively changing an item
                 //  and so we might be more compatible with other existing addins.  
-                TaskItem taskItem = null;
+                Microsoft.Office.Interop.Outlook.TaskItem taskItem = null;
                 try
                 {
                     // The row's entry ID looks up the actual item. A failure here or while saving
                     // is reported, and the loop goes on with the next row.
-                    taskItem = (TaskItem)tasks.GetItemByID(OutlookHelper.GetGlobalStringEntryID(i));
+                    taskItem = (Microsoft.Office.Interop.Outlook.TaskItem)tasks.GetItemByID(OutlookHelper.GetGlobalStringEntryID(i));
 
                     //  Change the start date first because its sort order at the outlook level is
                     //  defective and will conflict if the due date is being set first.
