@@ -121,6 +121,8 @@ namespace C1.WPF.Schedule
     {
         public DateTime StartTime { get; set; }
         public DateTime EndTime { get; set; }
+        public DateTime Start { get { return StartTime; } }
+        public DateTime End { get { return EndTime; } }
     }
 
     public class MappingInfo

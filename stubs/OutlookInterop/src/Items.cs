@@ -431,6 +431,14 @@ namespace Microsoft.Office.Interop.Outlook
     {
         internal AppointmentItem(NameSpace session, Message message, bool saved) : base(session, message, saved) { }
 
+        /// <summary>A new mail in the drafts folder with this appointment's subject (the vCalendar file is not attached here).</summary>
+        public MailItem ForwardAsVcal()
+        {
+            MailItem mail = (MailItem)Session.GetDefaultFolder(OlDefaultFolders.olFolderDrafts).Items.Add(OlItemType.olMailItem);
+            mail.Subject = Subject;
+            return mail;
+        }
+
         public DateTime Start
         {
             get { return GetDate(Props.Start); }
