@@ -23,7 +23,12 @@ namespace Microsoft.Office.Interop.Outlook
     public interface _PostItem { }
     public interface _RemoteItem { }
     public interface _ReportItem { }
-    public interface _TaskItem { }
+    /// <summary>The members the add-in calls through the task's interface by reflection.</summary>
+    public interface _TaskItem
+    {
+        string EntryID { get; }
+        void Delete();
+    }
     public interface _TaskRequestAcceptItem { }
     public interface _TaskRequestDeclineItem { }
     public interface _TaskRequestItem { }
