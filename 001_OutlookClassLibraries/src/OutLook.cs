@@ -418,6 +418,8 @@ namespace OutlookClassLibraries
                     // Items whose subject is missing or only whitespace are skipped.
                     if (row.GetField<string>(MapiFields.Field_PR_SUBJECT, "") != null && !(row.GetField<string>(MapiFields.Field_PR_SUBJECT, "").ToString().Trim().Equals(string.Empty)))
                     {
+                        // A task with no due date (a master task) has no due-date value in its
+                        // row; it reads as empty text, which ManageDate turns into NULL_DATE.
                         switch (iRank)
                         {
                             case 2:
@@ -431,7 +433,7 @@ namespace OutlookClassLibraries
                                         // "False". Any other value throws, which ends the loop and
                                         // leaves the rows added so far in the tables; the same
                                         // applies to the two cases below.
-                                        dtHigh.Rows.Add(bool.Parse(row[MapiFields.Field_Task_Completed].ToString()), sRank, row[MapiFields.Field_PR_SUBJECT].ToString(), Common.GetQuadeLinStatus(row[MapiFields.Field_Task_Status].ToString()), true, OutlookHelper.GetGlobalStringEntryID( row), Common.ManageDate(row[MapiFields.Field_Task_DateDue].ToString()), row[MapiFields.Field_Task_Completed].ToString(), sIxdedorID, sIxdedorID, sCats);
+                                        dtHigh.Rows.Add(bool.Parse(row[MapiFields.Field_Task_Completed].ToString()), sRank, row[MapiFields.Field_PR_SUBJECT].ToString(), Common.GetQuadeLinStatus(row[MapiFields.Field_Task_Status].ToString()), true, OutlookHelper.GetGlobalStringEntryID( row), Common.ManageDate(Convert.ToString(row[MapiFields.Field_Task_DateDue])), row[MapiFields.Field_Task_Completed].ToString(), sIxdedorID, sIxdedorID, sCats);
                                     }
                                 
                                 break;
@@ -442,7 +444,7 @@ namespace OutlookClassLibraries
                                         sRank = "B";
                                     }
                                     
-                                        dtNormal.Rows.Add(bool.Parse(row[MapiFields.Field_Task_Completed].ToString()), sRank, row[MapiFields.Field_PR_SUBJECT].ToString(), Common.GetQuadeLinStatus(row[MapiFields.Field_Task_Status].ToString()), true, OutlookHelper.GetGlobalStringEntryID(row), Common.ManageDate(row[MapiFields.Field_Task_DateDue].ToString()), row[MapiFields.Field_Task_Completed].ToString(), sIxdedorID, sIxdedorID, sCats);
+                                        dtNormal.Rows.Add(bool.Parse(row[MapiFields.Field_Task_Completed].ToString()), sRank, row[MapiFields.Field_PR_SUBJECT].ToString(), Common.GetQuadeLinStatus(row[MapiFields.Field_Task_Status].ToString()), true, OutlookHelper.GetGlobalStringEntryID(row), Common.ManageDate(Convert.ToString(row[MapiFields.Field_Task_DateDue])), row[MapiFields.Field_Task_Completed].ToString(), sIxdedorID, sIxdedorID, sCats);
                                     }
                                 
                                 break;
@@ -453,7 +455,7 @@ namespace OutlookClassLibraries
                                         sRank = "C";
                                     }
                                     
-                                        dtLow.Rows.Add(bool.Parse(row[MapiFields.Field_Task_Completed].ToString()), sRank, row[MapiFields.Field_PR_SUBJECT].ToString(), Common.GetQuadeLinStatus(row[MapiFields.Field_Task_Status].ToString()), true, OutlookHelper.GetGlobalStringEntryID(row), Common.ManageDate(row[MapiFields.Field_Task_DateDue].ToString()), row[MapiFields.Field_Task_Completed].ToString(), sIxdedorID, sIxdedorID, sCats);
+                                        dtLow.Rows.Add(bool.Parse(row[MapiFields.Field_Task_Completed].ToString()), sRank, row[MapiFields.Field_PR_SUBJECT].ToString(), Common.GetQuadeLinStatus(row[MapiFields.Field_Task_Status].ToString()), true, OutlookHelper.GetGlobalStringEntryID(row), Common.ManageDate(Convert.ToString(row[MapiFields.Field_Task_DateDue])), row[MapiFields.Field_Task_Completed].ToString(), sIxdedorID, sIxdedorID, sCats);
                                     }
                                 
                                 break;
