@@ -398,8 +398,8 @@ namespace QuickPrioritize
         /// <param name="dt">Data Table</param>
         private void _CreateDataTableColumns(DataTable dt)
         {
-            // Column order matters, because the drop handler writes PriorityRank as index 1 and
-            // IsCompleted as index 7. Calling this on a table that already has these columns
+            // Column order matters, because the drop handler writes PriorityRank as index 1.
+            // Calling this on a table that already has these columns
             // throws on the duplicate name, and the error is reported with the table left partly
             // built.
             try
@@ -717,9 +717,9 @@ namespace QuickPrioritize
                             // Manual ranking keeps the existing number and only swaps the prefix.
                             setRank(sGridRank, row);
                         }
-                        // Position 7 is the IsCompleted column; every row written to the rebuilt
-                        // table gets true there.
-                        row[7] = true;
+                        // Every row written to the rebuilt table is flagged IsChanged, so the
+                        // save writes its new rank and importance back.
+                        row["IsChanged"] = true;
                         dtNew.Rows.Add(row);
                     }
                     else
@@ -759,7 +759,7 @@ namespace QuickPrioritize
                             row[1] = sGridRank + (iRowIndex + 1);
                         }
                     }
-                    row[7] = true;
+                    row["IsChanged"] = true;
                     dtNew.Rows.Add(row);
                 }
 
@@ -794,7 +794,7 @@ namespace QuickPrioritize
                             // makes Substring throw, which ends the drop in the catch.
                             row[1] = sGridRank + row[1].ToString().Substring(1);
                         }
-                        row[7] = true;
+                        row["IsChanged"] = true;
                         dtNew.Rows.Add(row);
                     }
                     else
