@@ -27,6 +27,23 @@ namespace NordeRixSuiteForms.Tests
 		public readonly List<string> Dialogs = new List<string>();
 		public Func<Form, bool> Answer;
 
+		/// <summary>
+		/// Each test process gets a home of its own (settings live in Mono's registry under it), so
+		/// that runs of these tests at the same time stay apart.
+		/// </summary>
+		static Pages()
+		{
+			string home = Path.Combine(Path.GetTempPath(), "forms-home-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(home);
+			Environment.SetEnvironmentVariable("HOME", home);
+		}
+
+		/// <summary>
+		/// Ends the test process if a page is still busy after two minutes (a dialog nobody answers),
+		/// so that a run fails instead of hanging.
+		/// </summary>
+		private readonly System.Threading.Timer m_watchdog = new System.Threading.Timer(delegate { Environment.Exit(3); }, null, 120000, System.Threading.Timeout.Infinite);
+
 		public Pages()
 		{
 			Profiles.SetStorePath(Profiles.DefaultProfile, m_store);
@@ -168,6 +185,7 @@ namespace NordeRixSuiteForms.Tests
 			Modal(() => m_host.Shutdown());
 			Store.Close(m_store);
 			Directory.Delete(m_store, true);
+			m_watchdog.Dispose();
 		}
 	}
 }
