@@ -1,7 +1,8 @@
 /*
  * Stand-in for the HTML engine's document object model (mshtml). The renderer stand-in has no
  * DOM, so no object implements these interfaces here: they let the callers compile, and their
- * casts of a browser's Document give null. Only the members the callers use are declared.
+ * casts of a browser's Document give null. Only the members the callers use are declared. The one
+ * exception is HTMLDocument, which the AxSHDocVw stand-in's document implements for 014's preview.
  */
 using System;
 using System.Collections;
@@ -136,6 +137,22 @@ namespace mshtml
 	{
 		IHTMLLocation location { get; }
 		IHTMLDocument2 document { get; }
+		void scrollTo(int x, int y);
+	}
+
+	/// <summary>
+	/// The document that 014's preview writes into; the AxSHDocVw stand-in's document implements it.
+	/// </summary>
+	public interface HTMLDocument
+	{
+		IHTMLElement body { get; }
+		IHTMLWindow2 parentWindow { get; }
+		IHTMLElementCollection images { get; }
+	}
+
+	public interface IHTMLImgElement
+	{
+		string src { get; set; }
 	}
 
 	public interface IHTMLLocation
