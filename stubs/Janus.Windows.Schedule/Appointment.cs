@@ -260,6 +260,12 @@ namespace Janus.Windows.Schedule
 			return Add(new ScheduleAppointment(startTime, endTime, text));
 		}
 
+		/// <summary>Adds an appointment of one interval of the schedule from the start time.</summary>
+		public ScheduleAppointment Add(DateTime startTime, string text)
+		{
+			return Add(startTime, startTime.AddMinutes((int)fSchedule.Interval), text);
+		}
+
 		public void Remove(ScheduleAppointment appointment)
 		{
 			if (fList.Remove(appointment))
