@@ -1,6 +1,7 @@
 /*
  * Rules for planner tasks: the flag a task carries, and the Outlook importance that follows from
- * its priority letter (A high, B normal, C low) in a priority-and-rank code such as "A1".
+ * its priority letter (A high, B normal, C low) in a priority-and-rank code such as "A1", and the
+ * key that orders tasks by such codes.
  */
 using System;
 using Microsoft.Office.Interop.Outlook;
@@ -40,6 +41,29 @@ namespace NordeRixSuiteAddIn.HelperClasses
                 default:
                     return OlImportance.olImportanceNormal;
             }
+        }
+
+        /// <summary>
+        /// The key that orders tasks by rank: open tasks before completed ones, then the priority
+        /// letter (A, B, C; none last), then the rank number as a number (A2 before A10; none
+        /// last), then the subject.
+        /// </summary>
+        public static string GetSortString(string priorityAndRank, OlTaskStatus status, string subject)
+        {
+            string priority = "Z";
+            int rank = 99999;
+            string text = (priorityAndRank == null) ? "" : priorityAndRank.Trim();
+            if (text.Length > 0 && Char.IsLetter(text[0]))
+            {
+                priority = Char.ToUpper(text[0]).ToString();
+                text = text.Substring(1);
+            }
+            int number;
+            if (Int32.TryParse(text, out number) && number >= 0 && number < 99999)
+            {
+                rank = number;
+            }
+            return String.Format("{0}{1}{2:D5}{3}", status == OlTaskStatus.olTaskComplete ? 1 : 0, priority, rank, subject);
         }
     }
 }
