@@ -111,6 +111,10 @@ namespace OutlookClassLibraries
         /// </summary>
         public static DataTable tempDataSet = null;
         public static bool bTest = false;
+        /// <summary>
+        /// Set once the week calendar has saved a new appointment without showing it.
+        /// </summary>
+        public static bool ISBINDAPPOINTMENT = false;
         public static bool stopResizingMission = true;
         public static bool stopResizingGoals = true;
         public static bool stopResizingCompass = true;
@@ -147,6 +151,10 @@ namespace OutlookClassLibraries
         /// caller reassigns it.
         /// </summary>
         public static System.DateTime Grid_Date = DateTime.Now.Date;
+        /// <summary>
+        /// The first day of the week in the user's culture, in the calendar controls' Day form.
+        /// </summary>
+        public static System.Windows.Forms.Day FIRST_DAY = (System.Windows.Forms.Day)(((int)System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek + 6) % 7);
 
         #endregion
     }

@@ -22,7 +22,6 @@ using Garviria.Data;
 using Garviria.Mapi;
 using NordeRixSuiteAddIn.HelperClasses;
 using System.Reflection;
-using NordeRixSuiteAddIn.HelperClasses.Interface;
 
 namespace OutlookClassLibraries
 {
@@ -55,11 +54,11 @@ namespace OutlookClassLibraries
                 // same pairing that GetOutlookTask uses.
                 if (IsMasterTask)
                 {
-                    QueryHelper.GetTaskListQueries(false, DateTime.Now.Date, true, "", ref query,ref sort);
+                    QueryHelper.GetTaskListQueries(false, DateTime.Now.Date, true, "", out query,out sort);
                 }
                 else
                 {
-                    QueryHelper.GetTaskListQueries(true, DateTime.Now.Date, true, "", ref query,ref sort);
+                    QueryHelper.GetTaskListQueries(true, DateTime.Now.Date, true, "", out query,out sort);
                 }
 
                 folderHelper.GetItems(query, sort);
