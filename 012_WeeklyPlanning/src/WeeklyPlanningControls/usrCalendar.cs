@@ -1659,7 +1659,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         {
             double dblStartHour = 0, dblEndHour = 0;
             RegistryKey rkey;
-            RegistryKey rke = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(RegistryHive.CurrentUser, "");
+            RegistryKey rke = Microsoft.Win32.Registry.CurrentUser;
             // The first four characters of Outlook's version string select the Office key for the
             // running Outlook.
             rkey = rke.OpenSubKey("Software\\Microsoft\\Office\\" + Connect.ApplicationObject.Version.Substring(0, 4) + "\\Outlook\\Options\\Calendar");
@@ -1715,7 +1715,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             int iDaysValue = 0;
             Janus.Windows.Schedule.ScheduleDayOfWeek weekDays = 0;
             RegistryKey rkey;
-            RegistryKey rke = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(RegistryHive.CurrentUser, "");
+            RegistryKey rke = Microsoft.Win32.Registry.CurrentUser;
             rkey = rke.OpenSubKey("Software\\Microsoft\\Office\\" + Connect.ApplicationObject.Version.Substring(0, 4) + "\\Outlook\\Options\\Calendar");
             if ((rkey != null) && (rkey.GetValue("WorkDay") != null))
             {

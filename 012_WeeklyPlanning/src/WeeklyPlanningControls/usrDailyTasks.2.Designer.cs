@@ -597,7 +597,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
 
             try
             {
-                NordeRixSuiteAddIn.HelperClasses.QueryHelper.GetTaskListQueries(true, dt.Date, false, "", ref queryWithParameters, ref sortBy);
+                NordeRixSuiteAddIn.HelperClasses.QueryHelper.GetTaskListQueries(true, dt.Date, false, "", out queryWithParameters, out sortBy);
 
                 Garviria.Data.RowCollection rows = this.folderHelper.GetItems(queryWithParameters);
 
@@ -631,7 +631,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                     {
                         if (dt.Date >= System.DateTime.Now.Date || System.Boolean.Parse(taskRow[Garviria.Mapi.MapiFields.Field_Task_Completed].ToString()) == true)
                         {
-                            dTable.Rows.Add(taskRow[Garviria.Mapi.MapiFields.Field_Task_Completed], rank, taskRow[Garviria.Mapi.MapiFields.Field_PR_SUBJECT], OutlookClassLibraries.Common.GetFranklinCoveyStatus(taskRow[Garviria.Mapi.MapiFields.Field_Task_Status].ToString()), NordeRixSuiteAddIn.HelperClasses.OutlookHelper.GetGlobalStringEntryID(taskRow), OutlookClassLibraries.Common.ManageDate(taskRow[Garviria.Mapi.MapiFields.Field_Task_DateDue].ToString()), taskRow[Garviria.Mapi.MapiFields.Field_Task_Completed].ToString());
+                            dTable.Rows.Add(taskRow[Garviria.Mapi.MapiFields.Field_Task_Completed], rank, taskRow[Garviria.Mapi.MapiFields.Field_PR_SUBJECT], OutlookClassLibraries.Common.GetQuadeLinStatus(taskRow[Garviria.Mapi.MapiFields.Field_Task_Status].ToString()), NordeRixSuiteAddIn.HelperClasses.OutlookHelper.GetGlobalStringEntryID(taskRow), OutlookClassLibraries.Common.ManageDate(taskRow[Garviria.Mapi.MapiFields.Field_Task_DateDue].ToString()), taskRow[Garviria.Mapi.MapiFields.Field_Task_Completed].ToString());
                         }
                     }
                 }

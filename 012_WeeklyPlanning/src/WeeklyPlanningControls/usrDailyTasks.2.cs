@@ -16,7 +16,6 @@ using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using OutlookClassLibraries;
 using Garviria.Mapi;
-using OutlookClassLibraries.HelperClasses;
 using NordeRixSuiteAddIn.HelperClasses;
 using DataTable = System.Data.DataTable;
 using Garviria.Data;
@@ -24,10 +23,6 @@ using Microsoft.Office.Interop.Outlook;
 using NordeRixSuiteAddIn;
 using Column = DevExpress.XtraGrid.Columns.GridColumn;
 using DevExpress.XtraGrid.Columns;
-using Garviria.NordeRix;
-using OutlookClassLibraries.XMLHelperClasses;
-using NordeRixSuiteAddIn.NordeRix.FranklinCovey;
-using NordeRixSuiteAddIn.NordeRix.FranklinCovey.DataObjects;
 using DevExpress.XtraGrid;
 namespace WeeklyPlanning.WeeklyPlanningControls
 {

@@ -703,5 +703,122 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             }
         }
 
+        /// <summary>
+        /// Sunday's release handler; it follows the same steps as Tuesday's.
+        /// </summary>
+        private void gridViewSun_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
+        {
+            try
+            {
+                if (e.X >= 8 && e.X <= 16)
+                {
+                    bool status = false;
+                    int nOriginalHandle = gridViewSun.FocusedRowHandle;
+                    string taskPriority = gridViewSun.GetRowCellDisplayText(gridViewSun.FocusedRowHandle, gridViewSun.Columns[3]).ToString();
+                    OlImportance nImportance = OlImportance.olImportanceNormal;
+                    if (!taskPriority.Trim().Equals(""))
+                    {
+                        if (taskPriority.Substring(0, 1).Equals("A"))
+                        {
+                            nImportance = OlImportance.olImportanceHigh;
+                        }
+                        else if (taskPriority.Substring(0, 1).Equals("C"))
+                        {
+                            nImportance = OlImportance.olImportanceLow;
+                        }
+                    }
+                    Point point = new Point(e.X, e.Y);
+                    if (gridViewSun.CalcHitInfo(point).RowHandle == GridControl.NewItemRowHandle)
+                    {
+                        if (gridViewSun.FocusedColumn.VisibleIndex.Equals(0))
+                        {
+                            bCheckSun = !bCheckSun;
+                        }
+                    }
+                    else if (gridViewSun.CalcHitInfo(point).RowHandle >= 0)
+                    {
+                        string status1 = gridViewSun.GetRowCellValue(gridViewSun.CalcHitInfo(point).RowHandle, gridViewSun.Columns["Status"]).ToString();
+                        if (status1.Equals("Normal") || status1.Equals("In Process") || status1.Equals("Delegate"))
+                        {
+                            gridViewSun.SetRowCellValue(gridViewSun.CalcHitInfo(point).RowHandle, gridViewSun.Columns["Status"], "Completed");
+                            status = true;
+                        }
+                        if (status1.Equals("Completed"))
+                        {
+                            gridViewSun.SetRowCellValue(gridViewSun.CalcHitInfo(point).RowHandle, gridViewSun.Columns["Status"], "Normal");
+                            status = false;
+                        }
+
+                        UpdateTask(gridViewSun.GetRowCellDisplayText(nOriginalHandle, gridViewSun.Columns[6]).ToString(), nImportance, gridViewSun.GetRowCellDisplayText(nOriginalHandle, gridViewSun.Columns[4]).ToString(), status, OutlookClassLibraries.Common.TaskStatus(gridViewSun.GetRowCellDisplayText(nOriginalHandle, gridViewSun.Columns[5]).ToString()), taskPriority, _Grid_Default_Date(gridViewSun));
+                        gridViewSun.LayoutChanged();
+                        _BindDataGrid(m_dtStartDate, gridControlSun);
+                        _BindDataGrid(m_dtStartDate.AddDays(1), gridControMON);
+                        _BindDataGrid(m_dtStartDate.AddDays(2), gridControlTue);
+                        _BindDataGrid(m_dtStartDate.AddDays(3), gridControlWed);
+                        _BindDataGrid(m_dtStartDate.AddDays(4), gridControlThu);
+                        _BindDataGrid(m_dtStartDate.AddDays(5), gridControlFri);
+                        _BindDataGrid(m_dtStartDate.AddDays(6), gridControlSat);
+                    }
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        private void gridViewSun_CustomDrawCell(object sender, RowCellCustomDrawEventArgs e) { _DrawStatusCell(gridViewSun, bCheckSun, e); }
+        private void gridViewMon_CustomDrawCell(object sender, RowCellCustomDrawEventArgs e) { _DrawStatusCell(gridViewMon, bCheckMon, e); }
+        private void gridViewTue_CustomDrawCell(object sender, RowCellCustomDrawEventArgs e) { _DrawStatusCell(gridViewTue, bCheckTue, e); }
+        private void gridViewWed_CustomDrawCell(object sender, RowCellCustomDrawEventArgs e) { _DrawStatusCell(gridViewWed, bCheckWed, e); }
+        private void gridViewThu_CustomDrawCell(object sender, RowCellCustomDrawEventArgs e) { _DrawStatusCell(gridViewThu, bCheckThu, e); }
+        private void gridViewFri_CustomDrawCell(object sender, RowCellCustomDrawEventArgs e) { _DrawStatusCell(gridViewFri, bCheckFri, e); }
+        private void gridViewSat_CustomDrawCell(object sender, RowCellCustomDrawEventArgs e) { _DrawStatusCell(gridViewSat, bCheckSat, e); }
+
+        /// <summary>
+        /// Draws the status image in a day's check column: image 1 for Completed, 2 for In Process,
+        /// 3 for Delegate and 0 otherwise. On the new-item row the image follows the day's bCheck
+        /// flag (true: open, image 0; false: completed, image 1), and the row's Completed cell is
+        /// set to match, so a task typed there is created in the state shown.
+        /// </summary>
+        private void _DrawStatusCell(GridView view, bool bCheck, RowCellCustomDrawEventArgs e)
+        {
+            try
+            {
+                if (e.Column.Name != "colCheckBox" && e.Column.AbsoluteIndex != 7)
+                    return;
+                int iImage = -1;
+                if (e.RowHandle >= 0)
+                {
+                    string sStatus = view.GetRowCellValue(e.RowHandle, view.Columns["Status"]).ToString();
+                    iImage = sStatus.Equals("Completed") ? 1 : sStatus.Equals("In Process") ? 2 : sStatus.Equals("Delegate") ? 3 : 0;
+                }
+                else if (e.RowHandle.Equals(GridControl.NewItemRowHandle))
+                {
+                    iImage = bCheck ? 0 : 1;
+                    CheckState state = bCheck ? CheckState.Unchecked : CheckState.Checked;
+                    if (!state.Equals(view.GetRowCellValue(e.RowHandle, view.Columns[2])))
+                        view.SetRowCellValue(e.RowHandle, view.Columns[2], state);
+                }
+                if (iImage >= 0 && iImage < imageList1.Images.Count)
+                {
+                    e.Graphics.DrawImage(imageList1.Images[iImage], new Point(e.Bounds.X + 2, e.Bounds.Y + (e.Bounds.Height - imageList1.ImageSize.Height) / 2));
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        /// The status check boxes take no input of their own: the status strip's MouseUp handlers
+        /// change the status.
+        /// </summary>
+        private void repositoryItemCheckEdit1_Enter(object sender, EventArgs e)
+        {
+        }
+
+        private void repositoryItemCheckEdit7_KeyDown(object sender, KeyEventArgs e)
+        {
+        }
     }
 }

@@ -15,7 +15,6 @@ using Microsoft.Win32;
 using NordeRixSuiteAddIn;
 using NordeRixSuiteAddIn.HelperClasses;
 
-using DevExpress.XtraBars;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraGrid.Views.Base;
@@ -33,6 +32,31 @@ namespace WeeklyPlanning.WeeklyPlanningControls
 		public delegate void DailyTaskDropFired();
 		public delegate void MasterEnableToolbar(bool eDragItem);
 		public delegate void DataDropedDate (DateTime dtDeadLine);
+
+		/// <summary>
+		/// Backing delegates of the events declared in usrDailyTasks.2.Designer.cs: o and q the
+		/// toolbar and paste enabling, r and s the task and compass drops, t the goals drop, u the
+		/// drop between day grids and v the start of a drag.
+		/// </summary>
+		private MasterEnableToolbar o, q;
+		private DataDroped r, s;
+		private DataDropedDate t;
+		private DailyTaskDropFired u;
+		private DragItem v;
+
+		/// <summary>
+		/// The folder of the tasks, the grid, view and hit info of the last click or drag,
+		/// the grid a drag starts from, the subject before an edit, the week mode and the
+		/// number of work days.
+		/// </summary>
+		private NordeRixSuiteAddIn.HelperClasses.OutlookFolderHelper folderHelper;
+		private GridControl m_Grid;
+		private GridView m_GridView;
+		private DevExpress.XtraGrid.Views.Grid.ViewInfo.GridHitInfo m_HitInfo;
+		private GridControl grdMouseMove;
+		private string m_sSubject = "";
+		private bool bln12FullWeek = false;
+		private int m_ArrLength;
 
 		/// <summary>
 		/// These fields are static, so every instance of the control shares them; the leave
@@ -230,7 +254,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
 			JanusSchedule.ScheduleDayOfWeek returnvalue = (JanusSchedule.ScheduleDayOfWeek)0;
 
 			RegistryKey rkey;
-			RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.CurrentUser, "");
+			RegistryKey baseKey = Registry.CurrentUser;
 			rkey = baseKey.OpenSubKey("Software\\Microsoft\\Office\\" + Connect.ApplicationObject.Version.Substring(0, 4) + "\\Outlook\\Options\\Calendar");
 			// A missing key or value counts as 0, which later yields all seven days.
 			if(rkey == null || rkey.GetValue("WorkDay") == null)

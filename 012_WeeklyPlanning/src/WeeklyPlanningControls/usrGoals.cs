@@ -135,7 +135,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             }
             InitializeComponent();
             // The arrow buttons take their images from the shared toolbar image list by index.
-            toolStrip1.ImageList = Images.ToolbarImages.SmallImages;
+            toolStrip1.ImageList = NordeRixSuiteAddIn.Images.ToolbarImages.SmallImages;
             tsbLeft.ImageIndex = 13;
             tsbRight.ImageIndex = 14;
             tsbUp.ImageIndex = 15;

@@ -98,7 +98,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             OutlookIP.MAPIFolder folder = null;
             try
             {
-                folder = Connect.GetFolderThatMustBeReleased(Connect.Folder.Mission);
+                folder = Connect.GetFolderThatMustBeReleased(Connect.Folder.MissionValues);
                 m_folderHelper = new OutlookFolderHelper(folder.EntryID, folder.Name);
             }
             catch (Exception ex)
@@ -1265,7 +1265,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
 
                 // The query and folder name both come from QueryHelper through the ref arguments;
                 // this method does not build them.
-                QueryHelper.GetMissionValuesQueries(ref query, ref folderName);
+                QueryHelper.GetMissionValuesQueries(out query, out folderName);
 
                 Garviria.Data.RowCollection rows = m_folderHelper.GetItems(query, folderName);
 

@@ -14,7 +14,6 @@ using NordeRixSuiteAddIn;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using WeeklyPlanning.WeeklyPlanningControls;
 using DevExpress.Utils.Paint;
-using Garviria.DAL.Data.Objects;
 using OutlookClassLibraries;
 
 namespace WeeklyPlanning.WeeklyPlanningPages
@@ -47,9 +46,9 @@ namespace WeeklyPlanning.WeeklyPlanningPages
 		/// </summary>
 		public CompassPage()
 		{
-            if (!HelperClasses.ProductHelper.CheckAccessRights(HelperClasses.ProductHelper.Product.Norderix))
+            if (!NordeRixSuiteAddIn.HelperClasses.ProductHelper.CheckAccessRights(NordeRixSuiteAddIn.HelperClasses.ProductHelper.Product.NordeRixOutlook))
             {
-                Connect.SwitchFolders(Connect.Folder.Learning);
+                Connect.SwitchFolders(Connect.Folder.NordeRixHome);
                 return;
             }
 

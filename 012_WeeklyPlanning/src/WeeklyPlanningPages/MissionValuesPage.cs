@@ -11,9 +11,9 @@ namespace WeeklyPlanning.WeeklyPlanningPages
         #region Constructors
         public MissionValuesPage()
         {
-            if (!NordeRixSuiteAddIn.HelperClasses.ProductHelper.CheckAccessRights(NordeRixSuiteAddIn.HelperClasses.ProductHelper.Product.OutlookSuite))
+            if (!NordeRixSuiteAddIn.HelperClasses.ProductHelper.CheckAccessRights(NordeRixSuiteAddIn.HelperClasses.ProductHelper.Product.NordeRixOutlook))
             {
-                NordeRixSuiteAddIn.Connect.SwitchFolders(NordeRixSuiteAddIn.Connect.Folder.HomePage);
+                NordeRixSuiteAddIn.Connect.SwitchFolders(NordeRixSuiteAddIn.Connect.Folder.NordeRixHome);
                 return;
             }
 

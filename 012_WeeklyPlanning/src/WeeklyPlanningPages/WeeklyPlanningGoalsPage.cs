@@ -51,14 +51,14 @@ namespace WeeklyPlanning.WeeklyPlanningPages
         private DateTime dtcalClick = DateTime.Now.Date;
         public WeeklyPlanningGoalsPage()
         {
-            ProductHelper.Product[] products = {ProductHelper.Product.Project};
+            ProductHelper.Product[] products = {ProductHelper.Product.ProjectsPlus};
 
             // Without rights to the Project product the page switches to MyDay and returns before
             // InitializeComponent. In that case no child controls, handlers or saved sizes are set
             // up.
             if (!ProductHelper.CheckAccessRights(products))
             {
-                Connect.SwitchFolders(Connect.Folder.MyDay);
+                Connect.SwitchFolders(Connect.Folder.Today);
                 return;
             }
 

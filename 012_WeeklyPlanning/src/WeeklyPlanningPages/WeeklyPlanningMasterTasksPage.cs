@@ -13,11 +13,9 @@ using System.Windows.Forms;
 
 using WeeklyPlanning.WeeklyPlanningControls;
 
-using Janus.Windows.GridEX;
 
 using NordeRixSuiteAddIn.HelperClasses;
 
-using WeeklyPlanning.ExtendedControls;
 
 using OutlookClassLibraries;
 
