@@ -10,7 +10,7 @@ using System.Drawing;
 
 namespace DevExpress.Utils
 {
-	public class ImageCollection : Component
+	public class ImageCollection : Component, ISupportInitialize
 	{
 		private List<Image> fImages = new List<Image>();
 		private Size fImageSize = new Size(16, 16);
@@ -22,6 +22,14 @@ namespace DevExpress.Utils
 		public ImageCollection(IContainer container)
 		{
 			if (container != null) container.Add(this);
+		}
+
+		public void BeginInit()
+		{
+		}
+
+		public void EndInit()
+		{
 		}
 
 		public List<Image> Images
