@@ -167,10 +167,18 @@ namespace Garviria.Data
             return (value == null || value is DBNull) ? defaultValue : value;
         }
 
+        /// <summary>
+        /// The field's value as T (a value of another type converted, e.g. a number read as a
+        /// string), or defaultValue when the row holds none.
+        /// </summary>
         public T GetField<T>(FieldId fieldId, T defaultValue)
         {
             object value = this[fieldId];
-            return (value == null || value is DBNull) ? defaultValue : (T)value;
+            if (value == null || value is DBNull)
+            {
+                return defaultValue;
+            }
+            return (value is T) ? (T)value : (T)Convert.ChangeType(value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
