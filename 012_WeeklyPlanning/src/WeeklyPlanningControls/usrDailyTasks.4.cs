@@ -36,13 +36,14 @@ namespace WeeklyPlanning.WeeklyPlanningControls
 		/// <summary>
 		/// Backing delegates of the events declared in usrDailyTasks.2.Designer.cs: o and q the
 		/// toolbar and paste enabling, r and s the task and compass drops, t the goals drop, u the
-		/// drop between day grids and v the start of a drag.
+		/// drop between day grids and v the start of a drag. The control raises them unchecked and
+		/// each page subscribes to some only, so each starts with a handler that does nothing.
 		/// </summary>
-		private MasterEnableToolbar o, q;
-		private DataDroped r, s;
-		private DataDropedDate t;
-		private DailyTaskDropFired u;
-		private DragItem v;
+		private MasterEnableToolbar o = delegate { }, q = delegate { };
+		private DataDroped r = delegate { }, s = delegate { };
+		private DataDropedDate t = delegate { };
+		private DailyTaskDropFired u = delegate { };
+		private DragItem v = delegate { };
 
 		/// <summary>
 		/// The folder of the tasks, the grid, view and hit info of the last click or drag,

@@ -1,0 +1,143 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Views.Grid;
+using Microsoft.Office.Interop.Outlook;
+using NordeRixSuiteAddIn;
+using WeeklyPlanning.WeeklyPlanningControls;
+using WeeklyPlanning.WeeklyPlanningPages;
+using Xunit;
+
+namespace WeeklyPlanning.Tests
+{
+	/// <summary>
+	/// The compass folder's page: roles and big rocks of the week, scheduled by dragging them onto
+	/// a day of the daily tasks and onto the week calendar.
+	/// </summary>
+	[Collection("Registry")]
+	public class CompassTests
+	{
+		/// <summary>Types a value into a grid cell the way the in-place editor does.</summary>
+		internal static void Type(GridView view, int rowHandle, string column, string text)
+		{
+			view.FocusedRowHandle = rowHandle;
+			view.FocusedColumn = view.Columns[column];
+			view.ShowEditor();
+			view.ActiveEditor.Text = text;
+			view.CloseEditor();
+			Planner.Pump(100);
+		}
+
+		internal static ToolStripButton Button(Control page, string text)
+		{
+			return Planner.Find<ToolStrip>(page).Items.OfType<ToolStripButton>().First(b => b.Text == text);
+		}
+
+		internal static int Row(GridView view, string column, string value)
+		{
+			for (int i = 0; i < view.RowCount; i++)
+			{
+				if (value.Equals(view.GetRowCellValue(i, view.Columns[column]))) return i;
+			}
+			return -1;
+		}
+
+		/// <summary>Drops what the page's controls were told is being dragged at a client point of the target.</summary>
+		internal static void Drop(object control, string handler, Control target, Point point)
+		{
+			Point screen = target.PointToScreen(point);
+			Planner.Call(control, handler, target, new DragEventArgs(new DataObject(), 0, screen.X, screen.Y, DragDropEffects.All, DragDropEffects.Move));
+			Planner.Pump(300);
+		}
+
+		[Fact]
+		public void RoleAndBigRockAreKeptAndScheduledAsTaskAndAppointment()
+		{
+			using (Planner planner = new Planner())
+			{
+				CompassPage page = planner.Open<CompassPage>(Connect.Folder.Compass);
+				usrCompass compass = Planner.Field<usrCompass>(page, "usrCompass1");
+				GridView view = Planner.Field<GridView>(compass, "grdViewCompass");
+
+				Button(page, "Add Role").PerformClick();
+				Planner.Pump(200);
+				int role = view.FocusedRowHandle;
+				Type(view, role, "Subject", "Parent");
+				view.FocusedRowHandle = Row(view, "Subject", "Parent");
+				Button(page, "Add Big Rock").PerformClick();
+				Planner.Pump(200);
+				Type(view, view.FocusedRowHandle, "Subject", "Read to the kids");
+				int rock = Row(view, "Subject", "Read to the kids");
+				Assert.True(rock > 0, Dump(view) + string.Join(";", planner.Errors));
+
+				// Drag the rock onto Monday of the daily tasks: a task on that day, the rock linked to it.
+				GridControl grid = Planner.Field<GridControl>(compass, "gridControlCompass");
+				Planner.Call(compass, "gridControl1_MouseDown", grid, Press(view, rock));
+				Planner.Call(compass, "gridControlCompass_DragEnter", grid, null);
+				usrDailyTasks daily = Planner.Field<usrDailyTasks>(page, "usrDailyTasks1");
+				GridControl monday = Planner.Field<GridControl>(daily, "gridControMON");
+				Drop(daily, "grid_DragDrop", monday, new Point(20, 30));
+
+				TaskItem task = planner.Items(planner.DefaultFolder(OlDefaultFolders.olFolderTasks)).Cast<TaskItem>().Single(t => t.Subject == "Read to the kids");
+				Assert.Equal(DayOfWeek.Monday, task.DueDate.DayOfWeek);
+
+				// Drag it onto the week calendar: an appointment in the calendar folder.
+				Planner.Call(compass, "gridControl1_MouseDown", grid, Press(view, rock));
+				Planner.Call(compass, "gridControlCompass_DragEnter", grid, null);
+				usrCalendar calendar = Planner.Field<usrCalendar>(page, "usrCalendar1");
+				Janus.Windows.Schedule.Schedule schedule = Planner.Field<Janus.Windows.Schedule.Schedule>(calendar, "myscheduler");
+				Drop(calendar, "myscheduler_DragDrop", calendar, Today(schedule, calendar));
+				Planner.Pump(500);
+				AppointmentItem appointment = planner.Items(planner.DefaultFolder(OlDefaultFolders.olFolderCalendar)).Cast<AppointmentItem>().Single(a => a.Subject == "Read to the kids");
+				Assert.Equal(DateTime.Today, appointment.Start.Date);
+				Assert.Empty(planner.Errors);
+
+				// After a restart the role and the rock are on the compass again.
+				planner.Restart();
+				page = planner.Open<CompassPage>(Connect.Folder.Compass);
+				view = Planner.Field<GridView>(Planner.Field<usrCompass>(page, "usrCompass1"), "grdViewCompass");
+				Assert.True(Row(view, "Subject", "Parent") >= 0);
+				Assert.True(Row(view, "Subject", "Read to the kids") > Row(view, "Subject", "Parent"));
+			}
+		}
+
+		internal static string Dump(GridView view)
+		{
+			string r = "focused " + view.FocusedRowHandle + "\n";
+			for (int i = 0; i < view.RowCount; i++)
+			{
+				r += i + ": " + string.Join(" / ", view.Columns.Cast<DevExpress.XtraGrid.Columns.GridColumn>().Select(c => c.FieldName + "=" + view.GetRowCellValue(i, c))) + "\n";
+			}
+			return r;
+		}
+
+		/// <summary>A left press on the row.</summary>
+		internal static MouseEventArgs Press(GridView view, int rowHandle)
+		{
+			for (int y = 0; y < view.GridControl.Height; y += 2)
+			{
+				if (view.CalcHitInfo(new Point(30, y)).RowHandle == rowHandle) return new MouseEventArgs(MouseButtons.Left, 1, 30, y, 0);
+			}
+			throw new InvalidOperationException("row not shown");
+		}
+
+		/// <summary>A point of the calendar control on today's column at 15:00.</summary>
+		internal static Point Today(Janus.Windows.Schedule.Schedule schedule, Control calendar)
+		{
+			for (int x = 0; x < schedule.Width; x += 4)
+			{
+				for (int y = 0; y < schedule.Height; y += 4)
+				{
+					DateTime at = schedule.GetDateTimeAt(new Point(x, y));
+					if (at.Date == DateTime.Today && at.Hour >= 8)
+					{
+						return calendar.PointToClient(schedule.PointToScreen(new Point(x, y)));
+					}
+				}
+			}
+			throw new InvalidOperationException("today is not shown");
+		}
+	}
+}
