@@ -1,0 +1,85 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using DevExpress.XtraTreeList;
+using DevExpress.XtraTreeList.Nodes;
+using Microsoft.Office.Interop.Outlook;
+using NordeRixSuiteAddIn;
+using WeeklyPlanning.WeeklyPlanningControls;
+using WeeklyPlanning.WeeklyPlanningPages;
+using Xunit;
+
+namespace WeeklyPlanning.Tests
+{
+	/// <summary>The goals folder's page: a goal with intermediate steps, indented and moved.</summary>
+	[Collection("Registry")]
+	public class GoalsTests
+	{
+		private static void Type(TreeList tree, TreeListNode node, string text)
+		{
+			tree.FocusedNode = node;
+			tree.FocusedColumn = tree.Columns["Subject"];
+			tree.ShowEditor();
+			tree.ActiveEditor.Text = text;
+			tree.CloseEditor();
+			Planner.Pump(100);
+		}
+
+		private static TreeListNode Node(TreeListNodes nodes, string subject)
+		{
+			foreach (TreeListNode node in nodes)
+			{
+				if (subject.Equals(node.GetValue("Subject"))) return node;
+				TreeListNode found = Node(node.Nodes, subject);
+				if (found != null) return found;
+			}
+			return null;
+		}
+
+		private static void Click(Control page, string button)
+		{
+			Planner.Field<ToolStripButton>(page, button).PerformClick();
+			Planner.Pump(200);
+		}
+
+		[Fact]
+		public void GoalWithStepsIsIndentedMovedAndKept()
+		{
+			using (Planner planner = new Planner())
+			{
+				WeeklyPlanningGoalsPage page = planner.Open<WeeklyPlanningGoalsPage>(Connect.Folder.Goals);
+				TreeList tree = Planner.Field<TreeList>(Planner.Field<usrGoals>(page, "usrGoals1"), "treeListGoals");
+
+				Click(page, "tsbAddGoal");
+				Type(tree, tree.Nodes.LastNode, "Run a marathon");
+				TreeListNode goal = Node(tree.Nodes, "Run a marathon");
+				tree.FocusedNode = goal;
+				Click(page, "tsbAddStep");
+				Type(tree, goal.Nodes.LastNode, "Buy shoes");
+				Click(page, "tsbAddStep");
+				Type(tree, goal.Nodes.LastNode, "Train");
+				Assert.Equal(new[] { "Buy shoes", "Train" }, goal.Nodes.Cast<TreeListNode>().Select(n => n.GetValue("Subject")).ToArray());
+
+				// Indent "Train" under "Buy shoes", then outdent it again and move it up.
+				tree.FocusedNode = Node(tree.Nodes, "Train");
+				Click(page, "tsbRight");
+				Assert.Equal("Buy shoes", Node(tree.Nodes, "Train").ParentNode.GetValue("Subject"));
+				tree.FocusedNode = Node(tree.Nodes, "Train");
+				Click(page, "tsbLeft");
+				Assert.Equal("Run a marathon", Node(tree.Nodes, "Train").ParentNode.GetValue("Subject"));
+				tree.FocusedNode = Node(tree.Nodes, "Train");
+				Click(page, "tsbUp");
+				Assert.Equal(new[] { "Train", "Buy shoes" }, Node(tree.Nodes, "Run a marathon").Nodes.Cast<TreeListNode>().Select(n => n.GetValue("Subject")).ToArray());
+				Assert.Empty(planner.Errors);
+
+				Assert.Equal(new[] { "Buy shoes", "Run a marathon", "Train" },
+					planner.Items(planner.ProductFolder("Goals")).Cast<TaskItem>().Select(t => t.Subject).Where(s => s.Length > 0).OrderBy(s => s).ToArray());
+
+				planner.Restart();
+				page = planner.Open<WeeklyPlanningGoalsPage>(Connect.Folder.Goals);
+				tree = Planner.Field<TreeList>(Planner.Field<usrGoals>(page, "usrGoals1"), "treeListGoals");
+				Assert.Equal(new[] { "Train", "Buy shoes" }, Node(tree.Nodes, "Run a marathon").Nodes.Cast<TreeListNode>().Select(n => n.GetValue("Subject")).ToArray());
+			}
+		}
+	}
+}
