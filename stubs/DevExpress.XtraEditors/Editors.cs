@@ -140,7 +140,8 @@ namespace DevExpress.XtraEditors
 		protected override void OnClick(EventArgs e) { base.OnClick(e); if (EditorClick != null) EditorClick(this, e); }
 		protected override void OnDoubleClick(EventArgs e) { base.OnDoubleClick(e); if (EditorDoubleClick != null) EditorDoubleClick(this, e); }
 		protected override void OnEnter(EventArgs e) { base.OnEnter(e); if (EditorEnter != null) EditorEnter(this, e); }
-		protected override void OnLeave(EventArgs e) { base.OnLeave(e); if (EditorLeave != null) EditorLeave(this, e); }
+		// The repository item's Leave comes first, while the grid still has this as its active editor.
+		protected override void OnLeave(EventArgs e) { if (EditorLeave != null) EditorLeave(this, e); base.OnLeave(e); }
 	}
 
 	public class TextEdit : BaseEdit
