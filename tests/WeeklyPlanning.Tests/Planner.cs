@@ -92,8 +92,15 @@ namespace WeeklyPlanning.Tests
 		public T Open<T>(Connect.Folder folder) where T : Control
 		{
 			Connect.SwitchFolders(folder);
-			Pump(1500);
-			return Find<T>(m_form);
+			T page = null;
+			for (int i = 0; i < 50 && page == null; i++)
+			{
+				Pump(100);
+				page = Find<T>(m_form);
+			}
+			Pump(1000);
+			if (page == null) throw new InvalidOperationException("no page: " + Texts(m_form));
+			return page;
 		}
 
 		public static T Find<T>(Control parent) where T : Control

@@ -597,7 +597,8 @@ namespace WeeklyPlanning.WeeklyPlanningControls
 
             try
             {
-                NordeRixSuiteAddIn.HelperClasses.QueryHelper.GetTaskListQueries(true, dt.Date, false, "", out queryWithParameters, out sortBy);
+                // Completed tasks are asked for too: the rows below keep those of past days.
+                NordeRixSuiteAddIn.HelperClasses.QueryHelper.GetTaskListQueries(true, dt.Date, true, "", out queryWithParameters, out sortBy);
 
                 Garviria.Data.RowCollection rows = this.folderHelper.GetItems(queryWithParameters);
 

@@ -1,0 +1,69 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Views.Grid;
+using Microsoft.Office.Interop.Outlook;
+using NordeRixSuiteAddIn;
+using WeeklyPlanning.WeeklyPlanningControls;
+using WeeklyPlanning.WeeklyPlanningPages;
+using Xunit;
+
+namespace WeeklyPlanning.Tests
+{
+	/// <summary>The week's daily tasks on the weekly planning page: add a task to today, rank it, complete it.</summary>
+	[Collection("Registry")]
+	public class DailyTasksTests
+	{
+		[Fact]
+		public void TaskIsAddedRankedAndCompleted()
+		{
+			using (Planner planner = new Planner())
+			{
+				WeeklyPlanningMasterTasksPage page = planner.Open<WeeklyPlanningMasterTasksPage>(Connect.Folder.WeeklyPlanning);
+				usrDailyTasks daily = Planner.Field<usrDailyTasks>(page, "usrDailyTasks1");
+				string[] day = MasterTasksTests.Day(DateTime.Today.DayOfWeek);
+				GridControl grid = Planner.Field<GridControl>(daily, day[0]);
+				GridView view = Planner.Field<GridView>(daily, day[1]);
+
+				MasterTasksTests.TypeNewRow(view, "Subject", "Pay the bills");
+				TaskItem task = planner.Items(planner.DefaultFolder(OlDefaultFolders.olFolderTasks)).Cast<TaskItem>().Single(t => t.Subject == "Pay the bills");
+				Assert.Equal(DateTime.Today, task.DueDate.Date);
+
+				// Rank it A1: click the rank cell, type, leave it.
+				int row = Array.IndexOf(MasterTasksTests.Subjects(view), "Pay the bills");
+				Planner.Call(daily, "_Grid_MouseDown", grid, CompassTests.Press(view, row));
+				view.FocusedRowHandle = row;
+				view.FocusedColumn = view.Columns["Rank"];
+				view.ShowEditor();
+				Control editor = view.ActiveEditor;
+				editor.Text = "A1";
+				Planner.Call(editor, "OnLeave", EventArgs.Empty);
+				Planner.Pump(300);
+				task = planner.Items(planner.DefaultFolder(OlDefaultFolders.olFolderTasks)).Cast<TaskItem>().Single(t => t.Subject == "Pay the bills");
+				Assert.Equal(OlImportance.olImportanceHigh, task.Importance);
+
+				// Complete it: a click on its status box.
+				row = Array.IndexOf(MasterTasksTests.Subjects(view), "Pay the bills");
+				MouseEventArgs press = CompassTests.Press(view, row);
+				Planner.Call(daily, "_Grid_MouseDown", grid, press);
+				Planner.Call(daily, day[1] + "_MouseUp", view, new MouseEventArgs(MouseButtons.Left, 1, 12, press.Y, 0));
+				Planner.Pump(300);
+				Assert.Empty(planner.Errors);
+				task = planner.Items(planner.DefaultFolder(OlDefaultFolders.olFolderTasks)).Cast<TaskItem>().Single(t => t.Subject == "Pay the bills");
+				Assert.True(task.Complete, CompassTests.Dump(view) + " status " + task.Status + " y " + press.Y);
+
+				string info = task.Complete + " " + task.DateCompleted.ToString("o") + " " + task.Status + " " + task.DueDate.ToString("o") + " " + task.StartDate.ToString("o") + CompassTests.Dump(view);
+				planner.Restart();
+				page = planner.Open<WeeklyPlanningMasterTasksPage>(Connect.Folder.WeeklyPlanning);
+				Assert.True(page != null, string.Join(";", planner.Errors));
+				view = Planner.Field<GridView>(Planner.Field<usrDailyTasks>(page, "usrDailyTasks1"), day[1]);
+				row = Array.IndexOf(MasterTasksTests.Subjects(view), "Pay the bills");
+				Assert.True(row >= 0, info + CompassTests.Dump(view));
+				Assert.Equal("A1", view.GetRowCellValue(row, "Rank"));
+				Assert.Equal("Completed", view.GetRowCellValue(row, "Status"));
+			}
+		}
+	}
+}
