@@ -1,6 +1,8 @@
 /*
  * The stand-in Outlook program's inspector window for one item: its subject and body to edit,
- * and the inspector's command bars (Save and Close saves; other buttons raise their Click).
+ * and the inspector's command bars (Save and Close saves; other buttons raise their Click). For an
+ * appointment, Recurrence (clicked or executed by code) makes it recurring and shows the choice of
+ * pattern (daily, weekly, monthly, yearly), as Outlook's recurrence dialog does in short.
  * Closing the window closes the inspector, which raises its Close.
  */
 using System;
@@ -17,6 +19,7 @@ namespace OutlookHost
         private readonly OutlookItem m_item;
         private readonly TextBox m_subject = new TextBox();
         private readonly TextBox m_body = new TextBox();
+        private readonly ComboBox m_recurrence = new ComboBox();
         private bool m_save;
 
         public InspectorForm(Inspector inspector)
@@ -48,6 +51,10 @@ namespace OutlookHost
                         continue;
                     }
                     ToolStripButton item = new ToolStripButton(button.Caption);
+                    if (button.Caption == "Rec&urrence..." && m_item is AppointmentItem)
+                    {
+                        button.Click += Recurrence_Click;
+                    }
                     if (button.Caption == "&Save and Close")
                     {
                         item.Click += delegate { m_save = true; Close(); };
@@ -61,6 +68,18 @@ namespace OutlookHost
                 Controls.Add(strip);
             }
             inspector.Closed += delegate { if (!IsDisposed) Close(); };
+            m_recurrence.DropDownStyle = ComboBoxStyle.DropDownList;
+            m_recurrence.Dock = DockStyle.Top;
+            m_recurrence.Items.AddRange(new object[] { OlRecurrenceType.olRecursDaily, OlRecurrenceType.olRecursWeekly, OlRecurrenceType.olRecursMonthly, OlRecurrenceType.olRecursYearly });
+            m_recurrence.Visible = false;
+            Controls.Add(m_recurrence);
+            m_recurrence.BringToFront();
+        }
+
+        private void Recurrence_Click(CommandBarButton button, ref bool cancelDefault)
+        {
+            m_recurrence.SelectedItem = ((AppointmentItem)m_item).GetRecurrencePattern().RecurrenceType;
+            m_recurrence.Visible = true;
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)
@@ -69,6 +88,10 @@ namespace OutlookHost
             {
                 m_item.Subject = m_subject.Text;
                 m_item.Body = m_body.Text;
+                if (m_recurrence.Visible && m_recurrence.SelectedItem != null)
+                {
+                    ((AppointmentItem)m_item).GetRecurrencePattern().RecurrenceType = (OlRecurrenceType)m_recurrence.SelectedItem;
+                }
             }
             m_inspector.Close(m_save ? OlInspectorClose.olSave : OlInspectorClose.olDiscard);
             base.OnFormClosed(e);
