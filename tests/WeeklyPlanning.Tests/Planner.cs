@@ -66,6 +66,8 @@ namespace WeeklyPlanning.Tests
 
 		private void Start()
 		{
+			// A new Outlook process starts with the planner's shared state empty.
+			OutlookClassLibraries.Constants.DAILYTASKENTRY_ID = "";
 			m_host = new Host(m_store);
 			m_host.Start("NordeRixSuiteAddIn.Connect, NordeRixSuiteAddIn", typeof(Connect).Assembly.Location);
 			m_form = new ExplorerForm(m_host);

@@ -1,0 +1,81 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Janus.Windows.Schedule;
+using Microsoft.Office.Interop.Outlook;
+using NordeRixSuiteAddIn;
+using WeeklyPlanning.WeeklyPlanningControls;
+using WeeklyPlanning.WeeklyPlanningPages;
+using Xunit;
+
+namespace WeeklyPlanning.Tests
+{
+	/// <summary>
+	/// The week calendar on the compass page: a new appointment and a recurring one, written in
+	/// Outlook's inspector; the week changed with the page's arrows.
+	/// </summary>
+	[Collection("Registry")]
+	public class CalendarTests
+	{
+		/// <summary>Types the subject into the inspector that opens, picks the recurrence if shown, saves and closes.</summary>
+		private static Func<Form, bool> Inspector(string subject, OlRecurrenceType recurrence)
+		{
+			return form =>
+			{
+				if (form.GetType().Name != "InspectorForm") return false;
+				Planner.Field<TextBox>(form, "m_subject").Text = subject;
+				ComboBox pattern = Planner.Field<ComboBox>(form, "m_recurrence");
+				if (pattern.Visible) pattern.SelectedItem = recurrence;
+				form.Controls.OfType<ToolStrip>().SelectMany(s => s.Items.OfType<ToolStripItem>()).First(i => i.Text == "&Save and Close").PerformClick();
+				return true;
+			};
+		}
+
+		private static string[] Shown(Schedule schedule)
+		{
+			return schedule.Appointments.Cast<ScheduleAppointment>().Select(a => a.Text).Distinct().ToArray();
+		}
+
+		[Fact]
+		public void AppointmentAndRecurringAppointmentAreAddedAndTheWeekChanges()
+		{
+			using (Planner planner = new Planner())
+			{
+				CompassPage page = planner.Open<CompassPage>(Connect.Folder.Compass);
+				usrCalendar calendar = Planner.Field<usrCalendar>(page, "usrCalendar1");
+				Schedule schedule = Planner.Field<Schedule>(calendar, "myscheduler");
+
+				planner.Answer = Inspector("Dentist", OlRecurrenceType.olRecursWeekly);
+				Planner.Field<ToolStripMenuItem>(calendar, "mnuNewAppointment").PerformClick();
+				Planner.Pump(800);
+				planner.Answer = Inspector("Team meeting", OlRecurrenceType.olRecursDaily);
+				Planner.Field<ToolStripMenuItem>(calendar, "mnuNewRecurringAppoinment").PerformClick();
+				Planner.Pump(800);
+				Assert.Empty(planner.Errors);
+
+				AppointmentItem[] items = planner.Items(planner.DefaultFolder(OlDefaultFolders.olFolderCalendar)).Cast<AppointmentItem>().ToArray();
+				AppointmentItem dentist = items.Single(a => a.Subject == "Dentist");
+				Assert.False(dentist.IsRecurring);
+				Assert.Equal(DateTime.Today, dentist.Start.Date);
+				AppointmentItem meeting = items.Single(a => a.Subject == "Team meeting");
+				Assert.True(meeting.IsRecurring);
+				Assert.Equal(OlRecurrenceType.olRecursDaily, meeting.GetRecurrencePattern().RecurrenceType);
+				Assert.Contains("Team meeting", Shown(schedule));
+
+				// Next week: the calendar and the daily tasks move on seven days; the daily meeting is there too.
+				DateTime first = schedule.Date;
+				Planner.Field<ToolStripButton>(page, "tsbpicRight").PerformClick();
+				Planner.Pump(500);
+				Assert.Equal(first.AddDays(7), schedule.Date);
+				Assert.Contains("Team meeting", Shown(schedule));
+				Assert.DoesNotContain("Dentist", Shown(schedule));
+
+				planner.Restart();
+				page = planner.Open<CompassPage>(Connect.Folder.Compass);
+				schedule = Planner.Field<Schedule>(Planner.Field<usrCalendar>(page, "usrCalendar1"), "myscheduler");
+				Assert.Contains("Dentist", Shown(schedule));
+				Assert.Contains("Team meeting", Shown(schedule));
+			}
+		}
+	}
+}
