@@ -2,6 +2,7 @@
  * Stand-in for the system HTML engine behind 002's WebBrowser control. It renders nothing: it
  * loads the document text (file, http(s), or the bytes handed to about:blank), shows its plain
  * text and its links, and reports a double-clicked link so the host raises the navigation events.
+ * In edit mode (a host in design mode) the shown text can be typed over.
  */
 using System;
 using System.Collections.Generic;
@@ -55,6 +56,20 @@ namespace BrowserSite
 		public string Source { get { return fSource; } }
 		public string Title { get { return fTitle; } }
 		public string PlainText { get { return fText.Text; } }
+
+		/// <summary>
+		/// Whether the shown text can be edited, as a host in design mode allows.
+		/// </summary>
+		public bool Editable
+		{
+			get { return !fText.ReadOnly; }
+			set { fText.ReadOnly = !value; }
+		}
+
+		/// <summary>
+		/// Whether the shown text was edited since the document was loaded.
+		/// </summary>
+		public bool Modified { get { return fText.Modified; } }
 
 		/// <summary>
 		/// Loads the document at url; about:blank shows the bytes of immediate (code page 1252)

@@ -2,7 +2,8 @@
  * The managed half of WebBrowser that the original kept in its native control site. The engine
  * itself is not rebuilt: a plain renderer stand-in (stubs/BrowserSite) loads the document text,
  * and this half raises the navigation events around each load, keeps the travel log for
- * GoBack/GoForward, and answers the command queries. Document stays null: there is no DOM.
+ * GoBack/GoForward, and answers the command queries. Document stays null: there is no DOM, except
+ * for the body of the text a design-mode browser edits.
  */
 using System;
 using System.Collections.Generic;
@@ -39,6 +40,8 @@ namespace Garviria.Win32
 			m_Frames = new WebBrowserCollection();
 			m_pControlSite = (CControlSite*)Marshal.AllocHGlobal(sizeof(CControlSite)).ToPointer();
 			*m_pControlSite = new CControlSite();
+			// A browser starts in user mode; an HTML editor turns it off (design mode).
+			m_pControlSite->sUserMode = -1;
 			m_Renderer = new BrowserSite.Renderer();
 			m_Renderer.Dock = DockStyle.Fill;
 			m_Renderer.LinkClicked += new BrowserSite.LinkEventHandler(Renderer_LinkClicked);
@@ -92,6 +95,7 @@ namespace Garviria.Win32
 			OnDownloadBegin(EventArgs.Empty);
 			try {
 				m_Renderer.Load(url, url == "about:blank" ? m_pImmediate : null);
+				m_Renderer.Editable = !UserMode;
 				if (url == "about:blank") {
 					m_pImmediate = null;
 				}
@@ -153,9 +157,11 @@ namespace Garviria.Win32
 		}
 
 		/// <summary>
-		/// The renderer stand-in has no document object model.
+		/// The renderer stand-in has no document object model. In design mode (UserMode false, an
+		/// HTML editor) the document is the edited text: its body's innerHTML is the loaded HTML
+		/// until the text is edited, then the text itself as HTML.
 		/// </summary>
-		virtual public object Document { get { return null; } }
+		virtual public object Document { get { return UserMode ? null : new EditDocument(m_Renderer); } }
 
 		/// <summary>
 		/// Paints the page into a device context. The renderer stand-in keeps no drawn page, so
