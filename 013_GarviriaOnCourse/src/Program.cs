@@ -31,6 +31,10 @@ namespace Garviria.OnCourse
 				MediaHandler.Initialize();
 				Scorm.Settings.Initialize(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Courses"));
 				DataFile.Initialize(dataFolder);
+				// The categories calendar items are filed under; fixed ids, so saved items find theirs again.
+				Categories.List.Add(new Category(new Guid("6d1c1d0e-3b4f-4c55-9a51-1f0b6a3c0001"), "Business", System.Drawing.Color.LightSkyBlue));
+				Categories.List.Add(new Category(new Guid("6d1c1d0e-3b4f-4c55-9a51-1f0b6a3c0002"), "Personal", System.Drawing.Color.LightGreen));
+				Categories.List.Add(new Category(new Guid("6d1c1d0e-3b4f-4c55-9a51-1f0b6a3c0003"), "Study", System.Drawing.Color.Khaki));
 				Calendar.Calendar.Initialize(new Calendar.InitializeCalendarDelegate(new Calendar.CalendarFile(Path.Combine(dataFolder, "Calendar.xml")).Load));
 				Searcher.RegisterDocumentProvider(new NotesProvider(NoteSettings.RootFilePath, string.Empty));
 				TabbedBrowser.NewNavWindow += new NewNavWindowEventHandler(TabbedBrowser_NewNavWindow);
