@@ -168,12 +168,14 @@ namespace OnCourse.Tests
 			CalendarData.PopupInspectors = true;
 
 			using (MainFrame frame = new MainFrame())
+			try
 			{
 				frame.Show();
 				TabbedBrowser browser = frame.Browser;
 				browser.Navigate(TabbedBrowser.CreateUriFromType(typeof(CalendarPage)), string.Empty, NavigationFlags.None);
 				Assert.True(Ui.PumpUntil(delegate { return browser.NavTarget is CalendarPage; }, 10000));
 				TaskList tasks = Ui.Find<TaskList>((Control)browser.NavTarget);
+				Field<ToolStripButton>(tasks, "fShowCompletedTasks").Checked = false;
 
 				Click(tasks, "fTaskToolStrip", "fNewTask");
 				TaskForm window = null;
@@ -233,7 +235,13 @@ namespace OnCourse.Tests
 				Assert.False(listed());
 				Field<ToolStripButton>(tasks, "fShowCompletedTasks").Checked = true;
 				Assert.True(listed());
-				window.Close();
+			}
+			finally
+			{
+				foreach (Form form in new System.Collections.ArrayList(Application.OpenForms))
+				{
+					if (form is TaskForm) form.Dispose();
+				}
 				frame.Close();
 			}
 		}
