@@ -249,15 +249,9 @@ namespace OnCourse.Tests
 		[Fact]
 		public void CalendarItemsShowInSearchResults()
 		{
+			// The search registers its result image with the local web server.
 			WebServer.StartDefaultWebServer();
-			try
-			{
-				CalendarData.Initialize(null);
-			}
-			finally
-			{
-				WebServer.StopDefaultWebServer();
-			}
+			CalendarData.Initialize(null);
 			CalendarSet.AppointmentsRow row = CalendarData.CalendarSet.Appointments.NewAppointmentsRow();
 			row.Text = "Quarterly zebrafish review";
 			row.StartTime = new DateTime(2027, 6, 1, 9, 0, 0);
@@ -279,6 +273,12 @@ namespace OnCourse.Tests
 			}
 			Assert.True(appointment);
 			Assert.True(taskFound);
+
+			// Stopped once it has answered, so that its listener has reached Accept.
+			using (System.Net.WebResponse response = System.Net.WebRequest.Create("http://" + WebServer.DefaultWebServer.LocalEndPoint + "/ping").GetResponse())
+			{
+			}
+			WebServer.StopDefaultWebServer();
 		}
 
 		[Fact]
