@@ -2,8 +2,8 @@
  * The managed half of WebBrowser that the original kept in its native control site. The engine
  * itself is not rebuilt: a plain renderer stand-in (stubs/BrowserSite) loads the document text,
  * and this half raises the navigation events around each load, keeps the travel log for
- * GoBack/GoForward, and answers the command queries. Document stays null: there is no DOM, except
- * for the body of the text a design-mode browser edits.
+ * GoBack/GoForward, and answers the command queries. Document is the stand-in's document, which
+ * finds elements by id and replaces their HTML, no more; in design mode it is the edited text.
  */
 using System;
 using System.Collections.Generic;
@@ -157,11 +157,11 @@ namespace Garviria.Win32
 		}
 
 		/// <summary>
-		/// The renderer stand-in has no document object model. In design mode (UserMode false, an
-		/// HTML editor) the document is the edited text: its body's innerHTML is the loaded HTML
-		/// until the text is edited, then the text itself as HTML.
+		/// The document the renderer stand-in shows (see stubs/BrowserSite/HtmlDocument.cs). In design
+		/// mode (UserMode false, an HTML editor) the document is the edited text: its body's innerHTML
+		/// is the loaded HTML until the text is edited, then the text itself as HTML.
 		/// </summary>
-		virtual public object Document { get { return UserMode ? null : new EditDocument(m_Renderer); } }
+		virtual public object Document { get { return UserMode ? m_Renderer.Document : new EditDocument(m_Renderer); } }
 
 		/// <summary>
 		/// Paints the page into a device context. The renderer stand-in keeps no drawn page, so
