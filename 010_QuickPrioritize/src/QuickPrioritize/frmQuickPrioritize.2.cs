@@ -477,9 +477,9 @@ namespace QuickPrioritize
 				}
 
 				// This runs on every close, whether the window closes through Save or some other
-				// way.
+				// way. The caller that showed the window disposes it once it has closed (disposing
+				// it here, inside its own closing, leaves Mono's modal loop without its window).
 				_SaveUpdateInfoBackToOutLook();
-				Dispose(false);
 			}
 			catch(Exception ex)
 			{
