@@ -31,8 +31,9 @@ namespace OnCourse.Tests
 					frame.Close();
 				}
 
-				// A new run opens a new settings store on the same key.
-				UserSettings.SubKey = subKey;
+				// A new window reads the store the first one wrote. (The store is not swapped for a new one
+				// on the same key: Mono drops a key's handle for every open copy when the old one is
+				// collected.)
 				using (MainFrame frame = new MainFrame())
 				{
 					frame.Show();
@@ -44,8 +45,9 @@ namespace OnCourse.Tests
 			}
 			finally
 			{
+				// The key stays: the run's own home is thrown away with it, and a window's late save
+				// into a deleted key would stop the run with an error box.
 				UserSettings.SubKey = @"Software\Garviria\OnCourseTests";
-				Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(subKey, false);
 			}
 		}
 
