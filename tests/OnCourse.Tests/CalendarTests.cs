@@ -184,7 +184,7 @@ namespace OnCourse.Tests
 					foreach (Form form in Application.OpenForms) if (form is TaskForm) window = (TaskForm)form;
 					return window != null;
 				}, 10000));
-				TaskDetail detail = Field<TaskDetail>(window, "fDetail");
+				TaskDetail detail = Ui.Find<TaskDetail>(window);
 				Field<TextBox>(detail, "fSubject").Text = "Read chapter 4";
 				Field<ComboBox>(detail, "fPriority").SelectedIndex = 0;
 				Janus.Windows.CalendarCombo.CalendarCombo start = Field<Janus.Windows.CalendarCombo.CalendarCombo>(detail, "fStartDate");
@@ -226,7 +226,7 @@ namespace OnCourse.Tests
 					foreach (Form form in Application.OpenForms) if (form is TaskForm && form.Visible) window = (TaskForm)form;
 					return window != null;
 				}, 10000));
-				detail = Field<TaskDetail>(window, "fDetail");
+				detail = Ui.Find<TaskDetail>(window);
 				Assert.Equal("Read chapter 4", Field<TextBox>(detail, "fSubject").Text);
 				Field<CheckBox>(detail, "fCompleted").Checked = true;
 				Click(detail, "fToolStrip", "fSaveAndClose");

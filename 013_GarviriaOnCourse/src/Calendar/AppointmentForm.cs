@@ -19,7 +19,7 @@ namespace Garviria.OnCourse.Calendar
         /// <summary>
         /// Standard control.
         /// </summary>
-        private AppointmentDetail fDetail;
+        private INavDetail fDetail;
         /// <summary>
         /// Required designer variable.
         /// </summary>
@@ -151,6 +151,14 @@ namespace Garviria.OnCourse.Calendar
 			base.Dispose(disposing);
 		}
 
+        /// <summary>
+        /// Creates the detail control this form hosts; TaskForm hosts a TaskDetail instead.
+        /// </summary>
+        internal virtual INavDetail CreateDetail()
+        {
+            return new AppointmentDetail();
+        }
+
         #region Component Designer generated code
 
         /// <summary>
@@ -160,7 +168,7 @@ namespace Garviria.OnCourse.Calendar
 		private void InitializeComponent()
 		{
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AppointmentForm));
-			this.fDetail = new AppointmentDetail();
+			this.fDetail = CreateDetail();
 			this.SuspendLayout();
 			// 
 			// fDetail
@@ -176,7 +184,7 @@ namespace Garviria.OnCourse.Calendar
 			this.AccessibleRole = AccessibleRole.Dialog;
 			resources.ApplyResources(this, "$this");
 			this.AutoScaleMode = AutoScaleMode.Font;
-			this.Controls.Add(this.fDetail);
+			this.Controls.Add((Control)this.fDetail);
 			this.Name = "AppointmentForm";
 			this.ResumeLayout(false);
 			this.PerformLayout();

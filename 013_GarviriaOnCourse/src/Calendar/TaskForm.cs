@@ -1,10 +1,9 @@
 /*
- * Hosts a single TaskDetail control in a top-level window, as TaskForm does for
- * appointments: every INavTarget member goes straight to the control, the window's icon comes from
- * the control's image, and its title follows the control's text.
+ * Hosts a single TaskDetail control in a top-level window. AppointmentForm does all the work (every
+ * INavTarget member goes straight to the control, the window's icon comes from the control's image
+ * and its title follows the control's text); this form only creates a TaskDetail in its place.
  */
 using System;
-using System.Globalization;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -13,172 +12,43 @@ namespace Garviria.OnCourse.Calendar
     /// <summary>
     /// This form contains the UI for creating and modifying tasks.
     /// </summary>
-    public class TaskForm : Form, INavTarget
+    public class TaskForm : AppointmentForm
     {
-        /// <summary>
-        /// Standard control.
-        /// </summary>
-        private TaskDetail fDetail;
-        /// <summary>
-        /// Required designer variable.
-        /// </summary>
-		private System.ComponentModel.IContainer components = null;
-
         /// <summary>
         /// Constructor.
         /// </summary>
         public TaskForm()
         {
-            InitializeComponent();
-            I18N.LocalizeControl(this);
-            //We need an icon for the taskbar
-            this.Icon = Icon.FromHandle((fDetail.Image as Bitmap).GetHicon());
-            // The title is set once here because Detail_TextChanged runs only on later changes.
-            this.Text = fDetail.Text;
+            this.Name = "TaskForm";
         }
 
         /// <summary>
-        /// Whenever the text changes in the detail control we update our title.
+        /// The form hosts a task detail control.
         /// </summary>
-        private void Detail_TextChanged(object sender, EventArgs e)
+        internal override INavDetail CreateDetail()
         {
-            // Keeps the window title equal to the detail control's text whenever that text
-            // changes.
-            this.Text = fDetail.Text;
+            return new TaskDetail();
         }
+    }
 
-		#region INavTarget Members
+    /// <summary>
+    /// What AppointmentForm uses of the detail control it hosts: the navigation target and the
+    /// control's own members.
+    /// </summary>
+    internal interface INavDetail : INavTarget
+    {
+        string Text { get; set; }
+        string Name { get; set; }
+        AccessibleRole AccessibleRole { get; set; }
+        Size MinimumSize { get; set; }
+        event EventHandler TextChanged;
+    }
 
-        /// <summary>
-        /// Pass to detail control.
-        /// </summary>
-		public string Title
-		{
-			get
-			{
-				return fDetail.Title;
-			}
-		}
+    public partial class AppointmentDetail : INavDetail
+    {
+    }
 
-        /// <summary>
-        /// Pass to detail control.
-        /// </summary>
-        public System.Drawing.Image Image
-		{
-			get
-			{
-				return fDetail.Image;
-			}
-		}
-
-        /// <summary>
-        /// Pass to detail control.
-        /// </summary>
-		public Uri LocationUri
-		{
-			get
-			{
-				return fDetail.LocationUri;
-			}
-		}
-
-		public void Initialize(INavHost navHost)
-		{
-			// The host goes only to the detail control, which is the part that navigates.
-			fDetail.Initialize(navHost);
-		}
-
-        /// <summary>
-        /// Pass to detail control.
-        /// </summary>
-		public bool CanNavigateAway()
-		{
-			// A false result from the detail control keeps navigation on this task.
-			return fDetail.CanNavigateAway();
-		}
-
-        /// <summary>
-        /// Pass to detail control.
-        /// </summary>
-		public void Navigate(Uri uri, NavigationArgs args)
-		{
-			fDetail.Navigate(uri, args);
-		}
-
-        /// <summary>
-        /// Pass to detail control.
-        /// </summary>
-		public void PerformRefresh()
-		{
-			fDetail.PerformRefresh();
-		}
-
-        /// <summary>
-        /// Pass to detail control.
-        /// </summary>
-		public string Find(string targetName)
-		{
-			return fDetail.Find(targetName);
-		}
-
-        /// <summary>
-        /// Pass to detail control.
-        /// </summary>
-		public object GetState()
-		{
-			return fDetail.GetState();
-		}
-
-		#endregion
-
-
-        /// <summary>
-        /// Clean up any resources being used.
-        /// </summary>
-        /// <param name="disposing">true if managed resources should be disposed; false otherwise.</param>
-		protected override void Dispose(bool disposing)
-		{
-			if (disposing)
-			{
-				if (components != null)
-				{
-					components.Dispose();
-				}
-			}
-			base.Dispose(disposing);
-		}
-
-        #region Component Designer generated code
-
-        /// <summary>
-        /// Required method for Designer support - do not modify
-        /// the contents of this method with the code editor.
-        /// </summary>
-		private void InitializeComponent()
-		{
-			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TaskForm));
-			this.fDetail = new TaskDetail();
-			this.SuspendLayout();
-			// 
-			// fDetail
-			// 
-			this.fDetail.AccessibleRole = AccessibleRole.None;
-			resources.ApplyResources(this.fDetail, "fDetail");
-			this.fDetail.MinimumSize = new Size(400, 300);
-			this.fDetail.Name = "fDetail";
-			this.fDetail.TextChanged += new EventHandler(Detail_TextChanged);
-			// 
-			// TaskForm
-			// 
-			this.AccessibleRole = AccessibleRole.Dialog;
-			resources.ApplyResources(this, "$this");
-			this.AutoScaleMode = AutoScaleMode.Font;
-			this.Controls.Add(this.fDetail);
-			this.Name = "TaskForm";
-			this.ResumeLayout(false);
-			this.PerformLayout();
-
-		}
-        #endregion
+    public partial class TaskDetail : INavDetail
+    {
     }
 }
