@@ -57,9 +57,49 @@ namespace Garviria.OnCourse.Calendar
             return column;
         }
 
+        /// <summary>
+        /// What both tables share: their rows are of one type, found by Id and enumerated as the
+        /// table's rows, and a copy of the table is a new table of the same type.
+        /// </summary>
+        public abstract class CalendarTable<TRow> : DataTable, IEnumerable where TRow : DataRow
+        {
+            private Func<DataRowBuilder, TRow> fNewRow;
+
+            protected CalendarTable(string tableName, Func<DataRowBuilder, TRow> newRow)
+                : base(tableName)
+            {
+                fNewRow = newRow;
+            }
+
+            public TRow FindById(int id)
+            {
+                return (TRow)Rows.Find(id);
+            }
+
+            public IEnumerator GetEnumerator()
+            {
+                return Rows.GetEnumerator();
+            }
+
+            protected override DataTable CreateInstance()
+            {
+                return (DataTable)Activator.CreateInstance(GetType());
+            }
+
+            protected override Type GetRowType()
+            {
+                return typeof(TRow);
+            }
+
+            protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
+            {
+                return fNewRow(builder);
+            }
+        }
+
         public delegate void AppointmentsRowChangeEventHandler(object sender, AppointmentsRowChangeEvent e);
 
-        public class AppointmentsDataTable : DataTable, IEnumerable
+        public class AppointmentsDataTable : CalendarTable<AppointmentsRow>
         {
             private DataColumn fId;
             private DataColumn fText;
@@ -70,7 +110,7 @@ namespace Garviria.OnCourse.Calendar
             private DataColumn fCategory;
 
             public AppointmentsDataTable()
-                : base("Appointments")
+                : base("Appointments", delegate(DataRowBuilder builder) { return new AppointmentsRow(builder); })
             {
                 fId = AddIdColumn(this);
                 fText = AddTextColumn(this, "Text");
@@ -101,31 +141,6 @@ namespace Garviria.OnCourse.Calendar
                 Rows.Add(row);
             }
 
-            public AppointmentsRow FindById(int id)
-            {
-                return (AppointmentsRow)Rows.Find(id);
-            }
-
-            public IEnumerator GetEnumerator()
-            {
-                return Rows.GetEnumerator();
-            }
-
-            protected override DataTable CreateInstance()
-            {
-                return new AppointmentsDataTable();
-            }
-
-            protected override Type GetRowType()
-            {
-                return typeof(AppointmentsRow);
-            }
-
-            protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
-            {
-                return new AppointmentsRow(builder);
-            }
-
             protected override void OnRowChanged(DataRowChangeEventArgs e)
             {
                 base.OnRowChanged(e);
@@ -136,7 +151,7 @@ namespace Garviria.OnCourse.Calendar
             }
         }
 
-        public class TasksDataTable : DataTable, IEnumerable
+        public class TasksDataTable : CalendarTable<TasksRow>
         {
             private DataColumn fId;
             private DataColumn fText;
@@ -148,7 +163,7 @@ namespace Garviria.OnCourse.Calendar
             private DataColumn fCategory;
 
             public TasksDataTable()
-                : base("Tasks")
+                : base("Tasks", delegate(DataRowBuilder builder) { return new TasksRow(builder); })
             {
                 fId = AddIdColumn(this);
                 fText = AddTextColumn(this, "Text");
@@ -184,30 +199,6 @@ namespace Garviria.OnCourse.Calendar
                 Rows.Add(row);
             }
 
-            public TasksRow FindById(int id)
-            {
-                return (TasksRow)Rows.Find(id);
-            }
-
-            public IEnumerator GetEnumerator()
-            {
-                return Rows.GetEnumerator();
-            }
-
-            protected override DataTable CreateInstance()
-            {
-                return new TasksDataTable();
-            }
-
-            protected override Type GetRowType()
-            {
-                return typeof(TasksRow);
-            }
-
-            protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
-            {
-                return new TasksRow(builder);
-            }
         }
 
         public class AppointmentsRow : DataRow
