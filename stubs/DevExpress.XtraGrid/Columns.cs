@@ -1,14 +1,13 @@
 /*
  * Stand-in for DevExpress.XtraGrid.Columns: a grid column names the data field it shows, its
  * caption, width, place among the visible columns, in-place editor (ColumnEdit) and sort order.
- * The collections find columns by index, by field name or by name.
+ * The collections find columns by index, by field name or by name. What the tree list's columns
+ * share with these is in EditorColumn and EditorColumnCollection (DevExpress.XtraEditors).
  */
-using System;
 using System.Collections;
-using System.ComponentModel;
 using DevExpress.Data;
 using DevExpress.Utils;
-using DevExpress.XtraEditors.Repository;
+using DevExpress.XtraEditors;
 using DevExpress.XtraGrid.Views.Grid;
 
 namespace DevExpress.XtraGrid
@@ -59,97 +58,23 @@ namespace DevExpress.XtraGrid.Columns
 		public bool ImmediateUpdateAutoFilter { get; set; }
 	}
 
-	public class GridColumn : Component, ISupportInitialize
+	public class GridColumn : EditorColumn
 	{
-		private GridView fView;
-		private bool fVisible;
-		private int fVisibleIndex = -1;
-		private int fWidth = 75;
 		private ColumnSortOrder fSortOrder = ColumnSortOrder.None;
 		private OptionsColumn fOptionsColumn = new OptionsColumn();
-		private AppearanceObject fAppearanceCell = new AppearanceObject();
-		private AppearanceObject fAppearanceHeader = new AppearanceObject();
-		private RepositoryItem fColumnEdit;
+		private OptionsColumnFilter fOptionsFilter = new OptionsColumnFilter();
 
-		public GridColumn()
-		{
-			Name = "";
-			Caption = "";
-			FieldName = "";
-			MinWidth = 10;
-		}
-
-		public string Name { get; set; }
-		public string Caption { get; set; }
-		public string FieldName { get; set; }
-		public int MinWidth { get; set; }
-		public string ToolTip { get; set; }
 		public ColumnSortMode SortMode { get; set; }
 		public DevExpress.XtraGrid.Views.Base.ShowButtonModeEnum ShowButtonMode { get; set; }
-
-		private OptionsColumnFilter fOptionsFilter = new OptionsColumnFilter();
 
 		public OptionsColumnFilter OptionsFilter
 		{
 			get { return fOptionsFilter; }
 		}
-		public object Tag { get; set; }
-
-		public RepositoryItem ColumnEdit
-		{
-			get { return fColumnEdit; }
-			set { fColumnEdit = value; Changed(); }
-		}
 
 		public GridView View
 		{
-			get { return fView; }
-		}
-
-		internal void SetView(GridView view)
-		{
-			fView = view;
-		}
-
-		public int AbsoluteIndex
-		{
-			get { return fView == null ? -1 : fView.Columns.IndexOf(this); }
-		}
-
-		public bool Visible
-		{
-			get { return fVisible; }
-			set
-			{
-				if (fVisible == value) return;
-				fVisible = value;
-				if (fView != null) fView.OnColumnVisibilityChanged(this, value ? int.MaxValue : -1);
-				Changed();
-			}
-		}
-
-		public int VisibleIndex
-		{
-			get { return fVisible ? fVisibleIndex : -1; }
-			set
-			{
-				fVisible = value >= 0;
-				if (fView != null) fView.OnColumnVisibilityChanged(this, value);
-				else fVisibleIndex = value;
-				Changed();
-			}
-		}
-
-		internal int RawVisibleIndex
-		{
-			get { return fVisibleIndex; }
-			set { fVisibleIndex = value; }
-		}
-
-		public int Width
-		{
-			get { return fWidth; }
-			set { fWidth = Math.Max(value, 1); Changed(); }
+			get { return (GridView)Owner; }
 		}
 
 		public ColumnSortOrder SortOrder
@@ -159,7 +84,7 @@ namespace DevExpress.XtraGrid.Columns
 			{
 				if (fSortOrder == value) return;
 				fSortOrder = value;
-				if (fView != null) fView.OnColumnSortChanged(this);
+				if (View != null) View.OnColumnSortChanged(this);
 			}
 		}
 
@@ -170,7 +95,7 @@ namespace DevExpress.XtraGrid.Columns
 
 		public int SortIndex
 		{
-			get { return fView == null ? -1 : fView.SortInfo.IndexOf(this); }
+			get { return View == null ? -1 : View.SortInfo.IndexOf(this); }
 		}
 
 		public OptionsColumn OptionsColumn
@@ -178,45 +103,18 @@ namespace DevExpress.XtraGrid.Columns
 			get { return fOptionsColumn; }
 		}
 
-		public AppearanceObject AppearanceCell
+		internal override bool ShowInCustomizationForm
 		{
-			get { return fAppearanceCell; }
-		}
-
-		public AppearanceObject AppearanceHeader
-		{
-			get { return fAppearanceHeader; }
-		}
-
-		public string GetTextCaption()
-		{
-			return string.IsNullOrEmpty(Caption) ? FieldName : Caption;
-		}
-
-		private void Changed()
-		{
-			if (fView != null) fView.LayoutChanged();
-		}
-
-		public void BeginInit()
-		{
-		}
-
-		public void EndInit()
-		{
-		}
-
-		public override string ToString()
-		{
-			return GetTextCaption();
+			get { return fOptionsColumn.ShowInCustomizationForm; }
 		}
 	}
 
-	public class GridColumnCollection : CollectionBase
+	public class GridColumnCollection : EditorColumnCollection<GridColumn>
 	{
 		private GridView fView;
 
 		public GridColumnCollection(GridView view)
+			: base(view)
 		{
 			fView = view;
 		}
@@ -224,35 +122,6 @@ namespace DevExpress.XtraGrid.Columns
 		public GridColumn this[int index]
 		{
 			get { return (GridColumn)List[index]; }
-		}
-
-		/// <summary>The column of the given field name (or, failing that, of that name).</summary>
-		public GridColumn this[string fieldName]
-		{
-			get { return ColumnByFieldName(fieldName) ?? ColumnByName(fieldName); }
-		}
-
-		public GridColumn ColumnByFieldName(string fieldName)
-		{
-			foreach (GridColumn column in List)
-			{
-				if (string.Equals(column.FieldName, fieldName, StringComparison.OrdinalIgnoreCase)) return column;
-			}
-			return null;
-		}
-
-		public GridColumn ColumnByName(string name)
-		{
-			foreach (GridColumn column in List)
-			{
-				if (column.Name == name) return column;
-			}
-			return null;
-		}
-
-		public int Add(GridColumn column)
-		{
-			return List.Add(column);
 		}
 
 		public GridColumn AddField(string fieldName)
@@ -272,19 +141,9 @@ namespace DevExpress.XtraGrid.Columns
 			return column;
 		}
 
-		public void AddRange(GridColumn[] columns)
-		{
-			foreach (GridColumn column in columns) Add(column);
-		}
-
 		public void Remove(GridColumn column)
 		{
 			List.Remove(column);
-		}
-
-		public int IndexOf(GridColumn column)
-		{
-			return List.IndexOf(column);
 		}
 
 		public bool Contains(GridColumn column)
@@ -292,17 +151,13 @@ namespace DevExpress.XtraGrid.Columns
 			return List.Contains(column);
 		}
 
-		protected override void OnInsertComplete(int index, object value)
+		internal override void OnColumnPlaced(GridColumn column, int visibleIndex)
 		{
-			GridColumn column = (GridColumn)value;
-			column.SetView(fView);
-			if (column.RawVisibleIndex >= 0 || column.Visible) fView.OnColumnVisibilityChanged(column, column.RawVisibleIndex >= 0 ? column.RawVisibleIndex : int.MaxValue);
-			fView.LayoutChanged();
+			fView.OnColumnPlaced(column, visibleIndex);
 		}
 
-		protected override void OnRemoveComplete(int index, object value)
+		internal override void OnLayoutChanged()
 		{
-			((GridColumn)value).SetView(null);
 			fView.LayoutChanged();
 		}
 	}

@@ -9,13 +9,14 @@ using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
 
 namespace DevExpress.XtraGrid
 {
-	public class GridControl : Control, ISupportInitialize
+	public class GridControl : EditorContainerControl, ISupportInitialize
 	{
 		public const int InvalidRowHandle = -999999;
 		public const int NewItemRowHandle = -999998;
@@ -27,17 +28,11 @@ namespace DevExpress.XtraGrid
 		private BaseView fMainView;
 		private object fDataSource;
 		private string fDataMember = "";
-		private VScrollBar fScrollBar = new VScrollBar();
 		private int fUpdateCount;
 
 		public GridControl()
 		{
-			SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.Selectable, true);
-			BackColor = SystemColors.Window;
-			fScrollBar.Dock = DockStyle.Right;
-			fScrollBar.Visible = false;
-			fScrollBar.ValueChanged += delegate { if (fMainView is GridView) ((GridView)fMainView).TopRowIndex = fScrollBar.Value; };
-			Controls.Add(fScrollBar);
+			ScrollBar.ValueChanged += delegate { if (fMainView is GridView) ((GridView)fMainView).TopRowIndex = ScrollBar.Value; };
 		}
 
 		public BaseView MainView
@@ -101,11 +96,6 @@ namespace DevExpress.XtraGrid
 		public GridView FocusedView
 		{
 			get { return fMainView as GridView; }
-		}
-
-		internal VScrollBar ScrollBar
-		{
-			get { return fScrollBar; }
 		}
 
 		public void BeginUpdate()
@@ -202,20 +192,6 @@ namespace DevExpress.XtraGrid
 		{
 			base.OnMouseWheel(e);
 			if (fMainView is GridView) ((GridView)fMainView).TopRowIndex -= Math.Sign(e.Delta) * 3;
-		}
-
-		protected override bool IsInputKey(Keys keyData)
-		{
-			switch (keyData & Keys.KeyCode)
-			{
-				case Keys.Up:
-				case Keys.Down:
-				case Keys.Left:
-				case Keys.Right:
-				case Keys.Enter:
-					return true;
-			}
-			return base.IsInputKey(keyData);
 		}
 
 		protected override void OnKeyDown(KeyEventArgs e)

@@ -60,7 +60,6 @@ namespace DevExpress.XtraGrid.Views.Grid
 		private GridColumn fEditorColumn;
 		private bool fClosingEditor;
 		private Form fCustomization;
-		private int fInitCount;
 
 		public GridView()
 		{
@@ -249,16 +248,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 			{
 				return string.Compare(GetDisplayText(column, a), GetDisplayText(column, b), StringComparison.CurrentCulture);
 			}
-			return CompareObjects(a, b);
-		}
-
-		private static int CompareObjects(object a, object b)
-		{
-			bool aNull = a == null || a is DBNull;
-			bool bNull = b == null || b is DBNull;
-			if (aNull || bNull) return aNull == bNull ? 0 : (aNull ? -1 : 1);
-			if (a.GetType() == b.GetType() && a is IComparable) return ((IComparable)a).CompareTo(b);
-			return string.Compare(a.ToString(), b.ToString(), StringComparison.CurrentCulture);
+			return EditorColumn.CompareValues(a, b);
 		}
 
 		internal void OnSortInfoChanged()
@@ -756,32 +746,12 @@ namespace DevExpress.XtraGrid.Views.Grid
 
 		public List<GridColumn> VisibleColumns
 		{
-			get
-			{
-				List<GridColumn> columns = new List<GridColumn>();
-				foreach (GridColumn column in fColumns)
-				{
-					if (column.Visible) columns.Add(column);
-				}
-				columns.Sort(delegate(GridColumn a, GridColumn b) { int order = a.RawVisibleIndex.CompareTo(b.RawVisibleIndex); return order != 0 ? order : fColumns.IndexOf(a).CompareTo(fColumns.IndexOf(b)); });
-				return columns;
-			}
+			get { return fColumns.VisibleColumns; }
 		}
 
-		/// <summary>Puts a column at a place among the visible columns (or hides it) and renumbers the others.</summary>
-		internal void OnColumnVisibilityChanged(GridColumn column, int visibleIndex)
+		/// <summary>After a column has been shown, moved or hidden: a hidden focused column loses the focus.</summary>
+		internal void OnColumnPlaced(GridColumn column, int visibleIndex)
 		{
-			if (fInitCount > 0)
-			{
-				// A designer sets the places in any order: they are sorted out in EndInit.
-				column.RawVisibleIndex = visibleIndex;
-				return;
-			}
-			List<GridColumn> visible = VisibleColumns;
-			visible.Remove(column);
-			if (visibleIndex >= 0) visible.Insert(Math.Min(visibleIndex, visible.Count), column);
-			else column.RawVisibleIndex = -1;
-			for (int i = 0; i < visible.Count; i++) visible[i].RawVisibleIndex = i;
 			if (fFocusedColumn == column && visibleIndex < 0) fFocusedColumn = null;
 			LayoutChanged();
 		}
@@ -876,23 +846,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 		/// <summary>The left edge and width of each visible column; with ColumnAutoWidth the columns share the width.</summary>
 		private List<KeyValuePair<GridColumn, Rectangle>> ColumnBounds()
 		{
-			List<KeyValuePair<GridColumn, Rectangle>> bounds = new List<KeyValuePair<GridColumn, Rectangle>>();
-			List<GridColumn> visible = VisibleColumns;
-			int total = 0;
-			foreach (GridColumn column in visible) total += column.Width;
-			int available = ClientWidth;
-			int x = 0;
-			for (int i = 0; i < visible.Count; i++)
-			{
-				int width = visible[i].Width;
-				if (fOptionsView.ColumnAutoWidth && total > 0 && available > 0)
-				{
-					width = i == visible.Count - 1 ? available - x : (int)((long)visible[i].Width * available / total);
-				}
-				bounds.Add(new KeyValuePair<GridColumn, Rectangle>(visible[i], new Rectangle(x, 0, Math.Max(width, 1), 0)));
-				x += width;
-			}
-			return bounds;
+			return fColumns.ColumnBounds(ClientWidth, fOptionsView.ColumnAutoWidth);
 		}
 
 		private Rectangle RowBounds(int rowHandle)
@@ -928,11 +882,9 @@ namespace DevExpress.XtraGrid.Views.Grid
 				info.HitTest = GridHitTest.VScrollBar;
 				return info;
 			}
-			GridColumn column = null;
-			foreach (KeyValuePair<GridColumn, Rectangle> pair in ColumnBounds())
-			{
-				if (point.X >= pair.Value.Left && point.X < pair.Value.Right) column = pair.Key;
-			}
+			List<KeyValuePair<GridColumn, Rectangle>> columns = ColumnBounds();
+			int index = GridColumnCollection.ColumnAt(columns, point.X);
+			GridColumn column = index >= 0 ? columns[index].Key : null;
 			info.Column = column;
 			if (point.Y < HeaderBottom)
 			{
@@ -1066,10 +1018,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 				g.DrawImage(image, cell.X + Math.Max(0, (cell.Width - image.Width) / 2), cell.Y + Math.Max(0, (cell.Height - image.Height) / 2), Math.Min(image.Width, cell.Width), Math.Min(image.Height, cell.Height));
 				return;
 			}
-			TextFormatFlags flags = TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine;
-			if (column.AppearanceCell.TextOptions.HAlignment == HorzAlignment.Center) flags |= TextFormatFlags.HorizontalCenter;
-			else if (column.AppearanceCell.TextOptions.HAlignment == HorzAlignment.Far) flags |= TextFormatFlags.Right;
-			TextRenderer.DrawText(g, text ?? "", font, Rectangle.Inflate(cell, -2, 0), fore, flags);
+			column.DrawCellText(g, cell, text, fore, font);
 		}
 
 		// ---- editing ----
@@ -1355,16 +1304,12 @@ namespace DevExpress.XtraGrid.Views.Grid
 
 		public override void BeginInit()
 		{
-			fInitCount++;
+			fColumns.BeginInit();
 		}
 
 		public override void EndInit()
 		{
-			if (fInitCount > 0) fInitCount--;
-			if (fInitCount > 0) return;
-			List<GridColumn> visible = VisibleColumns;
-			for (int i = 0; i < visible.Count; i++) visible[i].RawVisibleIndex = i;
-			LayoutChanged();
+			if (fColumns.EndInit()) LayoutChanged();
 		}
 
 		// ---- customization and layout ----
@@ -1373,22 +1318,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 		public void ColumnsCustomization()
 		{
 			DestroyCustomization();
-			fCustomization = new Form();
-			fCustomization.Text = "Customization";
-			fCustomization.FormBorderStyle = FormBorderStyle.SizableToolWindow;
-			fCustomization.ShowInTaskbar = false;
-			fCustomization.Size = new Size(180, 240);
-			CheckedListBox list = new CheckedListBox();
-			list.Dock = DockStyle.Fill;
-			list.CheckOnClick = true;
-			foreach (GridColumn column in fColumns)
-			{
-				if (column.OptionsColumn.ShowInCustomizationForm) list.Items.Add(column, column.Visible);
-			}
-			list.ItemCheck += delegate(object s, ItemCheckEventArgs e) { ((GridColumn)list.Items[e.Index]).Visible = e.NewValue == CheckState.Checked; };
-			fCustomization.Controls.Add(list);
-			if (GridControl != null) fCustomization.Owner = GridControl.FindForm();
-			fCustomization.Show();
+			fCustomization = fColumns.ShowCustomizationForm(GridControl == null ? null : GridControl.FindForm());
 		}
 
 		public void DestroyCustomization()
@@ -1402,39 +1332,29 @@ namespace DevExpress.XtraGrid.Views.Grid
 			get { return fCustomization; }
 		}
 
-		private static RegistryKey OpenLayoutKey(string path, bool write)
-		{
-			string subKey = path ?? "";
-			foreach (string prefix in new string[] { "HKEY_CURRENT_USER\\", "HKCU\\" })
-			{
-				if (subKey.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)) subKey = subKey.Substring(prefix.Length);
-			}
-			return write ? Registry.CurrentUser.CreateSubKey(subKey) : Registry.CurrentUser.OpenSubKey(subKey);
-		}
-
 		/// <summary>Saves each column's visibility, place, width and sort order under the registry key.</summary>
 		public void SaveLayoutToRegistry(string path)
 		{
-			using (RegistryKey key = OpenLayoutKey(path, true))
+			using (RegistryKey key = GridColumnCollection.OpenLayoutKey(path, true))
 			{
 				if (key == null) return;
 				foreach (GridColumn column in fColumns)
 				{
-					key.SetValue(LayoutName(column), string.Format("{0};{1};{2};{3}", column.VisibleIndex, column.Width, (int)column.SortOrder, column.SortIndex));
+					key.SetValue(column.LayoutName, string.Format("{0};{1};{2};{3}", column.VisibleIndex, column.Width, (int)column.SortOrder, column.SortIndex));
 				}
 			}
 		}
 
 		public void RestoreLayoutFromRegistry(string path)
 		{
-			using (RegistryKey key = OpenLayoutKey(path, false))
+			using (RegistryKey key = GridColumnCollection.OpenLayoutKey(path, false))
 			{
 				if (key == null) return;
 				List<KeyValuePair<int, GridColumn>> visible = new List<KeyValuePair<int, GridColumn>>();
 				List<KeyValuePair<int, GridColumnSortInfo>> sorts = new List<KeyValuePair<int, GridColumnSortInfo>>();
 				foreach (GridColumn column in fColumns)
 				{
-					string text = key.GetValue(LayoutName(column)) as string;
+					string text = key.GetValue(column.LayoutName) as string;
 					if (text == null) continue;
 					string[] parts = text.Split(';');
 					int visibleIndex, width, sortOrder, sortIndex;
@@ -1454,11 +1374,6 @@ namespace DevExpress.XtraGrid.Views.Grid
 					fSortInfo.ClearAndAddRange(infos.ToArray());
 				}
 			}
-		}
-
-		private static string LayoutName(GridColumn column)
-		{
-			return "Column_" + (string.IsNullOrEmpty(column.Name) ? column.FieldName : column.Name);
 		}
 	}
 

@@ -1,14 +1,12 @@
 /*
  * Stand-in for DevExpress.XtraTreeList.Columns: a tree-list column names its field, caption, width,
  * place among the visible columns, in-place editor and sort order. Node values are kept by the
- * column's AbsoluteIndex, the order in which the columns were added.
+ * column's AbsoluteIndex, the order in which the columns were added. What the grid's columns share
+ * with these is in EditorColumn and EditorColumnCollection (DevExpress.XtraEditors).
  */
-using System;
 using System.Windows.Forms;
-using System.Collections;
-using System.ComponentModel;
 using DevExpress.Utils;
-using DevExpress.XtraEditors.Repository;
+using DevExpress.XtraEditors;
 
 namespace DevExpress.XtraTreeList.Columns
 {
@@ -35,91 +33,22 @@ namespace DevExpress.XtraTreeList.Columns
 		public bool ShowInCustomizationForm { get; set; }
 	}
 
-	public class TreeListColumn : Component, ISupportInitialize
+	public class TreeListColumn : EditorColumn
 	{
-		private TreeList fTreeList;
-		private bool fVisible;
-		private int fVisibleIndex = -1;
-		private int fWidth = 75;
 		private SortOrder fSortOrder = SortOrder.None;
 		private TreeListOptionsColumn fOptionsColumn = new TreeListOptionsColumn();
-		private AppearanceObject fAppearanceCell = new AppearanceObject();
-		private AppearanceObject fAppearanceHeader = new AppearanceObject();
-		private RepositoryItem fColumnEdit;
 
 		public TreeListColumn()
 		{
-			Name = "";
-			Caption = "";
-			FieldName = "";
-			MinWidth = 10;
 			ImageIndex = -1;
 		}
 
-		public string Name { get; set; }
-		public string Caption { get; set; }
-		public string FieldName { get; set; }
-		public int MinWidth { get; set; }
 		public int ImageIndex { get; set; }
-		public string ToolTip { get; set; }
-		public object Tag { get; set; }
 		public HorzAlignment ImageAlignment { get; set; }
-
-		public RepositoryItem ColumnEdit
-		{
-			get { return fColumnEdit; }
-			set { fColumnEdit = value; Changed(); }
-		}
 
 		public TreeList TreeList
 		{
-			get { return fTreeList; }
-		}
-
-		internal void SetTreeList(TreeList treeList)
-		{
-			fTreeList = treeList;
-		}
-
-		public int AbsoluteIndex
-		{
-			get { return fTreeList == null ? -1 : fTreeList.Columns.IndexOf(this); }
-		}
-
-		public bool Visible
-		{
-			get { return fVisible; }
-			set
-			{
-				if (fVisible == value) return;
-				fVisible = value;
-				if (fTreeList != null) fTreeList.OnColumnVisibilityChanged(this, value ? int.MaxValue : -1);
-				Changed();
-			}
-		}
-
-		public int VisibleIndex
-		{
-			get { return fVisible ? fVisibleIndex : -1; }
-			set
-			{
-				fVisible = value >= 0;
-				if (fTreeList != null) fTreeList.OnColumnVisibilityChanged(this, value);
-				else fVisibleIndex = value;
-				Changed();
-			}
-		}
-
-		internal int RawVisibleIndex
-		{
-			get { return fVisibleIndex; }
-			set { fVisibleIndex = value; }
-		}
-
-		public int Width
-		{
-			get { return fWidth; }
-			set { fWidth = Math.Max(value, 1); Changed(); }
+			get { return (TreeList)Owner; }
 		}
 
 		public SortOrder SortOrder
@@ -128,7 +57,7 @@ namespace DevExpress.XtraTreeList.Columns
 			set
 			{
 				fSortOrder = value;
-				if (fTreeList != null) fTreeList.OnColumnSortChanged(this);
+				if (TreeList != null) TreeList.OnColumnSortChanged(this);
 			}
 		}
 
@@ -142,51 +71,24 @@ namespace DevExpress.XtraTreeList.Columns
 			get { return fOptionsColumn; }
 		}
 
-		public AppearanceObject AppearanceCell
-		{
-			get { return fAppearanceCell; }
-		}
-
-		public AppearanceObject AppearanceHeader
-		{
-			get { return fAppearanceHeader; }
-		}
-
 		/// <summary>The width the column takes on screen (0 when hidden).</summary>
 		public int VisibleWidth
 		{
-			get { return fVisible ? fWidth : 0; }
+			get { return Visible ? Width : 0; }
 		}
 
-		public string GetTextCaption()
+		internal override bool ShowInCustomizationForm
 		{
-			return string.IsNullOrEmpty(Caption) ? FieldName : Caption;
-		}
-
-		private void Changed()
-		{
-			if (fTreeList != null) fTreeList.LayoutChanged();
-		}
-
-		public void BeginInit()
-		{
-		}
-
-		public void EndInit()
-		{
-		}
-
-		public override string ToString()
-		{
-			return GetTextCaption();
+			get { return fOptionsColumn.ShowInCustomizationForm; }
 		}
 	}
 
-	public class TreeListColumnCollection : CollectionBase
+	public class TreeListColumnCollection : EditorColumnCollection<TreeListColumn>
 	{
 		private TreeList fTreeList;
 
 		public TreeListColumnCollection(TreeList treeList)
+			: base(treeList)
 		{
 			fTreeList = treeList;
 		}
@@ -196,35 +98,6 @@ namespace DevExpress.XtraTreeList.Columns
 			get { return index >= 0 && index < List.Count ? (TreeListColumn)List[index] : null; }
 		}
 
-		/// <summary>The column of the given field name (or, failing that, of that name).</summary>
-		public TreeListColumn this[string fieldName]
-		{
-			get { return ColumnByFieldName(fieldName) ?? ColumnByName(fieldName); }
-		}
-
-		public TreeListColumn ColumnByFieldName(string fieldName)
-		{
-			foreach (TreeListColumn column in List)
-			{
-				if (string.Equals(column.FieldName, fieldName, StringComparison.OrdinalIgnoreCase)) return column;
-			}
-			return null;
-		}
-
-		public TreeListColumn ColumnByName(string name)
-		{
-			foreach (TreeListColumn column in List)
-			{
-				if (column.Name == name) return column;
-			}
-			return null;
-		}
-
-		public int Add(TreeListColumn column)
-		{
-			return List.Add(column);
-		}
-
 		public TreeListColumn Add()
 		{
 			TreeListColumn column = new TreeListColumn();
@@ -232,27 +105,13 @@ namespace DevExpress.XtraTreeList.Columns
 			return column;
 		}
 
-		public void AddRange(TreeListColumn[] columns)
+		internal override void OnColumnPlaced(TreeListColumn column, int visibleIndex)
 		{
-			foreach (TreeListColumn column in columns) Add(column);
+			fTreeList.OnColumnPlaced(column);
 		}
 
-		public int IndexOf(TreeListColumn column)
+		internal override void OnLayoutChanged()
 		{
-			return List.IndexOf(column);
-		}
-
-		protected override void OnInsertComplete(int index, object value)
-		{
-			TreeListColumn column = (TreeListColumn)value;
-			column.SetTreeList(fTreeList);
-			if (column.RawVisibleIndex >= 0 || column.Visible) fTreeList.OnColumnVisibilityChanged(column, column.RawVisibleIndex >= 0 ? column.RawVisibleIndex : int.MaxValue);
-			fTreeList.LayoutChanged();
-		}
-
-		protected override void OnRemoveComplete(int index, object value)
-		{
-			((TreeListColumn)value).SetTreeList(null);
 			fTreeList.LayoutChanged();
 		}
 	}

@@ -24,7 +24,7 @@ using Microsoft.Win32;
 
 namespace DevExpress.XtraTreeList
 {
-	public class TreeList : Control, ISupportInitialize
+	public class TreeList : EditorContainerControl, ISupportInitialize
 	{
 		private const int HeaderHeight = 20;
 		private const int ButtonSize = 9;
@@ -40,7 +40,6 @@ namespace DevExpress.XtraTreeList
 		private TreeListOptionsMenu fOptionsMenu = new TreeListOptionsMenu();
 		private TreeListViewInfo fViewInfo;
 		private List<RepositoryItem> fRepositoryItems = new List<RepositoryItem>();
-		private VScrollBar fScrollBar = new VScrollBar();
 		private int fNextId;
 		private TreeListNode fFocusedNode;
 		private TreeListColumn fFocusedColumn;
@@ -54,12 +53,9 @@ namespace DevExpress.XtraTreeList
 		private Form fCustomizationForm;
 		private Point fMouseDownPoint;
 		private TreeListNode fMouseDownNode;
-		private int fInitCount;
 
 		public TreeList()
 		{
-			SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.Selectable, true);
-			BackColor = SystemColors.Window;
 			fColumns = new TreeListColumnCollection(this);
 			fNodes = new TreeListNodes(this, null);
 			fSelection = new TreeListMultiSelection(this);
@@ -68,10 +64,7 @@ namespace DevExpress.XtraTreeList
 			TreeLevelWidth = 18;
 			RowHeight = 18;
 			TreeLineStyle = LineStyle.Percent50;
-			fScrollBar.Dock = DockStyle.Right;
-			fScrollBar.Visible = false;
-			fScrollBar.ValueChanged += delegate { TopVisibleNodeIndex = fScrollBar.Value; };
-			Controls.Add(fScrollBar);
+			ScrollBar.ValueChanged += delegate { TopVisibleNodeIndex = ScrollBar.Value; };
 		}
 
 		public TreeList(IContainer container)
@@ -144,16 +137,7 @@ namespace DevExpress.XtraTreeList
 
 		public List<TreeListColumn> VisibleColumns
 		{
-			get
-			{
-				List<TreeListColumn> columns = new List<TreeListColumn>();
-				foreach (TreeListColumn column in fColumns)
-				{
-					if (column.Visible) columns.Add(column);
-				}
-				columns.Sort(delegate(TreeListColumn a, TreeListColumn b) { int order = a.RawVisibleIndex.CompareTo(b.RawVisibleIndex); return order != 0 ? order : fColumns.IndexOf(a).CompareTo(fColumns.IndexOf(b)); });
-				return columns;
-			}
+			get { return fColumns.VisibleColumns; }
 		}
 
 		public int VisibleColumnCount
@@ -161,19 +145,9 @@ namespace DevExpress.XtraTreeList
 			get { return VisibleColumns.Count; }
 		}
 
-		internal void OnColumnVisibilityChanged(TreeListColumn column, int visibleIndex)
+		/// <summary>After a column has been shown, moved or hidden.</summary>
+		internal void OnColumnPlaced(TreeListColumn column)
 		{
-			if (fInitCount > 0)
-			{
-				// A designer sets the places in any order: they are sorted out in EndInit.
-				column.RawVisibleIndex = visibleIndex;
-				return;
-			}
-			List<TreeListColumn> visible = VisibleColumns;
-			visible.Remove(column);
-			if (visibleIndex >= 0) visible.Insert(Math.Min(visibleIndex, visible.Count), column);
-			else column.RawVisibleIndex = -1;
-			for (int i = 0; i < visible.Count; i++) visible[i].RawVisibleIndex = i;
 			if (ColumnChanged != null) ColumnChanged(this, new ColumnChangedEventArgs(column));
 			LayoutChanged();
 		}
@@ -399,27 +373,18 @@ namespace DevExpress.XtraTreeList
 				if (CompareNodeValues != null)
 				{
 					CompareNodeValuesEventArgs e = new CompareNodeValuesEventArgs(a, b, va, vb, sortColumn, sortColumn.SortOrder);
-					e.Result = CompareObjects(va, vb);
+					e.Result = EditorColumn.CompareValues(va, vb);
 					CompareNodeValues(this, e);
 					result = e.Result;
 				}
 				else
 				{
-					result = CompareObjects(va, vb);
+					result = EditorColumn.CompareValues(va, vb);
 				}
 				if (sortColumn.SortOrder == SortOrder.Descending) result = -result;
 				return result != 0 ? result : original.IndexOf(a).CompareTo(original.IndexOf(b));
 			});
 			return list;
-		}
-
-		private static int CompareObjects(object a, object b)
-		{
-			bool aNull = a == null || a is DBNull;
-			bool bNull = b == null || b is DBNull;
-			if (aNull || bNull) return aNull == bNull ? 0 : (aNull ? -1 : 1);
-			if (a.GetType() == b.GetType() && a is IComparable) return ((IComparable)a).CompareTo(b);
-			return string.Compare(a.ToString(), b.ToString(), StringComparison.CurrentCulture);
 		}
 
 		public int VisibleNodesCount
@@ -586,7 +551,7 @@ namespace DevExpress.XtraTreeList
 
 		private int ClientWidth
 		{
-			get { return ClientSize.Width - (fScrollBar.Visible ? fScrollBar.Width : 0); }
+			get { return ClientSize.Width - (ScrollBar.Visible ? ScrollBar.Width : 0); }
 		}
 
 		internal int VisibleRowCapacity
@@ -620,37 +585,21 @@ namespace DevExpress.XtraTreeList
 		{
 			int count = VisibleNodes.Count;
 			bool needed = count > VisibleRowCapacity;
-			if (fScrollBar.Visible != needed) fScrollBar.Visible = needed;
+			if (ScrollBar.Visible != needed) ScrollBar.Visible = needed;
 			if (!needed)
 			{
 				fTopVisibleIndex = 0;
 				return;
 			}
-			fScrollBar.Maximum = Math.Max(0, count - 1);
-			fScrollBar.LargeChange = VisibleRowCapacity;
+			ScrollBar.Maximum = Math.Max(0, count - 1);
+			ScrollBar.LargeChange = VisibleRowCapacity;
 			if (fTopVisibleIndex > count - VisibleRowCapacity) fTopVisibleIndex = Math.Max(0, count - VisibleRowCapacity);
-			if (fScrollBar.Value != fTopVisibleIndex) fScrollBar.Value = Math.Min(fTopVisibleIndex, fScrollBar.Maximum);
+			if (ScrollBar.Value != fTopVisibleIndex) ScrollBar.Value = Math.Min(fTopVisibleIndex, ScrollBar.Maximum);
 		}
 
 		private List<KeyValuePair<TreeListColumn, Rectangle>> ColumnBounds()
 		{
-			List<KeyValuePair<TreeListColumn, Rectangle>> bounds = new List<KeyValuePair<TreeListColumn, Rectangle>>();
-			List<TreeListColumn> visible = VisibleColumns;
-			int total = 0;
-			foreach (TreeListColumn column in visible) total += column.Width;
-			int available = ClientWidth;
-			int x = 0;
-			for (int i = 0; i < visible.Count; i++)
-			{
-				int width = visible[i].Width;
-				if (fOptionsView.AutoWidth && total > 0 && available > 0)
-				{
-					width = i == visible.Count - 1 ? available - x : (int)((long)visible[i].Width * available / total);
-				}
-				bounds.Add(new KeyValuePair<TreeListColumn, Rectangle>(visible[i], new Rectangle(x, 0, Math.Max(width, 1), 0)));
-				x += width;
-			}
-			return bounds;
+			return fColumns.ColumnBounds(ClientWidth, fOptionsView.AutoWidth);
 		}
 
 		private Rectangle RowBounds(int visibleIndex)
@@ -736,11 +685,7 @@ namespace DevExpress.XtraTreeList
 				return info;
 			}
 			List<KeyValuePair<TreeListColumn, Rectangle>> columns = ColumnBounds();
-			int columnIndex = -1;
-			for (int i = 0; i < columns.Count; i++)
-			{
-				if (point.X >= columns[i].Value.Left && point.X < columns[i].Value.Right) columnIndex = i;
-			}
+			int columnIndex = TreeListColumnCollection.ColumnAt(columns, point.X);
 			info.Column = columnIndex >= 0 ? columns[columnIndex].Key : null;
 			if (point.Y < HeaderBottom)
 			{
@@ -935,10 +880,7 @@ namespace DevExpress.XtraTreeList
 				g.DrawImage(image, cell.X, cell.Y + Math.Max(0, (cell.Height - image.Height) / 2), Math.Min(image.Width, cell.Width), Math.Min(image.Height, cell.Height));
 				return;
 			}
-			TextFormatFlags flags = TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine;
-			if (column.AppearanceCell.TextOptions.HAlignment == HorzAlignment.Center) flags |= TextFormatFlags.HorizontalCenter;
-			else if (column.AppearanceCell.TextOptions.HAlignment == HorzAlignment.Far) flags |= TextFormatFlags.Right;
-			TextRenderer.DrawText(g, text ?? "", font, Rectangle.Inflate(cell, -2, 0), fore, flags);
+			column.DrawCellText(g, cell, text, fore, font);
 		}
 
 		// ---- editing ----
@@ -1144,20 +1086,6 @@ namespace DevExpress.XtraTreeList
 			TopVisibleNodeIndex -= Math.Sign(e.Delta) * 3;
 		}
 
-		protected override bool IsInputKey(Keys keyData)
-		{
-			switch (keyData & Keys.KeyCode)
-			{
-				case Keys.Up:
-				case Keys.Down:
-				case Keys.Left:
-				case Keys.Right:
-				case Keys.Enter:
-					return true;
-			}
-			return base.IsInputKey(keyData);
-		}
-
 		protected override void OnKeyDown(KeyEventArgs e)
 		{
 			base.OnKeyDown(e);
@@ -1218,22 +1146,7 @@ namespace DevExpress.XtraTreeList
 		public void ColumnsCustomization()
 		{
 			DestroyCustomization();
-			fCustomizationForm = new Form();
-			fCustomizationForm.Text = "Customization";
-			fCustomizationForm.FormBorderStyle = FormBorderStyle.SizableToolWindow;
-			fCustomizationForm.ShowInTaskbar = false;
-			fCustomizationForm.Size = new Size(180, 240);
-			CheckedListBox list = new CheckedListBox();
-			list.Dock = DockStyle.Fill;
-			list.CheckOnClick = true;
-			foreach (TreeListColumn column in fColumns)
-			{
-				if (column.OptionsColumn.ShowInCustomizationForm) list.Items.Add(column, column.Visible);
-			}
-			list.ItemCheck += delegate(object s, ItemCheckEventArgs e) { ((TreeListColumn)list.Items[e.Index]).Visible = e.NewValue == CheckState.Checked; };
-			fCustomizationForm.Controls.Add(list);
-			fCustomizationForm.Owner = FindForm();
-			fCustomizationForm.Show();
+			fCustomizationForm = fColumns.ShowCustomizationForm(FindForm());
 			if (ShowCustomizationForm != null) ShowCustomizationForm(this, EventArgs.Empty);
 		}
 
@@ -1246,38 +1159,28 @@ namespace DevExpress.XtraTreeList
 			fCustomizationForm = null;
 		}
 
-		private static RegistryKey OpenLayoutKey(string path, bool write)
-		{
-			string subKey = path ?? "";
-			foreach (string prefix in new string[] { "HKEY_CURRENT_USER\\", "HKCU\\" })
-			{
-				if (subKey.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)) subKey = subKey.Substring(prefix.Length);
-			}
-			return write ? Registry.CurrentUser.CreateSubKey(subKey) : Registry.CurrentUser.OpenSubKey(subKey);
-		}
-
 		/// <summary>Saves each column's visibility, place, width and sort order under the registry key.</summary>
 		public void SaveLayoutToRegistry(string path)
 		{
-			using (RegistryKey key = OpenLayoutKey(path, true))
+			using (RegistryKey key = TreeListColumnCollection.OpenLayoutKey(path, true))
 			{
 				if (key == null) return;
 				foreach (TreeListColumn column in fColumns)
 				{
-					key.SetValue(LayoutName(column), string.Format("{0};{1};{2}", column.VisibleIndex, column.Width, (int)column.SortOrder));
+					key.SetValue(column.LayoutName, string.Format("{0};{1};{2}", column.VisibleIndex, column.Width, (int)column.SortOrder));
 				}
 			}
 		}
 
 		public void RestoreLayoutFromRegistry(string path)
 		{
-			using (RegistryKey key = OpenLayoutKey(path, false))
+			using (RegistryKey key = TreeListColumnCollection.OpenLayoutKey(path, false))
 			{
 				if (key == null) return;
 				List<KeyValuePair<int, TreeListColumn>> visible = new List<KeyValuePair<int, TreeListColumn>>();
 				foreach (TreeListColumn column in fColumns)
 				{
-					string text = key.GetValue(LayoutName(column)) as string;
+					string text = key.GetValue(column.LayoutName) as string;
 					if (text == null) continue;
 					string[] parts = text.Split(';');
 					int visibleIndex, width, sortOrder;
@@ -1293,23 +1196,14 @@ namespace DevExpress.XtraTreeList
 			}
 		}
 
-		private static string LayoutName(TreeListColumn column)
-		{
-			return "Column_" + (string.IsNullOrEmpty(column.Name) ? column.FieldName : column.Name);
-		}
-
 		public void BeginInit()
 		{
-			fInitCount++;
+			fColumns.BeginInit();
 		}
 
 		public void EndInit()
 		{
-			if (fInitCount > 0) fInitCount--;
-			if (fInitCount > 0) return;
-			List<TreeListColumn> visible = VisibleColumns;
-			for (int i = 0; i < visible.Count; i++) visible[i].RawVisibleIndex = i;
-			LayoutChanged();
+			if (fColumns.EndInit()) LayoutChanged();
 		}
 	}
 
