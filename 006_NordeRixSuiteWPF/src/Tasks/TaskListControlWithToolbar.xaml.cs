@@ -249,5 +249,14 @@ namespace NordeRixSuiteWPF.Tasks
             //  No saving here because saving only occurs when one of the items changes.  The drop down is not an item
             //  and opening without changing is not something to save.
         }
+
+        private void m_categoryFilterComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // The chosen category filters the list (which stores it); the all-categories entry is
+            // no filter.
+            string category = m_categoryFilterComboBox.SelectedValue as string;
+            if (category != null)
+                m_taskListControl.CategoryFilter = (category == c_allCategoriesText) ? "" : category;
+        }
     }
 };
