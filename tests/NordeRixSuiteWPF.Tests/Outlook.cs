@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using MapiStore;
+using NordeRixSuiteAddIn;
+using OutlookHost;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace NordeRixSuiteWPF.Tests
+{
+	/// <summary>
+	/// The stand-in Outlook with the add-in started on a new store, as the WPF part finds it when
+	/// its lists are created: the session, the message store and the add-in's folders. Dialogs
+	/// that open meanwhile are cancelled.
+	/// </summary>
+	internal sealed class Outlook : IDisposable
+	{
+		private readonly string m_store = Path.Combine(Path.GetTempPath(), "wpf-" + Guid.NewGuid().ToString("N"));
+		private readonly Host m_host;
+
+		/// <summary>
+		/// Each test process gets a home of its own (settings live in Mono's registry under it).
+		/// </summary>
+		static Outlook()
+		{
+			string home = Path.Combine(Path.GetTempPath(), "wpf-home-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(home);
+			Environment.SetEnvironmentVariable("HOME", home);
+		}
+
+		public Outlook()
+		{
+			Profiles.SetStorePath(Profiles.DefaultProfile, m_store);
+			Environment.SetEnvironmentVariable("SPITFILE_ROOT", Path.Combine(m_store, "spitfile"));
+			m_host = new Host(m_store);
+			Modal(() => m_host.Start("NordeRixSuiteAddIn.Connect, NordeRixSuiteAddIn", typeof(Connect).Assembly.Location));
+		}
+
+		public Microsoft.Office.Interop.Outlook.Application Application
+		{
+			get { return m_host.Application; }
+		}
+
+		/// <summary>
+		/// Lets posted calls (the folders' item events) run.
+		/// </summary>
+		public static void Pump()
+		{
+			for (int i = 0; i < 20; i++)
+			{
+				System.Windows.Forms.Application.DoEvents();
+				System.Threading.Thread.Sleep(5);
+			}
+		}
+
+		private static void Modal(Action action)
+		{
+			Timer timer = new Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate
+			{
+				foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToArray())
+				{
+					if (form.Visible && form.Modal)
+					{
+						if (form.CancelButton != null) form.CancelButton.PerformClick(); else form.Close();
+					}
+				}
+			};
+			timer.Start();
+			try
+			{
+				action();
+			}
+			finally
+			{
+				timer.Stop();
+				timer.Dispose();
+			}
+		}
+
+		public void Dispose()
+		{
+			Modal(() => m_host.Shutdown());
+			Store.Close(m_store);
+			Directory.Delete(m_store, true);
+		}
+	}
+}
