@@ -5,7 +5,8 @@
  * keeps the visible order (set in any order while a designer initializes), lays the visible columns
  * out across a width, finds the column under a point, shows the customization window and opens the
  * registry key of a saved layout. The control base is the double-buffered control both draw on,
- * with a vertical scroll bar on the right, taking the arrow keys and Enter as input.
+ * with a vertical scroll bar on the right, taking the arrow keys and Enter as input. The in-place
+ * editor opens a repository item's editor over a cell and closes it on Enter, Escape or leaving.
  */
 using System;
 using System.Collections;
@@ -404,6 +405,97 @@ namespace DevExpress.XtraEditors
 					return true;
 			}
 			return base.IsInputKey(keyData);
+		}
+	}
+
+	/// <summary>
+	/// The in-place editor of a grid view's or a tree list's focused cell: a repository item's editor
+	/// shown over the cell on the control. Enter closes it and posts its value, Escape closes it
+	/// without posting, and leaving it closes it and posts.
+	/// </summary>
+	internal class InPlaceEditor
+	{
+		private Action fPost;
+		private Action fHidden;
+		private Control fControl;
+		private BaseEdit fEditor;
+		private bool fClosing;
+
+		/// <param name="post">Writes the editor's value into its cell.</param>
+		/// <param name="hidden">Runs after the editor has been taken off the control and disposed.</param>
+		internal InPlaceEditor(Action post, Action hidden)
+		{
+			fPost = post;
+			fHidden = hidden;
+		}
+
+		/// <summary>Sees each key pressed in the editor first; what it handles the editor leaves alone.</summary>
+		internal KeyEventHandler KeyDown;
+
+		/// <summary>Runs after Enter has closed the editor, before the control takes the focus back.</summary>
+		internal Action Entered;
+
+		internal BaseEdit Editor
+		{
+			get { return fEditor; }
+		}
+
+		/// <summary>Creates the item's editor holding the value, puts it over the bounds on the control and focuses it.</summary>
+		internal BaseEdit Show(RepositoryItem item, object value, Rectangle bounds, Control control, bool selectAll, EventHandler valueChanged)
+		{
+			BaseEdit editor = item.CreateEditor();
+			editor.EditValue = value;
+			editor.IsModified = false;
+			editor.Bounds = bounds;
+			fControl = control;
+			fEditor = editor;
+			editor.EditValueChanged += valueChanged;
+			editor.KeyDown += Editor_KeyDown;
+			editor.Leave += delegate(object s, EventArgs e) { if (s == fEditor) Close(true); };
+			control.Controls.Add(editor);
+			editor.BringToFront();
+			editor.Focus();
+			if (selectAll) editor.SelectAll();
+			return editor;
+		}
+
+		private void Editor_KeyDown(object sender, KeyEventArgs e)
+		{
+			if (KeyDown != null) KeyDown(sender, e);
+			if (e.Handled) return;
+			if (e.KeyCode == Keys.Enter)
+			{
+				e.Handled = true;
+				Close(true);
+				if (Entered != null) Entered();
+				fControl.Focus();
+			}
+			else if (e.KeyCode == Keys.Escape)
+			{
+				e.Handled = true;
+				Close(false);
+				fControl.Focus();
+			}
+		}
+
+		/// <summary>Takes the editor off the control, after writing its value back if post is set.</summary>
+		internal void Close(bool post)
+		{
+			if (fEditor == null || fClosing) return;
+			fClosing = true;
+			try
+			{
+				if (post) fPost();
+				BaseEdit editor = fEditor;
+				fEditor = null;
+				if (editor.Parent != null) editor.Parent.Controls.Remove(editor);
+				editor.Dispose();
+				fHidden();
+			}
+			finally
+			{
+				fClosing = false;
+			}
 		}
 	}
 }

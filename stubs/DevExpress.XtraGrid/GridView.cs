@@ -55,10 +55,9 @@ namespace DevExpress.XtraGrid.Views.Grid
 		private bool fSortSuspended;
 		private Dictionary<object, Dictionary<string, object>> fUnboundValues = new Dictionary<object, Dictionary<string, object>>();
 
-		private BaseEdit fActiveEditor;
+		private InPlaceEditor fInPlaceEditor;
 		private int fEditorRowHandle;
 		private GridColumn fEditorColumn;
-		private bool fClosingEditor;
 		private Form fCustomization;
 
 		public GridView()
@@ -68,6 +67,9 @@ namespace DevExpress.XtraGrid.Views.Grid
 			NewItemRowText = "";
 			HorzScrollStep = 3;
 			RowHeight = -1;
+			fInPlaceEditor = new InPlaceEditor(delegate { PostEditor(); }, delegate { if (HiddenEditor != null) HiddenEditor(this, EventArgs.Empty); Invalidate(); });
+			fInPlaceEditor.KeyDown = delegate(object s, KeyEventArgs e) { if (GridControl != null) GridControl.RaiseEditorKeyDown(e); };
+			fInPlaceEditor.Entered = delegate { UpdateCurrentRow(); };
 		}
 
 		public GridView(GridControl grid)
@@ -553,7 +555,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 
 		public void CancelUpdateCurrentRow()
 		{
-			CloseEditorCore(false);
+			HideEditor();
 			if (fNewRow != null)
 			{
 				object row = fNewRow;
@@ -576,7 +578,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 				CancelUpdateCurrentRow();
 				return;
 			}
-			CloseEditorCore(false);
+			HideEditor();
 			fSelection.Remove(row);
 			if (row is DataRowView) ((DataRowView)row).Delete();
 			else if (fList != null && !fList.IsReadOnly && !fList.IsFixedSize) fList.Remove(row);
@@ -914,7 +916,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 		public override void LayoutChanged()
 		{
 			UpdateScrollBar();
-			if (fActiveEditor != null) fActiveEditor.Bounds = GetCellBounds(fEditorRowHandle, fEditorColumn);
+			if (ActiveEditor != null) ActiveEditor.Bounds = GetCellBounds(fEditorRowHandle, fEditorColumn);
 			base.LayoutChanged();
 		}
 
@@ -1025,18 +1027,18 @@ namespace DevExpress.XtraGrid.Views.Grid
 
 		public BaseEdit ActiveEditor
 		{
-			get { return fActiveEditor; }
+			get { return fInPlaceEditor.Editor; }
 		}
 
 		public override bool IsEditing
 		{
-			get { return fActiveEditor != null; }
+			get { return ActiveEditor != null; }
 		}
 
 		public object EditingValue
 		{
-			get { return fActiveEditor == null ? null : fActiveEditor.EditValue; }
-			set { if (fActiveEditor != null) fActiveEditor.EditValue = value; }
+			get { return ActiveEditor == null ? null : ActiveEditor.EditValue; }
+			set { if (ActiveEditor != null) ActiveEditor.EditValue = value; }
 		}
 
 		private bool CanEdit(GridColumn column)
@@ -1047,7 +1049,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 		/// <summary>Opens the focused column's editor in the focused cell, unless ShowingEditor cancels.</summary>
 		public void ShowEditor()
 		{
-			if (GridControl == null || fActiveEditor != null || !CanEdit(fFocusedColumn)) return;
+			if (GridControl == null || ActiveEditor != null || !CanEdit(fFocusedColumn)) return;
 			int handle = fFocusedRowHandle;
 			if (handle == GridControl.NewItemRowHandle && fNewRow == null)
 			{
@@ -1062,92 +1064,37 @@ namespace DevExpress.XtraGrid.Views.Grid
 			RepositoryItem item = fFocusedColumn.ColumnEdit ?? new RepositoryItemTextEdit();
 			CustomRowCellEditEventArgs custom = new CustomRowCellEditEventArgs(handle, fFocusedColumn, item);
 			if (CustomRowCellEditForEditing != null) CustomRowCellEditForEditing(this, custom);
-			BaseEdit editor = (custom.RepositoryItem ?? item).CreateEditor();
-			editor.EditValue = GetRowCellValue(handle, fFocusedColumn);
-			editor.IsModified = false;
-			editor.Bounds = GetCellBounds(handle, fFocusedColumn);
 			fEditorRowHandle = handle;
 			fEditorColumn = fFocusedColumn;
-			fActiveEditor = editor;
-			editor.EditValueChanged += Editor_EditValueChanged;
-			editor.KeyDown += Editor_KeyDown;
+			BaseEdit editor = fInPlaceEditor.Show(custom.RepositoryItem ?? item, GetRowCellValue(handle, fFocusedColumn), GetCellBounds(handle, fFocusedColumn), GridControl, true, Editor_EditValueChanged);
 			editor.KeyUp += delegate(object s, KeyEventArgs e) { if (GridControl != null) GridControl.RaiseEditorKeyUp(e); };
 			editor.KeyPress += delegate(object s, KeyPressEventArgs e) { if (GridControl != null) GridControl.RaiseEditorKeyPress(e); };
-			editor.Leave += Editor_Leave;
-			GridControl.Controls.Add(editor);
-			editor.BringToFront();
-			editor.Focus();
-			editor.SelectAll();
 			if (ShownEditor != null) ShownEditor(this, EventArgs.Empty);
 		}
 
 		private void Editor_EditValueChanged(object sender, EventArgs e)
 		{
-			if (CellValueChanging != null && sender == fActiveEditor) CellValueChanging(this, new CellValueChangedEventArgs(fEditorRowHandle, fEditorColumn, fActiveEditor.EditValue));
-		}
-
-		private void Editor_KeyDown(object sender, KeyEventArgs e)
-		{
-			if (GridControl != null) GridControl.RaiseEditorKeyDown(e);
-			if (e.Handled) return;
-			if (e.KeyCode == Keys.Enter)
-			{
-				e.Handled = true;
-				CloseEditor();
-				UpdateCurrentRow();
-				GridControl.Focus();
-			}
-			else if (e.KeyCode == Keys.Escape)
-			{
-				e.Handled = true;
-				HideEditor();
-				GridControl.Focus();
-			}
-		}
-
-		private void Editor_Leave(object sender, EventArgs e)
-		{
-			if (sender == fActiveEditor) CloseEditor();
+			if (CellValueChanging != null && sender == ActiveEditor) CellValueChanging(this, new CellValueChangedEventArgs(fEditorRowHandle, fEditorColumn, ActiveEditor.EditValue));
 		}
 
 		/// <summary>Writes the editor's value into its cell, if the user changed it.</summary>
 		public bool PostEditor()
 		{
-			if (fActiveEditor == null || !fActiveEditor.IsModified) return true;
-			fActiveEditor.IsModified = false;
-			SetRowCellValue(fEditorRowHandle, fEditorColumn, fActiveEditor.EditValue);
+			if (ActiveEditor == null || !ActiveEditor.IsModified) return true;
+			ActiveEditor.IsModified = false;
+			SetRowCellValue(fEditorRowHandle, fEditorColumn, ActiveEditor.EditValue);
 			if (fEditorRowHandle == fFocusedRowHandle) fRowModified = true;
 			return true;
 		}
 
 		public void CloseEditor()
 		{
-			CloseEditorCore(true);
+			fInPlaceEditor.Close(true);
 		}
 
 		public void HideEditor()
 		{
-			CloseEditorCore(false);
-		}
-
-		private void CloseEditorCore(bool post)
-		{
-			if (fActiveEditor == null || fClosingEditor) return;
-			fClosingEditor = true;
-			try
-			{
-				if (post) PostEditor();
-				BaseEdit editor = fActiveEditor;
-				fActiveEditor = null;
-				if (editor.Parent != null) editor.Parent.Controls.Remove(editor);
-				editor.Dispose();
-				if (HiddenEditor != null) HiddenEditor(this, EventArgs.Empty);
-				Invalidate();
-			}
-			finally
-			{
-				fClosingEditor = false;
-			}
+			fInPlaceEditor.Close(false);
 		}
 
 		// ---- input ----
@@ -1203,7 +1150,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 		internal override void OnGridMouseUp(MouseEventArgs e)
 		{
 			base.OnGridMouseUp(e);
-			if (e.Button != MouseButtons.Left || fActiveEditor != null) return;
+			if (e.Button != MouseButtons.Left || ActiveEditor != null) return;
 			GridHitInfo info = CalcHitInfo(e.Location);
 			if (info.InRowCell && info.RowHandle == fFocusedRowHandle && info.Column == fFocusedColumn && fOptionsBehavior.EditorShowMode == EditorShowMode.MouseUp)
 			{
@@ -1215,7 +1162,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 		internal override void OnGridClick(EventArgs e)
 		{
 			base.OnGridClick(e);
-			if (fActiveEditor != null || fOptionsBehavior.EditorShowMode != EditorShowMode.Click || GridControl == null) return;
+			if (ActiveEditor != null || fOptionsBehavior.EditorShowMode != EditorShowMode.Click || GridControl == null) return;
 			GridHitInfo info = CalcHitInfo(GridControl.PointToClient(Control.MousePosition));
 			if (info.InRowCell && info.Column == fFocusedColumn)
 			{
@@ -1226,7 +1173,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 
 		private void ToggleCheckEditor()
 		{
-			CheckEdit check = fActiveEditor as CheckEdit;
+			CheckEdit check = ActiveEditor as CheckEdit;
 			if (check != null) check.Toggle();
 		}
 

@@ -46,10 +46,9 @@ namespace DevExpress.XtraTreeList
 		private int fTopVisibleIndex;
 		private int fUpdateCount;
 		private List<TreeListNode> fVisibleNodes;
-		private BaseEdit fActiveEditor;
+		private InPlaceEditor fInPlaceEditor;
 		private TreeListNode fEditorNode;
 		private TreeListColumn fEditorColumn;
-		private bool fClosingEditor;
 		private Form fCustomizationForm;
 		private Point fMouseDownPoint;
 		private TreeListNode fMouseDownNode;
@@ -65,6 +64,7 @@ namespace DevExpress.XtraTreeList
 			RowHeight = 18;
 			TreeLineStyle = LineStyle.Percent50;
 			ScrollBar.ValueChanged += delegate { TopVisibleNodeIndex = ScrollBar.Value; };
+			fInPlaceEditor = new InPlaceEditor(PostEditor, delegate { if (HiddenEditor != null) HiddenEditor(this, EventArgs.Empty); Invalidate(); });
 		}
 
 		public TreeList(IContainer container)
@@ -729,7 +729,7 @@ namespace DevExpress.XtraTreeList
 		{
 			fVisibleNodes = null;
 			UpdateScrollBar();
-			if (fActiveEditor != null) fActiveEditor.Bounds = CellBounds(fEditorNode, fEditorColumn, true);
+			if (ActiveEditor != null) ActiveEditor.Bounds = CellBounds(fEditorNode, fEditorColumn, true);
 			Invalidate();
 			if (LayoutUpdated != null) LayoutUpdated(this, EventArgs.Empty);
 		}
@@ -887,7 +887,7 @@ namespace DevExpress.XtraTreeList
 
 		public BaseEdit ActiveEditor
 		{
-			get { return fActiveEditor; }
+			get { return fInPlaceEditor.Editor; }
 		}
 
 		public bool HasFocus
@@ -897,19 +897,19 @@ namespace DevExpress.XtraTreeList
 
 		public bool IsEditing
 		{
-			get { return fActiveEditor != null; }
+			get { return ActiveEditor != null; }
 		}
 
 		public object EditingValue
 		{
-			get { return fActiveEditor == null ? null : fActiveEditor.EditValue; }
-			set { if (fActiveEditor != null) fActiveEditor.EditValue = value; }
+			get { return ActiveEditor == null ? null : ActiveEditor.EditValue; }
+			set { if (ActiveEditor != null) ActiveEditor.EditValue = value; }
 		}
 
 		/// <summary>Opens the focused column's editor over the focused node's cell, unless ShowingEditor cancels.</summary>
 		public void ShowEditor()
 		{
-			if (fActiveEditor != null || fFocusedNode == null || fFocusedColumn == null) return;
+			if (ActiveEditor != null || fFocusedNode == null || fFocusedColumn == null) return;
 			if (!fOptionsBehavior.Editable || !fFocusedColumn.OptionsColumn.AllowEdit || fFocusedColumn.OptionsColumn.ReadOnly) return;
 			CancelEventArgs showing = new CancelEventArgs();
 			if (ShowingEditor != null) ShowingEditor(this, showing);
@@ -917,86 +917,38 @@ namespace DevExpress.XtraTreeList
 			RepositoryItem item = fFocusedColumn.ColumnEdit ?? new RepositoryItemTextEdit();
 			GetCustomNodeCellEditEventArgs custom = new GetCustomNodeCellEditEventArgs(fFocusedNode, fFocusedColumn, item);
 			if (CustomNodeCellEdit != null) CustomNodeCellEdit(this, custom);
-			BaseEdit editor = (custom.RepositoryItem ?? item).CreateEditor();
-			editor.EditValue = fFocusedNode.GetValue(fFocusedColumn);
-			editor.IsModified = false;
 			fEditorNode = fFocusedNode;
 			fEditorColumn = fFocusedColumn;
-			editor.Bounds = CellBounds(fEditorNode, fEditorColumn, true);
-			fActiveEditor = editor;
-			editor.EditValueChanged += delegate(object s, EventArgs e)
+			fInPlaceEditor.Show(custom.RepositoryItem ?? item, fFocusedNode.GetValue(fFocusedColumn), CellBounds(fEditorNode, fEditorColumn, true), this, fOptionsBehavior.AutoSelectAllInEditor, delegate(object s, EventArgs e)
 			{
-				if (CellValueChanging != null && s == fActiveEditor) CellValueChanging(this, new CellValueChangedEventArgs(fEditorNode, fEditorColumn, fActiveEditor.EditValue));
-			};
-			editor.KeyDown += Editor_KeyDown;
-			editor.Leave += delegate(object s, EventArgs e) { if (s == fActiveEditor) CloseEditor(); };
-			Controls.Add(editor);
-			editor.BringToFront();
-			editor.Focus();
-			if (fOptionsBehavior.AutoSelectAllInEditor) editor.SelectAll();
+				if (CellValueChanging != null && s == ActiveEditor) CellValueChanging(this, new CellValueChangedEventArgs(fEditorNode, fEditorColumn, ActiveEditor.EditValue));
+			});
 			if (ShownEditor != null) ShownEditor(this, EventArgs.Empty);
-		}
-
-		private void Editor_KeyDown(object sender, KeyEventArgs e)
-		{
-			if (e.Handled) return;
-			if (e.KeyCode == Keys.Enter)
-			{
-				e.Handled = true;
-				CloseEditor();
-				Focus();
-			}
-			else if (e.KeyCode == Keys.Escape)
-			{
-				e.Handled = true;
-				HideEditor();
-				Focus();
-			}
 		}
 
 		/// <summary>Writes the editor's value into its node, if the user changed it.</summary>
 		public void PostEditor()
 		{
-			if (fActiveEditor == null || !fActiveEditor.IsModified) return;
-			fActiveEditor.IsModified = false;
-			fEditorNode.SetValue(fEditorColumn, fActiveEditor.EditValue);
+			if (ActiveEditor == null || !ActiveEditor.IsModified) return;
+			ActiveEditor.IsModified = false;
+			fEditorNode.SetValue(fEditorColumn, ActiveEditor.EditValue);
 		}
 
 		public void CloseEditor()
 		{
-			CloseEditorCore(true);
+			fInPlaceEditor.Close(true);
 		}
 
 		public void HideEditor()
 		{
-			CloseEditorCore(false);
-		}
-
-		private void CloseEditorCore(bool post)
-		{
-			if (fActiveEditor == null || fClosingEditor) return;
-			fClosingEditor = true;
-			try
-			{
-				if (post) PostEditor();
-				BaseEdit editor = fActiveEditor;
-				fActiveEditor = null;
-				Controls.Remove(editor);
-				editor.Dispose();
-				if (HiddenEditor != null) HiddenEditor(this, EventArgs.Empty);
-				Invalidate();
-			}
-			finally
-			{
-				fClosingEditor = false;
-			}
+			fInPlaceEditor.Close(false);
 		}
 
 		// ---- input ----
 
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
-			if (fActiveEditor == null) Focus();
+			if (ActiveEditor == null) Focus();
 			base.OnMouseDown(e);
 			fMouseDownNode = null;
 			TreeListHitInfo info = CalcHitInfo(e.Location);
@@ -1046,7 +998,7 @@ namespace DevExpress.XtraTreeList
 			base.OnMouseUp(e);
 			TreeListNode downNode = fMouseDownNode;
 			fMouseDownNode = null;
-			if (e.Button != MouseButtons.Left || !fOptionsBehavior.ShowEditorOnMouseUp || fActiveEditor != null) return;
+			if (e.Button != MouseButtons.Left || !fOptionsBehavior.ShowEditorOnMouseUp || ActiveEditor != null) return;
 			TreeListHitInfo info = CalcHitInfo(e.Location);
 			if (info.HitInfoType == HitInfoType.Cell && info.Node == downNode && info.Node == fFocusedNode && info.Column == fFocusedColumn) ShowEditor();
 		}
@@ -1089,7 +1041,7 @@ namespace DevExpress.XtraTreeList
 		protected override void OnKeyDown(KeyEventArgs e)
 		{
 			base.OnKeyDown(e);
-			if (e.Handled || fActiveEditor != null) return;
+			if (e.Handled || ActiveEditor != null) return;
 			switch (e.KeyCode)
 			{
 				case Keys.Up:
