@@ -1144,6 +1144,7 @@ namespace NordeRixSuiteForms {
                 this.Calendar = new Calendar();
                 this.CalendarPanel.Controls.Add(this.Calendar);
                 this.Calendar.Dock = DockStyle.Fill;
+                this.Calendar.Initialize();
                 this.InitToolbarColorOnLoad();
 
                 // If the quote cannot be loaded, the label shows an error text in the splitter

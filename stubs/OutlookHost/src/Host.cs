@@ -100,6 +100,11 @@ namespace OutlookHost
                 m_addInInstance.Connect = false;
                 m_addIn = null;
             }
+            // Outlook has ended: a later host in this process is the running one.
+            if (Microsoft.Office.Interop.Outlook.Application.s_running == m_application)
+            {
+                Microsoft.Office.Interop.Outlook.Application.s_running = null;
+            }
         }
 
         /// <summary>The add-in's own assemblies (and those its pages name) load from its folder.</summary>

@@ -12,12 +12,24 @@ using MapiStore;
 
 namespace Microsoft.Office.Interop.Outlook
 {
-    public interface _AppointmentItem { }
+    /// <summary>The members the add-in calls through the appointment's interface by reflection.</summary>
+    public interface _AppointmentItem
+    {
+        object Parent { get; }
+        string EntryID { get; }
+        void Delete();
+    }
     public interface _ContactItem { }
     public interface _DistListItem { }
     public interface _DocumentItem { }
     public interface _JournalItem { }
-    public interface _MailItem { }
+    /// <summary>The members the add-in calls through the mail's interface by reflection.</summary>
+    public interface _MailItem
+    {
+        object Parent { get; }
+        string EntryID { get; }
+        void Delete();
+    }
     public interface _MeetingItem { }
     public interface _NoteItem { }
     public interface _PostItem { }
@@ -26,6 +38,7 @@ namespace Microsoft.Office.Interop.Outlook
     /// <summary>The members the add-in calls through the task's interface by reflection.</summary>
     public interface _TaskItem
     {
+        object Parent { get; }
         string EntryID { get; }
         void Delete();
     }

@@ -1,0 +1,161 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Garviria.OnCourse.Ink;
+using Microsoft.Office.Interop.Outlook;
+using Xunit;
+using Xunit.Abstractions;
+using Selection = Microsoft.Office.Interop.Outlook.Selection;
+
+namespace NordeRixSuiteForms.Tests
+{
+	/// <summary>
+	/// A6: the daily notes of the home page and the ink notes; A7: the home page's calendar and
+	/// folder list with its preview, over the stand-in Outlook View Control.
+	/// </summary>
+	public class NotesAndCalendarTests
+	{
+		private readonly ITestOutputHelper m_output;
+
+		public NotesAndCalendarTests(ITestOutputHelper output)
+		{
+			m_output = output;
+		}
+
+		/// <summary>The navigator's date chosen as a click on a day does it.</summary>
+		private static void ChooseDate(object page, DateTime date)
+		{
+			MonthCalendar navigator = (MonthCalendar)Pages.Field(page, "NavCalendar");
+			navigator.SetDate(date);
+			Pages.Call(page, "NavCalendar_DateSelected", navigator, new DateRangeEventArgs(date, date));
+		}
+
+		private static void Click(object page, string toolbar, string button)
+		{
+			Pages.Call(page, toolbar + "_ButtonClick", Pages.Field(page, toolbar), new ToolBarButtonClickEventArgs((ToolBarButton)Pages.Field(page, button)));
+		}
+
+		[Fact]
+		public void DailyNoteIsKeptAsTheDaysJournalItemAndReloadedWhenTheDayComesBack()
+		{
+			using (Pages pages = new Pages())
+			{
+				object page = Pages.Field(pages.Show<NordeRixHome>("Home"), "control");
+				DailyNotes notes = (DailyNotes)Pages.Field(page, "DailyNote");
+				RichTextBox box = (RichTextBox)Pages.Field(notes, "EditBox");
+
+				// Text put into the shown note (as a drop does) is saved at once.
+				Click(page, "BottomToolbar", "DailyNotesButton");
+				notes.BodyText = "Met the auditors at ten";
+				JournalItem note = pages.Folder(OlDefaultFolders.olFolderJournal).Items.Cast<JournalItem>().Single();
+				Assert.Equal(DateTime.Today, note.Start);
+				Assert.Equal("Daily Record", note.Type);
+				Assert.Contains("Met the auditors at ten", note.Body);
+
+				// Another day has no note yet, and gets none by being looked at.
+				ChooseDate(page, DateTime.Today.AddDays(1));
+				Assert.Equal(DateTime.Today.AddDays(1), notes.NoteDate);
+				Assert.Equal("", box.Text);
+				Assert.Single(pages.Folder(OlDefaultFolders.olFolderJournal).Items.Cast<JournalItem>());
+
+				// Back on the day, its note is read from the store.
+				ChooseDate(page, DateTime.Today);
+				Assert.Equal("Met the auditors at ten", box.Text.TrimEnd());
+				Assert.Empty(pages.Dialogs);
+			}
+		}
+
+		private static void Mouse(Control control, string name, int x, int y)
+		{
+			MethodInfo method = typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic);
+			method.Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+		}
+
+		[Fact]
+		public void InkNoteIsWrittenSavedIntoItsMessageAndReopened()
+		{
+			using (Pages pages = new Pages())
+			{
+				object page = Pages.Field(pages.Show<NordeRixHome>("Home"), "control");
+				ListAndPreview list = (ListAndPreview)Pages.Field(page, "ListAndPreview");
+				MAPIFolder inbox = pages.Folder(OlDefaultFolders.olFolderInbox);
+
+				// A new note of a notes folder: an empty message, opened in the ink note window.
+				pages.Modal(() => Pages.Call(list, "NewItem", inbox, "THIS_IS_AN_INFINOTE"));
+				NordeRixNoteForm form = System.Windows.Forms.Application.OpenForms.OfType<NordeRixNoteForm>().Single();
+				NordeRixNoteControl note = (NordeRixNoteControl)Pages.Field(form, "fNordeRixNoteControl");
+				Scribble scribble = note.ScribbleContainer.Scribble;
+
+				// The pen from the toolbar, a stroke with the mouse, and Save.
+				((ToolStripItem)Pages.Field(note, "stylusStateButton1")).PerformClick();
+				Mouse(scribble, "OnMouseDown", 100, 200);
+				for (int x = 105; x < 300; x += 5) Mouse(scribble, "OnMouseMove", x, 200 + x % 20);
+				Mouse(scribble, "OnMouseUp", 300, 210);
+				Point[] written = note.ScribbleContainer.Document.Pages[0].Ink.Strokes[0].GetPoints();
+				((ToolStripItem)Pages.Field(note, "commandButton1")).PerformClick();
+				Assert.False(scribble.Modified);
+				string entryID = (string)form.Tag;
+				pages.Modal(() => form.Close());
+
+				MailItem message = inbox.Items.Cast<MailItem>().Single();
+				Assert.Equal(entryID, message.EntryID);
+				Assert.NotNull(message.UserProperties["Infinote"]);
+
+				// Reopened, the note shows the stroke as it was written.
+				NordeRixNoteForm again = new NordeRixNoteForm(entryID);
+				pages.Modal(() => again.Show());
+				note = (NordeRixNoteControl)Pages.Field(again, "fNordeRixNoteControl");
+				Assert.Single(note.ScribbleContainer.Document.Pages[0].Ink.Strokes);
+				Assert.Equal(written, note.ScribbleContainer.Document.Pages[0].Ink.Strokes[0].GetPoints());
+				pages.Modal(() => again.Close());
+				Assert.Empty(pages.Dialogs);
+			}
+		}
+
+		[Fact]
+		public void CalendarFollowsTheDateAndDeletesAndTheFolderListPreviewsAndDeletes()
+		{
+			using (Pages pages = new Pages())
+			{
+				Items calendar = pages.Folder(OlDefaultFolders.olFolderCalendar).Items;
+				foreach (string subject in new string[] { "Board meeting", "Dentist" })
+				{
+					AppointmentItem appointment = (AppointmentItem)calendar.Add(OlItemType.olAppointmentItem);
+					appointment.Subject = subject;
+					appointment.Start = DateTime.Today.AddDays(calendar.Count).AddHours(10);
+					appointment.End = appointment.Start.AddHours(1);
+					appointment.Save();
+				}
+				MailItem mail = (MailItem)pages.Folder(OlDefaultFolders.olFolderInbox).Items.Add(OlItemType.olMailItem);
+				mail.Subject = "Quarterly figures";
+				mail.Body = "The figures are attached below.";
+				mail.Save();
+
+				object page = Pages.Field(pages.Show<NordeRixHome>("Home"), "control");
+				Calendar view = (Calendar)Pages.Field(page, "Calendar");
+
+				// The calendar shows the Calendar folder on the day of the navigator.
+				Assert.Equal("Calendar", view.List.Folder);
+				Assert.Equal("Board meeting", ((Selection)view.List.Selection).Cast<AppointmentItem>().Single().Subject);
+				ChooseDate(page, DateTime.Today.AddDays(1));
+				Assert.Equal("Dentist", ((Selection)view.List.Selection).Cast<AppointmentItem>().Single().Subject);
+				view.Delete();
+				Assert.Equal("Board meeting", pages.Folder(OlDefaultFolders.olFolderCalendar).Items.Cast<AppointmentItem>().Single().Subject);
+
+				// The first folder button shows the Inbox; the chosen item is previewed, and deleted from the toolbar.
+				Click(page, "BottomToolbar", "FolderButton1");
+				ListAndPreview list = (ListAndPreview)Pages.Field(page, "ListAndPreview");
+				ListView rows = (ListView)Pages.Field(Pages.Field(Pages.Field(list, "FolderItemList"), "ocx"), "m_list");
+				rows.Items.Cast<ListViewItem>().Single(row => row.Text == "Quarterly figures").Selected = true;
+				list.RefreshSelection();
+				pages.Pump(800);
+				Assert.Contains("The figures are attached below.", Pages.Texts((Control)Pages.Field(list, "ItemPreview")));
+				Click(page, "BottomToolbar", "DeleteItemButton");
+				Assert.Empty(pages.Folder(OlDefaultFolders.olFolderInbox).Items.Cast<MailItem>());
+				Assert.Empty(pages.Dialogs);
+			}
+		}
+	}
+}
