@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -13,12 +14,13 @@ namespace NordeRixSuiteWPF.Tests
 	/// <summary>
 	/// The stand-in Outlook with the add-in started on a new store, as the WPF part finds it when
 	/// its lists are created: the session, the message store and the add-in's folders. Dialogs
-	/// that open meanwhile are cancelled.
+	/// that open meanwhile (an error report) are cancelled and their kinds kept in Dialogs.
 	/// </summary>
 	internal sealed class Outlook : IDisposable
 	{
 		private readonly string m_store = Path.Combine(Path.GetTempPath(), "wpf-" + Guid.NewGuid().ToString("N"));
 		private readonly Host m_host;
+		public readonly List<string> Dialogs = new List<string>();
 
 		/// <summary>
 		/// Each test process gets a home of its own (settings live in Mono's registry under it).
@@ -35,7 +37,8 @@ namespace NordeRixSuiteWPF.Tests
 			Profiles.SetStorePath(Profiles.DefaultProfile, m_store);
 			Environment.SetEnvironmentVariable("SPITFILE_ROOT", Path.Combine(m_store, "spitfile"));
 			m_host = new Host(m_store);
-			Modal(() => m_host.Start("NordeRixSuiteAddIn.Connect, NordeRixSuiteAddIn", typeof(Connect).Assembly.Location));
+			Run(() => m_host.Start("NordeRixSuiteAddIn.Connect, NordeRixSuiteAddIn", typeof(Connect).Assembly.Location));
+			Dialogs.Clear();
 		}
 
 		public Microsoft.Office.Interop.Outlook.Application Application
@@ -55,7 +58,10 @@ namespace NordeRixSuiteWPF.Tests
 			}
 		}
 
-		private static void Modal(Action action)
+		/// <summary>
+		/// Runs code that may show modal dialogs, answering each one.
+		/// </summary>
+		public void Run(Action action)
 		{
 			Timer timer = new Timer();
 			timer.Interval = 50;
@@ -65,6 +71,7 @@ namespace NordeRixSuiteWPF.Tests
 				{
 					if (form.Visible && form.Modal)
 					{
+						Dialogs.Add(form.GetType().Name);
 						if (form.CancelButton != null) form.CancelButton.PerformClick(); else form.Close();
 					}
 				}
@@ -83,7 +90,7 @@ namespace NordeRixSuiteWPF.Tests
 
 		public void Dispose()
 		{
-			Modal(() => m_host.Shutdown());
+			Run(() => m_host.Shutdown());
 			Store.Close(m_store);
 			Directory.Delete(m_store, true);
 		}
