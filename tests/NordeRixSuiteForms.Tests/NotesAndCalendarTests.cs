@@ -141,7 +141,9 @@ namespace NordeRixSuiteForms.Tests
 				Assert.Equal("Board meeting", ((Selection)view.List.Selection).Cast<AppointmentItem>().Single().Subject);
 				ChooseDate(page, DateTime.Today.AddDays(1));
 				Assert.Equal("Dentist", ((Selection)view.List.Selection).Cast<AppointmentItem>().Single().Subject);
-				view.Delete();
+				// The Delete key in the calendar deletes the chosen appointment.
+				ListView appointments = (ListView)Pages.Field(Pages.Field(view.List, "ocx"), "m_list");
+				typeof(Control).GetMethod("OnPreviewKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(appointments, new object[] { new PreviewKeyDownEventArgs(Keys.Delete) });
 				Assert.Equal("Board meeting", pages.Folder(OlDefaultFolders.olFolderCalendar).Items.Cast<AppointmentItem>().Single().Subject);
 
 				// The first folder button shows the Inbox; the chosen item is previewed, and deleted from the toolbar.

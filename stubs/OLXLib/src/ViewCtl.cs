@@ -34,6 +34,8 @@ namespace OLXLib
             m_list.Columns.Add("Date", 140);
             m_list.Columns.Add("Categories", 120);
             m_list.DoubleClick += new EventHandler(List_DoubleClick);
+            // Keys pressed in the list are the control's own, as the ActiveX control's are for its host.
+            m_list.PreviewKeyDown += new PreviewKeyDownEventHandler(List_PreviewKeyDown);
             Controls.Add(m_list);
         }
 
@@ -185,6 +187,11 @@ namespace OLXLib
             {
                 ((OutlookItem)m_list.SelectedItems[0].Tag).Display(false);
             }
+        }
+
+        private void List_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e)
+        {
+            OnPreviewKeyDown(e);
         }
 
         private void Items_ItemAddOrChange(object item)
