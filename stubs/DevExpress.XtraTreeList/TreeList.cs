@@ -531,9 +531,14 @@ namespace DevExpress.XtraTreeList
 			FocusedNode = node;
 		}
 
+		/// <summary>The first shown column until another is focused.</summary>
 		public TreeListColumn FocusedColumn
 		{
-			get { return fFocusedColumn; }
+			get
+			{
+				if (fFocusedColumn == null && VisibleColumns.Count > 0) fFocusedColumn = VisibleColumns[0];
+				return fFocusedColumn;
+			}
 			set
 			{
 				if (value == fFocusedColumn) return;
@@ -967,7 +972,7 @@ namespace DevExpress.XtraTreeList
 		/// <summary>Opens the focused column's editor over the focused node's cell, unless ShowingEditor cancels.</summary>
 		public void ShowEditor()
 		{
-			if (fActiveEditor != null || fFocusedNode == null || fFocusedColumn == null) return;
+			if (fActiveEditor != null || fFocusedNode == null || FocusedColumn == null) return;
 			if (!fOptionsBehavior.Editable || !fFocusedColumn.OptionsColumn.AllowEdit || fFocusedColumn.OptionsColumn.ReadOnly) return;
 			CancelEventArgs showing = new CancelEventArgs();
 			if (ShowingEditor != null) ShowingEditor(this, showing);
