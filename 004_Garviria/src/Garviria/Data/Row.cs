@@ -169,7 +169,7 @@ namespace Garviria.Data
 
         /// <summary>
         /// The field's value as T (a value of another type converted, e.g. a number read as a
-        /// string), or defaultValue when the row holds none.
+        /// string, or a stored number as an enum), or defaultValue when the row holds none.
         /// </summary>
         public T GetField<T>(FieldId fieldId, T defaultValue)
         {
@@ -177,6 +177,10 @@ namespace Garviria.Data
             if (value == null || value is DBNull)
             {
                 return defaultValue;
+            }
+            if (typeof(T).IsEnum && !(value is T))
+            {
+                return (T)Enum.ToObject(typeof(T), Convert.ToInt64(value, System.Globalization.CultureInfo.InvariantCulture));
             }
             return (value is T) ? (T)value : (T)Convert.ChangeType(value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
         }
