@@ -190,6 +190,7 @@ namespace NordeRixSuiteForms.Tests
 				Assert.Single(projects.Items.Cast<TaskItem>().Where(t => t.Subject == "Launch 2027"));
 
 				// A hidden project leaves the tabs and is marked in the store; shown hidden, it is back.
+				pages.Modal(() => Pages.Call(box, "OnShowHidden", false));
 				pages.Modal(() => Pages.Call(box, "OnHideProject", true));
 				Assert.True(projects.Items.Cast<TaskItem>().Single(t => t.Subject == "Launch 2027").Complete);
 				Assert.DoesNotContain("Launch 2027", tabs.TabPages.Cast<TabPage>().Select(t => t.Text));
