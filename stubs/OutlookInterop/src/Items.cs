@@ -385,6 +385,10 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         /// <summary>0 to 100 (kept as a fraction, as Outlook keeps it).</summary>
+        /// <summary>
+        /// Setting it also moves Status as Outlook does: 100 completes the task, less reopens a
+        /// complete one, and a task not started or in progress is in progress above 0.
+        /// </summary>
         public int PercentComplete
         {
             get
@@ -392,7 +396,18 @@ namespace Microsoft.Office.Interop.Outlook
                 object value = Get(Props.PercentComplete);
                 return value == null ? 0 : (int)Math.Round(Convert.ToDouble(value, CultureInfo.InvariantCulture) * 100);
             }
-            set { Set(Props.PercentComplete, value / 100.0); }
+            set
+            {
+                if ((value >= 100) != Complete)
+                {
+                    Complete = value >= 100;
+                }
+                Set(Props.PercentComplete, value / 100.0);
+                if (value < 100 && (Status == OlTaskStatus.olTaskNotStarted || Status == OlTaskStatus.olTaskInProgress))
+                {
+                    Set(Props.TaskStatus, (int)(value > 0 ? OlTaskStatus.olTaskInProgress : OlTaskStatus.olTaskNotStarted));
+                }
+            }
         }
 
         public int TotalWork
