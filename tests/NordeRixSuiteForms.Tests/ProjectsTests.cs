@@ -84,6 +84,14 @@ namespace NordeRixSuiteForms.Tests
 			});
 		}
 
+		/// <summary>
+		/// A click on a row: it is focused and alone selected.
+		/// </summary>
+		private static void Select(Pages pages, TreeList tree, TreeListNode node)
+		{
+			pages.Modal(() => { tree.FocusedNode = node; tree.Selection.Clear(); tree.Selection.Add(node); });
+		}
+
 		private static TaskItem Task(MAPIFolder folder, string subject)
 		{
 			return folder.Items.Cast<TaskItem>().Single(t => t.Subject == subject);
@@ -134,18 +142,29 @@ namespace NordeRixSuiteForms.Tests
 
 				// The progress preview of a step sets its percent; the parent shows the average.
 				pages.Modal(() => Pages.Call(box, "btnProgress_Click", null, EventArgs.Empty));
-				pages.Modal(() => { tree.FocusedNode = book; tree.Selection.Clear(); tree.Selection.Add(book); });
+				Select(pages, tree, book);
 				ProjectPreviewProgressLeaf leaf = (ProjectPreviewProgressLeaf)Pages.Field(box, "fPreviewProgressLeaf");
 				Assert.NotNull(leaf.Parent);
 				((TrackBar)Pages.Field(leaf, "percentCompleteBar")).Value = 50;
 				pages.Pump(300);
 				Assert.Equal(50, Task(tasks, "Book the hall").PercentComplete);
+				Assert.Equal(OlTaskStatus.olTaskInProgress, Task(tasks, "Book the hall").Status);
 				Assert.Equal(25, Task(tasks, "Plan").PercentComplete);
-				pages.Modal(() => { tree.FocusedNode = plan; tree.Selection.Clear(); tree.Selection.Add(plan); });
+				Select(pages, tree, plan);
 				ProjectPreviewProgressInternalNode summary = (ProjectPreviewProgressInternalNode)Pages.Field(box, "fPreviewProgressInternal");
 				Assert.NotNull(summary.Parent);
 				Assert.Equal(25, summary.PercentComplete);
 				Assert.Contains("Not started: 1   In progress: 1   Complete: 0", Pages.Texts(summary));
+
+				// Notes typed in the preview are kept with the task when another row is chosen.
+				pages.Modal(() => Pages.Call(box, "btnNotes_Click", null, EventArgs.Empty));
+				Select(pages, tree, book);
+				RichTextBox notes = (RichTextBox)Pages.Field(Pages.Field(box, "fPreviewNotes"), "rtbNotes");
+				notes.SelectedText = "Deposit paid";
+				Select(pages, tree, plan);
+				Assert.Contains("Deposit paid", Task(tasks, "Book the hall").Body);
+				Select(pages, tree, book);
+				Assert.Contains("Deposit paid", notes.Text);
 
 				// The export is a spreadsheet (SpreadsheetML) with a row for each task.
 				string file = Path.Combine(Path.GetTempPath(), "forms-export-" + Guid.NewGuid().ToString("N") + ".xls");
