@@ -53,6 +53,7 @@ namespace Garviria.OnCourse
 			AddItem(file, "New &Tab", Keys.Control | Keys.T, delegate { Open(NoteSettings.CreateNoteExplorerUri(string.Empty), NavigationFlags.OpenInNewTab); });
 			file.DropDownItems.Add(new ToolStripSeparator());
 			AddItem(file, "&Import Note...", Keys.None, delegate { ImportNote(); });
+			AddItem(file, "Screen &Capture", Keys.None, delegate { CaptureScreen(); });
 			AddCommand(file, Resources.Save, Keys.Control | Keys.S, new SaveCommand());
 			AddCommand(file, "Save &As...", Keys.None, new SaveAsCommand());
 			AddCommand(file, "&Rename...", Keys.F2, new RenameCommand());
@@ -204,6 +205,22 @@ namespace Garviria.OnCourse
 			if (note != null)
 			{
 				Open(NoteSettings.CreateNoteUri(note), NavigationFlags.OpenInNewTab);
+			}
+		}
+
+		/// <summary>
+		/// Captures a part of the screen the user selects and pastes it as a picture at the top
+		/// left of the open note's page.
+		/// </summary>
+		private void CaptureScreen()
+		{
+			ScreenCapture.CaptureConfiguration config = new ScreenCapture.CaptureConfiguration();
+			config.Source = CaptureSource.Rectangle;
+			NotePage note = fBrowser.NavTarget as NotePage;
+			Bitmap image = note != null ? new ScreenCapture().Capture(config) : null;
+			if (image != null)
+			{
+				note.Scribble.Scribble.Paste(new DataObject(DataFormats.Bitmap, image), 0, 0);
 			}
 		}
 

@@ -548,6 +548,157 @@ BOOL SetCaretPos(int x, int y) { return 1; }
 BOOL DestroyIcon(void *icon) { return 1; }
 BOOL DrawFocusRect(void *hdc, void *rect) { return 1; }
 
+/* ---------------------------------------------------------------- gdi32/user32: screen capture ------------ */
+/* The device contexts a screen capture uses (013 ScreenCapture.CaptureScreen): the window DC of the desktop is the X
+ * screen ($DISPLAY's root window), a compatible DC holds the bitmap selected into it, and BitBlt from the screen into
+ * it copies the screen's pixels. A bitmap is a GDI+ (libgdiplus) bitmap, since Image.FromHbitmap takes an HBITMAP as
+ * one there; the caller keeps handles in 32-bit ints, so the handle is a copy of the bitmap's header in the low 2 GB.
+ * DC handles are small numbers. */
+
+#include <dlfcn.h>
+#include <malloc.h>
+#include <sys/mman.h>
+#include <X11/Xlib.h>
+#include <X11/Xutil.h>
+
+#define MAX_DCS 16
+#define MAX_BITMAPS 16
+#define DC_BASE 0x4D00
+
+static struct device_context { int used, screen; int32_t bitmap; } device_contexts[MAX_DCS];
+static struct { void *handle, *image; size_t size; int width, height; } bitmaps[MAX_BITMAPS];
+
+static struct device_context *device_context(void *hdc)
+{
+    int i = (int)(int32_t)(intptr_t)hdc - DC_BASE;
+    return i >= 0 && i < MAX_DCS && device_contexts[i].used ? &device_contexts[i] : NULL;
+}
+
+static int new_device_context(int screen)
+{
+    for (int i = 0; i < MAX_DCS; i++)
+        if (!device_contexts[i].used)
+        {
+            device_contexts[i].used = 1;
+            device_contexts[i].screen = screen;
+            device_contexts[i].bitmap = 0;
+            return DC_BASE + i;
+        }
+    return 0;
+}
+
+typedef struct { unsigned int width, height; int stride, format; void *scan0; uintptr_t reserved; } GDIP_BITMAPDATA;
+static struct
+{
+    int (*create)(int, int, int, int, void *, void **);
+    int (*lock)(void *, const int *, unsigned int, int, GDIP_BITMAPDATA *);
+    int (*unlock)(void *, GDIP_BITMAPDATA *);
+    int (*dispose)(void *);
+} gdip;
+
+static typeof(gdip) *gdiplus(void)
+{
+    if (gdip.create == NULL)
+    {
+        void *lib = dlopen("libgdiplus.so.0", RTLD_NOW);
+        gdip.create = dlsym(lib, "GdipCreateBitmapFromScan0");
+        gdip.lock = dlsym(lib, "GdipBitmapLockBits");
+        gdip.unlock = dlsym(lib, "GdipBitmapUnlockBits");
+        gdip.dispose = dlsym(lib, "GdipDisposeImage");
+    }
+    return &gdip;
+}
+
+int GetWindowDC(int hwnd)
+{
+    return new_device_context(1);
+}
+
+int CreateCompatibleDC(int hdc)
+{
+    return new_device_context(0);
+}
+
+BOOL DeleteDC(int hdc)
+{
+    struct device_context *dc = device_context((void *)(intptr_t)hdc);
+    if (dc == NULL)
+        return 0;
+    dc->used = 0;
+    return 1;
+}
+
+int ReleaseDC(int hwnd, int hdc)
+{
+    return DeleteDC(hdc);
+}
+
+#define PIXEL_FORMAT_32BPP_RGB 0x00022009
+
+int CreateCompatibleBitmap(int hdc, int width, int height)
+{
+    void *image = NULL;
+    for (int i = 0; i < MAX_BITMAPS; i++)
+        if (bitmaps[i].handle == NULL)
+        {
+            if (width <= 0 || height <= 0 || gdiplus()->create(width, height, 0, PIXEL_FORMAT_32BPP_RGB, NULL, &image) != 0)
+                return 0;
+            bitmaps[i].size = malloc_usable_size(image);
+            bitmaps[i].handle = mmap(NULL, bitmaps[i].size, PROT_READ | PROT_WRITE, MAP_PRIVATE | MAP_ANONYMOUS | MAP_32BIT, -1, 0);
+            if (bitmaps[i].handle == MAP_FAILED)
+            {
+                bitmaps[i].handle = NULL;
+                gdip.dispose(image);
+                return 0;
+            }
+            memcpy(bitmaps[i].handle, image, bitmaps[i].size);
+            bitmaps[i].image = image;
+            bitmaps[i].width = width;
+            bitmaps[i].height = height;
+            return (int)(intptr_t)bitmaps[i].handle;
+        }
+    return 0;
+}
+
+/* Copies from the screen DC into the bitmap selected into a compatible DC (any raster operation copies). */
+BOOL BitBlt(int hdcDest, int x, int y, int width, int height, int hdcSrc, int xSrc, int ySrc, int rop)
+{
+    struct device_context *dest = device_context((void *)(intptr_t)hdcDest), *src = device_context((void *)(intptr_t)hdcSrc);
+    int b;
+    if (dest == NULL || src == NULL || !src->screen || dest->bitmap == 0)
+        return 0;
+    for (b = 0; b < MAX_BITMAPS && (bitmaps[b].handle == NULL || (int32_t)(intptr_t)bitmaps[b].handle != dest->bitmap); b++)
+        ;
+    if (b == MAX_BITMAPS)
+        return 0;
+    void *x11 = dlopen("libX11.so.6", RTLD_NOW);
+    Display *(*open_display)(const char *) = dlsym(x11, "XOpenDisplay");
+    XImage *(*get_image)(Display *, Drawable, int, int, unsigned int, unsigned int, unsigned long, int) = dlsym(x11, "XGetImage");
+    int (*close_display)(Display *) = dlsym(x11, "XCloseDisplay");
+    Display *display = open_display != NULL ? open_display(NULL) : NULL;
+    if (display == NULL)
+        return 0;
+    if (x + width > bitmaps[b].width) width = bitmaps[b].width - x;
+    if (y + height > bitmaps[b].height) height = bitmaps[b].height - y;
+    XImage *screen = get_image(display, DefaultRootWindow(display), xSrc, ySrc, width, height, AllPlanes, ZPixmap);
+    if (screen != NULL)
+    {
+        int rect[4] = { x, y, width, height };
+        GDIP_BITMAPDATA data;
+        if (gdiplus()->lock(bitmaps[b].image, rect, 2 /* write */, PIXEL_FORMAT_32BPP_RGB, &data) == 0)
+        {
+            for (int row = 0; row < height; row++)
+                for (int column = 0; column < width; column++)
+                    ((uint32_t *)((char *)data.scan0 + row * data.stride))[column] = 0xFF000000 | XGetPixel(screen, column, row);
+            gdip.unlock(bitmaps[b].image, &data);
+        }
+        XDestroyImage(screen);
+        memcpy(bitmaps[b].handle, bitmaps[b].image, bitmaps[b].size);
+    }
+    close_display(display);
+    return screen != NULL;
+}
+
 /* ---------------------------------------------------------------- gdi32: device context state ---------- */
 /* There are no GDI device contexts: the calls on them succeed and change nothing, a pixel reads as white, and text
  * metrics are those of a 16-pixel line (ascent 13, descent 3). The canvas itself paints through GDI+. */
@@ -574,8 +725,26 @@ int GetDeviceCaps(void *hdc, int index)
     }
 }
 
-void *SelectObject(void *hdc, void *object) { return object; }
-BOOL DeleteObject(void *object) { return 1; }
+void *SelectObject(void *hdc, void *object)
+{
+    struct device_context *dc = device_context(hdc);
+    if (dc != NULL && dc->screen == 0)
+        dc->bitmap = (int32_t)(intptr_t)object;
+    return object;
+}
+
+BOOL DeleteObject(void *object)
+{
+    int32_t handle = (int32_t)(intptr_t)object;
+    for (int i = 0; i < MAX_BITMAPS; i++)
+        if (bitmaps[i].handle != NULL && (int32_t)(intptr_t)bitmaps[i].handle == handle)
+        {
+            gdiplus()->dispose(bitmaps[i].image);
+            munmap(bitmaps[i].handle, bitmaps[i].size);
+            bitmaps[i].handle = NULL;
+        }
+    return 1;
+}
 int SaveDC(void *hdc) { return 1; }
 BOOL RestoreDC(void *hdc, int saved) { return 1; }
 int SetGraphicsMode(void *hdc, int mode) { return 1; }
