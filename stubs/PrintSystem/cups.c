@@ -4,11 +4,13 @@
  * names have. Built by PrintSystem.csproj into libcups.so.2 and put first on LD_LIBRARY_PATH by the start commands.
  *
  * The installed printers are the lines of the file <print system>/printers ($PRINT_SYSTEM_DIR, else ~/.printsystem),
- * which the printui stand-in (PrintSystem.exe) adds to and removes from. There are no PPDs, options or jobs.
+ * which the printui stand-in (PrintSystem.exe) adds to and removes from. There are no PPDs or options; a printed
+ * document is queued as a job file (see cupsPrintFile).
  */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/stat.h>
 
 typedef struct
 {
@@ -99,5 +101,55 @@ void *ppdFindOption(void *ppd, const char *keyword) { return NULL; }
 void ppdClose(void *ppd) { }
 int cupsParseOptions(const char *arg, int num_options, cups_option_t **options) { return num_options; }
 void cupsFreeOptions(int num_options, cups_option_t *options) { }
-int cupsPrintFile(const char *printer, const char *filename, const char *title, int num_options, cups_option_t *options) { return 0; }
-int cupsTempFd(char *filename, int len) { return -1; }
+/* A temporary file for the document being printed (Mono writes its PostScript there). */
+int cupsTempFd(char *filename, int len)
+{
+    const char *dir = getenv("TMPDIR");
+    snprintf(filename, len, "%s/cups-XXXXXX", dir != NULL && *dir != '\0' ? dir : "/tmp");
+    return mkstemp(filename);
+}
+
+/* Queues the printed file as a job of the printer: the numbered files <id>.ps (the document as printed) and <id>.txt
+ * (its title) in <print system>/jobs/<printer>/. No printer prints it; the job stays there. Returns the job id. */
+int cupsPrintFile(const char *printer, const char *filename, const char *title, int num_options, cups_option_t *options)
+{
+    char dir[4096], path[4200];
+    int id = 0;
+    FILE *in, *out;
+    print_system_file("jobs", dir, sizeof dir);
+    mkdir(dir, 0777);
+    snprintf(path, sizeof path, "%s/last-id", dir);
+    if ((in = fopen(path, "r")) != NULL)
+    {
+        if (fscanf(in, "%d", &id) != 1)
+            id = 0;
+        fclose(in);
+    }
+    if ((out = fopen(path, "w")) == NULL)
+        return 0;
+    fprintf(out, "%d\n", ++id);
+    fclose(out);
+
+    print_system_file("jobs/", dir, sizeof dir);
+    strncat(dir, printer, sizeof dir - strlen(dir) - 1);
+    mkdir(dir, 0777);
+    snprintf(path, sizeof path, "%s/%05d.txt", dir, id);
+    if ((out = fopen(path, "w")) == NULL)
+        return 0;
+    fprintf(out, "%s\n", title != NULL ? title : "");
+    fclose(out);
+    snprintf(path, sizeof path, "%s/%05d.ps", dir, id);
+    if ((in = fopen(filename, "rb")) == NULL || (out = fopen(path, "wb")) == NULL)
+    {
+        if (in != NULL)
+            fclose(in);
+        return 0;
+    }
+    char buffer[65536];
+    size_t n;
+    while ((n = fread(buffer, 1, sizeof buffer, in)) > 0)
+        fwrite(buffer, 1, n, out);
+    fclose(in);
+    fclose(out);
+    return id;
+}
