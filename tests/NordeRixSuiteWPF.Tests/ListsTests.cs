@@ -1,7 +1,10 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Office.Interop.Outlook;
 using NordeRixSuiteAddIn;
 using NordeRixSuiteAddIn.HelperClasses;
@@ -67,6 +70,70 @@ namespace NordeRixSuiteWPF.Tests
 			Assert.True(added);
 			Assert.Equal("Paint", projects.GetProjectName("p3"));
 			projects.Close();
+			Assert.Empty(m_outlook.Dialogs);
+		}
+
+		private static string Row(string fullpath, string subject, string priorityAndRank, string expanded)
+		{
+			return string.Format("<Task><fullpath>{0}</fullpath><type>0</type><subject>{1}</subject><priorityAndRank>{2}</priorityAndRank>"
+				+ "<sortKey>{1}</sortKey><expanded>{3}</expanded></Task>", fullpath, subject, priorityAndRank, expanded);
+		}
+
+		private static T Control<T>(object form, string name)
+		{
+			return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+		}
+
+		[Fact]
+		public void ProjectMadeFromATemplateImportsItsOutlineUnderTheNewProject()
+		{
+			string template = Path.Combine(Path.GetTempPath(), "template-" + Guid.NewGuid().ToString("N") + ".xml");
+			File.WriteAllText(template, "<Project>" + Row("Plan", "Plan", "A1", "true") + Row("Plan.Buy", "Buy", "B2", "false") + "</Project>");
+			// The project dialog, filled in as a user would: a name, the template, and the rank and
+			// expanded state taken from it.
+			m_outlook.Answer = form =>
+			{
+				if (!(form is NordeRixSuiteForms.Outliner.CreateProject)) return false;
+				Control<System.Windows.Forms.TextBox>(form, "fName").Text = "Kitchen";
+				Control<System.Windows.Forms.TextBox>(form, "fTemplate").Text = template;
+				Control<System.Windows.Forms.CheckBox>(form, "cbPriorityAndRank").Checked = true;
+				Control<System.Windows.Forms.CheckBox>(form, "cbExpanded").Checked = true;
+				Control<System.Windows.Forms.Button>(form, "btnOK").PerformClick();
+				return true;
+			};
+			ProjectList projects = null;
+			Microsoft.Office.Interop.Outlook.TaskItem project = null;
+			string projectID = null;
+			m_outlook.Run(() =>
+			{
+				projects = new ProjectList();
+				project = projects.CreateProject(out projectID);
+				Outlook.Pump();
+			});
+			File.Delete(template);
+			Assert.Equal("Kitchen", project.Subject);
+			Assert.Equal("Kitchen", projects.GetProjectName(projectID));
+			projects.Close();
+
+			// The outline's rows are tasks of the project, each path a chain of new ids.
+			Dictionary<string, Microsoft.Office.Interop.Outlook.TaskItem> tasks = Connect.OutlookNamespace.GetDefaultFolder(OlDefaultFolders.olFolderTasks).Items
+				.Cast<Microsoft.Office.Interop.Outlook.TaskItem>()
+				.Where(t => OutlookHelper.GetTextUserProperty(t, Garviria.Mapi.MapiFields.Field_QuadeLin_PROJECTID, "") == projectID)
+				.ToDictionary(t => t.Subject);
+			Assert.Equal(new[] { "Buy", "Plan" }, tasks.Keys.OrderBy(k => k));
+			string plan = OutlookHelper.GetTextUserProperty(tasks["Plan"], Garviria.Mapi.MapiFields.Field_QuadeLin_FULLPATH, "");
+			string buy = OutlookHelper.GetTextUserProperty(tasks["Buy"], Garviria.Mapi.MapiFields.Field_QuadeLin_FULLPATH, "");
+			Guid id;
+			Assert.True(Guid.TryParse(plan, out id));
+			Assert.StartsWith(plan + ".", buy);
+			Assert.True(Guid.TryParse(TaskHelper.GetMyIDFromFullpath(buy), out id));
+			Assert.Equal("A1", OutlookHelper.GetTextUserProperty(tasks["Plan"], Garviria.Mapi.MapiFields.Field_QuadeLin_A1, ""));
+			Assert.Equal(OlImportance.olImportanceNormal, tasks["Buy"].Importance);
+
+			// The outline opens as the template left it.
+			ExpandedStateTracker tracker = new ExpandedStateTracker(projectID);
+			Assert.True(tracker[plan]);
+			Assert.False(tracker[TaskHelper.GetMyIDFromFullpath(buy)]);
 			Assert.Empty(m_outlook.Dialogs);
 		}
 

@@ -21,6 +21,8 @@ namespace NordeRixSuiteWPF.Tests
 		private readonly string m_store = Path.Combine(Path.GetTempPath(), "wpf-" + Guid.NewGuid().ToString("N"));
 		private readonly Host m_host;
 		public readonly List<string> Dialogs = new List<string>();
+		/// <summary>Answers a dialog the test expects; returns true when it did.</summary>
+		public Func<Form, bool> Answer;
 
 		/// <summary>
 		/// Each test process gets a home of its own (settings live in Mono's registry under it).
@@ -69,8 +71,10 @@ namespace NordeRixSuiteWPF.Tests
 			{
 				foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToArray())
 				{
-					if (form.Visible && form.Modal)
+					if (form.Visible && form.Modal && form.Tag as string != "answered")
 					{
+						form.Tag = "answered";
+						if (Answer != null && Answer(form)) continue;
 						Dialogs.Add(form.GetType().Name);
 						if (form.CancelButton != null) form.CancelButton.PerformClick(); else form.Close();
 					}
