@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Nodes;
 using Microsoft.Office.Interop.Outlook;
+using NordeRixSuiteAddIn.HelperClasses;
 using NordeRixSuiteForms.Outliner;
 using Xunit;
 using Xunit.Abstractions;
@@ -30,6 +31,8 @@ namespace NordeRixSuiteForms.Tests
 		[Fact]
 		public void TaskPadAddsRanksCompletesMovesOverdueAndDeletesTasks()
 		{
+			// The page opens on today's tasks (the view is kept in the user's settings between runs).
+			RegistryHelper.SetIntUserValue("CurrentTasksAndProjectsAreaViewMode", 0);
 			using (Pages pages = new Pages())
 			{
 				// An overdue task, written as Outlook would.

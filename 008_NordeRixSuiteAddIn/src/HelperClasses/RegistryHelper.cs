@@ -51,9 +51,12 @@ namespace NordeRixSuiteAddIn.HelperClasses
             return value ?? defaultValue;
         }
 
+        /// <summary>
+        /// No string (the task pad's filter of all categories) is kept as an empty one.
+        /// </summary>
         public static void SetStringUserValue(string name, string value)
         {
-            SetValue(cOptionsKey, name, value);
+            SetValue(cOptionsKey, name, value ?? "");
         }
 
         public static int GetIntUserValue(string name, int defaultValue)

@@ -1,0 +1,150 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using DevExpress.XtraTreeList;
+using DevExpress.XtraTreeList.Nodes;
+using Microsoft.Office.Interop.Outlook;
+using NordeRixSuiteAddIn.HelperClasses;
+using NordeRixSuiteForms.Outliner;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace NordeRixSuiteForms.Tests
+{
+	/// <summary>
+	/// A4: the task pad's category filter, delete, date edit, drop on the month navigator and
+	/// clipboard; A3: the home page's settings kept over a restart of the stand-in Outlook.
+	/// </summary>
+	public class TaskPadMoreTests
+	{
+		private readonly ITestOutputHelper m_output;
+
+		public TaskPadMoreTests(ITestOutputHelper output)
+		{
+			m_output = output;
+		}
+
+		/// <summary>
+		/// The home page opens on today's tasks of every category (the settings a new user has).
+		/// </summary>
+		private static void DailyTasksOfAllCategories()
+		{
+			RegistryHelper.SetIntUserValue("CurrentTasksAndProjectsAreaViewMode", 0);
+			RegistryHelper.SetStringUserValue("TaskPadCategoryFilter", "");
+			RegistryHelper.SetIntUserValue("HomePageSplitterTop", 65);
+		}
+
+		private static TaskItem NewTask(Pages pages, string subject, DateTime due, string categories)
+		{
+			TaskItem task = (TaskItem)pages.Folder(OlDefaultFolders.olFolderTasks).Items.Add(OlItemType.olTaskItem);
+			task.Subject = subject;
+			task.StartDate = due;
+			task.DueDate = due;
+			task.Categories = categories;
+			task.Save();
+			return task;
+		}
+
+		private static TaskItem[] Tasks(Pages pages, string subject)
+		{
+			return pages.Folder(OlDefaultFolders.olFolderTasks).Items.Cast<TaskItem>().Where(t => t.Subject == subject).ToArray();
+		}
+
+		private static string[] Subjects(TreeList tree)
+		{
+			return tree.Nodes.Cast<TreeListNode>().Select(n => (string)n.GetValue("Subject")).OrderBy(s => s).ToArray();
+		}
+
+		private static TreeListNode Node(TreeList tree, string subject)
+		{
+			return tree.Nodes.Cast<TreeListNode>().Single(n => (string)n.GetValue("Subject") == subject);
+		}
+
+		private static void ChooseCategory(object page, string category)
+		{
+			ComboBox combo = (ComboBox)Pages.Field(page, "TaskCategory");
+			combo.SelectedIndex = category == null ? 0 : combo.Items.IndexOf(category);
+			Pages.Call(page, "TaskCategory_SelectionChangeCommitted", combo, EventArgs.Empty);
+		}
+
+		private static void Select(object pad, TreeListNode node)
+		{
+			Pages.Call(pad, "SetFocusAndSelection", node);
+		}
+
+		[Fact]
+		public void TaskPadFiltersByCategoryDeletesRedatesAndTakesDropsOnTheNavigator()
+		{
+			DailyTasksOfAllCategories();
+			using (Pages pages = new Pages())
+			{
+				string category = (string)OutlookHelper.GetSortedMasterCategoryList()[0];
+				NewTask(pages, "Write the report", DateTime.Today, category);
+				NewTask(pages, "Water the plants", DateTime.Today, "");
+				NewTask(pages, "Book the flights", DateTime.Today, "");
+
+				object page = Pages.Field(pages.Show<NordeRixHome>("Home"), "control");
+				IxdedorTaskList pad = (IxdedorTaskList)Pages.Field(page, "TaskPad");
+				TreeList tree = (TreeList)Pages.Field(pad, "treeList");
+				Assert.Equal(new[] { "Book the flights", "Water the plants", "Write the report" }, Subjects(tree));
+
+				// Choosing a category shows its tasks only; a task typed in gets the category.
+				ChooseCategory(page, category);
+				Assert.Equal(new[] { "Write the report" }, Subjects(tree));
+				TextBox box = (TextBox)Pages.Field(pad, "textBox1");
+				box.Text = "Send the invoice";
+				pages.Modal(() => Pages.Call(pad, "textBox1_KeyPress", box, new KeyPressEventArgs('\r')));
+				Assert.Equal(category, Tasks(pages, "Send the invoice").Single().Categories);
+				ChooseCategory(page, null);
+				Assert.Equal(4, tree.Nodes.Count);
+
+				// Delete removes the chosen task from the store.
+				Select(pad, Node(tree, "Water the plants"));
+				pages.Modal(() => Pages.Call(pad, "OnDeleteItem"));
+				Assert.Empty(Tasks(pages, "Water the plants"));
+				Assert.Equal(3, tree.Nodes.Count);
+
+				// A due date posted in the date cell moves the task; it leaves today's list.
+				DateTime tomorrow = DateTime.Today.AddDays(1);
+				pages.Modal(() => Node(tree, "Write the report").SetValue("DueDate", tomorrow));
+				Assert.Equal(tomorrow, Tasks(pages, "Write the report").Single().DueDate.Date);
+				Assert.Equal(new[] { "Book the flights", "Send the invoice" }, Subjects(tree));
+
+				// A task dragged from the pad (the data its drag starts with) onto a day of the
+				// month navigator gets that day.
+				DateTime day = DateTime.Today.AddDays(3);
+				MonthCalendar navigator = (MonthCalendar)Pages.Field(page, "NavCalendar");
+				Point at = Point.Empty;
+				for (int y = 0; y < navigator.Height && at.IsEmpty; y += 2)
+				{
+					for (int x = 0; x < navigator.Width && at.IsEmpty; x += 2)
+					{
+						MonthCalendar.HitTestInfo hit = navigator.HitTest(x, y);
+						if (hit.HitArea == MonthCalendar.HitArea.Date && hit.Time.Date == day) at = new Point(x, y);
+					}
+				}
+				Assert.False(at.IsEmpty, "the navigator shows " + day.ToShortDateString());
+				Select(pad, Node(tree, "Book the flights"));
+				string[] dragged = (string[])Pages.Call(pad, "CollectEntryIDs", true);
+				DataObject data = OutlookHelper.CreateFCTaskDataObject(dragged, pages.Folder(OlDefaultFolders.olFolderTasks).StoreID, false);
+				Point screen = navigator.PointToScreen(at);
+				Cursor.Position = screen;
+				pages.Pump(100);
+				pages.Modal(() => Pages.Call(page, "NavCalendar_DragDrop", navigator, new DragEventArgs(data, 0, screen.X, screen.Y, DragDropEffects.All, DragDropEffects.Move)));
+				Assert.Equal(day, Tasks(pages, "Book the flights").Single().DueDate.Date);
+				Assert.Equal(new[] { "Send the invoice" }, Subjects(tree));
+
+				// Copy and paste of the chosen task makes a second task of it.
+				Select(pad, Node(tree, "Send the invoice"));
+				pages.Modal(() => Pages.Call(pad, "OnCopyBranch"));
+				m_output.WriteLine("clipboard: " + string.Join(", ", Clipboard.GetDataObject().GetFormats()));
+				pages.Modal(() => Pages.Call(pad, "OnPaste"));
+				Assert.Equal(2, Tasks(pages, "Send the invoice").Length);
+
+				foreach (string d in pages.Dialogs) m_output.WriteLine(d);
+				Assert.Empty(pages.Dialogs);
+			}
+		}
+	}
+}
