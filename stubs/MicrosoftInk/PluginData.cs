@@ -234,11 +234,12 @@ namespace Microsoft.StylusInput.PluginData
 		public InAirPacketsData(Stylus stylus, int packetPropertyCount, int[] packetData) : base(stylus, packetPropertyCount, packetData) {}
 	}
 
-	public class StylusInRangeData
+	/// <summary>A notification about one stylus and nothing more.</summary>
+	public abstract class StylusNotificationData
 	{
 		private Stylus fStylus;
 
-		public StylusInRangeData(Stylus stylus)
+		protected StylusNotificationData(Stylus stylus)
 		{
 			fStylus = stylus;
 		}
@@ -249,35 +250,24 @@ namespace Microsoft.StylusInput.PluginData
 		}
 	}
 
-	public class StylusOutOfRangeData
+	public class StylusInRangeData : StylusNotificationData
 	{
-		private Stylus fStylus;
-
-		public StylusOutOfRangeData(Stylus stylus)
-		{
-			fStylus = stylus;
-		}
-
-		public Stylus Stylus
-		{
-			get { return fStylus; }
-		}
+		public StylusInRangeData(Stylus stylus) : base(stylus) {}
 	}
 
-	public class StylusButtonDownData
+	public class StylusOutOfRangeData : StylusNotificationData
 	{
-		private Stylus fStylus;
+		public StylusOutOfRangeData(Stylus stylus) : base(stylus) {}
+	}
+
+	/// <summary>A press or release of one of the stylus's buttons.</summary>
+	public abstract class StylusButtonData : StylusNotificationData
+	{
 		private int fButtonIndex;
 
-		public StylusButtonDownData(Stylus stylus, int buttonIndex)
+		protected StylusButtonData(Stylus stylus, int buttonIndex) : base(stylus)
 		{
-			fStylus = stylus;
 			fButtonIndex = buttonIndex;
-		}
-
-		public Stylus Stylus
-		{
-			get { return fStylus; }
 		}
 
 		public int ButtonIndex
@@ -286,26 +276,14 @@ namespace Microsoft.StylusInput.PluginData
 		}
 	}
 
-	public class StylusButtonUpData
+	public class StylusButtonDownData : StylusButtonData
 	{
-		private Stylus fStylus;
-		private int fButtonIndex;
+		public StylusButtonDownData(Stylus stylus, int buttonIndex) : base(stylus, buttonIndex) {}
+	}
 
-		public StylusButtonUpData(Stylus stylus, int buttonIndex)
-		{
-			fStylus = stylus;
-			fButtonIndex = buttonIndex;
-		}
-
-		public Stylus Stylus
-		{
-			get { return fStylus; }
-		}
-
-		public int ButtonIndex
-		{
-			get { return fButtonIndex; }
-		}
+	public class StylusButtonUpData : StylusButtonData
+	{
+		public StylusButtonUpData(Stylus stylus, int buttonIndex) : base(stylus, buttonIndex) {}
 	}
 
 	public class CustomStylusData
