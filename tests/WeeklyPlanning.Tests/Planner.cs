@@ -32,6 +32,8 @@ namespace WeeklyPlanning.Tests
 		{
 			m_store = Path.Combine(Path.GetTempPath(), "planner-" + Guid.NewGuid().ToString("N"));
 			Profiles.SetStorePath(Profiles.DefaultProfile, m_store);
+			// The gadget sync keeps a database per profile: one per store, or a later run imports this one's tasks.
+			Environment.SetEnvironmentVariable("SPITFILE_ROOT", Path.Combine(m_store, "spitfile"));
 			m_timer.Interval = 50;
 			m_timer.Tick += delegate
 			{
