@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Ink;
 using Microsoft.StylusInput.PluginData;
@@ -373,64 +374,35 @@ namespace Microsoft.StylusInput
 
 		private void Call(IStylusSyncPlugin plugin, DataInterestMask kind, object data)
 		{
-			if ((plugin.DataInterest & kind) == 0 && kind != DataInterestMask.Error)
-			{
-				return;
-			}
-			try
-			{
-				switch (kind)
-				{
-					case DataInterestMask.StylusDown: plugin.StylusDown(this, (StylusDownData)data); break;
-					case DataInterestMask.StylusUp: plugin.StylusUp(this, (StylusUpData)data); break;
-					case DataInterestMask.Packets: plugin.Packets(this, (PacketsData)data); break;
-					case DataInterestMask.InAirPackets: plugin.InAirPackets(this, (InAirPacketsData)data); break;
-					case DataInterestMask.StylusInRange: plugin.StylusInRange(this, (StylusInRangeData)data); break;
-					case DataInterestMask.StylusOutOfRange: plugin.StylusOutOfRange(this, (StylusOutOfRangeData)data); break;
-					case DataInterestMask.CustomStylusDataAdded: plugin.CustomStylusDataAdded(this, (CustomStylusData)data); break;
-					case DataInterestMask.RealTimeStylusEnabled: plugin.RealTimeStylusEnabled(this, (RealTimeStylusEnabledData)data); break;
-					case DataInterestMask.RealTimeStylusDisabled: plugin.RealTimeStylusDisabled(this, (RealTimeStylusDisabledData)data); break;
-					case DataInterestMask.Error: plugin.Error(this, (ErrorData)data); break;
-				}
-			}
-			catch (Exception exception)
-			{
-				Trace.WriteLine(exception.ToString());
-				if (kind != DataInterestMask.Error)
-				{
-					Call(plugin, DataInterestMask.Error, new ErrorData(plugin, kind, exception));
-				}
-			}
+			Call(typeof(IStylusSyncPlugin), plugin, plugin.DataInterest, kind, data);
 		}
 
 		private void Call(IStylusAsyncPlugin plugin, DataInterestMask kind, object data)
 		{
-			if ((plugin.DataInterest & kind) == 0 && kind != DataInterestMask.Error)
+			Call(typeof(IStylusAsyncPlugin), plugin, plugin.DataInterest, kind, data);
+		}
+
+		/// <summary>
+		/// Calls the method of the plug-in interface named as the notification; what it throws goes to
+		/// the plug-in's Error method.
+		/// </summary>
+		private void Call(Type pluginInterface, object plugin, DataInterestMask interest, DataInterestMask kind, object data)
+		{
+			if ((interest & kind) == 0 && kind != DataInterestMask.Error)
 			{
 				return;
 			}
 			try
 			{
-				switch (kind)
-				{
-					case DataInterestMask.StylusDown: plugin.StylusDown(this, (StylusDownData)data); break;
-					case DataInterestMask.StylusUp: plugin.StylusUp(this, (StylusUpData)data); break;
-					case DataInterestMask.Packets: plugin.Packets(this, (PacketsData)data); break;
-					case DataInterestMask.InAirPackets: plugin.InAirPackets(this, (InAirPacketsData)data); break;
-					case DataInterestMask.StylusInRange: plugin.StylusInRange(this, (StylusInRangeData)data); break;
-					case DataInterestMask.StylusOutOfRange: plugin.StylusOutOfRange(this, (StylusOutOfRangeData)data); break;
-					case DataInterestMask.CustomStylusDataAdded: plugin.CustomStylusDataAdded(this, (CustomStylusData)data); break;
-					case DataInterestMask.RealTimeStylusEnabled: plugin.RealTimeStylusEnabled(this, (RealTimeStylusEnabledData)data); break;
-					case DataInterestMask.RealTimeStylusDisabled: plugin.RealTimeStylusDisabled(this, (RealTimeStylusDisabledData)data); break;
-					case DataInterestMask.Error: plugin.Error(this, (ErrorData)data); break;
-				}
+				pluginInterface.GetMethod(kind.ToString()).Invoke(plugin, new object[] { this, data });
 			}
-			catch (Exception exception)
+			catch (Exception caught)
 			{
+				Exception exception = caught is TargetInvocationException ? caught.InnerException : caught;
 				Trace.WriteLine(exception.ToString());
 				if (kind != DataInterestMask.Error)
 				{
-					Call(plugin, DataInterestMask.Error, new ErrorData(plugin, kind, exception));
+					Call(pluginInterface, plugin, interest, DataInterestMask.Error, new ErrorData(plugin, kind, exception));
 				}
 			}
 		}
