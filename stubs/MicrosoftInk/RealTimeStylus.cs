@@ -18,50 +18,36 @@ using Microsoft.StylusInput.PluginData;
 
 namespace Microsoft.StylusInput
 {
-	public class StylusSyncPluginCollection : CollectionBase
+	/// <summary>The plug-ins of one kind that a real-time stylus calls, in order.</summary>
+	public abstract class StylusPluginCollection<TPlugin> : CollectionBase
 	{
-		public int Add(IStylusSyncPlugin plugin)
+		public int Add(TPlugin plugin)
 		{
 			return List.Add(plugin);
 		}
 
-		public void Insert(int index, IStylusSyncPlugin plugin)
+		public void Insert(int index, TPlugin plugin)
 		{
 			List.Insert(index, plugin);
 		}
 
-		public void Remove(IStylusSyncPlugin plugin)
+		public void Remove(TPlugin plugin)
 		{
 			List.Remove(plugin);
 		}
 
-		public IStylusSyncPlugin this[int index]
+		public TPlugin this[int index]
 		{
-			get { return (IStylusSyncPlugin)List[index]; }
+			get { return (TPlugin)List[index]; }
 		}
 	}
 
-	public class StylusAsyncPluginCollection : CollectionBase
+	public class StylusSyncPluginCollection : StylusPluginCollection<IStylusSyncPlugin>
 	{
-		public int Add(IStylusAsyncPlugin plugin)
-		{
-			return List.Add(plugin);
-		}
+	}
 
-		public void Insert(int index, IStylusAsyncPlugin plugin)
-		{
-			List.Insert(index, plugin);
-		}
-
-		public void Remove(IStylusAsyncPlugin plugin)
-		{
-			List.Remove(plugin);
-		}
-
-		public IStylusAsyncPlugin this[int index]
-		{
-			get { return (IStylusAsyncPlugin)List[index]; }
-		}
+	public class StylusAsyncPluginCollection : StylusPluginCollection<IStylusAsyncPlugin>
+	{
 	}
 
 	public sealed class RealTimeStylus : IDisposable
