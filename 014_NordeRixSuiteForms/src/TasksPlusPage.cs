@@ -459,6 +459,7 @@ namespace NordeRixSuiteForms {
 				ChangeTaskPadDisplay((TaskPadMode)mode);
 				UpdateCategoryDropdown(true);
 				TaskPad.LoadTaskList();
+				this.Calendar.Initialize();
 
 				// A failing quote source only greys out the label with an error text; it does not
 				// abort the load.

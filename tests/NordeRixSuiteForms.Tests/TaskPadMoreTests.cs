@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Nodes;
 using Microsoft.Office.Interop.Outlook;
+using Microsoft.Win32;
 using NordeRixSuiteAddIn.HelperClasses;
 using NordeRixSuiteForms.Outliner;
 using Xunit;
@@ -14,7 +15,8 @@ namespace NordeRixSuiteForms.Tests
 {
 	/// <summary>
 	/// A4: the task pad's category filter, delete, date edit, drop on the month navigator and
-	/// clipboard; A3: the home page's settings kept over a restart of the stand-in Outlook.
+	/// clipboard, and the TasksPlus page; A3: the home page's settings kept over a restart of the
+	/// stand-in Outlook.
 	/// </summary>
 	public class TaskPadMoreTests
 	{
@@ -26,10 +28,12 @@ namespace NordeRixSuiteForms.Tests
 		}
 
 		/// <summary>
-		/// The home page opens on today's tasks of every category (the settings a new user has).
+		/// The home page opens on today's tasks of every category, with the first folder below (the
+		/// settings a new user has; they are kept in the user's registry between tests).
 		/// </summary>
 		private static void DailyTasksOfAllCategories()
 		{
+			RegistryHelper.SetIntUserValue("HomePageActiveFolderButton", 1);
 			RegistryHelper.SetIntUserValue("CurrentTasksAndProjectsAreaViewMode", 0);
 			RegistryHelper.SetStringUserValue("TaskPadCategoryFilter", "");
 			RegistryHelper.SetIntUserValue("HomePageSplitterTop", 65);
@@ -144,6 +148,83 @@ namespace NordeRixSuiteForms.Tests
 
 				foreach (string d in pages.Dialogs) m_output.WriteLine(d);
 				Assert.Empty(pages.Dialogs);
+			}
+		}
+			[Fact]
+		public void HomePageKeepsItsTaskViewCategoryAndLayoutAfterARestart()
+		{
+			DailyTasksOfAllCategories();
+			try
+			{
+				string category;
+				int percentTop;
+				using (Pages pages = new Pages())
+				{
+					category = (string)OutlookHelper.GetSortedMasterCategoryList()[1];
+					object page = Pages.Field(pages.Show<NordeRixHome>("Home"), "control");
+					// The master list, one category and a larger top part.
+					Pages.Call(page, "TaskToolbar_ButtonClick", Pages.Field(page, "TaskToolbar"), new ToolBarButtonClickEventArgs((ToolBarButton)Pages.Field(page, "MasterButton")));
+					ChooseCategory(page, category);
+					Control bottom = (Control)Pages.Field(page, "BottomPanel");
+					bottom.Height = ((Control)Pages.Field(page, "panelMain")).Height * 20 / 100;
+					Pages.Call(page, "TopBottomSplitter_SplitterMoved", null, null);
+					percentTop = (int)Pages.Field(page, "m_nPercentTop");
+					Assert.InRange(percentTop, 78, 82);
+				}
+
+				// Outlook closed and started again: the page comes back as it was left.
+				using (Pages pages = new Pages())
+				{
+					object page = Pages.Field(pages.Show<NordeRixHome>("Home"), "control");
+					IxdedorTaskList pad = (IxdedorTaskList)Pages.Field(page, "TaskPad");
+					Assert.False(pad.IsDaily());
+					Assert.True(((ToolBarButton)Pages.Field(page, "MasterButton")).Pushed);
+					Assert.Equal(category, pad.Category);
+					Assert.Equal(category, ((ComboBox)Pages.Field(page, "TaskCategory")).Text);
+					Assert.Equal(percentTop, (int)Pages.Field(page, "m_nPercentTop"));
+					Assert.Empty(pages.Dialogs);
+				}
+			}
+			finally
+			{
+				DailyTasksOfAllCategories();
+			}
+		}
+
+		[Fact]
+		public void TasksPlusPageShowsOnTheHomeFolderWhenOnlyTasksPlusMayRun()
+		{
+			DailyTasksOfAllCategories();
+			// The main product's trial began 40 days ago and has ended; the TasksPlus trial runs.
+			const string trial = @"Software\QuadeLin\Licensing\NordeRix for Microsoft Outlook 7.0";
+			object trialStart;
+			using (RegistryKey key = Registry.CurrentUser.CreateSubKey(trial))
+			{
+				trialStart = key.GetValue("TrialStart");
+				key.SetValue("TrialStart", DateTime.Today.AddDays(-40).ToString("yyyy-MM-dd"));
+			}
+			try
+			{
+				using (Pages pages = new Pages())
+				{
+					Assert.EndsWith("TasksPlus.htm", pages.ProductFolder("Home").WebViewURL);
+					NewTask(pages, "Plan the week", DateTime.Today, "");
+					TasksPlusPage page = pages.Show<TasksPlusPage>("Home");
+					foreach (string d in pages.Dialogs) m_output.WriteLine(d);
+
+					IxdedorTaskList pad = (IxdedorTaskList)Pages.Field(page, "TaskPad");
+					Assert.Equal(new[] { "Plan the week" }, Subjects((TreeList)Pages.Field(pad, "treeList")));
+					Assert.Equal("Calendar", ((Calendar)Pages.Field(page, "Calendar")).List.Folder);
+					Assert.NotEqual("", ((Label)Pages.Field(page, "labelQuote")).Text);
+					Assert.Empty(pages.Dialogs);
+				}
+			}
+			finally
+			{
+				using (RegistryKey key = Registry.CurrentUser.CreateSubKey(trial))
+				{
+					if (trialStart != null) key.SetValue("TrialStart", trialStart); else key.DeleteValue("TrialStart", false);
+				}
 			}
 		}
 	}
