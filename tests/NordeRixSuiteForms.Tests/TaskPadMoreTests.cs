@@ -227,5 +227,32 @@ namespace NordeRixSuiteForms.Tests
 				}
 			}
 		}
+			[Fact]
+		public void TaskPadOrdersByPriorityThenRankWithUnrankedAndCompletedTasksLast()
+		{
+			DailyTasksOfAllCategories();
+			using (Pages pages = new Pages())
+			{
+				string[] subjects = { "Pay rent", "Call mum", "Fix the roof", "Buy milk", "Read mail", "Cook dinner" };
+				foreach (string subject in subjects) NewTask(pages, subject, DateTime.Today, "");
+				object page = Pages.Field(pages.Show<NordeRixHome>("Home"), "control");
+				IxdedorTaskList pad = (IxdedorTaskList)Pages.Field(page, "TaskPad");
+				TreeList tree = (TreeList)Pages.Field(pad, "treeList");
+
+				// Typed priorities are kept as A to C with a rank of 1 to 99; anything else is dropped.
+				string[] typed = { "A100", "a2", "A10", "b1", "d5", "A1" };
+				for (int i = 0; i < subjects.Length; i++)
+				{
+					pages.Modal(() => Pages.Call(pad, "UpdateItem", IxdedorTaskList.TaskField.PriorityAndRank, Node(tree, subjects[i]), typed[i]));
+				}
+				Assert.Equal(new[] { "A", "A2", "A10", "B1", "", "A1" }, subjects.Select(s => (string)Tasks(pages, s).Single().UserProperties["A1"].Value).ToArray());
+				pages.Modal(() => Pages.Call(pad, "UpdateItem", IxdedorTaskList.TaskField.Status, Node(tree, "Cook dinner"), OlTaskStatus.olTaskComplete));
+
+				pages.Modal(() => pad.LoadTaskList());
+				string[] order = Enumerable.Range(0, tree.Nodes.Count).Select(i => (string)tree.GetNodeByVisibleIndex(i).GetValue("Subject")).ToArray();
+				Assert.Equal(new[] { "Call mum", "Fix the roof", "Pay rent", "Buy milk", "Read mail", "Cook dinner" }, order);
+				Assert.Empty(pages.Dialogs);
+			}
+		}
 	}
 }
