@@ -2336,8 +2336,7 @@ namespace NordeRixSuiteForms {
             this.Sep7,
             this.PreviewButton});
             this.BottomToolbar.Divider = false;
-            this.BottomToolbar.AutoSize = false;
-            this.BottomToolbar.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.BottomToolbar.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
             this.BottomToolbar.DropDownArrows = true;
             this.BottomToolbar.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.BottomToolbar.ImageList = this.IconImageList;
