@@ -25,7 +25,7 @@ namespace PrinterTools.Tests
 		static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
 		static readonly string StandIn = Path.Combine(Root, "stubs/PrintSystem");
 		static readonly string Drivers = Path.Combine(StandIn, "bin/Debug/Drivers");
-		static readonly string Machine = Path.Combine(Path.GetTempPath(), "printertools-" + Process.GetCurrentProcess().Id);
+		static readonly string Machine = Path.Combine(Path.GetTempPath(), "printertools-" + Guid.NewGuid().ToString("N"));
 		static readonly string SpoolFolder = "/usr/share/Garviria/Spool";
 
 		[DllImport("libdl.so.2")]
