@@ -28,17 +28,6 @@ namespace NordeRixSuiteForms.Tests
 		public Func<Form, bool> Answer;
 
 		/// <summary>
-		/// Each test process gets a home of its own (settings live in Mono's registry under it), so
-		/// that runs of these tests at the same time stay apart.
-		/// </summary>
-		static Pages()
-		{
-			string home = Path.Combine(Path.GetTempPath(), "forms-home-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(home);
-			Environment.SetEnvironmentVariable("HOME", home);
-		}
-
-		/// <summary>
 		/// Ends the test process if a page is still busy after two minutes (a dialog nobody answers),
 		/// so that a run fails instead of hanging.
 		/// </summary>

@@ -24,16 +24,6 @@ namespace NordeRixSuiteWPF.Tests
 		/// <summary>Answers a dialog the test expects; returns true when it did.</summary>
 		public Func<Form, bool> Answer;
 
-		/// <summary>
-		/// Each test process gets a home of its own (settings live in Mono's registry under it).
-		/// </summary>
-		static Outlook()
-		{
-			string home = Path.Combine(Path.GetTempPath(), "wpf-home-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(home);
-			Environment.SetEnvironmentVariable("HOME", home);
-		}
-
 		public Outlook()
 		{
 			Profiles.SetStorePath(Profiles.DefaultProfile, m_store);
