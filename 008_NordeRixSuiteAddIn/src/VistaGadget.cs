@@ -1329,7 +1329,13 @@ namespace NordeRixSuiteAddIn
 
                 TaskItem task = (TaskItem)e.ChangedOrAddedObject;
 
-                string filename = m_entryIdToFilename[task.EntryID] as string;
+                // Under the lock that Spitfile_Created and InitialSync hold from Save to their map
+                // writes, so the add event of a task they just saved finds it mapped.
+                string filename;
+                lock (m_entryIdToFilename)
+                {
+                    filename = m_entryIdToFilename[task.EntryID] as string;
+                }
 
                 if (filename != null && spitfile[filename] != null)
                 {

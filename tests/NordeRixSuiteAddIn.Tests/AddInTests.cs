@@ -56,6 +56,8 @@ namespace NordeRixSuiteAddIn.Tests
 		/// </summary>
 		private void Start()
 		{
+			// As in the stand-in Outlook program, the add-in runs on a window thread, where item events reach it.
+			System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 			m_host = new Host(m_store);
 			Modal.Answer(() => m_host.Start("NordeRixSuiteAddIn.Connect, NordeRixSuiteAddIn", typeof(Connect).Assembly.Location), form =>
 			{
@@ -298,6 +300,7 @@ namespace NordeRixSuiteAddIn.Tests
 			task.Subject = "Call the printer";
 			task.UserProperties.Add("A1", OlUserPropertyType.olText, true, 1).Value = "A2";
 			task.Save();
+			string fromGadgetFile = Guid.NewGuid() + ".xml";
 			using (Database database = new Database(gadget))
 			{
 				IDictionary record = null;
@@ -317,7 +320,7 @@ namespace NordeRixSuiteAddIn.Tests
 				fromGadget["CompletionStatus"] = "InProgress";
 				Hashtable data = new Hashtable();
 				data["Task"] = fromGadget;
-				database[Guid.NewGuid() + ".xml"] = data;
+				database[fromGadgetFile] = data;
 			}
 			Items tasks = m_host.Application.Session.GetDefaultFolder(OlDefaultFolders.olFolderTasks).Items;
 			TaskItem created = null;
@@ -326,6 +329,27 @@ namespace NordeRixSuiteAddIn.Tests
 			Assert.Equal("C4", created.UserProperties["A1"].Value);
 			Assert.Equal(OlImportance.olImportanceLow, created.Importance);
 			Assert.Equal(OlTaskStatus.olTaskInProgress, created.Status);
+
+			// Each task stays one record and each record one task, also after two restarts.
+			Func<Database, string[]> names = database => database.Files.Select(f => (string)((IDictionary)database[f]["Task"])["Name"]).OrderBy(n => n).ToArray();
+			using (Database database = new Database(gadget))
+			{
+				WaitFor(() => (string)((IDictionary)database[fromGadgetFile]["Task"])["OutlookEntryID"] == created.EntryID);
+				Assert.Equal(new[] { "Call the printer", "Water the plants" }, names(database));
+			}
+			for (int restart = 0; restart < 2; restart++)
+			{
+				m_host.Shutdown();
+				Start();
+				object gadgetSync = typeof(Connect).GetField("s_VistaGadget", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+				((System.Threading.Thread)gadgetSync.GetType().GetField("m_initialSyncThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gadgetSync)).Join();
+			}
+			using (Database database = new Database(gadget))
+			{
+				Assert.Equal(new[] { "Call the printer", "Water the plants" }, names(database));
+			}
+			Assert.Equal(new[] { "Call the printer", "Water the plants" },
+				m_host.Application.Session.GetDefaultFolder(OlDefaultFolders.olFolderTasks).Items.Cast<TaskItem>().Select(t => t.Subject).OrderBy(n => n).ToArray());
 		}
 
 		[Fact]

@@ -35,6 +35,9 @@ namespace Microsoft.Office.Interop.Outlook
         private readonly Explorers m_explorers;
         private readonly Inspectors m_inspectors;
 
+        /// <summary>Outlook's main thread: the window thread that opened the application, or null.</summary>
+        internal readonly System.Threading.SynchronizationContext WindowThread;
+
         /// <summary>
         /// Opens the store kept in storeDirectory (the stand-in host's start; Outlook itself is
         /// started by the system).
@@ -44,6 +47,7 @@ namespace Microsoft.Office.Interop.Outlook
             m_session = new NameSpace(this, MapiStore.Store.Open(storeDirectory));
             m_explorers = new Explorers(this);
             m_inspectors = new Inspectors(this);
+            WindowThread = System.Threading.SynchronizationContext.Current as System.Windows.Forms.WindowsFormsSynchronizationContext;
             if (s_running == null)
             {
                 s_running = this;

@@ -2,7 +2,8 @@
  * Stand-in for the Outlook object model, part of the Outlook host stand-in: folders, their
  * subfolder and item collections (Restrict, Find, Sort and the ItemAdd/ItemChange/ItemRemove
  * events, raised from the store's change notices, so that changes made through MAPI are seen too;
- * like Outlook, they reach the window thread that subscribed after the save, not the saving thread)
+ * like Outlook, they reach the window thread that subscribed (from another thread, Outlook's main
+ * thread) after the save, not the saving thread)
  * and the web view that a folder shows in place of its items.
  */
 using System;
@@ -552,7 +553,8 @@ namespace Microsoft.Office.Interop.Outlook
             bool wanted = m_itemAdd != null || m_itemChange != null || m_itemRemove != null;
             if (wanted && !m_listening)
             {
-                m_windowThread = System.Threading.SynchronizationContext.Current as System.Windows.Forms.WindowsFormsSynchronizationContext;
+                m_windowThread = System.Threading.SynchronizationContext.Current as System.Windows.Forms.WindowsFormsSynchronizationContext
+                    ?? m_folder.Application.WindowThread;
                 m_folder.Session.Store.Changed += Store_Changed;
             }
             else if (!wanted && m_listening)
