@@ -590,7 +590,15 @@ namespace PrinterFixer
                 }
 
                 System.Drawing.Printing.PrintDocument printDoc = new System.Drawing.Printing.PrintDocument();
-                printDoc.PrinterSettings.PrinterName = printer;
+                try
+                {
+                    printDoc.PrinterSettings.PrinterName = printer;
+                }
+                catch (NullReferenceException)
+                {
+                    // Mono, unlike Windows, throws for a printer that the print system does not
+                    // list, after taking the name; IsValid then reports it invalid, as Windows does.
+                }
                 if (!printDoc.PrinterSettings.IsValid)
                 {
                     // First check and make sure that the printer doesn't exist already.

@@ -162,6 +162,32 @@ namespace PrinterTools.Tests
 		}
 
 		[Fact]
+		public void FixReinstallsARemovedPrinter()
+		{
+			// The machine's default printer is another one: Mono keeps the default printer it first read for the whole
+			// process, and in this process that may be the printer removed here.
+			string ps = Path.Combine(Machine, "fixer");
+			File.WriteAllText(Path.Combine(ps, "printers"), "Office Printer\n" + File.ReadAllText(Path.Combine(ps, "printers")));
+			RunInstall(ps, "/u", Printer);
+
+			using (Form form = (Form)Activator.CreateInstance(typeof(PrinterFixer.Form1)))
+			{
+				Click(form, "buttonDiagnose_Click");
+				Assert.Equal("Error", ((Label)Field(form, "labelPrinterValid")).Text);
+
+				Click(form, "buttonFix_Click");
+				Assert.Contains("Re-installed the Garviria GoBinder Printer.", ((TextBox)Field(form, "textBox1")).Text);
+			}
+			Assert.Contains(Printer, File.ReadAllLines(Path.Combine(ps, "printers")));
+
+			using (Form form = (Form)Activator.CreateInstance(typeof(PrinterFixer.Form1)))
+			{
+				Click(form, "buttonDiagnose_Click");
+				Assert.Equal("OK", ((Label)Field(form, "labelPrinterValid")).Text);
+			}
+		}
+
+		[Fact]
 		public void RegistryCleanupDropsOnlyCapturePortKeysOfPrintersNoLongerInstalled()
 		{
 			foreach (string name in new string[] { "Old Capture", "Other Printer" })
