@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
+using Garviria.OnCourse;
 using Garviria.OnCourse.Dialogs;
 using Garviria.OnCourse.Ink;
 using Xunit;
@@ -8,7 +11,8 @@ using Xunit;
 namespace OnCourseInk.Tests
 {
 	/// <summary>
-	/// O10: the flag dialog edits the flag it is given only when closed with OK.
+	/// O10: the flag dialog edits the flag it is given only when closed with OK; the dialogs lay out
+	/// every control inside their window.
 	/// </summary>
 	public class DialogTests
 	{
@@ -46,6 +50,52 @@ namespace OnCourseInk.Tests
 			Assert.Equal("Call back", flag.TypeName);
 			Assert.Equal(3, flag.IconIndex);
 			Assert.Equal(11, flag.CheckedIconIndex);
+		}
+	
+		/// <summary>Names each visible control that does not lie wholly inside its parent's client area.</summary>
+		private static void CollectCutOff(Form dialog, Control parent, List<string> cut)
+		{
+			foreach (Control control in parent.Controls)
+			{
+				if (!control.Visible) continue;
+				if (!parent.ClientRectangle.Contains(control.Bounds))
+				{
+					cut.Add(dialog.GetType().Name + "." + control.Name + " " + control.Bounds + " in " + parent.ClientRectangle);
+				}
+				CollectCutOff(dialog, control, cut);
+			}
+		}
+
+		[Fact]
+		public void DialogsShowEveryControlInsideTheirWindow()
+		{
+			List<Form> dialogs = new List<Form>();
+			foreach (string name in new string[] { "ApplyFlag", "ChooseColor", "ChooseFlag", "ChoosePickledDocument", "ChooseStationery", "DefineFlags", "FormatFont", "FormatInk", "FormatShape", "GoToPage" })
+			{
+				dialogs.Add((Form)Activator.CreateInstance(typeof(DefinePen).Assembly.GetType("Garviria.OnCourse.Dialogs." + name), true));
+			}
+			ChooseFolder folder = new ChooseFolder();
+			folder.RootFolder = folder.SelectedPath = Path.GetDirectoryName(NotePad.TempFile("folder"));
+			dialogs.Add(folder);
+			DefinePen pens = new DefinePen();
+			pens.WritingInstruments = new WritingInstruments();
+			dialogs.Add(pens);
+			ProgressWorker progress = new ProgressWorker();
+			progress.Worker = delegate { };
+			dialogs.Add(progress);
+			dialogs.Add(new ConvertInkToText(new Microsoft.Ink.Ink().Strokes, new Elements(new object(), typeof(object)), null));
+
+			List<string> cut = new List<string>();
+			foreach (Form dialog in dialogs)
+			{
+				Form shown = dialog;
+				dialog.Shown += delegate { CollectCutOff(shown, shown, cut); };
+				dialog.Show();
+				NotePad.Pump(50);
+				dialog.Close();
+				dialog.Dispose();
+			}
+			Assert.Empty(cut);
 		}
 	}
 }
