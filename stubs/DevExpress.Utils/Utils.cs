@@ -1,7 +1,8 @@
 /*
  * Stand-in for DevExpress.Utils: the shared enums, key shortcut and appearance objects that the
  * grid, tree-list and editor stand-ins use. An AppearanceObject holds colours and a font, and its
- * Options say which of them override the control's defaults.
+ * Options say which of them override the control's defaults; one that sets no font gives the
+ * default font.
  */
 using System;
 using System.Drawing;
@@ -104,7 +105,7 @@ namespace DevExpress.Utils
 
 		public Font Font
 		{
-			get { return fFont; }
+			get { return fFont ?? Control.DefaultFont; }
 			set { fFont = value; fOptions.UseFont = value != null; }
 		}
 

@@ -138,13 +138,25 @@ namespace DevExpress.XtraEditors
 			if (fCollection != null) fCollection.LayoutChanged();
 		}
 
-		/// <summary>Draws a cell's text on one line, aligned as the column's cell appearance says.</summary>
+		/// <summary>
+		/// Draws a cell's text on one line, aligned as the column's cell appearance says; a strike-out
+		/// font's line is drawn here, as Mono's text drawing leaves it out.
+		/// </summary>
 		internal void DrawCellText(Graphics g, Rectangle cell, string text, Color fore, Font font)
 		{
 			TextFormatFlags flags = TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine;
 			if (AppearanceCell.TextOptions.HAlignment == HorzAlignment.Center) flags |= TextFormatFlags.HorizontalCenter;
 			else if (AppearanceCell.TextOptions.HAlignment == HorzAlignment.Far) flags |= TextFormatFlags.Right;
-			TextRenderer.DrawText(g, text ?? "", font, Rectangle.Inflate(cell, -2, 0), fore, flags);
+			Rectangle bounds = Rectangle.Inflate(cell, -2, 0);
+			TextRenderer.DrawText(g, text ?? "", font, bounds, fore, flags);
+			if (font.Strikeout && !string.IsNullOrEmpty(text))
+			{
+				int textWidth = TextRenderer.MeasureText(g, text, font, bounds.Size, flags | TextFormatFlags.NoPadding).Width;
+				int padding = (TextRenderer.MeasureText(g, text, font, bounds.Size, flags).Width - textWidth) / 2;
+				int width = Math.Min(textWidth, bounds.Width - 2 * padding);
+				int x = (flags & TextFormatFlags.HorizontalCenter) != 0 ? bounds.X + (bounds.Width - width) / 2 : (flags & TextFormatFlags.Right) != 0 ? bounds.Right - padding - width : bounds.X + padding;
+				using (Pen pen = new Pen(fore)) g.DrawLine(pen, x, bounds.Y + bounds.Height / 2, x + width - 1, bounds.Y + bounds.Height / 2);
+			}
 		}
 
 		/// <summary>Compares two cell values as a column sorts them: empty values first, values of one comparable type by their order, others by their text.</summary>

@@ -103,6 +103,30 @@ namespace WeeklyPlanning.Tests
 			}
 		}
 
+		[Fact]
+		public void CompletedTaskOfTheWeekIsStruckThrough()
+		{
+			using (Planner planner = new Planner())
+			{
+				TaskItem task = (TaskItem)planner.DefaultFolder(OlDefaultFolders.olFolderTasks).Items.Add(OlItemType.olTaskItem);
+				task.Subject = "Pay the bills";
+				task.StartDate = DateTime.Today;
+				task.DueDate = DateTime.Today;
+				task.MarkComplete();
+				task.Save();
+
+				CompassPage page = planner.Open<CompassPage>(Connect.Folder.Compass);
+				usrDailyTasks daily = Planner.Field<usrDailyTasks>(page, "usrDailyTasks1");
+				string[] day = MasterTasksTests.Day(DateTime.Today.DayOfWeek);
+				GridControl grid = Planner.Field<GridControl>(daily, day[0]);
+				GridView view = Planner.Field<GridView>(daily, day[1]);
+				Font drawn = null;
+				view.RowStyle += (sender, e) => { if ("Pay the bills".Equals(view.GetRowCellValue(e.RowHandle, "Subject"))) drawn = e.Appearance.Font; };
+				using (Bitmap bitmap = new Bitmap(grid.Width, grid.Height)) grid.DrawToBitmap(bitmap, grid.ClientRectangle);
+				Assert.True(drawn.Strikeout, Dump(view));
+			}
+		}
+
 		internal static string Dump(GridView view)
 		{
 			string r = "focused " + view.FocusedRowHandle + "\n";
