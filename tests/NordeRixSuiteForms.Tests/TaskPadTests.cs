@@ -1,8 +1,10 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Nodes;
+using Garviria.Common.Controls.CommandBar;
 using Microsoft.Office.Interop.Outlook;
 using NordeRixSuiteAddIn.HelperClasses;
 using NordeRixSuiteForms.Outliner;
@@ -65,9 +67,19 @@ namespace NordeRixSuiteForms.Tests
 				Assert.Equal("A1", task.UserProperties["A1"].Value);
 				Assert.Equal(OlImportance.olImportanceHigh, task.Importance);
 
-				// Completing it.
+				// Completing it: it is drawn struck through.
 				Pages.Call(pad, "UpdateItem", IxdedorTaskList.TaskField.Status, node, OlTaskStatus.olTaskComplete);
 				Assert.Equal(OlTaskStatus.olTaskComplete, Task(pages, "Call the bank").Status);
+				Font drawn = null;
+				tree.CustomDrawNodeCell += (sender, e) => { if (e.CellText == "Call the bank") drawn = e.Appearance.Font; };
+				using (Bitmap bitmap = new Bitmap(tree.Width, tree.Height)) tree.DrawToBitmap(bitmap, tree.ClientRectangle);
+				Assert.True(drawn.Strikeout);
+
+				// A right-click with nothing on the clipboard shows the menu with Paste off.
+				Clipboard.Clear();
+				CommandBarContextMenu menu = (CommandBarContextMenu)Pages.Field(pad, "fRightClickMenu");
+				Pages.Call(pad, "fRightClickMenu_Popup", menu, EventArgs.Empty);
+				Assert.False(menu.Items[9].IsEnabled);
 
 				m_output.WriteLine("completed " + (DateTime.Now - t0));
 				// Overdue tasks come to today, keeping their length.

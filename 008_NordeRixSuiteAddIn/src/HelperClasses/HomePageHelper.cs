@@ -159,7 +159,8 @@ namespace NordeRixSuiteAddIn.HelperClasses
         /// </summary>
         public static bool GetFCTaskDataObject(IDataObject data, ref string[] astrEntryIDs, ref bool bCopy, string storeID)
         {
-            if (data.GetDataPresent(DataFormats.CommaSeparatedValue))
+            // Mono's Clipboard.GetDataObject() gives null for an empty clipboard, where Windows gives an empty data object.
+            if (data != null && data.GetDataPresent(DataFormats.CommaSeparatedValue))
             {
                 try
                 {
