@@ -109,15 +109,19 @@ namespace NordeRixSuiteAddIn.Tests
 			Assert.Equal(ProductFolder("Weekly Planning").EntryID, m_host.Explorer.CurrentFolder.EntryID);
 			MenuItem("Compass").Execute();
 			Assert.Equal(ProductFolder("Compass").EntryID, m_host.Explorer.CurrentFolder.EntryID);
+			// The WPF windows cannot load here; Outlook goes on after their handlers fail.
+			MenuItem("Daily Notes").Execute();
+			MenuItem("Productivity Report").Execute();
 			MenuItem("Today").Execute();
 			Assert.Equal(ProductFolder("Today").EntryID, m_host.Explorer.CurrentFolder.EntryID);
 			OutlookBarShortcut shortcut = ((OutlookBarPane)m_host.Explorer.Panes["OutlookBar"]).Contents.Groups["QuadeLin"].Shortcuts["Mission and Values"];
 			Assert.Equal(ProductFolder("Mission").EntryID, ((MAPIFolder)shortcut.Target).EntryID);
 
-			// Each folder's web view shows the page control its page names.
+			// Each folder's web view shows the page controls its page names.
 			using (Control today = WebView.CreateControl(m_host.Explorer.CurrentFolder.WebViewURL))
 			{
-				Assert.Equal("NordeRixSuiteForms.TodayPageHacks.TodayPageHackDailyQuote", today.GetType().FullName);
+				Assert.Equal(new string[] { "NordeRixSuiteForms.TodayPageHacks.TodayPageHackDailyQuote", "NordeRixSuiteForms.TodayPageHacks.TodayPageHackLaunchCoachMe" },
+					today.Controls.Cast<Control>().Select(c => c.GetType().FullName).ToArray());
 			}
 			using (Control projects = WebView.CreateControl(ProductFolder("Projects").WebViewURL))
 			{

@@ -2,11 +2,17 @@
  * Stand-in for the Office command bars (Microsoft.Office.Core), part of the Outlook host stand-in:
  * the bars, their controls, buttons that raise Click, popups that hold more controls, and the
  * COMAddIn object a host hands to an add-in. Plain managed objects, not COM objects. Every change
- * raises CommandBars.Changed so that the stand-in Outlook window can draw the bars again.
+ * raises CommandBars.Changed so that the stand-in Outlook window can draw the bars again. Events
+ * reach each handler as Office's COM events do: what a handler throws is written to the console
+ * and the host goes on.
  */
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("Microsoft.Office.Interop.Outlook")]
 
 namespace Microsoft.Office.Core
 {
@@ -423,11 +429,34 @@ namespace Microsoft.Office.Core
         /// </summary>
         public override void Execute()
         {
-            _CommandBarButtonEvents_ClickEventHandler click = Click;
-            if (click != null)
+            EventSinks.Raise(Click, this, false);
+        }
+    }
+
+    /// <summary>
+    /// Raises an event as Office and Outlook raise theirs into an add-in, one COM sink after the
+    /// other: what a handler throws (or its method failing to load) fails that call alone, is
+    /// written to the console, and the others are still called.
+    /// </summary>
+    internal static class EventSinks
+    {
+        /// <summary>Calls each handler with the arguments; a by-ref argument's value is left in them.</summary>
+        internal static void Raise(Delegate handlers, params object[] args)
+        {
+            if (handlers == null)
             {
-                bool cancelDefault = false;
-                click(this, ref cancelDefault);
+                return;
+            }
+            foreach (Delegate handler in handlers.GetInvocationList())
+            {
+                try
+                {
+                    handler.DynamicInvoke(args);
+                }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine("An event handler failed: " + (ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex));
+                }
             }
         }
     }

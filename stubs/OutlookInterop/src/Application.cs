@@ -2,7 +2,8 @@
  * Stand-in for the Outlook object model, part of the Outlook host stand-in: the application, its
  * MAPI namespace over one MapiStore store folder, the explorer and inspector windows (as objects;
  * the stand-in Outlook program draws them) with their events, the Outlook Bar and the options
- * property pages. Plain managed objects, not COM objects.
+ * property pages. Plain managed objects, not COM objects; their events reach each handler as
+ * Outlook's COM events do (what a handler throws is written to the console and Outlook goes on).
  */
 using System;
 using System.Collections;
@@ -138,10 +139,7 @@ namespace Microsoft.Office.Interop.Outlook
         internal PropertyPages CreatePropertyPages()
         {
             PropertyPages pages = new PropertyPages();
-            if (OptionsPagesAdd != null)
-            {
-                OptionsPagesAdd(pages);
-            }
+            EventSinks.Raise(OptionsPagesAdd, pages);
             return pages;
         }
     }
@@ -303,10 +301,7 @@ namespace Microsoft.Office.Interop.Outlook
         {
             Explorer explorer = new Explorer(m_application, Folder as MAPIFolder);
             m_explorers.Add(explorer);
-            if (NewExplorer != null)
-            {
-                NewExplorer(explorer);
-            }
+            EventSinks.Raise(NewExplorer, explorer);
             return explorer;
         }
 
@@ -408,21 +403,15 @@ namespace Microsoft.Office.Interop.Outlook
             get { return m_currentFolder; }
             set
             {
-                bool cancel = false;
-                if (BeforeFolderSwitch != null)
-                {
-                    BeforeFolderSwitch(value, ref cancel);
-                }
-                if (cancel)
+                object[] args = new object[] { value, false };
+                EventSinks.Raise(BeforeFolderSwitch, args);
+                if ((bool)args[1])
                 {
                     return;
                 }
                 m_currentFolder = value;
                 SetSelection(new object[0]);
-                if (FolderSwitch != null)
-                {
-                    FolderSwitch();
-                }
+                EventSinks.Raise(FolderSwitch);
             }
         }
 
@@ -442,20 +431,14 @@ namespace Microsoft.Office.Interop.Outlook
                 return;
             }
             m_closed = true;
-            if (m_close != null)
-            {
-                m_close();
-            }
+            EventSinks.Raise(m_close);
             m_application.Explorers.Remove(this);
         }
 
         internal void SetSelection(object[] items)
         {
             m_selection = new Selection(items);
-            if (SelectionChange != null)
-            {
-                SelectionChange();
-            }
+            EventSinks.Raise(SelectionChange);
         }
     }
 
@@ -486,10 +469,7 @@ namespace Microsoft.Office.Interop.Outlook
         {
             Inspector inspector = new InspectorClass(m_application, Item);
             m_inspectors.Add(inspector);
-            if (NewInspector != null)
-            {
-                NewInspector(inspector);
-            }
+            EventSinks.Raise(NewInspector, inspector);
             return inspector;
         }
 
@@ -580,10 +560,7 @@ namespace Microsoft.Office.Interop.Outlook
             {
                 item.Save();
             }
-            if (m_close != null)
-            {
-                m_close();
-            }
+            EventSinks.Raise(m_close);
             m_application.Inspectors.Remove(this);
             if (Closed != null)
             {

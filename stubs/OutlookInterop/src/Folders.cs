@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
 using MapiStore;
+using Microsoft.Office.Core;
 
 namespace Microsoft.Office.Interop.Outlook
 {
@@ -581,10 +582,7 @@ namespace Microsoft.Office.Interop.Outlook
             }
             if (e.Change == StoreChange.Deleted)
             {
-                if (m_itemRemove != null)
-                {
-                    m_itemRemove();
-                }
+                EventSinks.Raise(m_itemRemove);
                 return;
             }
             Message message = m_folder.Session.Store.OpenMessage(e.EntryId);
@@ -597,13 +595,13 @@ namespace Microsoft.Office.Interop.Outlook
             {
                 return;
             }
-            if (e.Change == StoreChange.Created && m_itemAdd != null)
+            if (e.Change == StoreChange.Created)
             {
-                m_itemAdd(item);
+                EventSinks.Raise(m_itemAdd, item);
             }
-            else if (e.Change == StoreChange.Modified && m_itemChange != null)
+            else if (e.Change == StoreChange.Modified)
             {
-                m_itemChange(item);
+                EventSinks.Raise(m_itemChange, item);
             }
         }
     }
