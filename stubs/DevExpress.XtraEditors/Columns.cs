@@ -151,10 +151,11 @@ namespace DevExpress.XtraEditors
 			TextRenderer.DrawText(g, text ?? "", font, bounds, fore, flags);
 			if (font.Strikeout && !string.IsNullOrEmpty(text))
 			{
+				// The padded width holds the text with a third of its padding on the left.
+				int padded = TextRenderer.MeasureText(g, text, font, bounds.Size, flags).Width;
 				int textWidth = TextRenderer.MeasureText(g, text, font, bounds.Size, flags | TextFormatFlags.NoPadding).Width;
-				int padding = (TextRenderer.MeasureText(g, text, font, bounds.Size, flags).Width - textWidth) / 2;
-				int width = Math.Min(textWidth, bounds.Width - 2 * padding);
-				int x = (flags & TextFormatFlags.HorizontalCenter) != 0 ? bounds.X + (bounds.Width - width) / 2 : (flags & TextFormatFlags.Right) != 0 ? bounds.Right - padding - width : bounds.X + padding;
+				int x = ((flags & TextFormatFlags.HorizontalCenter) != 0 ? bounds.X + (bounds.Width - padded) / 2 : (flags & TextFormatFlags.Right) != 0 ? bounds.Right - padded : bounds.X) + (padded - textWidth) / 3;
+				int width = Math.Min(textWidth, bounds.Right - x);
 				using (Pen pen = new Pen(fore)) g.DrawLine(pen, x, bounds.Y + bounds.Height / 2, x + width - 1, bounds.Y + bounds.Height / 2);
 			}
 		}
