@@ -138,13 +138,26 @@ namespace DevExpress.XtraEditors
 			if (fCollection != null) fCollection.LayoutChanged();
 		}
 
-		/// <summary>Draws a cell's text on one line, aligned as the column's cell appearance says.</summary>
+		/// <summary>
+		/// Draws a cell's text on one line, aligned as the column's cell appearance says; a strike-out
+		/// font's line is drawn here, as Mono's text drawing leaves it out.
+		/// </summary>
 		internal void DrawCellText(Graphics g, Rectangle cell, string text, Color fore, Font font)
 		{
 			TextFormatFlags flags = TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine;
 			if (AppearanceCell.TextOptions.HAlignment == HorzAlignment.Center) flags |= TextFormatFlags.HorizontalCenter;
 			else if (AppearanceCell.TextOptions.HAlignment == HorzAlignment.Far) flags |= TextFormatFlags.Right;
-			TextRenderer.DrawText(g, text ?? "", font, Rectangle.Inflate(cell, -2, 0), fore, flags);
+			Rectangle bounds = Rectangle.Inflate(cell, -2, 0);
+			TextRenderer.DrawText(g, text ?? "", font, bounds, fore, flags);
+			if (font.Strikeout && !string.IsNullOrEmpty(text))
+			{
+				// The padded width holds the text with a third of its padding on the left.
+				int padded = TextRenderer.MeasureText(g, text, font, bounds.Size, flags).Width;
+				int textWidth = TextRenderer.MeasureText(g, text, font, bounds.Size, flags | TextFormatFlags.NoPadding).Width;
+				int x = ((flags & TextFormatFlags.HorizontalCenter) != 0 ? bounds.X + (bounds.Width - padded) / 2 : (flags & TextFormatFlags.Right) != 0 ? bounds.Right - padded : bounds.X) + (padded - textWidth) / 3;
+				int width = Math.Min(textWidth, bounds.Right - x);
+				using (Pen pen = new Pen(fore)) g.DrawLine(pen, x, bounds.Y + bounds.Height / 2, x + width - 1, bounds.Y + bounds.Height / 2);
+			}
 		}
 
 		/// <summary>Compares two cell values as a column sorts them: empty values first, values of one comparable type by their order, others by their text.</summary>
