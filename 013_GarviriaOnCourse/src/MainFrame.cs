@@ -216,12 +216,32 @@ namespace Garviria.OnCourse
 		{
 			ScreenCapture.CaptureConfiguration config = new ScreenCapture.CaptureConfiguration();
 			config.Source = CaptureSource.Rectangle;
-			NotePage note = fBrowser.NavTarget as NotePage;
+			NotePage note = FindNotePage(fBrowser.NavTarget as Control);
 			Bitmap image = note != null ? new ScreenCapture().Capture(config) : null;
 			if (image != null)
 			{
 				note.Scribble.Scribble.Paste(new DataObject(DataFormats.Bitmap, image), 0, 0);
 			}
+		}
+
+		/// <summary>
+		/// The note page of a tab: the page itself, or the one its host with the tool strips holds.
+		/// </summary>
+		private static NotePage FindNotePage(Control control)
+		{
+			if (control == null || control is NotePage)
+			{
+				return control as NotePage;
+			}
+			foreach (Control child in control.Controls)
+			{
+				NotePage note = FindNotePage(child);
+				if (note != null)
+				{
+					return note;
+				}
+			}
+			return null;
 		}
 
 		private static ToolStripMenuItem AddMenu(MenuStrip menu, string text)

@@ -28,6 +28,7 @@ namespace Garviria.OnCourse
 				Directory.CreateDirectory(dataFolder);
 
 				NoteSettings.Initialize(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Notes"));
+				NoteSettings.MapNoteHost(typeof(NotePageFullToolbars));
 				MediaHandler.Initialize();
 				Scorm.Settings.Initialize(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Courses"));
 				DataFile.Initialize(dataFolder);

@@ -52,6 +52,9 @@ namespace Garviria.OnCourse.Ink.Tools
 				fCustomButton.DisplayStyle = ToolStripItemDisplayStyle.Image;
 				Items.Add(fCustomButton);
 			}
+			// Sized to its new buttons: Mono's tool strip panel lays a strip out again only when
+			// its size changes, not when buttons are added after it was placed.
+			Size = GetPreferredSize(Size.Empty);
 			// This subscription is removed again by PerformDispose, which Dispose calls.
 			Notes.NoteSettings.ColorCollection.ColorChanged += ColorCollection_ColorChanged;
 		}

@@ -23,7 +23,9 @@ namespace Garviria.OnCourse.Ink.Tools
 				button.DisplayStyle = ToolStripItemDisplayStyle.Image;
 				this.Items.Add(button);
 			}
-			this.Items.Add(new ColorSplitButton());
+			ColorSplitButton color = new ColorSplitButton();
+			color.DisplayStyle = ToolStripItemDisplayStyle.Image;
+			this.Items.Add(color);
 			this.Items.Add(new ToolStripSeparator());
 			foreach (AlignButtonType type in new AlignButtonType[] { AlignButtonType.Left, AlignButtonType.Center, AlignButtonType.Right })
 			{
