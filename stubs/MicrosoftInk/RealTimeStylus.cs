@@ -3,7 +3,9 @@
  * events of the control it is attached to. The left button is the pen tip. Positions become
  * packets in ink space (HIMETRIC of the window), laid out as the desired packet description
  * says, and go to the synchronous plug-ins, then to the asynchronous ones, all on the window's
- * thread. A dynamic renderer draws the ink as it comes; a gesture recognizer recognizes nothing.
+ * thread (a drag's release, which the drag loop keeps from the control, comes from its
+ * continue query). A dynamic renderer draws the ink as it comes; a gesture recognizer
+ * recognizes nothing.
  */
 using System;
 using System.Collections;
@@ -188,6 +190,7 @@ namespace Microsoft.StylusInput
 				fControl.MouseDown += new MouseEventHandler(OnMouseDown);
 				fControl.MouseMove += new MouseEventHandler(OnMouseMove);
 				fControl.MouseUp += new MouseEventHandler(OnMouseUp);
+				fControl.QueryContinueDrag += new QueryContinueDragEventHandler(OnQueryContinueDrag);
 				fControl.MouseEnter += new EventHandler(OnMouseEnter);
 				fControl.MouseLeave += new EventHandler(OnMouseLeave);
 			}
@@ -196,6 +199,7 @@ namespace Microsoft.StylusInput
 				fControl.MouseDown -= new MouseEventHandler(OnMouseDown);
 				fControl.MouseMove -= new MouseEventHandler(OnMouseMove);
 				fControl.MouseUp -= new MouseEventHandler(OnMouseUp);
+				fControl.QueryContinueDrag -= new QueryContinueDragEventHandler(OnQueryContinueDrag);
 				fControl.MouseEnter -= new EventHandler(OnMouseEnter);
 				fControl.MouseLeave -= new EventHandler(OnMouseLeave);
 			}
@@ -284,6 +288,20 @@ namespace Microsoft.StylusInput
 			}
 			fDown = false;
 			Dispatch(DataInterestMask.StylusUp, Packet(e.Location, false));
+		}
+
+		/// <summary>
+		/// While the control drags something the drag's own loop takes the mouse, and the button's
+		/// release reaches the control only as this query: the pen comes up there, as the pen
+		/// itself would tell.
+		/// </summary>
+		private void OnQueryContinueDrag(object sender, QueryContinueDragEventArgs e)
+		{
+			if ((Control.MouseButtons & MouseButtons.Left) == 0)
+			{
+				Point point = fControl.PointToClient(Control.MousePosition);
+				OnMouseUp(sender, new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0));
+			}
 		}
 
 		/// <summary>
