@@ -499,7 +499,7 @@ namespace Garviria.OnCourse.Ink
             // Title and date share the band: both are vertically centred, and the title sits at
             // the near, left end.
             sf.LineAlignment = StringAlignment.Center;
-            graphics.DrawString(titleText, font, textBrush, baselineRect, sf);
+            DrawText(graphics, titleText, font, textBrush, baselineRect, sf);
             // The date shows only for the Short date style and only once a date is set. It uses
             // the current culture's short date form and is right-aligned in the same band.
             if (fStationery.TitleDateStyle == StationeryDateStyle.Short)
@@ -508,8 +508,22 @@ namespace Garviria.OnCourse.Ink
                 {
                     sf.Alignment = StringAlignment.Far;
                     string titleDate = fDate.ToShortDateString();
-                    graphics.DrawString(titleDate, font, textBrush, baselineRect, sf);
+                    DrawText(graphics, titleDate, font, textBrush, baselineRect, sf);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Fills the text's outlines, as the page's text elements are drawn: Mono's print surface
+        /// puts DrawString's text at the device pixels of its place taken as points. The font's
+        /// points become the page's pixels as DrawString takes them.
+        /// </summary>
+        private static void DrawText(Graphics graphics, string text, Font font, Brush brush, Rectangle layout, StringFormat format)
+        {
+            using (GraphicsPath path = new GraphicsPath())
+            {
+                path.AddString(text, font.FontFamily, (int)font.Style, font.SizeInPoints * graphics.DpiY / 72f, layout, format);
+                graphics.FillPath(brush, path);
             }
         }
 

@@ -1243,6 +1243,7 @@ namespace Garviria.OnCourse.Ink
 				SmoothingMode smoothing = graphics.SmoothingMode;
 				TextRenderingHint hint = graphics.TextRenderingHint;
 				graphics.TextRenderingHint = TextRenderingHint.AntiAlias;
+				graphics.SmoothingMode = SmoothingMode.AntiAlias;
 				int number = 0, numberLevel = -1, previous = -1;
 				foreach (Line line in fLines)
 				{
@@ -1296,10 +1297,15 @@ namespace Garviria.OnCourse.Ink
 			return a.Font == b.Font && a.Color == b.Color && a.Baseline == b.Baseline && a.Link == b.Link;
 		}
 
+		/// <summary>
+		/// The run is filled as outlines: Mono's print surface puts DrawString's text at the device
+		/// pixels of its place taken as points, which scatters a printed page's text.
+		/// </summary>
 		private static void DrawRun(Graphics graphics, string text, TextAttributes attributes, float x, int baseline)
 		{
 			using (Font font = InkFont(attributes, GraphicsUnit.World))
 			using (Brush brush = new SolidBrush(attributes.Color.IsEmpty ? Color.Black : attributes.Color))
+			using (GraphicsPath path = new GraphicsPath())
 			{
 				FontFamily family = font.FontFamily;
 				FontStyle style = family.IsStyleAvailable(font.Style) ? font.Style : FontStyle.Regular;
@@ -1307,7 +1313,8 @@ namespace Garviria.OnCourse.Ink
 				float y = baseline - ascent;
 				if (attributes.Baseline == Baseline.Superscript) y -= ascent / 2f;
 				else if (attributes.Baseline == Baseline.Subscript) y += ascent / 3f;
-				graphics.DrawString(text, font, brush, x, y, StringFormat.GenericTypographic);
+				path.AddString(text, family, (int)font.Style, font.Size, new PointF(x, y), StringFormat.GenericTypographic);
+				graphics.FillPath(brush, path);
 			}
 		}
 
