@@ -1,7 +1,8 @@
 /*
  * Edits one flag in place: its name, the icon it shows and the icon it shows once checked (the
- * same icon makes a flag that cannot be checked), and its text and highlight colours. The caller
- * sets Flag and Colors; the flag is changed only when the dialog closes with OK.
+ * same icon makes a flag that cannot be checked; a click on an icon picks it from the flag
+ * chooser), and its text and highlight colours. The caller sets Flag and Colors; the flag is
+ * changed only when the dialog closes with OK.
  */
 using System;
 using System.Drawing;
@@ -13,6 +14,8 @@ namespace Garviria.OnCourse.Dialogs
 	public class ModifyFlag : Form
 	{
 		private const int NoIcon = 80;
+		/// <summary>The highest icon index the flag chooser offers.</summary>
+		private const int LastIcon = 198;
 		private Flag fFlag;
 		private ColorCollection fColors;
 		private Color fForeColor;
@@ -20,8 +23,8 @@ namespace Garviria.OnCourse.Dialogs
 		private TextBox fName;
 		private NumericUpDown fIcon;
 		private NumericUpDown fCheckedIcon;
-		private PictureBox fIconPreview;
-		private PictureBox fCheckedIconPreview;
+		private Button fIconPreview;
+		private Button fCheckedIconPreview;
 		private Button fForeColorButton;
 		private Button fBackColorButton;
 		private Button fOK;
@@ -96,6 +99,19 @@ namespace Garviria.OnCourse.Dialogs
 			UpdatePreview();
 		}
 
+		private void IconPreview_Click(object sender, EventArgs e)
+		{
+			Control preview = (Control)sender;
+			NumericUpDown icon = preview == fIconPreview ? fIcon : fCheckedIcon;
+			using (ChooseFlag chooser = new ChooseFlag())
+			{
+				if (chooser.ShowPopup(preview.PointToScreen(new Point(0, preview.Height))) == DialogResult.OK)
+				{
+					icon.Value = chooser.IconIndex;
+				}
+			}
+		}
+
 		private void Icon_ValueChanged(object sender, EventArgs e)
 		{
 			UpdatePreview();
@@ -135,20 +151,22 @@ namespace Garviria.OnCourse.Dialogs
 			this.fIcon = new NumericUpDown();
 			this.fIcon.Location = new Point(120, 44);
 			this.fIcon.Size = new Size(60, 20);
-			this.fIcon.Maximum = NoIcon;
+			this.fIcon.Maximum = LastIcon;
 			this.fIcon.ValueChanged += new EventHandler(Icon_ValueChanged);
-			this.fIconPreview = new PictureBox();
+			this.fIconPreview = new Button();
 			this.fIconPreview.Location = new Point(190, 38);
 			this.fIconPreview.Size = new Size(32, 32);
+			this.fIconPreview.Click += new EventHandler(IconPreview_Click);
 			AddLabel("C&hecked icon:", 84);
 			this.fCheckedIcon = new NumericUpDown();
 			this.fCheckedIcon.Location = new Point(120, 84);
 			this.fCheckedIcon.Size = new Size(60, 20);
-			this.fCheckedIcon.Maximum = NoIcon;
+			this.fCheckedIcon.Maximum = LastIcon;
 			this.fCheckedIcon.ValueChanged += new EventHandler(Icon_ValueChanged);
-			this.fCheckedIconPreview = new PictureBox();
+			this.fCheckedIconPreview = new Button();
 			this.fCheckedIconPreview.Location = new Point(190, 78);
 			this.fCheckedIconPreview.Size = new Size(32, 32);
+			this.fCheckedIconPreview.Click += new EventHandler(IconPreview_Click);
 			AddLabel("&Text colour:", 124);
 			this.fForeColorButton = new Button();
 			this.fForeColorButton.Location = new Point(120, 120);
