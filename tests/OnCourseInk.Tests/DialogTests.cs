@@ -37,15 +37,16 @@ namespace OnCourseInk.Tests
 		[Fact]
 		public void ModifyFlagAppliesItsChangesOnOkOnly()
 		{
-			Flag flag = new Flag("To Do", 10, 11, false, Color.Empty, Color.Empty);
+			// The standard To Do flag: its icons lie above the "no icon" index 80.
+			Flag flag = new Flag("To Do", 128, 136, false, Color.Empty, Color.Empty);
 			Edit(flag, "Call back", DialogResult.Cancel);
 			Assert.Equal("To Do", flag.TypeName);
-			Assert.Equal(10, flag.IconIndex);
+			Assert.Equal(128, flag.IconIndex);
 
 			Edit(flag, "Call back", DialogResult.OK);
 			Assert.Equal("Call back", flag.TypeName);
 			Assert.Equal(3, flag.IconIndex);
-			Assert.Equal(11, flag.CheckedIconIndex);
+			Assert.Equal(136, flag.CheckedIconIndex);
 		}
 	}
 }

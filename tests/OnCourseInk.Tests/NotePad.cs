@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Garviria.OnCourse.Ink;
@@ -11,18 +12,27 @@ namespace OnCourseInk.Tests
 	/// <summary>
 	/// A note page's ink control in a window, with a new one-page document, written on with the
 	/// mouse as a user would: the real-time stylus stand-in turns the mouse events into pen input.
+	/// Given a note host (the page with its tool strips, as the program maps it), the window shows
+	/// the host and its page's ink control gets the document.
 	/// </summary>
 	internal sealed class NotePad : IDisposable
 	{
 		public readonly Form Form = new Form();
-		public readonly ScribbleContainer Container = new ScribbleContainer();
+		public readonly ScribbleContainer Container;
 		public readonly Document Document = new Document();
 
-		public NotePad()
+		public NotePad() : this(null)
 		{
+		}
+
+		public NotePad(Control host)
+		{
+			Container = host == null ? new ScribbleContainer() : Find<ScribbleContainer>(host);
+			Form.StartPosition = FormStartPosition.Manual;
 			Form.Size = new Size(900, 700);
-			Container.Dock = DockStyle.Fill;
-			Form.Controls.Add(Container);
+			Control top = host ?? Container;
+			top.Dock = DockStyle.Fill;
+			Form.Controls.Add(top);
 			Form.Show();
 			Document.Pages.Add(new Page(Document, Stationery.CreateStockStationery(StationeryStockType.College)));
 			Container.Document = Document;
@@ -39,12 +49,24 @@ namespace OnCourseInk.Tests
 			get { return Document.Pages[0]; }
 		}
 
+		public static T Find<T>(Control root) where T : Control
+		{
+			foreach (Control child in root.Controls)
+			{
+				T found = child as T ?? Find<T>(child);
+				if (found != null) return found;
+			}
+			return null;
+		}
+
+		/// <summary>Runs the message loop for a while, going idle after each pass as the program's loop does.</summary>
 		public static void Pump(int milliseconds)
 		{
 			DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
 			do
 			{
 				Application.DoEvents();
+				Application.RaiseIdle(EventArgs.Empty);
 				Thread.Sleep(5);
 			}
 			while (DateTime.Now < end);
@@ -77,6 +99,56 @@ namespace OnCourseInk.Tests
 			for (int x = right; x > left; x -= 5) points.Add(new Point(x, bottom));
 			for (int y = bottom; y >= top; y -= 5) points.Add(new Point(left, y));
 			return points.ToArray();
+		}
+
+		[DllImport("libX11.so.6")] private static extern IntPtr XOpenDisplay(IntPtr name);
+		[DllImport("libX11.so.6")] private static extern int XCloseDisplay(IntPtr display);
+		[DllImport("libX11.so.6")] private static extern int XFlush(IntPtr display);
+		[DllImport("libX11.so.6")] private static extern byte XKeysymToKeycode(IntPtr display, IntPtr keysym);
+		[DllImport("libXtst.so.6")] private static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, IntPtr delay);
+		[DllImport("libXtst.so.6")] private static extern int XTestFakeButtonEvent(IntPtr display, int button, bool press, IntPtr delay);
+		[DllImport("libXtst.so.6")] private static extern int XTestFakeKeyEvent(IntPtr display, int keycode, bool press, IntPtr delay);
+
+		/// <summary>
+		/// Drags with the real pointer (client pixels): presses at from, moves to to and lets go.
+		/// The drag's own loop holds this thread meanwhile, so the hand is another thread with its
+		/// own connection to the display; a drag the release did not end is ended with Escape.
+		/// </summary>
+		public void Drag(Point from, Point to)
+		{
+			Point a = Scribble.PointToScreen(from), b = Scribble.PointToScreen(to);
+			bool ended = false, done = false;
+			EventHandler dragged = delegate { ended = true; };
+			Scribble.SelectionDragged += dragged;
+			Thread hand = new Thread(delegate()
+			{
+				IntPtr display = XOpenDisplay(IntPtr.Zero);
+				XTestFakeMotionEvent(display, -1, a.X, a.Y, IntPtr.Zero);
+				XTestFakeButtonEvent(display, 1, true, new IntPtr(300));
+				for (int i = 1; i <= 10; i++)
+				{
+					XTestFakeMotionEvent(display, -1, a.X + (b.X - a.X) * i / 10, a.Y + (b.Y - a.Y) * i / 10, new IntPtr(60));
+				}
+				XTestFakeMotionEvent(display, -1, b.X + 1, b.Y, new IntPtr(500));
+				XTestFakeMotionEvent(display, -1, b.X, b.Y, new IntPtr(300));
+				XTestFakeButtonEvent(display, 1, false, new IntPtr(300));
+				XFlush(display);
+				for (int wait = 0; wait < 100 && !ended; wait++) Thread.Sleep(50);
+				if (!ended)
+				{
+					int escape = XKeysymToKeycode(display, new IntPtr(0xff1b));
+					XTestFakeKeyEvent(display, escape, true, IntPtr.Zero);
+					XTestFakeKeyEvent(display, escape, false, IntPtr.Zero);
+				}
+				XTestFakeMotionEvent(display, -1, 0, 0, IntPtr.Zero);
+				XCloseDisplay(display);
+				done = true;
+			});
+			hand.Start();
+			while (!done) Pump(20);
+			hand.Join();
+			Scribble.SelectionDragged -= dragged;
+			Pump(100);
 		}
 
 		public void Click(int x, int y)

@@ -1,7 +1,11 @@
 using System;
+using System.Collections;
 using System.Drawing;
 using System.IO;
+using System.Windows.Forms;
 using Garviria.OnCourse.Ink;
+using Garviria.OnCourse.Ink.Tools;
+using Garviria.OnCourse.Notes;
 using Microsoft.Ink;
 using Xunit;
 
@@ -13,6 +17,106 @@ namespace OnCourseInk.Tests
 	/// </summary>
 	public class NotePageTests
 	{
+		private static T Item<T>(ToolStrip strip, Predicate<T> which) where T : ToolStripItem
+		{
+			foreach (ToolStripItem item in strip.Items)
+			{
+				if (item is T && which((T)item)) return (T)item;
+			}
+			return null;
+		}
+
+		[Fact]
+		public void TheNoteHostsToolsWriteColourWidenHighlightEraseDrawAndFlagAndAreKept()
+		{
+			string file = NotePad.TempFile("tools.ant");
+			using (NotePad pad = new NotePad(new NotePageFullToolbars()))
+			{
+				NotePad.Pump(100);
+				// Every tool is in view: no strip covers another, no button is pushed off its strip.
+				ToolStripPanel top = NotePad.Find<ToolStripPanel>(pad.Form);
+				foreach (Control strip in top.Controls)
+				{
+					foreach (Control other in top.Controls)
+					{
+						Assert.True(strip == other || !strip.Bounds.IntersectsWith(other.Bounds), strip.Name + " covers " + other.Name);
+					}
+				}
+				foreach (ToolStrip strip in new ArrayList(top.Controls) { NotePad.Find<ColorToolStrip>(pad.Form) })
+				{
+					foreach (ToolStripItem item in strip.Items)
+					{
+						Assert.False(item.IsOnOverflow, strip.Name + ": " + item.ToolTipText);
+					}
+				}
+				ToolStrip stylus = NotePad.Find<StylusStateToolStrip>(pad.Form);
+				WritingInstrumentSplitButton pen = Item<WritingInstrumentSplitButton>(stylus, delegate(WritingInstrumentSplitButton b) { return b.Pen; });
+				pen.PerformButtonClick();
+				pad.Stroke(new Point(100, 100), new Point(400, 100));
+				Item<ColorButton>(NotePad.Find<ColorToolStrip>(pad.Form), delegate(ColorButton b) { return b.Color.ToArgb() == Color.Red.ToArgb(); }).PerformClick();
+				pad.Stroke(new Point(100, 160), new Point(400, 160));
+				pen.ShowDropDown();
+				foreach (ToolStripItem item in pen.DropDownItems)
+				{
+					if (item.Text.StartsWith("Marker")) item.PerformClick();
+				}
+				pen.HideDropDown();
+				pad.Stroke(new Point(100, 220), new Point(400, 220));
+				Item<WritingInstrumentSplitButton>(stylus, delegate(WritingInstrumentSplitButton b) { return !b.Pen; }).PerformButtonClick();
+				pad.Stroke(new Point(100, 280), new Point(400, 280));
+				Strokes strokes = pad.Page.Ink.Strokes;
+				Assert.Equal(4, strokes.Count);
+				Assert.Equal(Color.Red.ToArgb(), strokes[1].DrawingAttributes.Color.ToArgb());
+				Assert.True(strokes[2].DrawingAttributes.Width > strokes[1].DrawingAttributes.Width);
+				Assert.Equal(RasterOperation.MaskPen, strokes[3].DrawingAttributes.RasterOperation);
+
+				Item<EraserSplitButton>(stylus, delegate { return true; }).PerformButtonClick();
+				pad.Stroke(new Point(250, 80), new Point(250, 120));
+				Assert.Equal(3, pad.Page.Ink.Strokes.Count);
+
+				Item<StylusStateButton>(stylus, delegate(StylusStateButton b) { return b.StylusStateButtonType == StylusStateButtonType.Shapes; }).PerformClick();
+				pad.Stroke(NotePad.Rectangle(500, 100, 700, 250));
+				Assert.IsType<RectangleElement>(Assert.Single(pad.Page.DrawElements));
+
+				Item<StylusStateButton>(stylus, delegate(StylusStateButton b) { return b.StylusStateButtonType == StylusStateButtonType.Mouse; }).PerformClick();
+				pad.Click(120, 400);
+				pad.Scribble.InsertText("Buy milk");
+				NotePad.Pump(100);
+				Item<ToolStripItem>(NotePad.Find<FlagsToolStrip>(pad.Form), delegate(ToolStripItem b) { return b.Text == "To Do"; }).PerformClick();
+				pad.Document.Save(file, true);
+			}
+
+			Document reopened = new Document();
+			reopened.Load(file);
+			Strokes kept = reopened.Pages[0].Ink.Strokes;
+			Assert.Equal(3, kept.Count);
+			Assert.Equal(Color.Red.ToArgb(), kept[0].DrawingAttributes.Color.ToArgb());
+			Assert.Equal(RasterOperation.MaskPen, kept[2].DrawingAttributes.RasterOperation);
+			Assert.IsType<RectangleElement>(reopened.Pages[0].DrawElements[0]);
+			TextElement text = Assert.IsType<TextElement>(reopened.Pages[0].DrawElements[1]);
+			Assert.Equal("To Do", text.GetParagraphFlags(0)[0].TypeName);
+		}
+
+		[Fact]
+		public void ASelectionDraggedWithTheMouseMovesThere()
+		{
+			using (NotePad pad = new NotePad(new NotePageFullToolbars()))
+			{
+				pad.Scribble.StylusMode = new PenMode();
+				pad.Stroke(new Point(100, 150), new Point(300, 150));
+				pad.Scribble.StylusMode = new LassoMode();
+				pad.Stroke(new Point(80, 120), new Point(320, 120), new Point(320, 180), new Point(80, 180), new Point(80, 122));
+				Assert.False(pad.Scribble.Selection.IsEmpty);
+				Rectangle before = pad.Page.Ink.Strokes[0].GetBoundingBox();
+
+				pad.Drag(new Point(200, 150), new Point(260, 300));
+				Rectangle after = pad.Page.Ink.Strokes[0].GetBoundingBox();
+				Point moved = pad.Scribble.PixelToInkSpace(new Point(260, 300));
+				moved.Offset(-pad.Scribble.PixelToInkSpace(new Point(200, 150)).X, -pad.Scribble.PixelToInkSpace(new Point(200, 150)).Y);
+				Assert.InRange(after.Y - before.Y, moved.Y - 800, moved.Y + 800);
+				Assert.InRange(after.X - before.X, moved.X - 800, moved.X + 800);
+			}
+		}
 		[Fact]
 		public void WriteEraseSelectTypeAddPageSaveAndReopen()
 		{
