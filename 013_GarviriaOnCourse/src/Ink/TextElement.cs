@@ -278,9 +278,10 @@ namespace Garviria.OnCourse.Ink
 			return range.PlainText;
 		}
 
+		/// <summary>Every character, the final paragraph mark too: a selection that runs to the end of the text ends before it.</summary>
 		public string GetRawText()
 		{
-			lock (SyncRoot) { return fText.ToString(0, fText.Length - 1); }
+			lock (SyncRoot) { return fText.ToString(); }
 		}
 
 		public string GetRawText(int cursor, int length)
@@ -290,7 +291,7 @@ namespace Garviria.OnCourse.Ink
 
 		public string GetPlainText()
 		{
-			return RawTextToPlainText(GetRawText());
+			return RawTextToPlainText(GetRawText(0, Length));
 		}
 
 		public string GetPlainText(int cursor, int length)
@@ -1454,7 +1455,7 @@ namespace Garviria.OnCourse.Ink
 
 		internal static void SaveTextRange(XmlWriter xml, TextRange range)
 		{
-			xml.WriteStartElement("textRange");
+			xml.WriteStartElement("textrange");
 			SaveParagraphs(xml, range.Paragraphs);
 			SaveRuns(xml, range.RawText, range.Characters);
 			xml.WriteEndElement();
