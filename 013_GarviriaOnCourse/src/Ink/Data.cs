@@ -1,10 +1,13 @@
 /*
  * Base of the notes control's clipboard and drag objects. A subclass announces the formats it can
  * serve with AddFormat and builds each one only when a consumer asks for it, in GetDelayedData.
- * Values set later with SetData are served as given; a format that fails to build is served as null.
+ * Values set later with SetData are served as given; a format that fails to build is served as null
+ * and is not listed.
  */
 using System;
 using System.Collections;
+using System.IO;
+using System.Text;
 using System.Windows.Forms;
 
 namespace Garviria.OnCourse.Ink
@@ -46,12 +49,23 @@ namespace Garviria.OnCourse.Ink
 			return null;
 		}
 
-		/// <summary>A format that cannot be built here (a picture of the selection, say) is served as null, so the others still go.</summary>
+		/// <summary>
+		/// A format that cannot be built here (a picture of the selection, say) is served as null, so the others
+		/// still go. RTF and HTML built as a stream are served as their text, as the clipboard hands them back
+		/// (and as Mono's clipboard takes RTF).
+		/// </summary>
 		private object Delayed(string format, bool autoConvert)
 		{
 			try
 			{
-				return GetDelayedData(format, autoConvert);
+				object data = GetDelayedData(format, autoConvert);
+				if (data is Stream && (format == DataFormats.Rtf || format == DataFormats.Html))
+				{
+					Stream stream = (Stream)data;
+					stream.Position = 0;
+					return new System.IO.StreamReader(stream, Encoding.UTF8).ReadToEnd();
+				}
+				return data;
 			}
 			catch (Exception exception)
 			{
@@ -86,9 +100,20 @@ namespace Garviria.OnCourse.Ink
 			return GetDataPresent(format.FullName, true);
 		}
 
+		/// <summary>
+		/// The formats that have data: Mono's clipboard stores each listed format and empties itself at one
+		/// without data, so a format that cannot be built here is not listed.
+		/// </summary>
 		public string[] GetFormats(bool autoConvert)
 		{
-			ArrayList formats = new ArrayList(fFormats);
+			ArrayList formats = new ArrayList();
+			foreach (string format in fFormats)
+			{
+				if (fValues.ContainsKey(format) || Delayed(format, autoConvert) != null)
+				{
+					formats.Add(format);
+				}
+			}
 			foreach (string format in fValues.Keys)
 			{
 				if (!formats.Contains(format))
