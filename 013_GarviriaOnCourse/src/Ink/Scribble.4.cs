@@ -595,7 +595,14 @@ namespace Garviria.OnCourse.Ink
 							size.Width), Math.Max(Page.Height, size.Height)));
 
 						rect.Inflate(-100, -100);
-						ControlPaint.DrawFocusRectangle(e.Graphics, rect);
+						// Drawn in pixel space, as the selection's frame is: at ink scale Mono's
+						// dotted pen takes minutes to draw.
+						Matrix save = e.Graphics.Transform;
+						e.Graphics.Transform = new Matrix();
+						Point[] corners = new Point[] { rect.Location, new Point(rect.Right, rect.Bottom) };
+						save.TransformPoints(corners);
+						ControlPaint.DrawFocusRectangle(e.Graphics, Rectangle.FromLTRB(corners[0].X, corners[0].Y, corners[1].X, corners[1].Y));
+						e.Graphics.Transform = save;
 						break;
 					}
 				}
