@@ -404,8 +404,14 @@ namespace Garviria.OnCourse.Ink
 						Pen drawPen = new Pen(fillColor);
 						e.Graphics.DrawRectangle(drawPen, bi.Element.BoundingBox);
 
+						// The bar is filled in pixel space, as the selection's frame is drawn: Mono
+						// fails (OutOfMemory) on a gradient as wide as a page in ink units.
+						Matrix transform = e.Graphics.Transform;
+						Point[] corners = new Point[] { bi.BubbleRectangle.Location, new Point(bi.BubbleRectangle.Right, bi.BubbleRectangle.Bottom) };
+						transform.TransformPoints(corners);
+						Rectangle bar = Rectangle.FromLTRB(corners[0].X, corners[0].Y, corners[1].X, corners[1].Y);
 						LinearGradientBrush drawBrush = new LinearGradientBrush(
-							bi.BubbleRectangle, fillColor, alphaWhite, LinearGradientMode.Vertical);
+							bar, fillColor, alphaWhite, LinearGradientMode.Vertical);
 
 						// The blend factors never exceed 0.5, so the gradient never reaches pure
 						// white.
@@ -414,7 +420,9 @@ namespace Garviria.OnCourse.Ink
 						blend.Positions = new float[] { 0, 0.35f, 0.75f, 1 };
 
 						drawBrush.Blend = blend;
-						e.Graphics.FillRectangle(drawBrush, bi.BubbleRectangle);
+						e.Graphics.Transform = new Matrix();
+						e.Graphics.FillRectangle(drawBrush, bar);
+						e.Graphics.Transform = transform;
 
 						int arrowWidth = ARROW_WIDTH;
 						int arrowHeight = arrowWidth * 2;
