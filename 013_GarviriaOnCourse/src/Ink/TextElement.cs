@@ -1277,8 +1277,8 @@ namespace Garviria.OnCourse.Ink
 						bool endOfRun = i == line.End || !SameLook((TextAttributes)fCharacters[i], (TextAttributes)fCharacters[runStart]);
 						if (endOfRun && i > runStart)
 						{
-							string text = fText.ToString(runStart, i - runStart).Replace('\t', ' ');
-							DrawRun(graphics, text, (TextAttributes)fCharacters[runStart], line.X + line.Offsets[runStart - line.Start], line.Baseline);
+							string text = fText.ToString(runStart, i - runStart);
+							DrawRun(graphics, text, (TextAttributes)fCharacters[runStart], line.X, line.Baseline, line.Offsets, runStart - line.Start);
 							runStart = i;
 						}
 						else if (endOfRun)
@@ -1299,6 +1299,16 @@ namespace Garviria.OnCourse.Ink
 
 		private static void DrawRun(Graphics graphics, string text, TextAttributes attributes, float x, int baseline)
 		{
+			DrawRun(graphics, text, attributes, x, baseline, null, 0);
+		}
+
+		/// <summary>
+		/// With offsets, each character is drawn at x plus its laid out offset (from index first), so that
+		/// carets, selections and find boxes fall on it whatever the glyphs' widths at this scale; a tab is
+		/// laid out four spaces wide and draws nothing.
+		/// </summary>
+		private static void DrawRun(Graphics graphics, string text, TextAttributes attributes, float x, int baseline, float[] offsets, int first)
+		{
 			using (Font font = InkFont(attributes, GraphicsUnit.World))
 			using (Brush brush = new SolidBrush(attributes.Color.IsEmpty ? Color.Black : attributes.Color))
 			{
@@ -1308,7 +1318,18 @@ namespace Garviria.OnCourse.Ink
 				float y = baseline - ascent;
 				if (attributes.Baseline == Baseline.Superscript) y -= ascent / 2f;
 				else if (attributes.Baseline == Baseline.Subscript) y += ascent / 3f;
-				graphics.DrawString(text, font, brush, x, y, StringFormat.GenericTypographic);
+				if (offsets == null)
+				{
+					graphics.DrawString(text, font, brush, x, y, StringFormat.GenericTypographic);
+					return;
+				}
+				for (int k = 0; k < text.Length; k++)
+				{
+					if (text[k] != '\t')
+					{
+						graphics.DrawString(text[k].ToString(), font, brush, x + offsets[first + k], y, StringFormat.GenericTypographic);
+					}
+				}
 			}
 		}
 
