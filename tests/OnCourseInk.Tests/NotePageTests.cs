@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Threading;
+using System.Windows.Forms;
 using Garviria.OnCourse.Ink;
 using Microsoft.Ink;
 using Xunit;
@@ -64,6 +66,147 @@ namespace OnCourseInk.Tests
 			}
 			Assert.NotNull(text);
 			Assert.Equal("Hello ink world", text.GetPlainText());
+		}
+
+		[Fact]
+		public void CopyCutAndPasteBetweenNotesThenSelectAllAndDelete()
+		{
+			string file = NotePad.TempFile("pasted.ant");
+			using (NotePad from = new NotePad())
+			using (NotePad to = new NotePad())
+			{
+				Scribble scribble = from.Scribble;
+				scribble.StylusMode = new PenMode();
+				from.Stroke(new Point(100, 100), new Point(200, 130), new Point(300, 100));
+				scribble.StylusMode = new MouseMode();
+				from.Click(600, 500);
+				scribble.InsertElement(new PictureElement(from.Page, new Rectangle(12000, 2000, 1000, 750), new Bitmap(40, 30)));
+				from.Click(120, 400);
+				scribble.InsertText("Axolotl gills regrow");
+
+				// With no caret in text, Select All takes the page's ink and elements; they go over
+				// the clipboard into the other note.
+				from.Click(600, 500);
+				scribble.SelectAll();
+				scribble.Copy();
+				to.Scribble.StylusMode = new MouseMode();
+				to.Click(120, 200);
+				to.Scribble.Paste();
+				Assert.Single(to.Page.Ink.Strokes);
+				Assert.Single(to.Page.DrawElements.ToArray(), element => element is PictureElement);
+				Assert.Equal("Axolotl gills regrow", to.Text);
+
+				// With the caret in text, Select All takes the text to its end; cut, it is pasted as text.
+				from.Click(130, 400);
+				scribble.SelectAll();
+				scribble.Cut();
+				Assert.Equal(string.Empty, from.Text);
+				to.Click(120, 550);
+				to.Scribble.Paste();
+				Assert.Equal(2, to.Text.Split(new string[] { "Axolotl gills regrow" }, StringSplitOptions.None).Length - 1);
+
+				from.Click(600, 500);
+				scribble.SelectAll();
+				scribble.Delete();
+				Assert.Empty(from.Page.Ink.Strokes);
+				Assert.Empty(from.Page.DrawElements);
+				to.Document.Save(file, true);
+			}
+
+			Document reopened = new Document();
+			reopened.Load(file);
+			Assert.Single(reopened.Pages[0].Ink.Strokes);
+			Assert.Single(reopened.Pages[0].DrawElements.ToArray(), element => element is PictureElement);
+		}
+
+		[Fact]
+		public void SelectAllOnAnEmptyPageFramesItAndDeleteKeepsThePage()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				Scribble scribble = pad.Scribble;
+				scribble.StylusMode = new MouseMode();
+				scribble.SelectAll();
+				Assert.IsType<PageSelection>(scribble.Selection);
+
+				// The dotted frame is drawn one pixel wide (in ink units Mono took minutes on screen).
+				int left = scribble.InkSpaceToPixel(new Point(100, 100)).X;
+				int dark = 0;
+				using (Bitmap bitmap = new Bitmap(scribble.Width, scribble.Height))
+				{
+					scribble.DrawToBitmap(bitmap, new Rectangle(Point.Empty, bitmap.Size));
+					for (int y = 0; y < bitmap.Height; y++)
+					{
+						if (bitmap.GetPixel(left, y).GetBrightness() < 0.3f) dark++;
+					}
+				}
+				Assert.True(dark > scribble.Height / 4, "no frame at " + left);
+
+				scribble.Delete();
+				Assert.Single(pad.Document.Pages);
+				Assert.True(pad.Page.IsEmpty);
+			}
+		}
+
+		[Fact]
+		public void TextIsDrawnWhereItsCaretsAndFindBoxesStand()
+		{
+			Document document = new Document();
+			Page page = new Page(document);
+			document.Pages.Add(page);
+			TextElement text = new TextElement(page, 0, 0, 0, TextAttributes.Default);
+			text.Insert(0, "\tThe duck has a bill and webbed feet, and a long line of words follows its bill.", TextAttributes.Default);
+			using (Bitmap bitmap = new Bitmap(1000, 40))
+			using (Graphics graphics = Graphics.FromImage(bitmap))
+			{
+				graphics.Clear(Color.White);
+				graphics.ScaleTransform(graphics.DpiX / 2540, graphics.DpiY / 2540);
+				text.Draw(new DrawElementArgs(graphics, text.BoundingBox));
+				int first = -1, last = -1;
+				for (int x = 0; x < bitmap.Width; x++)
+				{
+					for (int y = 0; y < bitmap.Height; y++)
+					{
+						if (bitmap.GetPixel(x, y).GetBrightness() < 0.5f)
+						{
+							first = first < 0 ? x : first;
+							last = x;
+						}
+					}
+				}
+				// After the tab and at the end of the line, the glyphs sit at the carets around them.
+				float scale = graphics.DpiX / 2540;
+				Assert.InRange(first, text.GetCursorCaret(1, 1, 1).X * scale - 1, text.GetCursorCaret(1, 1, 1).X * scale + 3);
+				Assert.InRange(last, text.GetCursorCaret(text.Length, 1, 1).X * scale - 4, text.GetCursorCaret(text.Length, 1, 1).X * scale + 1);
+			}
+		}
+
+		[Fact]
+		public void PointingAtAWideTextShowsItsBarWithoutAnError()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				Scribble scribble = pad.Scribble;
+				scribble.StylusMode = new MouseMode();
+				pad.Click(30, 200);
+				scribble.InsertText("A typed line that runs over most of the width of the page, as the lines of a text file imported as a note do when it is opened.");
+				// The mouse timer shows the text's bar over its box, a gradient filled in pixels (in
+				// ink units as wide as this, Mono's fill failed with OutOfMemory on screen).
+				Exception error = null;
+				ThreadExceptionEventHandler painting = delegate(object sender, ThreadExceptionEventArgs e) { error = e.Exception; };
+				Application.ThreadException += painting;
+				try
+				{
+					Cursor.Position = scribble.PointToScreen(new Point(200, 220));
+					NotePad.Pump(300);
+					scribble.Refresh();
+				}
+				finally
+				{
+					Application.ThreadException -= painting;
+				}
+				Assert.Null(error);
+			}
 		}
 
 		[Fact]
