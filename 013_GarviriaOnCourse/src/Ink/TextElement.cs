@@ -278,9 +278,10 @@ namespace Garviria.OnCourse.Ink
 			return range.PlainText;
 		}
 
+		/// <summary>Every character, the final paragraph mark too: a selection that runs to the end of the text ends before it.</summary>
 		public string GetRawText()
 		{
-			lock (SyncRoot) { return fText.ToString(0, fText.Length - 1); }
+			lock (SyncRoot) { return fText.ToString(); }
 		}
 
 		public string GetRawText(int cursor, int length)
@@ -290,7 +291,7 @@ namespace Garviria.OnCourse.Ink
 
 		public string GetPlainText()
 		{
-			return RawTextToPlainText(GetRawText());
+			return RawTextToPlainText(GetRawText(0, Length));
 		}
 
 		public string GetPlainText(int cursor, int length)
@@ -1277,8 +1278,8 @@ namespace Garviria.OnCourse.Ink
 						bool endOfRun = i == line.End || !SameLook((TextAttributes)fCharacters[i], (TextAttributes)fCharacters[runStart]);
 						if (endOfRun && i > runStart)
 						{
-							string text = fText.ToString(runStart, i - runStart).Replace('\t', ' ');
-							DrawRun(graphics, text, (TextAttributes)fCharacters[runStart], line.X + line.Offsets[runStart - line.Start], line.Baseline);
+							string text = fText.ToString(runStart, i - runStart);
+							DrawRun(graphics, text, (TextAttributes)fCharacters[runStart], line.X, line.Baseline, line.Offsets, runStart - line.Start);
 							runStart = i;
 						}
 						else if (endOfRun)
@@ -1297,11 +1298,18 @@ namespace Garviria.OnCourse.Ink
 			return a.Font == b.Font && a.Color == b.Color && a.Baseline == b.Baseline && a.Link == b.Link;
 		}
 
-		/// <summary>
-		/// The run is filled as outlines: Mono's print surface puts DrawString's text at the device
-		/// pixels of its place taken as points, which scatters a printed page's text.
-		/// </summary>
 		private static void DrawRun(Graphics graphics, string text, TextAttributes attributes, float x, int baseline)
+		{
+			DrawRun(graphics, text, attributes, x, baseline, null, 0);
+		}
+
+		/// <summary>
+		/// With offsets, each character is drawn at x plus its laid out offset (from index first), so that
+		/// carets, selections and find boxes fall on it whatever the glyphs' widths at this scale; a tab is
+		/// laid out four spaces wide and draws nothing. The run is filled as outlines: Mono's print surface puts
+		/// DrawString's text at the device pixels of its place taken as points, which scatters a printed page's text.
+		/// </summary>
+		private static void DrawRun(Graphics graphics, string text, TextAttributes attributes, float x, int baseline, float[] offsets, int first)
 		{
 			using (Font font = InkFont(attributes, GraphicsUnit.World))
 			using (Brush brush = new SolidBrush(attributes.Color.IsEmpty ? Color.Black : attributes.Color))
@@ -1313,7 +1321,20 @@ namespace Garviria.OnCourse.Ink
 				float y = baseline - ascent;
 				if (attributes.Baseline == Baseline.Superscript) y -= ascent / 2f;
 				else if (attributes.Baseline == Baseline.Subscript) y += ascent / 3f;
-				path.AddString(text, family, (int)font.Style, font.Size, new PointF(x, y), StringFormat.GenericTypographic);
+				if (offsets == null)
+				{
+					path.AddString(text, family, (int)font.Style, font.Size, new PointF(x, y), StringFormat.GenericTypographic);
+				}
+				else
+				{
+					for (int k = 0; k < text.Length; k++)
+					{
+						if (text[k] != '\t')
+						{
+							path.AddString(text[k].ToString(), family, (int)font.Style, font.Size, new PointF(x + offsets[first + k], y), StringFormat.GenericTypographic);
+						}
+					}
+				}
 				graphics.FillPath(brush, path);
 			}
 		}
@@ -1461,7 +1482,7 @@ namespace Garviria.OnCourse.Ink
 
 		internal static void SaveTextRange(XmlWriter xml, TextRange range)
 		{
-			xml.WriteStartElement("textRange");
+			xml.WriteStartElement("textrange");
 			SaveParagraphs(xml, range.Paragraphs);
 			SaveRuns(xml, range.RawText, range.Characters);
 			xml.WriteEndElement();
