@@ -1,7 +1,9 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Collections.Generic;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Garviria.OnCourse;
 using Garviria.OnCourse.Dialogs;
@@ -94,6 +96,73 @@ namespace OnCourse.Tests
 				Ui.Find<ToolStrip>(explorer).Items["fNewNote"].PerformClick();
 				Assert.True(Ui.PumpUntil(delegate { return frame.Browser.NavTarget is NotePage; }, 10000));
 				frame.Close();
+			}
+		}
+
+		private static List<FileList> FileLists(Control root)
+		{
+			List<FileList> found = new List<FileList>();
+			foreach (Control child in root.Controls)
+			{
+				if (child is FileList) found.Add((FileList)child);
+				found.AddRange(FileLists(child));
+			}
+			return found;
+		}
+
+		[Fact]
+		public void RenameCutShortByARefreshAndClosedPagesLeaveNoFileListBehind()
+		{
+			string root = Ui.TempFolder("Notes");
+			File.WriteAllText(Path.Combine(root, "plan.txt"), "week plan");
+			NoteSettings.Initialize(root);
+			Exception thrown = null;
+			ThreadExceptionEventHandler record = delegate(object sender, ThreadExceptionEventArgs e) { thrown = e.Exception; };
+			Application.ThreadException += record;
+			try
+			{
+				using (MainFrame frame = new MainFrame())
+				{
+					frame.Show();
+					frame.ProcessCommandLine(new string[0]);
+					Assert.True(Ui.PumpUntil(delegate { return frame.Browser.NavTarget is NoteExplorer; }, 10000));
+					FileList files = Ui.Find<FileList>((Control)frame.Browser.NavTarget);
+					ListView list = Ui.Find<ListView>(files);
+					Assert.True(Ui.PumpUntil(delegate { return Item(list, "plan.txt") != null; }, 10000));
+
+					// A rename is open when a change in the folder brings the list's refresh due
+					// (the watcher restarts its timer); the edit ends as the focus leaves it, and
+					// the refresh cancels it.
+					Item(list, "plan.txt").Selected = true;
+					files.ExecuteCommand(new RenameCommand());
+					Ui.Pump(100);
+					System.Windows.Forms.Timer refresh = (System.Windows.Forms.Timer)typeof(FileList).GetField("fRefreshTimer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(files);
+					refresh.Start();
+					Thread.Sleep(700);
+					Ui.Answering(delegate { return DialogResult.OK; }, delegate
+					{
+						list.Focus();
+						Ui.Pump(300);
+					});
+					Assert.Null(thrown);
+					Assert.True(File.Exists(Path.Combine(root, "plan.txt")));
+					Assert.NotNull(Item(list, "plan.txt"));
+
+					// Split view replaces the page, closing the window closes the split: each
+					// file list goes with its page.
+					List<FileList> lists = FileLists(frame);
+					frame.Browser.Navigate(SplitNavTarget.CreateUriFromTwo(NoteSettings.CreateNoteExplorerUri(string.Empty), NoteSettings.CreateNoteExplorerUri(string.Empty)));
+					Assert.True(Ui.PumpUntil(delegate { return frame.Browser.NavTarget is SplitNavTarget; }, 10000));
+					Assert.True(files.IsDisposed);
+					lists.AddRange(FileLists(frame));
+					Assert.Equal(3, lists.Count);
+					frame.Close();
+					Assert.True(lists.TrueForAll(delegate(FileList each) { return each.IsDisposed; }));
+				}
+			}
+			finally
+			{
+				Application.ThreadException -= record;
 			}
 		}
 	}

@@ -911,11 +911,13 @@ namespace Garviria.OnCourse.Notes
         private void ListView_AfterLabelEdit(object sender, LabelEditEventArgs e)
         {
             fIsEditing = false;
-            // A null label means the edit was cancelled or left unchanged; the IndexOfAny check
-            // below runs only while the edit still stands, so it never sees null.
+            // A null label means the edit was cancelled or left unchanged: there is nothing to
+            // rename. When a refresh of the list cancels the edit, Mono raises this once more with
+            // the item already removed (index -1).
             if ((e.Label == null) || (e.Label.Length == 0))
             {
                 e.CancelEdit = true;
+                return;
             }
             ListViewItem item = fListView.Items[e.Item];
             string itemPath = GetFullPath(item);
