@@ -178,9 +178,23 @@ namespace Garviria.OnCourse
 			Activate();
 		}
 
+		/// <summary>
+		/// What the frame opens comes to the front. The browser takes a held Ctrl key for a
+		/// Ctrl-click on a link (a tab behind the others), and Ctrl is still down when the command
+		/// came from its key (Ctrl+T, Ctrl+N).
+		/// </summary>
 		private void Open(Uri uri, NavigationFlags flags)
 		{
-			fBrowser.Navigate(uri, string.Empty, flags);
+			bool newTabOnControlKey = TabbedBrowser.NewTabOnControlKey;
+			TabbedBrowser.NewTabOnControlKey = false;
+			try
+			{
+				fBrowser.Navigate(uri, string.Empty, flags);
+			}
+			finally
+			{
+				TabbedBrowser.NewTabOnControlKey = newTabOnControlKey;
+			}
 		}
 
 		private void CloseTab()
