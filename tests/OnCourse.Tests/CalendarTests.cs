@@ -50,6 +50,28 @@ namespace OnCourse.Tests
 			box.Modified = true;
 		}
 
+		/// <summary>
+		/// Clicks the cell of the given column in the row that shows the task, as the mouse does.
+		/// </summary>
+		private static void ClickTask(DataGridView grid, int column, string text)
+		{
+			foreach (DataGridViewRow row in grid.Rows)
+			{
+				if (object.Equals(row.Cells["textDataGridViewTextBoxColumn"].Value, text))
+				{
+					Rectangle cell = grid.GetCellDisplayRectangle(column, row.Index, false);
+					MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0);
+					foreach (string method in new string[] { "OnMouseDown", "OnMouseUp", "OnMouseClick" })
+					{
+						typeof(DataGridView).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { e });
+					}
+					Ui.Pump(50);
+					return;
+				}
+			}
+			Assert.Fail(text + " is not listed");
+		}
+
 		private static string CalendarFilePath()
 		{
 			string path = Path.Combine(Ui.TempFolder("calendar"), "Calendar.xml");
@@ -242,6 +264,44 @@ namespace OnCourse.Tests
 				{
 					if (form is TaskForm) form.Dispose();
 				}
+				frame.Close();
+			}
+		}
+
+		[Fact]
+		public void TickingATasksBoxChangesThatTaskAlone()
+		{
+			string path = CalendarFilePath();
+			string[] texts = new string[] { "Sketch the poster", "Print the poster", "Hang the poster" };
+			int[] ids = new int[texts.Length];
+			for (int i = 0; i < texts.Length; i++)
+			{
+				CalendarSet.TasksRow task = CalendarData.CalendarSet.Tasks.NewTasksRow();
+				task.Text = texts[i];
+				CalendarData.CalendarSet.Tasks.AddTasksRow(task);
+				ids[i] = task.Id;
+			}
+
+			using (MainFrame frame = new MainFrame())
+			{
+				frame.Show();
+				TabbedBrowser browser = frame.Browser;
+				browser.Navigate(TabbedBrowser.CreateUriFromType(typeof(CalendarPage)), string.Empty, NavigationFlags.None);
+				Assert.True(Ui.PumpUntil(delegate { return browser.NavTarget is CalendarPage; }, 10000));
+				TaskList tasks = Ui.Find<TaskList>((Control)browser.NavTarget);
+				Field<ToolStripButton>(tasks, "fShowCompletedTasks").Checked = true;
+				DataGridView grid = Field<DataGridView>(tasks, "fTaskView");
+				int completed = Field<DataGridViewColumn>(tasks, "completedDataGridViewCheckBoxColumn").Index;
+				int text = Field<DataGridViewColumn>(tasks, "textDataGridViewTextBoxColumn").Index;
+
+				// Ticked, then another task clicked: the list is sorted on the box, so the ticked task
+				// moves down as its value is written; the task that takes its row stays open.
+				ClickTask(grid, completed, "Print the poster");
+				ClickTask(grid, text, "Hang the poster");
+				CalendarSet saved = Reload(path);
+				Assert.False(saved.Tasks.FindById(ids[0]).Completed);
+				Assert.True(saved.Tasks.FindById(ids[1]).Completed);
+				Assert.False(saved.Tasks.FindById(ids[2]).Completed);
 				frame.Close();
 			}
 		}

@@ -135,6 +135,7 @@ namespace Garviria.OnCourse.Calendar
             this.fTaskView.Leave += new System.EventHandler(this.TaskView_Leave);
             this.fTaskView.CellFormatting += new System.Windows.Forms.DataGridViewCellFormattingEventHandler(this.TaskView_CellFormatting);
             this.fTaskView.CellEndEdit += new System.Windows.Forms.DataGridViewCellEventHandler(this.TaskView_CellEndEdit);
+            this.fTaskView.CellValidated += new System.Windows.Forms.DataGridViewCellEventHandler(this.TaskView_CellValidated);
             this.fTaskView.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.TaskView_CellValueChanged);
             this.fTaskView.DataError += new System.Windows.Forms.DataGridViewDataErrorEventHandler(this.TaskView_DataError);
             this.fTaskView.SelectionChanged += new System.EventHandler(this.TaskView_SelectionChanged);
@@ -755,6 +756,18 @@ namespace Garviria.OnCourse.Calendar
         {
             // When focus leaves, selections change to the inactive caption colour.
             fTaskView.DefaultCellStyle.SelectionBackColor = SystemColors.InactiveCaption;
+        }
+
+        /// <summary>
+        /// Mono's grid raises this just before it writes the edited value to the task, with the cell
+        /// still in edit mode. The view is sorted on the edited columns, so the write moves the row;
+        /// the grid then rebuilds its rows and ends the edit it still sees open once more, writing
+        /// the same value into the task that has moved into that row. Leaving edit mode here (the
+        /// value is already taken) leaves the write to the edited task alone.
+        /// </summary>
+        private void TaskView_CellValidated(object sender, DataGridViewCellEventArgs e)
+        {
+            fTaskView.CancelEdit();
         }
 
         /// <summary>
