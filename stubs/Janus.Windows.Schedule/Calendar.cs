@@ -2,8 +2,9 @@
  * Stand-in for Janus.Windows.Schedule.Calendar: a month calendar drawn plainly. It shows the month
  * of FirstMonth as six weeks starting on FirstDayOfWeek, with arrows to page months. Clicking a day
  * sets CurrentDate (raising CurrentDateChanged) and, when a Schedule is linked, shows that day (or
- * its week with the Week selection style) in the schedule; paging raises DatesChanged. MinDate and
- * MaxDate are the first and last dates shown.
+ * its week with the Week selection style) in the schedule; paging raises DatesChanged. A linked
+ * schedule's own moves (its Date set, MoveNext, MovePrevious) move the calendar to its date too.
+ * MinDate and MaxDate are the first and last dates shown.
  */
 using System;
 using System.ComponentModel;
@@ -52,16 +53,18 @@ namespace Janus.Windows.Schedule
 		public DateTime CurrentDate
 		{
 			get { return fCurrentDate; }
-			set
-			{
-				DateTime date = value.Date;
-				if (date < MinDate || date > MaxDate) SetFirstMonth(date);
-				if (date == fCurrentDate) return;
-				fCurrentDate = date;
-				ShowInSchedule();
-				Invalidate();
-				if (CurrentDateChanged != null) CurrentDateChanged(this, EventArgs.Empty);
-			}
+			set { SetCurrentDate(value, true); }
+		}
+
+		private void SetCurrentDate(DateTime value, bool showInSchedule)
+		{
+			DateTime date = value.Date;
+			if (date < MinDate || date > MaxDate) SetFirstMonth(date);
+			if (date == fCurrentDate) return;
+			fCurrentDate = date;
+			if (showInSchedule) ShowInSchedule();
+			Invalidate();
+			if (CurrentDateChanged != null) CurrentDateChanged(this, EventArgs.Empty);
 		}
 
 		public DateTime FirstMonth
@@ -89,14 +92,27 @@ namespace Janus.Windows.Schedule
 		public Schedule Schedule
 		{
 			get { return fSchedule; }
-			set { fSchedule = value; ShowInSchedule(); }
+			set
+			{
+				if (fSchedule != null) fSchedule.DatesChanged -= new EventHandler(Schedule_DatesChanged);
+				fSchedule = value;
+				ShowInSchedule();
+				if (fSchedule != null) fSchedule.DatesChanged += new EventHandler(Schedule_DatesChanged);
+			}
+		}
+
+		/// <summary>The schedule went to another date itself: the calendar shows it, leaving the schedule's view as it is.</summary>
+		private void Schedule_DatesChanged(object sender, EventArgs e)
+		{
+			SetCurrentDate(fSchedule.Date, false);
 		}
 
 		private void ShowInSchedule()
 		{
 			if (fSchedule == null) return;
-			if (SelectionStyle == CalendarSelectionStyle.Week && fSchedule.View == ScheduleView.Day) fSchedule.View = ScheduleView.Week;
+			// The date first: the schedule reports each change back (Schedule_DatesChanged).
 			fSchedule.Date = fCurrentDate;
+			if (SelectionStyle == CalendarSelectionStyle.Week && fSchedule.View == ScheduleView.Day) fSchedule.View = ScheduleView.Week;
 		}
 
 		/// <summary>The first date shown (the start of the week holding the 1st of FirstMonth).</summary>
