@@ -1464,14 +1464,15 @@ namespace NordeRixSuiteForms
 
 		/// <summary>
 		/// Rebuilds the editor after SaveSettings and empties it without triggering a save. It then
-		/// pushes the stored date back through NoteDate and resubscribes to save broadcasts.
+		/// loads the stored date's note again, which brings the new editor to the front, and
+		/// resubscribes to save broadcasts.
 		/// </summary>
 		public void UpdatePage()
 		{
             InitializeEditBox();
 			this.ManuallySetEditBoxRtf("");
 			this.ManuallySetEditBoxText("");
-			this.NoteDate = NoteDate;
+			this._Load();
 			this.EditBox.Enabled = true;
 
 			NordeRixSuiteAddIn.Connect.DailyNoteSaved += new NordeRixSuiteAddIn.Connect.DailyNoteSavedDelegate(Connect_DailyNoteSaved);

@@ -33,6 +33,7 @@ namespace OutlookHost
                 addInPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, addInPath);
             }
             Application.EnableVisualStyles();
+            Application.AddMessageFilter(new ClickFocus());
             // The add-in runs on the window thread, as in Outlook: item events it subscribes to reach it there.
             System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             Host host = new Host(store);
@@ -50,6 +51,34 @@ namespace OutlookHost
             }
             Application.Run(new ExplorerForm(host));
             return 0;
+        }
+
+        /// <summary>
+        /// A mouse press gives the focus to the control pressed, as on Windows. Mono moves the focus on a click
+        /// only within a window that holds it, and leaves a window with none when its focused control goes (a
+        /// folder's view replaced) or another window of the program closes; without a window manager (Xvfb)
+        /// nothing gives it back, so keys typed after the click went nowhere.
+        /// </summary>
+        private sealed class ClickFocus : IMessageFilter
+        {
+            public bool PreFilterMessage(ref Message m)
+            {
+                // WM_LBUTTONDOWN, WM_RBUTTONDOWN
+                if (m.Msg == 0x201 || m.Msg == 0x204)
+                {
+                    Control control = Control.FromHandle(m.HWnd);
+                    while (control != null && !control.CanSelect)
+                    {
+                        control = control.Parent;
+                    }
+                    Form form = control == null ? null : control.FindForm();
+                    if (form != null && !form.ContainsFocus)
+                    {
+                        control.Focus();
+                    }
+                }
+                return false;
+            }
         }
     }
 }
