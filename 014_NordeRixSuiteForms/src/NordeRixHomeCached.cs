@@ -2354,6 +2354,9 @@ namespace NordeRixSuiteForms {
             // 
             this.FolderButton1.Name = "FolderButton1";
             this.FolderButton1.Style = System.Windows.Forms.ToolBarButtonStyle.DropDownButton;
+            // Mono raises ButtonDropDown only for a drop-down button with a menu (Windows for every one): an empty
+            // menu, which Mono does not show, lets the arrow open the folder picker.
+            this.FolderButton1.DropDownMenu = new System.Windows.Forms.ContextMenu();
             this.FolderButton1.Text = "Inbox";
             // 
             // DailyNotesButton

@@ -1,8 +1,8 @@
 /*
  * Stand-in for the Outlook object model, part of the Outlook host stand-in: the application, its
  * MAPI namespace over one MapiStore store folder, the explorer and inspector windows (as objects;
- * the stand-in Outlook program draws them) with their events, the Outlook Bar and the options
- * property pages. Plain managed objects, not COM objects.
+ * the stand-in Outlook program draws them) with their events, the Outlook Bar, the options
+ * property pages and the Select Folder dialog of PickFolder. Plain managed objects, not COM objects.
  */
 using System;
 using System.Collections;
@@ -229,10 +229,55 @@ namespace Microsoft.Office.Interop.Outlook
             return new MAPIFolder(this, m_store.GetDefaultFolder(which));
         }
 
-        /// <summary>The folder picker has no dialog here: it answers as a cancelled pick.</summary>
+        /// <summary>
+        /// Outlook's Select Folder dialog: the store's folder tree in a small window; the folder
+        /// chosen with OK (or a double-click), null on Cancel.
+        /// </summary>
         public MAPIFolder PickFolder()
         {
-            return null;
+            using (System.Windows.Forms.Form dialog = new System.Windows.Forms.Form())
+            {
+                dialog.Text = "Select Folder";
+                dialog.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
+                dialog.MinimizeBox = false;
+                dialog.MaximizeBox = false;
+                dialog.ShowInTaskbar = false;
+                dialog.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+                dialog.ClientSize = new System.Drawing.Size(300, 340);
+                System.Windows.Forms.TreeView tree = new System.Windows.Forms.TreeView();
+                tree.SetBounds(8, 8, 284, 286);
+                tree.HideSelection = false;
+                tree.Nodes.Add(FolderNode(TopFolder));
+                tree.ExpandAll();
+                // The choice is kept as it is made: Mono's tree forgets its selected node when the dialog closes.
+                MAPIFolder chosen = (MAPIFolder)tree.Nodes[0].Tag;
+                tree.AfterSelect += delegate(object sender, System.Windows.Forms.TreeViewEventArgs e) { chosen = (MAPIFolder)e.Node.Tag; };
+                tree.SelectedNode = tree.Nodes[0];
+                tree.NodeMouseDoubleClick += delegate { dialog.DialogResult = System.Windows.Forms.DialogResult.OK; };
+                System.Windows.Forms.Button ok = new System.Windows.Forms.Button();
+                ok.Text = "OK";
+                ok.DialogResult = System.Windows.Forms.DialogResult.OK;
+                ok.SetBounds(136, 304, 75, 25);
+                System.Windows.Forms.Button cancel = new System.Windows.Forms.Button();
+                cancel.Text = "Cancel";
+                cancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+                cancel.SetBounds(217, 304, 75, 25);
+                dialog.Controls.AddRange(new System.Windows.Forms.Control[] { tree, ok, cancel });
+                dialog.AcceptButton = ok;
+                dialog.CancelButton = cancel;
+                return dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK ? chosen : null;
+            }
+        }
+
+        private static System.Windows.Forms.TreeNode FolderNode(MAPIFolder folder)
+        {
+            System.Windows.Forms.TreeNode node = new System.Windows.Forms.TreeNode(folder.Name);
+            node.Tag = folder;
+            foreach (MAPIFolder child in folder.Folders)
+            {
+                node.Nodes.Add(FolderNode(child));
+            }
+            return node;
         }
 
         public MAPIFolder GetFolderFromID(string EntryIDFolder, object EntryIDStore)

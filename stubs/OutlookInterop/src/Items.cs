@@ -31,7 +31,13 @@ namespace Microsoft.Office.Interop.Outlook
         void Delete();
     }
     public interface _MeetingItem { }
-    public interface _NoteItem { }
+    /// <summary>The members the add-in calls through the note's interface by reflection.</summary>
+    public interface _NoteItem
+    {
+        object Parent { get; }
+        string EntryID { get; }
+        void Delete();
+    }
     public interface _PostItem { }
     public interface _RemoteItem { }
     public interface _ReportItem { }
