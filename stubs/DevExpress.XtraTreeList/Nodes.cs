@@ -1,7 +1,8 @@
 /*
  * Stand-in for DevExpress.XtraTreeList.Nodes: a tree-list node holds one value per column, an id
- * unique in its tree, images, a Tag, its child nodes and its expanded state. TreeListOperation and
- * the nodes iterator visit the nodes depth first, parents before children.
+ * unique in its tree, images, a Tag, its child nodes and its expanded state. A sorted tree list's
+ * node collections are in its sort order. TreeListOperation and the nodes iterator visit the nodes
+ * depth first, parents before children.
  */
 using System;
 using System.Collections;
@@ -193,6 +194,7 @@ namespace DevExpress.XtraTreeList.Nodes
 		private List<TreeListNode> fList = new List<TreeListNode>();
 		private TreeList fTreeList;
 		private TreeListNode fParentNode;
+		private int fSortStamp = -1;
 
 		internal TreeListNodes(TreeList treeList, TreeListNode parentNode)
 		{
@@ -202,12 +204,26 @@ namespace DevExpress.XtraTreeList.Nodes
 
 		public TreeListNode this[int index]
 		{
-			get { return fList[index]; }
+			get { return Items[index]; }
 		}
 
 		public int Count
 		{
 			get { return fList.Count; }
+		}
+
+		/// <summary>The nodes in the tree list's sort order, sorted again after each change to the tree.</summary>
+		private List<TreeListNode> Items
+		{
+			get
+			{
+				if (fTreeList != null && fSortStamp != fTreeList.SortStamp)
+				{
+					fSortStamp = fTreeList.SortStamp;
+					fTreeList.SortNodes(fList);
+				}
+				return fList;
+			}
 		}
 
 		public TreeListNode ParentNode
@@ -222,17 +238,17 @@ namespace DevExpress.XtraTreeList.Nodes
 
 		public TreeListNode FirstNode
 		{
-			get { return fList.Count > 0 ? fList[0] : null; }
+			get { return fList.Count > 0 ? Items[0] : null; }
 		}
 
 		public TreeListNode LastNode
 		{
-			get { return fList.Count > 0 ? fList[fList.Count - 1] : null; }
+			get { return fList.Count > 0 ? Items[fList.Count - 1] : null; }
 		}
 
 		public int IndexOf(TreeListNode node)
 		{
-			return fList.IndexOf(node);
+			return Items.IndexOf(node);
 		}
 
 		public bool Contains(TreeListNode node)
@@ -257,7 +273,7 @@ namespace DevExpress.XtraTreeList.Nodes
 
 		internal void InsertInternal(int index, TreeListNode node)
 		{
-			fList.Insert(Math.Max(0, Math.Min(index, fList.Count)), node);
+			Items.Insert(Math.Max(0, Math.Min(index, fList.Count)), node);
 			node.Owner = this;
 		}
 
@@ -269,7 +285,7 @@ namespace DevExpress.XtraTreeList.Nodes
 
 		public IEnumerator GetEnumerator()
 		{
-			return fList.ToArray().GetEnumerator();
+			return Items.ToArray().GetEnumerator();
 		}
 	}
 

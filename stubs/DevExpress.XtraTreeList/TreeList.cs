@@ -1,10 +1,11 @@
 /*
  * Stand-in for DevExpress.XtraTreeList.TreeList: a Windows Forms control holding a tree of nodes in
  * unbound mode (AppendNode), with columns, one focused node and column, a multi-selection, expand
- * and collapse, sorting by a column (CompareNodeValues may decide), the in-place editor of the
- * focused cell taken from the column's repository item, hit testing and node drag. It draws plain
- * rows: indent, tree lines, expand buttons, node images and cell text, raising CustomDrawNodeImages
- * and CustomDrawNodeCell with the real bounds. Layouts are kept in the current user's registry.
+ * and collapse, sorting by a column (CompareNodeValues may decide; the nodes are kept in the sort
+ * order), the in-place editor of the focused cell taken from the column's repository item, hit
+ * testing and node drag. It draws plain rows: indent, tree lines, expand buttons, node images and
+ * cell text, raising CustomDrawNodeImages and CustomDrawNodeCell with the real bounds. Layouts are
+ * kept in the current user's registry.
  */
 using System;
 using System.Collections;
@@ -351,19 +352,21 @@ namespace DevExpress.XtraTreeList
 
 		private void AddVisible(TreeListNodes nodes, List<TreeListNode> list)
 		{
-			foreach (TreeListNode node in SortedChildren(nodes))
+			foreach (TreeListNode node in nodes)
 			{
 				list.Add(node);
 				if (node.Expanded) AddVisible(node.Nodes, list);
 			}
 		}
 
-		private List<TreeListNode> SortedChildren(TreeListNodes nodes)
+		/// <summary>Changes with every change that can move a node in the sort order; a node collection sorts itself again on its next read.</summary>
+		internal int SortStamp { get; private set; }
+
+		/// <summary>Puts sibling nodes in the sort order (by the sort column, CompareNodeValues deciding); equal ones keep their order.</summary>
+		internal void SortNodes(List<TreeListNode> list)
 		{
-			List<TreeListNode> list = new List<TreeListNode>();
-			foreach (TreeListNode node in nodes) list.Add(node);
 			TreeListColumn sortColumn = GetSortColumn(0);
-			if (sortColumn == null) return list;
+			if (sortColumn == null) return;
 			List<TreeListNode> original = new List<TreeListNode>(list);
 			list.Sort(delegate(TreeListNode a, TreeListNode b)
 			{
@@ -384,7 +387,6 @@ namespace DevExpress.XtraTreeList
 				if (sortColumn.SortOrder == SortOrder.Descending) result = -result;
 				return result != 0 ? result : original.IndexOf(a).CompareTo(original.IndexOf(b));
 			});
-			return list;
 		}
 
 		public int VisibleNodesCount
@@ -413,13 +415,16 @@ namespace DevExpress.XtraTreeList
 
 		internal void OnNodeValueChanged(TreeListNode node, TreeListColumn column, object value)
 		{
+			SortStamp++;
+			fVisibleNodes = null;
 			if (CellValueChanged != null && column != null) CellValueChanged(this, new CellValueChangedEventArgs(node, column, value));
-			InvalidateNode(node);
+			Invalidate();
 		}
 
 		/// <summary>After nodes are added, moved or removed: the first node takes the focus when none has it.</summary>
 		private void NodesChanged()
 		{
+			SortStamp++;
 			fVisibleNodes = null;
 			if (fUpdateCount > 0) return;
 			if (fFocusedNode == null && fNodes.Count > 0)
@@ -732,6 +737,7 @@ namespace DevExpress.XtraTreeList
 
 		public void LayoutChanged()
 		{
+			SortStamp++;
 			fVisibleNodes = null;
 			UpdateScrollBar();
 			if (ActiveEditor != null) ActiveEditor.Bounds = CellBounds(fEditorNode, fEditorColumn, true);
