@@ -203,6 +203,13 @@ namespace NordeRixSuiteForms.Tests
 				MailItem report = pages.Application.Inspectors.Cast<Inspector>().Select(i => i.CurrentItem).OfType<MailItem>().Single();
 				Assert.Contains("Book the hall", report.HTMLBody);
 
+				// A summary report of the project leaves the progress preview listing each step once.
+				pages.Modal(() => Pages.Call(box, "btnProgress_Click", null, EventArgs.Empty));
+				Select(pages, tree, tree.Nodes[0]);
+				pages.Answer = Fill("rbEntireProject", null, "rbSummaryReport", null);
+				pages.Modal(() => Pages.Call(box, "EmailReport"));
+				Assert.Equal(2, ((TreeView)Pages.Field(summary, "treeTasks")).Nodes.Cast<TreeNode>().Sum(n => n.Nodes.Count));
+
 				pages.Answer = Fill("fName", "Launch 2027");
 				pages.Modal(() => Pages.Call(box, "OnRenameProject"));
 				Assert.Equal("Launch 2027", tabs.SelectedTab.Text);

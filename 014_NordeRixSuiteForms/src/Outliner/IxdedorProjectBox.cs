@@ -2471,6 +2471,9 @@ namespace NordeRixSuiteForms.Outliner
                         }
                     }
                 }
+                // A summary's roll-up added its tasks to the progress preview's tree as well: the
+                // preview is filled again, so that it lists them once.
+                this.UpdatePreviewBody();
                 // Get a new email message and append the body w/ our EntryList.
                 {
                     Outlook.MAPIFolder	drafts	= null;
