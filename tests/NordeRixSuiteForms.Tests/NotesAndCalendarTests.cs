@@ -37,32 +37,59 @@ namespace NordeRixSuiteForms.Tests
 			Pages.Call(page, toolbar + "_ButtonClick", Pages.Field(page, toolbar), new ToolBarButtonClickEventArgs((ToolBarButton)Pages.Field(page, button)));
 		}
 
+		/// <summary>Text typed into the shown note: each character as the window hands a typed one to the editor.</summary>
+		private static void Type(Pages pages, RichTextBox box, string text)
+		{
+			MethodInfo wndProc = typeof(RichTextBox).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
+			box.Focus();
+			foreach (char c in text)
+			{
+				wndProc.Invoke(box, new object[] { Message.Create(box.Handle, 0x102, (IntPtr)c, IntPtr.Zero) });
+			}
+			pages.Pump(100);
+		}
+
+		private static JournalItem Note(Pages pages, DateTime day)
+		{
+			return pages.Folder(OlDefaultFolders.olFolderJournal).Items.Cast<JournalItem>().Single(j => j.Start == day);
+		}
+
 		[Fact]
-		public void DailyNoteIsKeptAsTheDaysJournalItemAndReloadedWhenTheDayComesBack()
+		public void DailyNotesTypedForTwoDaysAreKeptAsTheirJournalItemsAndShownAgain()
 		{
 			using (Pages pages = new Pages())
 			{
-				object page = Pages.Field(pages.Show<NordeRixHome>("Home"), "control");
+				NordeRixHome home = pages.Show<NordeRixHome>("Home");
+				object page = Pages.Field(home, "control");
 				DailyNotes notes = (DailyNotes)Pages.Field(page, "DailyNote");
-				RichTextBox box = (RichTextBox)Pages.Field(notes, "EditBox");
 
-				// Text put into the shown note (as a drop does) is saved at once.
+				// What is typed into the shown note is saved as the day's journal item.
 				Click(page, "BottomToolbar", "DailyNotesButton");
-				notes.BodyText = "Met the auditors at ten";
-				JournalItem note = pages.Folder(OlDefaultFolders.olFolderJournal).Items.Cast<JournalItem>().Single();
-				Assert.Equal(DateTime.Today, note.Start);
+				Type(pages, (RichTextBox)Pages.Field(notes, "EditBox"), "Met the auditors at ten");
+				JournalItem note = Note(pages, DateTime.Today);
 				Assert.Equal("Daily Record", note.Type);
 				Assert.Contains("Met the auditors at ten", note.Body);
 
-				// Another day has no note yet, and gets none by being looked at.
-				ChooseDate(page, DateTime.Today.AddDays(1));
-				Assert.Equal(DateTime.Today.AddDays(1), notes.NoteDate);
-				Assert.Equal("", box.Text);
-				Assert.Single(pages.Folder(OlDefaultFolders.olFolderJournal).Items.Cast<JournalItem>());
+				// Another day starts empty and keeps its own note.
+				ChooseDate(page, DateTime.Today.AddDays(-1));
+				Assert.Equal("", ((RichTextBox)Pages.Field(notes, "EditBox")).Text);
+				Type(pages, (RichTextBox)Pages.Field(notes, "EditBox"), "Called the bank");
+				Assert.Contains("Called the bank", Note(pages, DateTime.Today.AddDays(-1)).Body);
 
-				// Back on the day, its note is read from the store.
+				// The page left and shown again (from its cache) shows the day's note in front, and typing adds to it.
+				pages.Modal(() => home.Dispose());
+				page = Pages.Field(pages.Show<NordeRixHome>("Home"), "control");
+				RichTextBox box = (RichTextBox)Pages.Field(notes, "EditBox");
+				Assert.Equal("Called the bank", box.Text.TrimEnd());
+				Assert.True(notes.Controls.GetChildIndex(box) < notes.Controls.GetChildIndex((Control)Pages.Field(notes, "lblClickHere")));
+				box.Select(box.Text.TrimEnd().Length, 0);
+				Type(pages, box, " twice");
+				Assert.Contains("Called the bank twice", Note(pages, DateTime.Today.AddDays(-1)).Body);
+
+				// Back on the first day, its note is read from the store.
 				ChooseDate(page, DateTime.Today);
-				Assert.Equal("Met the auditors at ten", box.Text.TrimEnd());
+				Assert.Equal("Met the auditors at ten", ((RichTextBox)Pages.Field(notes, "EditBox")).Text.TrimEnd());
+				Assert.Equal(2, pages.Folder(OlDefaultFolders.olFolderJournal).Items.Count);
 				Assert.Empty(pages.Dialogs);
 			}
 		}
