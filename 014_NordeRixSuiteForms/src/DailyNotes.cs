@@ -698,7 +698,9 @@ namespace NordeRixSuiteForms
 
 			EditBox.ContextMenu.MenuItems[3].Enabled = EditBox.SelectionLength > 0;
 			EditBox.ContextMenu.MenuItems[4].Enabled = EditBox.SelectionLength > 0;
-			EditBox.ContextMenu.MenuItems[5].Enabled = Clipboard.GetDataObject().GetDataPresent(DataFormats.Text);
+			// Mono's Clipboard.GetDataObject() gives null for an empty clipboard, where Windows gives an empty data object.
+			System.Windows.Forms.IDataObject clipboard = Clipboard.GetDataObject();
+			EditBox.ContextMenu.MenuItems[5].Enabled = clipboard != null && clipboard.GetDataPresent(DataFormats.Text);
 		}
 
 		#endregion

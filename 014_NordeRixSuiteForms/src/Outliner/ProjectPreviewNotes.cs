@@ -232,7 +232,9 @@ namespace NordeRixSuiteForms.Outliner
             this.rtbNotes.ContextMenu.MenuItems[3].Enabled = this.rtbNotes.SelectionLength > 0;
 
             // What's in the clipboard? If the clipboard has text, enable the paste button
-            this.rtbNotes.ContextMenu.MenuItems[4].Enabled = Clipboard.GetDataObject().GetDataPresent(DataFormats.Text);
+            // Mono's Clipboard.GetDataObject() gives null for an empty clipboard, where Windows gives an empty data object.
+            System.Windows.Forms.IDataObject clipboard = Clipboard.GetDataObject();
+            this.rtbNotes.ContextMenu.MenuItems[4].Enabled = clipboard != null && clipboard.GetDataPresent(DataFormats.Text);
         }
 
         /// <summary>
