@@ -246,9 +246,10 @@ namespace Janus.Windows.Schedule
 			get { return fList.Count; }
 		}
 
-		/// <summary>Adds an appointment made in code and raises AppointmentAdded.</summary>
+		/// <summary>Adds an appointment made in code: AddingAppointment first (it may fill in or cancel it), then AppointmentAdded.</summary>
 		public ScheduleAppointment Add(ScheduleAppointment appointment)
 		{
+			if (!fSchedule.RaiseAddingAppointment(appointment)) return null;
 			AddInternal(appointment);
 			fSchedule.OnAppointmentsChanged();
 			fSchedule.RaiseAppointmentAdded(appointment);

@@ -360,6 +360,14 @@ namespace Janus.Windows.Schedule
 			Invalidate();
 		}
 
+		/// <summary>Raises AddingAppointment; false when a handler cancelled the add.</summary>
+		internal bool RaiseAddingAppointment(ScheduleAppointment appointment)
+		{
+			AddAppointmentEventArgs e = new AddAppointmentEventArgs(appointment);
+			if (AddingAppointment != null) AddingAppointment(this, e);
+			return !e.Cancel;
+		}
+
 		internal void RaiseAppointmentAdded(ScheduleAppointment appointment)
 		{
 			if (AppointmentAdded != null) AppointmentAdded(this, new AppointmentEventArgs(appointment));
@@ -387,9 +395,7 @@ namespace Janus.Windows.Schedule
 					fReading = false;
 				}
 			}
-			AddAppointmentEventArgs e = new AddAppointmentEventArgs(appointment);
-			if (AddingAppointment != null) AddingAppointment(this, e);
-			if (e.Cancel)
+			if (!RaiseAddingAppointment(appointment))
 			{
 				if (appointment.DataRow is IEditableObject) ((IEditableObject)appointment.DataRow).CancelEdit();
 				return null;

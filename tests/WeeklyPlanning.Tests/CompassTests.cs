@@ -83,23 +83,27 @@ namespace WeeklyPlanning.Tests
 				TaskItem task = planner.Items(planner.DefaultFolder(OlDefaultFolders.olFolderTasks)).Cast<TaskItem>().Single(t => t.Subject == "Read to the kids");
 				Assert.Equal(DayOfWeek.Monday, task.DueDate.DayOfWeek);
 
-				// Drag it onto the week calendar: an appointment in the calendar folder.
+				// Drag it onto the week calendar's Saturday: an appointment in the calendar folder, shown with its text.
 				Planner.Call(compass, "gridControl1_MouseDown", grid, Press(view, rock));
 				Planner.Call(compass, "gridControlCompass_DragEnter", grid, null);
 				usrCalendar calendar = Planner.Field<usrCalendar>(page, "usrCalendar1");
 				Janus.Windows.Schedule.Schedule schedule = Planner.Field<Janus.Windows.Schedule.Schedule>(calendar, "myscheduler");
-				Drop(calendar, "myscheduler_DragDrop", calendar, Today(schedule, calendar));
+				DateTime saturday = DateTime.Today.AddDays(DayOfWeek.Saturday - DateTime.Today.DayOfWeek);
+				Drop(calendar, "myscheduler_DragDrop", calendar, At(schedule, calendar, saturday));
 				Planner.Pump(500);
 				AppointmentItem appointment = planner.Items(planner.DefaultFolder(OlDefaultFolders.olFolderCalendar)).Cast<AppointmentItem>().Single(a => a.Subject == "Read to the kids");
-				Assert.Equal(DateTime.Today, appointment.Start.Date);
+				Assert.Equal(saturday, appointment.Start.Date);
+				Assert.Contains("Read to the kids", schedule.GetAppointments(saturday).Select(a => a.Text));
 				Assert.Empty(planner.Errors);
 
-				// After a restart the role and the rock are on the compass again.
+				// After a restart the role and the rock are on the compass again, and the rock on Saturday.
 				planner.Restart();
 				page = planner.Open<CompassPage>(Connect.Folder.Compass);
 				view = Planner.Field<GridView>(Planner.Field<usrCompass>(page, "usrCompass1"), "grdViewCompass");
 				Assert.True(Row(view, "Subject", "Parent") >= 0);
 				Assert.True(Row(view, "Subject", "Read to the kids") > Row(view, "Subject", "Parent"));
+				schedule = Planner.Field<Janus.Windows.Schedule.Schedule>(Planner.Field<usrCalendar>(page, "usrCalendar1"), "myscheduler");
+				Assert.Contains("Read to the kids", schedule.GetAppointments(saturday).Select(a => a.Text));
 			}
 		}
 
@@ -147,21 +151,21 @@ namespace WeeklyPlanning.Tests
 			throw new InvalidOperationException("row not shown");
 		}
 
-		/// <summary>A point of the calendar control on today's column at 15:00.</summary>
-		internal static Point Today(Janus.Windows.Schedule.Schedule schedule, Control calendar)
+		/// <summary>A point of the calendar control on the day's column, from 8:00 on.</summary>
+		internal static Point At(Janus.Windows.Schedule.Schedule schedule, Control calendar, DateTime day)
 		{
 			for (int x = 0; x < schedule.Width; x += 4)
 			{
 				for (int y = 0; y < schedule.Height; y += 4)
 				{
 					DateTime at = schedule.GetDateTimeAt(new Point(x, y));
-					if (at.Date == DateTime.Today && at.Hour >= 8)
+					if (at.Date == day && at.Hour >= 8)
 					{
 						return calendar.PointToClient(schedule.PointToScreen(new Point(x, y)));
 					}
 				}
 			}
-			throw new InvalidOperationException("today is not shown");
+			throw new InvalidOperationException(day + " is not shown");
 		}
 	}
 }

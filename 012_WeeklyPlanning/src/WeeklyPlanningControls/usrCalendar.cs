@@ -1334,7 +1334,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 // its clock value.
                 QueryHelper.GetSchedulerQuery(
                     System.DateTime.SpecifyKind(dtStartDate.ToLocalTime(), DateTimeKind.Utc),
-                    System.DateTime.SpecifyKind(dtStartDate.AddDays(6).ToLocalTime(), DateTimeKind.Utc), out sqlContacts);
+                    System.DateTime.SpecifyKind(dtStartDate.AddDays(7).ToLocalTime(), DateTimeKind.Utc), out sqlContacts);
                 RowCollection rcolTasks = m_folderHelper.GetItems(sqlContacts);
 
                 foreach (Garviria.Data.Row rowTask in rcolTasks)
