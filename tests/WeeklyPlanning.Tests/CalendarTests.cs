@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Janus.Windows.Schedule;
@@ -34,6 +35,11 @@ namespace WeeklyPlanning.Tests
 		private static string[] Shown(Schedule schedule)
 		{
 			return schedule.Appointments.Cast<ScheduleAppointment>().Select(a => a.Text).Distinct().ToArray();
+		}
+
+		private static string[] Shown(Schedule schedule, DateTime day)
+		{
+			return schedule.GetAppointments(day).Select(a => a.Text).ToArray();
 		}
 
 		[Fact]
@@ -75,6 +81,46 @@ namespace WeeklyPlanning.Tests
 				schedule = Planner.Field<Schedule>(Planner.Field<usrCalendar>(page, "usrCalendar1"), "myscheduler");
 				Assert.Contains("Dentist", Shown(schedule));
 				Assert.Contains("Team meeting", Shown(schedule));
+			}
+		}
+
+		[Fact]
+		public void OneOccurrenceOfAWeeklyAppointmentIsDeleted()
+		{
+			using (Planner planner = new Planner())
+			{
+				CompassPage page = planner.Open<CompassPage>(Connect.Folder.Compass);
+				usrCalendar calendar = Planner.Field<usrCalendar>(page, "usrCalendar1");
+				Schedule schedule = Planner.Field<Schedule>(calendar, "myscheduler");
+				planner.Answer = Inspector("Review", OlRecurrenceType.olRecursWeekly);
+				Planner.Field<ToolStripMenuItem>(calendar, "mnuNewRecurringAppoinment").PerformClick();
+				Planner.Pump(800);
+
+				// Right-click today's occurrence, Delete, "Delete this occurrence".
+				ScheduleAppointment today = schedule.GetAppointments(DateTime.Today).Single(a => a.Text == "Review");
+				schedule.FirstVisibleTime = today.StartTime.TimeOfDay;
+				Point at = (from x in Enumerable.Range(0, schedule.Width / 3) from y in Enumerable.Range(0, schedule.Height / 3) select new Point(x * 3, y * 3))
+					.First(p => schedule.GetAppointmentAt(p.X, p.Y) == today);
+				Planner.Call(schedule, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, at.X, at.Y, 0));
+				planner.Answer = form =>
+				{
+					if (form.GetType().Name != "RecurranceOption") return false;
+					Assert.True(Planner.Field<RadioButton>(form, "rdoOccurrence").Checked);
+					Planner.Field<Button>(form, "btnOK").PerformClick();
+					return true;
+				};
+				Planner.Field<ToolStripMenuItem>(calendar, "deleteToolStripMenuItem").PerformClick();
+				Planner.Pump(800);
+				Assert.Empty(planner.Errors);
+
+				AppointmentItem series = planner.Items(planner.DefaultFolder(OlDefaultFolders.olFolderCalendar)).Cast<AppointmentItem>().Single(a => a.Subject == "Review");
+				Assert.Equal(DateTime.Today, series.GetRecurrencePattern().Exceptions[1].OriginalDate.Date);
+				Assert.DoesNotContain("Review", Shown(schedule, DateTime.Today));
+				Assert.Contains("Review", Shown(schedule, DateTime.Today.AddDays(7)));
+
+				planner.Restart();
+				schedule = Planner.Field<Schedule>(Planner.Field<usrCalendar>(planner.Open<CompassPage>(Connect.Folder.Compass), "usrCalendar1"), "myscheduler");
+				Assert.DoesNotContain("Review", Shown(schedule, DateTime.Today));
 			}
 		}
 	}

@@ -8,6 +8,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Runtime.InteropServices;
 using MapiStore;
 
 namespace Microsoft.Office.Interop.Outlook
@@ -242,7 +243,7 @@ namespace Microsoft.Office.Interop.Outlook
             m_dirty = false;
         }
 
-        public void Delete()
+        public virtual void Delete()
         {
             if (m_saved)
             {
@@ -463,6 +464,27 @@ namespace Microsoft.Office.Interop.Outlook
     public class AppointmentItem : OutlookItem, _AppointmentItem
     {
         internal AppointmentItem(NameSpace session, Message message, bool saved) : base(session, message, saved) { }
+
+        /// <summary>For an occurrence got from its series' pattern: the original start it is known by.</summary>
+        private readonly DateTime? m_occurrenceStart;
+
+        internal AppointmentItem(AppointmentItem series, DateTime occurrenceStart)
+            : base(series.m_session, series.m_message, true)
+        {
+            m_occurrenceStart = occurrenceStart;
+        }
+
+        /// <summary>Deletes the item; an occurrence becomes a deleted exception of its series, whose other occurrences stay.</summary>
+        public override void Delete()
+        {
+            if (m_occurrenceStart == null)
+            {
+                base.Delete();
+                return;
+            }
+            new RecurrencePattern(this).AddDeleted(m_occurrenceStart.Value);
+            Save();
+        }
 
         /// <summary>A new mail in the drafts folder with this appointment's subject (the vCalendar file is not attached here).</summary>
         public MailItem ForwardAsVcal()
@@ -1068,23 +1090,107 @@ namespace Microsoft.Office.Interop.Outlook
             set { m_item.Duration = value; }
         }
 
-        /// <summary>Changed or deleted occurrences; the stand-in keeps none.</summary>
-        public Exceptions Exceptions
+        /// <summary>The original starts of the deleted occurrences (no occurrence is changed here).</summary>
+        private List<DateTime> Deleted()
         {
-            get { return new Exceptions(); }
+            List<DateTime> dates = new List<DateTime>();
+            foreach (string ticks in Read("Deleted", "").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                dates.Add(new DateTime(long.Parse(ticks, CultureInfo.InvariantCulture)));
+            }
+            return dates;
         }
 
-        /// <summary>The occurrence on that day: the series item itself (no occurrence is kept apart).</summary>
+        internal void AddDeleted(DateTime originalStart)
+        {
+            string deleted = Read("Deleted", "");
+            Write("Deleted", (deleted.Length > 0 ? deleted + "," : "") + originalStart.Ticks.ToString(CultureInfo.InvariantCulture));
+        }
+
+        /// <summary>The deleted occurrences, by their original start.</summary>
+        public Exceptions Exceptions
+        {
+            get
+            {
+                Exceptions exceptions = new Exceptions();
+                foreach (DateTime date in Deleted())
+                {
+                    OccurrenceException exception = new OccurrenceException();
+                    exception.OriginalDate = date;
+                    exception.Deleted = true;
+                    exceptions.m_list.Add(exception);
+                }
+                return exceptions;
+            }
+        }
+
+        /// <summary>
+        /// The occurrence that starts at that time, as its own item (deleting it deletes that
+        /// occurrence only). As in Outlook, a time at which the series has no occurrence throws.
+        /// </summary>
         public AppointmentItem GetOccurrence(DateTime StartDate)
         {
-            return m_item;
+            if (StartDate.TimeOfDay != m_item.Start.TimeOfDay || !OccursOn(StartDate.Date) || Deleted().Contains(StartDate))
+            {
+                throw new COMException("You changed one of the recurrences of this item, and this instance no longer exists.");
+            }
+            return new AppointmentItem(m_item, StartDate);
+        }
+
+        /// <summary>Whether the pattern puts an occurrence on the day.</summary>
+        private bool OccursOn(DateTime day)
+        {
+            DateTime first = PatternStartDate.Date;
+            if (day < first || (!NoEndDate && Occurrences == 0 && day > PatternEndDate.Date))
+            {
+                return false;
+            }
+            int count = 0;
+            int interval = Math.Max(Interval, 1);
+            for (DateTime date = first; date <= day; date = date.AddDays(1))
+            {
+                int months = (date.Year - first.Year) * 12 + date.Month - first.Month;
+                bool onDay = ((int)DayOfWeekMask & (1 << (int)date.DayOfWeek)) != 0;
+                bool nth = onDay && (Instance == 5 ? date.AddDays(7).Month != date.Month : (date.Day - 1) / 7 + 1 == Instance);
+                bool matches;
+                switch (RecurrenceType)
+                {
+                    case OlRecurrenceType.olRecursDaily:
+                        matches = (date - first).Days % interval == 0;
+                        break;
+                    case OlRecurrenceType.olRecursWeekly:
+                        matches = onDay && ((date - first.AddDays(-(int)first.DayOfWeek)).Days / 7) % interval == 0;
+                        break;
+                    case OlRecurrenceType.olRecursMonthly:
+                        matches = date.Day == DayOfMonth && months % interval == 0;
+                        break;
+                    case OlRecurrenceType.olRecursMonthNth:
+                        matches = nth && months % interval == 0;
+                        break;
+                    case OlRecurrenceType.olRecursYearly:
+                        matches = date.Month == MonthOfYear && date.Day == DayOfMonth && (date.Year - first.Year) % interval == 0;
+                        break;
+                    default:
+                        matches = nth && date.Month == MonthOfYear && (date.Year - first.Year) % interval == 0;
+                        break;
+                }
+                if (matches && ++count > Occurrences && Occurrences > 0 && !NoEndDate)
+                {
+                    return false;
+                }
+                if (date == day)
+                {
+                    return matches;
+                }
+            }
+            return false;
         }
     }
 
-    /// <summary>The exceptions of a recurrence pattern (1-based); always empty here.</summary>
+    /// <summary>The exceptions of a recurrence pattern (1-based).</summary>
     public class Exceptions : IEnumerable
     {
-        private readonly List<OccurrenceException> m_list = new List<OccurrenceException>();
+        internal readonly List<OccurrenceException> m_list = new List<OccurrenceException>();
 
         internal Exceptions()
         {
