@@ -42,6 +42,11 @@ namespace WeeklyPlanning.Tests
 			Planner.Pump(200);
 		}
 
+		private static int ToolStripsShown(Control parent)
+		{
+			return parent.Controls.Cast<Control>().Sum(c => (c is ToolStrip && c.Visible ? 1 : 0) + ToolStripsShown(c));
+		}
+
 		[Fact]
 		public void GoalWithStepsIsIndentedMovedAndKept()
 		{
@@ -49,6 +54,11 @@ namespace WeeklyPlanning.Tests
 			{
 				WeeklyPlanningGoalsPage page = planner.Open<WeeklyPlanningGoalsPage>(Connect.Folder.Goals);
 				TreeList tree = Planner.Field<TreeList>(Planner.Field<usrGoals>(page, "usrGoals1"), "treeListGoals");
+
+				// One toolbar, the page's (the outline shows its tree alone), whose week label fits.
+				Assert.Equal(1, ToolStripsShown(page));
+				ToolStripLabel week = Planner.Field<ToolStripLabel>(page, "tsbLabel");
+				Assert.True(TextRenderer.MeasureText(week.Text, week.Font).Width <= week.Width, week.Text + " in " + week.Font);
 
 				Click(page, "tsbAddGoal");
 				Type(tree, tree.Nodes.LastNode, "Run a marathon");

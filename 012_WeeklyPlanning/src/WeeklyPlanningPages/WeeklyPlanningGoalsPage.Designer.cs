@@ -181,6 +181,7 @@ namespace WeeklyPlanning.WeeklyPlanningPages
             // 
             // toolStrip1
             // 
+            this.toolStrip1.Font = new System.Drawing.Font("Arial", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.toolStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.tsbAddGoal,
             this.toolStripSeparator1,

@@ -68,6 +68,9 @@ namespace WeeklyPlanning.WeeklyPlanningPages
             OutlookClassLibraries.Constants.stopResizingCompass = true;
             OutlookClassLibraries.Constants.stopResizingMasterDailyTask = true;
             OutlookClassLibraries.Constants.stopResizingGoals = false;
+            // The goals outline is shown inside the weekly planner: its Load takes this flag and
+            // shows the tree alone, leaving its commands to this page's toolbar.
+            OutlookClassLibraries.Constants.bShowWeeklyPlanner = true;
 
             InitializeComponent();
 
