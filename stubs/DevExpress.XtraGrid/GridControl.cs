@@ -1,8 +1,9 @@
 /*
  * Stand-in for DevExpress.XtraGrid.GridControl: the Windows Forms control that shows a grid view.
  * It owns the views, the repository items and the data source, passes paint, mouse and key input
- * to its main view and hosts the view's in-place editor. The special row handles are the numbers
- * the callers write: -999999 invalid, -999998 the new-item row, -999997 the auto-filter row.
+ * to its main view and hosts the view's in-place editor and the bars that scroll its rows and
+ * columns. The special row handles are the numbers the callers write: -999999 invalid, -999998
+ * the new-item row, -999997 the auto-filter row.
  */
 using System;
 using System.Collections;
@@ -29,10 +30,21 @@ namespace DevExpress.XtraGrid
 		private object fDataSource;
 		private string fDataMember = "";
 		private int fUpdateCount;
+		private HScrollBar fHScrollBar = new HScrollBar();
 
 		public GridControl()
 		{
 			ScrollBar.ValueChanged += delegate { if (fMainView is GridView) ((GridView)fMainView).TopRowIndex = ScrollBar.Value; };
+			fHScrollBar.Dock = DockStyle.Bottom;
+			fHScrollBar.Visible = false;
+			fHScrollBar.ValueChanged += delegate { if (fMainView is GridView) ((GridView)fMainView).LeftCoord = fHScrollBar.Value; };
+			Controls.Add(fHScrollBar);
+		}
+
+		/// <summary>The bar that scrolls the columns when they are wider than the grid.</summary>
+		internal HScrollBar HScrollBar
+		{
+			get { return fHScrollBar; }
 		}
 
 		public BaseView MainView
@@ -230,6 +242,14 @@ namespace DevExpress.XtraGrid
 		{
 			base.OnLeave(e);
 			if (fMainView != null) fMainView.OnGridLeave();
+		}
+
+		/// <summary>Tab while a cell is edited moves the editor to the next (with Shift the previous) column, as in the library.</summary>
+		protected override bool ProcessDialogKey(Keys keyData)
+		{
+			GridView view = fMainView as GridView;
+			if ((keyData & ~Keys.Shift) == Keys.Tab && view != null && view.IsEditing && view.MoveEditorColumn((keyData & Keys.Shift) != 0 ? -1 : 1)) return true;
+			return base.ProcessDialogKey(keyData);
 		}
 
 		protected override void OnResize(EventArgs e)

@@ -3,9 +3,10 @@
  * a DataView or any IList). Rows are addressed by row handles: 0..RowCount-1 in the view's sort
  * order, plus the new-item row (GridControl.NewItemRowHandle) while a row is being added. The view
  * keeps the focused row and column, the selected rows, the sort (with CustomColumnSort for custom
- * columns), opens the column's repository editor in the focused cell, answers hit tests and draws
- * plain text cells, raising RowStyle and CustomDrawCell with the real cell bounds. Layouts are
- * saved to and restored from the current user's registry.
+ * columns), opens the column's repository editor in the focused cell (Tab and the arrow keys move
+ * it on), answers hit tests and draws plain text cells, raising RowStyle and CustomDrawCell with
+ * the real cell bounds; columns wider than the view scroll. Layouts are saved to and restored from
+ * the current user's registry.
  */
 using System;
 using System.Collections;
@@ -50,6 +51,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 		private int fFocusedRowHandle = GridControl.InvalidRowHandle;
 		private GridColumn fFocusedColumn;
 		private int fTopRowIndex;
+		private int fLeftCoord;
 		private bool fRowModified;
 		private int fDataUpdateCount;
 		private bool fSortSuspended;
@@ -68,7 +70,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 			HorzScrollStep = 3;
 			RowHeight = -1;
 			fInPlaceEditor = new InPlaceEditor(delegate { PostEditor(); }, delegate { if (HiddenEditor != null) HiddenEditor(this, EventArgs.Empty); Invalidate(); });
-			fInPlaceEditor.KeyDown = delegate(object s, KeyEventArgs e) { if (GridControl != null) GridControl.RaiseEditorKeyDown(e); };
+			fInPlaceEditor.KeyDown = delegate(object s, KeyEventArgs e) { if (GridControl != null) GridControl.RaiseEditorKeyDown(e); if (!e.Handled) e.Handled = NavigateFromEditor(e.KeyCode); };
 			fInPlaceEditor.Entered = delegate { UpdateCurrentRow(); };
 		}
 
@@ -486,17 +488,17 @@ namespace DevExpress.XtraGrid.Views.Grid
 
 		public string GetFocusedDisplayText()
 		{
-			return GetRowCellDisplayText(fFocusedRowHandle, fFocusedColumn);
+			return GetRowCellDisplayText(fFocusedRowHandle, FocusedColumn);
 		}
 
 		public object FocusedValue
 		{
-			get { return GetRowCellValue(fFocusedRowHandle, fFocusedColumn); }
+			get { return GetRowCellValue(fFocusedRowHandle, FocusedColumn); }
 		}
 
 		public void SetFocusedValue(object value)
 		{
-			SetRowCellValue(fFocusedRowHandle, fFocusedColumn, value);
+			SetRowCellValue(fFocusedRowHandle, FocusedColumn, value);
 		}
 
 		public void SetFocusedRowCellValue(GridColumn column, object value)
@@ -626,9 +628,10 @@ namespace DevExpress.XtraGrid.Views.Grid
 			if (FocusedRowChanged != null) FocusedRowChanged(this, new FocusedRowChangedEventArgs(previous, current));
 		}
 
+		/// <summary>The focused column; as in the library, a view with visible columns always has one (the first until another is focused).</summary>
 		public GridColumn FocusedColumn
 		{
-			get { return fFocusedColumn; }
+			get { return fFocusedColumn ?? GetVisibleColumn(0); }
 			set
 			{
 				if (fFocusedColumn == value) return;
@@ -807,7 +810,41 @@ namespace DevExpress.XtraGrid.Views.Grid
 
 		private int VisibleRowCapacity
 		{
-			get { return GridControl == null ? 0 : Math.Max(1, (GridControl.ClientSize.Height - RowsTop) / ActualRowHeight); }
+			get { return GridControl == null ? 0 : Math.Max(1, (GridControl.ClientSize.Height - (GridControl.HScrollBar.Visible ? GridControl.HScrollBar.Height : 0) - RowsTop) / ActualRowHeight); }
+		}
+
+		private int ColumnsWidth
+		{
+			get
+			{
+				int width = 0;
+				foreach (GridColumn column in VisibleColumns) width += column.Width;
+				return width;
+			}
+		}
+
+		/// <summary>How far the columns are scrolled to the left, in pixels; without ColumnAutoWidth they keep their widths and may not all fit.</summary>
+		public int LeftCoord
+		{
+			get { return fLeftCoord; }
+			set
+			{
+				int left = fOptionsView.ColumnAutoWidth ? 0 : Math.Max(0, Math.Min(value, ColumnsWidth - ClientWidth));
+				if (left == fLeftCoord) return;
+				fLeftCoord = left;
+				LayoutChanged();
+			}
+		}
+
+		/// <summary>Scrolls the columns so that the column shows (its left part when it is wider than the view).</summary>
+		public void MakeColumnVisible(GridColumn column)
+		{
+			foreach (KeyValuePair<GridColumn, Rectangle> pair in fColumns.ColumnBounds(ClientWidth, fOptionsView.ColumnAutoWidth))
+			{
+				if (pair.Key != column) continue;
+				if (pair.Value.Left < fLeftCoord || pair.Value.Width > ClientWidth) LeftCoord = pair.Value.Left;
+				else if (pair.Value.Right > fLeftCoord + ClientWidth) LeftCoord = pair.Value.Right - ClientWidth;
+			}
 		}
 
 		public int TopRowIndex
@@ -834,6 +871,15 @@ namespace DevExpress.XtraGrid.Views.Grid
 		private void UpdateScrollBar()
 		{
 			if (GridControl == null) return;
+			HScrollBar columnsBar = GridControl.HScrollBar;
+			bool scrolls = !fOptionsView.ColumnAutoWidth && (HorzScrollVisibility == ScrollVisibility.Always || ColumnsWidth > ClientWidth);
+			if (columnsBar.Visible != scrolls) columnsBar.Visible = scrolls;
+			if (scrolls)
+			{
+				columnsBar.Maximum = Math.Max(0, ColumnsWidth - 1);
+				columnsBar.LargeChange = Math.Max(1, ClientWidth);
+				if (columnsBar.Value != fLeftCoord) columnsBar.Value = Math.Min(fLeftCoord, columnsBar.Maximum);
+			}
 			VScrollBar bar = GridControl.ScrollBar;
 			int capacity = VisibleRowCapacity;
 			bool needed = fRows.Count > capacity;
@@ -848,7 +894,9 @@ namespace DevExpress.XtraGrid.Views.Grid
 		/// <summary>The left edge and width of each visible column; with ColumnAutoWidth the columns share the width.</summary>
 		private List<KeyValuePair<GridColumn, Rectangle>> ColumnBounds()
 		{
-			return fColumns.ColumnBounds(ClientWidth, fOptionsView.ColumnAutoWidth);
+			List<KeyValuePair<GridColumn, Rectangle>> bounds = fColumns.ColumnBounds(ClientWidth, fOptionsView.ColumnAutoWidth);
+			if (fOptionsView.ColumnAutoWidth || fLeftCoord == 0) return bounds;
+			return bounds.ConvertAll(delegate(KeyValuePair<GridColumn, Rectangle> pair) { return new KeyValuePair<GridColumn, Rectangle>(pair.Key, new Rectangle(pair.Value.X - fLeftCoord, 0, pair.Value.Width, 0)); });
 		}
 
 		private Rectangle RowBounds(int rowHandle)
@@ -981,7 +1029,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 				if (appearance.Options.UseBackColor) cellAppearance.BackColor = appearance.BackColor;
 				if (appearance.Options.UseForeColor) cellAppearance.ForeColor = appearance.ForeColor;
 				if (appearance.Options.UseFont) cellAppearance.Font = appearance.Font;
-				if (focused && column == fFocusedColumn && fOptionsSelection.EnableAppearanceFocusedCell) cellAppearance.Combine(ref back, ref fore, ref cellFont);
+				if (focused && column == FocusedColumn && fOptionsSelection.EnableAppearanceFocusedCell) cellAppearance.Combine(ref back, ref fore, ref cellFont);
 				object value = GetRowCellValue(handle, column);
 				RowCellCustomDrawEventArgs e = new RowCellCustomDrawEventArgs(g, cell, cellAppearance, handle, column, value, GetDisplayText(column, value));
 				if (CustomDrawCell != null) CustomDrawCell(this, e);
@@ -1049,7 +1097,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 		/// <summary>Opens the focused column's editor in the focused cell, unless ShowingEditor cancels.</summary>
 		public void ShowEditor()
 		{
-			if (GridControl == null || ActiveEditor != null || !CanEdit(fFocusedColumn)) return;
+			if (GridControl == null || ActiveEditor != null || !CanEdit(FocusedColumn)) return;
 			int handle = fFocusedRowHandle;
 			if (handle == GridControl.NewItemRowHandle && fNewRow == null)
 			{
@@ -1061,12 +1109,13 @@ namespace DevExpress.XtraGrid.Views.Grid
 			CancelEventArgs showing = new CancelEventArgs();
 			if (ShowingEditor != null) ShowingEditor(this, showing);
 			if (showing.Cancel) return;
-			RepositoryItem item = fFocusedColumn.ColumnEdit ?? new RepositoryItemTextEdit();
-			CustomRowCellEditEventArgs custom = new CustomRowCellEditEventArgs(handle, fFocusedColumn, item);
+			RepositoryItem item = FocusedColumn.ColumnEdit ?? new RepositoryItemTextEdit();
+			CustomRowCellEditEventArgs custom = new CustomRowCellEditEventArgs(handle, FocusedColumn, item);
 			if (CustomRowCellEditForEditing != null) CustomRowCellEditForEditing(this, custom);
+			MakeColumnVisible(FocusedColumn);
 			fEditorRowHandle = handle;
-			fEditorColumn = fFocusedColumn;
-			BaseEdit editor = fInPlaceEditor.Show(custom.RepositoryItem ?? item, GetRowCellValue(handle, fFocusedColumn), GetCellBounds(handle, fFocusedColumn), GridControl, true, Editor_EditValueChanged);
+			fEditorColumn = FocusedColumn;
+			BaseEdit editor = fInPlaceEditor.Show(custom.RepositoryItem ?? item, GetRowCellValue(handle, FocusedColumn), GetCellBounds(handle, FocusedColumn), GridControl, true, Editor_EditValueChanged);
 			editor.KeyUp += delegate(object s, KeyEventArgs e) { if (GridControl != null) GridControl.RaiseEditorKeyUp(e); };
 			editor.KeyPress += delegate(object s, KeyPressEventArgs e) { if (GridControl != null) GridControl.RaiseEditorKeyPress(e); };
 			if (ShownEditor != null) ShownEditor(this, EventArgs.Empty);
@@ -1126,7 +1175,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 				SelectRange(anchor, info.RowHandle);
 				return;
 			}
-			bool wasFocused = info.RowHandle == fFocusedRowHandle && info.Column == fFocusedColumn;
+			bool wasFocused = info.RowHandle == fFocusedRowHandle && info.Column == FocusedColumn;
 			if (e.Button == MouseButtons.Left || !IsRowSelected(info.RowHandle))
 			{
 				if (fOptionsSelection.MultiSelect)
@@ -1138,7 +1187,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 				if (fOptionsSelection.MultiSelect) RaiseSelectionChanged();
 			}
 			if (info.Column != null && info.Column.OptionsColumn.AllowFocus) FocusedColumn = info.Column;
-			if (e.Button != MouseButtons.Left || info.Column != fFocusedColumn) return;
+			if (e.Button != MouseButtons.Left || info.Column != FocusedColumn) return;
 			EditorShowMode mode = fOptionsBehavior.EditorShowMode;
 			if (mode == EditorShowMode.MouseDown || (mode == EditorShowMode.Default && (wasFocused || info.Column.ColumnEdit is RepositoryItemCheckEdit)) || (mode == EditorShowMode.MouseDownFocused && wasFocused))
 			{
@@ -1152,7 +1201,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 			base.OnGridMouseUp(e);
 			if (e.Button != MouseButtons.Left || ActiveEditor != null) return;
 			GridHitInfo info = CalcHitInfo(e.Location);
-			if (info.InRowCell && info.RowHandle == fFocusedRowHandle && info.Column == fFocusedColumn && fOptionsBehavior.EditorShowMode == EditorShowMode.MouseUp)
+			if (info.InRowCell && info.RowHandle == fFocusedRowHandle && info.Column == FocusedColumn && fOptionsBehavior.EditorShowMode == EditorShowMode.MouseUp)
 			{
 				ShowEditor();
 				ToggleCheckEditor();
@@ -1164,7 +1213,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 			base.OnGridClick(e);
 			if (ActiveEditor != null || fOptionsBehavior.EditorShowMode != EditorShowMode.Click || GridControl == null) return;
 			GridHitInfo info = CalcHitInfo(GridControl.PointToClient(Control.MousePosition));
-			if (info.InRowCell && info.Column == fFocusedColumn)
+			if (info.InRowCell && info.Column == FocusedColumn)
 			{
 				ShowEditor();
 				ToggleCheckEditor();
@@ -1192,13 +1241,8 @@ namespace DevExpress.XtraGrid.Views.Grid
 			switch (e.KeyCode)
 			{
 				case Keys.Up:
-					if (fFocusedRowHandle > 0) FocusedRowHandle = fFocusedRowHandle - 1;
-					else if (fFocusedRowHandle == 0 && ShowNewItemRowTop) FocusedRowHandle = GridControl.NewItemRowHandle;
-					e.Handled = true;
-					break;
 				case Keys.Down:
-					if (fFocusedRowHandle == GridControl.NewItemRowHandle) FocusedRowHandle = 0;
-					else if (fFocusedRowHandle < fRows.Count - 1) FocusedRowHandle = fFocusedRowHandle + 1;
+					MoveFocusedRow(e.KeyCode == Keys.Up ? -1 : 1);
 					e.Handled = true;
 					break;
 				case Keys.Home:
@@ -1222,18 +1266,66 @@ namespace DevExpress.XtraGrid.Views.Grid
 			}
 		}
 
-		private void MoveFocusedColumn(int step)
+		private void MoveFocusedRow(int step)
+		{
+			if (step < 0 && fFocusedRowHandle > 0) FocusedRowHandle = fFocusedRowHandle - 1;
+			else if (step < 0 && fFocusedRowHandle == 0 && ShowNewItemRowTop) FocusedRowHandle = GridControl.NewItemRowHandle;
+			else if (step > 0 && fFocusedRowHandle == GridControl.NewItemRowHandle) FocusedRowHandle = 0;
+			else if (step > 0 && fFocusedRowHandle < fRows.Count - 1) FocusedRowHandle = fFocusedRowHandle + 1;
+		}
+
+		/// <summary>The next column in the step's direction that can take the focus, or null.</summary>
+		private GridColumn NextFocusableColumn(int step)
 		{
 			List<GridColumn> visible = VisibleColumns;
-			int index = visible.IndexOf(fFocusedColumn);
-			for (int i = index + step; i >= 0 && i < visible.Count; i += step)
+			for (int i = visible.IndexOf(FocusedColumn) + step; i >= 0 && i < visible.Count; i += step)
 			{
-				if (visible[i].OptionsColumn.AllowFocus)
-				{
-					FocusedColumn = visible[i];
-					return;
-				}
+				if (visible[i].OptionsColumn.AllowFocus) return visible[i];
 			}
+			return null;
+		}
+
+		private void MoveFocusedColumn(int step)
+		{
+			GridColumn next = NextFocusableColumn(step);
+			if (next == null) return;
+			FocusedColumn = next;
+			MakeColumnVisible(next);
+		}
+
+		/// <summary>
+		/// While a cell is edited, moves to the next focusable column in the step's direction and
+		/// opens its editor, as Tab does in the library; false when there is none.
+		/// </summary>
+		internal bool MoveEditorColumn(int step)
+		{
+			if (GridControl == null || NextFocusableColumn(step) == null) return false;
+			// Focus goes back to the grid first: the editor's leave closes it, and focus stays in the grid.
+			GridControl.Focus();
+			CloseEditor();
+			MoveFocusedColumn(step);
+			ShowEditor();
+			return true;
+		}
+
+		/// <summary>
+		/// A key that the editor has no use for moves in the view, as in the library: Up and Down to
+		/// the row above or below (which ends the edit of the new row), Left and Right past the ends
+		/// of the text to the next column, whose editor opens.
+		/// </summary>
+		private bool NavigateFromEditor(Keys key)
+		{
+			TextEdit text = ActiveEditor as TextEdit;
+			if (text == null || text is PopupBaseEdit || GridControl == null) return false;
+			if (key == Keys.Up || key == Keys.Down)
+			{
+				GridControl.Focus();
+				CloseEditor();
+				MoveFocusedRow(key == Keys.Up ? -1 : 1);
+				return true;
+			}
+			bool atEnd = text.SelectionLength == 0 && text.SelectionStart == (key == Keys.Left ? 0 : text.Text.Length);
+			return (key == Keys.Left || key == Keys.Right) && atEnd && MoveEditorColumn(key == Keys.Left ? -1 : 1);
 		}
 
 		internal override void OnGridLostFocus(EventArgs e)

@@ -65,5 +65,44 @@ namespace WeeklyPlanning.Tests
 				Assert.Equal("Completed", view.GetRowCellValue(row, "Status"));
 			}
 		}
+
+		[Fact]
+		public void TaskTypedIntoTheTopRowIsAdded()
+		{
+			using (Planner planner = new Planner())
+			{
+				WeeklyPlanningGoalsPage page = planner.Open<WeeklyPlanningGoalsPage>(Connect.Folder.Goals);
+				usrDailyTasks daily = Planner.Field<usrDailyTasks>(page, "usrDailyTasks1");
+				string[] day = MasterTasksTests.Day(DateTime.Today.DayOfWeek);
+				GridControl grid = Planner.Field<GridControl>(daily, day[0]);
+				GridView view = Planner.Field<GridView>(daily, day[1]);
+
+				// A click on the top row's rank cell opens its editor: "A1", Tab, "Pay bills".
+				Rectangle rank = view.GetCellBounds(GridControl.NewItemRowHandle, view.Columns["Rank"]);
+				MouseEventArgs click = new MouseEventArgs(MouseButtons.Left, 1, rank.X + 5, rank.Y + 5, 0);
+				Planner.Call(grid, "OnMouseDown", click);
+				Planner.Call(grid, "OnMouseUp", click);
+				view.ActiveEditor.Text = "A1";
+				Planner.Call(grid, "ProcessDialogKey", Keys.Tab);
+				view.ActiveEditor.Text = "Pay bills";
+				// Enter: the page swallows it and sends Down on (SendKeys) to the editor, which leaves the row.
+				Assert.True((bool)Planner.Call(daily, "ProcessCmdKey", Message.Create(grid.Handle, 0x100, (IntPtr)Keys.Return, IntPtr.Zero), Keys.Return));
+				Planner.Call(view.ActiveEditor, "OnKeyDown", new KeyEventArgs(Keys.Down));
+				// The next key reaches the grid, whose editor is closed now.
+				Planner.Call(daily, "ProcessCmdKey", Message.Create(grid.Handle, 0x100, (IntPtr)Keys.Down, IntPtr.Zero), Keys.Down);
+				// A click away: this day's grid and the next day's lose the focus.
+				Planner.Call(grid, "OnLostFocus", EventArgs.Empty);
+				Planner.Call(Planner.Field<GridControl>(daily, MasterTasksTests.Day((DayOfWeek)(((int)DateTime.Today.DayOfWeek + 1) % 7))[0]), "OnLostFocus", EventArgs.Empty);
+				Planner.Pump(300);
+				Assert.Empty(planner.Errors);
+				TaskItem task = planner.Items(planner.DefaultFolder(OlDefaultFolders.olFolderTasks)).Cast<TaskItem>().Single(t => t.Subject == "Pay bills");
+				Assert.Equal(DateTime.Today, task.DueDate.Date);
+				Assert.Equal(OlImportance.olImportanceHigh, task.Importance);
+
+				planner.Restart();
+				view = Planner.Field<GridView>(Planner.Field<usrDailyTasks>(planner.Open<WeeklyPlanningGoalsPage>(Connect.Folder.Goals), "usrDailyTasks1"), day[1]);
+				Assert.Equal("A1", view.GetRowCellValue(Array.IndexOf(MasterTasksTests.Subjects(view), "Pay bills"), "Rank"));
+			}
+		}
 	}
 }

@@ -112,6 +112,11 @@ namespace WeeklyPlanning.WeeklyPlanningControls
 			const int WM_KEYDOWN = 0x0100;
 
 			GridControl gridControl = ReturnGrid();
+			// The keys below act on the grid being edited; with no editor open they go on as usual.
+			if (gridControl == null)
+			{
+				return base.ProcessCmdKey(ref msg, keyData);
+			}
 			GridView gridView = (GridView)gridControl.Views[0];
 
 			if (msg.Msg == WM_KEYDOWN)
