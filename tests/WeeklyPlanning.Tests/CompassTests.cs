@@ -6,6 +6,7 @@ using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
 using Microsoft.Office.Interop.Outlook;
 using NordeRixSuiteAddIn;
+using NordeRixSuiteAddIn.HelperClasses;
 using WeeklyPlanning.WeeklyPlanningControls;
 using WeeklyPlanning.WeeklyPlanningPages;
 using Xunit;
@@ -128,6 +129,29 @@ namespace WeeklyPlanning.Tests
 				view.RowStyle += (sender, e) => { if ("Pay the bills".Equals(view.GetRowCellValue(e.RowHandle, "Subject"))) drawn = e.Appearance.Font; };
 				using (Bitmap bitmap = new Bitmap(grid.Width, grid.Height)) grid.DrawToBitmap(bitmap, grid.ClientRectangle);
 				Assert.True(drawn.Strikeout, Dump(view));
+			}
+		}
+
+		[Fact]
+		public void CompassIsTheStartupFolderAndItsToolbarFollowsTheDailyTasks()
+		{
+			using (Planner planner = new Planner())
+			{
+				RegistryHelper.SetStringUserValue("StartupFolder", "Compass");
+				try
+				{
+					planner.Restart();
+					CompassPage page = planner.Open<CompassPage>(Connect.Folder.Compass);
+					// Tab into the daily tasks; the page's toolbar follows them on each idle pass of Outlook's message loop.
+					Planner.Field<usrDailyTasks>(page, "usrDailyTasks1").Select();
+					System.Windows.Forms.Application.RaiseIdle(EventArgs.Empty);
+					Assert.True(Planner.Field<bool>(page, "m_IsDaily"));
+					Assert.Empty(planner.Errors);
+				}
+				finally
+				{
+					RegistryHelper.SetStringUserValue("StartupFolder", "Outlook Default");
+				}
 			}
 		}
 

@@ -66,6 +66,9 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             InitializeComponent();
             gridControlSun.Visible = false;
             gridControlSat.Visible = false;
+            // The toolbar's Can* checks read the last clicked grid; until a click, the first day's.
+            m_Grid = gridControlSun;
+            m_GridView = gridViewSun;
         }
 
         public Boolean CanCopy()
