@@ -31,10 +31,13 @@ class Program
 		PPOWizardDataLayer.PPOWizardDataLayer wizard = (PPOWizardDataLayer.PPOWizardDataLayer)Activator.CreateInstance(
 			type ?? typeof(PPOWizardDataLayer.PPOWizardDataLayer));
 
-		DateTime monday = DateTime.Today.AddDays(((int)DayOfWeek.Monday - (int)DateTime.Today.DayOfWeek + 7) % 7);
+		// The pages take a week by its Sunday, as the wizard's scripts pass it: this week's.
+		DateTime sunday = DateTime.Today.AddDays(-(int)DateTime.Today.DayOfWeek);
+		DateTime monday = sunday.AddDays(1);
 		wizard.AddMission("Live by my values", "Family first; keep learning.", 1);
-		string roleID = wizard.AddCompass("Parent", false, true, false, monday, 1, "The role's notes", "", "", "");
-		string goalID = wizard.AddGoal("Run a marathon", "Train four times a week", monday.AddMonths(6), false, roleID);
+		string roleID = wizard.AddCompass("Parent", false, true, false, sunday, 1, "The role's notes", "", "", "");
+		// A goal of its own (no parent): a goal with a parent is one of that goal's steps.
+		string goalID = wizard.AddGoal("Run a marathon", "Train four times a week", monday.AddMonths(6), false, "");
 		wizard.AddAppointment("Plan the week", "Weekly planning", monday.AddHours(9).ToUniversalTime(),
 			monday.AddHours(10).ToUniversalTime(), 60, true, 15, "", "");
 		// Every week on the start's weekday for ten weeks (rate 1, rate code 2 = weeks).
