@@ -105,6 +105,7 @@ namespace OnCourseInk.Tests
 		[DllImport("libX11.so.6")] private static extern int XCloseDisplay(IntPtr display);
 		[DllImport("libX11.so.6")] private static extern int XFlush(IntPtr display);
 		[DllImport("libX11.so.6")] private static extern byte XKeysymToKeycode(IntPtr display, IntPtr keysym);
+		[DllImport("libX11.so.6")] private static extern int XRaiseWindow(IntPtr display, IntPtr window);
 		[DllImport("libXtst.so.6")] private static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, IntPtr delay);
 		[DllImport("libXtst.so.6")] private static extern int XTestFakeButtonEvent(IntPtr display, int button, bool press, IntPtr delay);
 		[DllImport("libXtst.so.6")] private static extern int XTestFakeKeyEvent(IntPtr display, int keycode, bool press, IntPtr delay);
@@ -112,27 +113,38 @@ namespace OnCourseInk.Tests
 		/// <summary>
 		/// Drags with the real pointer (client pixels): presses at from, moves to to and lets go.
 		/// The drag's own loop holds this thread meanwhile, so the hand is another thread with its
-		/// own connection to the display; a drag the release did not end is ended with Escape.
+		/// own connection to the display; a drag the release did not end is ended with Escape. The window
+		/// is raised just before each event, over the windows that other tests open on the display.
 		/// </summary>
 		public void Drag(Point from, Point to)
 		{
 			Point a = Scribble.PointToScreen(from), b = Scribble.PointToScreen(to);
+			Type hwnd = typeof(Form).Assembly.GetType("System.Windows.Forms.Hwnd");
+			IntPtr window = (IntPtr)hwnd.GetProperty("WholeWindow").GetValue(hwnd.GetMethod("ObjectFromHandle").Invoke(null, new object[] { Form.Handle }), null);
 			bool ended = false, done = false;
 			EventHandler dragged = delegate { ended = true; };
 			Scribble.SelectionDragged += dragged;
 			Thread hand = new Thread(delegate()
 			{
 				IntPtr display = XOpenDisplay(IntPtr.Zero);
-				XTestFakeMotionEvent(display, -1, a.X, a.Y, IntPtr.Zero);
-				XTestFakeButtonEvent(display, 1, true, new IntPtr(300));
+				// Each event after its wait, with the window raised just before it.
+				Action<int, Func<int>> next = delegate(int wait, Func<int> fake)
+				{
+					Thread.Sleep(wait);
+					XRaiseWindow(display, window);
+					fake();
+					XFlush(display);
+				};
+				next(0, () => XTestFakeMotionEvent(display, -1, a.X, a.Y, IntPtr.Zero));
+				next(300, () => XTestFakeButtonEvent(display, 1, true, IntPtr.Zero));
 				for (int i = 1; i <= 10; i++)
 				{
-					XTestFakeMotionEvent(display, -1, a.X + (b.X - a.X) * i / 10, a.Y + (b.Y - a.Y) * i / 10, new IntPtr(60));
+					int step = i;
+					next(60, () => XTestFakeMotionEvent(display, -1, a.X + (b.X - a.X) * step / 10, a.Y + (b.Y - a.Y) * step / 10, IntPtr.Zero));
 				}
-				XTestFakeMotionEvent(display, -1, b.X + 1, b.Y, new IntPtr(500));
-				XTestFakeMotionEvent(display, -1, b.X, b.Y, new IntPtr(300));
-				XTestFakeButtonEvent(display, 1, false, new IntPtr(300));
-				XFlush(display);
+				next(500, () => XTestFakeMotionEvent(display, -1, b.X + 1, b.Y, IntPtr.Zero));
+				next(300, () => XTestFakeMotionEvent(display, -1, b.X, b.Y, IntPtr.Zero));
+				next(300, () => XTestFakeButtonEvent(display, 1, false, IntPtr.Zero));
 				for (int wait = 0; wait < 100 && !ended; wait++) Thread.Sleep(50);
 				if (!ended)
 				{
