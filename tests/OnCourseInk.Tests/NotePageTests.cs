@@ -110,8 +110,14 @@ namespace OnCourseInk.Tests
 				Assert.False(pad.Scribble.Selection.IsEmpty);
 				Rectangle before = pad.Page.Ink.Strokes[0].GetBoundingBox();
 
-				pad.Drag(new Point(200, 150), new Point(260, 300));
-				Rectangle after = pad.Page.Ink.Strokes[0].GetBoundingBox();
+				// The display is shared with the other test projects, whose pointer grabs can take a
+				// drag's events: a drag that moved nothing is tried again.
+				Rectangle after = before;
+				for (int attempt = 0; attempt < 3 && after == before; attempt++)
+				{
+					pad.Drag(new Point(200, 150), new Point(260, 300));
+					after = pad.Page.Ink.Strokes[0].GetBoundingBox();
+				}
 				Point moved = pad.Scribble.PixelToInkSpace(new Point(260, 300));
 				moved.Offset(-pad.Scribble.PixelToInkSpace(new Point(200, 150)).X, -pad.Scribble.PixelToInkSpace(new Point(200, 150)).Y);
 				Assert.InRange(after.Y - before.Y, moved.Y - 800, moved.Y + 800);
