@@ -425,6 +425,14 @@ namespace Garviria.OnCourse.Ink
             BeginInvoke(new VoidDelegate(RefreshOverlay));
         }
 
+        /// <summary>The rectangle between the rectangle's two corners under the matrix: an ink-space box in pixels, say.</summary>
+        protected static Rectangle TransformRectangle(Drawing2D.Matrix matrix, Rectangle rectangle)
+        {
+            Point[] corners = new Point[]{rectangle.Location, new Point(rectangle.Right, rectangle.Bottom)};
+            matrix.TransformPoints(corners);
+            return Rectangle.FromLTRB(corners[0].X, corners[0].Y, corners[1].X, corners[1].Y);
+        }
+
         /// <summary>
         /// Paints the sizing handles around the selection.
         /// </summary>
@@ -442,9 +450,7 @@ namespace Garviria.OnCourse.Ink
             // handles.
             Drawing2D.Matrix save = e.Graphics.Transform;
             e.Graphics.Transform = new Drawing2D.Matrix();
-            Point[] transRect = new Point[]{rect.Location, new Point(rect.Right, rect.Bottom)};
-            save.TransformPoints(transRect);
-            ControlPaint.DrawFocusRectangle(e.Graphics, Rectangle.FromLTRB(transRect[0].X, transRect[0].Y, transRect[1].X, transRect[1].Y));
+            ControlPaint.DrawFocusRectangle(e.Graphics, TransformRectangle(save, rect));
             e.Graphics.Transform = save;
 
             // Each handle is a rounded square in ink space, built from four straight edges joined

@@ -407,9 +407,7 @@ namespace Garviria.OnCourse.Ink
 						// The bar is filled in pixel space, as the selection's frame is drawn: Mono
 						// fails (OutOfMemory) on a gradient as wide as a page in ink units.
 						Matrix transform = e.Graphics.Transform;
-						Point[] corners = new Point[] { bi.BubbleRectangle.Location, new Point(bi.BubbleRectangle.Right, bi.BubbleRectangle.Bottom) };
-						transform.TransformPoints(corners);
-						Rectangle bar = Rectangle.FromLTRB(corners[0].X, corners[0].Y, corners[1].X, corners[1].Y);
+						Rectangle bar = TransformRectangle(transform, bi.BubbleRectangle);
 						LinearGradientBrush drawBrush = new LinearGradientBrush(
 							bar, fillColor, alphaWhite, LinearGradientMode.Vertical);
 
@@ -607,9 +605,7 @@ namespace Garviria.OnCourse.Ink
 						// dotted pen takes minutes to draw.
 						Matrix save = e.Graphics.Transform;
 						e.Graphics.Transform = new Matrix();
-						Point[] corners = new Point[] { rect.Location, new Point(rect.Right, rect.Bottom) };
-						save.TransformPoints(corners);
-						ControlPaint.DrawFocusRectangle(e.Graphics, Rectangle.FromLTRB(corners[0].X, corners[0].Y, corners[1].X, corners[1].Y));
+						ControlPaint.DrawFocusRectangle(e.Graphics, TransformRectangle(save, rect));
 						e.Graphics.Transform = save;
 						break;
 					}
