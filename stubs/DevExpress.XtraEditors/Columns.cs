@@ -432,7 +432,7 @@ namespace DevExpress.XtraEditors
 		private Action fHidden;
 		private Control fControl;
 		private BaseEdit fEditor;
-		private bool fClosing;
+		private bool fClosing, fLeaving;
 
 		/// <param name="post">Writes the editor's value into its cell.</param>
 		/// <param name="hidden">Runs after the editor has been taken off the control and disposed.</param>
@@ -445,7 +445,7 @@ namespace DevExpress.XtraEditors
 		/// <summary>Sees each key pressed in the editor first; what it handles the editor leaves alone.</summary>
 		internal KeyEventHandler KeyDown;
 
-		/// <summary>Runs after Enter has closed the editor, before the control takes the focus back.</summary>
+		/// <summary>Runs after Enter has closed the editor.</summary>
 		internal Action Entered;
 
 		internal BaseEdit Editor
@@ -464,7 +464,7 @@ namespace DevExpress.XtraEditors
 			fEditor = editor;
 			editor.EditValueChanged += valueChanged;
 			editor.KeyDown += Editor_KeyDown;
-			editor.Leave += delegate(object s, EventArgs e) { if (s == fEditor) Close(true); };
+			editor.Leave += delegate(object s, EventArgs e) { if (s == fEditor) { fLeaving = true; Close(true); fLeaving = false; } };
 			control.Controls.Add(editor);
 			editor.BringToFront();
 			editor.Focus();
@@ -500,6 +500,8 @@ namespace DevExpress.XtraEditors
 			{
 				if (post) fPost();
 				BaseEdit editor = fEditor;
+				// As in the library, the focus goes back to the control while the editor is still the active one, so its Leave sees it (unless it is leaving already).
+				if (!fLeaving && editor.ContainsFocus) fControl.Focus();
 				fEditor = null;
 				if (editor.Parent != null) editor.Parent.Controls.Remove(editor);
 				editor.Dispose();

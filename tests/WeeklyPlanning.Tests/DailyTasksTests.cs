@@ -104,5 +104,35 @@ namespace WeeklyPlanning.Tests
 				Assert.Equal("A1", view.GetRowCellValue(Array.IndexOf(MasterTasksTests.Subjects(view), "Pay bills"), "Rank"));
 			}
 		}
+
+		[Fact]
+		public void EscapeInASubjectKeepsIt()
+		{
+			using (Planner planner = new Planner())
+			{
+				usrDailyTasks daily = Planner.Field<usrDailyTasks>(planner.Open<WeeklyPlanningGoalsPage>(Connect.Folder.Goals), "usrDailyTasks1");
+				string[] day = MasterTasksTests.Day(DateTime.Today.DayOfWeek);
+				GridControl grid = Planner.Field<GridControl>(daily, day[0]);
+				GridView view = Planner.Field<GridView>(daily, day[1]);
+				MasterTasksTests.TypeNewRow(view, "Subject", "Alpha water the plants");
+				MasterTasksTests.TypeNewRow(view, "Subject", "Bravo call the plumber");
+
+				// A click on Alpha's subject opens its editor, a click on Bravo's opens Bravo's, then Escape.
+				// A press focuses the grid first, as Mono's Control does.
+				foreach (string subject in new[] { "Alpha water the plants", "Bravo call the plumber" })
+				{
+					Rectangle cell = view.GetCellBounds(Array.IndexOf(MasterTasksTests.Subjects(view), subject), view.Columns["Subject"]);
+					MouseEventArgs click = new MouseEventArgs(MouseButtons.Left, 1, cell.X + 5, cell.Y + 5, 0);
+					grid.Focus();
+					Planner.Call(grid, "OnMouseDown", click);
+					Planner.Call(grid, "OnMouseUp", click);
+					Planner.Pump(100);
+				}
+				Planner.Call(view.ActiveEditor, "OnKeyDown", new KeyEventArgs(Keys.Escape));
+				Planner.Pump(300);
+				Assert.Equal(new[] { "Alpha water the plants", "Bravo call the plumber" },
+					planner.Items(planner.DefaultFolder(OlDefaultFolders.olFolderTasks)).Cast<TaskItem>().Select(t => t.Subject).OrderBy(t => t).ToArray());
+			}
+		}
 	}
 }
