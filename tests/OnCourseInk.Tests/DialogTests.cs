@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Garviria.OnCourse;
 using Garviria.OnCourse.Dialogs;
@@ -52,7 +53,37 @@ namespace OnCourseInk.Tests
 			Assert.Equal(3, flag.IconIndex);
 			Assert.Equal(136, flag.CheckedIconIndex);
 		}
-	
+
+		[Fact]
+		public void ModifyFlagOpensTheColourPopupUnderItsButton()
+		{
+			using (ModifyFlag dialog = new ModifyFlag())
+			{
+				dialog.Flag = new Flag("To Do", 128, 136, false, Color.Empty, Color.Empty);
+				dialog.Show();
+				Button highlight = (Button)typeof(ModifyFlag).GetField("fBackColorButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+				Point shown = Point.Empty;
+				Timer popup = new Timer();
+				popup.Interval = 20;
+				popup.Tick += delegate
+				{
+					foreach (Form form in Application.OpenForms)
+					{
+						if (form is ChooseColor && form.Visible)
+						{
+							shown = form.Location;
+							form.Close();
+							break;
+						}
+					}
+				};
+				popup.Start();
+				highlight.PerformClick();
+				popup.Dispose();
+				Assert.Equal(highlight.PointToScreen(new Point(0, highlight.Height)), shown);
+			}
+		}
+
 		/// <summary>Names each visible control that does not lie wholly inside its parent's client area.</summary>
 		private static void CollectCutOff(Form dialog, Control parent, List<string> cut)
 		{

@@ -76,26 +76,26 @@ namespace Garviria.OnCourse.Dialogs
 			fBackColorButton.BackColor = fBackColor.IsEmpty ? SystemColors.Control : fBackColor;
 		}
 
-		private Color PickColor(Color color)
+		private Color PickColor(Control button, Color color)
 		{
 			using (ChooseColor dialog = new ChooseColor())
 			{
 				if (fColors != null) dialog.Colors = fColors;
 				dialog.AllowNone = true;
 				dialog.Color = color;
-				return dialog.ShowDialog(this) == DialogResult.OK ? dialog.Color : color;
+				return dialog.ShowPopup(button.PointToScreen(new Point(0, button.Height))) == DialogResult.OK ? dialog.Color : color;
 			}
 		}
 
 		private void ForeColor_Click(object sender, EventArgs e)
 		{
-			fForeColor = PickColor(fForeColor);
+			fForeColor = PickColor(fForeColorButton, fForeColor);
 			UpdatePreview();
 		}
 
 		private void BackColor_Click(object sender, EventArgs e)
 		{
-			fBackColor = PickColor(fBackColor);
+			fBackColor = PickColor(fBackColorButton, fBackColor);
 			UpdatePreview();
 		}
 
