@@ -99,6 +99,51 @@ namespace OnCourse.Tests
 			}
 		}
 
+		private static Point Label(ListView list, string text)
+		{
+			Rectangle bounds = Item(list, text).GetBounds(ItemBoundsPortion.Label);
+			return list.PointToScreen(new Point(bounds.X + 5, bounds.Y + bounds.Height / 2));
+		}
+
+		[Fact]
+		public void AClickInTheListAfterAnItemWasDraggedAwayShowsNoError()
+		{
+			string root = Ui.TempFolder("Notes");
+			Directory.CreateDirectory(Path.Combine(root, "Archive"));
+			File.WriteAllText(Path.Combine(root, "alpha.txt"), "a");
+			File.WriteAllText(Path.Combine(root, "bravo.txt"), "b");
+			NoteSettings.Initialize(root);
+			Exception thrown = null;
+			ThreadExceptionEventHandler record = delegate(object sender, ThreadExceptionEventArgs e) { thrown = e.Exception; };
+			Application.ThreadException += record;
+			try
+			{
+				using (MainFrame frame = new MainFrame())
+				{
+					frame.Show();
+					frame.ProcessCommandLine(new string[0]);
+					Assert.True(Ui.PumpUntil(delegate { return frame.Browser.NavTarget is NoteExplorer; }, 10000));
+					ListView list = Ui.Find<ListView>(Ui.Find<FileList>((Control)frame.Browser.NavTarget));
+					Assert.True(Ui.PumpUntil(delegate { return Item(list, "bravo.txt") != null; }, 10000));
+
+					// The last item dragged with the real pointer onto the folder moves there and leaves the list;
+					// then a click on the list's empty part.
+					string moved = Path.Combine(root, "Archive", "bravo.txt");
+					Ui.Press(frame, Label(list, "bravo.txt"), Label(list, "Archive"), delegate { return File.Exists(moved); });
+					Assert.True(File.Exists(moved));
+					Assert.True(Ui.PumpUntil(delegate { return Item(list, "bravo.txt") == null; }, 10000));
+					Point empty = list.PointToScreen(new Point(list.Width / 2, list.Height - 20));
+					Ui.Press(frame, empty, empty, delegate { return true; });
+					Assert.Null(thrown);
+					frame.Close();
+				}
+			}
+			finally
+			{
+				Application.ThreadException -= record;
+			}
+		}
+
 		private static List<FileList> FileLists(Control root)
 		{
 			List<FileList> found = new List<FileList>();

@@ -16,6 +16,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 using System.IO;
+using System.Reflection;
 using System.Web;
 using System.Text;
 using System.Security.Policy;
@@ -1117,6 +1118,12 @@ namespace Garviria.OnCourse.Notes
                 {
                     DataObject o = new DataObject(DataFormats.FileDrop, files.ToArray());
                     this.DoDragDrop(o, DragDropEffects.All);
+                    // The drag loop keeps the button's release from Mono's list, which so still took the
+                    // dragged item as pressed: the next click away from an item's text focused that item
+                    // by its old place, out of range once it had moved away. As in Windows' list, the
+                    // press ends with the drag.
+                    object items = typeof(ListView).GetField("item_control", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(fListView);
+                    items?.GetType().GetMethod("ResetMouseState", BindingFlags.Instance | BindingFlags.NonPublic)?.Invoke(items, null);
                 }
             }
         }
