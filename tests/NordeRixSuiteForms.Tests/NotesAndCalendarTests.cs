@@ -186,5 +186,32 @@ namespace NordeRixSuiteForms.Tests
 				Assert.Empty(pages.Dialogs);
 			}
 		}
+
+		[Fact]
+		public void CalendarPressedTakesTheFocusEachTimeItsPageComesBack()
+		{
+			using (Pages pages = new Pages())
+			{
+				NordeRixHome home = pages.Show<NordeRixHome>("Home");
+				Calendar view = (Calendar)Pages.Field(Pages.Field(home, "control"), "Calendar");
+				ListView appointments = (ListView)Pages.Field(Pages.Field(view.List, "ocx"), "m_list");
+				IMessageFilter clickFocus = (IMessageFilter)Activator.CreateInstance(typeof(OutlookHost.Program).GetNestedType("ClickFocus", BindingFlags.NonPublic), true);
+				Form window = home.FindForm();
+				TextBox week = new TextBox();
+				for (int visit = 0; visit < 2; visit++)
+				{
+					// Another page holds the window and the focus and goes, as the explorer shows Weekly Planning and Home
+					// again; a press on the list's items, through the stand-in Outlook's filter, gives the list the focus.
+					window.Controls.Remove(home);
+					window.Controls.Add(week);
+					week.Focus();
+					window.Controls.Remove(week);
+					window.Controls.Add(home);
+					Message press = Message.Create(((Control)Pages.Field(appointments, "item_control")).Handle, 0x201, IntPtr.Zero, IntPtr.Zero);
+					clickFocus.PreFilterMessage(ref press);
+					Assert.True(appointments.ContainsFocus, "visit " + visit);
+				}
+			}
+		}
 	}
 }

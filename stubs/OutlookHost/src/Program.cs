@@ -57,7 +57,10 @@ namespace OutlookHost
         /// A mouse press gives the focus to the control pressed, as on Windows. Mono moves the focus on a click
         /// only within a window that holds it, and leaves a window with none when its focused control goes (a
         /// folder's view replaced) or another window of the program closes; without a window manager (Xvfb)
-        /// nothing gives it back, so keys typed after the click went nowhere.
+        /// nothing gives it back, so keys typed after the click went nowhere. A press on a part Mono builds a
+        /// control of, outside its Controls (a list view's items), is one on that control, as on Windows: the
+        /// part keeps the focus it hands on to the control in its own Focused, and its Focus() did nothing after
+        /// the first press (the home page's calendar took no Delete key once another page had the focus).
         /// </summary>
         private sealed class ClickFocus : IMessageFilter
         {
@@ -67,7 +70,7 @@ namespace OutlookHost
                 if (m.Msg == 0x201 || m.Msg == 0x204)
                 {
                     Control control = Control.FromHandle(m.HWnd);
-                    while (control != null && !control.CanSelect)
+                    while (control != null && (!control.CanSelect || control.Parent != null && !control.Parent.Controls.Contains(control)))
                     {
                         control = control.Parent;
                     }
