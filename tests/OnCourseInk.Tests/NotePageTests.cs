@@ -291,30 +291,47 @@ namespace OnCourseInk.Tests
 		}
 
 		[Fact]
-		public void PointingAtAWideTextShowsItsBarWithoutAnError()
+		public void PointingAtAWideTextShowsItsGradientBarWithoutAnError()
 		{
 			using (NotePad pad = new NotePad())
 			{
 				Scribble scribble = pad.Scribble;
 				scribble.StylusMode = new MouseMode();
-				pad.Click(30, 200);
-				scribble.InsertText("A typed line that runs over most of the width of the page, as the lines of a text file imported as a note do when it is opened.");
+				pad.Click(30, 400);
+				string line = "A typed line that runs over most of the width of the page, as the lines of a text file imported as a note do when it is opened.";
+				scribble.InsertText(line + " " + line + " " + line);
 				// The mouse timer shows the text's bar over its box, a gradient filled in pixels (in
 				// ink units as wide as this, Mono's fill failed with OutOfMemory on screen).
 				Exception error = null;
 				ThreadExceptionEventHandler painting = delegate(object sender, ThreadExceptionEventArgs e) { error = e.Exception; };
 				Application.ThreadException += painting;
-				try
+				using (Bitmap screen = new Bitmap(scribble.Width, scribble.Height))
 				{
-					Cursor.Position = scribble.PointToScreen(new Point(200, 220));
-					NotePad.Pump(300);
-					scribble.Refresh();
+					try
+					{
+						Cursor.Position = scribble.PointToScreen(new Point(200, 420));
+						NotePad.Pump(300);
+						pad.Form.BringToFront();
+						scribble.Refresh();
+						using (Graphics graphics = Graphics.FromImage(screen))
+						{
+							graphics.CopyFromScreen(scribble.PointToScreen(Point.Empty), Point.Empty, screen.Size);
+						}
+					}
+					finally
+					{
+						Application.ThreadException -= painting;
+					}
+					Assert.Null(error);
+					// The bar is blue across the window, not streaked with the page under it.
+					Rectangle box = ((DrawElement)pad.Page.DrawElements[0]).BoundingBox;
+					int y = scribble.InkSpaceToPixel(new Point(box.X, box.Y + 150)).Y;
+					for (int x = Math.Max(0, scribble.InkSpaceToPixel(box.Location).X) + 2; x < scribble.Width - 20; x += 10)
+					{
+						Color pixel = screen.GetPixel(x, y);
+						Assert.True(pixel.B - pixel.R > 40, "the bar at " + x + "," + y + " is " + pixel);
+					}
 				}
-				finally
-				{
-					Application.ThreadException -= painting;
-				}
-				Assert.Null(error);
 			}
 		}
 

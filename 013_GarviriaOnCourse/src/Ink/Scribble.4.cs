@@ -405,11 +405,14 @@ namespace Garviria.OnCourse.Ink
 						e.Graphics.DrawRectangle(drawPen, bi.Element.BoundingBox);
 
 						// The bar is filled in pixel space, as the selection's frame is drawn: Mono
-						// fails (OutOfMemory) on a gradient as wide as a page in ink units.
+						// fails (OutOfMemory) on a gradient as wide as a page in ink units. The brush
+						// is as wide as the bar is high, as a vertical gradient is the same all across:
+						// on screen Mono streaks one far wider than high, the scale of its width over
+						// its height overflowing the X server's fixed-point gradient.
 						Matrix transform = e.Graphics.Transform;
 						Rectangle bar = TransformRectangle(transform, bi.BubbleRectangle);
 						LinearGradientBrush drawBrush = new LinearGradientBrush(
-							bar, fillColor, alphaWhite, LinearGradientMode.Vertical);
+							new Rectangle(bar.X, bar.Y, bar.Height, bar.Height), fillColor, alphaWhite, LinearGradientMode.Vertical);
 
 						// The blend factors never exceed 0.5, so the gradient never reaches pure
 						// white.
