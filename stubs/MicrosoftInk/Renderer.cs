@@ -154,7 +154,9 @@ namespace Microsoft.Ink
 					}
 					else
 					{
-						using (Pen pen = new Pen(color, width))
+						// Mono's print surface (PostScript, whose visible clip is empty) takes a pen's width in
+						// points while it takes the points in device pixels: there the width is given in points.
+						using (Pen pen = new Pen(color, graphics.IsVisibleClipEmpty ? width * 72f / graphics.DpiX : width))
 						{
 							bool ball = attributes.PenTip == PenTip.Ball;
 							pen.StartCap = ball ? LineCap.Round : LineCap.Square;

@@ -1,7 +1,10 @@
 using System;
 using System.Collections;
 using System.Drawing;
+using System.Drawing.Printing;
+using System.Globalization;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Garviria.OnCourse.Ink;
@@ -333,6 +336,40 @@ namespace OnCourseInk.Tests
 					}
 				}
 			}
+		}
+
+		[DllImport("libdl.so.2")]
+		private static extern IntPtr dlopen(string file, int mode);
+
+		[Fact]
+		public void PrintedInkIsAsWideAsThePageScaleMakesIt()
+		{
+			// A printer of the print system stand-in, whose printer list Mono reads through its libcups.so.2.
+			string printSystem = Path.Combine(Path.GetTempPath(), "oncourse-ink-print-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(printSystem);
+			File.WriteAllText(Path.Combine(printSystem, "printers"), "Ink Printer\n");
+			Environment.SetEnvironmentVariable("PRINT_SYSTEM_DIR", printSystem);
+			dlopen(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/PrintSystem/bin/Debug/libcups.so.2"), 0x102);
+			NotePageFullToolbars host = new NotePageFullToolbars();
+			using (NotePad pad = new NotePad(host))
+			{
+				pad.Scribble.StylusMode = new PenMode();
+				pad.Stroke(new Point(100, 300), new Point(400, 300));
+				pad.Page.Ink.Strokes[0].DrawingAttributes.Width = PenWidth.Marker3;
+				PrintDocument document = new PrintDocument();
+				document.PrinterSettings.PrinterName = "Ink Printer";
+				document.OriginAtMargins = true;
+				document.PrintPage += delegate(object sender, PrintPageEventArgs e) { host.PrintPage(e, 0, true, 0, 0); };
+				document.Print();
+			}
+			// The widest line of the job is the stroke, on a page printed no larger than life: about the
+			// pen's 3.5 mm (9.9 points) at most, not its width in printer pixels taken as points.
+			float widest = 0;
+			foreach (string line in File.ReadAllLines(Directory.GetFiles(Path.Combine(printSystem, "jobs/Ink Printer"), "*.ps")[0]))
+			{
+				if (line.EndsWith(" w")) widest = Math.Max(widest, float.Parse(line.Substring(0, line.Length - 2), CultureInfo.InvariantCulture));
+			}
+			Assert.InRange(widest, PenWidth.Marker3 * 72f / 2540 / 2, PenWidth.Marker3 * 72f / 2540 * 1.1f);
 		}
 
 		[Fact]
