@@ -413,9 +413,10 @@ namespace DevExpress.XtraTreeList
 			if (!node.Expanded && AfterCollapse != null) AfterCollapse(this, new NodeEventArgs(node));
 		}
 
+		/// <summary>A changed value moves its node in the sort order at once, or at EndUpdate while an update is open.</summary>
 		internal void OnNodeValueChanged(TreeListNode node, TreeListColumn column, object value)
 		{
-			SortStamp++;
+			if (fUpdateCount == 0) SortStamp++;
 			fVisibleNodes = null;
 			if (CellValueChanged != null && column != null) CellValueChanged(this, new CellValueChangedEventArgs(node, column, value));
 			Invalidate();

@@ -261,18 +261,18 @@ namespace NordeRixSuiteForms.Tests
 			DailyTasksOfAllCategories();
 			using (Pages pages = new Pages())
 			{
-				string[] subjects = { "Pay rent", "Call mum", "Fix the roof", "Buy milk" };
+				string[] subjects = { "Pay rent", "Call mum", "Wash the car", "Fix the roof", "Buy milk" };
 				foreach (string subject in subjects) NewTask(pages, subject, DateTime.Today, "");
 				object page = Pages.Field(pages.Show<NordeRixHome>("Home"), "control");
 				IxdedorTaskList pad = (IxdedorTaskList)Pages.Field(page, "TaskPad");
 				TreeList tree = (TreeList)Pages.Field(pad, "treeList");
-				string[] ranks = { "A1", "A2", "B1", "B2" };
+				string[] ranks = { "A1", "A2", "A3", "B1", "B2" };
 				for (int i = 0; i < subjects.Length; i++)
 				{
 					pages.Modal(() => Pages.Call(pad, "UpdateItem", IxdedorTaskList.TaskField.PriorityAndRank, Node(tree, subjects[i]), ranks[i]));
 				}
 
-				// B2 dragged onto the lower half of the A1 row (the pad shows A2 there) becomes A2, and the A2 below it A3.
+				// B2 dragged onto the lower half of the A1 row (the pad shows A2 there) becomes A2, and the A2 and A3 below it A3 and A4.
 				TreeListNode target = Node(tree, "Pay rent");
 				int y = 0;
 				while (tree.CalcHitInfo(new Point(40, y)).Node != target) y++;
@@ -282,8 +282,8 @@ namespace NordeRixSuiteForms.Tests
 				DragEventArgs drag = new DragEventArgs(data, 0, screen.X, screen.Y, DragDropEffects.All, DragDropEffects.None);
 				pages.Modal(() => Pages.Call(pad, "treeList_DragOver", tree, drag));
 				pages.Modal(() => Pages.Call(pad, "treeList_DragDrop", tree, drag));
-				Assert.Equal(new[] { "A1", "A3", "B1", "A2" }, subjects.Select(s => (string)Tasks(pages, s).Single().UserProperties["A1"].Value).ToArray());
-				Assert.Equal(new[] { "Pay rent", "Buy milk", "Call mum", "Fix the roof" }, tree.Nodes.Cast<TreeListNode>().Select(n => (string)n.GetValue("Subject")).ToArray());
+				Assert.Equal(new[] { "A1", "A3", "A4", "B1", "A2" }, subjects.Select(s => (string)Tasks(pages, s).Single().UserProperties["A1"].Value).ToArray());
+				Assert.Equal(new[] { "Pay rent", "Buy milk", "Call mum", "Wash the car", "Fix the roof" }, tree.Nodes.Cast<TreeListNode>().Select(n => (string)n.GetValue("Subject")).ToArray());
 				Assert.Empty(pages.Dialogs);
 			}
 		}
