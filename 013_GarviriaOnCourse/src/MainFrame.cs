@@ -2,8 +2,9 @@
  * The main window: a tabbed browser with its menus, tool bar, address box, search bar and status
  * bar. Menu items and tool buttons carry the command objects of Commands.cs, which the active
  * page runs through the browser's ExecuteCommand; on idle each item is enabled as the page's
- * GetCommandStatus says. ProcessCommandLine opens what a launch (or a second launch) names: note
- * files as notes, other files as media, URLs as pages, and the note explorer when nothing is named.
+ * GetCommandStatus says (Paste as the Edit menu opens). ProcessCommandLine opens what a launch (or
+ * a second launch) names: note files as notes, other files as media, URLs as pages, and the note
+ * explorer when nothing is named.
  */
 using System;
 using System.Collections.Generic;
@@ -69,7 +70,12 @@ namespace Garviria.OnCourse
 			edit.DropDownItems.Add(new ToolStripSeparator());
 			AddCommand(edit, "Cu&t", Keys.Control | Keys.X, new CutCommand());
 			AddCommand(edit, "&Copy", Keys.Control | Keys.C, new CopyCommand());
-			AddCommand(edit, "&Paste", Keys.Control | Keys.V, new PasteCommand());
+			// Paste is asked as the menu opens, not on idle: Mono reads the clipboard through an X
+			// event loop of its own, which took the keys of a Ctrl chord ahead, so that the letter
+			// came without Ctrl.
+			ToolStripMenuItem paste = AddItem(edit, "&Paste", Keys.Control | Keys.V, new EventHandler(Command_Click));
+			paste.Tag = new PasteCommand();
+			edit.DropDownOpening += delegate { paste.Enabled = fBrowser.GetCommandStatus((Command)paste.Tag); };
 			AddCommand(edit, Resources.Delete, Keys.None, new DeleteCommand());
 			AddCommand(edit, Resources.SelectAll, Keys.Control | Keys.A, new SelectAllCommand());
 			edit.DropDownItems.Add(new ToolStripSeparator());

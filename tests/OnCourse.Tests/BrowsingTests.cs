@@ -1,6 +1,12 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Windows.Forms;
 using Garviria.OnCourse;
+using Garviria.OnCourse.Ink;
+using Garviria.OnCourse.Notes;
 using Xunit;
 
 namespace OnCourse.Tests
@@ -59,6 +65,107 @@ namespace OnCourse.Tests
 				browser.Navigate(SplitNavTarget.CreateUriFromTwo(new Uri(a), new Uri(c)));
 				Assert.True(Ui.PumpUntil(delegate { return browser.NavTarget is SplitNavTarget; }, 10000));
 				frame.Close();
+			}
+		}
+
+		[StructLayout(LayoutKind.Sequential, Size = 192)]
+		private struct XKeyEvent
+		{
+			public int type;
+			public IntPtr serial;
+			public int send_event;
+			public IntPtr display, window, root, subwindow, time;
+			public int x, y, x_root, y_root;
+			public uint state, keycode;
+			public int same_screen;
+		}
+
+		[DllImport("libX11.so.6")] private static extern IntPtr XOpenDisplay(IntPtr name);
+		[DllImport("libX11.so.6")] private static extern int XCloseDisplay(IntPtr display);
+		[DllImport("libX11.so.6")] private static extern int XSync(IntPtr display, bool discard);
+		[DllImport("libX11.so.6")] private static extern byte XKeysymToKeycode(IntPtr display, IntPtr keysym);
+		[DllImport("libX11.so.6")] private static extern int XSendEvent(IntPtr display, IntPtr window, bool propagate, IntPtr mask, ref XKeyEvent e);
+
+		/// <summary>
+		/// Sends key presses and releases (keysyms; negative: released) to a window as the keyboard
+		/// would, whatever window has the focus, and waits for them to arrive.
+		/// </summary>
+		private static void Press(IntPtr window, params int[] keysyms)
+		{
+			IntPtr display = XOpenDisplay(IntPtr.Zero);
+			foreach (int keysym in keysyms)
+			{
+				XKeyEvent e = new XKeyEvent { type = keysym > 0 ? 2 : 3, send_event = 1, display = display, window = window, same_screen = 1 };
+				e.keycode = XKeysymToKeycode(display, new IntPtr(Math.Abs(keysym)));
+				XSendEvent(display, window, true, new IntPtr(keysym > 0 ? 1 : 2), ref e);
+			}
+			XSync(display, false);
+			XCloseDisplay(display);
+			Thread.Sleep(100);
+		}
+
+		/// <summary>
+		/// Issue 31: in a note, "beta" is selected with Shift+Left, copied with Ctrl+C and pasted
+		/// after End with Ctrl+V, each key with Ctrl pressed as a person does: Ctrl goes down, the
+		/// program goes idle, and the letter comes with Ctrl's release. An idle pass that asked the
+		/// clipboard read those keys ahead (Mono runs an X event loop for it), so the letter came
+		/// without Ctrl and "v" was typed. The Edit menu's Paste is greyed as it opens when nothing
+		/// pasteable is on the clipboard.
+		/// </summary>
+		[Fact]
+		public void CtrlKeysInANoteCopyAndPasteWhileTheFrameGoesIdle()
+		{
+			NoteSettings.Initialize(Ui.TempFolder("KeyNotes"));
+			NoteSettings.MapNoteHost(typeof(NotePageFullToolbars));
+			using (MainFrame frame = new MainFrame())
+			{
+				frame.Show();
+				frame.Browser.Navigate(NoteSettings.CreateNoteUri(string.Empty));
+				Assert.True(Ui.PumpUntil(delegate { return Ui.Find<Scribble>(frame) != null; }, 10000));
+				Scribble scribble = Ui.Find<Scribble>(frame);
+				Ui.Pump(300);
+				foreach (string name in new string[] { "OnMouseDown", "OnMouseUp" })
+				{
+					typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(scribble, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 200, 200, 0) });
+				}
+				Type hwnd = typeof(Form).Assembly.GetType("System.Windows.Forms.Hwnd");
+				IntPtr window = (IntPtr)hwnd.GetProperty("WholeWindow").GetValue(hwnd.GetMethod("ObjectFromHandle").Invoke(null, new object[] { frame.Handle }), null);
+				Action<int, int> chord = delegate(int modifier, int key)
+				{
+					Press(window, modifier);
+					Ui.Pump(100);
+					Application.RaiseIdle(EventArgs.Empty);
+					Press(window, key, -key, -modifier);
+					Application.RaiseIdle(EventArgs.Empty);
+					Ui.Pump(100);
+				};
+				foreach (char c in "alpha beta")
+				{
+					Press(window, c, -c);
+				}
+				for (int i = 0; i < 4; i++)
+				{
+					chord(0xffe1, 0xff51); // Shift+Left
+				}
+				chord(0xffe3, 'c'); // Ctrl+C
+				Press(window, 0xff57, -0xff57); // End
+				chord(0xffe3, 'v'); // Ctrl+V
+				string text = string.Empty;
+				foreach (object element in scribble.Document.Pages[0].DrawElements)
+				{
+					if (element is TextElement) text += ((TextElement)element).GetPlainText();
+				}
+				Assert.Equal("alpha betabeta", text);
+
+				ToolStripMenuItem edit = (ToolStripMenuItem)frame.MainMenuStrip.Items[1];
+				foreach (bool pasteable in new bool[] { true, false })
+				{
+					if (!pasteable) Clipboard.SetDataObject(new DataObject("OnCourse.Tests.Nothing", "z"), false);
+					edit.ShowDropDown();
+					Assert.Equal(pasteable, edit.DropDownItems[5].Enabled);
+					edit.HideDropDown();
+				}
+				Ui.Answering(delegate { return DialogResult.No; }, frame.Close);
 			}
 		}
 	}

@@ -1,6 +1,7 @@
 /*
  * A toolbar button that maps a CommandButtonType to an icon, tooltip and Command, runs that
- * command on the ICommandTarget it was last given, and enables itself from that target's status.
+ * command on the ICommandTarget it was last given, and enables itself from that target's status
+ * (Paste always).
  * The owner calls Update with the current target, which both stores the target and refreshes
  * Enabled; clicks do nothing until Update has supplied a non-null target. Zoom types build a new
  * ZoomCommand for every click and status check instead of reusing the stored one.
@@ -219,7 +220,10 @@ namespace Garviria.OnCourse.Ink.Tools
 				}
 				else
 				{
-					enabled = fTarget.GetCommandStatus(fCommand);
+					// Paste stays enabled without asking the clipboard, which Mono reads through an
+					// X event loop of its own that took a Ctrl chord's keys ahead on each idle pass;
+					// the paste itself looks for something to paste.
+					enabled = fType == CommandButtonType.Paste || fTarget.GetCommandStatus(fCommand);
 				}
 			}
 			else
