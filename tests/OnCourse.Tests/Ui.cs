@@ -15,6 +15,11 @@ namespace OnCourse.Tests
 	/// </summary>
 	internal static class Ui
 	{
+		static Ui()
+		{
+			DisplayLock.Hold();
+		}
+
 		public static void Pump(int milliseconds)
 		{
 			DateTime end = DateTime.Now.AddMilliseconds(milliseconds);

@@ -17,6 +17,11 @@ namespace OnCourseInk.Tests
 	/// </summary>
 	internal sealed class NotePad : IDisposable
 	{
+		static NotePad()
+		{
+			DisplayLock.Hold();
+		}
+
 		public readonly Form Form = new Form();
 		public readonly ScribbleContainer Container;
 		public readonly Document Document = new Document();
