@@ -80,10 +80,7 @@ namespace OnCourse.Tests
 			public int same_screen;
 		}
 
-		[DllImport("libX11.so.6")] private static extern IntPtr XOpenDisplay(IntPtr name);
-		[DllImport("libX11.so.6")] private static extern int XCloseDisplay(IntPtr display);
 		[DllImport("libX11.so.6")] private static extern int XSync(IntPtr display, bool discard);
-		[DllImport("libX11.so.6")] private static extern byte XKeysymToKeycode(IntPtr display, IntPtr keysym);
 		[DllImport("libX11.so.6")] private static extern int XSendEvent(IntPtr display, IntPtr window, bool propagate, IntPtr mask, ref XKeyEvent e);
 
 		/// <summary>
@@ -92,15 +89,15 @@ namespace OnCourse.Tests
 		/// </summary>
 		private static void Press(IntPtr window, params int[] keysyms)
 		{
-			IntPtr display = XOpenDisplay(IntPtr.Zero);
+			IntPtr display = RealPointer.XOpenDisplay(IntPtr.Zero);
 			foreach (int keysym in keysyms)
 			{
 				XKeyEvent e = new XKeyEvent { type = keysym > 0 ? 2 : 3, send_event = 1, display = display, window = window, same_screen = 1 };
-				e.keycode = XKeysymToKeycode(display, new IntPtr(Math.Abs(keysym)));
+				e.keycode = RealPointer.XKeysymToKeycode(display, new IntPtr(Math.Abs(keysym)));
 				XSendEvent(display, window, true, new IntPtr(keysym > 0 ? 1 : 2), ref e);
 			}
 			XSync(display, false);
-			XCloseDisplay(display);
+			RealPointer.XCloseDisplay(display);
 			Thread.Sleep(100);
 		}
 
@@ -128,8 +125,7 @@ namespace OnCourse.Tests
 				{
 					typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(scribble, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 200, 200, 0) });
 				}
-				Type hwnd = typeof(Form).Assembly.GetType("System.Windows.Forms.Hwnd");
-				IntPtr window = (IntPtr)hwnd.GetProperty("WholeWindow").GetValue(hwnd.GetMethod("ObjectFromHandle").Invoke(null, new object[] { frame.Handle }), null);
+				IntPtr window = RealPointer.WholeWindow(frame);
 				Action<int, int> chord = delegate(int modifier, int key)
 				{
 					Press(window, modifier);

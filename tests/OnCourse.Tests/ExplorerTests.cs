@@ -129,11 +129,11 @@ namespace OnCourse.Tests
 					// The last item dragged with the real pointer onto the folder moves there and leaves the list;
 					// then a click on the list's empty part.
 					string moved = Path.Combine(root, "Archive", "bravo.txt");
-					Ui.Press(frame, Label(list, "bravo.txt"), Label(list, "Archive"), delegate { return File.Exists(moved); });
+					RealPointer.Press(frame, Label(list, "bravo.txt"), Label(list, "Archive"), delegate { return File.Exists(moved); });
 					Assert.True(File.Exists(moved));
 					Assert.True(Ui.PumpUntil(delegate { return Item(list, "bravo.txt") == null; }, 10000));
 					Point empty = list.PointToScreen(new Point(list.Width / 2, list.Height - 20));
-					Ui.Press(frame, empty, empty, delegate { return true; });
+					RealPointer.Press(frame, empty, empty, delegate { return true; });
 					Assert.Null(thrown);
 					frame.Close();
 				}

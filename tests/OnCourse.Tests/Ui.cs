@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Drawing;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -90,52 +88,6 @@ namespace OnCourse.Tests
 				}
 			}
 			return null;
-		}
-
-		[DllImport("libX11.so.6")] private static extern IntPtr XOpenDisplay(IntPtr name);
-		[DllImport("libX11.so.6")] private static extern int XCloseDisplay(IntPtr display);
-		[DllImport("libX11.so.6")] private static extern int XFlush(IntPtr display);
-		[DllImport("libX11.so.6")] private static extern byte XKeysymToKeycode(IntPtr display, IntPtr keysym);
-		[DllImport("libX11.so.6")] private static extern int XRaiseWindow(IntPtr display, IntPtr window);
-		[DllImport("libXtst.so.6")] private static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, IntPtr delay);
-		[DllImport("libXtst.so.6")] private static extern int XTestFakeButtonEvent(IntPtr display, int button, bool press, IntPtr delay);
-		[DllImport("libXtst.so.6")] private static extern int XTestFakeKeyEvent(IntPtr display, int keycode, bool press, IntPtr delay);
-
-		/// <summary>
-		/// The real pointer presses at from (screen pixels), moves to to and lets go: a click, or a drag. A drag's loop
-		/// holds this thread, so the hand is another thread with its own connection to the display; the window is raised
-		/// before each event, over the windows other tests open on the display, and a drag the release did not end
-		/// (done still false) is ended with Escape.
-		/// </summary>
-		public static void Press(Form window, Point from, Point to, Func<bool> done)
-		{
-			Type hwnd = typeof(Form).Assembly.GetType("System.Windows.Forms.Hwnd");
-			IntPtr whole = (IntPtr)hwnd.GetProperty("WholeWindow").GetValue(hwnd.GetMethod("ObjectFromHandle").Invoke(null, new object[] { window.Handle }), null);
-			bool finished = false;
-			Thread hand = new Thread(delegate()
-			{
-				IntPtr display = XOpenDisplay(IntPtr.Zero);
-				for (int step = 0; step <= 13; step++)
-				{
-					Thread.Sleep(step == 0 ? 0 : step == 12 ? 500 : 100);
-					XRaiseWindow(display, whole);
-					if (step == 1 || step == 13) XTestFakeButtonEvent(display, 1, step == 1, IntPtr.Zero);
-					else XTestFakeMotionEvent(display, -1, from.X + (to.X - from.X) * Math.Min(step, 10) / 10 + (step == 11 ? 1 : 0), from.Y + (to.Y - from.Y) * Math.Min(step, 10) / 10, IntPtr.Zero);
-					XFlush(display);
-				}
-				for (int wait = 0; wait < 100 && !done(); wait++) Thread.Sleep(50);
-				if (!done())
-				{
-					int escape = XKeysymToKeycode(display, new IntPtr(0xff1b));
-					XTestFakeKeyEvent(display, escape, true, IntPtr.Zero);
-					XTestFakeKeyEvent(display, escape, false, IntPtr.Zero);
-				}
-				XCloseDisplay(display);
-				finished = true;
-			});
-			hand.Start();
-			while (!finished) Pump(20);
-			hand.Join();
 		}
 
 		public static string TempFolder(string name)

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Garviria.OnCourse.Ink;
@@ -106,64 +105,15 @@ namespace OnCourseInk.Tests
 			return points.ToArray();
 		}
 
-		[DllImport("libX11.so.6")] private static extern IntPtr XOpenDisplay(IntPtr name);
-		[DllImport("libX11.so.6")] private static extern int XCloseDisplay(IntPtr display);
-		[DllImport("libX11.so.6")] private static extern int XFlush(IntPtr display);
-		[DllImport("libX11.so.6")] private static extern byte XKeysymToKeycode(IntPtr display, IntPtr keysym);
-		[DllImport("libX11.so.6")] private static extern int XRaiseWindow(IntPtr display, IntPtr window);
-		[DllImport("libXtst.so.6")] private static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, IntPtr delay);
-		[DllImport("libXtst.so.6")] private static extern int XTestFakeButtonEvent(IntPtr display, int button, bool press, IntPtr delay);
-		[DllImport("libXtst.so.6")] private static extern int XTestFakeKeyEvent(IntPtr display, int keycode, bool press, IntPtr delay);
-
 		/// <summary>
 		/// Drags with the real pointer (client pixels): presses at from, moves to to and lets go.
-		/// The drag's own loop holds this thread meanwhile, so the hand is another thread with its
-		/// own connection to the display; a drag the release did not end is ended with Escape. The window
-		/// is raised just before each event, over the windows that other tests open on the display.
 		/// </summary>
 		public void Drag(Point from, Point to)
 		{
-			Point a = Scribble.PointToScreen(from), b = Scribble.PointToScreen(to);
-			Type hwnd = typeof(Form).Assembly.GetType("System.Windows.Forms.Hwnd");
-			IntPtr window = (IntPtr)hwnd.GetProperty("WholeWindow").GetValue(hwnd.GetMethod("ObjectFromHandle").Invoke(null, new object[] { Form.Handle }), null);
-			bool ended = false, done = false;
+			bool ended = false;
 			EventHandler dragged = delegate { ended = true; };
 			Scribble.SelectionDragged += dragged;
-			Thread hand = new Thread(delegate()
-			{
-				IntPtr display = XOpenDisplay(IntPtr.Zero);
-				// Each event after its wait, with the window raised just before it.
-				Action<int, Func<int>> next = delegate(int wait, Func<int> fake)
-				{
-					Thread.Sleep(wait);
-					XRaiseWindow(display, window);
-					fake();
-					XFlush(display);
-				};
-				next(0, () => XTestFakeMotionEvent(display, -1, a.X, a.Y, IntPtr.Zero));
-				next(300, () => XTestFakeButtonEvent(display, 1, true, IntPtr.Zero));
-				for (int i = 1; i <= 10; i++)
-				{
-					int step = i;
-					next(60, () => XTestFakeMotionEvent(display, -1, a.X + (b.X - a.X) * step / 10, a.Y + (b.Y - a.Y) * step / 10, IntPtr.Zero));
-				}
-				next(500, () => XTestFakeMotionEvent(display, -1, b.X + 1, b.Y, IntPtr.Zero));
-				next(300, () => XTestFakeMotionEvent(display, -1, b.X, b.Y, IntPtr.Zero));
-				next(300, () => XTestFakeButtonEvent(display, 1, false, IntPtr.Zero));
-				for (int wait = 0; wait < 100 && !ended; wait++) Thread.Sleep(50);
-				if (!ended)
-				{
-					int escape = XKeysymToKeycode(display, new IntPtr(0xff1b));
-					XTestFakeKeyEvent(display, escape, true, IntPtr.Zero);
-					XTestFakeKeyEvent(display, escape, false, IntPtr.Zero);
-				}
-				XTestFakeMotionEvent(display, -1, 0, 0, IntPtr.Zero);
-				XCloseDisplay(display);
-				done = true;
-			});
-			hand.Start();
-			while (!done) Pump(20);
-			hand.Join();
+			RealPointer.Press(Form, Scribble.PointToScreen(from), Scribble.PointToScreen(to), delegate { return ended; });
 			Scribble.SelectionDragged -= dragged;
 			Pump(100);
 		}
