@@ -144,6 +144,64 @@ namespace OnCourse.Tests
 			}
 		}
 
+		private static TreeNode Node(TreeNodeCollection nodes, string fullPath)
+		{
+			foreach (TreeNode node in nodes)
+			{
+				if (node.FullPath == fullPath)
+				{
+					return node;
+				}
+				TreeNode found = Node(node.Nodes, fullPath);
+				if (found != null)
+				{
+					return found;
+				}
+			}
+			return null;
+		}
+
+		[Fact]
+		public void TheTreeFollowsAFolderRenamedAndAFolderMovedInTheList()
+		{
+			string root = Ui.TempFolder("Notes");
+			Directory.CreateDirectory(Path.Combine(root, "Work", "Archive"));
+			Directory.CreateDirectory(Path.Combine(root, "Dest"));
+			NoteSettings.Initialize(root);
+
+			using (MainFrame frame = new MainFrame())
+			{
+				frame.Show();
+				frame.ProcessCommandLine(new string[0]);
+				Assert.True(Ui.PumpUntil(delegate { return frame.Browser.NavTarget is NoteExplorer; }, 10000));
+				NoteExplorer explorer = (NoteExplorer)frame.Browser.NavTarget;
+				TreeView tree = Ui.Find<TreeView>(Ui.Find<FileTree>(explorer));
+				ListView list = Ui.Find<ListView>(Ui.Find<FileList>(explorer));
+				Assert.True(Ui.PumpUntil(delegate { return Item(list, "Work") != null; }, 10000));
+				string top = tree.Nodes[0].FullPath;
+
+				// Work chosen in the tree, its Archive renamed in the list: the tree shows the new name.
+				tree.SelectedNode = Node(tree.Nodes, top + @"\Work");
+				Assert.True(Ui.PumpUntil(delegate { return Item(list, "Archive") != null; }, 10000));
+				ListViewItem archive = Item(list, "Archive");
+				Raise(list, "OnBeforeLabelEdit", new LabelEditEventArgs(archive.Index, archive.Text));
+				Raise(list, "OnAfterLabelEdit", new LabelEditEventArgs(archive.Index, "Old"));
+				Assert.True(Directory.Exists(Path.Combine(root, "Work", "Old")));
+				Assert.True(Ui.PumpUntil(delegate { return Node(tree.Nodes, top + @"\Work\Old") != null; }, 10000));
+
+				// Work dragged onto Dest in the list: the tree shows it under Dest.
+				tree.SelectedNode = tree.Nodes[0];
+				Assert.True(Ui.PumpUntil(delegate { return Item(list, "Dest") != null; }, 10000));
+				Rectangle bounds = Item(list, "Dest").GetBounds(ItemBoundsPortion.Label);
+				Point drop = list.PointToScreen(new Point(bounds.X + 2, bounds.Y + bounds.Height / 2));
+				DataObject data = new DataObject(DataFormats.FileDrop, new string[] { Path.Combine(root, "Work") });
+				Raise(list, "OnDragDrop", new DragEventArgs(data, 1, drop.X, drop.Y, DragDropEffects.Move | DragDropEffects.Copy, DragDropEffects.Move));
+				Assert.True(Directory.Exists(Path.Combine(root, "Dest", "Work", "Old")));
+				Assert.True(Ui.PumpUntil(delegate { return Node(tree.Nodes, top + @"\Dest\Work\Old") != null && Node(tree.Nodes, top + @"\Work") == null; }, 10000));
+				frame.Close();
+			}
+		}
+
 		private static List<FileList> FileLists(Control root)
 		{
 			List<FileList> found = new List<FileList>();

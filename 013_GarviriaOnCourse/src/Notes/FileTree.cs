@@ -550,10 +550,14 @@ public class FileTree : System.Windows.Forms.UserControl, INavTarget, ICommandTa
     private void RenameItem(RenamedEventArgs e)
     {
         // e.OldName is relative to the watched folder, which the top node stands for, so prefixing
-        // the top label gives the node's FullPath. For example, old "Math\Week1" and new
-        // "Math\Week 1" find "Notes\Math\Week1" and relabel it "Week 1".
-        TreeNode n = FindNode(fTree.Nodes, System.IO.Path.Combine(fTree.Nodes[0].Text, e.OldName));
-        if (n != null)
+        // the top label gives the node's FullPath once '/' is turned into '\'. For example, old
+        // "Math/Week1" and new "Math/Week 1" find "Notes\Math\Week1" and relabel it "Week 1".
+        // Mono reports a move into another folder as one rename, where Windows reports a delete
+        // and a create; it rebuilds the tree as those do.
+        TreeNode n = FindNode(fTree.Nodes, System.IO.Path.Combine(fTree.Nodes[0].Text, e.OldName).Replace('/', '\\'));
+        if (System.IO.Path.GetDirectoryName(e.OldName) != System.IO.Path.GetDirectoryName(e.Name))
+            ResetTimer();
+        else if (n != null)
         {
             bool select = fTree.SelectedNode == n;
             n.Text = System.IO.Path.GetFileName(e.Name);
