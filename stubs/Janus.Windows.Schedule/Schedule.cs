@@ -880,7 +880,6 @@ namespace Janus.Windows.Schedule
 
 		protected override void OnDoubleClick(EventArgs e)
 		{
-			base.OnDoubleClick(e);
 			Point point = PointToClient(Control.MousePosition);
 			ScheduleAppointment appointment = GetAppointmentAt(point.X, point.Y);
 			if (appointment != null)
@@ -888,6 +887,7 @@ namespace Janus.Windows.Schedule
 				if (AppointmentDoubleClick != null) AppointmentDoubleClick(this, new AppointmentEventArgs(appointment));
 				return;
 			}
+			base.OnDoubleClick(e);
 			if (AddNewMode == AddNewMode.Automatic && HitTest(point.X, point.Y) != Janus.Windows.Schedule.HitTest.Nothing)
 			{
 				AddNewAppointment(fSelectionStart, fSelectionEnd, "", IsMonth || point.Y < ContentTop);

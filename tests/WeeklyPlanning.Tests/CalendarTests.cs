@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -13,7 +14,8 @@ namespace WeeklyPlanning.Tests
 {
 	/// <summary>
 	/// The week calendar on the compass page: a new appointment and a recurring one, written in
-	/// Outlook's inspector; the week changed with the page's arrows.
+	/// Outlook's inspector; the week changed with the page's arrows; on the weekly planning page a
+	/// double-click on a free slot makes an item and one on an item opens that item alone.
 	/// </summary>
 	[Collection("Registry")]
 	public class CalendarTests
@@ -81,6 +83,43 @@ namespace WeeklyPlanning.Tests
 				schedule = Planner.Field<Schedule>(Planner.Field<usrCalendar>(page, "usrCalendar1"), "myscheduler");
 				Assert.Contains("Dentist", Shown(schedule));
 				Assert.Contains("Team meeting", Shown(schedule));
+			}
+		}
+
+		[Fact]
+		public void DoubleClickOnEmptySpaceAddsAnItemAndOnAnItemOpensItAlone()
+		{
+			using (Planner planner = new Planner())
+			{
+				WeeklyPlanningMasterTasksPage page = planner.Open<WeeklyPlanningMasterTasksPage>(Connect.Folder.WeeklyPlanning);
+				Schedule schedule = Planner.Field<Schedule>(Planner.Field<usrCalendar>(page, "usrCalendar1"), "myscheduler");
+				schedule.FirstVisibleTime = TimeSpan.FromHours(9);
+				Func<Func<Point, bool>, Point> find = where => (from x in Enumerable.Range(0, schedule.Width / 3) from y in Enumerable.Range(0, schedule.Height / 3) select new Point(x * 3, y * 3)).First(where);
+				// The press selects; the double-click is where the pointer is.
+				Action<Point> doubleClick = at =>
+				{
+					Planner.Call(schedule, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+					Cursor.Position = schedule.PointToScreen(at);
+					Planner.Call(schedule, "OnDoubleClick", EventArgs.Empty);
+					Planner.Pump(800);
+				};
+
+				planner.Answer = Inspector("Team standup", OlRecurrenceType.olRecursWeekly);
+				doubleClick(find(p => schedule.GetDateTimeAt(p) == DateTime.Today.AddHours(9) && schedule.GetAppointmentAt(p) == null));
+				ScheduleAppointment standup = schedule.GetAppointments(DateTime.Today).Single(a => a.Text == "Team standup");
+
+				List<string> opened = new List<string>();
+				planner.Answer = form =>
+				{
+					if (form.GetType().Name != "InspectorForm") return false;
+					opened.Add(form.Text);
+					form.Close();
+					return true;
+				};
+				doubleClick(find(p => schedule.GetAppointmentAt(p) == standup));
+				Assert.Empty(planner.Errors);
+				Assert.Equal(new[] { "Team standup - Microsoft Outlook" }, opened.ToArray());
+				Assert.Equal(new[] { "Team standup" }, planner.Items(planner.DefaultFolder(OlDefaultFolders.olFolderCalendar)).Cast<AppointmentItem>().Select(a => a.Subject).ToArray());
 			}
 		}
 
