@@ -234,5 +234,35 @@ namespace NordeRixSuiteForms.Tests
 				Assert.Empty(pages.Dialogs);
 			}
 		}
+
+		[Fact]
+		public void TheProjectChosenLastIsOpenWhenProjectsIsShownAgain()
+		{
+			using (Pages pages = new Pages())
+			{
+				IxdedorProjectBox box = pages.Show<IxdedorProjectBox>("Projects");
+				IxdedorProject pad = (IxdedorProject)Pages.Field(box, "fProjectPad");
+				TreeList tree = (TreeList)Pages.Field(pad, "treeList");
+				TabControl tabs = (TabControl)Pages.Field(box, "fTabs");
+				pages.Answer = Fill("fName", "Garden Shed");
+				pages.Modal(() => Pages.Call(box, "OnCreateProject"));
+				pages.Modal(() => Pages.Call(pad, "labelStartClickHere_Click", null, EventArgs.Empty));
+				tree.ActiveEditor.Text = "Pour the foundation";
+				Key(pages, pad, Keys.Return);
+				tree.ActiveEditor.Text = "Build the walls";
+				pages.Modal(() => tree.CloseEditor());
+				pages.Answer = Fill("fName", "Tree House");
+				pages.Modal(() => Pages.Call(box, "OnCreateProject"));
+				tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(t => t.Text == "Garden Shed");
+				pages.Pump(200);
+
+				// Projects opened again (after another folder, or a restart) makes a new page: it opens the project chosen last.
+				box = pages.Show<IxdedorProjectBox>("Projects");
+				tree = (TreeList)Pages.Field(Pages.Field(box, "fProjectPad"), "treeList");
+				Assert.Equal("Garden Shed", ((TabControl)Pages.Field(box, "fTabs")).SelectedTab.Text);
+				Assert.Equal(new[] { "Pour the foundation", "Build the walls" }, tree.Nodes.Cast<TreeListNode>().Select(n => (string)n.GetValue("Outline")));
+				Assert.Empty(pages.Dialogs);
+			}
+		}
 	}
 }

@@ -1634,9 +1634,11 @@ namespace NordeRixSuiteForms.Outliner
                 // property to the same value doesn't trigger index changed event
                 this.fTabs.SelectedIndex = -1;
                 // The tab control raises no event when SelectedIndex is set to its current value,
-                // so it is set to -1 first. For example, reselecting index 0 after the rebuild
-                // still raises SelectedIndexChanged, and that handler opens the project.
+                // so it is set to -1 first. Before the tab control has a window (the constructor's
+                // call) Mono's only stores the index and raises none at all, so the handler, which
+                // opens the project unless it is already open, is called here as well.
                 this.fTabs.SelectedIndex = tabSelectionIndex;
+                this.Tabs_SelectedIndexChanged(this.fTabs, EventArgs.Empty);
 
             }
             else
