@@ -47,10 +47,7 @@ namespace OnCourse.Tests
 
 			using (MainFrame frame = new MainFrame())
 			{
-				frame.Show();
-				frame.ProcessCommandLine(new string[0]);
-				Assert.True(Ui.PumpUntil(delegate { return frame.Browser.NavTarget is NoteExplorer; }, 10000));
-				NoteExplorer explorer = (NoteExplorer)frame.Browser.NavTarget;
+				NoteExplorer explorer = Ui.ShowExplorer(frame);
 				FileList files = Ui.Find<FileList>(explorer);
 				ListView list = Ui.Find<ListView>(files);
 				Assert.True(Ui.PumpUntil(delegate { return Item(list, "plan.txt") != null; }, 10000));
@@ -120,10 +117,7 @@ namespace OnCourse.Tests
 			{
 				using (MainFrame frame = new MainFrame())
 				{
-					frame.Show();
-					frame.ProcessCommandLine(new string[0]);
-					Assert.True(Ui.PumpUntil(delegate { return frame.Browser.NavTarget is NoteExplorer; }, 10000));
-					ListView list = Ui.Find<ListView>(Ui.Find<FileList>((Control)frame.Browser.NavTarget));
+					ListView list = Ui.Find<ListView>(Ui.Find<FileList>(Ui.ShowExplorer(frame)));
 					Assert.True(Ui.PumpUntil(delegate { return Item(list, "bravo.txt") != null; }, 10000));
 
 					// The last item dragged with the real pointer onto the folder moves there and leaves the list;
@@ -171,10 +165,7 @@ namespace OnCourse.Tests
 
 			using (MainFrame frame = new MainFrame())
 			{
-				frame.Show();
-				frame.ProcessCommandLine(new string[0]);
-				Assert.True(Ui.PumpUntil(delegate { return frame.Browser.NavTarget is NoteExplorer; }, 10000));
-				NoteExplorer explorer = (NoteExplorer)frame.Browser.NavTarget;
+				NoteExplorer explorer = Ui.ShowExplorer(frame);
 				TreeView tree = Ui.Find<TreeView>(Ui.Find<FileTree>(explorer));
 				ListView list = Ui.Find<ListView>(Ui.Find<FileList>(explorer));
 				Assert.True(Ui.PumpUntil(delegate { return Item(list, "Work") != null; }, 10000));
@@ -226,10 +217,7 @@ namespace OnCourse.Tests
 			{
 				using (MainFrame frame = new MainFrame())
 				{
-					frame.Show();
-					frame.ProcessCommandLine(new string[0]);
-					Assert.True(Ui.PumpUntil(delegate { return frame.Browser.NavTarget is NoteExplorer; }, 10000));
-					FileList files = Ui.Find<FileList>((Control)frame.Browser.NavTarget);
+					FileList files = Ui.Find<FileList>(Ui.ShowExplorer(frame));
 					ListView list = Ui.Find<ListView>(files);
 					Assert.True(Ui.PumpUntil(delegate { return Item(list, "plan.txt") != null; }, 10000));
 

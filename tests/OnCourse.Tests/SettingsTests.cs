@@ -23,10 +23,7 @@ namespace OnCourse.Tests
 			{
 				using (MainFrame frame = new MainFrame())
 				{
-					frame.Show();
-					frame.ProcessCommandLine(new string[0]);
-					Assert.True(Ui.PumpUntil(delegate { return frame.Browser.NavTarget is NoteExplorer; }, 10000));
-					SplitNavTarget split = Ui.Find<SplitNavTarget>((Control)frame.Browser.NavTarget);
+					SplitNavTarget split = Ui.Find<SplitNavTarget>(Ui.ShowExplorer(frame));
 					split.SplitterVisibleDistance = 321;
 					frame.Close();
 				}
@@ -36,10 +33,7 @@ namespace OnCourse.Tests
 				// collected.)
 				using (MainFrame frame = new MainFrame())
 				{
-					frame.Show();
-					frame.ProcessCommandLine(new string[0]);
-					Assert.True(Ui.PumpUntil(delegate { return frame.Browser.NavTarget is NoteExplorer; }, 10000));
-					Assert.Equal(321, Ui.Find<SplitNavTarget>((Control)frame.Browser.NavTarget).SplitterVisibleDistance);
+					Assert.Equal(321, Ui.Find<SplitNavTarget>(Ui.ShowExplorer(frame)).SplitterVisibleDistance);
 					frame.Close();
 				}
 			}

@@ -4,6 +4,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
+using Garviria.OnCourse;
+using Garviria.OnCourse.Notes;
+using Xunit;
 
 namespace OnCourse.Tests
 {
@@ -88,6 +91,15 @@ namespace OnCourse.Tests
 				}
 			}
 			return null;
+		}
+
+		/// <summary>Shows the frame as the program's start does and waits for the note explorer it opens.</summary>
+		public static NoteExplorer ShowExplorer(MainFrame frame)
+		{
+			frame.Show();
+			frame.ProcessCommandLine(new string[0]);
+			Assert.True(PumpUntil(delegate { return frame.Browser.NavTarget is NoteExplorer; }, 10000));
+			return (NoteExplorer)frame.Browser.NavTarget;
 		}
 
 		public static string TempFolder(string name)
