@@ -138,6 +138,33 @@ namespace OnCourse.Tests
 			}
 		}
 
+		[Fact]
+		public void ChangingAnExtensionAsksInWordsAndYesRenames()
+		{
+			string root = Ui.TempFolder("Notes");
+			File.WriteAllText(Path.Combine(root, "a.ant"), "");
+			NoteSettings.Initialize(root);
+
+			using (MainFrame frame = new MainFrame())
+			{
+				ListView list = Ui.Find<ListView>(Ui.Find<FileList>(Ui.ShowExplorer(frame)));
+				Assert.True(Ui.PumpUntil(delegate { return Item(list, "a.ant") != null; }, 10000));
+
+				// a.ant renamed to a.txt: the box asks, Yes renames.
+				string asked = null;
+				ListViewItem note = Item(list, "a.ant");
+				Raise(list, "OnBeforeLabelEdit", new LabelEditEventArgs(note.Index, note.Text));
+				Ui.Answering(delegate(Form box)
+				{
+					asked = box.Text + ": " + box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+					return DialogResult.Yes;
+				}, delegate { Raise(list, "OnAfterLabelEdit", new LabelEditEventArgs(note.Index, "a.txt")); });
+				Assert.NotEqual("Change extension title: Change extension text", asked);
+				Assert.True(File.Exists(Path.Combine(root, "a.txt")));
+				frame.Close();
+			}
+		}
+
 		private static TreeNode Node(TreeNodeCollection nodes, string fullPath)
 		{
 			foreach (TreeNode node in nodes)
