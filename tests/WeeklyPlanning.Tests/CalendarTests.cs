@@ -15,7 +15,8 @@ namespace WeeklyPlanning.Tests
 	/// <summary>
 	/// The week calendar on the compass page: a new appointment and a recurring one, written in
 	/// Outlook's inspector; the week changed with the page's arrows; on the weekly planning page a
-	/// double-click on a free slot makes an item and one on an item opens that item alone.
+	/// double-click on a free slot makes an item and one on an item opens that item alone, and the
+	/// calendar shows what was changed in it once its inspector closes.
 	/// </summary>
 	[Collection("Registry")]
 	public class CalendarTests
@@ -42,6 +43,21 @@ namespace WeeklyPlanning.Tests
 		private static string[] Shown(Schedule schedule, DateTime day)
 		{
 			return schedule.GetAppointments(day).Select(a => a.Text).ToArray();
+		}
+
+		/// <summary>The first point of the calendar that matches.</summary>
+		private static Point Find(Schedule schedule, Func<Point, bool> where)
+		{
+			return (from x in Enumerable.Range(0, schedule.Width / 3) from y in Enumerable.Range(0, schedule.Height / 3) select new Point(x * 3, y * 3)).First(where);
+		}
+
+		/// <summary>The press selects; the double-click is where the pointer is.</summary>
+		private static void DoubleClick(Schedule schedule, Point at)
+		{
+			Planner.Call(schedule, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+			Cursor.Position = schedule.PointToScreen(at);
+			Planner.Call(schedule, "OnDoubleClick", EventArgs.Empty);
+			Planner.Pump(800);
 		}
 
 		[Fact]
@@ -94,18 +110,9 @@ namespace WeeklyPlanning.Tests
 				WeeklyPlanningMasterTasksPage page = planner.Open<WeeklyPlanningMasterTasksPage>(Connect.Folder.WeeklyPlanning);
 				Schedule schedule = Planner.Field<Schedule>(Planner.Field<usrCalendar>(page, "usrCalendar1"), "myscheduler");
 				schedule.FirstVisibleTime = TimeSpan.FromHours(9);
-				Func<Func<Point, bool>, Point> find = where => (from x in Enumerable.Range(0, schedule.Width / 3) from y in Enumerable.Range(0, schedule.Height / 3) select new Point(x * 3, y * 3)).First(where);
-				// The press selects; the double-click is where the pointer is.
-				Action<Point> doubleClick = at =>
-				{
-					Planner.Call(schedule, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
-					Cursor.Position = schedule.PointToScreen(at);
-					Planner.Call(schedule, "OnDoubleClick", EventArgs.Empty);
-					Planner.Pump(800);
-				};
 
 				planner.Answer = Inspector("Team standup", OlRecurrenceType.olRecursWeekly);
-				doubleClick(find(p => schedule.GetDateTimeAt(p) == DateTime.Today.AddHours(9) && schedule.GetAppointmentAt(p) == null));
+				DoubleClick(schedule, Find(schedule, p => schedule.GetDateTimeAt(p) == DateTime.Today.AddHours(9) && schedule.GetAppointmentAt(p) == null));
 				ScheduleAppointment standup = schedule.GetAppointments(DateTime.Today).Single(a => a.Text == "Team standup");
 
 				List<string> opened = new List<string>();
@@ -116,10 +123,30 @@ namespace WeeklyPlanning.Tests
 					form.Close();
 					return true;
 				};
-				doubleClick(find(p => schedule.GetAppointmentAt(p) == standup));
+				DoubleClick(schedule, Find(schedule, p => schedule.GetAppointmentAt(p) == standup));
 				Assert.Empty(planner.Errors);
 				Assert.Equal(new[] { "Team standup - Microsoft Outlook" }, opened.ToArray());
 				Assert.Equal(new[] { "Team standup" }, planner.Items(planner.DefaultFolder(OlDefaultFolders.olFolderCalendar)).Cast<AppointmentItem>().Select(a => a.Subject).ToArray());
+			}
+		}
+
+		[Fact]
+		public void AnItemEditedFromADoubleClickShowsItsNewSubjectWhenTheInspectorCloses()
+		{
+			using (Planner planner = new Planner())
+			{
+				WeeklyPlanningMasterTasksPage page = planner.Open<WeeklyPlanningMasterTasksPage>(Connect.Folder.WeeklyPlanning);
+				Schedule schedule = Planner.Field<Schedule>(Planner.Field<usrCalendar>(page, "usrCalendar1"), "myscheduler");
+				schedule.FirstVisibleTime = TimeSpan.FromHours(9);
+				planner.Answer = Inspector("A", OlRecurrenceType.olRecursWeekly);
+				DoubleClick(schedule, Find(schedule, p => schedule.GetDateTimeAt(p) == DateTime.Today.AddHours(9) && schedule.GetAppointmentAt(p) == null));
+				ScheduleAppointment a = schedule.GetAppointments(DateTime.Today).Single(x => x.Text == "A");
+
+				// Display(1) returns when the inspector closes, so the calendar rebuilds its entry from the saved item.
+				planner.Answer = Inspector("B", OlRecurrenceType.olRecursWeekly);
+				DoubleClick(schedule, Find(schedule, p => schedule.GetAppointmentAt(p) == a));
+				Assert.Empty(planner.Errors);
+				Assert.Equal(new[] { "B" }, Shown(schedule));
 			}
 		}
 

@@ -255,7 +255,18 @@ namespace OutlookHost
 
         private void Inspectors_NewInspector(Inspector inspector)
         {
-            new InspectorForm(inspector).Show();
+            InspectorForm form = new InspectorForm(inspector);
+            if (inspector.Modal)
+            {
+                using (form)
+                {
+                    form.ShowDialog(this);
+                }
+            }
+            else
+            {
+                form.Show();
+            }
         }
 
         private void Options_Click(CommandBarButton Ctrl, ref bool CancelDefault)

@@ -517,7 +517,13 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>A new inspector on the item; raises NewInspector.</summary>
         public Inspector Add(object Item)
         {
+            return Add(Item, false);
+        }
+
+        internal Inspector Add(object Item, bool modal)
+        {
             Inspector inspector = new InspectorClass(m_application, Item);
+            inspector.Modal = modal;
             m_inspectors.Add(inspector);
             EventSinks.Raise(NewInspector, inspector);
             return inspector;
@@ -564,6 +570,9 @@ namespace Microsoft.Office.Interop.Outlook
 
         /// <summary>Raised for the host when the inspector closes (stand-in only).</summary>
         internal event EventHandler Closed;
+
+        /// <summary>The host shows the window modally, as Display(true) does (stand-in only).</summary>
+        internal bool Modal;
 
         public Application Application
         {

@@ -257,10 +257,10 @@ namespace Microsoft.Office.Interop.Outlook
             }
         }
 
-        /// <summary>Opens an inspector window on the item.</summary>
+        /// <summary>Opens an inspector window on the item; modal (true or 1), it returns when the window closes.</summary>
         public void Display(object Modal)
         {
-            m_session.Application.Inspectors.Add(this);
+            m_session.Application.Inspectors.Add(this, true.Equals(Modal) || 1.Equals(Modal));
         }
 
         public Inspector GetInspector
