@@ -193,6 +193,65 @@ namespace OnCourse.Tests
 			}
 		}
 
+		private static Point Row(TreeView tree, TreeNode node)
+		{
+			return tree.PointToScreen(new Point(node.Bounds.X + 5, node.Bounds.Y + node.Bounds.Height / 2));
+		}
+
+		[Fact]
+		public void FoldersMovedAndRenamedInTheTreeLeaveNoErrorAndTheRowsInPlace()
+		{
+			string root = Ui.TempFolder("Notes");
+			Directory.CreateDirectory(Path.Combine(root, "Books"));
+			Directory.CreateDirectory(Path.Combine(root, "Projects", "Budget"));
+			Directory.CreateDirectory(Path.Combine(root, "Projects", "Ideas"));
+			NoteSettings.Initialize(root);
+			Exception thrown = null;
+			ThreadExceptionEventHandler record = delegate(object sender, ThreadExceptionEventArgs e) { thrown = e.Exception; };
+			Application.ThreadException += record;
+			try
+			{
+				using (MainFrame frame = new MainFrame())
+				{
+					NoteExplorer explorer = Ui.ShowExplorer(frame);
+					TreeView tree = Ui.Find<TreeView>(Ui.Find<FileTree>(explorer));
+					ListView list = Ui.Find<ListView>(Ui.Find<FileList>(explorer));
+					string top = tree.Nodes[0].FullPath;
+					Assert.True(Ui.PumpUntil(delegate { return Item(list, "Books") != null; }, 10000));
+
+					// Books chosen in the tree, then dragged onto Projects with the real pointer: the press on
+					// the chosen row opens its label edit, and the move rebuilds the tree. A click in the list,
+					// then one on a row of the tree.
+					TreeNode books = Node(tree.Nodes, top + @"\Books");
+					tree.SelectedNode = books;
+					RealPointer.Press(frame, Row(tree, books), Row(tree, Node(tree.Nodes, top + @"\Projects")), delegate { return Directory.Exists(Path.Combine(root, "Projects", "Books")); });
+					Assert.True(Directory.Exists(Path.Combine(root, "Projects", "Books")));
+					Assert.True(Ui.PumpUntil(delegate { return Node(tree.Nodes, top + @"\Projects\Books") != null; }, 10000));
+					Point empty = list.PointToScreen(new Point(list.Width / 2, list.Height - 20));
+					RealPointer.Press(frame, empty, empty, delegate { return true; });
+					Point projects = Row(tree, Node(tree.Nodes, top + @"\Projects"));
+					RealPointer.Press(frame, projects, projects, delegate { return true; });
+					Assert.Null(thrown);
+
+					// Ideas, below Projects, renamed Agenda in the tree: it is renamed on disk, and its row is
+					// drawn where a click finds it, first among Projects' folders.
+					TreeNode ideas = Node(tree.Nodes, top + @"\Projects\Ideas");
+					tree.SelectedNode = ideas;
+					Raise(tree, "OnAfterLabelEdit", new NodeLabelEditEventArgs(ideas, "Agenda"));
+					Assert.True(Directory.Exists(Path.Combine(root, "Projects", "Agenda")));
+					Assert.True(Ui.PumpUntil(delegate { return ideas.Text == "Agenda"; }, 10000));
+					Rectangle row = ideas.Bounds;
+					Assert.Same(ideas, tree.GetNodeAt(row.X + 5, row.Y + row.Height / 2));
+					Assert.Null(thrown);
+					frame.Close();
+				}
+			}
+			finally
+			{
+				Application.ThreadException -= record;
+			}
+		}
+
 		private static List<FileList> FileLists(Control root)
 		{
 			List<FileList> found = new List<FileList>();

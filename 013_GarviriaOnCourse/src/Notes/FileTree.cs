@@ -439,11 +439,14 @@ public class FileTree : System.Windows.Forms.UserControl, INavTarget, ICommandTa
         fIgnoreNextSelection = true;
         string fullPath = null;
         // Selection is kept by label path (TreeNode.FullPath), since the node objects are thrown
-        // away by Clear. If that path no longer exists, FindNode returns null and the selection is
-        // cleared. Mono's tree keeps a removed node as its selection, so one no longer in the tree
-        // counts as none.
+        // away by Clear. If that path no longer exists, the top node is selected: Mono's tree,
+        // focused with no selection, selects again the node that Navigate selected, which Clear
+        // has removed. Mono's tree keeps a removed node as its selection, so one no longer in the
+        // tree counts as none; an open label edit is cancelled, as its node goes.
         if (fTree.SelectedNode != null && fTree.SelectedNode.TreeView != null)
             fullPath = fTree.SelectedNode.FullPath;
+        if (fTree.SelectedNode != null && fTree.SelectedNode.IsEditing)
+            fTree.SelectedNode.EndEdit(true);
 
         fTree.BeginUpdate();
         fTree.Nodes.Clear();
@@ -462,6 +465,8 @@ public class FileTree : System.Windows.Forms.UserControl, INavTarget, ICommandTa
         if (fullPath != null)
         {
             fTree.SelectedNode = FindNode(fTree.Nodes, fullPath);
+            if (fTree.SelectedNode == null && fTree.Nodes.Count > 0)
+                fTree.SelectedNode = fTree.Nodes[0];
             if (fTree.SelectedNode != null)
                 fTree.SelectedNode.Expand();
         }
@@ -562,11 +567,10 @@ public class FileTree : System.Windows.Forms.UserControl, INavTarget, ICommandTa
             bool select = fTree.SelectedNode == n;
             n.Text = System.IO.Path.GetFileName(e.Name);
             fHost.LocationUriChange(LocationUri);
-            fTree.BeginUpdate();
             // Sorted only places nodes on insert, so a renamed node must be re-sorted by hand
-            // before it is selected again.
+            // before it is selected again. Not between BeginUpdate and EndUpdate: there Mono's
+            // tree keeps drawing the rows in their old order.
             fTree.Sort();
-            fTree.EndUpdate();
             fTree.SelectedNode = n;
         }
     }
@@ -647,9 +651,9 @@ public class FileTree : System.Windows.Forms.UserControl, INavTarget, ICommandTa
     /// </summary>
     private string GetFullPath(TreeNode node)
     {
-        // Joins NoteSettings.RootFilePath with GetPath's result; for the top node that is the root
-        // path itself.
-        return System.IO.Path.Combine(NoteSettings.RootFilePath, GetPath(node));
+        // Joins NoteSettings.RootFilePath with GetPath's result, its '\' turned into the system's
+        // separator; for the top node that is the root path itself.
+        return System.IO.Path.Combine(NoteSettings.RootFilePath, GetPath(node).Replace('\\', System.IO.Path.DirectorySeparatorChar));
     }
 
     /// <summary>
