@@ -110,31 +110,22 @@ namespace OnCourse.Tests
 			File.WriteAllText(Path.Combine(root, "alpha.txt"), "a");
 			File.WriteAllText(Path.Combine(root, "bravo.txt"), "b");
 			NoteSettings.Initialize(root);
-			Exception thrown = null;
-			ThreadExceptionEventHandler record = delegate(object sender, ThreadExceptionEventArgs e) { thrown = e.Exception; };
-			Application.ThreadException += record;
-			try
+			using (LoopErrors errors = new LoopErrors())
+			using (MainFrame frame = new MainFrame())
 			{
-				using (MainFrame frame = new MainFrame())
-				{
-					ListView list = Ui.Find<ListView>(Ui.Find<FileList>(Ui.ShowExplorer(frame)));
-					Assert.True(Ui.PumpUntil(delegate { return Item(list, "bravo.txt") != null; }, 10000));
+				ListView list = Ui.Find<ListView>(Ui.Find<FileList>(Ui.ShowExplorer(frame)));
+				Assert.True(Ui.PumpUntil(delegate { return Item(list, "bravo.txt") != null; }, 10000));
 
-					// The last item dragged with the real pointer onto the folder moves there and leaves the list;
-					// then a click on the list's empty part.
-					string moved = Path.Combine(root, "Archive", "bravo.txt");
-					RealPointer.Press(frame, Label(list, "bravo.txt"), Label(list, "Archive"), delegate { return File.Exists(moved); });
-					Assert.True(File.Exists(moved));
-					Assert.True(Ui.PumpUntil(delegate { return Item(list, "bravo.txt") == null; }, 10000));
-					Point empty = list.PointToScreen(new Point(list.Width / 2, list.Height - 20));
-					RealPointer.Press(frame, empty, empty, delegate { return true; });
-					Assert.Null(thrown);
-					frame.Close();
-				}
-			}
-			finally
-			{
-				Application.ThreadException -= record;
+				// The last item dragged with the real pointer onto the folder moves there and leaves the list;
+				// then a click on the list's empty part.
+				string moved = Path.Combine(root, "Archive", "bravo.txt");
+				RealPointer.Press(frame, Label(list, "bravo.txt"), Label(list, "Archive"), delegate { return File.Exists(moved); });
+				Assert.True(File.Exists(moved));
+				Assert.True(Ui.PumpUntil(delegate { return Item(list, "bravo.txt") == null; }, 10000));
+				Point empty = list.PointToScreen(new Point(list.Width / 2, list.Height - 20));
+				RealPointer.Press(frame, empty, empty, delegate { return true; });
+				Assert.Null(errors.Thrown);
+				frame.Close();
 			}
 		}
 
@@ -233,49 +224,40 @@ namespace OnCourse.Tests
 			Directory.CreateDirectory(Path.Combine(root, "Projects", "Budget"));
 			Directory.CreateDirectory(Path.Combine(root, "Projects", "Ideas"));
 			NoteSettings.Initialize(root);
-			Exception thrown = null;
-			ThreadExceptionEventHandler record = delegate(object sender, ThreadExceptionEventArgs e) { thrown = e.Exception; };
-			Application.ThreadException += record;
-			try
+			using (LoopErrors errors = new LoopErrors())
+			using (MainFrame frame = new MainFrame())
 			{
-				using (MainFrame frame = new MainFrame())
-				{
-					NoteExplorer explorer = Ui.ShowExplorer(frame);
-					TreeView tree = Ui.Find<TreeView>(Ui.Find<FileTree>(explorer));
-					ListView list = Ui.Find<ListView>(Ui.Find<FileList>(explorer));
-					string top = tree.Nodes[0].FullPath;
-					Assert.True(Ui.PumpUntil(delegate { return Item(list, "Books") != null; }, 10000));
+				NoteExplorer explorer = Ui.ShowExplorer(frame);
+				TreeView tree = Ui.Find<TreeView>(Ui.Find<FileTree>(explorer));
+				ListView list = Ui.Find<ListView>(Ui.Find<FileList>(explorer));
+				string top = tree.Nodes[0].FullPath;
+				Assert.True(Ui.PumpUntil(delegate { return Item(list, "Books") != null; }, 10000));
 
-					// Books chosen in the tree, then dragged onto Projects with the real pointer: the press on
-					// the chosen row opens its label edit, and the move rebuilds the tree. A click in the list,
-					// then one on a row of the tree.
-					TreeNode books = Node(tree.Nodes, top + @"\Books");
-					tree.SelectedNode = books;
-					RealPointer.Press(frame, Row(tree, books), Row(tree, Node(tree.Nodes, top + @"\Projects")), delegate { return Directory.Exists(Path.Combine(root, "Projects", "Books")); });
-					Assert.True(Directory.Exists(Path.Combine(root, "Projects", "Books")));
-					Assert.True(Ui.PumpUntil(delegate { return Node(tree.Nodes, top + @"\Projects\Books") != null; }, 10000));
-					Point empty = list.PointToScreen(new Point(list.Width / 2, list.Height - 20));
-					RealPointer.Press(frame, empty, empty, delegate { return true; });
-					Point projects = Row(tree, Node(tree.Nodes, top + @"\Projects"));
-					RealPointer.Press(frame, projects, projects, delegate { return true; });
-					Assert.Null(thrown);
+				// Books chosen in the tree, then dragged onto Projects with the real pointer: the press on
+				// the chosen row opens its label edit, and the move rebuilds the tree. A click in the list,
+				// then one on a row of the tree.
+				TreeNode books = Node(tree.Nodes, top + @"\Books");
+				tree.SelectedNode = books;
+				RealPointer.Press(frame, Row(tree, books), Row(tree, Node(tree.Nodes, top + @"\Projects")), delegate { return Directory.Exists(Path.Combine(root, "Projects", "Books")); });
+				Assert.True(Directory.Exists(Path.Combine(root, "Projects", "Books")));
+				Assert.True(Ui.PumpUntil(delegate { return Node(tree.Nodes, top + @"\Projects\Books") != null; }, 10000));
+				Point empty = list.PointToScreen(new Point(list.Width / 2, list.Height - 20));
+				RealPointer.Press(frame, empty, empty, delegate { return true; });
+				Point projects = Row(tree, Node(tree.Nodes, top + @"\Projects"));
+				RealPointer.Press(frame, projects, projects, delegate { return true; });
+				Assert.Null(errors.Thrown);
 
-					// Ideas, below Projects, renamed Agenda in the tree: it is renamed on disk, and its row is
-					// drawn where a click finds it, first among Projects' folders.
-					TreeNode ideas = Node(tree.Nodes, top + @"\Projects\Ideas");
-					tree.SelectedNode = ideas;
-					Raise(tree, "OnAfterLabelEdit", new NodeLabelEditEventArgs(ideas, "Agenda"));
-					Assert.True(Directory.Exists(Path.Combine(root, "Projects", "Agenda")));
-					Assert.True(Ui.PumpUntil(delegate { return ideas.Text == "Agenda"; }, 10000));
-					Rectangle row = ideas.Bounds;
-					Assert.Same(ideas, tree.GetNodeAt(row.X + 5, row.Y + row.Height / 2));
-					Assert.Null(thrown);
-					frame.Close();
-				}
-			}
-			finally
-			{
-				Application.ThreadException -= record;
+				// Ideas, below Projects, renamed Agenda in the tree: it is renamed on disk, and its row is
+				// drawn where a click finds it, first among Projects' folders.
+				TreeNode ideas = Node(tree.Nodes, top + @"\Projects\Ideas");
+				tree.SelectedNode = ideas;
+				Raise(tree, "OnAfterLabelEdit", new NodeLabelEditEventArgs(ideas, "Agenda"));
+				Assert.True(Directory.Exists(Path.Combine(root, "Projects", "Agenda")));
+				Assert.True(Ui.PumpUntil(delegate { return ideas.Text == "Agenda"; }, 10000));
+				Rectangle row = ideas.Bounds;
+				Assert.Same(ideas, tree.GetNodeAt(row.X + 5, row.Y + row.Height / 2));
+				Assert.Null(errors.Thrown);
+				frame.Close();
 			}
 		}
 
@@ -296,50 +278,41 @@ namespace OnCourse.Tests
 			string root = Ui.TempFolder("Notes");
 			File.WriteAllText(Path.Combine(root, "plan.txt"), "week plan");
 			NoteSettings.Initialize(root);
-			Exception thrown = null;
-			ThreadExceptionEventHandler record = delegate(object sender, ThreadExceptionEventArgs e) { thrown = e.Exception; };
-			Application.ThreadException += record;
-			try
+			using (LoopErrors errors = new LoopErrors())
+			using (MainFrame frame = new MainFrame())
 			{
-				using (MainFrame frame = new MainFrame())
+				FileList files = Ui.Find<FileList>(Ui.ShowExplorer(frame));
+				ListView list = Ui.Find<ListView>(files);
+				Assert.True(Ui.PumpUntil(delegate { return Item(list, "plan.txt") != null; }, 10000));
+
+				// A rename is open when a change in the folder brings the list's refresh due
+				// (the watcher restarts its timer); the edit ends as the focus leaves it, and
+				// the refresh cancels it.
+				Item(list, "plan.txt").Selected = true;
+				files.ExecuteCommand(new RenameCommand());
+				Ui.Pump(100);
+				System.Windows.Forms.Timer refresh = (System.Windows.Forms.Timer)typeof(FileList).GetField("fRefreshTimer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(files);
+				refresh.Start();
+				Thread.Sleep(700);
+				Ui.Answering(delegate { return DialogResult.OK; }, delegate
 				{
-					FileList files = Ui.Find<FileList>(Ui.ShowExplorer(frame));
-					ListView list = Ui.Find<ListView>(files);
-					Assert.True(Ui.PumpUntil(delegate { return Item(list, "plan.txt") != null; }, 10000));
+					list.Focus();
+					Ui.Pump(300);
+				});
+				Assert.Null(errors.Thrown);
+				Assert.True(File.Exists(Path.Combine(root, "plan.txt")));
+				Assert.NotNull(Item(list, "plan.txt"));
 
-					// A rename is open when a change in the folder brings the list's refresh due
-					// (the watcher restarts its timer); the edit ends as the focus leaves it, and
-					// the refresh cancels it.
-					Item(list, "plan.txt").Selected = true;
-					files.ExecuteCommand(new RenameCommand());
-					Ui.Pump(100);
-					System.Windows.Forms.Timer refresh = (System.Windows.Forms.Timer)typeof(FileList).GetField("fRefreshTimer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(files);
-					refresh.Start();
-					Thread.Sleep(700);
-					Ui.Answering(delegate { return DialogResult.OK; }, delegate
-					{
-						list.Focus();
-						Ui.Pump(300);
-					});
-					Assert.Null(thrown);
-					Assert.True(File.Exists(Path.Combine(root, "plan.txt")));
-					Assert.NotNull(Item(list, "plan.txt"));
-
-					// Split view replaces the page, closing the window closes the split: each
-					// file list goes with its page.
-					List<FileList> lists = FileLists(frame);
-					frame.Browser.Navigate(SplitNavTarget.CreateUriFromTwo(NoteSettings.CreateNoteExplorerUri(string.Empty), NoteSettings.CreateNoteExplorerUri(string.Empty)));
-					Assert.True(Ui.PumpUntil(delegate { return frame.Browser.NavTarget is SplitNavTarget; }, 10000));
-					Assert.True(files.IsDisposed);
-					lists.AddRange(FileLists(frame));
-					Assert.Equal(3, lists.Count);
-					frame.Close();
-					Assert.True(lists.TrueForAll(delegate(FileList each) { return each.IsDisposed; }));
-				}
-			}
-			finally
-			{
-				Application.ThreadException -= record;
+				// Split view replaces the page, closing the window closes the split: each
+				// file list goes with its page.
+				List<FileList> lists = FileLists(frame);
+				frame.Browser.Navigate(SplitNavTarget.CreateUriFromTwo(NoteSettings.CreateNoteExplorerUri(string.Empty), NoteSettings.CreateNoteExplorerUri(string.Empty)));
+				Assert.True(Ui.PumpUntil(delegate { return frame.Browser.NavTarget is SplitNavTarget; }, 10000));
+				Assert.True(files.IsDisposed);
+				lists.AddRange(FileLists(frame));
+				Assert.Equal(3, lists.Count);
+				frame.Close();
+				Assert.True(lists.TrueForAll(delegate(FileList each) { return each.IsDisposed; }));
 			}
 		}
 	}

@@ -109,4 +109,25 @@ namespace OnCourse.Tests
 			return path;
 		}
 	}
+
+	/// <summary>Holds the last exception that reaches the message loop while it is not disposed.</summary>
+	internal sealed class LoopErrors : IDisposable
+	{
+		public Exception Thrown;
+
+		public LoopErrors()
+		{
+			Application.ThreadException += Record;
+		}
+
+		private void Record(object sender, ThreadExceptionEventArgs e)
+		{
+			Thrown = e.Exception;
+		}
+
+		public void Dispose()
+		{
+			Application.ThreadException -= Record;
+		}
+	}
 }
