@@ -81,7 +81,8 @@ namespace WeeklyPlanning.Tests
 				AppointmentItem[] items = planner.Items(planner.DefaultFolder(OlDefaultFolders.olFolderCalendar)).Cast<AppointmentItem>().ToArray();
 				AppointmentItem dentist = items.Single(a => a.Subject == "Dentist");
 				Assert.False(dentist.IsRecurring);
-				Assert.Equal(DateTime.Today, dentist.Start.Date);
+				// A new item made from the menu starts at the next half hour: after 23:30, tomorrow.
+				Assert.Equal(DateTime.Now.AddMinutes(30).Date, dentist.Start.Date);
 				AppointmentItem meeting = items.Single(a => a.Subject == "Team meeting");
 				Assert.True(meeting.IsRecurring);
 				Assert.Equal(OlRecurrenceType.olRecursDaily, meeting.GetRecurrencePattern().RecurrenceType);
@@ -162,12 +163,14 @@ namespace WeeklyPlanning.Tests
 				planner.Answer = Inspector("Review", OlRecurrenceType.olRecursWeekly);
 				Planner.Field<ToolStripMenuItem>(calendar, "mnuNewRecurringAppoinment").PerformClick();
 				Planner.Pump(800);
+				// The series starts at the next half hour: after 23:30, tomorrow.
+				DateTime day = DateTime.Now.AddMinutes(30).Date;
 
-				// Right-click today's occurrence, Delete, "Delete this occurrence".
-				ScheduleAppointment today = schedule.GetAppointments(DateTime.Today).Single(a => a.Text == "Review");
-				schedule.FirstVisibleTime = today.StartTime.TimeOfDay;
+				// Right-click that day's occurrence, Delete, "Delete this occurrence".
+				ScheduleAppointment occurrence = schedule.GetAppointments(day).Single(a => a.Text == "Review");
+				schedule.FirstVisibleTime = occurrence.StartTime.TimeOfDay;
 				Point at = (from x in Enumerable.Range(0, schedule.Width / 3) from y in Enumerable.Range(0, schedule.Height / 3) select new Point(x * 3, y * 3))
-					.First(p => schedule.GetAppointmentAt(p.X, p.Y) == today);
+					.First(p => schedule.GetAppointmentAt(p.X, p.Y) == occurrence);
 				Planner.Call(schedule, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, at.X, at.Y, 0));
 				planner.Answer = form =>
 				{
@@ -181,13 +184,13 @@ namespace WeeklyPlanning.Tests
 				Assert.Empty(planner.Errors);
 
 				AppointmentItem series = planner.Items(planner.DefaultFolder(OlDefaultFolders.olFolderCalendar)).Cast<AppointmentItem>().Single(a => a.Subject == "Review");
-				Assert.Equal(DateTime.Today, series.GetRecurrencePattern().Exceptions[1].OriginalDate.Date);
-				Assert.DoesNotContain("Review", Shown(schedule, DateTime.Today));
-				Assert.Contains("Review", Shown(schedule, DateTime.Today.AddDays(7)));
+				Assert.Equal(day, series.GetRecurrencePattern().Exceptions[1].OriginalDate.Date);
+				Assert.DoesNotContain("Review", Shown(schedule, day));
+				Assert.Contains("Review", Shown(schedule, day.AddDays(7)));
 
 				planner.Restart();
 				schedule = Planner.Field<Schedule>(Planner.Field<usrCalendar>(planner.Open<CompassPage>(Connect.Folder.Compass), "usrCalendar1"), "myscheduler");
-				Assert.DoesNotContain("Review", Shown(schedule, DateTime.Today));
+				Assert.DoesNotContain("Review", Shown(schedule, day));
 			}
 		}
 	}
