@@ -106,6 +106,33 @@ namespace WeeklyPlanning.Tests
 		}
 
 		[Fact]
+		public void CompletedMasterTaskLeavesTodaysListLoading()
+		{
+			using (Planner planner = new Planner())
+			{
+				WeeklyPlanningMasterTasksPage page = planner.Open<WeeklyPlanningMasterTasksPage>(Connect.Folder.WeeklyPlanning);
+				string[] day = MasterTasksTests.Day(DateTime.Today.DayOfWeek);
+				MasterTasksTests.TypeNewRow(Planner.Field<GridView>(Planner.Field<usrDailyTasks>(page, "usrDailyTasks1"), day[1]), "Subject", "Water the plants");
+				usrMasterTasks master = Planner.Field<usrMasterTasks>(page, "usrMasterTasks1");
+				GridView view = Planner.Field<GridView>(master, "gridViewMasterTask");
+				MasterTasksTests.TypeNewRow(view, "Subject", "Renew the passport");
+
+				// Complete the master task (it has no due date): a click on its check in the first column.
+				MouseEventArgs click = new MouseEventArgs(MouseButtons.Left, 1, 12, CompassTests.Press(view, Array.IndexOf(MasterTasksTests.Subjects(view), "Renew the passport")).Y, 0);
+				GridControl grid = Planner.Field<GridControl>(master, "gridMasterTasks");
+				Planner.Call(grid, "OnMouseDown", click);
+				Planner.Call(grid, "OnMouseUp", click);
+				Planner.Pump(300);
+				Assert.True(planner.Items(planner.DefaultFolder(OlDefaultFolders.olFolderTasks)).Cast<TaskItem>().Single(t => t.Subject == "Renew the passport").Complete);
+
+				// Goals loads today's list, which takes the tasks completed today: no error report, both tasks kept.
+				view = Planner.Field<GridView>(Planner.Field<usrDailyTasks>(planner.Open<WeeklyPlanningGoalsPage>(Connect.Folder.Goals), "usrDailyTasks1"), day[1]);
+				Assert.Empty(planner.Errors);
+				Assert.Equal(new[] { "Renew the passport", "Water the plants" }, MasterTasksTests.Subjects(view).OrderBy(s => s).ToArray());
+			}
+		}
+
+		[Fact]
 		public void EscapeInASubjectKeepsIt()
 		{
 			using (Planner planner = new Planner())

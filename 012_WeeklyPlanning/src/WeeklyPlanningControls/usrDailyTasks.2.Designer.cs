@@ -635,7 +635,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                     {
                         if (dt.Date >= System.DateTime.Now.Date || System.Boolean.Parse(taskRow[Garviria.Mapi.MapiFields.Field_Task_Completed].ToString()) == true)
                         {
-                            dTable.Rows.Add(taskRow[Garviria.Mapi.MapiFields.Field_Task_Completed], rank, taskRow[Garviria.Mapi.MapiFields.Field_PR_SUBJECT], OutlookClassLibraries.Common.GetQuadeLinStatus(taskRow[Garviria.Mapi.MapiFields.Field_Task_Status].ToString()), NordeRixSuiteAddIn.HelperClasses.OutlookHelper.GetGlobalStringEntryID(taskRow), OutlookClassLibraries.Common.ManageDate(taskRow[Garviria.Mapi.MapiFields.Field_Task_DateDue].ToString()), taskRow[Garviria.Mapi.MapiFields.Field_Task_Completed].ToString());
+                            dTable.Rows.Add(taskRow[Garviria.Mapi.MapiFields.Field_Task_Completed], rank, taskRow[Garviria.Mapi.MapiFields.Field_PR_SUBJECT], OutlookClassLibraries.Common.GetQuadeLinStatus(taskRow[Garviria.Mapi.MapiFields.Field_Task_Status].ToString()), NordeRixSuiteAddIn.HelperClasses.OutlookHelper.GetGlobalStringEntryID(taskRow), OutlookClassLibraries.Common.ManageDate(System.Convert.ToString(taskRow[Garviria.Mapi.MapiFields.Field_Task_DateDue])), taskRow[Garviria.Mapi.MapiFields.Field_Task_Completed].ToString());
                         }
                     }
                 }
