@@ -70,5 +70,26 @@ namespace WeeklyPlanning.Tests
 				Assert.DoesNotContain("Call the plumber", Subjects(Planner.Field<GridView>(Planner.Field<usrMasterTasks>(page, "usrMasterTasks1"), "gridViewMasterTask")));
 			}
 		}
+
+		[Fact]
+		public void MasterTaskMadeWithNewTaskIsListedWithItsCategory()
+		{
+			using (Planner planner = new Planner())
+			{
+				usrMasterTasks master = Planner.Field<usrMasterTasks>(planner.Open<WeeklyPlanningMasterTasksPage>(Connect.Folder.WeeklyPlanning), "usrMasterTasks1");
+				Planner.Field<ComboBox>(master, "cmbMasterTasks").SelectedItem = "Blue Category";
+				planner.Answer = CalendarTests.Inspector("Plan the garden", OlRecurrenceType.olRecursWeekly);
+				Planner.Call(master, "menuItem_Click", new MenuItem("New Task..."), EventArgs.Empty);
+				Planner.Pump(800);
+
+				// A later load reads the task's categories, a list of strings, for the hidden Categories column.
+				planner.Restart();
+				master = Planner.Field<usrMasterTasks>(planner.Open<WeeklyPlanningMasterTasksPage>(Connect.Folder.WeeklyPlanning), "usrMasterTasks1");
+				GridView view = Planner.Field<GridView>(master, "gridViewMasterTask");
+				Assert.Equal(new[] { "Plan the garden" }, Subjects(view));
+				Assert.Equal("Blue Category", view.GetRowCellValue(0, "Categories"));
+				Assert.Empty(planner.Errors);
+			}
+		}
 	}
 }

@@ -73,6 +73,9 @@ namespace WeeklyPlanning.Tests
 			m_host = new Host(m_store);
 			m_host.Start("NordeRixSuiteAddIn.Connect, NordeRixSuiteAddIn", typeof(Connect).Assembly.Location);
 			m_form = new ExplorerForm(m_host);
+			// At the screen's corner: Mono cascades new windows by 22 pixels, and a test's real pointer
+			// on a window cascaded past the screen's edge is held at the edge.
+			m_form.StartPosition = FormStartPosition.Manual;
 			m_form.Show();
 			Pump(300);
 		}

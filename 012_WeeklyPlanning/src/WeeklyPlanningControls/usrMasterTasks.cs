@@ -407,7 +407,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                             sRank = "B";
                         }
                     }
-                    sCategories = OutlookHelper.TurnObjectIntoCategoriesString(richtaskitem.GetField(MapiFields.Field_Categories, ""));
+                    sCategories = OutlookHelper.TurnObjectIntoCategoriesString(richtaskitem.GetField(MapiFields.Field_Categories, null));
                     // Values are added in the table's column order: Rank, Subject, Status,
                     // EntryID, DueDate, IsCompleted, Categories. A missing due date is passed to
                     // Common.ManageDate as DateTime.Now, and the completed flag becomes the text
