@@ -1565,6 +1565,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             this.repositoryItemTextEdit14.MouseEnter += new System.EventHandler(this.grid_repositoryItemTextEdit_MouseEnter);
             this.repositoryItemTextEdit14.MouseMove += new System.Windows.Forms.MouseEventHandler(this.grid_repositoryItemTextEdit_MouseMove);
             this.repositoryItemTextEdit14.MouseLeave += new System.EventHandler(this.TextSubject_MouseLeave);
+            this.repositoryItemTextEdit14.Leave += new System.EventHandler(this.TextSubject_Leave);
             // 
             // gridColumn48
             // 
