@@ -53,6 +53,11 @@ namespace DevExpress.XtraGrid.Views.Base
 		internal abstract void SetDataSource(object dataSource, string dataMember);
 		internal abstract void Draw(Graphics graphics);
 
+		/// <summary>A press on the grid, before its MouseDown handlers run.</summary>
+		internal virtual void BeforeGridMouseDown(MouseEventArgs e)
+		{
+		}
+
 		internal virtual void OnGridMouseDown(MouseEventArgs e)
 		{
 			if (MouseDown != null) MouseDown(this, e);

@@ -172,6 +172,7 @@ namespace DevExpress.XtraGrid
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
 			if (!Focused && (fMainView == null || !fMainView.IsEditing)) Focus();
+			if (fMainView != null) fMainView.BeforeGridMouseDown(e);
 			base.OnMouseDown(e);
 			if (fMainView != null) fMainView.OnGridMouseDown(e);
 		}

@@ -60,6 +60,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 		private InPlaceEditor fInPlaceEditor;
 		private int fEditorRowHandle;
 		private GridColumn fEditorColumn;
+		private bool fPressOnFocusedCell;
 		private Form fCustomization;
 
 		public GridView()
@@ -1148,6 +1149,13 @@ namespace DevExpress.XtraGrid.Views.Grid
 
 		// ---- input ----
 
+		/// <summary>EditorShowMode.Click opens the editor only when the press was on the cell already focused, before the press's handlers move the focus.</summary>
+		internal override void BeforeGridMouseDown(MouseEventArgs e)
+		{
+			GridHitInfo info = CalcHitInfo(e.Location);
+			fPressOnFocusedCell = e.Button == MouseButtons.Left && info.InRowCell && info.RowHandle == fFocusedRowHandle && info.Column == FocusedColumn;
+		}
+
 		internal override void OnGridMouseDown(MouseEventArgs e)
 		{
 			base.OnGridMouseDown(e);
@@ -1213,7 +1221,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 			base.OnGridClick(e);
 			if (ActiveEditor != null || fOptionsBehavior.EditorShowMode != EditorShowMode.Click || GridControl == null) return;
 			GridHitInfo info = CalcHitInfo(GridControl.PointToClient(Control.MousePosition));
-			if (info.InRowCell && info.Column == FocusedColumn)
+			if (info.InRowCell && info.Column == FocusedColumn && fPressOnFocusedCell)
 			{
 				ShowEditor();
 				ToggleCheckEditor();

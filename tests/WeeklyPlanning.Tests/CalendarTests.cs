@@ -22,7 +22,7 @@ namespace WeeklyPlanning.Tests
 	public class CalendarTests
 	{
 		/// <summary>Types the subject into the inspector that opens, picks the recurrence if shown, saves and closes.</summary>
-		private static Func<Form, bool> Inspector(string subject, OlRecurrenceType recurrence)
+		internal static Func<Form, bool> Inspector(string subject, OlRecurrenceType recurrence)
 		{
 			return form =>
 			{

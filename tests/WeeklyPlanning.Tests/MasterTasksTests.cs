@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
@@ -37,6 +38,82 @@ namespace WeeklyPlanning.Tests
 		{
 			string name = day.ToString().Substring(0, 3);
 			return new[] { day == DayOfWeek.Monday ? "gridControMON" : "gridControl" + name, "gridView" + name };
+		}
+
+		/// <summary>A point inside the cell of the row and column.</summary>
+		private static Point At(GridView view, int row, string column)
+		{
+			Point at = (from x in Enumerable.Range(0, view.GridControl.Width / 2) from y in Enumerable.Range(0, view.GridControl.Height / 2) select new Point(x * 2, y * 2))
+				.First(p => view.CalcHitInfo(p).RowHandle == row && view.CalcHitInfo(p).Column == view.Columns[column]);
+			return new Point(at.X + 4, at.Y + 4);
+		}
+
+		[Fact]
+		public void DoubleClickOnASubjectOpensTheTask()
+		{
+			using (Planner planner = new Planner())
+			{
+				WeeklyPlanningMasterTasksPage page = planner.Open<WeeklyPlanningMasterTasksPage>(Connect.Folder.WeeklyPlanning);
+				usrMasterTasks master = Planner.Field<usrMasterTasks>(page, "usrMasterTasks1");
+				GridControl grid = Planner.Field<GridControl>(master, "gridMasterTasks");
+				GridView view = Planner.Field<GridView>(master, "gridViewMasterTask");
+				TypeNewRow(view, "Subject", "Renew the passport");
+				TypeNewRow(view, "Subject", "Sort the photos");
+
+				// The first click on a Subject cell that is not focused only focuses it; the second makes the double-click.
+				int row = Enumerable.Range(0, view.RowCount).First(i => i != view.FocusedRowHandle);
+				string subject = Subjects(view)[row];
+				Point at = At(view, row, "Subject");
+				MouseEventArgs press = new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0);
+				DisplayLock.Hold();
+				Cursor.Position = grid.PointToScreen(at);
+				Planner.Call(grid, "OnMouseDown", press);
+				Planner.Call(grid, "OnMouseUp", press);
+				Planner.Call(grid, "OnClick", press);
+				Assert.Null(view.ActiveEditor);
+				planner.Answer = CalendarTests.Inspector("Tidy the shed", OlRecurrenceType.olRecursWeekly);
+				press = new MouseEventArgs(MouseButtons.Left, 2, at.X, at.Y, 0);
+				Planner.Call(grid, "OnMouseDown", press);
+				Planner.Call(grid, "OnMouseUp", press);
+				Planner.Call(grid, "OnDoubleClick", press);
+				Planner.Pump(500);
+				Assert.Empty(planner.Errors);
+				Assert.Contains("Tidy the shed", Subjects(view));
+				Assert.DoesNotContain(subject, Subjects(view));
+			}
+		}
+
+		[Fact]
+		public void RightClickOnATaskShowsTheTaskMenu()
+		{
+			using (Planner planner = new Planner())
+			{
+				WeeklyPlanningMasterTasksPage page = planner.Open<WeeklyPlanningMasterTasksPage>(Connect.Folder.WeeklyPlanning);
+				usrMasterTasks master = Planner.Field<usrMasterTasks>(page, "usrMasterTasks1");
+				GridControl grid = Planner.Field<GridControl>(master, "gridMasterTasks");
+				GridView view = Planner.Field<GridView>(master, "gridViewMasterTask");
+				TypeNewRow(view, "Subject", "Renew the passport");
+
+				// The menu runs its own loop while it is shown, which runs posted calls: this one reads the menu from Mono's popup window and closes it.
+				DisplayLock.Hold();
+				string[] shown = null;
+				Type hwnd = typeof(Form).Assembly.GetType("System.Windows.Forms.Hwnd");
+				grid.BeginInvoke(new MethodInvoker(delegate
+				{
+					foreach (object window in ((System.Collections.Hashtable)hwnd.GetField("windows", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Values.Cast<object>().ToArray())
+					{
+						Control popup = Control.FromHandle((IntPtr)hwnd.GetField("handle", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window));
+						if (popup == null || popup.GetType().Name != "PopUpWindow" || !popup.Visible) continue;
+						Menu menu = Planner.Field<Menu>(popup, "menu");
+						shown = menu.MenuItems.Cast<MenuItem>().Select(i => i.Text).ToArray();
+						Planner.Call(Planner.Field<object>(menu, "tracker"), "Deactivate");
+					}
+				}));
+				Point at = At(view, Array.IndexOf(Subjects(view), "Renew the passport"), "Subject");
+				Planner.Call(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, at.X, at.Y, 0));
+				Planner.Pump(300);
+				Assert.Equal(new[] { "Open...", "Print", "Forward...", "Mark Complete", "Assign Task...", "Delete" }, shown);
+			}
 		}
 
 		[Fact]

@@ -1019,7 +1019,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                         _ContextMenu_AddTask(new Point(e.X, e.Y), gridMasterTasks);
                     }
                     // if we're clicking on a valid cell then we bring up the tasks menu
-                    else if (this.m_HitInfo.RowHandle >= 0 && this.m_HitInfo.HitTest.Equals(GridHitTest.Row)) {
+                    else if (this.m_HitInfo.RowHandle >= 0 && this.m_HitInfo.HitTest.Equals(GridHitTest.RowCell)) {
                         _ContextMenu_ControlTask(new Point(e.X, e.Y), gridMasterTasks);
                     }
                 }
