@@ -40,14 +40,6 @@ namespace WeeklyPlanning.Tests
 			return new[] { day == DayOfWeek.Monday ? "gridControMON" : "gridControl" + name, "gridView" + name };
 		}
 
-		/// <summary>A point inside the cell of the row and column.</summary>
-		private static Point At(GridView view, int row, string column)
-		{
-			Point at = (from x in Enumerable.Range(0, view.GridControl.Width / 2) from y in Enumerable.Range(0, view.GridControl.Height / 2) select new Point(x * 2, y * 2))
-				.First(p => view.CalcHitInfo(p).RowHandle == row && view.CalcHitInfo(p).Column == view.Columns[column]);
-			return new Point(at.X + 4, at.Y + 4);
-		}
-
 		[Fact]
 		public void DoubleClickOnASubjectOpensTheTask()
 		{
@@ -63,7 +55,7 @@ namespace WeeklyPlanning.Tests
 				// The first click on a Subject cell that is not focused only focuses it; the second makes the double-click.
 				int row = Enumerable.Range(0, view.RowCount).First(i => i != view.FocusedRowHandle);
 				string subject = Subjects(view)[row];
-				Point at = At(view, row, "Subject");
+				Point at = view.GetCellBounds(row, view.Columns["Subject"]).Location + new Size(5, 5);
 				MouseEventArgs press = new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0);
 				DisplayLock.Hold();
 				Cursor.Position = grid.PointToScreen(at);
@@ -109,7 +101,7 @@ namespace WeeklyPlanning.Tests
 						Planner.Call(Planner.Field<object>(menu, "tracker"), "Deactivate");
 					}
 				}));
-				Point at = At(view, Array.IndexOf(Subjects(view), "Renew the passport"), "Subject");
+				Point at = view.GetCellBounds(Array.IndexOf(Subjects(view), "Renew the passport"), view.Columns["Subject"]).Location + new Size(5, 5);
 				Planner.Call(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, at.X, at.Y, 0));
 				Planner.Pump(300);
 				Assert.Equal(new[] { "Open...", "Print", "Forward...", "Mark Complete", "Assign Task...", "Delete" }, shown);
