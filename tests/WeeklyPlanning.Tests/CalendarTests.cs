@@ -169,8 +169,7 @@ namespace WeeklyPlanning.Tests
 				// Right-click that day's occurrence, Delete, "Delete this occurrence".
 				ScheduleAppointment occurrence = schedule.GetAppointments(day).Single(a => a.Text == "Review");
 				schedule.FirstVisibleTime = occurrence.StartTime.TimeOfDay;
-				Point at = (from x in Enumerable.Range(0, schedule.Width / 3) from y in Enumerable.Range(0, schedule.Height / 3) select new Point(x * 3, y * 3))
-					.First(p => schedule.GetAppointmentAt(p.X, p.Y) == occurrence);
+				Point at = Find(schedule, p => schedule.GetAppointmentAt(p) == occurrence);
 				Planner.Call(schedule, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, at.X, at.Y, 0));
 				planner.Answer = form =>
 				{
