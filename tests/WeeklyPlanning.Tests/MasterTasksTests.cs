@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -105,6 +106,25 @@ namespace WeeklyPlanning.Tests
 				Planner.Call(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, at.X, at.Y, 0));
 				Planner.Pump(300);
 				Assert.Equal(new[] { "Open...", "Print", "Forward...", "Mark Complete", "Assign Task...", "Delete" }, shown);
+			}
+		}
+
+		[Fact]
+		public void PrintOnATaskQueuesAJobNamingIt()
+		{
+			string printSystem = Path.Combine(Path.GetTempPath(), "print-" + Guid.NewGuid().ToString("N"));
+			Environment.SetEnvironmentVariable("PRINT_SYSTEM_DIR", printSystem);
+			using (Planner planner = new Planner())
+			{
+				usrMasterTasks master = Planner.Field<usrMasterTasks>(planner.Open<WeeklyPlanningMasterTasksPage>(Connect.Folder.WeeklyPlanning), "usrMasterTasks1");
+				GridView view = Planner.Field<GridView>(master, "gridViewMasterTask");
+				TypeNewRow(view, "Subject", "Bravo call the bank");
+
+				// The menu acts on the row under the last mouse-down.
+				Planner.Call(master, "gridMasterTasks_MouseDown", Planner.Field<GridControl>(master, "gridMasterTasks"), CompassTests.Press(view, Array.IndexOf(Subjects(view), "Bravo call the bank")));
+				Planner.Call(master, "menuItem_Click", new MenuItem("Print"), EventArgs.Empty);
+				Assert.Empty(planner.Errors);
+				Assert.Equal("messageClass=IPM.Task\nsubject=Bravo call the bank\n", File.ReadAllText(Directory.GetFiles(Path.Combine(printSystem, "printout")).Single()));
 			}
 		}
 

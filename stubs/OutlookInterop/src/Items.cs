@@ -2,7 +2,8 @@
  * Stand-in for the Outlook object model, part of the Outlook host stand-in: the items (task,
  * appointment, mail, note, journal, contact and the rarer kinds), each over one message of the
  * MapiStore stand-in. Changes are kept by Save(); user properties are named properties in
- * PS_PUBLIC_STRINGS under their name, so MAPI readers see them.
+ * PS_PUBLIC_STRINGS under their name, so MAPI readers see them. PrintOut() queues a job file in the
+ * print system stand-in's folder, as PrintPress (stubs/win32) does.
  */
 using System;
 using System.Collections;
@@ -314,9 +315,27 @@ namespace Microsoft.Office.Interop.Outlook
             return Wrap(m_session, m_session.Store.OpenMessage(folder.CopyMessage(m_message.EntryId, DestFldr.StoreFolder, true)), true);
         }
 
-        /// <summary>No printer: a plain stand-in that does nothing.</summary>
+        /// <summary>Outlook prints the item on the default printer; the stand-in queues it as the print system
+        /// stand-in queues PrintPress's jobs (stubs/win32): a numbered job file under &lt;print system&gt;/printout/
+        /// ($PRINT_SYSTEM_DIR, else ~/.printsystem) holding the item's message class and subject.</summary>
         public void PrintOut()
         {
+            string dir = Environment.GetEnvironmentVariable("PRINT_SYSTEM_DIR");
+            if (string.IsNullOrEmpty(dir))
+            {
+                dir = System.IO.Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? "/tmp", ".printsystem");
+            }
+            dir = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dir, "printout")).FullName;
+            string path = null;
+            for (int n = 1; n < 100000; n++)
+            {
+                path = System.IO.Path.Combine(dir, string.Format("job{0:D5}.txt", n));
+                if (!System.IO.File.Exists(path))
+                {
+                    break;
+                }
+            }
+            System.IO.File.WriteAllText(path, "messageClass=" + MessageClass + "\nsubject=" + Subject + "\n");
         }
 
         public override bool Equals(object obj)
