@@ -225,6 +225,12 @@ namespace DevExpress.XtraGrid
 			if (fMainView != null) fMainView.OnGridKeyPress(e);
 		}
 
+		/// <summary>Typed characters are the grid's input (they open the focused cell's editor), not menu or dialog mnemonics.</summary>
+		protected override bool IsInputChar(char charCode)
+		{
+			return !char.IsControl(charCode) || base.IsInputChar(charCode);
+		}
+
 		protected override void OnGotFocus(EventArgs e)
 		{
 			base.OnGotFocus(e);

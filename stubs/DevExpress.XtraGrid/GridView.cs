@@ -3,10 +3,10 @@
  * a DataView or any IList). Rows are addressed by row handles: 0..RowCount-1 in the view's sort
  * order, plus the new-item row (GridControl.NewItemRowHandle) while a row is being added. The view
  * keeps the focused row and column, the selected rows, the sort (with CustomColumnSort for custom
- * columns), opens the column's repository editor in the focused cell (Tab and the arrow keys move
- * it on), answers hit tests and draws plain text cells, raising RowStyle and CustomDrawCell with
- * the real cell bounds; columns wider than the view scroll. Layouts are saved to and restored from
- * the current user's registry.
+ * columns), opens the column's repository editor in the focused cell (a typed character opens it
+ * holding that character; Tab and the arrow keys move it on), answers hit tests and draws plain
+ * text cells, raising RowStyle and CustomDrawCell with the real cell bounds; columns wider than
+ * the view scroll. Layouts are saved to and restored from the current user's registry.
  */
 using System;
 using System.Collections;
@@ -1272,6 +1272,16 @@ namespace DevExpress.XtraGrid.Views.Grid
 					e.Handled = true;
 					break;
 			}
+		}
+
+		/// <summary>A character typed on the focused cell, unhandled by KeyPress, opens its editor with that character in it, as in the library.</summary>
+		internal override void OnGridKeyPress(KeyPressEventArgs e)
+		{
+			base.OnGridKeyPress(e);
+			if (e.Handled || char.IsControl(e.KeyChar) || IsEditing) return;
+			ShowEditor();
+			TextEdit text = ActiveEditor as TextEdit;
+			if (text != null) text.SelectedText = e.KeyChar.ToString();
 		}
 
 		private void MoveFocusedRow(int step)

@@ -141,6 +141,35 @@ namespace WeeklyPlanning.Tests
 		}
 
 		[Fact]
+		public void SubjectTypedAfterOneClickOnTheAddRowIsStored()
+		{
+			using (Planner planner = new Planner())
+			{
+				usrMasterTasks master = Planner.Field<usrMasterTasks>(planner.Open<WeeklyPlanningMasterTasksPage>(Connect.Folder.WeeklyPlanning), "usrMasterTasks1");
+				GridControl grid = Planner.Field<GridControl>(master, "gridMasterTasks");
+				GridView view = Planner.Field<GridView>(master, "gridViewMasterTask");
+
+				// One click on the add row only focuses its Subject cell; the first character typed goes to the grid (not to a mnemonic) and opens the editor with it.
+				Point at = view.GetCellBounds(GridControl.NewItemRowHandle, view.Columns["Subject"]).Location + new Size(5, 5);
+				MouseEventArgs click = new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0);
+				Planner.Call(grid, "OnMouseDown", click);
+				Planner.Call(grid, "OnMouseUp", click);
+				Planner.Call(grid, "OnClick", click);
+				Message key = Message.Create(grid.Handle, 0x102 /* WM_CHAR */, (IntPtr)'A', IntPtr.Zero);
+				Assert.False(grid.PreProcessMessage(ref key));
+				Planner.Call(grid, "WndProc", key);
+				view.ActiveEditor.Text += "lpha plan the trip";
+				// Enter: the page swallows it and sends Down on (SendKeys) to the editor, which ends the row.
+				Assert.True((bool)Planner.Call(master, "ProcessCmdKey", Message.Create(grid.Handle, 0x100, (IntPtr)Keys.Return, IntPtr.Zero), Keys.Return));
+				Planner.Call(view.ActiveEditor, "OnKeyDown", new KeyEventArgs(Keys.Down));
+				Planner.Pump(300);
+				Assert.Empty(planner.Errors);
+				Assert.Equal("B", view.GetRowCellValue(Array.IndexOf(Subjects(view), "Alpha plan the trip"), "Rank"));
+				Assert.Single(planner.Items(planner.DefaultFolder(OlDefaultFolders.olFolderTasks)).Cast<TaskItem>(), t => t.Subject == "Alpha plan the trip");
+			}
+		}
+
+		[Fact]
 		public void MasterTaskMadeWithNewTaskIsListedWithItsCategory()
 		{
 			using (Planner planner = new Planner())
