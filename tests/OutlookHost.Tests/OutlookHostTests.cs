@@ -3,11 +3,12 @@
  * object model is read back through the MAPI store and the reverse (user properties as named
  * properties, Restrict/Find filters, ItemAdd), and the stand-in program's load sequence with a
  * tiny add-in: connect, NewExplorer, startup, a button click, the web view's control, and the
- * explorer's Close before the disconnect.
+ * explorer's Close before the disconnect; a press through the program's click-focus filter.
  */
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Extensibility;
 using MapiStore;
@@ -96,6 +97,30 @@ namespace OutlookHost.Tests
 
             host.Shutdown();
             Assert.Equal(new string[] { "Close", "OnBeginShutdown", "OnDisconnection" }, addIn.Calls.GetRange(addIn.Calls.Count - 3, 3).ToArray());
+        }
+    }
+
+    /// <summary>The stand-in program's click-focus filter.</summary>
+    public class ClickFocusTests
+    {
+        [Fact]
+        public void PressedWindowTakesTheKeysSendKeysSends()
+        {
+            // The press gives the display's input focus to the window, which other test programs' keys then reach.
+            DisplayLock.Hold();
+            IMessageFilter clickFocus = (IMessageFilter)Activator.CreateInstance(typeof(Program).GetNestedType("ClickFocus", BindingFlags.NonPublic), true);
+            using (Form form = new Form())
+            {
+                TextBox box = new TextBox();
+                form.Controls.Add(box);
+                form.Show();
+                // Without a window manager, a press through the filter is what makes the window the active one that
+                // SendKeys sends to (the pages send Enter on as Down so).
+                System.Windows.Forms.Message press = System.Windows.Forms.Message.Create(box.Handle, 0x201, IntPtr.Zero, IntPtr.Zero);
+                clickFocus.PreFilterMessage(ref press);
+                SendKeys.SendWait("x");
+                Assert.Equal("x", box.Text);
+            }
         }
     }
 

@@ -6,6 +6,7 @@
 using System;
 using System.Configuration;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 namespace OutlookHost
@@ -61,9 +62,18 @@ namespace OutlookHost
         /// control of, outside its Controls (a list view's items), is one on that control, as on Windows: the
         /// part keeps the focus it hands on to the control in its own Focused, and its Focus() did nothing after
         /// the first press (the home page's calendar took no Delete key once another page had the focus).
+        /// The press also makes its form the X input focus, as a window manager's click-to-focus does (under one,
+        /// this repeats it): where no window manager names the active window, Mono takes the X focus for it, and
+        /// Xvfb's is the pointer root, so SendKeys had no window to send to (the pages' Enter, sent on as Down).
         /// </summary>
         private sealed class ClickFocus : IMessageFilter
         {
+            [DllImport("libX11.so.6")] private static extern IntPtr XOpenDisplay(IntPtr name);
+            [DllImport("libX11.so.6")] private static extern int XSetInputFocus(IntPtr display, IntPtr window, int revertTo, IntPtr time);
+            [DllImport("libX11.so.6")] private static extern int XSync(IntPtr display, bool discard);
+
+            private static readonly IntPtr s_display = XOpenDisplay(IntPtr.Zero);
+
             public bool PreFilterMessage(ref Message m)
             {
                 // WM_LBUTTONDOWN, WM_RBUTTONDOWN
@@ -75,6 +85,12 @@ namespace OutlookHost
                         control = control.Parent;
                     }
                     Form form = control == null ? null : control.FindForm();
+                    if (form != null)
+                    {
+                        // RevertToPointerRoot, CurrentTime; synced, so that the focus is set before Mono next asks.
+                        XSetInputFocus(s_display, form.Handle, 1, IntPtr.Zero);
+                        XSync(s_display, false);
+                    }
                     if (form != null && !form.ContainsFocus)
                     {
                         control.Focus();
