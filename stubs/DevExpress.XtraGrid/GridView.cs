@@ -1284,12 +1284,18 @@ namespace DevExpress.XtraGrid.Views.Grid
 			if (text != null) text.SelectedText = e.KeyChar.ToString();
 		}
 
+		/// <summary>Moves the focus a row up or down; with multiple selection, as in the library, the row moved to becomes the selection.</summary>
 		private void MoveFocusedRow(int step)
 		{
+			int previous = fFocusedRowHandle;
 			if (step < 0 && fFocusedRowHandle > 0) FocusedRowHandle = fFocusedRowHandle - 1;
 			else if (step < 0 && fFocusedRowHandle == 0 && ShowNewItemRowTop) FocusedRowHandle = GridControl.NewItemRowHandle;
 			else if (step > 0 && fFocusedRowHandle == GridControl.NewItemRowHandle) FocusedRowHandle = 0;
 			else if (step > 0 && fFocusedRowHandle < fRows.Count - 1) FocusedRowHandle = fFocusedRowHandle + 1;
+			if (!fOptionsSelection.MultiSelect || fFocusedRowHandle == previous) return;
+			fSelection.Clear();
+			if (fFocusedRowHandle >= 0) fSelection.Add(GetRow(fFocusedRowHandle));
+			RaiseSelectionChanged();
 		}
 
 		/// <summary>The next column in the step's direction that can take the focus, or null.</summary>

@@ -190,6 +190,25 @@ namespace WeeklyPlanning.Tests
 		}
 
 		[Fact]
+		public void EnterOnASubjectMovesTheHighlightToTheNextTask()
+		{
+			using (Planner planner = new Planner())
+			{
+				usrMasterTasks master = Planner.Field<usrMasterTasks>(planner.Open<WeeklyPlanningMasterTasksPage>(Connect.Folder.WeeklyPlanning), "usrMasterTasks1");
+				GridView view = Planner.Field<GridView>(master, "gridViewMasterTask");
+				TypeNewRow(view, "Subject", "Alpha plan the trip");
+				TypeNewRow(view, "Subject", "Bravo call the bank");
+				view.FocusedRowHandle = 0;
+				view.FocusedColumn = view.Columns["Subject"];
+				view.ShowEditor();
+				// Enter: the page sends Down on (SendKeys) to the editor; the task that the keys now reach is the highlighted one.
+				Planner.Call(view.ActiveEditor, "OnKeyDown", new KeyEventArgs(Keys.Down));
+				Assert.Equal(1, view.FocusedRowHandle);
+				Assert.Equal(new[] { 1 }, view.GetSelectedRows());
+			}
+		}
+
+		[Fact]
 		public void MasterTaskMadeWithNewTaskIsListedWithItsCategory()
 		{
 			using (Planner planner = new Planner())
