@@ -196,8 +196,6 @@ namespace NordeRixSuiteForms.Tests
 				Calendar view = (Calendar)Pages.Field(Pages.Field(home, "control"), "Calendar");
 				ListView appointments = (ListView)Pages.Field(Pages.Field(view.List, "ocx"), "m_list");
 				IMessageFilter clickFocus = (IMessageFilter)Activator.CreateInstance(typeof(OutlookHost.Program).GetNestedType("ClickFocus", BindingFlags.NonPublic), true);
-				// A press through the filter gives the display's input focus to the window.
-				DisplayLock.Hold();
 				Form window = home.FindForm();
 				TextBox week = new TextBox();
 				for (int visit = 0; visit < 2; visit++)

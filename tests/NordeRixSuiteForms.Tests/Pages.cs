@@ -83,6 +83,7 @@ namespace NordeRixSuiteForms.Tests
 			page.Dock = DockStyle.Fill;
 			window.Controls.Add(page);
 			m_windows.Add(window);
+			DisplayLock.Hold();
 			Modal(() => { window.Show(); Pump(1500); });
 			return page;
 		}

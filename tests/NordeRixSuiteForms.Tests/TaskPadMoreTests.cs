@@ -133,7 +133,6 @@ namespace NordeRixSuiteForms.Tests
 				string[] dragged = (string[])Pages.Call(pad, "CollectEntryIDs", true);
 				DataObject data = OutlookHelper.CreateFCTaskDataObject(dragged, pages.Folder(OlDefaultFolders.olFolderTasks).StoreID, false);
 				Point screen = navigator.PointToScreen(at);
-				DisplayLock.Hold();
 				Cursor.Position = screen;
 				pages.Pump(100);
 				pages.Modal(() => Pages.Call(page, "NavCalendar_DragDrop", navigator, new DragEventArgs(data, 0, screen.X, screen.Y, DragDropEffects.All, DragDropEffects.Move)));

@@ -55,7 +55,6 @@ namespace WeeklyPlanning.Tests
 		private static void DoubleClick(Schedule schedule, Point at)
 		{
 			Planner.Call(schedule, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
-			DisplayLock.Hold();
 			Cursor.Position = schedule.PointToScreen(at);
 			Planner.Call(schedule, "OnDoubleClick", EventArgs.Empty);
 			Planner.Pump(800);

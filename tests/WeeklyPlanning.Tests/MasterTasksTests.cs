@@ -58,7 +58,6 @@ namespace WeeklyPlanning.Tests
 				string subject = Subjects(view)[row];
 				Point at = view.GetCellBounds(row, view.Columns["Subject"]).Location + new Size(5, 5);
 				MouseEventArgs press = new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0);
-				DisplayLock.Hold();
 				Cursor.Position = grid.PointToScreen(at);
 				Planner.Call(grid, "OnMouseDown", press);
 				Planner.Call(grid, "OnMouseUp", press);
@@ -88,7 +87,6 @@ namespace WeeklyPlanning.Tests
 				TypeNewRow(view, "Subject", "Renew the passport");
 
 				// The menu runs its own loop while it is shown, which runs posted calls: this one reads the menu from Mono's popup window and closes it.
-				DisplayLock.Hold();
 				string[] shown = null;
 				Type hwnd = typeof(Form).Assembly.GetType("System.Windows.Forms.Hwnd");
 				grid.BeginInvoke(new MethodInvoker(delegate

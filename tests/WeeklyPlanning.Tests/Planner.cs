@@ -76,6 +76,7 @@ namespace WeeklyPlanning.Tests
 			// At the screen's corner: Mono cascades new windows by 22 pixels, and a test's real pointer
 			// on a window cascaded past the screen's edge is held at the edge.
 			m_form.StartPosition = FormStartPosition.Manual;
+			DisplayLock.Hold();
 			m_form.Show();
 			Pump(300);
 		}
