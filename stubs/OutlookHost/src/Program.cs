@@ -90,10 +90,10 @@ namespace OutlookHost
                         // RevertToPointerRoot, CurrentTime; synced, so that the focus is set before Mono next asks.
                         XSetInputFocus(s_display, form.Handle, 1, IntPtr.Zero);
                         XSync(s_display, false);
-                    }
-                    if (form != null && !form.ContainsFocus)
-                    {
-                        control.Focus();
+                        if (!form.ContainsFocus)
+                        {
+                            control.Focus();
+                        }
                     }
                 }
                 return false;
