@@ -320,9 +320,8 @@ namespace OutlookClassLibraries
             }
             catch
             {
-                // Text that cannot be parsed gives the current time rather than NULL_DATE, so bad
-                // input looks like a real date of today.
-                return DateTime.Now;
+                // Text that cannot be parsed gives the NULL_DATE marker, the same as no date.
+                return Constants.NULL_DATE;
             }
         }
 
