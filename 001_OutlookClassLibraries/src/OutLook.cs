@@ -198,7 +198,7 @@ namespace OutlookClassLibraries
             }
             catch (System.Exception ex)
             {
-                ex.Message.ToString();
+                Common.ReportErrorToGarviria(ex, "Exception in OutlookClassLibraries/OutLook/MoveTaskToMasterTask");
             }
         }
 
@@ -230,7 +230,7 @@ namespace OutlookClassLibraries
             }
             catch (System.Exception ex)
             {
-                ex.Message.ToString();
+                Common.ReportErrorToGarviria(ex, "Exception in OutlookClassLibraries/OutLook/UpdateTask");
             }
         }
 
@@ -266,9 +266,11 @@ namespace OutlookClassLibraries
                     // path makes no copy of the body.
                     Outlook.TaskItem newItem = AddNewTask(IsComplete, sSubject, taskStatus.ToString().Substring(6), "", "", sImp, sCategories, sRank, true, sIxdedorPid);
 
-                    request.Delete();
+                    if (newItem != null && newItem.Saved)
+                        request.Delete();
 
                     Connect.CleanlyReleaseComObject(request);
+                    folderHelper.Close();
                     return;
                 }
 
@@ -300,7 +302,7 @@ namespace OutlookClassLibraries
             }
             catch (System.Exception ex)
             {
-                ex.Message.ToString();
+                Common.ReportErrorToGarviria(ex, "Exception in OutlookClassLibraries/OutLook/ChangeTaskDate");
             }
         }
 
