@@ -140,9 +140,9 @@ namespace PrinterFixer
 				try
 				{
                     System.String v = rk.GetValue("ProductVersion").ToString();
-					// Passes only if the installed version is strictly newer than the row's
+					// Passes only if the installed version is the same as or newer than the row's
 					// version with the same number of fields. For example, "3.0.1000" against
-					// "3.0.0000" passes, but an exact "2.5.2200" against "2.5.2200" does not.
+					// "3.0.0000" passes, and so does an exact "2.5.2200" against "2.5.2200".
 					if ( VersionComparer(v,AppRegInfo[2]) )
 					{
 						// Stores the row's printer name (element 3), not its display name (element
@@ -833,7 +833,7 @@ namespace PrinterFixer
 		/// <summary>
 		/// Version comparison functions.
 		/// Given two version strings in the form of 1.1.1.1 this will return true if the first version is newer
-		/// than the second. Both versions must have the same number of fields, otherwise this returns false.
+		/// than or the same as the second. Both versions must have the same number of fields, otherwise this returns false.
 		/// </summary>
 		/// <param name="version1"></param>
 		/// <param name="version2"></param>
@@ -874,7 +874,7 @@ namespace PrinterFixer
 			}
 
 			// Assume they are the same version
-			return false;
+			return true;
 		}
 
 
