@@ -848,6 +848,14 @@ namespace Garviria.Mapi
                     }
                     entryId = m_idOutbox;
                 }
+                else if (pathArray[0].Equals(cFolderSent))
+                {
+                    if (m_idSent != null && m_idSent[0] != 0)
+                    {
+                        m_idSent = MakePermanentEntryId(m_idSent);
+                    }
+                    entryId = m_idSent;
+                }
                 else if (pathArray[0].Equals(cFolderWastebasket))
                 {
                     if (m_idWastebasket != null && m_idWastebasket[0] != 0)
