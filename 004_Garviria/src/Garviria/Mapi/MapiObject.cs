@@ -337,6 +337,7 @@ namespace Garviria.Mapi
         internal unsafe Message(IMessage* pIMessage, uint ulUnicodeFlag, uint ulStoreSupportMask, [MarshalAs(UnmanagedType.U1)] bool bAttachedMessage)
             : base((IMAPIProp*)pIMessage, ulUnicodeFlag, ulStoreSupportMask)
         {
+            m_bAttachedMessage = bAttachedMessage;
         }
         #endregion
     }
