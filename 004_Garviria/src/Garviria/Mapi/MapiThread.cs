@@ -273,7 +273,7 @@ namespace Garviria.Mapi
             // Only the caller that brings the count to zero tears the instance down.
             if (retval == 0)
             {
-                sThreadInstance = null;
+                Interlocked.CompareExchange(ref sThreadInstance, null, this);
                 try
                 {
                     //last reference gone, throw out instance
@@ -300,6 +300,9 @@ namespace Garviria.Mapi
                     fInvokeArguments = null;
                     fInvokeDelegate = null;
 
+                    fInvokeEnd.Close();
+                    fInvokeBegin.Close();
+                    fInvokeMutex.Close();
                     fInvokeEnd = null;
                     fInvokeBegin = null;
                     fInvokeMutex = null;
