@@ -329,13 +329,15 @@ namespace PrinterInstall
         public bool CopyBrariNia()
         {
             StopSpooler();
-            string brariNiaDriverPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles) + fBrariNiaDriverPath;
+            string brariNiaDriverPath = fUseCommonFiles ? Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles) + fBrariNiaDriverPath : fBrariNiaDriverPath;
+            bool copied = false;
             if (File.Exists(brariNiaDriverPath))
             {
                 String brariNiaSystemPath = Environment.SystemDirectory + fBrariNiaSystemPath;
                 try
                 {
                     File.Copy(brariNiaDriverPath, brariNiaSystemPath, true);
+                    copied = true;
                 }
                 catch (Exception e)
                 {
@@ -349,6 +351,8 @@ namespace PrinterInstall
                 fLogText += "The file BrariNia.dll does not exist in the Drivers directory for the installed product. Please reinstall." + Environment.NewLine;
             }
             StartSpooler();
+            if (!copied)
+                return false;
             fLogText += "Fixed the Garviria Printer Port (BrariNia.dll)" + Environment.NewLine;
             return true;
         }
@@ -546,10 +550,13 @@ namespace PrinterInstall
                         }
                         if (found == false)
                         {
-                            RegistryKey printKey = badRegKey.OpenSubKey(regValue);
-                            if (printKey == null)
-                                continue;
-                            String printerPort = printKey.GetValue("Port", string.Empty).ToString();
+                            String printerPort;
+                            using (RegistryKey printKey = badRegKey.OpenSubKey(regValue))
+                            {
+                                if (printKey == null)
+                                    continue;
+                                printerPort = printKey.GetValue("Port", string.Empty).ToString();
+                            }
                             if (printerPort == "Garviria Capture Port")
                             {
                                 badRegKey.DeleteSubKeyTree(regValue);
@@ -588,13 +595,15 @@ namespace PrinterInstall
                         }
                         if (found == false)
                         {
-                            RegistryKey printKey = badRegKey.OpenSubKey(regValue);
-                            if (printKey == null)
-                                continue;
-                            String printerPort = printKey.GetValue("Port", string.Empty).ToString();
-                            if (printerPort == "Garviria Capture Port")
+                            using (RegistryKey printKey = badRegKey.OpenSubKey(regValue))
                             {
-                                return true;
+                                if (printKey == null)
+                                    continue;
+                                String printerPort = printKey.GetValue("Port", string.Empty).ToString();
+                                if (printerPort == "Garviria Capture Port")
+                                {
+                                    return true;
+                                }
                             }
                         }
                     }
@@ -698,6 +707,7 @@ namespace PrinterInstall
                     //  Needs little extra time or does not stay open
                     System.Threading.Thread.Sleep(250);
                 }
+                CloseServiceHandle(service);
             }
         }
         void StopSpooler()
@@ -717,6 +727,7 @@ namespace PrinterInstall
                     //  Needs little extra time or does not stay open
                     System.Threading.Thread.Sleep(250);
                 }
+                CloseServiceHandle(service);
             }
         }
 
