@@ -170,16 +170,20 @@ namespace NordeRixSuiteWPF.Appointments
             {
                 return m_appointmentItem.Start;
             }
-            // The end is captured before Start is assigned and written back afterwards, so moving
-            // the start keeps the end fixed and changes the duration; for example moving 9:00 to
-            // 8:00 with end 10:00 gives a two-hour appointment.
+            // The end is captured before Start is assigned and written back afterwards when it
+            // still lies after the new start, so moving the start keeps the end fixed and changes
+            // the duration; for example moving 9:00 to 8:00 with end 10:00 gives a two-hour
+            // appointment. Otherwise Outlook keeps the duration.
             set
             {
                 if (m_appointmentItem.Start != value)
                 {
                     DateTime originalEnd = m_appointmentItem.End;
                     m_appointmentItem.Start = value;
-                    m_appointmentItem.End = originalEnd;
+                    if (originalEnd > value)
+                    {
+                        m_appointmentItem.End = originalEnd;
+                    }
                     m_appointmentItem.Save();
                 }
             }
