@@ -205,10 +205,30 @@ namespace NordeRixSuiteWPF.Appointments
 				string globalEntryId = OutlookHelper.GetGlobalStringEntryID(appointmentRow);
 				if (m_loadedEntryIds[globalEntryId] == null)
 				{
-					this.Add(new AppointmentItem(appointmentRow));
+					AppointmentItem newAppointment = new AppointmentItem(appointmentRow);
+					if (ContainsEntryId(newAppointment.EntryId))
+					{
+						newAppointment.Dispose();
+					}
+					else
+					{
+						this.Add(newAppointment);
+					}
 					m_loadedEntryIds[globalEntryId] = true;
 				}
 			}
+		}
+
+		private bool ContainsEntryId(string entryId)
+		{
+			foreach (AppointmentItem appointment in this.Items)
+			{
+				if (appointment.EntryId == entryId)
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 
 		#region IDisposable Members
