@@ -530,12 +530,12 @@ namespace NordeRixSuiteWPF.Appointments {
 		/// </summary>
 		private void m_scheduler_DragEnter(object sender, DragEventArgs e)
 		{
-			Scheduler_Drag(sender, false, e);
+			e.Effects = Scheduler_Drag(sender, false, e);
 		}
 
 		private void m_scheduler_DragOver(object sender, DragEventArgs e)
 		{
-			Scheduler_Drag(sender, false, e);
+			e.Effects = Scheduler_Drag(sender, false, e);
 		}
 
 		private void m_scheduler_Drop(object sender, DragEventArgs e)
@@ -561,7 +561,7 @@ namespace NordeRixSuiteWPF.Appointments {
 				if (bDrop)
 				{
 					// If the pointer is not over a VisualIntervalPresenter, these stay
-					// OutlookHelper.NULL_DATE and are still assigned below.
+					// OutlookHelper.NULL_DATE and nothing is dropped.
 					DateTime startTime = OutlookHelper.NULL_DATE;
 					DateTime endTime = OutlookHelper.NULL_DATE;
 
@@ -573,6 +573,10 @@ namespace NordeRixSuiteWPF.Appointments {
 					{
 						startTime = ((VisualIntervalPresenter)intervalPresenter).Interval.StartTime;
 						endTime = ((VisualIntervalPresenter)intervalPresenter).Interval.EndTime;
+					}
+					else
+					{
+						return DragDropEffects.None;
 					}
 
 					object[] objects = HomePageHelper.GetAxViewCtlDragSelection();
