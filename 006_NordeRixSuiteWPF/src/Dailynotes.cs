@@ -191,6 +191,7 @@ namespace NordeRixSuiteWPF
                         if (flag && ((items.Count < 2) || (this.Date < new DateTime(2004, 8, 5))))
                         {
                             this.m_currentEntryID = globalStringEntryID;
+                            this.fNotes.IsReadOnly = false;
                             string rTFBody = OutlookHelper.GetRTFBody(globalStringEntryID);
                             // The RTF string is converted to bytes as ASCII and loaded into a
                             // range spanning the whole document, which replaces the previous day's
@@ -285,6 +286,7 @@ namespace NordeRixSuiteWPF
                     catch (Exception exception)
                     {
                         ErrorReporting.ReportErrorToGarviria(exception, "An error occured while creating a new DailyNote");
+                        return;
                     }
                     finally
                     {
