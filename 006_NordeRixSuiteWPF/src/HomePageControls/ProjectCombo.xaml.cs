@@ -269,10 +269,10 @@ namespace NordeRixSuiteWPF.HomePageControls
 
                     // Finds a sorted insertion point after the create entry by comparing item
                     // text. For example, with [create, "Alpha", "Delta"] and the name "Beta", the
-                    // loop moves past "Alpha" and stops at index 2 because 2 is not less than
-                    // Count-1. So "Beta" goes before "Delta".
+                    // loop moves past "Alpha" and stops at index 2 because "Delta" sorts after
+                    // "Beta". So "Beta" goes before "Delta".
                     int insertAt = 1;
-                    for (; insertAt < Items.Count - 1 && string.Compare(Items[insertAt].ToString(), name) <= 0; ++insertAt) { }
+                    for (; insertAt < Items.Count && string.Compare(Items[insertAt].ToString(), name) <= 0; ++insertAt) { }
                     Items.Insert(insertAt, new Projects.Project(name, project.EntryID, false, guid, ""));
                     // m_updating is false here, so this selection runs SelectionChanged with the
                     // new Project. Since its ID differs from m_currentId, that handler stores it
