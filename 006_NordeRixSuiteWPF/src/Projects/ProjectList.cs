@@ -222,6 +222,8 @@ namespace NordeRixSuiteWPF.Projects
                             // Imported tasks go to the default Tasks folder, not the Projects
                             // folder, and are tied to the project only by projectID.
                             OutlookFolderHelper folderHelper = new OutlookFolderHelper(OlDefaultFolders.olFolderTasks);
+                            try
+                            {
 
                             SqlQueryWithParameters query;
                             string filterClause;
@@ -385,14 +387,23 @@ namespace NordeRixSuiteWPF.Projects
                             // one go.
                             tracker.Save();
 
+                            }
+                            finally
+                            {
                             // Closes the temporary tasks-folder helper created for this import.
                             folderHelper.Close();
+                            }
                         }
                     }
                     catch (System.Exception e)
                     {
                         // The error names the template file. The project item saved earlier is
                         // kept.
+                        if (newTaskItem != null)
+                        {
+                            NordeRixSuiteAddIn.Connect.CleanlyReleaseComObject(newTaskItem);
+                            newTaskItem = null;
+                        }
                         throw new System.Exception(string.Format("Failed to import template data from '{0}'.\r\n\r\nDetails: {1}", scf_createproject.TemplateFileName, e.Message), e);
                     }
                 }
