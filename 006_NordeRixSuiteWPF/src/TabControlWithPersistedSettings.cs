@@ -58,7 +58,7 @@ namespace NordeRixSuiteWPF
                 // Defaults to the first tab when nothing is stored or the stored value is
                 // negative.
                 int selectedIndex = RegistryHelper.GetVersionSpecificIntUserValue(settingName, 0);
-                selectedIndex = (selectedIndex < 0 || selectedIndex > Items.Count) ? 0 : selectedIndex;
+                selectedIndex = (selectedIndex < 0 || selectedIndex >= Items.Count) ? 0 : selectedIndex;
                 this.SelectedIndex = selectedIndex;
             }            
         }
