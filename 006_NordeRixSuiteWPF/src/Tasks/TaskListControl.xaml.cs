@@ -195,11 +195,11 @@ namespace NordeRixSuiteWPF.Tasks
             {
             }
 
-            // These bindings are registered on the DataGrid class, so Copy and Paste from any
-            // DataGrid route to this instance's handlers. Each handler therefore acts only while
-            // this control is visible.
-            CommandManager.RegisterClassCommandBinding(typeof(DataGrid), new CommandBinding(ApplicationCommands.Paste, OnExecutedPaste, OnCanExecutePaste));
-            CommandManager.RegisterClassCommandBinding(typeof(DataGrid), new CommandBinding(ApplicationCommands.Copy, OnExecutedCopy, OnCanExecuteCopy));
+            // These bindings are added to this instance's grid, so Copy and Paste in the grid
+            // route to this instance's handlers. Each handler acts only while this control is
+            // visible.
+            m_taskListDataGrid.CommandBindings.Add(new CommandBinding(ApplicationCommands.Paste, OnExecutedPaste, OnCanExecutePaste));
+            m_taskListDataGrid.CommandBindings.Add(new CommandBinding(ApplicationCommands.Copy, OnExecutedCopy, OnCanExecuteCopy));
         }
         #endregion
 
@@ -573,13 +573,20 @@ namespace NordeRixSuiteWPF.Tasks
                         HomePageHelper.ActivateDropPanels();
                         // DoDragDrop blocks until the drop ends, so the drop panels stay active
                         // for the length of the drag.
-                        DragDrop.DoDragDrop(m_taskListDataGrid, dataObject, DragDropEffects.All);
-                        HomePageHelper.DeactivateDropPanels();
+                        try
+                        {
+                            DragDrop.DoDragDrop(m_taskListDataGrid, dataObject, DragDropEffects.All);
+                        }
+                        finally
+                        {
+                            HomePageHelper.DeactivateDropPanels();
+                        }
                     }
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                NordeRixSuiteAddIn.ErrorReporting.ReportErrorToGarviria(ex, "An error occured while dragging tasks.");
             }
         }
 
@@ -1173,7 +1180,8 @@ namespace NordeRixSuiteWPF.Tasks
             if (m_priorityAndRankColumn.SortDirection != null)
             {
                 // Return A1 if dropping at the highest priority end of the list
-                if ((droppingAboveRow && index == 0 && m_priorityAndRankColumn.SortDirection == ListSortDirection.Ascending) ||
+                if (m_taskList.DefaultView.Count == 0 ||
+                    (droppingAboveRow && index == 0 && m_priorityAndRankColumn.SortDirection == ListSortDirection.Ascending) ||
                     (!droppingAboveRow && index == m_taskList.DefaultView.Count - 1 && m_priorityAndRankColumn.SortDirection == ListSortDirection.Descending))
                 {
                     destinationPriorityAndRank = "A1";
@@ -1518,6 +1526,10 @@ namespace NordeRixSuiteWPF.Tasks
             // SortDirection sets the arrow and, on the priority column, tells DragHelper whether
             // ranking applies.
             m_taskList.SetCustomSort(column.SortMemberPath, direction);
+            foreach (DataGridColumn otherColumn in m_taskListDataGrid.Columns)
+            {
+                otherColumn.SortDirection = null;
+            }
             column.SortDirection = direction;
         }
 
