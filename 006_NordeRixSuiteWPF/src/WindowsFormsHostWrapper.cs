@@ -45,6 +45,13 @@ namespace NordeRixSuiteWPF
 
         protected virtual void CreateControl()
         {
+            if (m_host != null)
+            {
+                Content = null;
+                m_host.Child = null;
+                m_host.Dispose();
+            }
+
             m_host = new WindowsFormsHost();
             m_host.Child = m_control;
 
