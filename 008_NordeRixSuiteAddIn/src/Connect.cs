@@ -111,6 +111,10 @@ namespace NordeRixSuiteAddIn
 		/// </summary>
 		private static bool s_initialized = false;
 		/// <summary>
+		/// Set while GetFolderThatMustBeReleased is rebuilding the folder cache.
+		/// </summary>
+		private static bool s_rebuildingFolders = false;
+		/// <summary>
 		/// Open note forms, keyed by the string stored in each form's Tag.
 		/// </summary>
 		private static Hashtable s_InfinoteForms = new Hashtable();
@@ -614,6 +618,7 @@ namespace NordeRixSuiteAddIn
 				{
                     ErrorReporting.ReportErrorToGarviria(exc, Resources.ErrorMessageReleasingCachedNordeRixHomePage);
 				}
+				s_cachedNordeRixHomePage = null;
 			}
 		}
 		#endregion
@@ -927,6 +932,9 @@ namespace NordeRixSuiteAddIn
 				CleanlyReleaseComObject(newItem);
 				CleanlyReleaseComObject(items);
 				CleanlyReleaseComObject ( folder );
+				newItem = null;
+				items = null;
+				folder = null;
 			}
 			try
 			{
@@ -957,6 +965,9 @@ namespace NordeRixSuiteAddIn
 				CleanlyReleaseComObject(newItem);
 				CleanlyReleaseComObject(items);
 				CleanlyReleaseComObject ( folder );
+				newItem = null;
+				items = null;
+				folder = null;
 			}
 			try
 			{
@@ -1273,8 +1284,19 @@ namespace NordeRixSuiteAddIn
 				}
 				catch
 				{
-					// No success, so recreate cache.
-					InitializeFolders();
+					// No success, so recreate cache, unless a rebuild is already under way.
+					if ( !s_rebuildingFolders )
+					{
+						s_rebuildingFolders = true;
+						try
+						{
+							InitializeFolders();
+						}
+						finally
+						{
+							s_rebuildingFolders = false;
+						}
+					}
 				}
 			}
 
@@ -1330,8 +1352,14 @@ namespace NordeRixSuiteAddIn
 					System.Reflection.MethodInfo showDialogMethod = quickPrioritizeForm.GetMethod("ShowDialog", new Type[]{});
 
 					s_quickPrioritizeOpen = true;
-					showDialogMethod.Invoke(quickPrioritizeFormObject, null);
-					s_quickPrioritizeOpen = false;
+					try
+					{
+						showDialogMethod.Invoke(quickPrioritizeFormObject, null);
+					}
+					finally
+					{
+						s_quickPrioritizeOpen = false;
+					}
 				}
 			}
 			catch ( Exception exc )
