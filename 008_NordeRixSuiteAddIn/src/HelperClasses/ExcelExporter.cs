@@ -193,7 +193,7 @@ namespace NordeRixSuiteAddIn.HelperClasses
 				// A positive width is written in points as given; AddColumn() stores 0, which asks
 				// Excel to auto-fit the column.
 				if(m_columns[index].Width > 0)
-					m_textWriter.Write("   <Column ss:Width=\"{0}\"/>\n", m_columns[index].Width);
+					m_textWriter.Write("   <Column ss:Width=\"{0}\"/>\n", m_columns[index].Width.ToString(CultureInfo.InvariantCulture));
 				else
 					m_textWriter.Write("   <Column ss:AutoFitWidth=\"1\"/>\n");
 			}
@@ -249,7 +249,7 @@ namespace NordeRixSuiteAddIn.HelperClasses
 			if(styleIndex >= 0)
 				m_textWriter.Write(" ss:StyleID=\"s{0}\"", styleIndex+21);
 			if(height != 0)
-				m_textWriter.Write(" ss:Height=\"{0}\"", height);
+				m_textWriter.Write(" ss:Height=\"{0}\"", height.ToString(CultureInfo.InvariantCulture));
 			m_textWriter.Write(">\n");
 		}
 
@@ -345,13 +345,13 @@ namespace NordeRixSuiteAddIn.HelperClasses
 			text = text.Replace("<", "&lt;");
 			text = text.Replace(">", "&gt;");
 			text = text.Replace("\"", "&quot;");
-			text = text.Replace("ö", "&ouml;");
-			text = text.Replace("ä", "&auml;");
-			text = text.Replace("ü", "&uuml;");
-			text = text.Replace("Ö", "&Ouml;");
-			text = text.Replace("Ä", "&Auml;");
-			text = text.Replace("Ü", "&Uuml;");
-			text = text.Replace("ß", "&szlig;");
+			text = text.Replace("ö", "&#246;");
+			text = text.Replace("ä", "&#228;");
+			text = text.Replace("ü", "&#252;");
+			text = text.Replace("Ö", "&#214;");
+			text = text.Replace("Ä", "&#196;");
+			text = text.Replace("Ü", "&#220;");
+			text = text.Replace("ß", "&#223;");
 
 			return text;
 		}
@@ -446,9 +446,9 @@ namespace NordeRixSuiteAddIn.HelperClasses
 		public void SetCell(float data, int styleIndex)
 		{
 			if(styleIndex > -1)
-				m_textWriter.Write("    <Cell ss:StyleID=\"s{0}\"><Data ss:Type=\"Number\">{1}</Data></Cell>\n", styleIndex+21, data);
+				m_textWriter.Write("    <Cell ss:StyleID=\"s{0}\"><Data ss:Type=\"Number\">{1}</Data></Cell>\n", styleIndex+21, data.ToString(CultureInfo.InvariantCulture));
 			else
-				m_textWriter.Write("    <Cell><Data ss:Type=\"Number\">{0}</Data></Cell>\n", data);
+				m_textWriter.Write("    <Cell><Data ss:Type=\"Number\">{0}</Data></Cell>\n", data.ToString(CultureInfo.InvariantCulture));
 		}
 	}
 }
