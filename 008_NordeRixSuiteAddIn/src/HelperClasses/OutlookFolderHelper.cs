@@ -243,7 +243,14 @@ namespace NordeRixSuiteAddIn.HelperClasses
       foreach (Object item in fItems)
       {
         // Entry IDs are collected in enumeration order; an empty fItems gives an empty list.
-        ids.Add(OutlookHelper.GetOutlookObjectEntryID(item));
+        try
+        {
+          ids.Add(OutlookHelper.GetOutlookObjectEntryID(item));
+        }
+        finally
+        {
+          Connect.CleanlyReleaseComObject(item);
+        }
       }
       return ids;
     }
