@@ -166,6 +166,7 @@ namespace NordeRixSuiteAddIn.HelperClasses
 
                     // Version 9 stores MasterList as a plain string; other versions below 12 store
                     // a binary value that is decoded as UTF-16 below.
+                    using (key)
                     if (Connect.OutlookVersion == 9)
                     {
                         //Outlook 2000
@@ -249,9 +250,9 @@ namespace NordeRixSuiteAddIn.HelperClasses
                                 {
                                     // open a stream on the blob data
                                     Blob blobXmlDataStream = (Blob)objXmlDataStream;
-                                    // The XML stream is decoded as ASCII and read whole into
-                                    // memory.
-                                    using (StreamReader oXmlDataStream = new StreamReader(blobXmlDataStream.Open(BlobAccess.Read, System.IO.FileShare.Read), Encoding.ASCII))
+                                    // The XML stream is decoded as UTF-8, or as its byte-order
+                                    // mark says, and read whole into memory.
+                                    using (StreamReader oXmlDataStream = new StreamReader(blobXmlDataStream.Open(BlobAccess.Read, System.IO.FileShare.Read), Encoding.UTF8, true))
                                     {
                                         // The stream is closed right after reading, before the XML
                                         // is parsed.
@@ -1112,7 +1113,9 @@ namespace NordeRixSuiteAddIn.HelperClasses
                 RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\" + prefix + @"\Outlook\Options\Calendar");
                 // Parsed through ToString, so a value stored as a number or as a numeric string
                 // both work.
-                int workWeek = Int32.Parse(key.GetValue("WorkDay").ToString());
+                int workWeek;
+                using (key)
+                    workWeek = Int32.Parse(key.GetValue("WorkDay").ToString());
 
                 // Zero or a negative value adds no days and leads to the fallback.
                 if(workWeek>0)
@@ -1182,7 +1185,9 @@ namespace NordeRixSuiteAddIn.HelperClasses
                 // segment of the key path.
                 RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\" + prefix + @"\Outlook\Options\Calendar");
                 // The value is taken as minutes after midnight, e.g. 480 gives a TimeSpan of 8:00.
-                int start = Int32.Parse(key.GetValue("CalDefStart").ToString());
+                int start;
+                using (key)
+                    start = Int32.Parse(key.GetValue("CalDefStart").ToString());
                 return new TimeSpan(0, start, 0);
             }
             catch
@@ -1206,7 +1211,9 @@ namespace NordeRixSuiteAddIn.HelperClasses
                 string prefix = Connect.ApplicationObject.Version.Substring(0, 4);
                 RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\" + prefix + @"\Outlook\Options\Calendar");
                 // Minutes after midnight, e.g. 1020 gives 17:00.
-                int end = Int32.Parse(key.GetValue("CalDefEnd").ToString());
+                int end;
+                using (key)
+                    end = Int32.Parse(key.GetValue("CalDefEnd").ToString());
                 return new TimeSpan(0, end, 0);
             }
             catch
@@ -1231,7 +1238,9 @@ namespace NordeRixSuiteAddIn.HelperClasses
                 RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\" + prefix + @"\Outlook\Options\Calendar");
                 // Parsed as an integer where 0 means Sunday and 6 means Saturday, as the switch
                 // below maps it.
-                int iFirstDayOfWeek = Int32.Parse(key.GetValue("FirstDOW").ToString());
+                int iFirstDayOfWeek;
+                using (key)
+                    iFirstDayOfWeek = Int32.Parse(key.GetValue("FirstDOW").ToString());
                 // The cases mirror DayOfWeek's numbering, so each number maps to the day with the
                 // same value.
                 switch (iFirstDayOfWeek)
