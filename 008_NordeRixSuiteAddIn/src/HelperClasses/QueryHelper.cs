@@ -516,10 +516,10 @@ namespace NordeRixSuiteAddIn.HelperClasses
                         // Outlook dates won't respect UTC, thus a simple local time date 
                         // would not display sychronized tasks properly.
                         String.Format(
-                        "(([StartDate] <= '{0}' OR ([StartDate] = null AND [DueDate] < '{1}')) AND [DueDate] >= '{0}'"
+                        "((([StartDate] <= '{0}' OR ([StartDate] = null AND [DueDate] < '{1}')) AND [DueDate] >= '{0}'"
                         + " AND [Complete] = false AND (NOT [DueDate] = null))"
                         + " OR ([Complete] = true AND [DateCompleted] >= '{0}'"
-                        + " AND [DateCompleted] < '{1}')",
+                        + " AND [DateCompleted] < '{1}'))",
                         CreateOutlookDateString(selectedDate),
                         CreateOutlookDateString(selectedDate.AddDays(1))
                         );                    
@@ -563,7 +563,7 @@ namespace NordeRixSuiteAddIn.HelperClasses
                         new SqlQuery(s_SelectTaskList, s_WhereCategory), category
                         ));
 
-                outlookQuery += " AND [Category]='" + category + "'";
+                outlookQuery += " AND [Category]='" + category.Replace("'", "''") + "'";
             }
 
             // Filter out fc task summaries.
