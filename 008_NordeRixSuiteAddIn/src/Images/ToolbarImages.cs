@@ -60,7 +60,8 @@ namespace NordeRixSuiteAddIn.Images {
         /// bitmap pixel by pixel, which is 256 reads and 256 writes for a 16x16 icon.
         /// </summary>
         public static Image GetSmallImageMask(ImageIndex index) {
-            Bitmap b = new Bitmap(fSmallImageList.Images[(int) index]);
+            using (Image source = fSmallImageList.Images[(int) index])
+            using (Bitmap b = new Bitmap(source)) {
             Bitmap result = new Bitmap(b.Width, b.Height);
 
             for (int x = 0; x < result.Size.Width; x++) {
@@ -73,6 +74,7 @@ namespace NordeRixSuiteAddIn.Images {
             }
             
             return result;
+            }
         }
 
         /// <summary>
