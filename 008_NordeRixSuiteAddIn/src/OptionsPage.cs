@@ -75,7 +75,7 @@ namespace NordeRixSuiteAddIn
         public OptionsPage(bool isStandalone)
         {
             // A standalone page skips the site lookup in Load and never calls OnStatusChange.
-            m_isStandalone = true;
+            m_isStandalone = isStandalone;
 
             CommonInitialization();
 
@@ -334,7 +334,7 @@ namespace NordeRixSuiteAddIn
 
             // This also runs during binding and loading, so the description always matches the
             // current item.
-            labelHomePageDescription.Text = ((HomePageInformation)comboBoxSelectedHomePage.SelectedItem).Description;
+            labelHomePageDescription.Text = comboBoxSelectedHomePage.SelectedItem == null ? "" : ((HomePageInformation)comboBoxSelectedHomePage.SelectedItem).Description;
         }
 
         private void comboBoxTheme_SelectedValueChanged(object sender, EventArgs e)
