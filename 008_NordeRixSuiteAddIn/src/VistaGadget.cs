@@ -253,6 +253,9 @@ namespace NordeRixSuiteAddIn
                     filenames[Path.GetFileNameWithoutExtension(filename)] = true;
             }
 
+            ppo.Dispose();
+            ppw.Dispose();
+
             string[] allDatabases = Database.GetAllDatabases();
             foreach (string database in allDatabases)
             {
@@ -285,6 +288,7 @@ namespace NordeRixSuiteAddIn
 
             //kill our initial sync thread
             m_initialSyncThread.Abort();
+            m_initialSyncThread.Join();
 
             //get our spitfile and database database objects
             Database spitfile = m_spitfile;
@@ -292,6 +296,8 @@ namespace NordeRixSuiteAddIn
 
             //database information is stored in a "database.info.xml" file
             System.Collections.IDictionary info = databaseDatabase[m_databaseId];
+            if (info == null)
+                info = m_databaseInfo;
 
             //update the time stamp in the database information
             UpdateLastAccessTime(info);
@@ -386,8 +392,11 @@ namespace NordeRixSuiteAddIn
                         // unmapped, so the second pass treats the Outlook item, if any, as
                         // unmatched.
                         task = (TaskItem)m_folderHelper.GetItemByID(entryID);
-                        m_entryIdToFilename[task.EntryID] = filename;
-                        m_filenameToEntryId[filename] = task.EntryID;
+                        lock (m_entryIdToFilename)
+                        {
+                            m_entryIdToFilename[task.EntryID] = filename;
+                            m_filenameToEntryId[filename] = task.EntryID;
+                        }
                     }
                     catch (System.Exception e)
                     {
@@ -507,7 +516,7 @@ namespace NordeRixSuiteAddIn
                         {
                             // The gadget copy is newer: the stored dictionary is applied to the
                             // item found by its stored entry ID and saved, and any failure is
-                            // ignored. When both times are equal, neither branch runs and nothing
+                            // logged. When both times are equal, neither branch runs and nothing
                             // is copied.
                             TracingHelper.WriteInfo(
                                 String.Format(System.Globalization.CultureInfo.InvariantCulture,
@@ -520,7 +529,13 @@ namespace NordeRixSuiteAddIn
                                 task = ConvertDictionaryToTask(outlookData);
                                 task.Save();
                             }
-                            catch { }
+                            catch (System.Exception e)
+                            {
+                                TracingHelper.WriteError(
+                                    String.Format(System.Globalization.CultureInfo.InvariantCulture,
+                                    "Exception updating task '{0}' from spitfile: {1}", task_subject, e),
+                                    TracingHelper.s_VistaGadget);
+                            }
                             finally
                             {
                                 if (task != null)
@@ -544,7 +559,13 @@ namespace NordeRixSuiteAddIn
                                 IDictionary dict = ConvertTaskToDictionary(Path.GetFileNameWithoutExtension(filename), task);
                                 spitfile[filename] = dict;
                             }
-                            catch { }
+                            catch (System.Exception e)
+                            {
+                                TracingHelper.WriteError(
+                                    String.Format(System.Globalization.CultureInfo.InvariantCulture,
+                                    "Exception updating spitfile from task '{0}': {1}", task_subject, e),
+                                    TracingHelper.s_VistaGadget);
+                            }
                             finally
                             {
                                 if (task != null)
@@ -586,8 +607,11 @@ namespace NordeRixSuiteAddIn
                                 spitfile[filename] = newTaskData;
 
                                 //update our mapping data
-                                m_entryIdToFilename[globalEntryID] = filename;
-                                m_filenameToEntryId[filename] = globalEntryID;
+                                lock (m_entryIdToFilename)
+                                {
+                                    m_entryIdToFilename[globalEntryID] = filename;
+                                    m_filenameToEntryId[filename] = globalEntryID;
+                                }
                             }
 
                             //if this isn't our initial sync, then the missing item in our spitfile database
@@ -595,12 +619,18 @@ namespace NordeRixSuiteAddIn
                             //was not running
                             else
                             {
-                                // Errors here are swallowed like those of the export, and the loop
+                                // Errors here are logged like those of the export, and the loop
                                 // moves on to the next row.
                                 task.Delete();
                             }
                         }
-                        catch { }
+                        catch (System.Exception e)
+                        {
+                            TracingHelper.WriteError(
+                                String.Format(System.Globalization.CultureInfo.InvariantCulture,
+                                "Exception handling unmatched PPO task '{0}': {1}", task_subject, e),
+                                TracingHelper.s_VistaGadget);
+                        }
                         finally
                         {
                             if (task != null)
@@ -1231,8 +1261,11 @@ namespace NordeRixSuiteAddIn
 
                     // Both map entries are removed before the Outlook delete, so a failed lookup
                     // or delete still leaves the file unmapped; the failure is only logged.
-                    m_entryIdToFilename.Remove(entryID);
-                    m_filenameToEntryId.Remove(filename);
+                    lock (m_entryIdToFilename)
+                    {
+                        m_entryIdToFilename.Remove(entryID);
+                        m_filenameToEntryId.Remove(filename);
+                    }
                     
                     task = (TaskItem)m_folderHelper.GetItemByID(entryID);
                     task.Delete();                   
@@ -1375,8 +1408,11 @@ namespace NordeRixSuiteAddIn
                     IDictionary taskDictionary = ConvertTaskToDictionary(taskGuid, task);
                     spitfile[filename] = taskDictionary;
 
-                    m_entryIdToFilename[task.EntryID] = filename;
-                    m_filenameToEntryId[filename] = task.EntryID;
+                    lock (m_entryIdToFilename)
+                    {
+                        m_entryIdToFilename[task.EntryID] = filename;
+                        m_filenameToEntryId[filename] = task.EntryID;
+                    }
                 }
             }
         }
