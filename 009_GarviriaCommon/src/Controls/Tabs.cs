@@ -513,18 +513,18 @@ namespace Garviria.Common.Controls
 			tab.Color = color;
 			fTabs.Add(tab);
 			SetTabLabel(fTabs.Count -1, label);
-			// Provisional; the OnSizeChanged call below recomputes the visible range and scroll
+			// Provisional; the UpdateVisibleTabs call below recomputes the visible range and scroll
 			// buttons.
 			fLastVisible = fTabs.Count - 1;
 			// The first tab starts the visible range and is selected through the setter, which
 			// raises SelectionChanged. Its outline was built before fFirstVisible was set, but
-			// OnSizeChanged ends in UpdateTabPaths, which rebuilds it.
+			// UpdateVisibleTabs ends in UpdateTabPaths, which rebuilds it.
 			if (fTabs.Count == 1)
 			{
 				fFirstVisible = 0;
 				Selection = 0;
 			}
-			OnSizeChanged(new EventArgs());
+			UpdateVisibleTabs();
 			return fTabs.Count-1; 
 		}
 
@@ -536,12 +536,15 @@ namespace Garviria.Common.Controls
 			if (index >= 0 && index < fTabs.Count)
 			{
 				// Indices are clamped to the new last tab and become -1 once the list is empty.
-				// The remaining tabs keep their stored spans, and the selection is clamped through
-				// the field, so no SelectionChanged is raised.
+				// Later tabs are chained on from the removed position, and the selection is adjusted
+				// through the field, so no SelectionChanged is raised.
 				fTabs.RemoveAt(index);
+				ChainTabSpans(index);
+				if (fSelection > index) { fSelection--; }
 				if (fFirstVisible >= fTabs.Count) { fFirstVisible = fTabs.Count - 1; }
 				if (fLastVisible >= fTabs.Count) { fLastVisible = fTabs.Count - 1; }
 				if (fSelection >= fTabs.Count) { fSelection = fTabs.Count - 1; }
+				UpdateVisibleTabs();
 				UpdateTabPaths();
 			}
 		}
@@ -604,14 +607,18 @@ namespace Garviria.Common.Controls
 
 				// Measured in bold so the span also fits the wider text drawn when this tab is
 				// selected and BoldTextOnSelection is on.
-				Font font = new Font (Font.FontFamily, Font.Size, Font.Style | FontStyle.Bold);
-				SizeF size = CreateGraphics().MeasureString(newLabel, font);
+				SizeF size;
+				using (Font font = new Font (Font.FontFamily, Font.Size, Font.Style | FontStyle.Bold))
+				using (Graphics graphics = CreateGraphics())
+				{
+					size = graphics.MeasureString(newLabel, font);
+				}
 
 				// update the size of the tab
 				int width = Math.Max(TAB_MINSIZE,(int)size.Width);
 				// Example: a measured width of 43.7 becomes 43; with overlap it becomes 53, and
-				// after a previous End of 60 this tab spans 60-113. Only this tab's span and
-				// outline are set here.
+				// after a previous End of 60 this tab spans 60-113. Later tabs are then chained
+				// on from its End.
 				if (OverlapTabs) { width += TAB_PAD; }
 
 				if (index == 0)
@@ -624,7 +631,9 @@ namespace Garviria.Common.Controls
 					tab.Start = ((TabInformation)fTabs[index-1]).End;
 					tab.End = tab.Start + width;
 				}
+				ChainTabSpans(index + 1);
 				UpdateTabPath(index);
+				if (fFirstVisible >= 0) { UpdateVisibleTabs(); }
 			}
 		}
 
@@ -667,7 +676,7 @@ namespace Garviria.Common.Controls
 		/// </summary>
 		public void Clear()
 		{
-			// Clears state through the fields, so no SelectionChanged is raised, and OnSizeChanged
+			// Clears state through the fields, so no SelectionChanged is raised, and UpdateVisibleTabs
 			// does nothing with zero tabs.
 			fTabs.Clear();
 			fFirstVisible = -1;
@@ -682,7 +691,6 @@ namespace Garviria.Common.Controls
 		public int HitTestInsert (int x, int y, int insertOverlap)
 		{
 			Point point = new Point(x,y);
-			Graphics g = CreateGraphics();
 			// Each tab's rectangle gets a strip insertOverlap pixels deep at both ends: the
 			// leading one means insert before i, the trailing one after it. With a tab covering x
 			// 40-90 and insertOverlap 10, x 45 returns i, x 85 returns i+1, and x 60 keeps
@@ -715,25 +723,33 @@ namespace Garviria.Common.Controls
 		public int HitTest (int x, int y)
 		{
 			Point point = new Point(x,y);
-			Graphics g = CreateGraphics();
-			// Tests the real curved, overlapping outlines. The selected tab, which is painted
-			// last, is tried first; then each side is tried nearest-first, matching OnPaint's
-			// stacking, so where outlines overlap the tab drawn on top wins. With no selection the
-			// second loop tries every tab from index 0 upward.
-			if (Selection != -1)
+			using (Graphics g = CreateGraphics())
 			{
-				GraphicsPath path = OffsetPath(((TabInformation)fTabs[Selection]).Path);
-				if (path.IsVisible(point, g)) { return Selection; }
-			}
-			for (int i = Selection+1; i < fTabs.Count; i++)
-			{
-				GraphicsPath path = OffsetPath(((TabInformation)fTabs[i]).Path);
-				if (path.IsVisible(point, g)) { return i; }
-			}
-			for (int i = Selection-1; i >= 0; i--)
-			{
-				GraphicsPath path = OffsetPath(((TabInformation)fTabs[i]).Path);
-				if (path.IsVisible(point, g)) { return i; }
+				// Tests the real curved, overlapping outlines. The selected tab, which is painted
+				// last, is tried first; then each side is tried nearest-first, matching OnPaint's
+				// stacking, so where outlines overlap the tab drawn on top wins. With no selection the
+				// second loop tries every tab from index 0 upward.
+				if (Selection != -1)
+				{
+					using (GraphicsPath path = OffsetPath(((TabInformation)fTabs[Selection]).Path))
+					{
+						if (path.IsVisible(point, g)) { return Selection; }
+					}
+				}
+				for (int i = Selection+1; i < fTabs.Count; i++)
+				{
+					using (GraphicsPath path = OffsetPath(((TabInformation)fTabs[i]).Path))
+					{
+						if (path.IsVisible(point, g)) { return i; }
+					}
+				}
+				for (int i = Selection-1; i >= 0; i--)
+				{
+					using (GraphicsPath path = OffsetPath(((TabInformation)fTabs[i]).Path))
+					{
+						if (path.IsVisible(point, g)) { return i; }
+					}
+				}
 			}
 			return -1;
 		}
@@ -899,6 +915,7 @@ namespace Garviria.Common.Controls
 				case DockStyle.Right: e.Graphics.FillRectangle(brush,0,0,BorderThickness,ClientRectangle.Bottom); break;
 				default: e.Graphics.FillRectangle(brush,0,ClientRectangle.Bottom - 1,ClientRectangle.Right,BorderThickness); break;
 			}
+			brush.Dispose();
 			// Skipped when the selection is scrolled out of view.
 			if (Selection != -1 && Selection >= fFirstVisible && Selection <= fLastVisible)
 			{
@@ -955,6 +972,15 @@ namespace Garviria.Common.Controls
 		}
 
 		protected override void OnSizeChanged(EventArgs e)
+		{
+			base.OnSizeChanged(e);
+			UpdateVisibleTabs();
+		}
+
+		/// <summary>
+		/// Picks the visible range and the scroll buttons for the current size and tab spans.
+		/// </summary>
+		private void UpdateVisibleTabs()
 		{
 			if (fTabs.Count > 0)
 			{
@@ -1026,6 +1052,7 @@ namespace Garviria.Common.Controls
 				default: TextDirection = TextDirection.LeftToRight; break;
 			}
 			UpdateTabPaths();
+			base.OnDockChanged(e);
 		}
 		#endregion
 
@@ -1049,6 +1076,7 @@ namespace Garviria.Common.Controls
 				matrix.Translate(-Offset, 0);
 			}
 			newPath.Transform(matrix);
+			matrix.Dispose();
 			return newPath;
 		}
 
@@ -1118,14 +1146,17 @@ namespace Garviria.Common.Controls
 				// While clipped to the outline, the BlendColor strokes show only their inner half;
 				// after ResetClip the OutlineColor stroke draws the full border on top.
 				graphics.SetClip(path);
-				graphics.Transform.Translate(offset.X, offset.Y);
+				graphics.TranslateTransform(offset.X, offset.Y);
 				graphics.DrawPath(blendPen, path);
-				graphics.Transform.Translate(-offset.X, offset.Y);
+				graphics.TranslateTransform(-2 * offset.X, 0);
 				graphics.DrawPath(blendPen, path);
 				graphics.ResetClip();
-				graphics.Transform.Translate(offset.X, -offset.Y);
+				graphics.TranslateTransform(offset.X, -offset.Y);
 				graphics.DrawPath(outlinePen, path);
 				graphics.Restore(graphicsState);
+				outlinePen.Dispose();
+				blendPen.Dispose();
+				brush.Dispose();
 				
 				// The first visible tab's outline has no leading slant, so its bounds start where
 				// the others' do not; widening the text area back by TAB_OVERLAP moves its label
@@ -1165,6 +1196,7 @@ namespace Garviria.Common.Controls
 					rect = new RectangleF(0, 0, rect.Height, rect.Width);
 				}
 				graphics.MultiplyTransform(matrix);
+				matrix.Dispose();
 				Font font = Font;
 				// Bold is used only for the selected tab, which is why SetTabLabel measures in
 				// bold. The label is truncated here by the same rule as SetTabLabel.
@@ -1177,8 +1209,13 @@ namespace Garviria.Common.Controls
 				{
 					label = label.Substring(0,MaxLabelLength) + "...";
 				}
-				graphics.DrawString(label, font, new SolidBrush(ForeColor), rect, format);
+				using (SolidBrush textBrush = new SolidBrush(ForeColor))
+				{
+					graphics.DrawString(label, font, textBrush, rect, format);
+				}
 				graphics.Restore(graphicsState);
+				if (BoldTextOnSelection && index == Selection) { font.Dispose(); }
+				path.Dispose();
 			}
 		}
 
@@ -1191,6 +1228,20 @@ namespace Garviria.Common.Controls
 			// taken from the previous tab's outline.
 			for (int i = 0; i < fTabs.Count; i++) { UpdateTabPath(i); }
 			Invalidate();
+		}
+
+		/// <summary>
+		/// Chains the spans of the tabs from the given index on, keeping each tab's length.
+		/// </summary>
+		private void ChainTabSpans(int from)
+		{
+			for (int i = Math.Max(from, 0); i < fTabs.Count; i++)
+			{
+				TabInformation info = (TabInformation)fTabs[i];
+				int length = info.End - info.Start;
+				info.Start = (i == 0) ? 0 : ((TabInformation)fTabs[i-1]).End;
+				info.End = info.Start + length;
+			}
 		}
 
 		/// <summary>
@@ -1504,7 +1555,7 @@ namespace Garviria.Common.Controls
 			fPrevTabs.Enabled = true;
 			UpdateTabPaths();
 			// Clicking a scroll button would otherwise leave focus on it.
-			Parent.Focus();
+			if (Parent != null) { Parent.Focus(); }
 		}
 
 		/// <summary>
@@ -1531,7 +1582,7 @@ namespace Garviria.Common.Controls
 			}
 			fNextTabs.Enabled = true;
 			UpdateTabPaths();
-			Parent.Focus();
+			if (Parent != null) { Parent.Focus(); }
 		}
 
 		#endregion
@@ -1556,7 +1607,10 @@ namespace Garviria.Common.Controls
 			Graphics g = e.Graphics;
 			g.SmoothingMode = SmoothingMode.AntiAlias;
 			Rectangle rect = fNextTabs.ClientRectangle;
-			g.FillRectangle(new SolidBrush(BackColor), rect);
+			using (SolidBrush backBrush = new SolidBrush(BackColor))
+			{
+				g.FillRectangle(backBrush, rect);
+			}
 			// A 16x16 button insets to (2,2,12,12). The arrow points along the strip: down for
 			// side docking, otherwise right, with points (2,2), (2,14) and (14,8).
 			rect.Inflate(-2, -2);
@@ -1578,11 +1632,14 @@ namespace Garviria.Common.Controls
 			{
 				Brush brush = new LinearGradientBrush(rect, BlendColor, ArrowColor, 90);
 				Point location = fNextTabs.PointToClient(Cursor.Position);
-				if (fNextTabs.ClientRectangle.Contains(location)) { brush = new SolidBrush(HotColor); }
+				if (fNextTabs.ClientRectangle.Contains(location)) { brush.Dispose(); brush = new SolidBrush(HotColor); }
 				g.FillPolygon(brush, points);
+				brush.Dispose();
 			}
-			Pen pen = new Pen(Color.Black);
-			g.DrawPolygon(pen, points);
+			using (Pen pen = new Pen(Color.Black))
+			{
+				g.DrawPolygon(pen, points);
+			}
 		}
 
 		/// <summary>
@@ -1593,7 +1650,10 @@ namespace Garviria.Common.Controls
 			Graphics g = e.Graphics;
 			g.SmoothingMode = SmoothingMode.AntiAlias;
 			Rectangle rect = fPrevTabs.ClientRectangle;
-			g.FillRectangle(new SolidBrush(BackColor), rect);
+			using (SolidBrush backBrush = new SolidBrush(BackColor))
+			{
+				g.FillRectangle(backBrush, rect);
+			}
 			// The mirror of the Next arrow: up for side docking, otherwise left, with points
 			// (14,2), (14,14) and (2,8) on a 16x16 button.
 			rect.Inflate(-2, -2);
@@ -1613,11 +1673,14 @@ namespace Garviria.Common.Controls
 			{
 				Brush brush = new LinearGradientBrush(rect, BlendColor, ArrowColor, 90);
 				Point location = fPrevTabs.PointToClient(Cursor.Position);
-				if (fPrevTabs.ClientRectangle.Contains(location)) { brush = new SolidBrush(HotColor); }
+				if (fPrevTabs.ClientRectangle.Contains(location)) { brush.Dispose(); brush = new SolidBrush(HotColor); }
 				g.FillPolygon(brush, points);
+				brush.Dispose();
 			}
-			Pen pen = new Pen(Color.Black);
-			g.DrawPolygon(pen, points);
+			using (Pen pen = new Pen(Color.Black))
+			{
+				g.DrawPolygon(pen, points);
+			}
 		}
 
 		/// <summary>
@@ -1669,11 +1732,12 @@ namespace Garviria.Common.Controls
 		private void ScrollTimer_Tick(object sender, EventArgs e)
 		{
 			// Stopping before the step and restarting after it means a full ScrollWait interval
-			// passes after each step.
+			// passes after each step. It is not restarted once the button for that direction
+			// has been disabled.
 			fScrollTimer.Stop();
 			if (fScrollNext) { NextTabs(); }
 			else { PrevTabs(); }
-			fScrollTimer.Start();
+			if (fScrollNext ? fNextTabs.Enabled : fPrevTabs.Enabled) { fScrollTimer.Start(); }
 		}
 
 		/// <summary>
