@@ -157,6 +157,7 @@ namespace Garviria.Common.Dialogs
 					}
 					SolidBrush brush = new SolidBrush(color);
 					e.Graphics.FillRectangle(brush, rect);
+					brush.Dispose();
 
 					// draw rectangle
 					e.Graphics.DrawRectangle(Pens.Gray, rect);
@@ -300,6 +301,7 @@ namespace Garviria.Common.Dialogs
 
 			rect.Inflate(-SPACE / 2, -SPACE / 2);
 			g.DrawRectangle(Pens.Gray, rect);
+			g.Dispose();
 		}
 
 		private void DrawSelection(Point selection)
@@ -313,6 +315,7 @@ namespace Garviria.Common.Dialogs
 
 			rect.Inflate(-SPACE / 2, -SPACE / 2);
 			g.DrawRectangle(Pens.Black, rect);
+			g.Dispose();
 		}
 
 		private void DrawMore(bool selected)
@@ -328,12 +331,17 @@ namespace Garviria.Common.Dialogs
 			// The band starts 6 + 1 pixels below the grid, matching the hover test in
 			// fPanel_MouseMove; with 4 rows it spans y = 87 to 107.
 			Rectangle rect = new Rectangle(SPACE / 2, fRows * ROWSIZE + SPACE * 3 / 2 + 1, fColumns * ROWSIZE, ROWSIZE);
-			g.FillRectangle(new SolidBrush(background), rect);
+			using(SolidBrush backBrush = new SolidBrush(background))
+				g.FillRectangle(backBrush, rect);
 
 			StringFormat format = new StringFormat();
 			format.Alignment = StringAlignment.Center;
 			format.LineAlignment = StringAlignment.Center ;
-			g.DrawString("More Colors...", new Font("Arial", 8), new SolidBrush(foreground), rect, format);
+			using(Font font = new Font("Arial", 8))
+			using(SolidBrush foreBrush = new SolidBrush(foreground))
+				g.DrawString("More Colors...", font, foreBrush, rect, format);
+			format.Dispose();
+			g.Dispose();
 		}
 		#endregion
 	}
