@@ -266,17 +266,17 @@ namespace QuickPrioritize
                 // 800, which has no dot and is parsed directly.
                 if (oscreen.Bounds.Width < 1200)
                 {
-                    if ((oscreen.Bounds.Width/1.2).ToString().IndexOf(".") >= 0)
+                    if ((oscreen.Bounds.Width/1.2).ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf(".") >= 0)
                     {
-                        this.Width = int.Parse((oscreen.Bounds.Width/1.2).ToString().Substring(0,(oscreen.Bounds.Width/1.2).ToString().IndexOf(".")));
+                        this.Width = int.Parse((oscreen.Bounds.Width/1.2).ToString(System.Globalization.CultureInfo.InvariantCulture).Substring(0,(oscreen.Bounds.Width/1.2).ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf(".")));
                     }
                     else
                     {
                         this.Width = int.Parse((oscreen.Bounds.Width / 1.2).ToString());
                     }
-                    if ((oscreen.Bounds.Height/1.2).ToString().IndexOf(".") >= 0)
+                    if ((oscreen.Bounds.Height/1.2).ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf(".") >= 0)
                     {
-                        this.Height = int.Parse((oscreen.Bounds.Height/1.2).ToString().Substring(0,(oscreen.Bounds.Height/1.2).ToString().IndexOf(".")));
+                        this.Height = int.Parse((oscreen.Bounds.Height/1.2).ToString(System.Globalization.CultureInfo.InvariantCulture).Substring(0,(oscreen.Bounds.Height/1.2).ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf(".")));
                     }
                     else
                     {
@@ -549,6 +549,7 @@ namespace QuickPrioritize
                 // changes the rows.
                 DevExpress.XtraGrid.Views.Grid.GridView gridViewNavigationTasks = (DevExpress.XtraGrid.Views.Grid.GridView)m_Grid.Views[0];
                 int[] rowsSelected = gridViewNavigationTasks.GetSelectedRows();
+                int rowCount = gridViewNavigationTasks.RowCount;
                 CommandBarButtonBase button;
                 button = sender as CommandBarButtonBase;
                 if (button != null)
@@ -622,13 +623,16 @@ namespace QuickPrioritize
                             break;
                     }
                 }
-                // After any command, each selected row that still exists is flagged as changed and
-                // its completion columns are brought in line with its rank.
+                // A command that removed rows (Completed, Delete, Forward) leaves the captured
+                // handles pointing at other rows, so none is flagged then.
+                if (gridViewNavigationTasks.RowCount < rowCount)
+                {
+                    rowsSelected = new int[0];
+                }
+                // After any other command, each selected row is flagged as changed and its
+                // completion columns are brought in line with its rank.
                 for (int i = 0; i < rowsSelected.Length; i++)
                 {
-                    // The guard skips handles beyond the current row count. For example, with five
-                    // rows where rows 3 and 4 were selected and removed by "Completed", RowCount
-                    // becomes 3 and both handles are skipped.
                     if (gridViewNavigationTasks.RowCount > rowsSelected[i])
                     {
                         gridViewNavigationTasks.SetRowCellValue(rowsSelected[i], gridViewNavigationTasks.Columns["IsChanged"], true);
@@ -674,6 +678,7 @@ namespace QuickPrioritize
                 mnuItemDelete.Text = "Delete";
                 mnuItemDelete.Click += new System.EventHandler(menuItem_Click);
                 ContextMenuDelete.Show(m_Grid, p);
+                this.BeginInvoke(new MethodInvoker(ContextMenuDelete.Dispose));
             }
             catch (Exception ex)
             {
@@ -693,6 +698,7 @@ namespace QuickPrioritize
                 mnuItemFieldChooser.Text = "Field Chooser";
                 mnuItemFieldChooser.Click += new System.EventHandler(menuItemFieldChooser_Click);
                 ContextMenuFieldChooser.Show(m_Grid, p);
+                this.BeginInvoke(new MethodInvoker(ContextMenuFieldChooser.Dispose));
             }
             catch (Exception ex)
             {
