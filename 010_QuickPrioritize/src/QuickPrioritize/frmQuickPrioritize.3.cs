@@ -126,7 +126,7 @@ namespace QuickPrioritize
 
                 e.Effect = DragDropEffects.None;
 
-                if (tabControlDailyToMaster.SelectedIndex.Equals(0) && theTab.TabIndex == 1)
+                if (tabControlDailyToMaster.SelectedIndex.Equals(0) && theTab != null && theTab.TabIndex == 1)
                 {
                     e.Effect = DragDropEffects.Move;
                 }
@@ -348,6 +348,7 @@ namespace QuickPrioritize
                             // The identifier was queued with action Delete above, because the cell
                             // can no longer be read once the row is removed.
                             grdView.DeleteRow(i);
+                            i--;
                             grdView.SelectRow(grdView.RowCount - 1);
                             grdView.Focus();
                         }
@@ -361,6 +362,7 @@ namespace QuickPrioritize
                                 OutlookClassLibraries.Constants.tempDataSet.Rows.Add(tempRow);
 
                                 grdView.DeleteRow(i);
+                                i--;
                             }
                             else
                             {
@@ -444,7 +446,7 @@ namespace QuickPrioritize
 
                 // A left click on the empty area below the rows, as recorded in m_HitInfo, adds a
                 // new task through _TextBox_KeyPress with an empty text box and the given rank.
-                if (!m_HitInfo.InColumn && m_HitInfo.RowHandle == DevExpress.XtraGrid.GridControl.AutoFilterRowHandle && m_bIsLeftClick && m_HitInfo.HitTest.Equals(GridHitTest.EmptyRow))
+                if (!m_HitInfo.InColumn && m_HitInfo.RowHandle == DevExpress.XtraGrid.GridControl.InvalidRowHandle && m_bIsLeftClick && m_HitInfo.HitTest.Equals(GridHitTest.EmptyRow))
                 {
                     bool bValue = true;
                     // No row is added while the last row's subject is still blank, so repeated
