@@ -31,7 +31,7 @@ namespace QuickPrioritize
         /// </summary>
         private void _SaveUpdateInfoBackToOutLook()
         {
-            // Errors here are caught and discarded without a report. If an Outlook call throws,
+            // Errors here are caught and reported. If an Outlook call throws,
             // later actions are not applied and the clearing loops are never reached.
             try
             {
@@ -159,6 +159,7 @@ namespace QuickPrioritize
                             {
                                 frmMsgBox = new frmMsgBox();
                                 frmMsgBox.ShowDialog();
+                                frmMsgBox.Dispose();
                             }
                             else
                             {
@@ -289,7 +290,7 @@ namespace QuickPrioritize
             }
             catch (Exception ex)
             {
-                ex.Message.ToString();
+                Common.ReportErrorToGarviria(ex, "Exception in QuickPrioritize/frmQuickPrioritize/_SaveUpdateInfoBackToOutLook");
             }
         }
 
@@ -763,11 +764,11 @@ namespace QuickPrioritize
                     dtNew.Rows.Add(row);
                 }
 
-                // After the loop iRow equals the number of dragged rows, so focus later goes to
-                // that count minus one; with none dragged, the previous focus value stays.
+                // After the loop dtNew ends with the dragged rows, so focus later goes to the
+                // last of them; with none dragged, the previous focus value stays.
                 if (iRow > 0)
                 {
-                    m_iFocusedRow = iRow - 1;
+                    m_iFocusedRow = dtNew.Rows.Count - 1;
                 }
 
                 // Remaining target rows from the insert point on; in the example handle 4 gets 1 +
@@ -825,8 +826,7 @@ namespace QuickPrioritize
                 }
 
                 gridView.ClearSelection();
-                // Focus goes to m_iFocusedRow, computed from the number of dragged rows and not
-                // from where they landed.
+                // Focus goes to m_iFocusedRow, the position where the last dragged row landed.
                 gridView.FocusedRowHandle = m_iFocusedRow;
             }
             catch (Exception ex)
