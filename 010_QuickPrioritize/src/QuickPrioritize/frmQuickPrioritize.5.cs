@@ -651,7 +651,7 @@ namespace QuickPrioritize
                 }
                 catch (Exception ex)
                 {
-                    ex.Message.ToString();
+                    OutlookClassLibraries.Common.ReportErrorToGarviria(ex, "Exception in QuickPrioritize/frmQuickPrioritize/ProjectComboBoxA_CloseUp");
                 }
             }
         }
@@ -668,7 +668,7 @@ namespace QuickPrioritize
                 }
                 catch (Exception ex)
                 {
-                    ex.Message.ToString();
+                    OutlookClassLibraries.Common.ReportErrorToGarviria(ex, "Exception in QuickPrioritize/frmQuickPrioritize/ProjectComboBoxB_CloseUp");
                 }
             }
         }
@@ -684,7 +684,7 @@ namespace QuickPrioritize
                 }
                 catch (Exception ex)
                 {
-                    ex.Message.ToString();
+                    OutlookClassLibraries.Common.ReportErrorToGarviria(ex, "Exception in QuickPrioritize/frmQuickPrioritize/ProjectComboBoxC_CloseUp");
                 }
             }
         }
@@ -727,11 +727,11 @@ namespace QuickPrioritize
                 GridHitInfo hi = grdView.CalcHitInfo(pt);
                 #region Remove Row from List
 
-                // When the focused cell's value is an empty string and the list has rows, the row
-                // under the pointer is deleted and the drop is refused for this move.
-                if (grdView.FocusedValue != null && (grdView.RowCount != 0) && grdView.FocusedValue.ToString() == "")
+                // When the list has rows and the focused row's subject is blank (a task being
+                // added), that row is deleted and the drop is refused for this move.
+                if ((grdView.RowCount != 0) && grdView.GetRowCellDisplayText(grdView.FocusedRowHandle, grdView.Columns["Subject"]).Trim() == "")
                 {
-                    grdView.DeleteRow(hi.RowHandle);
+                    grdView.DeleteRow(grdView.FocusedRowHandle);
                     e.Effect = System.Windows.Forms.DragDropEffects.None;
                     return;
                 }
@@ -889,11 +889,19 @@ namespace QuickPrioritize
                     // The 58-pixel-wide blue box is placed so its right edge meets the red line's
                     // right end, 15 pixels above the line. The text is offset 6 pixels inside the
                     // box.
-                    g.FillRectangle(new SolidBrush(Color.FromArgb(150, 200, 255)), rt.X + rt.Width - 48 - 10, rt.Y - 15, 58, 20);
-                    g.DrawString(Msg, new Font("Arial", 8.5f, FontStyle.Regular, GraphicsUnit.Point, 0), new SolidBrush(Color.FromName("Black")), rt.X + rt.Width - 42 - 10, rt.Y - 10);
+                    using (Brush boxBrush = new SolidBrush(Color.FromArgb(150, 200, 255)))
+                    using (Font msgFont = new Font("Arial", 8.5f, FontStyle.Regular, GraphicsUnit.Point, 0))
+                    using (Brush textBrush = new SolidBrush(Color.FromName("Black")))
+                    {
+                        g.FillRectangle(boxBrush, rt.X + rt.Width - 48 - 10, rt.Y - 15, 58, 20);
+                        g.DrawString(Msg, msgFont, textBrush, rt.X + rt.Width - 42 - 10, rt.Y - 10);
+                    }
 
                     #endregion
                 }
+
+                fillbrush.Dispose();
+                g.Dispose();
 
                 #endregion
             }
