@@ -53,8 +53,8 @@ namespace WeeklyPlanning
 			{
 				lblRemDays.Text = (365 - dtCurrentDate.DayOfYear).ToString() + " Days Left";
 			}
-			// Day 149 gives 149 / 7 = 21, plus 1, week 22.
-			lblWeek.Text = "Week " + ((dtCurrentDate.DayOfYear / 7) + 1).ToString();
+			// Day 149 gives 148 / 7 = 21, plus 1, week 22.
+			lblWeek.Text = "Week " + (((dtCurrentDate.DayOfYear - 1) / 7) + 1).ToString();
 			// Tuesday becomes "Tu".
 			lblPresentDateMonth.Text = dtCurrentDate.DayOfWeek.ToString().Substring(0, 2);
 			lblPresentDateDay.Text = dtCurrentDate.Day.ToString();
