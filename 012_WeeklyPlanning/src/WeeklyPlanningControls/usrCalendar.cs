@@ -505,9 +505,10 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                         0);
                 }
                 
-                // The empty subject makes NewSchedule show the item in Outlook. This path returns
-                // before timer2 is enabled, so timer2 is not started for an item created this way.
+                // The empty subject makes NewSchedule show the item in Outlook. timer2 is started
+                // before returning so that the item is added once the user saves it.
                 oAptTask = NewSchedule(dt.AddMinutes(30), dt.AddHours(1), false, false, false, "");
+                timer2.Enabled = true;
                 return;
             }
             else
@@ -1040,6 +1041,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                                 aptSelectedAppoinment.EndTime = dtaptEndDate;
                                 aptSelectedAppoinment.StartTime = dtaptStartDate;
                             }
+                            bIsDragEnter = false;
                         }
                     }
                     else
@@ -1072,19 +1074,20 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             {
                 // Times are compared as short-time text and dates as short-date text, so
                 // differences under a minute are ignored. The original occurrence is deleted for a
-                // non-all-day item when both ends moved on the same day, when it moved to another
-                // day, or when nothing moved. For example, Tue 9:00–10:00 dropped on Wed
+                // non-all-day item when both ends moved on the same day, when only the start moved,
+                // when it moved to another day, or when nothing moved. For example, Tue
+                // 9:00–10:00 dropped on Wed
                 // 9:00–10:00 matches the date clause.
                 if (!item.AllDayEvent &&
                     ((DateTime.Parse(aptSelectedAppoinment.StartTime.ToString("t")) != DateTime.Parse(dtaptStartDate.ToString("t")) && DateTime.Parse(aptSelectedAppoinment.EndTime.ToString("t")) != DateTime.Parse(dtaptEndDate.ToString("t")) && DateTime.Parse(aptSelectedAppoinment.StartTime.ToString("d")) == DateTime.Parse(dtaptStartDate.ToString("d")))
                     || DateTime.Parse(aptSelectedAppoinment.StartTime.ToString("d")) != DateTime.Parse(dtaptStartDate.ToString("d"))
+                    || (DateTime.Parse(aptSelectedAppoinment.StartTime.ToString("t")) != DateTime.Parse(dtaptStartDate.ToString("t")) && DateTime.Parse(aptSelectedAppoinment.EndTime.ToString("t")) == DateTime.Parse(dtaptEndDate.ToString("t")))
                     || (DateTime.Parse(aptSelectedAppoinment.StartTime.ToString("t")) == DateTime.Parse(dtaptStartDate.ToString("t")) && DateTime.Parse(aptSelectedAppoinment.EndTime.ToString("t")) == DateTime.Parse(dtaptEndDate.ToString("t")) && DateTime.Parse(aptSelectedAppoinment.StartTime.ToString("d")) == DateTime.Parse(dtaptStartDate.ToString("d")))))
                 {
                  DeleteScheduleData(entryId, false, dtaptStartDate);
                 }
                 // When the start changed and the end stayed the same, the new item lasts 30
-                // minutes from the new start. On the same day this case matches none of the
-                // clauses above, so the original occurrence is kept.
+                // minutes from the new start, and the original occurrence is deleted above.
                 if (DateTime.Parse(aptSelectedAppoinment.StartTime.ToString("t")) != DateTime.Parse(dtaptStartDate.ToString("t")) && DateTime.Parse(aptSelectedAppoinment.EndTime.ToString("t")) == DateTime.Parse(dtaptEndDate.ToString("t")))
                 {
                     oAptTask = NewSchedule(oAptSelected.StartTime, oAptSelected.StartTime.AddMinutes(30), false, false, false, oAptSelected.Text);
@@ -1290,18 +1293,19 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         }
 
         /// <summary>
-        /// A drag that starts with exactly one appointment selected is treated as an internal move.
-        /// The host gets its text and day, and DragDrop later takes the fnDragnDrop path. Errors,
-        /// including one from a missing subscriber, are swallowed.
+        /// A drag that starts with exactly one appointment selected is treated as an internal move;
+        /// a drag from another panel (its rows come as an object array) never is, whatever is
+        /// selected here. The host gets the appointment's text and day, and DragDrop later takes
+        /// the fnDragnDrop path. Errors, including one from a missing subscriber, are swallowed.
         /// </summary>
         private void myscheduler_DragEnter(object sender, DragEventArgs e)
         {
             try
             {
-                if (myscheduler.SelectedAppointments.Count == 1)
+                bIsDragEnter = myscheduler.SelectedAppointments.Count == 1 && !e.Data.GetDataPresent(typeof(object[]));
+                if (bIsDragEnter)
                 {
                     CalenderDragItemEvent(myscheduler.SelectedAppointments[0].Text, myscheduler.SelectedAppointments[0].StartTime.Date);
-                    bIsDragEnter = true;
                 }
             }
             catch (Exception ex)
@@ -1436,7 +1440,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         /// timer2 and returns it. Items that are not all-day get a reminder. A recurring item is
         /// shown and the inspector's Recurrence button is run, with ntaskItem set so timer1 reloads
         /// after a save. Otherwise a blank subject shows the item for editing, and a given subject
-        /// saves it at once. On error, whatever taskItem already holds is returned.
+        /// saves it at once. On error, null is returned.
         /// </summary>
         public Microsoft.Office.Interop.Outlook.AppointmentItem NewSchedule(DateTime dtStart, DateTime dtEnd, bool blnAllDayEvent, bool blnMeeting, bool blnRecurrance, string sSubject)
         {
@@ -1493,7 +1497,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 }
             }
             catch (Exception e)
-            { Common.ReportErrorToGarviria(e, "Exception in WeeklyPlanningControls/usrCalender/NewSchedule"); }
+            { Common.ReportErrorToGarviria(e, "Exception in WeeklyPlanningControls/usrCalender/NewSchedule"); taskItem = null; }
 
             return taskItem;
         }
@@ -1679,9 +1683,11 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             {
                 dblEndHour = 0;
             }
+            if (rkey != null) { rkey.Close(); }
+            rke.Close();
 
-            string[] dblValArray = dblStartHour.ToString().Split('.');
-            string[] dblEndValArray = dblEndHour.ToString().Split('.');
+            string[] dblValArray = dblStartHour.ToString(System.Globalization.CultureInfo.InvariantCulture).Split('.');
+            string[] dblEndValArray = dblEndHour.ToString(System.Globalization.CultureInfo.InvariantCulture).Split('.');
 
             if (dblValArray.Length > 1)
             {
@@ -1725,6 +1731,8 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             {
                 iDaysValue = 0;
             }
+            if (rkey != null) { rkey.Close(); }
+            rke.Close();
 
             if (iDaysValue.Equals(0))
             {
@@ -1931,12 +1939,16 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             {
                 if (IsRecurringLoad)
                 {
-                    timer1.Enabled = false;
+                    timer1.Enabled = ntaskItem != null;
                     GetScheduleData();
                     IsRecurringLoad = false;
                 }
 
-                if (ntaskItem.Saved && ntaskItem != null)
+                if (ntaskItem == null)
+                {
+                    timer1.Enabled = false;
+                }
+                else if (ntaskItem.Saved)
                 {
                     timer1.Enabled = false;
                     GetScheduleData();
@@ -1992,7 +2004,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         /// </summary>
         private void timer2_Tick(object sender, EventArgs e)
         {
-            if (taskItem.Saved && taskItem != null)
+            if (taskItem != null && taskItem.Saved)
             {
                 BindAppointment();
                 taskItem = null;
