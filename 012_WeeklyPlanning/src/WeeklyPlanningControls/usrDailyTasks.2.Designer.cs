@@ -426,6 +426,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             }
             catch (System.Exception ex)
             {
+                OutlookClassLibraries.Common.ReportErrorToGarviria(ex, "Exception in AlignGrids");
             }
         }
 
