@@ -373,7 +373,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 case "Mark Complete":
                     m_GridView.SetRowCellValue(m_HitInfo.RowHandle, m_GridView.Columns[0], true);
                     m_GridView.SetRowCellValue(m_HitInfo.RowHandle, m_GridView.Columns[2], CheckState.Checked);
-                    m_GridView.SetRowCellValue(m_HitInfo.RowHandle, gridViewThu.Columns["Status"], "Completed");
+                    m_GridView.SetRowCellValue(m_HitInfo.RowHandle, m_GridView.Columns["Status"], "Completed");
                     sRank = m_GridView.GetRowCellDisplayText(m_HitInfo.RowHandle, m_GridView.Columns[3]).ToString();
                     // Substring(0, 1) needs a non-empty rank. For example, "A2" gives high, "C1"
                     // gives low and "B4" stays normal.
@@ -391,7 +391,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 case "Mark Incomplete":
                     m_GridView.SetRowCellValue(m_HitInfo.RowHandle, m_GridView.Columns[0], false);
                     m_GridView.SetRowCellValue(m_HitInfo.RowHandle, m_GridView.Columns[2], CheckState.Unchecked);
-                    m_GridView.SetRowCellValue(m_HitInfo.RowHandle, gridViewThu.Columns["Status"], "Normal");
+                    m_GridView.SetRowCellValue(m_HitInfo.RowHandle, m_GridView.Columns["Status"], "Normal");
                     sRank = m_GridView.GetRowCellDisplayText(m_HitInfo.RowHandle, m_GridView.Columns[3]).ToString();
                     if (sRank.Substring(0, 1).Equals("A"))
                         sPriority_Importance = Microsoft.Office.Interop.Outlook.OlImportance.olImportanceHigh;
