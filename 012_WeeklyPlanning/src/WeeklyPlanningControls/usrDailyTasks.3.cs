@@ -31,8 +31,8 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         {
 
             // Any exception anywhere below, such as ToString on a null cell value or an
-            // out-of-range column index, ends the handler silently, and any steps already done
-            // stay done.
+            // out-of-range column index, ends the handler with a message, and Monday's grid is
+            // rebound from the stored tasks.
             try
             {
                 if (e.X >= 8 && e.X <= 16)
@@ -84,7 +84,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                             }
                         }
                     }
-                    else if (gridViewMon.FocusedRowHandle >= 0)
+                    else if (gridViewMon.CalcHitInfo(point).RowHandle >= 0)
                     {
                         // Status is read once into status1 before any write, so the four tests
                         // below all compare against the old value; after Normal becomes Completed,
@@ -141,14 +141,16 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                     }
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
+                MessageBox.Show("The task could not be updated. " + ex.Message);
+                _BindDataGrid(m_dtStartDate.AddDays(1), gridControMON);
             }
 
         }
 
         /// <summary>
-        /// Tuesday's release handler; it follows the same steps as Monday's, but its task branch is
+        /// Tuesday's release handler; it follows the same steps as Monday's, with its task branch
         /// guarded on the handle of the row under the pointer rather than on the focused row.
         /// </summary>
         private void gridViewTue_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
@@ -244,8 +246,10 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                     }
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
+                MessageBox.Show("The task could not be updated. " + ex.Message);
+                _BindDataGrid(m_dtStartDate.AddDays(2), gridControlTue);
             }
         }
 
@@ -338,8 +342,10 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                     }
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
+                MessageBox.Show("The task could not be updated. " + ex.Message);
+                _BindDataGrid(m_dtStartDate.AddDays(3), gridControlWed);
             }
         }
 
@@ -434,14 +440,16 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                     }
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
+                MessageBox.Show("The task could not be updated. " + ex.Message);
+                _BindDataGrid(m_dtStartDate.AddDays(4), gridControlThu);
             }
         }
 
         /// <summary>
-        /// Friday's release handler; like Monday's, its task branch is guarded on the focused row's
-        /// handle, while Status is still read and written at the row under the pointer.
+        /// Friday's release handler; like Monday's, its task branch is guarded on the hit row's
+        /// handle, and Status is read and written at that row under the pointer.
         /// </summary>
         private void gridViewFri_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
         {
@@ -484,7 +492,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                             }
                         }
                     }
-                    else if (gridViewFri.FocusedRowHandle >= 0)
+                    else if (gridViewFri.CalcHitInfo(point).RowHandle >= 0)
                     {
                         // Status is looked up by column name, so this read keeps working if the
                         // Status column moves, unlike the index-based reads of columns 3 to 6.
@@ -530,8 +538,10 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                     }
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
+                MessageBox.Show("The task could not be updated. " + ex.Message);
+                _BindDataGrid(m_dtStartDate.AddDays(5), gridControlFri);
             }
         }
 
@@ -626,8 +636,10 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                     }
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
+                MessageBox.Show("The task could not be updated. " + ex.Message);
+                _BindDataGrid(m_dtStartDate.AddDays(6), gridControlSat);
             }
         }
 
@@ -761,8 +773,10 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                     }
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
+                MessageBox.Show("The task could not be updated. " + ex.Message);
+                _BindDataGrid(m_dtStartDate, gridControlSun);
             }
         }
 
