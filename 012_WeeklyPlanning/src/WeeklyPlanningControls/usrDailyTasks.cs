@@ -214,26 +214,26 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             #endregion Cut, Paste,Becket and Drag & Drop
 
             // On the row-move path, m_Grid is the source grid recorded in grid_MouseMove. For each
-            // selected row, the task whose entry ID is in field 4 of the row under m_HitInfo is
+            // selected row, the task whose entry ID is in field 4 of that row is
             // re-dated to the target day, keeping the completion from field 0, which must be text
             // bool.Parse accepts ("True" or "False"). The selected rows are then deleted from the
             // source view.
             int[] rowHandles = ((GridView)m_Grid.Views[0]).GetSelectedRows();
             for (int row = 0; row < rowHandles.Length; row++)
             {
-                DataRowView _DataRowView = ((GridView)m_Grid.Views[0]).GetRow(m_HitInfo.RowHandle) as DataRowView;
+                DataRowView _DataRowView = ((GridView)m_Grid.Views[0]).GetRow(rowHandles[row]) as DataRowView;
                 UpdateWeeklyPlannerDailyTaskDate(_DataRowView[4].ToString(), _Grid_Default_Date(view), bool.Parse(_DataRowView[0].ToString()));
-                ((GridView)m_Grid.Views[0]).DeleteSelectedRows();
-                // Rebinding after the delete reloads every day from the store, so the moved task
-                // reappears in the target grid.
-                _BindDataGrid(m_dtStartDate, gridControlSun);
-                _BindDataGrid(m_dtStartDate.AddDays(1), gridControMON);
-                _BindDataGrid(m_dtStartDate.AddDays(2), gridControlTue);
-                _BindDataGrid(m_dtStartDate.AddDays(3), gridControlWed);
-                _BindDataGrid(m_dtStartDate.AddDays(4), gridControlThu);
-                _BindDataGrid(m_dtStartDate.AddDays(5), gridControlFri);
-                _BindDataGrid(m_dtStartDate.AddDays(6), gridControlSat);
             }
+            ((GridView)m_Grid.Views[0]).DeleteSelectedRows();
+            // Rebinding after the delete reloads every day from the store, so the moved task
+            // reappears in the target grid.
+            _BindDataGrid(m_dtStartDate, gridControlSun);
+            _BindDataGrid(m_dtStartDate.AddDays(1), gridControMON);
+            _BindDataGrid(m_dtStartDate.AddDays(2), gridControlTue);
+            _BindDataGrid(m_dtStartDate.AddDays(3), gridControlWed);
+            _BindDataGrid(m_dtStartDate.AddDays(4), gridControlThu);
+            _BindDataGrid(m_dtStartDate.AddDays(5), gridControlFri);
+            _BindDataGrid(m_dtStartDate.AddDays(6), gridControlSat);
             
         }
 
@@ -244,6 +244,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         /// </summary>
         private void UpdateWeeklyPlannerDailyTaskDate(string sEntryID, DateTime dtDueDate, bool bIsComplete)
         {
+            Garviria.Mapi.Message msg = null;
             try
             {
                 if (sEntryID == null)
@@ -253,7 +254,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 
                 // Opens the message with modify access, using the entry ID converted from its
                 // string form to bytes.
-                Garviria.Mapi.Message msg = (Garviria.Mapi.Message)(NordeRixSuiteAddIn.Connect.MessageStore.OpenEntry(NordeRixSuiteAddIn.HelperClasses.OutlookHelper.GetByteEntryID(sEntryID),
+                msg = (Garviria.Mapi.Message)(NordeRixSuiteAddIn.Connect.MessageStore.OpenEntry(NordeRixSuiteAddIn.HelperClasses.OutlookHelper.GetByteEntryID(sEntryID),
                     AccessFlags.MapiModify));
                 // Fetches the task's date and completion properties into a Row, whose values are
                 // then overwritten and saved with UpdateProps.
@@ -279,13 +280,17 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                     r[Garviria.Mapi.MapiFields.Field_Task_Status] =0;
                 }
                 msg.UpdateProps(r, Garviria.Mapi.MapiFields.Flags_Save);
-                msg.Dispose();
             }
             catch (System.Exception ex)
             {
                 // Errors are reported and swallowed, so callers carry on and rebind the grids
                 // whether or not the save succeeded.
                 Common.ReportErrorToGarviria(ex, "Exception in UpdateWeeklyPlannerDailyTaskDate");
+            }
+            finally
+            {
+                if (msg != null)
+                    msg.Dispose();
             }
         }
 
@@ -477,13 +482,14 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         /// </summary>
         private void UpdateTask(string sEntryID, OlImportance taskImportance, string sSubject, bool IsComplete, OlTaskStatus taskStatus, string sRank, DateTime dtDueDate)
         {
+            Garviria.Mapi.Message msg = null;
             try
             {
                 if (sEntryID == null)
                 {
                     return;
                 }
-                Garviria.Mapi.Message msg = (Garviria.Mapi.Message)(NordeRixSuiteAddIn.Connect.MessageStore.OpenEntry(NordeRixSuiteAddIn.HelperClasses.OutlookHelper.GetByteEntryID(sEntryID),
+                msg = (Garviria.Mapi.Message)(NordeRixSuiteAddIn.Connect.MessageStore.OpenEntry(NordeRixSuiteAddIn.HelperClasses.OutlookHelper.GetByteEntryID(sEntryID),
                     AccessFlags.MapiModify));
                 Row r = new Row(new ColumnMap(true, MapiFields.Field_Task_Status, MapiFields.Field_PR_IMPORTANCE, MapiFields.Field_Task_Completed,
                     MapiFields.Field_PR_MESSAGE_CLASS, MapiFields.Field_PR_SUBJECT, MapiFields.Field_QuadeLin_A1,MapiFields.Field_Task_FractionComplete));
@@ -510,12 +516,16 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 r[MapiFields.Field_PR_SUBJECT] = sSubject;
                 r[MapiFields.Field_QuadeLin_A1] = sRank;
                 msg.UpdateProps(r, Garviria.Mapi.MapiFields.Flags_Save);
-                msg.Dispose();
             }
             catch (System.Exception ex)
             {
                 // Failures are reported and swallowed, as in the date update.
                 Common.ReportErrorToGarviria(ex, "Exception in Update Task");
+            }
+            finally
+            {
+                if (msg != null)
+                    msg.Dispose();
             }
         }
 
