@@ -42,7 +42,8 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         bool start = true;
         /// <summary>
         /// Deadline put back into the editor and the focused row when the user refuses a past date
-        /// in repositoryItemDateEdit1_DateTimeChanged; it is set only once, at construction.
+        /// in repositoryItemDateEdit1_DateTimeChanged; it is taken from the focused row's Deadline
+        /// cell just before it is put back.
         /// </summary>
         DateTime m_dtOriginal = DateTime.Now;
         /// <summary>
@@ -84,7 +85,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         bool m_bIsWeeklyPlanningGoalPage = false;
         /// <summary>
         /// Node Id of the last left-clicked or drop-target node; ChangeGoalsScheduleIcon and
-        /// ChangeGoalsTaskIcon read it back and pass it to GetNodeByVisibleIndex.
+        /// ChangeGoalsTaskIcon read it back and pass it to FindNodeByID.
         /// </summary>
         int iNode = 0;
         /// <summary>
@@ -152,8 +153,8 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         /// </summary>
         private void Application_Idle(object sender, EventArgs e)
         {
-            // Exit if user control is disposing
-            if (Disposing)
+            // Exit if user control is disposing or disposed
+            if (Disposing || IsDisposed)
             {
                 // Removing a new delegate works because delegate equality compares target and
                 // method, so this detaches the handler that was added in the constructor.
@@ -527,10 +528,12 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             if (item.Text.Equals("New Goal"))
             {
                 _AddNewGoal();
+                fnSetOrder();
             }
             else if (item.Text.Equals("Add Intermediate Step"))
             {
                 _AddIntermediateStep();
+                fnSetOrder();
             }
             else if (item.Text.Equals("Delete Goal and its Intermediate Steps") || item.Text.Equals("Delete Intermediate Step"))
             {
@@ -625,8 +628,8 @@ namespace WeeklyPlanning.WeeklyPlanningControls
 
         }
         /// <summary>
-        /// Deletes store items by walking node Ids upward from the focused node, stopping after the
-        /// first node that has no children. It then removes the focused node, and with it its
+        /// Deletes the store items of the focused node and of every step below it. It then
+        /// removes the focused node, and with it its
         /// subtree, from the tree. Afterwards it clears and refreshes the notes, and disables
         /// editing buttons (or notifies the host) when nothing is left.
         /// </summary>
@@ -634,20 +637,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         {
             try
             {
-                for (int i = treeListGoals.FocusedNode.Id; i < treeListGoals.AllNodesCount; i++)
-                {
-                    TreeListNode treeListNode = treeListGoals.FindNodeByID(i);
-
-                    string entryID = treeListNode.GetValue(EntryID).ToString();
-
-                    // Each item is looked up in the goals folder by the EntryID held in its row.
-                    Outlook.TaskItem taskToDelete = m_folderHelper.GetItemByID(entryID) as Outlook.TaskItem;
-                    taskToDelete.Delete();
-                    Connect.CleanlyReleaseComObject(taskToDelete);
-
-                    // A node without children ends the walk.
-                    if (!(treeListNode.HasChildren)) break;
-                }
+                DeleteGoalItems(treeListGoals.FocusedNode);
 
                 // Removing a node from Nodes also removes its child nodes from the tree.
                 treeListGoals.Nodes.Remove(treeListGoals.FocusedNode);
@@ -656,7 +646,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 txtBody.Text = "";
                 if (treeListGoals.FocusedNode != null)
                 {
-                    _SetSubject(treeListGoals.FocusedNode.Id);
+                    _SetSubject(treeListGoals.GetVisibleIndexByNode(treeListGoals.FocusedNode));
                 }
                 // When no root node is left, the delete, add-step, cut, copy and paste buttons are
                 // disabled, and on the weekly page the host is told to do the same.
@@ -704,6 +694,19 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             }
         }
         /// <summary>
+        /// Deletes the store items of a node and of every step below it, at any depth.
+        /// </summary>
+        private void DeleteGoalItems(TreeListNode treeListNode)
+        {
+            foreach (TreeListNode child in treeListNode.Nodes)
+                DeleteGoalItems(child);
+
+            // Each item is looked up in the goals folder by the EntryID held in its row.
+            Outlook.TaskItem taskToDelete = m_folderHelper.GetItemByID(treeListNode.GetValue(EntryID).ToString()) as Outlook.TaskItem;
+            taskToDelete.Delete();
+            Connect.CleanlyReleaseComObject(taskToDelete);
+        }
+        /// <summary>
         /// fnSetOrder indexes Nodes[0], so renumbering runs only while some node remains.
         /// </summary>
         public void tsbDelete_Click(object sender, System.EventArgs e)
@@ -728,6 +731,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             {
                 Clipboard.SetText(txtBody.SelectedText);
                 txtBody.Text = txtBody.Text.Substring(0, txtBody.SelectionStart) + txtBody.Text.Substring(txtBody.SelectionStart + txtBody.SelectionLength);
+                txtBody.Modified = true;
             }
             else
             {
@@ -1066,21 +1070,9 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                             }
                         case "Delete Intermediate Step":
                             {
-                                // Same store deletion walk as _DeleteGoal, followed by removing
+                                // Same store deletion as _DeleteGoal, followed by removing
                                 // the node and clearing the notes.
-                                for (int i = treeListGoals.FocusedNode.Id; i < treeListGoals.AllNodesCount; i++)
-                                {
-                                    TreeListNode treeListNode = treeListGoals.FindNodeByID(i);
-
-                                    string entryID = treeListNode.GetValue(EntryID).ToString();
-
-                                    Outlook.TaskItem taskToDelete = m_folderHelper.GetItemByID(entryID) as Outlook.TaskItem;
-                                    taskToDelete.Delete();
-                                    Connect.CleanlyReleaseComObject(taskToDelete);
-
-                                    if (!(treeListNode.HasChildren)) 
-                                        break;
-                                }
+                                DeleteGoalItems(treeListGoals.FocusedNode);
 
                                 treeListGoals.Nodes.Remove(treeListGoals.FocusedNode);
 
@@ -1092,7 +1084,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 }
 
                 treeListGoals.LayoutChanged();
-                _SetSubject(treeListGoals.FocusedNode.Id);
+                _SetSubject(treeListGoals.GetVisibleIndexByNode(treeListGoals.FocusedNode));
             }
             catch (Exception ex)
             {
@@ -1115,60 +1107,61 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             {
                 string goalsEntryID = "";
                 int rowCountOfNode = 0;
-                goalsEntryID = treeListGoals.GetNodeByVisibleIndex(iNode).ParentNode == null ? treeListGoals.GetNodeByVisibleIndex(iNode).Nodes[treeListGoals.GetNodeByVisibleIndex(iNode).Nodes.Count - 1].GetValue(EntryID).ToString() : treeListGoals.GetNodeByVisibleIndex(iNode).ParentNode.Nodes[treeListGoals.GetNodeByVisibleIndex(iNode).ParentNode.Nodes.Count - 1].GetValue(EntryID).ToString();
+                goalsEntryID = treeListGoals.FindNodeByID(iNode).ParentNode == null ? treeListGoals.FindNodeByID(iNode).Nodes[treeListGoals.FindNodeByID(iNode).Nodes.Count - 1].GetValue(EntryID).ToString() : treeListGoals.FindNodeByID(iNode).ParentNode.Nodes[treeListGoals.FindNodeByID(iNode).ParentNode.Nodes.Count - 1].GetValue(EntryID).ToString();
                 if (blnCallFromGoal)
                 {
-                    if (treeListGoals.GetNodeByVisibleIndex(iNode).ParentNode == null)
+                    if (treeListGoals.FindNodeByID(iNode).ParentNode == null)
                     {
                         // AppendNode adds at the end of the child list, so after a drop the last
                         // child is the step just appended.
-                        iNode = treeListGoals.GetNodeByVisibleIndex(iNode).Nodes[treeListGoals.GetNodeByVisibleIndex(iNode).Nodes.Count - 1].Id;
+                        iNode = treeListGoals.FindNodeByID(iNode).Nodes[treeListGoals.FindNodeByID(iNode).Nodes.Count - 1].Id;
                     }
                     else
                     {
-                        rowCountOfNode = treeListGoals.GetNodeByVisibleIndex(treeListGoals.GetNodeByVisibleIndex(iNode).ParentNode.Id).Nodes.Count;
+                        rowCountOfNode = treeListGoals.FindNodeByID(treeListGoals.FindNodeByID(iNode).ParentNode.Id).Nodes.Count;
                         if (rowCountOfNode != 0)
                         {
-                            iNode = treeListGoals.GetNodeByVisibleIndex(treeListGoals.GetNodeByVisibleIndex(iNode).ParentNode.Id).Nodes[treeListGoals.GetNodeByVisibleIndex(treeListGoals.GetNodeByVisibleIndex(iNode).ParentNode.Id).Nodes.Count - 1].Id;
+                            iNode = treeListGoals.FindNodeByID(treeListGoals.FindNodeByID(iNode).ParentNode.Id).Nodes[treeListGoals.FindNodeByID(treeListGoals.FindNodeByID(iNode).ParentNode.Id).Nodes.Count - 1].Id;
                         }
                         else
                         {
                             iNode = treeListGoals.GetNodeByVisibleIndex(rowCountOfNode).Id;
                         }
                     }
-                    string goalsappEntryID = treeListGoals.GetNodeByVisibleIndex(iNode).GetValue(EntryID).ToString();
-                    string goalsappsubject = treeListGoals.GetNodeByVisibleIndex(iNode).GetValue(Subject).ToString();
+                    string goalsappEntryID = treeListGoals.FindNodeByID(iNode).GetValue(EntryID).ToString();
+                    string goalsappsubject = treeListGoals.FindNodeByID(iNode).GetValue(Subject).ToString();
                     bool blnIsChange = true;
                     // isDate is true, so dtDeadline is written as the step's due date in the
                     // store, and the Deadline cell below gets the same value.
                     Outlook.TaskItem TaskItemapp = ScheduleGoalsAppointment(goalsappEntryID, goalsEntryID, blnDisplay, dtDeadline, true, ref goalsappsubject, ref blnIsChange, blnCallFromGoal);
                     if (blnIsChange)
                     {
-                        treeListGoals.GetNodeByVisibleIndex(iNode).SetValue(LinkType, "Appointment");
-                        treeListGoals.GetNodeByVisibleIndex(iNode).ImageIndex = 8;
-                        treeListGoals.GetNodeByVisibleIndex(iNode).SelectImageIndex = 8;
+                        treeListGoals.FindNodeByID(iNode).SetValue(LinkType, "Appointment");
+                        treeListGoals.FindNodeByID(iNode).ImageIndex = 8;
+                        treeListGoals.FindNodeByID(iNode).SelectImageIndex = 8;
                     }
-                    treeListGoals.GetNodeByVisibleIndex(iNode).SetValue(Subject, TaskItemapp.Subject);
-                    treeListGoals.GetNodeByVisibleIndex(iNode).SetValue(Body, TaskItemapp.Body);
-                    treeListGoals.GetNodeByVisibleIndex(iNode).SetValue(IsCompleted, TaskItemapp.Complete);
-                    treeListGoals.GetNodeByVisibleIndex(iNode).SetValue(Deadline, dtDeadline);
+                    treeListGoals.FindNodeByID(iNode).SetValue(Subject, TaskItemapp.Subject);
+                    treeListGoals.FindNodeByID(iNode).SetValue(Body, TaskItemapp.Body);
+                    treeListGoals.FindNodeByID(iNode).SetValue(IsCompleted, TaskItemapp.Complete);
+                    treeListGoals.FindNodeByID(iNode).SetValue(Deadline, dtDeadline);
+                    Connect.CleanlyReleaseComObject(TaskItemapp);
                 }
                 else
                 {
-                    string goalsEntryIDs = treeListGoals.GetNodeByVisibleIndex(iNode).GetValue(EntryID).ToString();
+                    string goalsEntryIDs = treeListGoals.FindNodeByID(iNode).GetValue(EntryID).ToString();
                     string goalssubject = null;
                     bool blnIsChange = true;
                     Outlook.TaskItem TaskItem = ScheduleGoalsAppointment(goalsEntryIDs, goalsEntryID, blnDisplay, dtDeadline, true, ref goalssubject, ref blnIsChange, blnCallFromGoal);
-                    treeListGoals.GetNodeByVisibleIndex(iNode).SetValue(LinkType, "Appointment");
-                    if (treeListGoals.GetNodeByVisibleIndex(iNode).ParentNode != null)
+                    treeListGoals.FindNodeByID(iNode).SetValue(LinkType, "Appointment");
+                    if (treeListGoals.FindNodeByID(iNode).ParentNode != null)
                     {
-                        treeListGoals.GetNodeByVisibleIndex(iNode).ImageIndex = 8;
-                        treeListGoals.GetNodeByVisibleIndex(iNode).SelectImageIndex = 8;
+                        treeListGoals.FindNodeByID(iNode).ImageIndex = 8;
+                        treeListGoals.FindNodeByID(iNode).SelectImageIndex = 8;
                     }
-                    treeListGoals.GetNodeByVisibleIndex(iNode).SetValue(Subject, TaskItem.Subject);
-                    treeListGoals.GetNodeByVisibleIndex(iNode).SetValue(Body, TaskItem.Body);
-                    treeListGoals.GetNodeByVisibleIndex(iNode).SetValue(IsCompleted, TaskItem.Complete);
-                    treeListGoals.GetNodeByVisibleIndex(iNode).SetValue(Deadline, dtDeadline);
+                    treeListGoals.FindNodeByID(iNode).SetValue(Subject, TaskItem.Subject);
+                    treeListGoals.FindNodeByID(iNode).SetValue(Body, TaskItem.Body);
+                    treeListGoals.FindNodeByID(iNode).SetValue(IsCompleted, TaskItem.Complete);
+                    treeListGoals.FindNodeByID(iNode).SetValue(Deadline, dtDeadline);
                     Connect.CleanlyReleaseComObject(TaskItem);
                 }
                 treeListGoals.Update();
@@ -1289,25 +1282,25 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             {
                 string Goals_Steps_EntryId = "";
 
-                if (treeListGoals.GetNodeByVisibleIndex(iNode).ParentNode != null)
+                if (treeListGoals.FindNodeByID(iNode).ParentNode != null)
                 {
-                    Goals_Steps_EntryId = treeListGoals.GetNodeByVisibleIndex(iNode).ParentNode.GetValue(EntryID).ToString();
+                    Goals_Steps_EntryId = treeListGoals.FindNodeByID(iNode).ParentNode.GetValue(EntryID).ToString();
                 }
-                string entryID = treeListGoals.GetNodeByVisibleIndex(iNode).GetValue(EntryID).ToString();
+                string entryID = treeListGoals.FindNodeByID(iNode).GetValue(EntryID).ToString();
                 string subject = null;
                 bool blnIsChange = true;
                 Outlook.TaskItem taskItem = ScheduleGoalsTask(entryID, blnDisplay, dtDeadLine, true, ref subject, ref blnIsChange, bCallFromGoal);
-                treeListGoals.GetNodeByVisibleIndex(iNode).SetValue(Subject, taskItem.Subject);
-                treeListGoals.GetNodeByVisibleIndex(iNode).SetValue(Body, taskItem.Body);
-                treeListGoals.GetNodeByVisibleIndex(iNode).SetValue(IsCompleted, taskItem.Complete);
-                treeListGoals.GetNodeByVisibleIndex(iNode).SetValue(Deadline, dtDeadLine);
+                treeListGoals.FindNodeByID(iNode).SetValue(Subject, taskItem.Subject);
+                treeListGoals.FindNodeByID(iNode).SetValue(Body, taskItem.Body);
+                treeListGoals.FindNodeByID(iNode).SetValue(IsCompleted, taskItem.Complete);
+                treeListGoals.FindNodeByID(iNode).SetValue(Deadline, dtDeadLine);
                 if (blnIsChange || !bCallFromGoal)
                 {
-                    treeListGoals.GetNodeByVisibleIndex(iNode).SetValue(LinkType, "Task");
-                    if (treeListGoals.GetNodeByVisibleIndex(iNode).ParentNode != null)
+                    treeListGoals.FindNodeByID(iNode).SetValue(LinkType, "Task");
+                    if (treeListGoals.FindNodeByID(iNode).ParentNode != null)
                     {
-                        treeListGoals.GetNodeByVisibleIndex(iNode).ImageIndex = 4;
-                        treeListGoals.GetNodeByVisibleIndex(iNode).SelectImageIndex = 4;
+                        treeListGoals.FindNodeByID(iNode).ImageIndex = 4;
+                        treeListGoals.FindNodeByID(iNode).SelectImageIndex = 4;
                     }
                 }
                 treeListGoals.Update();
@@ -1398,6 +1391,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             {
                 if (MessageBox.Show("Are you sure you want to assign a deadline that is prior to today", "Deadline", MessageBoxButtons.YesNo).Equals(DialogResult.No))
                 {
+                    m_dtOriginal = OutlookClassLibraries.Common.ManageDate(treeListGoals.FocusedNode.GetValue(Deadline).ToString());
                     ((DevExpress.XtraEditors.DateEdit)(sender)).Text = m_dtOriginal.ToShortDateString();
                     treeListGoals.FocusedNode.SetValue(treeListGoals.Columns["Deadline"], m_dtOriginal);
                     return;
@@ -1465,7 +1459,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 }
                 if (e.Button.Equals(MouseButtons.Left))
                 {
-                    m_HitInfo = treeListGoals.CalcHitInfo(treeListGoals.PointToClient(new Point(e.X, e.Y)));
+                    m_HitInfo = treeListGoals.CalcHitInfo(m_HitInfo.MousePoint);
                     Rectangle dragRect = new Rectangle(new Point(m_HitInfo.MousePoint.X - SystemInformation.DragSize.Width / 2, m_HitInfo.MousePoint.Y - SystemInformation.DragSize.Height / 2), SystemInformation.DragSize);
 
                     if (!dragRect.Contains(new Point(e.X, e.Y)))
@@ -1669,7 +1663,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                     {
                         // Row values in column order: Subject, EntryID, Body, Deadline,
                         // IsCompleted false, LinkType.
-                        treeListGoals.AppendNode(new object[] { strDragItem, strEntryID, "", dtDeadLine, false, strDragType }, goalsID, 4, 4, -1);
+                        iNode = treeListGoals.AppendNode(new object[] { strDragItem, strEntryID, "", dtDeadLine, false, strDragType }, goalsID, 4, 4, -1).Id;
                         // Called with blnDisplay false as a goal call, so the scheduler works on
                         // the new last child. The UpdateGoalItem call right after writes the link
                         // type explicitly with ChangeType true.
@@ -1711,7 +1705,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 SetFocusedNode(e.Node);
                 if (e.Node != null)
                 {
-                    _SetSubject(e.Node.Id);
+                    _SetSubject(treeListGoals.GetVisibleIndexByNode(e.Node));
                 }
             }
             catch (Exception) { }
@@ -1925,8 +1919,8 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         }
 
         /// <summary>
-        /// Mirror of tsbUp: the Order values are swapped and renumbered first, then the next
-        /// sibling is moved to the focused node's index, and focus goes to the node that now
+        /// Mirror of tsbUp: the Order values are swapped, the next sibling is moved to the focused
+        /// node's index, then the orders are renumbered and focus goes to the node that now
         /// follows it.
         /// </summary>
         public void tsbDown_Click(object sender, EventArgs e)
@@ -1938,11 +1932,11 @@ namespace WeeklyPlanning.WeeklyPlanningControls
 
             treeListGoals.BeginUpdate();
             UpdateParentID(treeListGoals.FocusedNode, tr);
+            treeListGoals.SetNodeIndex(tr, intFindNode);
 
             //to update order of nodes in Outlook
             fnSetOrder();
 
-            treeListGoals.SetNodeIndex(tr, intFindNode);
             treeListGoals.SetFocusedNode(tr.NextNode);
             treeListGoals.EndUpdate();
             SetFocusedNode(treeListGoals.FocusedNode);
@@ -2422,10 +2416,10 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         }
 
         /// <summary>
-        /// Walks the tree in visible order from the first root node with MoveNextVisible,
-        /// AllNodesCount times, giving each node order 0, 1, 2 and so on both in the store and in
-        /// its Order cell. It needs at least one node and leaves focus on the last row it reached,
-        /// so callers focus again afterwards.
+        /// Walks every node in tree order from the first root node, collapsed steps included,
+        /// giving each node order 0, 1, 2 and so on both in the store and in its Order cell, while
+        /// focus moves with MoveNextVisible. It needs at least one node and leaves focus on the
+        /// last row it reached, so callers focus again afterwards.
         /// </summary>
         private void fnSetOrder()
         {
@@ -2433,11 +2427,12 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             treeListGoals.SetFocusedNode(treeListGoals.Nodes[0]);
             treeListGoals.EndUpdate();
             iOrder = 0;
+            TreeListNode node = treeListGoals.Nodes[0];
             for (int i = 0; i < treeListGoals.AllNodesCount; i++)
             {
                 string strEntryID = null;
-                // Reads the focused node, which the loop advances on each pass.
-                strEntryID = treeListGoals.FocusedNode.GetValue(EntryID).ToString();
+                // Reads the node for this pass, which the loop advances in tree order.
+                strEntryID = node.GetValue(EntryID).ToString();
 
                 using (Message message = (Message)Connect.MessageStore.OpenEntry(OutlookHelper.GetByteEntryID(strEntryID), AccessFlags.Modify))
                 {
@@ -2447,14 +2442,24 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                     message.UpdateProps(row, SaveChangesFlags.ForceSave);
 
                     treeListGoals.BeginUpdate();
-                    treeListGoals.FocusedNode.SetValue(Order, iOrder);
+                    node.SetValue(Order, iOrder);
                     treeListGoals.EndUpdate();
                     iOrder++;
                 }
                 treeListGoals.BeginUpdate();
                 treeListGoals.SetFocusedNode(treeListGoals.MoveNextVisible());
                 treeListGoals.EndUpdate();
+                node = NextNodeInOrder(node);
             }
+        }
+
+        private TreeListNode NextNodeInOrder(TreeListNode node)
+        {
+            if (node.HasChildren)
+                return node.Nodes[0];
+            while (node != null && node.NextNode == null)
+                node = node.ParentNode;
+            return node == null ? null : node.NextNode;
         }
         #endregion
 
