@@ -124,7 +124,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         static bool m_IsEmptySubject;
         /// <summary>
         /// Hit information from the last mouse-down on the grid. Context-menu commands,
-        /// double-click, ShowingEditor, _OpenTaskWindow, the lookup in _UpdateTask and the drag
+        /// double-click, ShowingEditor, _OpenTaskWindow and the drag
         /// start all read its RowHandle, so they act on the row last pressed.
         /// </summary>
         private GridHitInfo m_HitInfo;
@@ -610,9 +610,9 @@ namespace WeeklyPlanning.WeeklyPlanningControls
 
             // Retrieve the Outlook item for the Concerned row in the Master tasks grid.
             try {
-                // Looks up the task under the last mouse-down and releases it at once. If the
+                // Looks up the task in iRow and releases it at once. If the
                 // lookup throws, the method returns without writing anything.
-                var oTaskItem = m_folderHelper.GetItemByID(this.gridViewMasterTask.GetRowCellValue(this.m_HitInfo.RowHandle, this.EntryID).ToString()) as TaskItem;
+                var oTaskItem = m_folderHelper.GetItemByID(this.gridViewMasterTask.GetRowCellValue(iRow, this.EntryID).ToString()) as TaskItem;
                 NordeRixSuiteAddIn.Connect.CleanlyReleaseComObject(oTaskItem);
             } catch {
                 return;
@@ -1214,7 +1214,8 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         /// <param name="rank">Rank</param>
         private void UpdateWeeklyPlannerTask(string sEntryID, DateTime dtDueDate, bool bIsComplete, string rank)
         {
-            TaskItem oTaskMaster;
+            TaskItem oTaskMaster = null;
+            TaskItem oNewTask = null;
 
             try
             {
@@ -1240,7 +1241,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 QueryHelper.GetTaskListQueries(false, DateTime.Now.Date, true, "", out fColPref, out sPackedFilter);
                 m_folderHelper.GetItems(fColPref, sPackedFilter);
 
-                var oNewTask = (TaskItem)m_folderHelper.CreateItem("IPM.Task");
+                oNewTask = (TaskItem)m_folderHelper.CreateItem("IPM.Task");
 
                 oNewTask.MessageClass = "IPM.Task";
                 // Categories, start date and due date are set through the object model before the
@@ -1301,6 +1302,11 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 OutlookClassLibraries.Common.ReportErrorToGarviria(
                         ex, "Exception in UpdateWeeklyPlannerDailyTaskDate");
             }
+            finally
+            {
+                NordeRixSuiteAddIn.Connect.CleanlyReleaseComObject(oNewTask);
+                NordeRixSuiteAddIn.Connect.CleanlyReleaseComObject(oTaskMaster);
+            }
         }
             #endregion
         #endregion
@@ -1313,11 +1319,11 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             }
 
             // Store the subject value
-            if (this.gridViewMasterTask.FocusedColumn.AbsoluteIndex.Equals(6) && this.m_HitInfo.RowHandle >= 0) {
+            if (this.gridViewMasterTask.FocusedColumn.AbsoluteIndex.Equals(6) && this.gridViewMasterTask.FocusedRowHandle >= 0) {
                 // AbsoluteIndex 6 is the Subject column in the designer's column order
                 // (IsCompleted, DueDate, Status, Rank, EntryID, Categories, Subject, colCheckBox).
                 // Its value is kept so that an emptied subject can be put back.
-                m_sSubject = this.gridViewMasterTask.GetRowCellValue(this.m_HitInfo.RowHandle, this.Subject).ToString();
+                m_sSubject = this.gridViewMasterTask.GetRowCellValue(this.gridViewMasterTask.FocusedRowHandle, this.Subject).ToString();
             }
         }
 
@@ -1365,12 +1371,12 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 var bIsCompleted = false;
                 var oTask = m_folderHelper.GetItemByID(this.gridViewMasterTask.GetRowCellValue(this.m_HitInfo.RowHandle, this.EntryID).ToString()) as TaskItem;
 
-                var oldPriority = "";
+                var newPriority = "";
                 var sRank = "";
 
                 // Importance as it stands before the window opens. It is compared below with the
                 // value read after the window closes.
-                var newPriority = ((TaskItem)oTask).Importance.ToString();
+                var oldPriority = ((TaskItem)oTask).Importance.ToString();
 
                 // Display is given a modal argument, so the lines after it run once the window
                 // closes. Focus then returns to this control.
@@ -1379,7 +1385,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
 
                 // Check if there are changes in the document.
                 if (oTask.Saved) {
-                    oldPriority = oTask.Importance.ToString();
+                    newPriority = oTask.Importance.ToString();
                 }
                 else {
                     // Standerd Cleanup.
@@ -1676,8 +1682,10 @@ namespace WeeklyPlanning.WeeklyPlanningControls
 
                     var sRank = this._ManageTaskRank(string.Empty);
                     oTaskItem = AddNewTask(false, this.strDragItem, string.Empty, Constants.NULL_DATE.ToString(), Constants.NULL_DATE.ToString(), "Normal", sCategory, sRank);
-                    this.sDragEntryID = oTaskItem.EntryID;
-                    NordeRixSuiteAddIn.Connect.CleanlyReleaseComObject(oTaskItem);
+                    if (oTaskItem != null) {
+                        this.sDragEntryID = oTaskItem.EntryID;
+                        NordeRixSuiteAddIn.Connect.CleanlyReleaseComObject(oTaskItem);
+                    }
                     this.gridViewMasterTask.PostEditor();
                     this.gridViewMasterTask.AddNewRow();
                     this.gridViewMasterTask.UpdateCurrentRow();
