@@ -124,6 +124,10 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         /// </summary>
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                Application.Idle -= new EventHandler(Application_Idle);
+            }
             if (disposing && (components != null))
             {
                 components.Dispose();
@@ -1055,7 +1059,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
 
 
             // Focus is set from the row's renumbered Order value, read after FixOrder has run.
-            grdViewMission.FocusedRowHandle = (int)(double)row["Order"];
+            grdViewMission.FocusedRowHandle = (int)(double)row["Order"] - 1;
 
         }
 
