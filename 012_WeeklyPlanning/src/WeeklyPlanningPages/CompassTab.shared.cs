@@ -310,7 +310,7 @@ namespace WeeklyPlanning.WeeklyPlanningPages
         /// <summary>
         /// Mirrors usr as a bool and picks whose Can* methods Application_Idle consults.
         /// </summary>
-        private bool m_IsDaily;
+        private bool m_IsDaily = true;
 
         /// <summary>
         /// Copy and cut are always enabled or disabled together.
@@ -421,7 +421,7 @@ namespace WeeklyPlanning.WeeklyPlanningPages
         /// </summary>
         void Application_Idle(object sender, EventArgs e)
         {
-            if (this.Disposing)
+            if (this.Disposing || this.IsDisposed)
             {
                 Application.Idle -= new EventHandler(Application_Idle);
             }
