@@ -338,7 +338,7 @@ namespace WeeklyPlanning.WeeklyPlanningPages
 
             // Stops listening once teardown starts, so no toolbar queries run against controls
             // being disposed.
-            if (this.Disposing)
+            if (this.Disposing || this.IsDisposed)
             {
                 Application.Idle -= new EventHandler(Application_Idle);
                 return;
