@@ -453,10 +453,10 @@ namespace Garviria.OnCourse {
                             // the URI, downloading or decoding is swallowed, which leaves fImage
                             // null and the host unnotified.
                             byte[] data = new WebClient().DownloadData(imgUri);
-                            using (MemoryStream ms = new MemoryStream(data)) {
-                                fImage = Image.FromStream(ms);
-                                fHost.ImageChange(fImage);
-                            }
+                            // The stream stays open for the lifetime of the image, which reads from it.
+                            MemoryStream ms = new MemoryStream(data);
+                            fImage = Image.FromStream(ms);
+                            fHost.ImageChange(fImage);
                         } catch {
                         }
                     }
@@ -738,7 +738,7 @@ namespace Garviria.OnCourse {
 
             // If the navigation happened before this control's handles were created
             // the actual navigation will have been deferred to now.
-            if (fUri != null && fUri.AbsoluteUri.Length > 0) {
+            if (fUri != null && fUri.AbsoluteUri.Length > 0 && fArgs != null) {
 
                 if (fArgs.State is NavState) {
                     NavigateToState(fNavData, (NavState)fArgs.State);
