@@ -239,6 +239,7 @@ namespace Garviria.OnCourse.Calendar
                     // Taken from the displayed values after the all-day shift, so a one-day event
                     // gets zero and the start handlers keep its end on the same day.
                     fDuration = fEndDate.Value - fStartDate.Value;
+                    fDateTimeModified = false;
                 }
             }
 
