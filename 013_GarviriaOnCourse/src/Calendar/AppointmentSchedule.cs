@@ -98,6 +98,10 @@ namespace Garviria.OnCourse.Calendar
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                Calendar.CalendarSet.Appointments.AppointmentsRowChanged -= new Garviria.OnCourse.Calendar.CalendarSet.AppointmentsRowChangeEventHandler(Appointments_AppointmentsRowChanged);
+            }
             if (disposing && components != null)
             {
                 components.Dispose();
