@@ -100,6 +100,7 @@ namespace Garviria.OnCourse
             {
                 value.Parent = this;
                 fList[GetIndexById(id)] = value;
+                OnChanged(value);
             }
 
         }
