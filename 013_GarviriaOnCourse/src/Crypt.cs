@@ -37,6 +37,11 @@ namespace Garviria.OnCourse
 
 		public static string Decrypt( string keyContainerName, byte[] encrypted )
 		{
+			if ( encrypted.Length == 0 )
+			{
+				return string.Empty;
+			}
+
 			CspParameters cspParams = new CspParameters();
 			cspParams.KeyContainerName = keyContainerName;
 
@@ -177,7 +182,12 @@ namespace Garviria.OnCourse
 			 byte[] plainTextBytes = new byte[ cipherTextBytes.Length ];
   
 			 // Start decrypting. 
-			 int decryptedByteCount = cryptoStream.Read( plainTextBytes, 0, plainTextBytes.Length ); 
+			 int decryptedByteCount = 0;
+			 int bytesRead;
+			 while ( ( bytesRead = cryptoStream.Read( plainTextBytes, decryptedByteCount, plainTextBytes.Length - decryptedByteCount ) ) > 0 )
+			 {
+				 decryptedByteCount += bytesRead;
+			 }
  
 			 // Close both streams. 
 			 memoryStream.Close(); 
