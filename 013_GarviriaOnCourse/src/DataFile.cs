@@ -847,7 +847,12 @@ namespace Garviria.OnCourse
             OrphanedFileListFolder = dataFolder;
             // The list file is held with FileShare.None, so only one process at a time can open
             // the list in a given folder.
-            sOrphanedFileList = OpenOrphanedFileList();
+            // Holding the monitor keeps a removal thread started while opening from reading the
+            // list before it is assigned.
+            lock (sRemovalMonitor)
+            {
+                sOrphanedFileList = OpenOrphanedFileList();
+            }
         }
 
         /// <summary>
@@ -1184,6 +1189,7 @@ namespace Garviria.OnCourse
             {
                 // Reading from the start covers entries written by earlier runs as well as this
                 // one.
+                this.fWriter.Flush();
                 this.fListFile.Seek(0, SeekOrigin.Begin);
 
                 //  Delete entries indicated in the temp file
