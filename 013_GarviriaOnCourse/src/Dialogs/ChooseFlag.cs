@@ -303,26 +303,39 @@ namespace Garviria.OnCourse.Dialogs
 				// The union of the first and last label cells covers all five columns of the right
 				// half of row 0.
 				Rectangle rect = Rectangle.Union(this.fRectangles[0][5], this.fRectangles[0][9]);
-				g.FillRectangle(new SolidBrush(backcolor), rect);
-				g.DrawRectangle(new Pen(bordercolor), rect);
-				StringFormat format = new StringFormat();
-				format.Alignment = StringAlignment.Center;
-				format.LineAlignment = StringAlignment.Center;
-				format.Trimming = StringTrimming.None;
-				g.DrawString(Resources.NoFlagImage, new Font("Arial", 8, Format.GetSafeFontStyle(new FontFamily("Arial"), FontStyle.Regular)), new SolidBrush(forecolor), rect, format);
+				using (SolidBrush backBrush = new SolidBrush(backcolor))
+				{
+					g.FillRectangle(backBrush, rect);
+				}
+				using (Pen borderPen = new Pen(bordercolor))
+				{
+					g.DrawRectangle(borderPen, rect);
+				}
+				using (StringFormat format = new StringFormat())
+				using (FontFamily family = new FontFamily("Arial"))
+				using (Font font = new Font("Arial", 8, Format.GetSafeFontStyle(family, FontStyle.Regular)))
+				using (SolidBrush foreBrush = new SolidBrush(forecolor))
+				{
+					format.Alignment = StringAlignment.Center;
+					format.LineAlignment = StringAlignment.Center;
+					format.Trimming = StringTrimming.None;
+					g.DrawString(Resources.NoFlagImage, font, foreBrush, rect, format);
+				}
 			}
 		}
 		private int MeasureNoneLabel()
 		{
 			using (Graphics g = Graphics.FromHwnd(this.fPanel.Handle))
+			using (StringFormat format = new StringFormat())
+			using (FontFamily family = new FontFamily("Arial"))
+			using (Font font = new Font("Arial", 8, Format.GetSafeFontStyle(family, FontStyle.Regular)))
 			{
-				StringFormat format = new StringFormat();
 				format.Alignment = StringAlignment.Center;
 				format.LineAlignment = StringAlignment.Center;
 				format.Trimming = StringTrimming.None;
 				// This is the text width within a 1000-pixel layout width, truncated to int. Load
 				// doubles it so the label fits in half the grid width.
-				return (int)g.MeasureString(Resources.NoFlagImage, new Font("Arial", 8, Format.GetSafeFontStyle(new FontFamily("Arial"), FontStyle.Regular)), 1000, format).Width;
+				return (int)g.MeasureString(Resources.NoFlagImage, font, 1000, format).Width;
 			}
 		}
 	}
