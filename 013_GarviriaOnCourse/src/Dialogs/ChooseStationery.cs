@@ -51,7 +51,10 @@ namespace Garviria.OnCourse.Dialogs
             LoadStationery();
 
             // Needs at least one stationery, since Nodes[0] throws on an empty tree.
-            fStationeries.SelectedNode = fStationeries.Nodes[0];
+            TreeNode first = fStationeries.Nodes[0];
+            while (first.Tag == null && first.Nodes.Count > 0)
+                first = first.Nodes[0];
+            fStationeries.SelectedNode = first;
             fRenderer.StationeryRenderer.Stationery = fStationeries.SelectedNode.Tag as Ink.Stationery;
         }
 
