@@ -88,6 +88,11 @@ namespace Garviria.OnCourse.Dialogs {
         /// blank.
         /// </summary>
         private Strokes fWordStrokes = null;
+        /// <summary>
+        /// Serif fonts for ink words, one per style, made once and kept: the text box holds on to
+        /// the font it is given (Mono's draws its text with it), so none is disposed.
+        /// </summary>
+        private static System.Collections.Hashtable sWordFonts = new System.Collections.Hashtable();
 
         /// <summary>
         /// Opens on the ink words that own any of the given strokes; doodle may be null, and then
@@ -206,8 +211,13 @@ namespace Garviria.OnCourse.Dialogs {
                             style |= FontStyle.Italic;
                         }
                         fText.SelectionColor = stroke.DrawingAttributes.Color;
-                        System.Drawing.FontFamily family = new System.Drawing.FontFamily(System.Drawing.Text.GenericFontFamilies.Serif);
-                        fText.SelectionFont = new System.Drawing.Font(family, 10, Format.GetSafeFontStyle(family, style));
+                        System.Drawing.Font font = sWordFonts[style] as System.Drawing.Font;
+                        if ( font == null ) {
+                            System.Drawing.FontFamily family = new System.Drawing.FontFamily(System.Drawing.Text.GenericFontFamilies.Serif);
+                            font = new System.Drawing.Font(family, 10, Format.GetSafeFontStyle(family, style));
+                            sWordFonts[style] = font;
+                        }
+                        fText.SelectionFont = font;
                     }
                     fText.AppendText(text);
                 }
@@ -236,8 +246,8 @@ namespace Garviria.OnCourse.Dialogs {
         /// <summary>
         /// Copies text between two cursors one run at a time, applying each run's color, font,
         /// alignment and baseline before its text. A line break is added whenever a run reaches its
-        /// paragraph's end. The loop continues while cursor is at most endCursor, so the last run
-        /// may begin at endCursor itself.
+        /// paragraph's end. The loop continues while cursor is at most endCursor, and each run is
+        /// cut off at endCursor, so a run beginning at endCursor copies nothing.
         /// </summary>
         private void AddTextRange(TextElement textElement, int cursor, int endCursor) {
             do {
@@ -252,10 +262,10 @@ namespace Garviria.OnCourse.Dialogs {
                 // Moves the cursor forward to the start of its paragraph or character if it lies
                 // before either.
                 cursor = Math.Max(Math.Max(pCursor, cCursor), cursor);
-                // The run stops at whichever end comes first; for example, with the paragraph
-                // ending at 12 and the character ending at 7, the end is min(12, 8), so from
-                // cursor 5 the length is 3.
-                int length = Math.Min(pEndCursor, cEndCursor + 1) - cursor;
+                // The run stops at whichever end, or endCursor, comes first; for example, with the
+                // paragraph ending at 12 and the character ending at 7, the end is min(12, 8), so
+                // from cursor 5 the length is 3.
+                int length = Math.Min(Math.Min(pEndCursor, cEndCursor + 1), Math.Max(endCursor, cursor)) - cursor;
 
                 // A zero-length run is skipped by stepping one cursor forward; the int.MaxValue
                 // check keeps the increment from overflowing.
@@ -335,7 +345,7 @@ namespace Garviria.OnCourse.Dialogs {
 
             // Ends the copied text with a line break unless it already ends in whitespace, so
             // following content does not run into it.
-            if ( !char.IsWhiteSpace(fText.Text[fText.Text.Length - 1]) ) {
+            if ( fText.Text.Length > 0 && !char.IsWhiteSpace(fText.Text[fText.Text.Length - 1]) ) {
                 fText.AppendText(NewLine);
             }
         }
