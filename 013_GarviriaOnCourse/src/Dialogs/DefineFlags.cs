@@ -172,14 +172,16 @@ namespace Garviria.OnCourse.Dialogs
             // The new flag joins the working copy only if the edit dialog returns OK, so
             // cancelling an Add leaves no trace.
             Flag flag = new Flag(Resources.Untitled, 10, 10, false, Color.Empty, Color.Empty);
-            ModifyFlag dialog = new ModifyFlag();
-            dialog.Flag = flag;
-            dialog.Colors = Colors;
-            dialog.Text = Resources.AddFlag;
-            if (dialog.ShowDialog(this) == DialogResult.OK)
+            using (ModifyFlag dialog = new ModifyFlag())
             {
-                fModifiedFlags.Add(flag);
-                ReloadList();
+                dialog.Flag = flag;
+                dialog.Colors = Colors;
+                dialog.Text = Resources.AddFlag;
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                {
+                    fModifiedFlags.Add(flag);
+                    ReloadList();
+                }
             }
         }
 
@@ -190,12 +192,14 @@ namespace Garviria.OnCourse.Dialogs
             // in the item's Tag directly.
             foreach (ListViewItem item in fListView.SelectedItems)
             {
-                ModifyFlag dialog = new ModifyFlag();
-                dialog.Colors = Colors;
-                dialog.Flag = item.Tag as Flag;
-                if (dialog.ShowDialog(this) == DialogResult.OK)
+                using (ModifyFlag dialog = new ModifyFlag())
                 {
-                    modified = true;
+                    dialog.Colors = Colors;
+                    dialog.Flag = item.Tag as Flag;
+                    if (dialog.ShowDialog(this) == DialogResult.OK)
+                    {
+                        modified = true;
+                    }
                 }
             }
             // Reload only when an edit was accepted, so the item's text, colours and icon show the
@@ -266,7 +270,12 @@ namespace Garviria.OnCourse.Dialogs
                 }
                 fListView.Items.Add(item);
             }
+            ImageList oldImages = fListView.SmallImageList;
             fListView.SmallImageList = images;
+            if (oldImages != null)
+            {
+                oldImages.Dispose();
+            }
         }
 
         private void OK_Clicked(object sender, System.EventArgs e)
