@@ -627,8 +627,8 @@ namespace Garviria.OnCourse.Dialogs {
 
 				Rectangle rc = new Rectangle(0, 0, 20, 14);
 
-				SolidBrush brush = new SolidBrush(color);
-				g.FillRectangle(brush, rc);
+				using (SolidBrush brush = new SolidBrush(color))
+					g.FillRectangle(brush, rc);
 				g.DrawRectangle(Pens.LightGray, rc);
 
 				Point center = new Point(28, 7);
@@ -641,7 +641,10 @@ namespace Garviria.OnCourse.Dialogs {
 				g.FillPolygon(Brushes.Black, points);
 				g.DrawPolygon(Pens.Black, points);
 			}
+			Image oldImage = button.Image;
 			button.Image = bitmap;
+			if (oldImage != null)
+				oldImage.Dispose();
 		}
 		#endregion
 	}
