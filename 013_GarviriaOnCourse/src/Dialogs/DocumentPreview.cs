@@ -118,8 +118,12 @@ namespace Garviria.OnCourse.Dialogs
 			// Setter
 			set
 			{
+				if (fDocument != null && fDocument != value)
+				{
+					fDocument.Dispose();
+				}
 				fDocument = value;
-				Invalidate();
+				fPreview.Invalidate();
 			}
 		}
 
