@@ -51,12 +51,12 @@ namespace Garviria.OnCourse.Dialogs
         }
 
         /// <summary>
-        /// Load runs on first display, so it resets the direction to down over any Down value set
+        /// Load runs on first display, so it defaults the direction to down unless up was chosen
         /// before then.
         /// </summary>
         private void Find_Load(object sender, EventArgs e)
         {
-            fSearchDown.Checked = true;
+            if (!fSearchUp.Checked) fSearchDown.Checked = true;
         }
 
         private void fFindNext_Click(object sender, EventArgs e)
