@@ -81,9 +81,9 @@ namespace Garviria.OnCourse.Dialogs
 			fColors = new ColorCollection();
 			fFontSizes.Items.AddRange(new string[] {"8", "9", "10", "11", "12", "14", "16", "18", "20", "22", "24", "26", "28", "36", "48", "72"});
 
-			System.Drawing.Text.InstalledFontCollection fonts = new System.Drawing.Text.InstalledFontCollection();
-			foreach (System.Drawing.FontFamily fam in fonts.Families)
-				fFontNames.Items.Add(fam.Name);
+			using (System.Drawing.Text.InstalledFontCollection fonts = new System.Drawing.Text.InstalledFontCollection())
+				foreach (System.Drawing.FontFamily fam in fonts.Families)
+					fFontNames.Items.Add(fam.Name);
 			
 			Load += new EventHandler(Font_Load);						
 
@@ -158,7 +158,7 @@ namespace Garviria.OnCourse.Dialogs
 				float fontSize = (value < 4F) ? 10F : value;
 				fFont = new Font(fFont.FontFamily, fontSize, fFont.Style);
 				if ((fMask & FormatFlags.FontSize) == FormatFlags.FontSize)
-					fFontSize.Text = value.ToString(CultureInfo.CurrentCulture);
+					fFontSize.Text = fontSize.ToString(CultureInfo.CurrentCulture);
 			}
 		}
 
@@ -522,8 +522,8 @@ namespace Garviria.OnCourse.Dialogs
 				g.PageUnit = GraphicsUnit.Pixel;
 				g.FillRectangle(Brushes.Transparent, 0, 0, 32, 14);
 				Rectangle rectColor = new Rectangle(0, 0, 20, 14);
-				SolidBrush brushColor = new SolidBrush(color);
-				g.FillRectangle(brushColor, rectColor);
+				using (SolidBrush brushColor = new SolidBrush(color))
+					g.FillRectangle(brushColor, rectColor);
 				g.DrawRectangle(Pens.LightGray, rectColor);
 
 				Point ptTriangle = new Point(28, 7);
@@ -531,7 +531,10 @@ namespace Garviria.OnCourse.Dialogs
 				g.FillPolygon(Brushes.Black, points);
 				g.DrawPolygon(Pens.Black, points);
 			}
+			Image oldImage = button.Image;
 			button.Image = image;
+			if (oldImage != null)
+				oldImage.Dispose();
 			fColorButton.Invalidate();
 		}
 		
@@ -588,12 +591,20 @@ namespace Garviria.OnCourse.Dialogs
 			// Works on a clone so the shrunk preview font never replaces fFont.
 			Font font = (Font) fFont.Clone();
 			if (fBaseline != Baseline.Normal)
-				font = new Font(font.FontFamily, font.SizeInPoints * 0.75F, font.Style);
-			StringFormat format = new StringFormat();
-			format.LineAlignment = StringAlignment.Center;
-			format.Alignment = StringAlignment.Center;
-			// Uses fColor even when the Color bit is cleared.
-			e.Graphics.DrawString("AaBbYyZz", font, new SolidBrush(fColor), fSample.ClientRectangle, format);
+			{
+				Font scaled = new Font(font.FontFamily, font.SizeInPoints * 0.75F, font.Style);
+				font.Dispose();
+				font = scaled;
+			}
+			using (font)
+			using (StringFormat format = new StringFormat())
+			using (SolidBrush brush = new SolidBrush(fColor))
+			{
+				format.LineAlignment = StringAlignment.Center;
+				format.Alignment = StringAlignment.Center;
+				// Uses fColor even when the Color bit is cleared.
+				e.Graphics.DrawString("AaBbYyZz", font, brush, fSample.ClientRectangle, format);
+			}
 		}
 		
 		private void FontName_TextChanged(object sender, System.EventArgs e)
@@ -669,13 +680,18 @@ namespace Garviria.OnCourse.Dialogs
 				fFontSizes.ClearSelected();
 				try
 				{
-					// The parsed value only decides the mask bit; fFont changes only through a
-					// list selection. Empty or non-numeric text throws FormatException and clears
-					// the bit.
+					// A parsed value that makes a valid font is applied and marks the size decided.
+					// Empty or non-numeric text throws FormatException and clears the bit.
 					float fontSize = float.Parse(fFontSize.Text, CultureInfo.CurrentCulture);
+					fFont = new Font(fFont.FontFamily, fontSize, Format.GetSafeFontStyle(fFont.FontFamily, fFontStyle));
 					fMask |= FormatFlags.FontSize;
+					fSample.Invalidate();
 				}
 				catch (FormatException) // Font size not a number
+				{
+					fMask &= ~FormatFlags.FontSize;
+				}
+				catch (ArgumentException) // Font size not usable
 				{
 					fMask &= ~FormatFlags.FontSize;
 				}
@@ -787,12 +803,13 @@ namespace Garviria.OnCourse.Dialogs
 
 		private void Superscript_Click(object sender, System.EventArgs e)
 		{
-			// Unlike the style boxes, this leaves the Baseline mask bit as it was.
+			// Like the style boxes, an indeterminate box marks the Baseline mask bit as decided.
 			if (!fSuperscript.Checked || fSuperscript.CheckState == CheckState.Indeterminate)
 			{
 				if (fSuperscript.CheckState == CheckState.Indeterminate)
 				{
 					fSuperscript.CheckState = CheckState.Checked;
+					fMask |= FormatFlags.Baseline;
 				}
 				// The subscript box is unchecked by UpdateFromFontStyle, unless it is
 				// indeterminate, in which case it stays that way.
@@ -813,6 +830,7 @@ namespace Garviria.OnCourse.Dialogs
 				if (fSubscript.CheckState == CheckState.Indeterminate)
 				{
 					fSubscript.CheckState = CheckState.Checked;
+					fMask |= FormatFlags.Baseline;
 				}
 				fBaseline = Baseline.Subscript;
 			}
