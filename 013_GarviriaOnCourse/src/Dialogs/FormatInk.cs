@@ -360,8 +360,8 @@ namespace Garviria.OnCourse.Dialogs
                 g.PageUnit = GraphicsUnit.Pixel;
                 g.FillRectangle(Brushes.Transparent, 0, 0, 32, 14);
                 Rectangle r = new Rectangle(0, 0, 20, 14);
-                SolidBrush bl = new SolidBrush(color);
-                g.FillRectangle(bl, r);
+                using (SolidBrush bl = new SolidBrush(color))
+                    g.FillRectangle(bl, r);
                 g.DrawRectangle(Pens.LightGray, r);
                 Point p = new Point(28, 7);
                 Point[] pa = new Point[3];
@@ -371,7 +371,10 @@ namespace Garviria.OnCourse.Dialogs
                 g.FillPolygon(Brushes.Black, pa);
                 g.DrawPolygon(Pens.Black, pa);
             }
+            Image old = button.Image;
             button.Image = b;
+            if (old != null)
+                old.Dispose();
         }
 
         void ColorButtonClick(object sender, EventArgs e)
