@@ -153,7 +153,7 @@ namespace Garviria.OnCourse.Dialogs
 			ChooseColor form = new ChooseColor();
 			form.Colors = fColors;
 			form.AllowNone = true;
-			Point p = fFillColorButton.PointToScreen(new Point(0, fLineColorButton.Height));
+			Point p = fFillColorButton.PointToScreen(new Point(0, fFillColorButton.Height));
 			if (form.ShowPopup(p) == DialogResult.OK)
 			{
 				fFormat.FillColor = form.Color;
@@ -187,7 +187,10 @@ namespace Garviria.OnCourse.Dialogs
 				g.FillPolygon(Brushes.Black, pc);
 				g.DrawPolygon(Pens.Black, pc);
 			}
+			Image oldImage = button.Image;
 			button.Image = image;
+			if (oldImage != null)
+				oldImage.Dispose();
 		}
 		private void FormatShape_Load(object sender, EventArgs e)
 		{
