@@ -111,6 +111,9 @@ namespace Garviria.OnCourse.Dialogs
                 {
                     components.Dispose();
                 }
+                if (fBoldFont != null && fBoldFont.Bold) fBoldFont.Dispose();
+                if (fFormat != null) fFormat.Dispose();
+                if (fTechFormat != null) fTechFormat.Dispose();
             }
             base.Dispose( disposing );
         }
@@ -317,9 +320,9 @@ namespace Garviria.OnCourse.Dialogs
                     this.fAnchor |= AnchorStyles.Bottom;
                 }
                 
-                // Right is chosen when extending from the target's left would pass the parent's
+                // Right is chosen when the bubble placed for a left pointer would pass the parent's
                 // right edge; the bubble then lines up its right edge with the target's.
-                if(location.Left + this.Width>parentRect.Right)
+                if(location.Left + location.Width/2-10 + this.Width>parentRect.Right)
                 {
                     this.fAnchor |= AnchorStyles.Right;
                 }
@@ -362,6 +365,7 @@ namespace Garviria.OnCourse.Dialogs
                 rect = this.ClientRectangle;
                 // The one-pixel inset keeps the 1.5-pixel border stroke inside the client area.
                 rect.Inflate(-1,-1);
+                if(fPath != null) fPath.Dispose();
                 fPath = this.GetRoundedRectPath(rect);
 
                 //  Keep track of where the 'close' box is so we can 
@@ -379,11 +383,14 @@ namespace Garviria.OnCourse.Dialogs
                 // Widening by the border pen width and adding the original path makes the region
                 // cover the full stroke as well as the interior, so the border OnPaint draws is
                 // not clipped by the region.
-                gp.Widen(new Pen(ForeColor,1.5f)); //fake aliasing otherwise we get jaggies
+                using(Pen widenPen = new Pen(ForeColor,1.5f)) gp.Widen(widenPen); //fake aliasing otherwise we get jaggies
                 gp.AddPath(fPath,false);
 
                 //  Set us to have the rounded corners rectangle and a bit of extra for the pointer attached
+                Region oldRegion = this.Region;
                 this.Region = new Region(gp);
+                if(oldRegion != null) oldRegion.Dispose();
+                gp.Dispose();
             }
         }
 
@@ -398,7 +405,7 @@ namespace Garviria.OnCourse.Dialogs
             e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
 
             //  Border
-            e.Graphics.DrawPath(new Pen(this.ForeColor,1.5f),fPath);
+            using(Pen borderPen = new Pen(this.ForeColor,1.5f)) e.Graphics.DrawPath(borderPen,fPath);
 
             //  Get us to paint text inside the ... uh ... text box
             Rectangle rect = this.ClientRectangle;
@@ -426,13 +433,13 @@ namespace Garviria.OnCourse.Dialogs
             // remaining height below it.
             rectTech.Height = Math.Max((int)techSize.Height,18);
 
-            e.Graphics.DrawString(fTechnique,fBoldFont,new SolidBrush(this.ForeColor),rectTech,fTechFormat);
+            using(SolidBrush techBrush = new SolidBrush(this.ForeColor)) e.Graphics.DrawString(fTechnique,fBoldFont,techBrush,rectTech,fTechFormat);
 
             rect.Height -= rectTech.Height;
             rect.Y += rectTech.Height;
 
             //  Show the main 'how to use the X component' help.
-            e.Graphics.DrawString(fText,this.Font,new SolidBrush(this.ForeColor),rect,fFormat);
+            using(SolidBrush textBrush = new SolidBrush(this.ForeColor)) e.Graphics.DrawString(fText,this.Font,textBrush,rect,fFormat);
 
             //  Draw us a close widget
             e.Graphics.DrawRectangle(SystemPens.ControlDarkDark,fCloseRect);
