@@ -2,7 +2,7 @@
  * A modal progress dialog that runs a caller-supplied DoWork handler on a BackgroundWorker. Set
  * Worker, and optionally Argument, Infinite, AllowCancel and StatusText, before showing the
  * dialog. OnShown starts the worker and then pumps messages until the completed handler sets
- * fComplete or Cancel requests cancellation; it then closes with OK or Cancel. The work handler
+ * fComplete; it then closes with OK, Cancel, or Abort if the work handler threw. The work handler
  * reports through ReportProgress, which updates the bar and, for string user states, the status
  * label.
  */
@@ -21,6 +21,8 @@ namespace Garviria.OnCourse.Dialogs
         /// Only the completed handler sets this; the wait loop in OnShown watches it.
         /// </summary>
         private bool fComplete = false;
+        private Exception fError = null;
+        private bool fCancelled = false;
         private object fArgument = null;
         private bool fAllowCancel = true;
 
@@ -99,21 +101,24 @@ namespace Garviria.OnCourse.Dialogs
                 fWorker.RunWorkerCompleted += Worker_RunWorkerCompleted;
                 fWorker.ProgressChanged += Worker_ProgressChanged;
                 fWorker.DoWork += fWorkerProc;
+                // The worker clears a cancellation request when the work completes, so the request
+                // is kept in the result here; the work may also make it itself (CancelAsync).
+                fWorker.DoWork += delegate(object worker, DoWorkEventArgs work) { work.Cancel |= fWorker.CancellationPending; };
 
                 fWorker.RunWorkerAsync(fArgument);
 
                 // Application.DoEvents keeps the dialog painting and lets ProgressChanged,
                 // RunWorkerCompleted and the Cancel click run on this thread. The 100 ms sleep
                 // limits the polling rate.
-                while (!fComplete && !fWorker.CancellationPending)
+                while (!fComplete)
                 {
                     Application.DoEvents();
                     Thread.Sleep(100);
                 }
 
-                // Cancel is reported whenever cancellation was requested, even if the work had
-                // also finished.
-                this.DialogResult = (fWorker.CancellationPending ? DialogResult.Cancel : DialogResult.OK);
+                // Unless the work threw, Cancel is reported whenever cancellation was requested,
+                // even if the work had also finished.
+                this.DialogResult = (fError != null ? DialogResult.Abort : (fCancelled ? DialogResult.Cancel : DialogResult.OK));
                 Close();
             }
         }
@@ -135,6 +140,8 @@ namespace Garviria.OnCourse.Dialogs
 
         private void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            fError = e.Error;
+            fCancelled = e.Cancelled;
             fComplete = true;
         }
 
