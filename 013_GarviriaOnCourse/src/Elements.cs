@@ -76,7 +76,7 @@ namespace Garviria.OnCourse
 				return ((Element[])fList.ToArray( typeof( Element ) )).GetEnumerator();
 			}
 		}
-		void ICollection.CopyTo( Array array, int index ) { fList.CopyTo( array, index ); }
+		void ICollection.CopyTo( Array array, int index ) { lock( fRoot ) { fList.CopyTo( array, index ); } }
 		public void CopyTo( Element[] array, int index ) { ((ICollection)this).CopyTo( (Array)array, index ); }
 	
 		public bool Contains( Element element )
@@ -172,7 +172,10 @@ namespace Garviria.OnCourse
 	
 		public Element[] ToArray()
 		{
-			return (Element[])fList.ToArray( typeof( Element ) );
+			lock( fRoot )
+			{
+				return (Element[])fList.ToArray( typeof( Element ) );
+			}
 		}
 	
 		public void Clear() 
