@@ -48,6 +48,10 @@ namespace Garviria.OnCourse
 					result = System.Int32.Parse(str, CultureInfo.InvariantCulture);	// internal use
 				}
 			}
+			catch (OverflowException)
+			{
+				result = defaultValue;
+			}
 			catch (FormatException)
 			{
 				result = defaultValue;
@@ -64,7 +68,7 @@ namespace Garviria.OnCourse
       double result;
 
 			// A value that does not parse, such as "abc", returns the default.
-			if (str.Length > 0 && Double.TryParse(str, out result))
+			if (str.Length > 0 && Double.TryParse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
 			{
 				return result;
 			}
