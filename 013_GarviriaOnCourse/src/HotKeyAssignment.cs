@@ -420,6 +420,12 @@ namespace Garviria.OnCourse
     /// </summary>
     protected static char SelectHotKey(Control control, ArrayList assignedCharacters)
     {
+      // A label not using a mnemonic shows ampersands literally, so it gets no key
+      if (control is Label && ((Label)control).UseMnemonic == false)
+      {
+        return NullChar;
+      }
+
       // Get the Text property of the control
       PropertyInfo p = control.GetType().GetProperty("Text");
       string text = (string)p.GetValue(control, new object[0]);
@@ -476,6 +482,13 @@ namespace Garviria.OnCourse
       // Keep doing this until nothing is found.
       while ((ampersandPos = text.IndexOf("&", startIndex)) > -1)
       {
+        // A doubled ampersand is a literal ampersand, so skip both characters
+        if (ampersandPos < text.Length - 1 && text[ampersandPos + 1] == '&')
+        {
+          startIndex = ampersandPos + 2;
+          continue;
+        }
+
         // Make sure we aren't at the end of the string, and that
         // the next character is a valid hot key.
         if (ampersandPos < text.Length - 1 && IsValidHotKey(text[ampersandPos + 1]))
