@@ -496,8 +496,11 @@ namespace Garviria.OnCourse
             // Example "Save As" with A: Embedded marks the word "As" to give "Save &As".
             // SimpleEmbedded skips this step and marks the first A found, giving "S&ave As".
             string[] words = text.Split(new char[] { ' ', ',', '.', '/', ':', ';' });
+            int wordStart = 0;
             foreach (string word in words)
             {
+              int wordIndex = wordStart;
+              wordStart += word.Length + 1;
               if (string.IsNullOrEmpty(word))
               {
                 continue;
@@ -509,7 +512,7 @@ namespace Garviria.OnCourse
               // insert the ampersand before that word.
               if (firstChar == hotKey)
               {
-                int index = text.IndexOf(word);
+                int index = wordIndex;
                 text = string.Concat(text.Substring(0, index), "&", text.Substring(index));
                 added = true;
                 break;
