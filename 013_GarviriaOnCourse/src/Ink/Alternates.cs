@@ -124,7 +124,10 @@ namespace Garviria.OnCourse.Ink
 
 		void ICollection.CopyTo(Array array, int index)
 		{
-			fList.CopyTo(array, index);
+			lock (fRoot)
+			{
+				fList.CopyTo(array, index);
+			}
 		}
 
 		/// <summary>Copies all the elements in this collection into the given array.</summary>
