@@ -20,7 +20,12 @@ namespace Garviria.OnCourse.Ink.Converters {
 			// leaves the page unchanged.
 			if (progressCallback != null && progressCallback(25)) return;
 			byte[] array = new byte[stream.Length];
-			stream.Read(array, 0, (int)stream.Length);
+			int offset = 0;
+			while (offset < array.Length) {
+				int read = stream.Read(array, offset, array.Length - offset);
+				if (read <= 0) break;
+				offset += read;
+			}
 
 			if (progressCallback != null && progressCallback(40)) return;
 			ink.Load(array);
