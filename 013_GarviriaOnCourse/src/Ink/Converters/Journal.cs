@@ -42,8 +42,8 @@ namespace Garviria.OnCourse.Ink.Converters
 		{
 			Document document = new Document();
 
-			Assembly assembly = Assembly.Load ("Microsoft.Ink.JournalReader");
-			Assembly.LoadWithPartialName ("Microsoft.Ink.JournalReader");
+			Assembly assembly =
+				Assembly.LoadWithPartialName ("Microsoft.Ink.JournalReader");
 
 			if (assembly == null) {
 				throw new FileNotFoundException ("Unable to load Microsoft.Ink.JournalReader assembly.", "Microsoft.Ink.JournalReader");
@@ -645,8 +645,8 @@ namespace Garviria.OnCourse.Ink.Converters
 				}
 				if (image != null)
 				{
-					Stream s = new MemoryStream (image);
-					System.Drawing.Image img = System.Drawing.Image.FromStream (s);
+					using (Stream s = new MemoryStream (image))
+					using (System.Drawing.Image img = System.Drawing.Image.FromStream (s))
 					if (img is Metafile) {
 						page.IBinder = Image.ImportEmf (image, null);
 					}
@@ -792,6 +792,7 @@ namespace Garviria.OnCourse.Ink.Converters
 					);
 				}
 				textElement.SuspendFormatter = false;
+				richText.Dispose ();
 
 				Rectangle boundingBox = textElement.BoundingBox;
 				// The box keeps the size computed from the text, but its top is set a fixed 317
@@ -1000,7 +1001,7 @@ namespace Garviria.OnCourse.Ink.Converters
 										// nothing is rotated. A vertical one (dx 0) gives 90 when
 										// it runs down the page or is a single point, and 270 when
 										// it runs up.
-										double a = (dx == 0) ? ((dy >= 0) ? 90 : 270) : Math.Atan (dy / dx);
+										double a = (dx == 0) ? ((dy >= 0) ? 90 : 270) : Math.Atan (dy / dx) * 180.0 / Math.PI;
 
 										// The centre uses integer division before the conversion
 										// to float. For example, Left 100 and Right 301 give an x
