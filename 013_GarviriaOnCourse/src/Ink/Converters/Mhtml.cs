@@ -133,6 +133,9 @@ namespace Garviria.OnCourse.Ink.Converters
                 // twice produces two parts with one Content-ID.
                 mhtml.AddAttachment(pageBitmap, string.Format(CultureInfo.InvariantCulture, "Page_{0}.png", page));
 
+                pageBitmap.Dispose();
+                pageStream.Dispose();
+
                 html.Append(string.Format(CultureInfo.InvariantCulture, "<IMG src='cid:Page_{0}.png'><BR><BR>\r\n", page));
             }
 
@@ -315,9 +318,9 @@ namespace Garviria.OnCourse.Ink.Converters
                 // written data, so the length is limited to ms.Length.
                 string data = ToMimeLines(Convert.ToBase64String(ms.GetBuffer(), 0, (int)ms.Length));
                 // A non-empty ID becomes a full header line, so "Page_0.png" becomes "Content-ID:
-                // Page_0.png". An empty ID stays empty, and the header is left out.
+                // <Page_0.png>". An empty ID stays empty, and the header is left out.
                 if (contentId.Length > 0)
-                    contentId = "Content-ID: " + contentId;
+                    contentId = "Content-ID: <" + contentId + ">";
 
                 Attachment att = new Attachment(data, "Content-Type: image/png", "Content-Transfer-Encoding: base64", contentId);
 
