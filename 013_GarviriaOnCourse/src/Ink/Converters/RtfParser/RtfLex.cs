@@ -149,7 +149,8 @@ namespace Garviria.OnCourse.Ink.Converters.RtfParser
 			for(aux=rtf.Peek();aux!=92 && aux!=125 && aux!= 123 && aux!=EOF;aux=rtf.Peek())
 			{
 				rtf.Read();
-				str.Append((char)aux);
+				if(aux!=0 && aux!=13 && aux!=10 && aux!=9)
+					str.Append((char)aux);
 			}
 			token.key =str.ToString();
 		}
