@@ -302,6 +302,7 @@ namespace Garviria.OnCourse.Ink
       LogVerbose("Enter WaitForBackgroundAnalysis.");
       bool analysisStart = false;
       int saveAnalysisSuspended = 0;
+      bool suspensionSaved = false;
       try
       {
         lock (fAnalysisThreadMutex)
@@ -337,6 +338,7 @@ namespace Garviria.OnCourse.Ink
           // background thread is running at the lowest priority (i.e. not suspended).  We will restore
           // it on the way out.
           saveAnalysisSuspended = fAnalysisSuspended;
+          suspensionSaved = true;
           // Zeroing the count keeps the worker's sleep loops from stalling this wait; the saved
           // count is put back in the finally block even when an exception escapes.
           fAnalysisSuspended = 0;
@@ -405,7 +407,8 @@ namespace Garviria.OnCourse.Ink
         }
 
         // Restore the suspension.
-        fAnalysisSuspended = saveAnalysisSuspended;
+        if (suspensionSaved)
+          fAnalysisSuspended = saveAnalysisSuspended;
       }
       LogVerbose("Leave WaitForBackgroundAnalysis.");
     }
@@ -449,6 +452,8 @@ namespace Garviria.OnCourse.Ink
       fXmlOffset = 0;
       Stream xmlStream     = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
       Stream binderStream  = null;
+      try
+      {
 
       // Check the file format.
       BinaryReader reader = new BinaryReader(xmlStream, System.Text.Encoding.UTF8);
@@ -488,9 +493,15 @@ namespace Garviria.OnCourse.Ink
       xmlStream.Position = 0;
 
       Load(xmlStream, binderStream);
-      // Closes only the XML source; in the combined case that is the memory copy, and the file
-      // stays open for images.
+      }
+      finally
+      {
+      // Closes the XML source; in the combined case that is the memory copy, and the file
+      // stays open for images once the binder store has taken it.
       xmlStream.Close();
+      if (binderStream != null && binderStream != fBinderStoreReader)
+        binderStream.Close();
+      }
     }
 
     public void Load(Stream stream)
@@ -1085,7 +1096,7 @@ namespace Garviria.OnCourse.Ink
 
               // Ok, we just switched to a different page.  First we need to discard the results for
               // our old page from analysis and then create a fresh analysis context if a new page.
-              if (context != null) context.Dispose();
+              if (context != null) { context.Dispose(); context = null; }
               if (divider != null) divider.Dispose();
 
               analysis   = strokeJob.Analysis;
@@ -1402,8 +1413,10 @@ namespace Garviria.OnCourse.Ink
         }
         catch (Exception ex)
         {
-          // A failure in one job is logged and the loop goes on to the next, with flags and stroke
-          // collections left in whatever state they reached.
+          // A failure in one job is logged and the loop goes on to the next; the pending-pass flags
+          // are cleared, and stroke collections are left in whatever state they reached.
+          divideRequired = false;
+          recognitionJob = false;
           Debug.WriteLine("Garviria.OnCourse.Ink.Document analysis thread error: " + ex.Message);
         }
       }
