@@ -306,7 +306,10 @@ namespace Garviria.OnCourse.Ink
         {
             // Fills the whole clip with BackColor; the Graphics is already in ink space, so
             // ClipBounds is in ink units.
-            e.Graphics.FillRectangle(new SolidBrush(this.BackColor), e.Graphics.ClipBounds);
+            using (SolidBrush backBrush = new SolidBrush(this.BackColor))
+            {
+                e.Graphics.FillRectangle(backBrush, e.Graphics.ClipBounds);
+            }
 
             if (this.BackgroundImage != null)
             {
@@ -315,9 +318,12 @@ namespace Garviria.OnCourse.Ink
                 // transform.
                 GraphicsUnit unit = GraphicsUnit.Pixel;
                 RectangleF bounds = this.BackgroundImage.GetBounds(ref unit);
-                RectangleMap m = new RectangleMap(this.CreateGraphics());
-                Rectangle rect = m.P2H(Rectangle.Round(bounds));
-                e.Graphics.DrawImage(this.BackgroundImage, rect);
+                using (Graphics mapGraphics = this.CreateGraphics())
+                {
+                    RectangleMap m = new RectangleMap(mapGraphics);
+                    Rectangle rect = m.P2H(Rectangle.Round(bounds));
+                    e.Graphics.DrawImage(this.BackgroundImage, rect);
+                }
             }
         }
 
@@ -449,9 +455,10 @@ namespace Garviria.OnCourse.Ink
             // one-pixel dotted line instead of a scaled one. The saved matrix is put back for the
             // handles.
             Drawing2D.Matrix save = e.Graphics.Transform;
-            e.Graphics.Transform = new Drawing2D.Matrix();
+            e.Graphics.ResetTransform();
             ControlPaint.DrawFocusRectangle(e.Graphics, TransformRectangle(save, rect));
             e.Graphics.Transform = save;
+            save.Dispose();
 
             // Each handle is a rounded square in ink space, built from four straight edges joined
             // by four 90-degree arcs.
@@ -489,7 +496,12 @@ namespace Garviria.OnCourse.Ink
                 }
                 Brush brush = new Drawing2D.LinearGradientBrush(r, Color.White, colorLeft, Drawing2D.LinearGradientMode.ForwardDiagonal);
                 e.Graphics.FillPath(brush, path);
-                e.Graphics.DrawPath(new Pen(colorRight), path);
+                using (Pen pen = new Pen(colorRight))
+                {
+                    e.Graphics.DrawPath(pen, path);
+                }
+                brush.Dispose();
+                path.Dispose();
             }
         }
 
@@ -3309,7 +3321,10 @@ namespace Garviria.OnCourse.Ink
             fTrackingRectangleTimer.Stop();
             if (!fLastTrackingRectangle.IsEmpty)
             {
-                DrawTrackingRectangle( this.CreateGraphics(), fLastTrackingRectangle );
+                using (Graphics g = this.CreateGraphics())
+                {
+                    DrawTrackingRectangle( g, fLastTrackingRectangle );
+                }
             }
 
             fLastTrackingRectangle = Rectangle.Empty;
@@ -3346,11 +3361,14 @@ namespace Garviria.OnCourse.Ink
             fTrackingRectangleTimer.Stop();
             if (!object.Equals(fLastTrackingRectangle, fTrackingRectangle))
             {
-                if (!fLastTrackingRectangle.IsEmpty)
+                using (Graphics g = this.CreateGraphics())
                 {
-                    this.DrawTrackingRectangle( this.CreateGraphics(), fLastTrackingRectangle );
+                    if (!fLastTrackingRectangle.IsEmpty)
+                    {
+                        this.DrawTrackingRectangle( g, fLastTrackingRectangle );
+                    }
+                    this.DrawTrackingRectangle( g, fTrackingRectangle );
                 }
-                this.DrawTrackingRectangle( this.CreateGraphics(), fTrackingRectangle );
             }
             fTrackingRectangleTimer.Start();
         }
@@ -3692,7 +3710,7 @@ namespace Garviria.OnCourse.Ink
                                 if (!args.Cancel)
                                 {
                                     IDataObject data = this.GetDataObject();
-                                    if (data == null) break;// don't drag whitespace selection.
+                                    if (data == null) { OnSelectionDragged(EventArgs.Empty); break; }// don't drag whitespace selection.
                                     fTrackingRectangle = fSelectionBoundingBoxNoBuffer;
                                     fTrackingRectangle.Offset(point.X - fTrackingPoint.X,
                                                               point.Y - fTrackingPoint.Y);
@@ -3909,6 +3927,7 @@ namespace Garviria.OnCourse.Ink
                             }
                             break;
                     }
+                    g.Dispose();
                 }
 
                 // The cursor is refreshed after every evaluated move, whether hovering or
