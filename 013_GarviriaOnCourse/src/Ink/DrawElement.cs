@@ -140,8 +140,8 @@ namespace Garviria.OnCourse.Ink
         }
         /// <summary>
         /// Returns one entry per flag in list order, with Rectangle.Empty for blank-icon flags, so
-        /// indices line up with the flag list. Slots are assigned in that same list order, moving
-        /// leftwards.
+        /// indices line up with the flag list. Slots are assigned from the last flag to the first,
+        /// moving leftwards, the same order DrawFlags paints them.
         /// </summary>
         public virtual Rectangle[] GetFlagBoundingBoxes()
         {
@@ -155,16 +155,17 @@ namespace Garviria.OnCourse.Ink
                     rect.Height = FLAG_SIZE;
                     rect.Width = FLAG_SIZE;
                     rect.X -= FLAG_OFFSET;
-                    foreach (Flag flag in fFlags)
+                    for (int i = fFlags.Count - 1; i >= 0; --i)
                     {
+                        Flag flag = fFlags[i];
                         if (flag.IconIndex != BlankIconIndex)
                         {
                             rect.X -= FLAG_SIZE;
-                            list.Add(rect);
+                            list.Insert(0, rect);
                         }
                         else
                         {
-                            list.Add(Rectangle.Empty);
+                            list.Insert(0, Rectangle.Empty);
                         }
                     }
                 }
@@ -291,8 +292,10 @@ namespace Garviria.OnCourse.Ink
                     Flag flag = fFlags[i];
                     if (flag.IconIndex == BlankIconIndex)
                     {
-                        System.Drawing.Brush brush = new SolidBrush(flag.BackColor);
-                        graphics.FillRectangle(brush, this.BoundingBox);
+                        using (System.Drawing.Brush brush = new SolidBrush(flag.BackColor))
+                        {
+                            graphics.FillRectangle(brush, this.BoundingBox);
+                        }
                         break;
                     }
                 }
@@ -307,8 +310,10 @@ namespace Garviria.OnCourse.Ink
         {
             if (this.BoundingBox.IntersectsWith(clipRectangle))
             {
-                System.Drawing.Brush brush = new SolidBrush(Color.FromArgb(100, color));
-                graphics.FillRectangle(brush, Rectangle.Intersect(this.BoundingBox, clipRectangle));
+                using (System.Drawing.Brush brush = new SolidBrush(Color.FromArgb(100, color)))
+                {
+                    graphics.FillRectangle(brush, Rectangle.Intersect(this.BoundingBox, clipRectangle));
+                }
             }
         }
         /// <summary>
