@@ -165,7 +165,7 @@ namespace Garviria.OnCourse.Ink.EditOperations
 			if (infos.Count > 0)
 			{
 				// All remaining elements move as one: their union rectangle is mapped onto the
-				// same rectangle shifted down by height.
+				// same rectangle shifted down by offset.
 				Rectangle rectangle3 = Rectangle.Empty;
 				foreach (DrawElement item1 in infos)
 				{
@@ -173,7 +173,7 @@ namespace Garviria.OnCourse.Ink.EditOperations
 				}
 
 				Rectangle rectangle4 = rectangle3;
-				rectangle4.Offset(0, height);
+				rectangle4.Offset(0, offset);
 
 				MoveElements moveOperation = new MoveElements(fScribble);
 
