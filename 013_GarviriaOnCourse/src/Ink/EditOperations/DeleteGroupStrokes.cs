@@ -86,7 +86,7 @@ namespace Garviria.OnCourse.Ink.EditOperations {
 			// restore splits.
 			if (fNewStrokeData != null) {
 				Strokes strokes = fPage.Ink.ClipboardPaste(fNewDataPoint, fNewStrokeData);
-				fPage.InkIds.Remap(strokes, fOldIds);
+				fPage.InkIds.Remap(strokes, fNewIds);
 			}
 
 			fPage.UpdateSize();
