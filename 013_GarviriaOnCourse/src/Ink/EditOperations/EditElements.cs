@@ -1764,6 +1764,8 @@ namespace Garviria.OnCourse.Ink.EditOperations
 			}
 			text.SuspendFormatter = false;
 			
+			richText.Dispose();
+
 			// Save new loaded information.
 			int cursor2 = cursor;
 			int length2 = cursor2 - startCursor;
@@ -1883,6 +1885,7 @@ namespace Garviria.OnCourse.Ink.EditOperations
 			Graphics graphics = fScribble.CreateGraphics();
 			PixelMapX pmX = new PixelMapX(graphics);
 			PixelMapY pmY = new PixelMapY(graphics);
+			graphics.Dispose();
 			
 			// Create new text element.
 			int index;
@@ -2535,7 +2538,7 @@ namespace Garviria.OnCourse.Ink.EditOperations
 								}
 
 								// Set color attribute.
-								if (tag["color"] != null)
+								if (tag["color"] != null && tag["color"].Value.Length > 0)
 								{
 									String colorStr = tag["color"].Value;
 									if (colorStr[0] == '#')
@@ -2571,40 +2574,47 @@ namespace Garviria.OnCourse.Ink.EditOperations
 								}
 
 								// Intentional overriding.
-								if (tag["point-size"] != null)
+								try
 								{
-									size = float.Parse(tag["point-size"].Value,
-										CultureInfo.InvariantCulture);
-								}
-
-								// Intentional overriding.
-								if (tag["size"] != null)
-								{
-									String sizeStr = tag["size"].Value;
-									if (sizeStr.Length > 0)
+									if (tag["point-size"] != null)
 									{
-										if (sizeStr[0] == '-')
+										size = float.Parse(tag["point-size"].Value,
+											CultureInfo.InvariantCulture);
+									}
+
+									// Intentional overriding.
+									if (tag["size"] != null)
+									{
+										String sizeStr = tag["size"].Value;
+										if (sizeStr.Length > 0)
 										{
-											int sizeAdd = int.Parse(sizeStr.Substring(1),
-												CultureInfo.InvariantCulture);
-											size = Math.Max((size - sizeAdd * 2), 8);
-										}
-										else if (sizeStr[0] == '+')
-										{
-											int sizeAdd = int.Parse(sizeStr.Substring(1),
-												CultureInfo.InvariantCulture);
-											size = Math.Min((size + sizeAdd * 2), 72);
-										}
-										else
-										{
-											int sizeNum = int.Parse(sizeStr,
-												CultureInfo.InvariantCulture);
-											if (sizeNum >= 1 && sizeNum <= 7)
+											if (sizeStr[0] == '-')
 											{
-												size = (sizeNum - 1) * 2 + 8f;
+												int sizeAdd = int.Parse(sizeStr.Substring(1),
+													CultureInfo.InvariantCulture);
+												size = Math.Max((size - sizeAdd * 2), 8);
+											}
+											else if (sizeStr[0] == '+')
+											{
+												int sizeAdd = int.Parse(sizeStr.Substring(1),
+													CultureInfo.InvariantCulture);
+												size = Math.Min((size + sizeAdd * 2), 72);
+											}
+											else
+											{
+												int sizeNum = int.Parse(sizeStr,
+													CultureInfo.InvariantCulture);
+												if (sizeNum >= 1 && sizeNum <= 7)
+												{
+													size = (sizeNum - 1) * 2 + 8f;
+												}
 											}
 										}
 									}
+								}
+								catch (FormatException)
+								{
+									// Ignore invalid size.
 								}
 
 								// Update font info.
@@ -2889,7 +2899,7 @@ namespace Garviria.OnCourse.Ink.EditOperations
 																value.Length - "pt".Length);
 															size = float.Parse(value,
 																CultureInfo.InvariantCulture);
-															size = size / 12f;
+															size = size * 12f;
 															break;
 														case "px":
 														case "in":
