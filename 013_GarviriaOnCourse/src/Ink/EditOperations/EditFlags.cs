@@ -506,7 +506,7 @@ namespace Garviria.OnCourse.Ink.EditOperations
                 // Loose strokes on this page are turned into groups below, and each new group
                 // joins the rebuilt page's element list.
                 Strokes strokes          = eserPage.GetStrokes();
-                Strokes groupedStrokes   = strokes.Ink.CreateStrokes();
+                Strokes groupedStrokes   = eserPage.Page.Ink.CreateStrokes();
 
                 if ((strokes != null) && (strokes.Count > 0))
                 {
