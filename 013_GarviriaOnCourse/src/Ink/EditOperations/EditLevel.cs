@@ -56,6 +56,8 @@ namespace Garviria.OnCourse.Ink.EditOperations
 				fCursor = fSelection.Cursor;
 				fLength = 0;
 			}
+			if (fText == null)
+				return fSelection;
 			// Extends the range over sub-paragraphs by taking following paragraphs while their
 			// level is deeper than the one holding the range end. For example, levels 1,2,2,1
 			// starting from the first paragraph stop before the last one.
@@ -72,6 +74,8 @@ namespace Garviria.OnCourse.Ink.EditOperations
 
 		private Selection Apply(int delta) 
 		{
+			if (fText == null)
+				return fSelection;
 			// Invalidates both the old and the new bounds, since the shift can move or resize the
 			// element.
 			fScribble.InternalInvalidate(fPage, fText.BoundingBoxWithAdornments);
