@@ -251,7 +251,7 @@ namespace Garviria.OnCourse.Ink.EditOperations
 					float y=boundingBox.Bottom;
 					//use shear X so that EVM doesn't re-italicize it later
 					stroke.Move(-x, -y);
-					stroke.Shear(0, shearFactor);
+					stroke.Shear(shearFactor, 0);
 					stroke.Move(x, y);
 				}
 
