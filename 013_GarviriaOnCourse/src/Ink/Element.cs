@@ -90,8 +90,8 @@ namespace Garviria.OnCourse.Ink
 
                             if (widthScale != 1.0 || heightScale != 1.0)
                             {
-                                int x = rect.X - BoundingBox.X;
-                                int y = rect.Y - BoundingBox.Y;
+                                int x = rect.X - value.X;
+                                int y = rect.Y - value.Y;
                                 rect.Offset((int)(-x * (1.0 - widthScale)), (int)(-y * (1.0 - heightScale)));
                                 rect.Width = (int)(rect.Width * widthScale);
                                 rect.Height = (int)(rect.Height * heightScale);
@@ -189,19 +189,19 @@ namespace Garviria.OnCourse.Ink
                 return 1;
             }
 
-            if (element.BoundingBox.Top < BoundingBox.Bottom)
+            if (BoundingBox.Top < element.BoundingBox.Top)
             {
                 return -1;
             }
-            if (BoundingBox.Top < element.BoundingBox.Bottom)
+            if (element.BoundingBox.Top < BoundingBox.Top)
             {
                 return 1;
             }
-            if (element.BoundingBox.Left < BoundingBox.Right)
+            if (BoundingBox.Left < element.BoundingBox.Left)
             {
                 return -1;
             }
-            if (BoundingBox.Left < element.BoundingBox.Right)
+            if (element.BoundingBox.Left < BoundingBox.Left)
             {
                 return 1;
             }
