@@ -234,7 +234,7 @@ internal class ElementData: Data {
     ~ElementData() {
         foreach (string filename in fTempFilenames) {
             try {
-                string path = HttpUtility.UrlDecode(filename);
+                string path = filename;
                 File.Delete(path);
             }
             catch {}
@@ -343,7 +343,6 @@ internal class ElementData: Data {
                 }
                 ArrayList pages = new ArrayList();
                 pages.AddRange(fPageData);
-                pages.Sort();
                 StringBuilder result = new StringBuilder();
                 foreach (PageData pageData in pages) {
                     StringBuilder plainText = new StringBuilder();
@@ -477,10 +476,12 @@ internal class ElementData: Data {
                     DrawElement drawElement = element as DrawElement;
                     Rectangle bounds = originalBounds;
                     bounds.Offset(0, pageTop);
+                    Rectangle adornedBounds = drawElement.BoundingBoxWithAdornments;
+                    adornedBounds.Offset(0, pageTop);
                     if (elementBounds.IsEmpty) {
-                        elementBounds = bounds;
+                        elementBounds = adornedBounds;
                     } else {
-                        elementBounds = Rectangle.Union(elementBounds, bounds);
+                        elementBounds = Rectangle.Union(elementBounds, adornedBounds);
                     }
                     // Shifts content so that the overall box's top-left lands at (pad, pad).
                     bounds.Offset(pad - boundingBox.X, pad - boundingBox.Y);
@@ -502,7 +503,7 @@ internal class ElementData: Data {
                     Microsoft.Ink.Renderer renderer = new Microsoft.Ink.Renderer();
                     // The renderer's move applies the same pad offset to strokes as to elements,
                     // without changing the stored strokes.
-                    renderer.Move(pad - boundingBox.X, pad - boundingBox.Y);
+                    renderer.Move(pad - boundingBox.X, pad - boundingBox.Y + pageTop);
                     renderer.Draw(graphics, strokes);
                 }
                 pageTop = elementBounds.Bottom;
@@ -592,7 +593,6 @@ internal class ElementData: Data {
         bool regenerate = (fTempFilenames.Count <= 0);
         ArrayList pages = new ArrayList();
         pages.AddRange(fPageData);
-        pages.Sort();
         foreach (PageData pageData in pages) {
             foreach (Element element in pageData.Elements) {
                 if (!(element is DrawElement)) continue;
