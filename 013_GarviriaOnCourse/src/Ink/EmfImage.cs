@@ -391,7 +391,7 @@ namespace Garviria.OnCourse.Ink
 					}
 
 					Char[] ach = new Char[ev.emrtext.nChars];
-					Marshal.Copy((IntPtr)(data.ToInt32() + offString), ach, 0, ev.emrtext.nChars);
+					Marshal.Copy((IntPtr)(data.ToInt64() + offString), ach, 0, ev.emrtext.nChars);
 					
 					String str = this.MapPdfChars(ach, ev.emrtext.fOptions);
 
@@ -409,7 +409,7 @@ namespace Garviria.OnCourse.Ink
 					int nDx = CountInRecord(offDx, ev.emrtext.nChars, 4, dataSize);
 					if (nDx > 0)
 					{
-						Marshal.Copy((IntPtr)(data.ToInt32() + offDx), anSpacing, 0, nDx);
+						Marshal.Copy((IntPtr)(data.ToInt64() + offDx), anSpacing, 0, nDx);
 					}
 					
 					AddKeywordsFromEmfRecord(metaHdc, Rectangle.FromLTRB(ev.rclBounds.left, ev.rclBounds.top, ev.rclBounds.right, ev.rclBounds.bottom), str, anSpacing, fMagic);
@@ -431,19 +431,19 @@ namespace Garviria.OnCourse.Ink
 						break;
 					}
 					byte[] abStr = new Byte[ev.emrtext.nChars];
-					Marshal.Copy((IntPtr)(data.ToInt32() + offString), abStr, 0, ev.emrtext.nChars);
+					Marshal.Copy((IntPtr)(data.ToInt64() + offString), abStr, 0, ev.emrtext.nChars);
 
 					MemoryStream ms = new MemoryStream(abStr, 0, abStr.Length);
 					String str = ReadAsciiString(ms, abStr.Length);
 
 					int[] anSpacing = new Int32[ev.emrtext.nChars];
 					int offDx = (int)ev.emrtext.offString - Marshal.SizeOf(typeof(Win32.EMR)) + ev.emrtext.nChars;
-					offDx += offDx % 4; //adjust so padded on 32-bit boundary
+					offDx = (offDx + 3) & ~3; //adjust so padded on 32-bit boundary
 					
 					int nDx = CountInRecord(offDx, ev.emrtext.nChars, 4, dataSize);
 					if (nDx > 0)
 					{
-						Marshal.Copy((IntPtr)(data.ToInt32() + offDx), anSpacing, 0, nDx);
+						Marshal.Copy((IntPtr)(data.ToInt64() + offDx), anSpacing, 0, nDx);
 					}
 					
 					AddKeywordsFromEmfRecord(metaHdc, Rectangle.FromLTRB(ev.rclBounds.left, ev.rclBounds.top, ev.rclBounds.right, ev.rclBounds.bottom), str, anSpacing, 1f);
@@ -478,7 +478,7 @@ namespace Garviria.OnCourse.Ink
 							break;
 						}
 						byte[] abStr = new Byte[ev.nChars];
-						Marshal.Copy((IntPtr)(data.ToInt32() + offString), abStr, 0, ev.nChars);
+						Marshal.Copy((IntPtr)(data.ToInt64() + offString), abStr, 0, ev.nChars);
 						MemoryStream ms = new MemoryStream(abStr, 0, abStr.Length);
 						str = ReadAsciiString(ms, abStr.Length);
 					}
@@ -490,7 +490,7 @@ namespace Garviria.OnCourse.Ink
 							break;
 						}
 						char[] achStr = new Char[ev.nChars];
-						Marshal.Copy((IntPtr)(data.ToInt32() + offString), achStr, 0, ev.nChars);
+						Marshal.Copy((IntPtr)(data.ToInt64() + offString), achStr, 0, ev.nChars);
 						str = MapPdfChars(achStr, 0);
 					}
 
@@ -854,7 +854,7 @@ namespace Garviria.OnCourse.Ink
 					}
 
 					Char[] ach = new Char[ev.emrtext.nChars];
-					Marshal.Copy((IntPtr)(data.ToInt32() + offString), ach, 0, ev.emrtext.nChars);
+					Marshal.Copy((IntPtr)(data.ToInt64() + offString), ach, 0, ev.emrtext.nChars);
 					
 					String str = this.MapPdfChars(ach, ev.emrtext.fOptions);
 
@@ -862,8 +862,16 @@ namespace Garviria.OnCourse.Ink
 					{
 						ev.emrtext.fOptions &= ~(uint)Win32.EmrTextOutOptions.GlyphIndex;
 
-						IntPtr pRecord = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(buffer, 0);
-						System.Runtime.InteropServices.Marshal.StructureToPtr(ev, pRecord, false);
+						GCHandle hBuffer = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+						try
+						{
+							IntPtr pRecord = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(buffer, 0);
+							System.Runtime.InteropServices.Marshal.StructureToPtr(ev, pRecord, false);
+						}
+						finally
+						{
+							hBuffer.Free();
+						}
 
 						MemoryStream stream = new MemoryStream(buffer, 0, dataSize);
 						stream.Seek(offString, SeekOrigin.Begin);
@@ -917,7 +925,7 @@ namespace Garviria.OnCourse.Ink
 							break;
 						}
 						byte[] abStr = new Byte[ev.emrtext.nChars];
-						Marshal.Copy((IntPtr)(data.ToInt32() + offString), abStr, 0, ev.emrtext.nChars);
+						Marshal.Copy((IntPtr)(data.ToInt64() + offString), abStr, 0, ev.emrtext.nChars);
 
 						MemoryStream ms = new MemoryStream(abStr, 0, abStr.Length);
 						String str = ReadAsciiString(ms, abStr.Length);
@@ -975,7 +983,7 @@ namespace Garviria.OnCourse.Ink
 								break;
 							}
 							byte[] abStr = new Byte[ev.nChars];
-							Marshal.Copy((IntPtr)(data.ToInt32() + offString), abStr, 0, ev.nChars);
+							Marshal.Copy((IntPtr)(data.ToInt64() + offString), abStr, 0, ev.nChars);
 							MemoryStream ms = new MemoryStream(abStr, 0, abStr.Length);
 							str = ReadAsciiString(ms, abStr.Length);
 						}
@@ -987,7 +995,7 @@ namespace Garviria.OnCourse.Ink
 								break;
 							}
 							char[] achStr = new Char[ev.nChars];
-							Marshal.Copy((IntPtr)(data.ToInt32() + offString), achStr, 0, ev.nChars);
+							Marshal.Copy((IntPtr)(data.ToInt64() + offString), achStr, 0, ev.nChars);
 							str = MapPdfChars(achStr, 0);
 						}
 
@@ -1271,6 +1279,7 @@ namespace Garviria.OnCourse.Ink
 					graphics.FillRectangle(color, rect);
 				}
 			}
+			color.Dispose();
 		}
 
 		Win32.LOGFONT FindNearMatch(string fontName, FontStyle style)
@@ -1391,6 +1400,12 @@ namespace Garviria.OnCourse.Ink
 
 		protected virtual void Dispose(bool disposing)
 		{
+			if (disposing && fImage != null)
+			{
+				fImage.Dispose();
+				fImage = null;
+				fMetafile = null;
+			}
 			if (fRegistered)
 			{
 				foreach (FontWrapper wrapper in fFonts)
@@ -1453,12 +1468,17 @@ namespace Garviria.OnCourse.Ink
 				this.metaHdc = Win32.CreateCompatibleDC(hDesktopDC);
 				Win32.ReleaseDC((IntPtr)0, hDesktopDC);
 
-				using (Graphics graphics = Graphics.FromHdc(metaHdc))
+				try
 				{
-					graphics.EnumerateMetafile(fMetafile, new Point(0, 0), proc);
+					using (Graphics graphics = Graphics.FromHdc(metaHdc))
+					{
+						graphics.EnumerateMetafile(fMetafile, new Point(0, 0), proc);
+					}
 				}
-
-				Win32.DeleteDC(metaHdc);
+				finally
+				{
+					Win32.DeleteDC(metaHdc);
+				}
 			}
 		}
 		
