@@ -40,13 +40,13 @@ namespace Garviria.OnCourse.Ink
         {
             // Start with standard flags
             this.fFlags = new ArrayList();
-            // The standard flags are added without cloning, so this list shares Flag instances
+            // The standard flags are added as clones, so this list does not share Flag instances
             // with StandardFlags.
             if (standard)
             {
                 foreach (Flag flag in StandardFlags)
                 {
-                    this.fFlags.Add(flag);
+                    this.fFlags.Add((Flag)flag.Clone());
                 }
             }
         }
