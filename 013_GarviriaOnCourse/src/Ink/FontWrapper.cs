@@ -127,9 +127,11 @@ namespace Garviria.OnCourse.Ink
 					catch (Exception) {}
 				}
 
-				FileStream fs = File.OpenWrite( tempPath );
-				fs.Write( fFontBytes, 0, fFontBytes.Length );
-				fs.Close();
+				using (FileStream fs = File.Create( tempPath ))
+				{
+					fs.Write( fFontBytes, 0, fFontBytes.Length );
+					fs.Close();
+				}
 
 				int n = Win32.AddFontResourceEx( tempPath, FontResourceFlags, IntPtr.Zero );
 				Debug.Assert( n > 0, 
