@@ -388,7 +388,12 @@ namespace Garviria.OnCourse.Ink
                     }
                     // GetSafeFontStyle may drop or swap style bits, so the returned font's Style
                     // can differ from fStyle.
-                    return new Font(family, fFontSize, GetSafeFontStyle(family, (FontStyle) fStyle));
+                    Font font = new Font(family, fFontSize, GetSafeFontStyle(family, (FontStyle) fStyle));
+                    // Mono's Font keeps the family it is given as its FontFamily; other runtimes
+                    // keep a copy, and the one made here is released.
+                    if (font.FontFamily != family)
+                        family.Dispose();
+                    return font;
                 }
                 return null;
             }
