@@ -252,6 +252,7 @@ namespace Garviria.OnCourse.Ink
 	
 			GroupElement group = new GroupElement( this.Page, this.BoundingBox, elements );
 			group.Automatic = this.Automatic;
+			group.SetFlags( this.GetFlags() );
 
 			return group;
 		}
