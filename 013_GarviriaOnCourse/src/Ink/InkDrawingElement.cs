@@ -73,10 +73,11 @@ namespace Garviria.OnCourse.Ink
             // the cached text because it would no longer match the strokes.
             set
             {
-                base.BoundingBox = value;
                 // GetStrokeIds runs first, so a lazily loaded drawing is decoded before it is
                 // scaled.
-                GetStrokeIds().GetStrokes().ScaleToRectangle(value);
+                StrokeIds strokeIds = GetStrokeIds();
+                base.BoundingBox = value;
+                strokeIds.GetStrokes().ScaleToRectangle(value);
                 fBase64 = null;
             }
         }
