@@ -31,7 +31,8 @@ namespace Garviria.OnCourse.Ink
 			{
 				try
 				{
-					Microsoft.Ink.Ink ink = new Microsoft.Ink.Ink();
+					using ( Microsoft.Ink.Ink ink = new Microsoft.Ink.Ink() )
+					{
 				
 					ink.AddStrokesAtRectangle( strokes, box );
 				
@@ -43,6 +44,7 @@ namespace Garviria.OnCourse.Ink
 					string base64 = System.Text.Encoding.UTF8.GetString( bytes, 0, bytes.Length - 1 );
 				
 					return base64;
+					}
 				}
 				catch( Exception )
 				{
@@ -66,7 +68,8 @@ namespace Garviria.OnCourse.Ink
 			{
 				try
 				{
-					Microsoft.Ink.Ink inkTmp = new Microsoft.Ink.Ink();
+					using ( Microsoft.Ink.Ink inkTmp = new Microsoft.Ink.Ink() )
+					{
 				
 					inkTmp.Load( bytes );
 				
@@ -76,6 +79,7 @@ namespace Garviria.OnCourse.Ink
 
 					strokes.ScaleToRectangle( box );
 					return strokes;
+					}
 				}
 				catch( Exception e )
 				{
