@@ -100,6 +100,7 @@ namespace Garviria.OnCourse.Ink
         internal void Remap(Strokes strokes, StrokeIds strokeIds)
         {
             Debug.Assert(strokes.Count == strokeIds.Count);
+            lock (strokeIds)
             lock (this)
             {
                 int id;
@@ -202,6 +203,7 @@ namespace Garviria.OnCourse.Ink
                 lock (this)
                 {
                     fIds[index] = value;
+                    fStrokes = null;
                 }
             }
         }
@@ -672,7 +674,12 @@ namespace Garviria.OnCourse.Ink
 
         public override int GetHashCode()
         {
-            return fInkIds.GetHashCode() | fIds.GetHashCode();
+            int hash = fInkIds.GetHashCode();
+            for (int i = 0; i < fIds.Count; i++)
+            {
+                hash = hash * 31 + (fIds[i] as StrokeId).Id;
+            }
+            return hash;
         }
     }
 
