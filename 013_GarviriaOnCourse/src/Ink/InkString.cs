@@ -257,7 +257,7 @@ namespace Garviria.OnCourse.Ink
                         // sizes are kept and the full box height maps to 500 units.
                         ink.Strokes.Scale(500f / box.Height, 500f / box.Height);
                         builder.Append(InkOpen);
-                        builder.Append(selected[0].ToString());
+                        builder.Append(Escape(selected[0].ToString()));
                         builder.Append(InkSeparator);
                         byte[] inkData = ink.Save(PersistenceFormat.Base64InkSerializedFormat);
                         builder.Append(Encoding.UTF8.GetString(inkData, 7, inkData.Length - 8));
@@ -312,9 +312,9 @@ namespace Garviria.OnCourse.Ink
         /// <returns>The plain text.</returns>
         public string ToPlainText()
         {
-            // Without an unescaped '{', the stored text is returned directly and the scan is
+            // Without any grammar character, the stored text is returned directly and the scan is
             // skipped.
-            if (!ContainsInk)
+            if (!HasSpecialChars(fInkText))
             {
                 return fInkText;
             }
@@ -804,6 +804,10 @@ namespace Garviria.OnCourse.Ink
                         state = State.Text;
                         start = index;
                     }
+                    else
+                    {
+                        ++index;
+                    }
                 }
                 else
                 {
@@ -825,10 +829,9 @@ namespace Garviria.OnCourse.Ink
                     // that leads up to it, and scanning resumes in Text just after it.
                     if (state == State.Error)
                     {
-                        ++index;
-                        builder.Append(Escape(text.Substring(start, index - start)));
+                        builder.Append(Escape(text.Substring(start, index + 1 - start)));
                         state = State.Text;
-                        start = index;
+                        start = index + 1;
                     }
                 }
                 if (index >= text.Length)
@@ -863,7 +866,7 @@ namespace Garviria.OnCourse.Ink
             new State[] { State.Error, State.Error, State.Error },
             new State[] { State.InkRecognition, State.Error, State.Error },
             new State[] { State.Error, State.InkData, State.InkData },
-            new State[] { State.Error, State.Error, State.Text },
+            new State[] { State.Error, State.InkData, State.Text },
         };
             sEscapeExpression = new Regex(@"([\\\{\}\|])");
             Empty = new InkString();
