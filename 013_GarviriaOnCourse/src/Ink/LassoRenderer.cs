@@ -81,9 +81,16 @@ namespace Garviria.OnCourse.Ink
 
 		public void ReleaseCachedData()
 		{
-			// Forgets the trail as StylusUp does, but leaves fLastDrawnLineIndex unchanged.
+			fMutex.WaitOne();
+			// Forgets the trail as StylusUp does.
 			fPoints.Clear();
 			fLastPoint = new Point(0,0);
+
+			fLineMutex.WaitOne();
+			fLastDrawnLineIndex = 0;
+			fLineMutex.ReleaseMutex();
+
+			fMutex.ReleaseMutex();
 		}
 	
 		public void Refresh()
@@ -98,7 +105,8 @@ namespace Garviria.OnCourse.Ink
 				{
 					bubbleRect = new Rectangle(point.X - LASSO_BUBBLE_RADIUS, point.Y - LASSO_BUBBLE_RADIUS, 
 						LASSO_BUBBLE_RADIUS * 2, LASSO_BUBBLE_RADIUS * 2);
-					graphics.FillEllipse(new SolidBrush(Color.FromKnownColor(KnownColor.Highlight)), bubbleRect);
+					using (SolidBrush brush = new SolidBrush(Color.FromKnownColor(KnownColor.Highlight)))
+						graphics.FillEllipse(brush, bubbleRect);
 				}
 
 				fLineMutex.WaitOne();
@@ -226,7 +234,8 @@ namespace Garviria.OnCourse.Ink
 
 						Rectangle bubbleRect = new Rectangle(nextPoint.X - LASSO_BUBBLE_RADIUS, nextPoint.Y - LASSO_BUBBLE_RADIUS, 
 							LASSO_BUBBLE_RADIUS * 2, LASSO_BUBBLE_RADIUS * 2);
-						graphics.FillEllipse(new SolidBrush(Color.FromKnownColor(KnownColor.Highlight)), bubbleRect);
+						using (SolidBrush brush = new SolidBrush(Color.FromKnownColor(KnownColor.Highlight)))
+							graphics.FillEllipse(brush, bubbleRect);
 						
 						fLastPoint.X = fLastPoint.X + moveX;
 						fLastPoint.Y = fLastPoint.Y + moveY;
