@@ -206,7 +206,7 @@ namespace Garviria.OnCourse.Ink {
 			set {
 				if(value == null)
 					throw new ArgumentNullException();
-				lock(this) {
+				lock(fDocument) lock(this) {
 					fStationery = value;
 					// Existing strokes are reported again because the stationery minimum size
 					// passed to the Document has changed; the size is then recomputed and the
