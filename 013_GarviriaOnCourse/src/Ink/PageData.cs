@@ -118,6 +118,7 @@ namespace Garviria.OnCourse.Ink
 					{
 						parameters.Param[0] = new EncoderParameter(Encoder.SaveFlag, (long)EncoderValue.FrameDimensionPage);
 						firstImage.SaveAdd(pageImage, parameters);
+						pageImage.Dispose();
 					}
 				}
 
@@ -126,6 +127,7 @@ namespace Garviria.OnCourse.Ink
 				{
 					parameters.Param[0] = new EncoderParameter(Encoder.SaveFlag, (long)EncoderValue.Flush);
 					firstImage.SaveAdd(parameters);
+					firstImage.Dispose();
 				}
 	
 				return tiffStream;
@@ -170,6 +172,7 @@ namespace Garviria.OnCourse.Ink
 							offscreenGraphics.DrawImage(pageImage, 0, top, pageImage.Width, pageImage.Height);
 	
 							top += pageImage.Height;
+							pageImage.Dispose();
 						}
 					}
 
@@ -230,31 +233,43 @@ namespace Garviria.OnCourse.Ink
 			// original bitmap until the swap back below.
 			bitmapHandle = Win32.SelectObject(bitmapDC, bitmapHandle);
 			
-			using (Graphics bitmapGraphics = Graphics.FromHdc(bitmapDC))
+			Bitmap image;
+			try
 			{
-                Matrix oldTransform = bitmapGraphics.Transform;
-                bitmapGraphics.FillRectangle(Brushes.White, 0, 0, size.Width, size.Height);
-                // Scales both axes by DPI/2540, so the renderer's page-unit coordinates land on
-                // the bitmap's pixels.
-                bitmapGraphics.ScaleTransform(bitmapGraphics.DpiX / 2540.0f, bitmapGraphics.DpiY / 2540.0f);
-                Matrix newTransform = bitmapGraphics.Transform;
-                bitmapGraphics.SmoothingMode = SmoothingMode.AntiAlias;
-                bitmapGraphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
-                					
-				Renderer renderer = new Renderer(page.Document);
-				// Draws the page at the recorded index of the copy's document, passing the page
-				// bounds both as the area and as the size.
-				renderer.Draw(bitmapGraphics, pageIndex, bounds, bounds.Size);
-			}
+				try
+				{
+					using (Graphics bitmapGraphics = Graphics.FromHdc(bitmapDC))
+					{
+						Matrix oldTransform = bitmapGraphics.Transform;
+						bitmapGraphics.FillRectangle(Brushes.White, 0, 0, size.Width, size.Height);
+						// Scales both axes by DPI/2540, so the renderer's page-unit coordinates land on
+						// the bitmap's pixels.
+						bitmapGraphics.ScaleTransform(bitmapGraphics.DpiX / 2540.0f, bitmapGraphics.DpiY / 2540.0f);
+						Matrix newTransform = bitmapGraphics.Transform;
+						bitmapGraphics.SmoothingMode = SmoothingMode.AntiAlias;
+						bitmapGraphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
 
-			// Selecting the original bitmap back returns ours and detaches it from the DC, so it
-			// can be copied and deleted.
-			bitmapHandle = Win32.SelectObject(bitmapDC, bitmapHandle);
-			// FromHbitmap makes a GDI+ copy, which is why the GDI bitmap and the memory DC can be
-			// deleted right after.
-			Bitmap image = Bitmap.FromHbitmap(bitmapHandle);
-			Win32.DeleteObject(bitmapHandle);
-			Win32.DeleteDC(bitmapDC);
+						Renderer renderer = new Renderer(page.Document);
+						// Draws the page at the recorded index of the copy's document, passing the page
+						// bounds both as the area and as the size.
+						renderer.Draw(bitmapGraphics, pageIndex, bounds, bounds.Size);
+					}
+				}
+				finally
+				{
+					// Selecting the original bitmap back returns ours and detaches it from the DC, so it
+					// can be copied and deleted.
+					bitmapHandle = Win32.SelectObject(bitmapDC, bitmapHandle);
+				}
+				// FromHbitmap makes a GDI+ copy, which is why the GDI bitmap and the memory DC can be
+				// deleted right after.
+				image = Bitmap.FromHbitmap(bitmapHandle);
+			}
+			finally
+			{
+				Win32.DeleteObject(bitmapHandle);
+				Win32.DeleteDC(bitmapDC);
+			}
 
 			return image;
 		}
