@@ -81,7 +81,7 @@ namespace Garviria.OnCourse.Ink {
 		}
 
 		Object ICollection.SyncRoot {
-			get {return null;}
+			get {return this;}
 		}
 
 		public Page this[int index] {
