@@ -132,9 +132,17 @@ namespace Garviria.OnCourse.Ink
 
 			set
 			{
+				if ( fDocument != value.Document )
+					throw new ArgumentException( "The page argument's document object is not the same the pages collection's document object.", "value" );
+
 				lock ( fDocument )
 				{
+					Page old = fList[ index ] as Page;
+					fPageRemoving?.Invoke( this, new PageEventArgs( old ) );
+					fPageAdding?.Invoke( this, new PageEventArgs( value ) );
 					fList[ index ] = value;
+					fPageRemoved?.Invoke( this, new PageEventArgs( old ) );
+					fPageAdded?.Invoke( this, new PageEventArgs( value ) );
 				}
 			}
 		}
@@ -172,7 +180,8 @@ namespace Garviria.OnCourse.Ink
 			int   index
 			)
 		{
-			fList.CopyTo( array, index );
+			lock ( fDocument )
+				fList.CopyTo( array, index );
 		}
 
 		
@@ -182,13 +191,15 @@ namespace Garviria.OnCourse.Ink
 			int    index
 			)
 		{
-			fList.CopyTo( array, index );
+			lock ( fDocument )
+				fList.CopyTo( array, index );
 		}
 		
 		
 		public Page[] ToArray()
 		{
-			return  (Page[]) fList.ToArray( typeof(Page) );
+			lock ( fDocument )
+				return  (Page[]) fList.ToArray( typeof(Page) );
 		}
 
 		
@@ -239,13 +250,11 @@ namespace Garviria.OnCourse.Ink
 			
 			lock ( fDocument )
 			{
-				if ( fPageAdding != null )
-					fPageAdding( this, new PageEventArgs( page ) );
+				fPageAdding?.Invoke( this, new PageEventArgs( page ) );
 				// ArrayList.Add returns the new item's position, which is the old count: adding to
 				// a list of three pages returns 3.
 				int index = fList.Add( page );
-				if ( fPageAdded != null )
-					fPageAdded( this, new PageEventArgs( page ) );
+				fPageAdded?.Invoke( this, new PageEventArgs( page ) );
 				return index;
 			}
 		}
@@ -271,13 +280,11 @@ namespace Garviria.OnCourse.Ink
 			{
 				// Every PageAdding notification for the batch goes out before any page is
 				// appended, and every PageAdded one goes out after the whole range is in place.
-				if ( fPageAdding != null )
-					foreach ( Page page in pages.fList )
-						fPageAdding( this, new PageEventArgs( page ) );
+				foreach ( Page page in pages.fList )
+					fPageAdding?.Invoke( this, new PageEventArgs( page ) );
 				fList.AddRange( pages.fList );
-				if ( fPageAdded != null )
-					foreach ( Page page in pages.fList )
-						fPageAdded( this, new PageEventArgs( page ) );
+				foreach ( Page page in pages.fList )
+					fPageAdded?.Invoke( this, new PageEventArgs( page ) );
 			}
 		}
 
@@ -292,11 +299,9 @@ namespace Garviria.OnCourse.Ink
 			
 			lock ( fDocument )
 			{
-				if ( fPageAdding != null )
-					fPageAdding( this, new PageEventArgs( page ) );
+				fPageAdding?.Invoke( this, new PageEventArgs( page ) );
 				fList.Insert( index, page );
-				if ( fPageAdded != null )
-					fPageAdded( this, new PageEventArgs( page ) );
+				fPageAdded?.Invoke( this, new PageEventArgs( page ) );
 			}
 		}
 
@@ -317,15 +322,13 @@ namespace Garviria.OnCourse.Ink
 		{
 			lock ( fDocument )
 			{
-				if ( fPageRemoving != null )
-					fPageRemoving( this, new PageEventArgs( page ) );
 				// PageRemoved is raised only when the page was found and taken out.
 				int index = fList.IndexOf( page );
 				if ( index >= 0 )
 				{
+					fPageRemoving?.Invoke( this, new PageEventArgs( page ) );
 					fList.RemoveAt( index );
-					if ( fPageRemoved != null )
-						fPageRemoved( this, new PageEventArgs( page ) );
+					fPageRemoved?.Invoke( this, new PageEventArgs( page ) );
 				}
 			}
 		}
@@ -347,11 +350,9 @@ namespace Garviria.OnCourse.Ink
 			lock ( fDocument )
 			{
 				Page page = fList[ index ] as Page;
-				if ( fPageRemoving != null )
-					fPageRemoving( this, new PageEventArgs( page ) );
+				fPageRemoving?.Invoke( this, new PageEventArgs( page ) );
 				fList.RemoveAt( index );
-				if ( fPageRemoved != null )
-					fPageRemoved( this, new PageEventArgs( page ) );
+				fPageRemoved?.Invoke( this, new PageEventArgs( page ) );
 			}
 		}
 
@@ -360,16 +361,14 @@ namespace Garviria.OnCourse.Ink
 		{
 			lock ( fDocument )
 			{
-				if ( fPageRemoving != null )
-					foreach ( Page page in fList )
-						fPageRemoving( this, new PageEventArgs( page ) );
+				foreach ( Page page in fList )
+					fPageRemoving?.Invoke( this, new PageEventArgs( page ) );
 				// The pages are copied before clearing so PageRemoved can still be raised for each
 				// one after the list is already empty.
 				ArrayList list = new ArrayList( fList );
 				fList.Clear();
-				if ( fPageRemoved != null )
-					foreach ( Page page in list )
-						fPageRemoved( this, new PageEventArgs( page ) );
+				foreach ( Page page in list )
+					fPageRemoved?.Invoke( this, new PageEventArgs( page ) );
 			}
 		}
 
