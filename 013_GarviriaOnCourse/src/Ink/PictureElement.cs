@@ -94,20 +94,22 @@ namespace Garviria.OnCourse.Ink
         private bool CompressIfNeeded(Stream imageStream)
         {
             // Decodes the stream only to read its RawFormat; this decoded image is not kept.
-            Image image = Image.FromStream(imageStream);
-            // Only BMP and in-memory bitmaps are re-encoded as lossless PNG. Returns true when
-            // fBytes was set here, or false when the caller must copy the raw bytes.
-            if (image.RawFormat.Equals(ImageFormat.Bmp) || image.RawFormat.Equals(ImageFormat.MemoryBmp))
+            using (Image image = Image.FromStream(imageStream))
             {
-                Stream out2 = new MemoryStream();
-                out2.Seek(0, SeekOrigin.Begin);
-                image.Save(out2, ImageFormat.Png);
-                this.fBytes = new byte[out2.Length];
-                out2.Seek(0, SeekOrigin.Begin);
-                out2.Read(fBytes, 0, fBytes.Length);
-                return true;
+                // Only BMP and in-memory bitmaps are re-encoded as lossless PNG. Returns true when
+                // fBytes was set here, or false when the caller must copy the raw bytes.
+                if (image.RawFormat.Equals(ImageFormat.Bmp) || image.RawFormat.Equals(ImageFormat.MemoryBmp))
+                {
+                    Stream out2 = new MemoryStream();
+                    out2.Seek(0, SeekOrigin.Begin);
+                    image.Save(out2, ImageFormat.Png);
+                    this.fBytes = new byte[out2.Length];
+                    out2.Seek(0, SeekOrigin.Begin);
+                    out2.Read(fBytes, 0, fBytes.Length);
+                    return true;
+                }
+                return false;
             }
-            return false;
         }
 
         #region Rendering
@@ -150,8 +152,10 @@ namespace Garviria.OnCourse.Ink
                             // flag's back colour with a 2-wide pen; other flags draw no border.
                             if (flag.IconIndex == 80)
                             {
-                                Pen p = new Pen(flag.BackColor, 2);
-                                args.Graphics.DrawRectangle(p, BoundingBox);
+                                using (Pen p = new Pen(flag.BackColor, 2))
+                                {
+                                    args.Graphics.DrawRectangle(p, BoundingBox);
+                                }
                                 break;
                             }
                         }
