@@ -53,8 +53,8 @@ namespace Garviria.OnCourse.Ink {
 		}
 		protected PixelMap(int logPixels, Graphics graphics, float scale) {
 			_UnitsFromGraphic(out fPixels, out fScale, graphics, logPixels);
-			// The caller's scale replaces the one derived from the Graphics page scale.
-			fScale = scale;
+			// The caller's scale replaces the Graphics page scale, keeping any fractional DPI compensation.
+			fScale = scale * (fScale / graphics.PageScale);
 		}
 
 		/// <summary>
