@@ -238,6 +238,7 @@ namespace Garviria.OnCourse.Ink
           // width of 25400 at 96 dpi gives 960 pixels.
           Size size = new Size(fWebParts.Width * (int)g.DpiX / 2540, 
                                fWebParts.Height * (int)g.DpiY / 2540);
+          g.Dispose();
           fThread.WebBrowser.Size = size;
 
           fWebUrl = fWebParts[0].Location;
@@ -281,6 +282,8 @@ namespace Garviria.OnCourse.Ink
       }
       
       graphics.Clip = saveRegion;
+      saveRegion.Dispose();
+      region.Dispose();
 
       Microsoft.Ink.Ink ink;
       // Ink that lies wholly inside the clip is drawn as is. Otherwise a clone is clipped, so the
@@ -341,6 +344,7 @@ namespace Garviria.OnCourse.Ink
           Graphics g = fThread.WebBrowser.CreateGraphics();
           Size size = new Size(fWebParts.Width * (int)g.DpiX / 2540, 
             fWebParts.Height * (int)g.DpiY / 2540);
+          g.Dispose();
           fThread.WebBrowser.Size = size;
 
           fWebUrl = fWebParts[0].Location;
@@ -577,6 +581,7 @@ namespace Garviria.OnCourse.Ink
               rect.Top * 2540 / (int)g.DpiY, rect.Bottom * 2540 / (int)g.DpiY, 50, "HTML Element Leaf"));
           }
         }
+        g.Dispose();
       }
     }
 
@@ -679,8 +684,8 @@ namespace Garviria.OnCourse.Ink
         if( xScale != 1.0 || yScale != 1.0 )
         {
           Size size = new Size(
-            Math.Min((int)(width / xScale), fWebParts.Width * xDpi / 2540 + offset.X),
-            Math.Min((int)(height / yScale), fWebParts.Height * yDpi / 2540 + offset.Y));
+            Math.Min((int)(width / xScale), fWebParts.Width * xDpi / 2540 + (int)(offset.X / xScale)),
+            Math.Min((int)(height / yScale), fWebParts.Height * yDpi / 2540 + (int)(offset.Y / yScale)));
           
           IntPtr hDcMem = Win32.CreateCompatibleDC(hdc);
           IntPtr hBitmap = Win32.CreateCompatibleBitmap(hdc, width, height);
@@ -696,7 +701,7 @@ namespace Garviria.OnCourse.Ink
               Win32.POINT oldOrg = new Win32.POINT();
               // Shifting the viewport origin makes the tile at (x, y) of the content land at the
               // bitmap's origin, offset by the transform's translation.
-              Win32.SetViewportOrgEx(hDcMem, offset.X - x, offset.Y - y, ref oldOrg);
+              Win32.SetViewportOrgEx(hDcMem, (int)(offset.X / xScale) - x, (int)(offset.Y / yScale) - y, ref oldOrg);
 
               Garviria.Win32.IHTMLElementRender htmlElementRender = fDocument2.body as Garviria.Win32.IHTMLElementRender;
               if( htmlElementRender != null )
