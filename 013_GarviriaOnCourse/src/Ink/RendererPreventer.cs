@@ -73,7 +73,7 @@ namespace Garviria.OnCourse.Ink
 			}
 
 			// The status is examined only when index is above zero, and only once per range entry.
-			if (index > 0)
+			if (index > 0 && index < descriptions.Count)
 			{
 				if (fFirstPackets)
 				{
@@ -124,7 +124,7 @@ namespace Garviria.OnCourse.Ink
 				{
 					InvisibleMode(true);
 				}
-				else
+				else if ((fPreviousPacketStatus & StatusInRange) == StatusNone)
 				{
 					InvisibleMode(false);
 				}
