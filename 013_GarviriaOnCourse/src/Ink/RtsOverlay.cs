@@ -14,6 +14,7 @@ namespace Garviria.OnCourse.Ink
   using System.Drawing;
   using System.Drawing.Drawing2D;
   using System.Reflection;
+  using System.Runtime.InteropServices;
   using System.Windows.Forms;
   using Microsoft.Ink;
   using Microsoft.StylusInput;
@@ -342,6 +343,18 @@ namespace Garviria.OnCourse.Ink
     }
 
     /// <summary>
+    /// Disposes the stylus being replaced and takes back the count that Initialize adds again.
+    /// </summary>
+    private void ReleaseStylus()
+    {
+      if (fRealTimeStylus != null)
+      {
+        fRealTimeStylus.Dispose();
+        fEnableStylus--;
+      }
+    }
+
+    /// <summary>
     /// The window handle to receive input from.
     /// </summary>
     /// <value>A window handle.</value>
@@ -353,6 +366,7 @@ namespace Garviria.OnCourse.Ink
         // Initialize to register the plugins on it. fAttachedControl is cleared because input now
         // comes from a raw handle.
         fAttachedControl = null;
+        ReleaseStylus();
         fRealTimeStylus = new RealTimeStylus(value);
         DynamicRenderer renderer = new DynamicRenderer(value);
         renderer.Enabled = true;
@@ -362,6 +376,7 @@ namespace Garviria.OnCourse.Ink
         fLassoRenderer = lasso;
         fHandle = value;
         Initialize();
+        fRealTimeStylus.Enabled = Enabled;
       }
       get
       {
@@ -379,6 +394,7 @@ namespace Garviria.OnCourse.Ink
       {
         // Same rebuild as the Handle setter, but bound to the control, with fHandle taken from it.
         fAttachedControl = value;
+        ReleaseStylus();
         fRealTimeStylus = new RealTimeStylus(value);
         DynamicRenderer renderer = new DynamicRenderer(value);
         renderer.Enabled = true;
@@ -388,6 +404,7 @@ namespace Garviria.OnCourse.Ink
         fLassoRenderer = lasso;
         fHandle = value.Handle;
         Initialize();
+        fRealTimeStylus.Enabled = Enabled;
       }
       get
       {
@@ -1180,11 +1197,22 @@ namespace Garviria.OnCourse.Ink
     public void Invalidate(Rectangle rectangle)
     {
       // Takes an ink-space rectangle, converts it to pixels and grows it by 7 pixels on each side
-      // before invalidating the control that owns fHandle.
+      // before invalidating the attached control, or else the window fHandle.
       Rectangle r = this.InkSpaceToPixel(rectangle);
       r.Inflate(7, 7);
-      Control.FromHandle(fHandle).Invalidate(r);
+      Control control = fAttachedControl ?? Control.FromHandle(fHandle);
+      if (control != null)
+      {
+        control.Invalidate(r);
+      }
+      else
+      {
+        InvalidateRect(fHandle, new int[] { r.Left, r.Top, r.Right, r.Bottom }, true);
+      }
     }
+
+    [DllImport("user32.dll")]
+    private static extern bool InvalidateRect(IntPtr hWnd, int[] lpRect, bool bErase);
 
     /// <summary>
     /// Refreshes the pen trails that are still being rendered on the screen.
@@ -1757,12 +1785,18 @@ namespace Garviria.OnCourse.Ink
                 if (fDefaultDrawingAttributes.PenTip == PenTip.Ball)
                 {
                   g.FillEllipse(System.Drawing.Brushes.White, hotspotRect);
-                  g.FillEllipse(new System.Drawing.SolidBrush(fDefaultDrawingAttributes.Color), rect);
+                  using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(fDefaultDrawingAttributes.Color))
+                  {
+                    g.FillEllipse(brush, rect);
+                  }
                 }
                 else
                 {
                   g.FillRectangle(System.Drawing.Brushes.White, hotspotRect);
-                  g.FillRectangle(new System.Drawing.SolidBrush(fDefaultDrawingAttributes.Color), rect);
+                  using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(fDefaultDrawingAttributes.Color))
+                  {
+                    g.FillRectangle(brush, rect);
+                  }
                 }
               }
               // The icon handle from GetHicon is stored in LastCursor, so it is destroyed when
@@ -1795,7 +1829,13 @@ namespace Garviria.OnCourse.Ink
           // erase draws a square the size of the eraser.
           if (this.EraserMode == InkOverlayEraserMode.StrokeErase)
           {
-            fStrokeEraseIcon = new Icon(Assembly.GetExecutingAssembly().GetManifestResourceStream("Garviria.OnCourse.Ink.strokeerase.ico"));
+            if (fStrokeEraseIcon == null)
+            {
+              using (System.IO.Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Garviria.OnCourse.Ink.strokeerase.ico"))
+              {
+                fStrokeEraseIcon = new Icon(stream);
+              }
+            }
             hicon = fStrokeEraseIcon.Handle;
           }
           else
@@ -1818,8 +1858,12 @@ namespace Garviria.OnCourse.Ink
             {
               using (Graphics g = Graphics.FromImage(bitmap))
               {
-                g.FillRectangle(new System.Drawing.SolidBrush(System.Drawing.Color.White), rect);
-                g.DrawRectangle(new System.Drawing.Pen(System.Drawing.Color.Black), rect);
+                using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(System.Drawing.Color.White))
+                using (System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.Black))
+                {
+                  g.FillRectangle(brush, rect);
+                  g.DrawRectangle(pen, rect);
+                }
               }
               hicon = bitmap.GetHicon();
             }
@@ -1831,7 +1875,7 @@ namespace Garviria.OnCourse.Ink
           fLastCursor.Mode  = fCurrentMode;
           fLastCursor.EraserMode = this.EraserMode;
           fLastCursor.Width = this.EraserWidth;
-          fLastCursor.Icon = hicon;
+          fLastCursor.Icon = (fStrokeEraseIcon != null && hicon == fStrokeEraseIcon.Handle) ? IntPtr.Zero : hicon;
         }
       }
       else if (fCurrentMode is LassoMode)
@@ -2373,6 +2417,11 @@ namespace Garviria.OnCourse.Ink
       {
         fLastCursor.Dispose();
         fLastCursor = null;
+      }
+      if (fStrokeEraseIcon != null)
+      {
+        fStrokeEraseIcon.Dispose();
+        fStrokeEraseIcon = null;
       }
       if (fInkRenderer != null)
       {
