@@ -702,11 +702,11 @@ namespace Garviria.OnCourse.Ink
 										// reported as one range and one rectangle.
 										range3.Length += range2.Length;
 										characterCursor2 += range2.Length;
-										int nextLine = element.GetCursorLine( characterCursor ).Index;
+										int nextLine = element.GetCursorLine( range2.Cursor ).Index;
 										Rectangle nextFoundBox = Rectangle.Empty;
-										CaretPlacement cp2 = element.GetCursorCaret( range3.Cursor, scale.X, scale.Y );
+										CaretPlacement cp2 = element.GetCursorCaret( range2.Cursor, scale.X, scale.Y );
 										nextFoundBox.X = cp2.X;
-										nextFoundBox.Width = element.GetCursorCaret( Math.Min( range3.Cursor + range3.Length, element.GetEndOfLineCursor( nextLine ) ), scale.X, scale.Y ).X - cp2.X;
+										nextFoundBox.Width = element.GetCursorCaret( Math.Min( range2.Cursor + range2.Length, element.GetEndOfLineCursor( nextLine ) ), scale.X, scale.Y ).X - cp2.X;
 										nextFoundBox.Y = cp2.Y - cp2.Ascent;
 										nextFoundBox.Height = cp2.Ascent + cp2.Descent;
 										foundBox = Rectangle.Union( foundBox, nextFoundBox );
