@@ -319,7 +319,7 @@ namespace Garviria.OnCourse.Ink
 						}
 					}
 
-					if ( ( allowedSourceLocations & SnapLocations.Horizontal ) == 0 && ( allowedSourceLocations & SnapLocations.Right ) == SnapLocations.Right )
+					if ( ( snapInfo.SourceLocations & SnapLocations.Horizontal ) == 0 && ( allowedSourceLocations & SnapLocations.Right ) == SnapLocations.Right )
 					{
 						if ( Math.Abs( bottomDistance ) <= LINE_TOLERANCE )
 						{
@@ -383,7 +383,7 @@ namespace Garviria.OnCourse.Ink
 						}
 					}
 
-					if ( ( allowedSourceLocations & SnapLocations.Vertical ) == 0 && ( allowedSourceLocations & SnapLocations.Top ) == SnapLocations.Top )
+					if ( ( snapInfo.SourceLocations & SnapLocations.Vertical ) == 0 && ( allowedSourceLocations & SnapLocations.Top ) == SnapLocations.Top )
 					{
 						if ( Math.Abs( topDistance ) <= LINE_TOLERANCE )
 						{
@@ -644,10 +644,12 @@ namespace Garviria.OnCourse.Ink
 		/// </summary>
 		private Scale2d GetScale() 
 		{
-			Matrix matrix = new Matrix();
-			matrix.Multiply( this.Overlay.ObjectTransform, MatrixOrder.Prepend );
-			matrix.Multiply( this.Overlay.ViewTransform, MatrixOrder.Prepend );
-			return new Scale2d( matrix.Elements[0], matrix.Elements[3] );
+			using ( Matrix matrix = new Matrix() )
+			{
+				matrix.Multiply( this.Overlay.ObjectTransform, MatrixOrder.Prepend );
+				matrix.Multiply( this.Overlay.ViewTransform, MatrixOrder.Prepend );
+				return new Scale2d( matrix.Elements[0], matrix.Elements[3] );
+			}
 		}
 		/// <summary>
 		/// Moves the caret to an ink-space point and sizes it from fNowhereAttributes.Font measured
@@ -904,6 +906,7 @@ namespace Garviria.OnCourse.Ink
 					// selected, and is then kept in fTxtRange.
 					Point anchor = new Point( (int)(htmlSelection.AnchorPoint.X * graphics.DpiX / 2540f ) + doc.offsetLeft, (int)(htmlSelection.AnchorPoint.Y * graphics.DpiY / 2540f ) + doc.offsetTop );
 					Point cursor = new Point( (int)(htmlSelection.CursorPoint.X * graphics.DpiX / 2540f ) + doc.offsetLeft, (int)(htmlSelection.CursorPoint.Y * graphics.DpiY / 2540f ) + doc.offsetTop );
+					graphics.Dispose();
 					editRange.moveToPoint( anchor.X, anchor.Y );
 					IHTMLTxtRange editRange2 = fDocument2.selection.createRange() as IHTMLTxtRange;
 					editRange2.moveToPoint( cursor.X, cursor.Y );
