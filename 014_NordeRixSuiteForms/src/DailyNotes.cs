@@ -954,6 +954,7 @@ namespace NordeRixSuiteForms
                 catch (Exception exc)
                 {
                     ErrorReporting.ReportErrorToGarviria(exc, "An error occured while creating a new DailyNote");                    
+                    return;
                 }
                 finally
                 {
