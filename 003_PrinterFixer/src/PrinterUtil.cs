@@ -539,6 +539,7 @@ namespace PrinterFixer
             }
 
             String strSourcePath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonProgramFiles) + fAgilPrtDriverPath;
+            bool copied = false;
 
             if (File.Exists(strSourcePath))
             {
@@ -548,10 +549,10 @@ namespace PrinterFixer
                 {
                     // The third argument true lets the copy overwrite the existing file.
                     File.Copy(strSourcePath, strPrtFilePath, true);
+                    copied = true;
                 }
                 catch (System.Exception e)
                 {
-                    // A copy failure is only logged and does not change the result.
                     String MSG_FILE_COPY_ERROR = "Unable to copy the latest version of the Garviria Printer Port (AgilPrt.dll)" + Environment.NewLine;
                     logText += MSG_FILE_COPY_ERROR;
                     logText += "  Exception: " + e.Message + Environment.NewLine;
@@ -569,8 +570,8 @@ namespace PrinterFixer
                 System.Threading.Thread.Sleep(1000);
             }
 
-            // This line and the true result are reached on every path, so the log lines above are
-            // what tell whether the copy happened.
+            if (!copied)
+                return false;
             logText += "Fixed the Garviria Printer Port (AgilPrt.dll)" + Environment.NewLine;
 
             return true;
@@ -798,16 +799,17 @@ namespace PrinterFixer
                         {
                             // Opened read-only just to read Port. Because a missing Port defaults
                             // to an empty string, such keys are never deleted.
-                            RegistryKey printerKey = key.OpenSubKey(registryDriver);
-                            if (printerKey != null)
+                            String printerPort = string.Empty;
+                            using (RegistryKey printerKey = key.OpenSubKey(registryDriver))
                             {
-                                String printerPort = printerKey.GetValue("Port", string.Empty).ToString();
-                                if (printerPort == "Garviria Capture Port")
-                                {
-                                    // Removes the subkey and everything below it through the
-                                    // writable parent key.
-                                    key.DeleteSubKeyTree(registryDriver);
-                                }
+                                if (printerKey != null)
+                                    printerPort = printerKey.GetValue("Port", string.Empty).ToString();
+                            }
+                            if (printerPort == "Garviria Capture Port")
+                            {
+                                // Removes the subkey and everything below it through the
+                                // writable parent key.
+                                key.DeleteSubKeyTree(registryDriver);
                             }
                         }
                     }
