@@ -97,7 +97,7 @@ namespace Garviria.OnCourse.Ink
 		{
 			get 
 			{
-				return null;
+				return this;
 			}
 		}
 
