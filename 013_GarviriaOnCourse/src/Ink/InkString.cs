@@ -201,6 +201,7 @@ namespace Garviria.OnCourse.Ink
                         // tall, whatever its original size.
                         ink.Strokes.Scale(500f / inkHeight, 500f / inkHeight);
                     byte[] inkData = ink.Save(PersistenceFormat.Base64InkSerializedFormat);
+                    ink.Dispose();
                     // The saved bytes are base64 text, whose alphabet contains none of the grammar
                     // characters, so the ink section needs no escaping. The first seven bytes and
                     // the last byte are left out of what is appended.
@@ -260,6 +261,7 @@ namespace Garviria.OnCourse.Ink
                         builder.Append(Escape(selected[0].ToString()));
                         builder.Append(InkSeparator);
                         byte[] inkData = ink.Save(PersistenceFormat.Base64InkSerializedFormat);
+                        ink.Dispose();
                         builder.Append(Encoding.UTF8.GetString(inkData, 7, inkData.Length - 8));
                         builder.Append(InkClose);
                     }
@@ -277,6 +279,7 @@ namespace Garviria.OnCourse.Ink
                 builder.Append('?');
                 builder.Append(InkSeparator);
                 byte[] inkData = ink.Save(PersistenceFormat.Base64InkSerializedFormat);
+                ink.Dispose();
                 builder.Append(Encoding.UTF8.GetString(inkData, 7, inkData.Length - 8));
                 builder.Append(InkClose);
             }
