@@ -294,8 +294,10 @@ namespace Garviria.OnCourse.Ink
         public override object Clone()
         {
             // Copies the byte array so the clone and the original never share a buffer; the copy
-            // decodes its own image on its first draw.
-            return new PictureElement(this.Page, BoundingBox, (byte[])fBytes.Clone());
+            // decodes its own image on its first draw. The flags go with it.
+            PictureElement picture = new PictureElement(this.Page, BoundingBox, (byte[])fBytes.Clone());
+            picture.SetFlags(GetFlags());
+            return picture;
         }
         #endregion
     }
