@@ -144,8 +144,8 @@ namespace Garviria.OnCourse.Ink.EditOperations {
 						foreach (StrokeId id in strokeIds) {
 							int j = id.Id;
 							if (j == fOldIds[0].Id) {
-								foreach (int newStrokeId in fNewIds) {
-									newStrokeIds.Add(newStrokeId);
+								foreach (StrokeId newStrokeId in fNewIds) {
+									newStrokeIds.Add(newStrokeId.Id);
 								}
 							} else {
 								newStrokeIds.Add(j);
