@@ -227,6 +227,7 @@ namespace Garviria.OnCourse.Ink.Converters
 				if (writer != null)
 					writer.Dispose();
 			}
+			rtfBox.Dispose();
 		}
 		
 		/// <summary>
