@@ -204,8 +204,8 @@ namespace Garviria.OnCourse.Dialogs
                         // Shrinking by SPACE/2 on each side leaves a white margin. A 20 by 20 cell
                         // gives a 16 by 16 swatch.
                         r.Inflate(-SPACE / 2, -SPACE / 2);
-                        SolidBrush br = new SolidBrush(color);
-                        e.Graphics.FillRectangle(br, r);
+                        using (SolidBrush br = new SolidBrush(color))
+                            e.Graphics.FillRectangle(br, r);
                         e.Graphics.DrawRectangle(Pens.Gray, r);
                     }
                 }
@@ -319,6 +319,7 @@ namespace Garviria.OnCourse.Dialogs
                     Close();
                     DialogResult = dialog.ShowDialog(this.Parent);
                     fCurrentColor = dialog.Color;
+                    dialog.Dispose();
                     if (DialogResult == DialogResult.OK) 
                     {
                         // An accepted colour is appended to the shared collection, so it shows in
@@ -417,8 +418,8 @@ namespace Garviria.OnCourse.Dialogs
                     {
                         color = fColors[index];
                     }
-                    SolidBrush br = new SolidBrush(color);
-                    gr.FillRectangle(br, r);
+                    using (SolidBrush br = new SolidBrush(color))
+                        gr.FillRectangle(br, r);
                     gr.DrawRectangle(Pens.Gray, r);
                 }
             }
@@ -453,8 +454,8 @@ namespace Garviria.OnCourse.Dialogs
                     {
                         color = fColors[index];
                     }
-                    SolidBrush br = new SolidBrush(color);
-                    gr.FillRectangle(br, r);
+                    using (SolidBrush br = new SolidBrush(color))
+                        gr.FillRectangle(br, r);
                     gr.DrawRectangle(Pens.Gray, r);
                 }
             }
@@ -471,18 +472,20 @@ namespace Garviria.OnCourse.Dialogs
                 bColor = Color.FromKnownColor(KnownColor.Info);
                 hColor = Color.FromKnownColor(KnownColor.Highlight);
             }
+            // Uses the same font and format as MeasureString, so the widths measured in Load
+            // match the drawn text.
             using (Graphics gr = this.fPanel.CreateGraphics())
+            using (SolidBrush brush = new SolidBrush(bColor))
+            using (Pen pen = new Pen(hColor))
+            using (StringFormat format = new StringFormat())
+            using (FontFamily family = new FontFamily("Arial"))
+            using (Font font = new Font("Arial", 8, Format.GetSafeFontStyle(family, FontStyle.Regular)))
             {
-                gr.FillRectangle(new SolidBrush(bColor), rectangle);
-                gr.DrawRectangle(new Pen(hColor), rectangle);
-                StringFormat format = new StringFormat();
+                gr.FillRectangle(brush, rectangle);
+                gr.DrawRectangle(pen, rectangle);
                 format.Alignment = StringAlignment.Center;
                 format.LineAlignment = StringAlignment.Center;
                 format.Trimming = StringTrimming.None;
-                FontFamily family = new FontFamily("Arial");
-                // Uses the same font and format as MeasureString, so the widths measured in Load
-                // match the drawn text.
-                Font font = new Font("Arial", 8, Format.GetSafeFontStyle(family, FontStyle.Regular));
                 gr.DrawString(text, font, Brushes.Black, rectangle, format);
             }
         }
@@ -490,13 +493,13 @@ namespace Garviria.OnCourse.Dialogs
         private SizeF MeasureString(string text)
         {
             using (Graphics gr = this.fPanel.CreateGraphics())
+            using (StringFormat format = new StringFormat())
+            using (FontFamily family = new FontFamily("Arial"))
+            using (Font font = new Font("Arial", 8, Format.GetSafeFontStyle(family, FontStyle.Regular)))
             {
-                StringFormat format = new StringFormat();
                 format.Alignment = StringAlignment.Center;
                 format.LineAlignment = StringAlignment.Center;
                 format.Trimming = StringTrimming.None;
-                FontFamily family = new FontFamily("Arial");
-                Font font = new Font("Arial", 8, Format.GetSafeFontStyle(family, FontStyle.Regular));
                 // The 1000-pixel layout width keeps a label on one line unless it is longer than
                 // that.
                 return gr.MeasureString(text, font, 1000, format);
