@@ -1416,12 +1416,12 @@ namespace Garviria.OnCourse {
 
                 // Now the shadow
                 graphics.SetClip(tabPath);
-                graphics.Transform.Translate(shadowOffset.X, shadowOffset.Y);
+                graphics.TranslateTransform(shadowOffset.X, shadowOffset.Y);
                 graphics.DrawPath(shadow, tabPath);
-                graphics.Transform.Translate(-shadowOffset.X, shadowOffset.Y);
+                graphics.TranslateTransform(-2 * shadowOffset.X, 0);
                 graphics.DrawPath(shadow, tabPath);
                 graphics.ResetClip();
-                graphics.Transform.Translate(shadowOffset.X, -shadowOffset.Y);
+                graphics.TranslateTransform(shadowOffset.X, -shadowOffset.Y);
                 graphics.DrawPath(outline, tabPath);
                 graphics.Restore(state);
 
