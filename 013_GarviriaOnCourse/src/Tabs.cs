@@ -1259,6 +1259,7 @@ namespace Garviria.OnCourse {
         /// ms after resizing settles.
         /// </summary>
         protected override void OnSizeChanged(EventArgs e) {
+            base.OnSizeChanged(e);
             // We do this to handle scrollbars diasappearing etc
             fSizeTimer.Stop();
             fSizeTimer.Start();
@@ -1281,6 +1282,7 @@ namespace Garviria.OnCourse {
                     break;
             }
             UpdateTabPaths();
+            base.OnDockChanged(e);
         }
         #endregion
         #region Private Helper Methods
