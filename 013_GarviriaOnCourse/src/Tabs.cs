@@ -696,6 +696,7 @@ namespace Garviria.OnCourse {
         /// tab if it now points at or past one beyond that tab.
         /// </summary>
         public void RemoveTab(int index) {
+            int visibleIndex = index;
             index = GetIndexFromVisible(index);
             if(index >= 0 && index < fTabs.Count) {
                 TabInformation ti = (TabInformation) fTabs[index];
@@ -707,10 +708,23 @@ namespace Garviria.OnCourse {
                 if(fLastVisible >= lastIndex) {
                     fLastVisible = GetIndexFromVisible(Count - 1);
                 }
-                // After removal the highest visible index is Count - 1, so an entry equal to Count
-                // no longer names a tab and is dropped from the selection.
-                if(fSelection.Contains(Count)) {
-                    fSelection.Remove(Count);
+                // Selected tabs after the removed one move down one visible index, so the selection
+                // keeps naming the same tabs. The removed tab is dropped from it as Remove would:
+                // the lowest remaining tab becomes the last selected and SelectionChanged is raised.
+                int last = fSelection.LastSelection;
+                int[] selected = fSelection.ToArray();
+                fSelection.ClearInternal();
+                foreach(int i in selected) {
+                    if(i != visibleIndex) {
+                        fSelection.AddInternal(i > visibleIndex ? i - 1 : i);
+                    }
+                }
+                if(fSelection.Count > 0) {
+                    fSelection.AddInternal(last == visibleIndex ? fSelection[0] : (last > visibleIndex ? last - 1 : last));
+                }
+                if(fSelection.Count < selected.Length) {
+                    Invalidate();
+                    OnSelectionChanged(this, new EventArgs());
                 }
                 RefreshTabPositions();
             }
