@@ -909,7 +909,6 @@ namespace Garviria.OnCourse {
         /// </summary>
         public int HitTestInsert(int x, int y, int insertOverlap) {
             Point pt = new Point(x, y);
-            Graphics g = Graphics.FromHwnd(IntPtr.Zero);
             for(int i = 0; i < fTabs.Count; i++) {
                 TabInformation theTab = (TabInformation) fTabs[i];
                 if(fFirstVisible > i || fLastVisible < i || (!fShowInactiveTabs && !theTab.Active)) {
@@ -1217,6 +1216,7 @@ namespace Garviria.OnCourse {
                     e.Graphics.FillRectangle(brush, 0, ClientRectangle.Bottom - 1, ClientRectangle.Right, BorderThickness); // Bottom
                     break;
             }
+            brush.Dispose();
             // The selected tab is drawn last among the tabs so it covers the border line and its
             // overlapping neighbours.
             int vi = GetIndexFromVisible(Selection.LastSelection);
