@@ -437,6 +437,23 @@ namespace OnCourseInk.Tests
 		}
 
 		[Fact]
+		public void ACopiedShapeKeepsItsFlags()
+		{
+			Document document = new Document();
+			Page page = new Page(document);
+			document.Pages.Add(page);
+			Flags important = new Flags();
+			important.Add(Flags.StandardFlags[2]);
+			Rectangle box = new Rectangle(1000, 1000, 2000, 1000);
+			foreach (ShapeElement shape in new ShapeElement[] { new RectangleElement(page, box), new EllipseElement(page, box),
+				new DiamondElement(page, box), new TriangleElement(page, box, TriangleType.IsoscelesUp), new StarElement(page, box), new LineElement(page, box) })
+			{
+				shape.SetFlags(important);
+				Assert.Equal("Important", ((ShapeElement)shape.Clone()).GetFlags()[0].TypeName);
+			}
+		}
+
+		[Fact]
 		public void TextKeepsParagraphsLevelsAndFontsThroughSaveAndLoad()
 		{
 			Document document = new Document();

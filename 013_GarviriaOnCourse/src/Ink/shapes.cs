@@ -108,11 +108,13 @@ namespace Garviria.OnCourse.Ink {
 		}
 		/// <summary>Returns a new copy of the shape.</summary>
 		public override object Clone() {
-			// The copy carries over the page, bounding box and both colours.
-			return new RectangleElement(Page, BoundingBox) {
+			// The copy carries over the page, bounding box, both colours and the flags.
+			RectangleElement rec = new RectangleElement(Page, BoundingBox) {
 				LineColor = LineColor,
 				FillColor = FillColor
 			};
+			rec.SetFlags(GetFlags());
+			return rec;
 		}
 	}
 
@@ -184,10 +186,12 @@ namespace Garviria.OnCourse.Ink {
 		}
 		/// <summary>Returns a new copy of the shape.</summary>
 		public override object Clone() {
-			return new EllipseElement(Page, BoundingBox) {
+			EllipseElement ellipse = new EllipseElement(Page, BoundingBox) {
 				LineColor = LineColor,
 				FillColor = FillColor
 			};
+			ellipse.SetFlags(GetFlags());
+			return ellipse;
 		}
 	}
 	/// <summary>Represents a diamond shape.</summary>
@@ -266,10 +270,12 @@ namespace Garviria.OnCourse.Ink {
 		}
 		/// <summary>Returns a new copy of the shape.</summary>
 		public override object Clone() {
-			return new DiamondElement(Page, BoundingBox) {
+			DiamondElement diamond = new DiamondElement(Page, BoundingBox) {
 				LineColor = LineColor,
 				FillColor = FillColor
 			};
+			diamond.SetFlags(GetFlags());
+			return diamond;
 		}
 	}
 
@@ -402,10 +408,12 @@ namespace Garviria.OnCourse.Ink {
 		}
 		/// <summary>Returns a new copy of the shape.</summary>
 		public override object Clone() {
-			return new TriangleElement(Page, BoundingBox, Type) {
+			TriangleElement triangle = new TriangleElement(Page, BoundingBox, Type) {
 				LineColor = LineColor,
 				FillColor = FillColor
 			};
+			triangle.SetFlags(GetFlags());
+			return triangle;
 		}
 	}
 
@@ -515,10 +523,12 @@ namespace Garviria.OnCourse.Ink {
 		}
 		/// <summary>Returns a new copy of the shape.</summary>
 		public override object Clone() {
-			return new StarElement(Page, BoundingBox) {
+			StarElement star = new StarElement(Page, BoundingBox) {
 				LineColor = LineColor,
 				FillColor = FillColor
 			};
+			star.SetFlags(GetFlags());
+			return star;
 		}
 	}
 
@@ -903,7 +913,7 @@ namespace Garviria.OnCourse.Ink {
 		public override object Clone() {
 			// The box is passed to the constructor and Start and End are then set, so the copy's
 			// box is rebuilt from the copied endpoints.
-			return new LineElement(Page, BoundingBox) {
+			LineElement line = new LineElement(Page, BoundingBox) {
 				LineColor = LineColor,
 				FillColor = FillColor,
 				Start = Start,
@@ -911,6 +921,8 @@ namespace Garviria.OnCourse.Ink {
 				StartArrow = StartArrow,
 				EndArrow = EndArrow
 			};
+			line.SetFlags(GetFlags());
+			return line;
 		}
 	}
 	/// <summary>Represent a temporary shape.</summary>
