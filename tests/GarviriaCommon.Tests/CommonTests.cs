@@ -41,6 +41,22 @@ namespace GarviriaCommon.Tests
 			Point middle = new Point(second.Left + second.Width / 2, second.Top + second.Height / 2);
 			Assert.Equal(1, tabs.HitTest(middle.X, middle.Y));
 		}
+
+		[Fact]
+		public void RelabelAndRemoveKeepTheTabsChainedAndTheSelectedTab()
+		{
+			Tabs tabs = new Tabs();
+			tabs.Size = new Size(600, 30);
+			tabs.AddTab("One", Color.Red);
+			tabs.AddTab("Two", Color.Blue);
+			tabs.AddTab("Three", Color.Green);
+			tabs.SetTabLabel(0, "A much longer first label");
+			Assert.Equal(tabs.GetTabRectangle(0).Right, tabs.GetTabRectangle(1).Left);
+			tabs.Selection = 2;
+			tabs.RemoveTab(1);
+			Assert.Equal(tabs.GetTabRectangle(0).Right, tabs.GetTabRectangle(1).Left);
+			Assert.Equal("Three", tabs.GetTabLabel(tabs.Selection));
+		}
 	}
 
 	public class FlagImagesTests
