@@ -207,6 +207,22 @@ namespace PrinterTools.Tests
 		}
 
 		[Fact]
+		public void AnInstalledVersionEqualToTheListedOneIsFound()
+		{
+			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Blackboard\Backpack"))
+				key.SetValue("ProductVersion", "2.5.2200");
+			try
+			{
+				using (Form form = (Form)Activator.CreateInstance(typeof(PrinterFixer.Form1)))
+					Assert.Contains("Blackboard Backpack 2.5 is installed", ((TextBox)Field(form, "textBox1")).Text);
+			}
+			finally
+			{
+				Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Blackboard\Backpack");
+			}
+		}
+
+		[Fact]
 		public void ChecksRejectWhatDiffersFromTheCapturePrinterSetup()
 		{
 			string name = "Rule Printer";
