@@ -112,6 +112,12 @@ namespace QuickPrioritize.Tests
 		}
 
 		[Fact]
+		public void TextThatIsNoDateGivesTheNoDateMarker()
+		{
+			Assert.Equal(OutlookClassLibraries.Constants.NULL_DATE, Common.ManageDate("not a date"));
+		}
+
+		[Fact]
 		public void RankLetterChoosesTheListAndImportanceStandsInForAMissingRank()
 		{
 			m_planner.Run(() =>
