@@ -130,6 +130,26 @@ namespace QuickPrioritize.Tests
 		}
 
 		[Fact]
+		public void DraggingATaskPressedOnAnEmptyCellLosesNoTask()
+		{
+			OpenQuickPrioritize(form =>
+			{
+				AddTask(form, "textBoxAddATask", "Call the bank");
+				AddTask(form, "textBoxAddATask", "Pay the rent");
+				// "Call the bank" pressed on its empty Project cell and dragged over "Pay the rent".
+				Select(form, "gridATask", "Call the bank");
+				GridView view = View(form, "gridATask");
+				view.FocusedColumn = view.Columns["Project"];
+				GridControl grid = Planner.Field<GridControl>(form, "gridATask");
+				Point screen = grid.PointToScreen(Center(view.GetCellBounds(1, view.Columns["Subject"])));
+				DataObject data = new DataObject(new object[] { 0, grid });
+				Planner.Call(form, "gridATask_DragOver", grid, new DragEventArgs(data, 0, screen.X, screen.Y, DragDropEffects.All, DragDropEffects.Move));
+				Assert.Equal(new[] { "Call the bank", "Pay the rent" }, Subjects(view));
+			});
+			m_planner.AssertNoErrors();
+		}
+
+		[Fact]
 		public void PrioritizesTheDaysTasksAndSavesThemBackToOutlook()
 		{
 			DateTime today = DateTime.Today;
