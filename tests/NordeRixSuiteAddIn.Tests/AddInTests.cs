@@ -204,6 +204,23 @@ namespace NordeRixSuiteAddIn.Tests
 		}
 
 		[Fact]
+		public void TheOutlookTaskFilterOfAnotherDayKeepsItsCategory()
+		{
+			Start();
+			Items items = m_host.Application.Session.GetDefaultFolder(OlDefaultFolders.olFolderTasks).Items;
+			TaskItem task = (TaskItem)items.Add(OlItemType.olTaskItem);
+			task.Subject = "Next week";
+			task.StartDate = DateTime.Today.AddDays(7);
+			task.DueDate = DateTime.Today.AddDays(8);
+			task.Categories = "Work";
+			task.Save();
+			foreach (string category in new string[] { "Home", "Mom's" })
+			{
+				Assert.Empty(items.Restrict(new SqlQueryWithParametersHolder(true, DateTime.Today.AddDays(7), false, category).Outlook).Cast<TaskItem>());
+			}
+		}
+
+		[Fact]
 		public void OptionsAreAppliedAndKept()
 		{
 			Start();
