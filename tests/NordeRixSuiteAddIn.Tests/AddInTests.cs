@@ -221,6 +221,35 @@ namespace NordeRixSuiteAddIn.Tests
 		}
 
 		[Fact]
+		public void AnExportedWorkbookReadsAsXmlInAnyCulture()
+		{
+			Directory.CreateDirectory(m_store);
+			string file = Path.Combine(m_store, "export.xml");
+			System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				ExcelExporter exporter = new ExcelExporter(file);
+				exporter.AddColumn(12.5);
+				exporter.Open(1, "Büro");
+				exporter.NewRow(-1, 15.5f);
+				exporter.SetCell("Grüße");
+				exporter.SetCell(0.5f);
+				exporter.EndRow();
+				exporter.Close();
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
+			System.Xml.XmlDocument workbook = new System.Xml.XmlDocument();
+			workbook.Load(file);
+			Assert.Equal("Grüße0.5", workbook.DocumentElement.LastChild.InnerText);
+			Assert.Contains("ss:Width=\"12.5\"", File.ReadAllText(file));
+			Assert.Contains("ss:Height=\"15.5\"", File.ReadAllText(file));
+		}
+
+		[Fact]
 		public void OptionsAreAppliedAndKept()
 		{
 			Start();
