@@ -173,6 +173,10 @@ namespace OnCourse.Tests
 				Assert.Equal(new DateTime(2027, 3, 5), row.StartTime);
 				Assert.Equal(new DateTime(2027, 3, 6), row.EndTime);
 				Assert.Equal("Bring the card<br>and the letter", row.Description);
+				// Reopened, the all-day row shows unchanged.
+				browser.Navigate(new Uri(AppointmentDetail.Uri, row.Id.ToString()));
+				Assert.True(Ui.PumpUntil(delegate { return browser.NavTarget is AppointmentDetail; }, 10000));
+				Assert.False(browser.GetCommandStatus(new SaveCommand()));
 
 				// Deleted after confirming: gone from the set and from the file.
 				int id = row.Id;
