@@ -505,5 +505,26 @@ namespace OnCourseInk.Tests
 				Assert.False(text.GetCursorAttributes(3).Font.Bold);
 			}
 		}
+
+		[Fact]
+		public void AGroupMovedAndResizedTakesItsContentAlong()
+		{
+			Document document = new Document();
+			Page page = new Page(document);
+			document.Pages.Add(page);
+			Garviria.OnCourse.Elements elements = new Garviria.OnCourse.Elements(document, typeof(Element));
+			RectangleElement box = new RectangleElement(page, new Rectangle(5000, 5000, 2000, 1000));
+			elements.Add(box);
+			GroupElement group = new GroupElement(page, box.BoundingBox, elements);
+			group.BoundingBox = new Rectangle(1000, 1000, 4000, 2000);
+			Assert.Equal(new Rectangle(1000, 1000, 4000, 2000), box.BoundingBox);
+		}
+
+		[Fact]
+		public void TextWithInkCharactersReadsBackAsTyped()
+		{
+			Assert.Equal("a|b{c}", InkString.FromPlainText("a|b{c}").ToPlainText());
+			Assert.Equal("}}", new InkString("}}").ToPlainText());
+		}
 	}
 }
