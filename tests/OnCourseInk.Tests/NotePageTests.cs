@@ -521,6 +521,24 @@ namespace OnCourseInk.Tests
 		}
 
 		[Fact]
+		public void ACopiedPictureOrGroupKeepsItsFlags()
+		{
+			Document document = new Document();
+			Page page = new Page(document);
+			document.Pages.Add(page);
+			Flags important = new Flags();
+			important.Add(Flags.StandardFlags[2]);
+			PictureElement picture = new PictureElement(page, new Rectangle(1000, 1000, 1000, 750), new Bitmap(4, 3));
+			picture.SetFlags(important);
+			Garviria.OnCourse.Elements elements = new Garviria.OnCourse.Elements(document, typeof(Element));
+			elements.Add(new RectangleElement(page, new Rectangle(5000, 5000, 2000, 1000)));
+			GroupElement group = new GroupElement(page, new Rectangle(5000, 5000, 2000, 1000), elements);
+			group.SetFlags(important);
+			Assert.Equal("Important", ((DrawElement)picture.Clone()).GetFlags()[0].TypeName);
+			Assert.Equal("Important", ((DrawElement)group.Clone()).GetFlags()[0].TypeName);
+		}
+
+		[Fact]
 		public void TextWithInkCharactersReadsBackAsTyped()
 		{
 			Assert.Equal("a|b{c}", InkString.FromPlainText("a|b{c}").ToPlainText());
