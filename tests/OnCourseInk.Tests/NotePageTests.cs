@@ -539,6 +539,20 @@ namespace OnCourseInk.Tests
 		}
 
 		[Fact]
+		public void TextInAFormatsFontIsLaidOut()
+		{
+			Document document = new Document();
+			Page page = new Page(document);
+			document.Pages.Add(page);
+			Format format = new Format();
+			format.FontName = "Arial";
+			format.FontSize = 12;
+			TextElement text = new TextElement(page, 1000, 1000, 0, new TextAttributes(format.Font));
+			text.Insert(0, "converted", new TextAttributes(format.Font));
+			Assert.True(text.BoundingBox.Width > 0);
+		}
+
+		[Fact]
 		public void TextWithInkCharactersReadsBackAsTyped()
 		{
 			Assert.Equal("a|b{c}", InkString.FromPlainText("a|b{c}").ToPlainText());
