@@ -91,5 +91,35 @@ namespace WeeklyPlanning.Tests
 				Assert.Equal(new[] { "Train", "Buy shoes" }, Node(tree.Nodes, "Run a marathon").Nodes.Cast<TreeListNode>().Select(n => n.GetValue("Subject")).ToArray());
 			}
 		}
+
+		[Fact]
+		public void StepMovedDownIsKeptAndAGoalIsDeletedWithAllItsSteps()
+		{
+			using (Planner planner = new Planner())
+			{
+				WeeklyPlanningGoalsPage page = planner.Open<WeeklyPlanningGoalsPage>(Connect.Folder.Goals);
+				TreeList tree = Planner.Field<TreeList>(Planner.Field<usrGoals>(page, "usrGoals1"), "treeListGoals");
+				Click(page, "tsbAddGoal");
+				Type(tree, tree.Nodes.LastNode, "Learn Spanish");
+				foreach (string step in new[] { "Book a course", "Read a novel", "Travel" })
+				{
+					tree.FocusedNode = Node(tree.Nodes, "Learn Spanish");
+					Click(page, "tsbAddStep");
+					Type(tree, Node(tree.Nodes, "Learn Spanish").Nodes.LastNode, step);
+				}
+				tree.FocusedNode = Node(tree.Nodes, "Book a course");
+				Click(page, "tsbDown");
+
+				planner.Restart();
+				page = planner.Open<WeeklyPlanningGoalsPage>(Connect.Folder.Goals);
+				tree = Planner.Field<TreeList>(Planner.Field<usrGoals>(page, "usrGoals1"), "treeListGoals");
+				Assert.Equal(new[] { "Read a novel", "Book a course", "Travel" }, Node(tree.Nodes, "Learn Spanish").Nodes.Cast<TreeListNode>().Select(n => n.GetValue("Subject")).ToArray());
+
+				tree.FocusedNode = Node(tree.Nodes, "Learn Spanish");
+				Click(page, "tsbDelete");
+				Assert.Empty(planner.Items(planner.ProductFolder("Goals")));
+				Assert.Empty(planner.Errors);
+			}
+		}
 	}
 }
