@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Views.Grid;
 using Janus.Windows.Schedule;
 using Microsoft.Office.Interop.Outlook;
 using NordeRixSuiteAddIn;
@@ -72,6 +74,9 @@ namespace WeeklyPlanning.Tests
 				planner.Answer = Inspector("Dentist", OlRecurrenceType.olRecursWeekly);
 				Planner.Field<ToolStripMenuItem>(calendar, "mnuNewAppointment").PerformClick();
 				Planner.Pump(800);
+				// Saved in the inspector, it shows at once (unless, after 23:30 on Saturday, it falls in next week).
+				if (DateTime.Now.AddMinutes(30).Date <= DateTime.Today.AddDays(DayOfWeek.Saturday - DateTime.Today.DayOfWeek))
+					Assert.Contains("Dentist", Shown(schedule));
 				planner.Answer = Inspector("Team meeting", OlRecurrenceType.olRecursDaily);
 				Planner.Field<ToolStripMenuItem>(calendar, "mnuNewRecurringAppoinment").PerformClick();
 				Planner.Pump(800);
@@ -100,6 +105,44 @@ namespace WeeklyPlanning.Tests
 				schedule = Planner.Field<Schedule>(Planner.Field<usrCalendar>(page, "usrCalendar1"), "myscheduler");
 				Assert.Contains("Dentist", Shown(schedule));
 				Assert.Contains("Team meeting", Shown(schedule));
+			}
+		}
+
+		[Fact]
+		public void BigRockDroppedWhileAnAppointmentIsSelectedIsScheduled()
+		{
+			using (Planner planner = new Planner())
+			{
+				AppointmentItem dentist = (AppointmentItem)planner.DefaultFolder(OlDefaultFolders.olFolderCalendar).Items.Add(OlItemType.olAppointmentItem);
+				dentist.Subject = "Dentist";
+				dentist.Start = DateTime.Today.AddHours(9);
+				dentist.End = DateTime.Today.AddHours(10);
+				dentist.Save();
+				CompassPage page = planner.Open<CompassPage>(Connect.Folder.Compass);
+				usrCompass compass = Planner.Field<usrCompass>(page, "usrCompass1");
+				GridView view = Planner.Field<GridView>(compass, "grdViewCompass");
+				CompassTests.Button(page, "Add Role").PerformClick();
+				Planner.Pump(200);
+				CompassTests.Type(view, view.FocusedRowHandle, "Subject", "Parent");
+				view.FocusedRowHandle = CompassTests.Row(view, "Subject", "Parent");
+				CompassTests.Button(page, "Add Big Rock").PerformClick();
+				Planner.Pump(200);
+				CompassTests.Type(view, view.FocusedRowHandle, "Subject", "Call mom");
+
+				// The appointment is selected in the calendar; the rock dragged over it is still a new item.
+				usrCalendar calendar = Planner.Field<usrCalendar>(page, "usrCalendar1");
+				Schedule schedule = Planner.Field<Schedule>(calendar, "myscheduler");
+				Planner.Call(schedule, "SelectAppointment", schedule.GetAppointments(DateTime.Today).Single(a => a.Text == "Dentist"));
+				GridControl grid = Planner.Field<GridControl>(compass, "gridControlCompass");
+				int rock = CompassTests.Row(view, "Subject", "Call mom");
+				Planner.Call(compass, "gridControl1_MouseDown", grid, CompassTests.Press(view, rock));
+				Planner.Call(compass, "gridControlCompass_DragEnter", grid, null);
+				Planner.Call(calendar, "myscheduler_DragEnter", schedule, new DragEventArgs(new DataObject(new object[] { rock, grid }), 0, 0, 0, DragDropEffects.All, DragDropEffects.Move));
+				DateTime saturday = DateTime.Today.AddDays(DayOfWeek.Saturday - DateTime.Today.DayOfWeek);
+				CompassTests.Drop(calendar, "myscheduler_DragDrop", calendar, CompassTests.At(schedule, calendar, saturday));
+				Planner.Pump(500);
+				Assert.Equal(new[] { "Call mom", "Dentist" }, planner.Items(planner.DefaultFolder(OlDefaultFolders.olFolderCalendar)).Cast<AppointmentItem>().Select(a => a.Subject).OrderBy(a => a).ToArray());
+				Assert.Empty(planner.Errors);
 			}
 		}
 
