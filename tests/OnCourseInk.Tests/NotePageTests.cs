@@ -424,6 +424,24 @@ namespace OnCourseInk.Tests
 		}
 
 		[Fact]
+		public void ItalicSlantsAnUprightStrokeSideways()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				pad.Scribble.StylusMode = new PenMode();
+				pad.Stroke(new Point(200, 100), new Point(200, 200), new Point(200, 300));
+				Rectangle before = pad.Page.Ink.Strokes[0].GetBoundingBox();
+				pad.Scribble.SelectAll();
+				Format format = new Format();
+				format.Italic = true;
+				pad.Scribble.Format(format);
+				Rectangle after = pad.Page.Ink.Strokes[0].GetBoundingBox();
+				Assert.InRange(after.Height, before.Height - 2, before.Height + 2);
+				Assert.True(after.Width > before.Width + before.Height / 4, "the stroke does not lean");
+			}
+		}
+
+		[Fact]
 		public void ARectangleDrawnInShapeModeBecomesARectangleElement()
 		{
 			using (NotePad pad = new NotePad())
