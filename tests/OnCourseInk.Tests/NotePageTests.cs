@@ -442,6 +442,30 @@ namespace OnCourseInk.Tests
 		}
 
 		[Fact]
+		public void AStrokeErasedInTwoInAGroupIsUndoneAfterARedo()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				Scribble scribble = pad.Scribble;
+				scribble.StylusMode = new PenMode();
+				pad.Stroke(new Point(100, 200), new Point(200, 200), new Point(300, 200), new Point(400, 200));
+				scribble.SelectAll();
+				scribble.Group();
+				scribble.StylusMode = new EraserMode();
+				scribble.Overlay.EraserMode = InkOverlayEraserMode.PointErase;
+				pad.Stroke(new Point(250, 170), new Point(250, 200), new Point(250, 230));
+				Assert.Equal(2, pad.Page.Ink.Strokes.Count);
+
+				scribble.Undo();
+				Assert.Equal(1, pad.Page.Ink.Strokes.Count);
+				scribble.Redo();
+				scribble.Undo();
+				Assert.Equal(1, pad.Page.Ink.Strokes.Count);
+				Assert.IsType<GroupElement>(pad.Page.DrawElements[0]);
+			}
+		}
+
+		[Fact]
 		public void ARectangleDrawnInShapeModeBecomesARectangleElement()
 		{
 			using (NotePad pad = new NotePad())
