@@ -466,6 +466,21 @@ namespace OnCourseInk.Tests
 		}
 
 		[Fact]
+		public void PastedHtmlWithAnEmptyColourAndAPicaSizeKeepsItsTextAndSize()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				pad.Scribble.StylusMode = new MouseMode();
+				pad.Click(120, 200);
+				string html = "<html><body><font color=\"\">Minutes</font> <span style=\"font-size:1pc\">agreed</span></body></html>";
+				pad.Scribble.Paste(new DataObject(DataFormats.Html, html), 120, 200);
+				TextElement text = (TextElement)pad.Page.DrawElements[0];
+				Assert.Equal("Minutes agreed", text.GetPlainText().Trim());
+				Assert.Equal(12f, text.GetCursorAttributes(text.GetPlainText().IndexOf("agreed") + 1).Font.SizeInPoints);
+			}
+		}
+
+		[Fact]
 		public void ARectangleDrawnInShapeModeBecomesARectangleElement()
 		{
 			using (NotePad pad = new NotePad())
