@@ -84,6 +84,35 @@ namespace OnCourseInk.Tests
 			}
 		}
 
+		private static string Converted(ScribbleSelection selection, Scribble scribble)
+		{
+			using (ConvertInkToText dialog = new ConvertInkToText(selection, scribble, false))
+			{
+				return dialog.ConvertedText.TrimEnd();
+			}
+		}
+
+		[Fact]
+		public void ConvertToTextCopiesTheSelectedTextOnlyAndTheInkWords()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				pad.Scribble.StylusMode = new MouseMode();
+				pad.Click(120, 300);
+				pad.Scribble.InsertText("Hello world");
+				TextElement text = (TextElement)pad.Page.DrawElements[0];
+				Assert.Equal("Hell", Converted(ElementSelection.CreateSelection(pad.Page, text, 0, 4), pad.Scribble));
+				Assert.Equal(string.Empty, Converted(ElementSelection.CreateSelection(pad.Page, text, 3, 3), pad.Scribble));
+
+				// Two words of ink (no recognizer: each shows as "?"), each given its font.
+				pad.Scribble.StylusMode = new PenMode();
+				pad.Stroke(new Point(100, 100), new Point(120, 120), new Point(140, 100));
+				pad.Stroke(new Point(200, 100), new Point(220, 120), new Point(240, 100));
+				pad.Document.WaitForBackgroundAnalysis();
+				Assert.Equal("? ?", Converted(ElementSelection.CreateSelection(pad.Page, pad.Page.Ink.Strokes), pad.Scribble));
+			}
+		}
+
 		/// <summary>Names each visible control that does not lie wholly inside its parent's client area.</summary>
 		private static void CollectCutOff(Form dialog, Control parent, List<string> cut)
 		{
