@@ -84,6 +84,17 @@ namespace OnCourseInk.Tests
 			}
 		}
 
+		[Fact]
+		public void FindKeepsTheDirectionSetBeforeItShows()
+		{
+			using (Garviria.OnCourse.Dialogs.Find dialog = new Garviria.OnCourse.Dialogs.Find())
+			{
+				dialog.Down = false;
+				dialog.Show();
+				Assert.False(dialog.Down);
+			}
+		}
+
 		private static string Converted(ScribbleSelection selection, Scribble scribble)
 		{
 			using (ConvertInkToText dialog = new ConvertInkToText(selection, scribble, false))
