@@ -95,6 +95,18 @@ namespace OnCourseInk.Tests
 			}
 		}
 
+		[Fact]
+		public void FormatFontTakesATypedSizeThatItsListLacks()
+		{
+			using (FormatFont dialog = new FormatFont())
+			{
+				dialog.FontSize = 12;
+				((TextBox)typeof(FormatFont).GetField("fFontSize", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).Text = "13";
+				Assert.Equal(13f, dialog.FontSize);
+				Assert.Equal(FormatFlags.FontSize, dialog.Mask & FormatFlags.FontSize);
+			}
+		}
+
 		private static string Converted(ScribbleSelection selection, Scribble scribble)
 		{
 			using (ConvertInkToText dialog = new ConvertInkToText(selection, scribble, false))
