@@ -107,6 +107,24 @@ namespace OnCourseInk.Tests
 			}
 		}
 
+		private static DialogResult Run(System.ComponentModel.DoWorkEventHandler work)
+		{
+			using (ProgressWorker dialog = new ProgressWorker())
+			{
+				dialog.Worker = work;
+				return dialog.ShowDialog();
+			}
+		}
+
+		[Fact]
+		public void ProgressWorkerReportsWorkThatFailedOrWasCancelled()
+		{
+			Assert.Equal(DialogResult.Abort, Run(delegate { throw new IOException(); }));
+			// The note import asks to cancel itself when a file cannot be converted.
+			Assert.Equal(DialogResult.Cancel, Run(delegate(object worker, System.ComponentModel.DoWorkEventArgs e) { ((System.ComponentModel.BackgroundWorker)worker).CancelAsync(); }));
+			Assert.Equal(DialogResult.OK, Run(delegate { }));
+		}
+
 		private static string Converted(ScribbleSelection selection, Scribble scribble)
 		{
 			using (ConvertInkToText dialog = new ConvertInkToText(selection, scribble, false))
