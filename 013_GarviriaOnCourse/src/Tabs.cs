@@ -696,6 +696,7 @@ namespace Garviria.OnCourse {
         /// tab if it now points at or past one beyond that tab.
         /// </summary>
         public void RemoveTab(int index) {
+            int visibleIndex = index;
             index = GetIndexFromVisible(index);
             if(index >= 0 && index < fTabs.Count) {
                 TabInformation ti = (TabInformation) fTabs[index];
@@ -707,10 +708,23 @@ namespace Garviria.OnCourse {
                 if(fLastVisible >= lastIndex) {
                     fLastVisible = GetIndexFromVisible(Count - 1);
                 }
-                // After removal the highest visible index is Count - 1, so an entry equal to Count
-                // no longer names a tab and is dropped from the selection.
-                if(fSelection.Contains(Count)) {
-                    fSelection.Remove(Count);
+                // Selected tabs after the removed one move down one visible index, so the selection
+                // keeps naming the same tabs. The removed tab is dropped from it as Remove would:
+                // the lowest remaining tab becomes the last selected and SelectionChanged is raised.
+                int last = fSelection.LastSelection;
+                int[] selected = fSelection.ToArray();
+                fSelection.ClearInternal();
+                foreach(int i in selected) {
+                    if(i != visibleIndex) {
+                        fSelection.AddInternal(i > visibleIndex ? i - 1 : i);
+                    }
+                }
+                if(fSelection.Count > 0) {
+                    fSelection.AddInternal(last == visibleIndex ? fSelection[0] : (last > visibleIndex ? last - 1 : last));
+                }
+                if(fSelection.Count < selected.Length) {
+                    Invalidate();
+                    OnSelectionChanged(this, new EventArgs());
                 }
                 RefreshTabPositions();
             }
@@ -895,7 +909,6 @@ namespace Garviria.OnCourse {
         /// </summary>
         public int HitTestInsert(int x, int y, int insertOverlap) {
             Point pt = new Point(x, y);
-            Graphics g = Graphics.FromHwnd(IntPtr.Zero);
             for(int i = 0; i < fTabs.Count; i++) {
                 TabInformation theTab = (TabInformation) fTabs[i];
                 if(fFirstVisible > i || fLastVisible < i || (!fShowInactiveTabs && !theTab.Active)) {
@@ -1203,6 +1216,7 @@ namespace Garviria.OnCourse {
                     e.Graphics.FillRectangle(brush, 0, ClientRectangle.Bottom - 1, ClientRectangle.Right, BorderThickness); // Bottom
                     break;
             }
+            brush.Dispose();
             // The selected tab is drawn last among the tabs so it covers the border line and its
             // overlapping neighbours.
             int vi = GetIndexFromVisible(Selection.LastSelection);
@@ -1259,6 +1273,7 @@ namespace Garviria.OnCourse {
         /// ms after resizing settles.
         /// </summary>
         protected override void OnSizeChanged(EventArgs e) {
+            base.OnSizeChanged(e);
             // We do this to handle scrollbars diasappearing etc
             fSizeTimer.Stop();
             fSizeTimer.Start();
@@ -1281,6 +1296,7 @@ namespace Garviria.OnCourse {
                     break;
             }
             UpdateTabPaths();
+            base.OnDockChanged(e);
         }
         #endregion
         #region Private Helper Methods
@@ -1416,12 +1432,12 @@ namespace Garviria.OnCourse {
 
                 // Now the shadow
                 graphics.SetClip(tabPath);
-                graphics.Transform.Translate(shadowOffset.X, shadowOffset.Y);
+                graphics.TranslateTransform(shadowOffset.X, shadowOffset.Y);
                 graphics.DrawPath(shadow, tabPath);
-                graphics.Transform.Translate(-shadowOffset.X, shadowOffset.Y);
+                graphics.TranslateTransform(-2 * shadowOffset.X, 0);
                 graphics.DrawPath(shadow, tabPath);
                 graphics.ResetClip();
-                graphics.Transform.Translate(shadowOffset.X, -shadowOffset.Y);
+                graphics.TranslateTransform(shadowOffset.X, -shadowOffset.Y);
                 graphics.DrawPath(outline, tabPath);
                 graphics.Restore(state);
 

@@ -204,6 +204,52 @@ namespace NordeRixSuiteAddIn.Tests
 		}
 
 		[Fact]
+		public void TheOutlookTaskFilterOfAnotherDayKeepsItsCategory()
+		{
+			Start();
+			Items items = m_host.Application.Session.GetDefaultFolder(OlDefaultFolders.olFolderTasks).Items;
+			TaskItem task = (TaskItem)items.Add(OlItemType.olTaskItem);
+			task.Subject = "Next week";
+			task.StartDate = DateTime.Today.AddDays(7);
+			task.DueDate = DateTime.Today.AddDays(8);
+			task.Categories = "Work";
+			task.Save();
+			foreach (string category in new string[] { "Home", "Mom's" })
+			{
+				Assert.Empty(items.Restrict(new SqlQueryWithParametersHolder(true, DateTime.Today.AddDays(7), false, category).Outlook).Cast<TaskItem>());
+			}
+		}
+
+		[Fact]
+		public void AnExportedWorkbookReadsAsXmlInAnyCulture()
+		{
+			Directory.CreateDirectory(m_store);
+			string file = Path.Combine(m_store, "export.xml");
+			System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				ExcelExporter exporter = new ExcelExporter(file);
+				exporter.AddColumn(12.5);
+				exporter.Open(1, "Büro");
+				exporter.NewRow(-1, 15.5f);
+				exporter.SetCell("Grüße");
+				exporter.SetCell(0.5f);
+				exporter.EndRow();
+				exporter.Close();
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
+			System.Xml.XmlDocument workbook = new System.Xml.XmlDocument();
+			workbook.Load(file);
+			Assert.Equal("Grüße0.5", workbook.DocumentElement.LastChild.InnerText);
+			Assert.Contains("ss:Width=\"12.5\"", File.ReadAllText(file));
+			Assert.Contains("ss:Height=\"15.5\"", File.ReadAllText(file));
+		}
+
+		[Fact]
 		public void OptionsAreAppliedAndKept()
 		{
 			Start();

@@ -84,6 +84,76 @@ namespace OnCourseInk.Tests
 			}
 		}
 
+		[Fact]
+		public void FindKeepsTheDirectionSetBeforeItShows()
+		{
+			using (Garviria.OnCourse.Dialogs.Find dialog = new Garviria.OnCourse.Dialogs.Find())
+			{
+				dialog.Down = false;
+				dialog.Show();
+				Assert.False(dialog.Down);
+			}
+		}
+
+		[Fact]
+		public void FormatFontTakesATypedSizeThatItsListLacks()
+		{
+			using (FormatFont dialog = new FormatFont())
+			{
+				dialog.FontSize = 12;
+				((TextBox)typeof(FormatFont).GetField("fFontSize", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).Text = "13";
+				Assert.Equal(13f, dialog.FontSize);
+				Assert.Equal(FormatFlags.FontSize, dialog.Mask & FormatFlags.FontSize);
+			}
+		}
+
+		private static DialogResult Run(System.ComponentModel.DoWorkEventHandler work)
+		{
+			using (ProgressWorker dialog = new ProgressWorker())
+			{
+				dialog.Worker = work;
+				return dialog.ShowDialog();
+			}
+		}
+
+		[Fact]
+		public void ProgressWorkerReportsWorkThatFailedOrWasCancelled()
+		{
+			Assert.Equal(DialogResult.Abort, Run(delegate { throw new IOException(); }));
+			// The note import asks to cancel itself when a file cannot be converted.
+			Assert.Equal(DialogResult.Cancel, Run(delegate(object worker, System.ComponentModel.DoWorkEventArgs e) { ((System.ComponentModel.BackgroundWorker)worker).CancelAsync(); }));
+			Assert.Equal(DialogResult.OK, Run(delegate { }));
+		}
+
+		private static string Converted(ScribbleSelection selection, Scribble scribble)
+		{
+			using (ConvertInkToText dialog = new ConvertInkToText(selection, scribble, false))
+			{
+				return dialog.ConvertedText.TrimEnd();
+			}
+		}
+
+		[Fact]
+		public void ConvertToTextCopiesTheSelectedTextOnlyAndTheInkWords()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				pad.Scribble.StylusMode = new MouseMode();
+				pad.Click(120, 300);
+				pad.Scribble.InsertText("Hello world");
+				TextElement text = (TextElement)pad.Page.DrawElements[0];
+				Assert.Equal("Hell", Converted(ElementSelection.CreateSelection(pad.Page, text, 0, 4), pad.Scribble));
+				Assert.Equal(string.Empty, Converted(ElementSelection.CreateSelection(pad.Page, text, 3, 3), pad.Scribble));
+
+				// Two words of ink (no recognizer: each shows as "?"), each given its font.
+				pad.Scribble.StylusMode = new PenMode();
+				pad.Stroke(new Point(100, 100), new Point(120, 120), new Point(140, 100));
+				pad.Stroke(new Point(200, 100), new Point(220, 120), new Point(240, 100));
+				pad.Document.WaitForBackgroundAnalysis();
+				Assert.Equal("? ?", Converted(ElementSelection.CreateSelection(pad.Page, pad.Page.Ink.Strokes), pad.Scribble));
+			}
+		}
+
 		/// <summary>Names each visible control that does not lie wholly inside its parent's client area.</summary>
 		private static void CollectCutOff(Form dialog, Control parent, List<string> cut)
 		{

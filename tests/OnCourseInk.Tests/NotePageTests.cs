@@ -424,6 +424,63 @@ namespace OnCourseInk.Tests
 		}
 
 		[Fact]
+		public void ItalicSlantsAnUprightStrokeSideways()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				pad.Scribble.StylusMode = new PenMode();
+				pad.Stroke(new Point(200, 100), new Point(200, 200), new Point(200, 300));
+				Rectangle before = pad.Page.Ink.Strokes[0].GetBoundingBox();
+				pad.Scribble.SelectAll();
+				Format format = new Format();
+				format.Italic = true;
+				pad.Scribble.Format(format);
+				Rectangle after = pad.Page.Ink.Strokes[0].GetBoundingBox();
+				Assert.InRange(after.Height, before.Height - 2, before.Height + 2);
+				Assert.True(after.Width > before.Width + before.Height / 4, "the stroke does not lean");
+			}
+		}
+
+		[Fact]
+		public void AStrokeErasedInTwoInAGroupIsUndoneAfterARedo()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				Scribble scribble = pad.Scribble;
+				scribble.StylusMode = new PenMode();
+				pad.Stroke(new Point(100, 200), new Point(200, 200), new Point(300, 200), new Point(400, 200));
+				scribble.SelectAll();
+				scribble.Group();
+				scribble.StylusMode = new EraserMode();
+				scribble.Overlay.EraserMode = InkOverlayEraserMode.PointErase;
+				pad.Stroke(new Point(250, 170), new Point(250, 200), new Point(250, 230));
+				Assert.Equal(2, pad.Page.Ink.Strokes.Count);
+
+				scribble.Undo();
+				Assert.Equal(1, pad.Page.Ink.Strokes.Count);
+				scribble.Redo();
+				scribble.Undo();
+				Assert.Equal(1, pad.Page.Ink.Strokes.Count);
+				Assert.IsType<GroupElement>(pad.Page.DrawElements[0]);
+			}
+		}
+
+		[Fact]
+		public void PastedHtmlWithAnEmptyColourAndAPicaSizeKeepsItsTextAndSize()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				pad.Scribble.StylusMode = new MouseMode();
+				pad.Click(120, 200);
+				string html = "<html><body><font color=\"\">Minutes</font> <span style=\"font-size:1pc\">agreed</span></body></html>";
+				pad.Scribble.Paste(new DataObject(DataFormats.Html, html), 120, 200);
+				TextElement text = (TextElement)pad.Page.DrawElements[0];
+				Assert.Equal("Minutes agreed", text.GetPlainText().Trim());
+				Assert.Equal(12f, text.GetCursorAttributes(text.GetPlainText().IndexOf("agreed") + 1).Font.SizeInPoints);
+			}
+		}
+
+		[Fact]
 		public void ARectangleDrawnInShapeModeBecomesARectangleElement()
 		{
 			using (NotePad pad = new NotePad())
@@ -433,6 +490,23 @@ namespace OnCourseInk.Tests
 				Assert.Empty(pad.Page.Ink.Strokes);
 				Assert.Single(pad.Page.DrawElements);
 				Assert.IsType<RectangleElement>(pad.Page.DrawElements[0]);
+			}
+		}
+
+		[Fact]
+		public void ACopiedShapeKeepsItsFlags()
+		{
+			Document document = new Document();
+			Page page = new Page(document);
+			document.Pages.Add(page);
+			Flags important = new Flags();
+			important.Add(Flags.StandardFlags[2]);
+			Rectangle box = new Rectangle(1000, 1000, 2000, 1000);
+			foreach (ShapeElement shape in new ShapeElement[] { new RectangleElement(page, box), new EllipseElement(page, box),
+				new DiamondElement(page, box), new TriangleElement(page, box, TriangleType.IsoscelesUp), new StarElement(page, box), new LineElement(page, box) })
+			{
+				shape.SetFlags(important);
+				Assert.Equal("Important", ((ShapeElement)shape.Clone()).GetFlags()[0].TypeName);
 			}
 		}
 
@@ -487,6 +561,59 @@ namespace OnCourseInk.Tests
 				scribble.Undo();
 				Assert.False(text.GetCursorAttributes(3).Font.Bold);
 			}
+		}
+
+		[Fact]
+		public void AGroupMovedAndResizedTakesItsContentAlong()
+		{
+			Document document = new Document();
+			Page page = new Page(document);
+			document.Pages.Add(page);
+			Garviria.OnCourse.Elements elements = new Garviria.OnCourse.Elements(document, typeof(Element));
+			RectangleElement box = new RectangleElement(page, new Rectangle(5000, 5000, 2000, 1000));
+			elements.Add(box);
+			GroupElement group = new GroupElement(page, box.BoundingBox, elements);
+			group.BoundingBox = new Rectangle(1000, 1000, 4000, 2000);
+			Assert.Equal(new Rectangle(1000, 1000, 4000, 2000), box.BoundingBox);
+		}
+
+		[Fact]
+		public void ACopiedPictureOrGroupKeepsItsFlags()
+		{
+			Document document = new Document();
+			Page page = new Page(document);
+			document.Pages.Add(page);
+			Flags important = new Flags();
+			important.Add(Flags.StandardFlags[2]);
+			PictureElement picture = new PictureElement(page, new Rectangle(1000, 1000, 1000, 750), new Bitmap(4, 3));
+			picture.SetFlags(important);
+			Garviria.OnCourse.Elements elements = new Garviria.OnCourse.Elements(document, typeof(Element));
+			elements.Add(new RectangleElement(page, new Rectangle(5000, 5000, 2000, 1000)));
+			GroupElement group = new GroupElement(page, new Rectangle(5000, 5000, 2000, 1000), elements);
+			group.SetFlags(important);
+			Assert.Equal("Important", ((DrawElement)picture.Clone()).GetFlags()[0].TypeName);
+			Assert.Equal("Important", ((DrawElement)group.Clone()).GetFlags()[0].TypeName);
+		}
+
+		[Fact]
+		public void TextInAFormatsFontIsLaidOut()
+		{
+			Document document = new Document();
+			Page page = new Page(document);
+			document.Pages.Add(page);
+			Format format = new Format();
+			format.FontName = "Arial";
+			format.FontSize = 12;
+			TextElement text = new TextElement(page, 1000, 1000, 0, new TextAttributes(format.Font));
+			text.Insert(0, "converted", new TextAttributes(format.Font));
+			Assert.True(text.BoundingBox.Width > 0);
+		}
+
+		[Fact]
+		public void TextWithInkCharactersReadsBackAsTyped()
+		{
+			Assert.Equal("a|b{c}", InkString.FromPlainText("a|b{c}").ToPlainText());
+			Assert.Equal("}}", new InkString("}}").ToPlainText());
 		}
 	}
 }
