@@ -2024,7 +2024,8 @@ namespace Garviria.OnCourse {
         }
         /// <summary>
         /// Each tick scrolls one step in fScrollNext's direction and restarts at the short
-        /// interval, so after the first 500 ms the window moves every 50 ms.
+        /// interval, so after the first 500 ms the window moves every 50 ms, until the arrow for
+        /// that direction is disabled.
         /// </summary>
         private void ScrollTimer_Tick(object sender, EventArgs e) {
             fScrollTimer.Stop();
@@ -2034,7 +2035,9 @@ namespace Garviria.OnCourse {
                 PrevTabs();
             }
             fScrollTimer.Interval = SCROLL_INTERVAL;
-            fScrollTimer.Start();
+            if(fScrollNext ? fNextTabs.Enabled : fPrevTabs.Enabled) {
+                fScrollTimer.Start();
+            }
             Focus();
         }
         /// <summary>
