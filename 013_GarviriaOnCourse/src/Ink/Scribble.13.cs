@@ -688,6 +688,7 @@ namespace Garviria.OnCourse.Ink
 								mshtml.IHTMLElement fakeElement = body as mshtml.IHTMLElement;
 								Point startPoint = new Point((int)(selection.AnchorPoint.X * g.DpiX / 2540f) + fakeElement.offsetLeft, (int)(selection.AnchorPoint.Y * g.DpiY / 2540f) + fakeElement.offsetTop);
 								Point endPoint = new Point((int)(selection.CursorPoint.X * g.DpiX / 2540f) + fakeElement.offsetLeft, (int)(selection.CursorPoint.Y * g.DpiY / 2540f) + fakeElement.offsetTop);
+								g.Dispose();
 
 								// The range starts at the anchor; a second range placed at the
 								// cursor point supplies the end through EndToEnd.
@@ -802,6 +803,7 @@ namespace Garviria.OnCourse.Ink
 											data.Insert(tokenizer.TokenIndex + deltaIndex, newKeyWord);
 
 											deltaIndex += newKeyWord.Length - oldKeyWord.Length;
+											break;
 										}
 									}
 								}
