@@ -175,19 +175,19 @@ namespace Garviria.OnCourse.Ink
 					{
 						return 1;
 					}
-					else if (ry.Top < rx.Bottom)
+					else if (rx.Top < ry.Top)
 					{
 						return -1;
 					}
-					else if (rx.Top < ry.Bottom)
+					else if (ry.Top < rx.Top)
 					{
 						return 1;
 					}
-					else if (ry.Left < rx.Right)
+					else if (rx.Left < ry.Left)
 					{
 						return -1;
 					}
-					else if (rx.Left < ry.Right)
+					else if (ry.Left < rx.Left)
 					{
 						return 1;
 					}
@@ -363,6 +363,10 @@ namespace Garviria.OnCourse.Ink
 						}
 						catch (Exception)
 						{
+							if (fWebBrowser == null)
+							{
+								return;
+							}
 						}
 					}
 
@@ -373,11 +377,14 @@ namespace Garviria.OnCourse.Ink
 					Size size = new Size(fWebParts.Width * (int)g.DpiX / 2540, fWebParts.Height * (int)g.DpiY / 2540);
 					fWebBrowser.Size = size;
 				}
-				fWebBrowser.Navigate(fWebUrl);
 				// The counters are reset before the timer starts, so WebTimer_Tick waits for
 				// HttpHandler to report the new page's requests.
-				fPendingRequests = 0;
-				fTicks = DateTime.Now.Ticks;
+				lock (this)
+				{
+					fPendingRequests = 0;
+					fTicks = DateTime.Now.Ticks;
+				}
+				fWebBrowser.Navigate(fWebUrl);
 				fWebTimer.Start();
 			}
 			else
@@ -451,6 +458,7 @@ namespace Garviria.OnCourse.Ink
 						Invalidate(r);
 
 						m.StartY = startyy;
+						g.Dispose();
 					}
 					else if (Overlay.CurrentMode is InsertShapeMode)
 					{
@@ -627,6 +635,7 @@ namespace Garviria.OnCourse.Ink
 							Point pt = new Point(
 								(int)(location.X * g.DpiX / 2540.0f) + ele.offsetLeft,
 								(int)(location.Y * g.DpiY / 2540.0f) + ele.offsetTop);
+							g.Dispose();
 							ele = fDocument2.elementFromPoint(pt.X, pt.Y);
 							while (ele != null)
 							{
@@ -679,6 +688,7 @@ namespace Garviria.OnCourse.Ink
 						Invalidate(r);
 
 						m.EndY = endy;
+						g.Dispose();
 					}
 					else if (Overlay.CurrentMode is ColumnSizeMode)
 					{
@@ -712,6 +722,7 @@ namespace Garviria.OnCourse.Ink
 							rect.bottom = r2.Bottom;
 							Win32.DrawFocusRect(hdc, ref rect);
 							g.ReleaseHdc(hdc);
+							g.Dispose();
 						}
 					}
 					else if (Overlay.CurrentMode is InsertShapeMode)
@@ -781,9 +792,9 @@ namespace Garviria.OnCourse.Ink
 							// fail, it falls back to a plain point selection.
 							if (m.CursorElement == null && fDocument2 != null && fDocument2.body != null)
 							{
+								Graphics g = this.CreateGraphics();
 								try
 								{
-									Graphics g = this.CreateGraphics();
 									mshtml.IHTMLTxtRange r1 = fDocument2.selection.createRange() as mshtml.IHTMLTxtRange;
 									mshtml.IHTMLElement ele = fDocument2.body;
 									Point pt1 = new Point((int)(m.Anchor.X * g.DpiX / 2540.0f) + ele.offsetLeft, (int)(m.Anchor.Y * g.DpiY / 2540.0f) + ele.offsetTop);
@@ -806,6 +817,10 @@ namespace Garviria.OnCourse.Ink
 								{
 									Debug.WriteLine(ex.Message);
 									SetSelection(ScribbleSelection.CreateSelection(this.Page, location), true, true);
+								}
+								finally
+								{
+									g.Dispose();
 								}
 							}
 							else if (m.CursorElement == null && this.Page.IBinder != null)
