@@ -808,7 +808,7 @@ namespace Garviria.OnCourse.Ink
                                     {
                                         // An element with no ranges was selected as a whole, so
                                         // its full text is taken.
-                                        ranges.Add(textElement.GetTextRange(0, textElement.Length + 1));
+                                        ranges.Add(textElement.GetTextRange(0, textElement.Length));
                                     }
                                 }
                             }
@@ -846,6 +846,7 @@ namespace Garviria.OnCourse.Ink
                             Clipboard.SetDataObject
                                 (new TextData(dialog.ConvertedRtf, dialog.ConvertedText));
                         }
+                        dialog.Dispose();
                     }
                 }
             }
@@ -929,12 +930,14 @@ namespace Garviria.OnCourse.Ink
                 if (image != null)
                 {
                     Rectangle bounds = Rectangle.Empty;
+                    Graphics graphics = this.CreateGraphics();
                     RectangleMap map =
-                        new RectangleMap(this.CreateGraphics());
+                        new RectangleMap(graphics);
                     GraphicsUnit unit = GraphicsUnit.Pixel;
                     // Asking for bounds in pixel units gives the image's pixel size, which P2H
                     // then converts to ink space.
                     bounds = Rectangle.Round(image.GetBounds(ref unit));
+                    image.Dispose();
                     bounds = map.P2H(bounds);
                     bounds.Offset(x, y);
 
@@ -947,7 +950,7 @@ namespace Garviria.OnCourse.Ink
                     {
                         int newWidth =
                             Math.Max
-                                (new PixelMapX(this.CreateGraphics()).P2H(10),
+                                (new PixelMapX(graphics).P2H(10),
                                  visible.Right - bounds.Left);
 
                         double aspect = ((double)bounds.Height / (double)bounds.Width);
@@ -957,6 +960,7 @@ namespace Garviria.OnCourse.Ink
                                  newWidth, (int)(bounds.Height + (newWidth - bounds.Width) * aspect));
                     }
 
+                    graphics.Dispose();
                     PictureElement e =
                         new PictureElement
                             (((ScribbleSelection)this.Selection).CursorPage,
