@@ -660,6 +660,7 @@ public partial class Scribble : Garviria.OnCourse.Ink.Doodle
                 result = dialogInk.ShowDialog(this);
                 fInModalDialog = false;
                 commandInk.State = dialogInk.Format;
+                dialogInk.Dispose();
                 command = commandInk;
                 break;
             case SelectionTypes.Shape:
@@ -673,6 +674,7 @@ public partial class Scribble : Garviria.OnCourse.Ink.Doodle
                 result = dialogShape.ShowDialog(this);
                 fInModalDialog = false;
                 commandShape.State = dialogShape.Format;
+                dialogShape.Dispose();
                 command = commandShape;
                 break;
             case SelectionTypes.None:
@@ -727,8 +729,10 @@ public partial class Scribble : Garviria.OnCourse.Ink.Doodle
             format.FontSize = dialog.FontSize;
             format.Mask = dialog.Mask;
             command.State = format;
+            dialog.Dispose();
             return command;
         }
+        dialog.Dispose();
         return null;
     }
 
@@ -945,6 +949,7 @@ public partial class Scribble : Garviria.OnCourse.Ink.Doodle
             ExecuteCommand(deleteCommand);
             break;
         }
+        dialog.Dispose();
     }
 
     /// <summary>
