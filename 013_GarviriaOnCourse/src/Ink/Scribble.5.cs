@@ -412,17 +412,19 @@ namespace Garviria.OnCourse.Ink {
 			// The scroll position is reset before the zoom is applied.
 			ScrollPosition = new Point(0, 0);
 			SetZoom(zoom);
+			graphics.Dispose();
 		}
 		#endregion
 
 		/// <summary>
 		/// Chooses the cursor for pixel (x, y) and turns the flag or link tooltip on or off.
-		/// Tooltips stay active only on the paths that return early over a flag or link; every
-		/// other path ends by deactivating them.
+		/// While the wait cursor shows, nothing else is changed. Otherwise tooltips stay active only on
+		/// the paths that return early over a flag or link; every other path ends by deactivating them.
 		/// </summary>
 		protected override void UpdateCursor(int x, int y) {
 			if (fWaitCursor) {
 				Cursor = Cursors.WaitCursor;
+				return;
 			}
 
 			if (Selection is PageSelection) {
