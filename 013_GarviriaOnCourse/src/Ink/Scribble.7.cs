@@ -688,7 +688,9 @@ namespace Garviria.OnCourse.Ink {
                     Rectangle caretRectangle = new Rectangle();
                     caretRectangle.X = caret.X;
                     caretRectangle.Y = caret.Y - caret.Ascent;
-                    caretRectangle.Width = new PixelMapX(CreateGraphics()).P2H(3);
+                    using (Graphics caretGraphics = CreateGraphics()) {
+                        caretRectangle.Width = new PixelMapX(caretGraphics).P2H(3);
+                    }
                     caretRectangle.Height = caret.Ascent + caret.Descent;
                     TrackingRectangle = caretRectangle;
                     StartDrawingTrackingRectangle();
