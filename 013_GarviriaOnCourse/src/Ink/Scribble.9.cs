@@ -199,16 +199,18 @@ namespace Garviria.OnCourse.Ink {
 				ColumnSizeMode mode = (ColumnSizeMode) Overlay.CurrentMode;
 				// Draws the column focus rectangle once more; DrawFocusRect draws by XOR, so this
 				// erases a focus rectangle already drawn with the same rectangle.
-				Graphics g = CreateGraphics();
-				IntPtr hdc = g.GetHdc();
-				{
-					Rectangle tmpRect = InkSpaceToPixel(mode.ColumnRectangle);
-					Win32.RECT r = new Win32.RECT();
-					r.left = tmpRect.Left; r.top = tmpRect.Top;
-					r.right = tmpRect.Right; r.bottom = tmpRect.Bottom;
-					Win32.DrawFocusRect(hdc, ref r);
+				using (Graphics g = CreateGraphics()) {
+					IntPtr hdc = g.GetHdc();
+					try {
+						Rectangle tmpRect = InkSpaceToPixel(mode.ColumnRectangle);
+						Win32.RECT r = new Win32.RECT();
+						r.left = tmpRect.Left; r.top = tmpRect.Top;
+						r.right = tmpRect.Right; r.bottom = tmpRect.Bottom;
+						Win32.DrawFocusRect(hdc, ref r);
+					} finally {
+						g.ReleaseHdc(hdc);
+					}
 				}
-				g.ReleaseHdc(hdc);
 				// The new width is the old width plus the horizontal drag. For example, width
 				// 3000, initial X 10000 and tracking X 10500 give 3500. No clamping is done here.
 				int xDelta = mode.TrackingXPosition - mode.InitialXPosition;
@@ -290,14 +292,17 @@ namespace Garviria.OnCourse.Ink {
 					// Ink points become document pixels by scaling by DPI over 2540 and adding the
 					// body offset. For example, X 2540 at 96 DPI with offsetLeft 10 gives 106.
 					if (mode.CursorElement == null && fDocument2 != null && fDocument2.body != null) {
-						Graphics g = CreateGraphics();
 						mshtml.IHTMLBodyElement body = (mshtml.IHTMLBodyElement) fDocument2.body;
 						mshtml.IHTMLTxtRange range = body.createTextRange();
 						mshtml.IHTMLElement element = fDocument2.body;
-						Point anchor = new Point((int)(mode.Anchor.X * g.DpiX / 2540.0f) + element.offsetLeft,
-							(int)(mode.Anchor.Y * g.DpiY / 2540.0f) + element.offsetTop);
-						Point selectionPoint = new Point((int)(pt.X * g.DpiX / 2540.0f) + element.offsetLeft,
-							(int)(pt.Y * g.DpiY / 2540.0f) + element.offsetTop);
+						Point anchor;
+						Point selectionPoint;
+						using (Graphics g = CreateGraphics()) {
+							anchor = new Point((int)(mode.Anchor.X * g.DpiX / 2540.0f) + element.offsetLeft,
+								(int)(mode.Anchor.Y * g.DpiY / 2540.0f) + element.offsetTop);
+							selectionPoint = new Point((int)(pt.X * g.DpiX / 2540.0f) + element.offsetLeft,
+								(int)(pt.Y * g.DpiY / 2540.0f) + element.offsetTop);
+						}
 						range.moveToPoint(anchor.X, anchor.Y);
 						mshtml.IHTMLTxtRange anotherRange = fDocument2.selection.createRange() as mshtml.IHTMLTxtRange;
 						anotherRange.moveToPoint(selectionPoint.X, selectionPoint.Y);
@@ -347,10 +352,12 @@ namespace Garviria.OnCourse.Ink {
 							if (OverHyperlink() && !fRightButtonOnStylusDown) {
 								LaunchHyperlink(pt.X, pt.Y);
 							} else if(fDocument2 != null && fDocument2.body != null) {
-								Graphics g = CreateGraphics();
 								mshtml.IHTMLElement element = fDocument2.body;
-								Point selectionPoint = new Point((int)(pt.X * g.DpiX / 2540.0f) + element.offsetLeft,
-									(int)(pt.Y * g.DpiY / 2540.0f) + element.offsetTop);
+								Point selectionPoint;
+								using (Graphics g = CreateGraphics()) {
+									selectionPoint = new Point((int)(pt.X * g.DpiX / 2540.0f) + element.offsetLeft,
+										(int)(pt.Y * g.DpiY / 2540.0f) + element.offsetTop);
+								}
 								string hyperlink = null;
 								for(element = fDocument2.elementFromPoint(selectionPoint.X, selectionPoint.Y); element != null; element = element.parentElement) {
 									if (element is mshtml.IHTMLAnchorElement) {
@@ -402,10 +409,12 @@ namespace Garviria.OnCourse.Ink {
 							} else if (OverHyperlink() && !fRightButtonOnStylusDown) {
 								LaunchHyperlink(pt.X, pt.Y);
 							} else if(fDocument2 != null && fDocument2.body != null) {
-								Graphics g = CreateGraphics();
 								mshtml.IHTMLElement element = fDocument2.body;
-								Point selectionPoint = new Point((int)(pt.X * g.DpiX / 2540.0f) + element.offsetLeft,
-									(int)(pt.Y * g.DpiY / 2540.0f) + element.offsetTop);
+								Point selectionPoint;
+								using (Graphics g = CreateGraphics()) {
+									selectionPoint = new Point((int)(pt.X * g.DpiX / 2540.0f) + element.offsetLeft,
+										(int)(pt.Y * g.DpiY / 2540.0f) + element.offsetTop);
+								}
 								string hyperlink = null;
 								for(element = fDocument2.elementFromPoint(selectionPoint.X, selectionPoint.Y); element != null; element = element.parentElement) {
 									if (element is mshtml.IHTMLAnchorElement) {
