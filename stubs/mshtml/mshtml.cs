@@ -102,6 +102,7 @@ namespace mshtml
 	{
 		IHTMLDOMNode appendChild(IHTMLDOMNode newChild);
 		object childNodes { get; }
+		IHTMLDOMNode firstChild { get; }
 		string nodeName { get; }
 		int nodeType { get; }
 		object nodeValue { get; set; }

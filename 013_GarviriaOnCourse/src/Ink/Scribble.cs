@@ -1044,7 +1044,7 @@ namespace Garviria.OnCourse.Ink
                 // normalized data is compared with each HighlightHit term and the first match's
                 // color is used.
                 Color color = fHighlightColor;
-                IHTMLDOMTextNode textNode = element2 as IHTMLDOMTextNode;
+                IHTMLDOMTextNode textNode = (element as IHTMLDOMNode).firstChild as IHTMLDOMTextNode;
                 if (textNode != null)
                 {
                     string s = TermParser.Normalize(textNode.data);
