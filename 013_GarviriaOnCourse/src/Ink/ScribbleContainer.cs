@@ -550,7 +550,12 @@ namespace Garviria.OnCourse.Ink
         Rectangle c2 = new Rectangle( 0, 0, r.Width, r.Height );
         g.DrawImage( BackgroundImage, c2, r, GraphicsUnit.Pixel );
       }
+      Image oldImage = fTabs.BackgroundImage;
       fTabs.BackgroundImage = backgroundImage;
+      if ( oldImage != null )
+      {
+        oldImage.Dispose();
+      }
     }
 
     /// <summary>
@@ -593,6 +598,9 @@ namespace Garviria.OnCourse.Ink
         // the other.
         e.Graphics.DrawPath( pen, gp );
         e.Graphics.DrawRectangle( pen, fPrevPage.Left+1, fPrevPage.Top - 1, fExtendDown.Right - (fPrevPage.Left+1), fPrevPage.Height + 1);
+        pen.Dispose();
+        sb.Dispose();
+        gp.Dispose();
       }
     }
 
@@ -1067,7 +1075,13 @@ namespace Garviria.OnCourse.Ink
             fNewPage.Visible         = true;
             fExtendRight.Visible     = true;
             fExtendDown.Visible      = true;
-            fActiveContentMode.Visible = true;
+            if ( !fActiveContentMode.Visible && fScribble.Page.WebParts != null && fScribble.Page.WebParts.Count > 0 )
+            {
+              fPrevPage.Left -= fActiveContentMode.Width;
+              fNextPage.Left -= fActiveContentMode.Width;
+              fNewPage.Left  -= fActiveContentMode.Width;
+              fActiveContentMode.Visible = true;
+            }
             if ( ShowTabs )
             {
               fTabPanel.Width = fPrevPage.Left - fPrevPage.Width*3/2 - fTabPanel.Location.X;
@@ -1087,7 +1101,13 @@ namespace Garviria.OnCourse.Ink
             fNewPage.Visible         = false;
             fExtendRight.Visible     = false;
             fExtendDown.Visible      = false;
-            fActiveContentMode.Visible = false;
+            if ( fActiveContentMode.Visible )
+            {
+              fPrevPage.Left += fActiveContentMode.Width;
+              fNextPage.Left += fActiveContentMode.Width;
+              fNewPage.Left  += fActiveContentMode.Width;
+              fActiveContentMode.Visible = false;
+            }
             if ( ShowTabs )
             {
               // Without buttons the tabs may take the full canvas width, since no wedge or buttons
@@ -1970,9 +1990,12 @@ namespace Garviria.OnCourse.Ink
         return;
 
       fInTabPanelSizeChanged = true;
-      // Always sizes the panel to end the slant gap before the previous-page button, then matches
-      // the tab strip to the panel width.
-      fTabPanel.Width  = fPrevPage.Left - fPrevPage.Width*3/2 - fTabs.Location.X;
+      // With the action buttons shown, sizes the panel to end the slant gap before the previous-page
+      // button (without them it keeps the width it was given), then matches the tab strip to it.
+      if ( ShowActionButtons )
+      {
+        fTabPanel.Width  = fPrevPage.Left - fPrevPage.Width*3/2 - fTabs.Location.X;
+      }
       fTabs.Width      = fTabPanel.Width;
       fInTabPanelSizeChanged = false;
     }
