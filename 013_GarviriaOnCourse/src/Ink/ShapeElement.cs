@@ -113,6 +113,7 @@ namespace Garviria.OnCourse.Ink
 				GraphicsPath trackerPath = clippedPath.Clone() as GraphicsPath;
 				trackerPath.Widen(pen);
 				pathBounds = trackerPath.GetBounds();
+				trackerPath.Dispose();
 				Rectangle trackerRectangle = new Rectangle((int)pathBounds.Left, (int)pathBounds.Top, (int)pathBounds.Width, (int)pathBounds.Height);
 				// If the stroked shape is larger than the box, it is scaled to fit. Matrix calls
 				// prepend, so points move to the origin, then scale, then move to the box corner.
@@ -127,6 +128,7 @@ namespace Garviria.OnCourse.Ink
 					matrix.Scale(scaleX, scaleY);
 					matrix.Translate(-trackerRectangle.Left, -trackerRectangle.Top);
 					clippedPath.Transform(matrix);
+					matrix.Dispose();
 				}
 			}
 
@@ -135,10 +137,14 @@ namespace Garviria.OnCourse.Ink
 				// The fill is drawn before the outline, so the line stays visible on top.
 				if (FillColor != Color.Empty)
 				{
-					args.Graphics.FillPath(new SolidBrush(FillColor), clippedPath);
+					using (SolidBrush brush = new SolidBrush(FillColor))
+					{
+						args.Graphics.FillPath(brush, clippedPath);
+					}
 				}
 				args.Graphics.DrawPath(pen, clippedPath);
 			}
+			pen.Dispose();
 
 			DrawSelection(args.Graphics, args.ClipRectangle, args.Selection, args.HighlightElementColor);
 
@@ -154,7 +160,10 @@ namespace Garviria.OnCourse.Ink
 			// Unfilled shapes hit only on their stroke; filled shapes hit anywhere inside.
 			if (FillColor.IsEmpty)
 			{
-				return clippedPath.IsOutlineVisible(location, new Pen(Color.Black, LINE_WIDTH));
+				using (Pen pen = new Pen(Color.Black, LINE_WIDTH))
+				{
+					return clippedPath.IsOutlineVisible(location, pen);
+				}
 			}
 			else
 			{
