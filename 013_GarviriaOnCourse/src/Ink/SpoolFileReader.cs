@@ -188,6 +188,8 @@ namespace Garviria.OnCourse.Ink
 							String.Format( CultureInfo.InvariantCulture,
 							"Unknown spool file command {0:X8} at offset {1:X8}.", 
 							(int) cmd, pos ) );
+						int unknownSize = fSpoolStream.ReadInt32();
+						fSpoolStream.BaseStream.Seek( unknownSize, SeekOrigin.Current );
 						break;
 				}
 			}
