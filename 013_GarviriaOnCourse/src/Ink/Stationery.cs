@@ -896,8 +896,8 @@ namespace Garviria.OnCourse.Ink
                             stringValue = xml.ReadElementString(); // Image data (without encoding prefix)
                             // The data text may or may not start with the 7-character "base64:"
                             // prefix. With the prefix, the text after it is decoded. Without it,
-                            // the whole string is decoded. The decoded image cache is not touched
-                            // here.
+                            // the whole string is decoded. The decoded image cache is cleared so
+                            // the next read decodes these bytes.
                             if (string.Compare(stringValue, 0, "base64:", 0, 7 /* strlen(""base64:") */) == 0)
                             {
                               fBackgroundImageData = Convert.FromBase64String(stringValue.Substring(7));
@@ -906,6 +906,8 @@ namespace Garviria.OnCourse.Ink
                             {
                               fBackgroundImageData = Convert.FromBase64String(stringValue); // No encoding prefix
                             }
+
+                            fBackgroundImage = null;
                           }
                           else
                           {
