@@ -113,8 +113,8 @@ namespace Garviria.OnCourse.Ink
 			if (format == DataFormats.Rtf)
 			{
 				// Stored RTF takes precedence. An empty string counts as absent and falls through
-				// to generation from the ranges.
-				if (fRtfData.Length > 0)
+				// to generation from the ranges, when there are ranges.
+				if (fRtfData.Length > 0 || fTextRanges == null)
 					return fRtfData;
 				Stream stream = new MemoryStream();
 				ExportToRtf(stream);
@@ -123,7 +123,7 @@ namespace Garviria.OnCourse.Ink
 
 			if (format == DataFormats.UnicodeText || format == DataFormats.StringFormat)
 			{
-				if (fPlainData.Length > 0)
+				if (fPlainData.Length > 0 || fTextRanges == null)
 					return fPlainData;
 
 				// Joins the ranges' plain text with CRLF. The separator is added only when
@@ -312,6 +312,7 @@ namespace Garviria.OnCourse.Ink
 			StreamWriter writer = new StreamWriter(stream);
 			writer.Write(box.Rtf);
 			writer.Flush();
+			box.Dispose();
 		}
 		#endregion
 
@@ -465,7 +466,7 @@ namespace Garviria.OnCourse.Ink
 						writer.Write("</td>");
 						if (paragraphColumn > lastColumn)
 						{
-							for (int i = lastColumn + 1; i < (paragraphColumn - 1); ++i)
+							for (int i = lastColumn + 1; i < paragraphColumn; ++i)
 							{
 								writer.Write("<td/>");
 							}
