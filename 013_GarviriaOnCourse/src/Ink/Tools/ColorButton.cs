@@ -63,7 +63,8 @@ namespace Garviria.OnCourse.Ink.Tools
 			using( Graphics g = Graphics.FromImage( b ) )
 			{
 				Rectangle r = new Rectangle( 2, 2, 12, 12 );
-				g.FillRectangle( new SolidBrush( fColor ), r );
+				using( SolidBrush brush = new SolidBrush( fColor ) )
+					g.FillRectangle( brush, r );
 				r.Inflate( 1, 1 );
 				r.Width -= 1;
 				r.Height -= 1;
@@ -82,7 +83,10 @@ namespace Garviria.OnCourse.Ink.Tools
 			ToolTipText = Text;
 
 			ImageTransparentColor = Color.Transparent;
+			Image old = base.Image;
 			base.Image = b;
+			if( old != null )
+				old.Dispose();
 		}
 
 		protected override void OnClick( EventArgs e )
