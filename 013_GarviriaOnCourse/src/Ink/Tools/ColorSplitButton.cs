@@ -115,7 +115,8 @@ namespace Garviria.OnCourse.Ink.Tools
             using( Graphics g = Graphics.FromImage( image ) )
             {
                 Rectangle area = new Rectangle( 2, 2, 12, 12 );
-                g.FillRectangle( new SolidBrush( fColor ), area );
+                using( Brush brush = new SolidBrush( fColor ) )
+                    g.FillRectangle( brush, area );
                 area.Inflate( 1, 1 );
                 area.Width -= 1;
                 area.Height -= 1;
@@ -132,7 +133,10 @@ namespace Garviria.OnCourse.Ink.Tools
             Text = string.Format( CultureInfo.InvariantCulture, "{0} ({1})", Resources.Color, Text );
             ToolTipText = Text;
             ImageTransparentColor = Color.Transparent;
+            Image previous = base.Image;
             base.Image = image;
+            if( previous != null )
+                previous.Dispose();
         }
 
         protected override void OnButtonClick( EventArgs e )
