@@ -94,7 +94,18 @@ namespace Garviria.OnCourse.Ink.Tools {
         }
 
         private void LoadFlags() {
+            ToolStripItem[] oldItems = new ToolStripItem[Items.Count];
+            Items.CopyTo(oldItems, 0);
             Items.Clear();
+            foreach (ToolStripItem oldItem in oldItems) {
+                if (oldItem.Tag is Command) {
+                    Image oldImage = oldItem.Image;
+                    oldItem.Dispose();
+                    if (oldImage != null) {
+                        oldImage.Dispose();
+                    }
+                }
+            }
 
             // The define button is rebuilt below, so the old one is unhooked and disposed here.
             if(fDefineFlags != null) {
