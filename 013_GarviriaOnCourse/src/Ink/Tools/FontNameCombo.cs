@@ -18,6 +18,14 @@ namespace Garviria.OnCourse.Ink.Tools
 	{
 		protected override void Dispose(bool disposing)
 		{
+			if (disposing && fTarget is Control)
+			{
+				Scribble scribble = FindScribble(fTarget as Control);
+				if (scribble != null)
+				{
+					scribble.KeyDown -= Scribble_KeyDown;
+				}
+			}
 			if (disposing && (components != null))
 			{
 				components.Dispose();
@@ -142,8 +150,11 @@ namespace Garviria.OnCourse.Ink.Tools
 			{
 				// The width fits the sample text "Times New Roman" in this control's font plus one
 				// vertical scroll bar, and is only set once a parent exists.
-				int width = (int)(Graphics.FromHwnd(IntPtr.Zero).MeasureString("Times New Roman", this.Font).Width + SystemInformation.VerticalScrollBarWidth);
-				base.Size = new Size(width, Height);
+				using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero))
+				{
+					int width = (int)(graphics.MeasureString("Times New Roman", this.Font).Width + SystemInformation.VerticalScrollBarWidth);
+					base.Size = new Size(width, Height);
+				}
 			}
 		}
 
