@@ -161,8 +161,11 @@ namespace Garviria.OnCourse.Ink.Tools
             {
                 // The width fits the text "480" in the current font plus a vertical scroll bar's
                 // width, enough for three-digit sizes.
-                int width = (int)Graphics.FromHwnd(IntPtr.Zero).MeasureString("480", this.Font).Width + SystemInformation.VerticalScrollBarWidth;
-                base.Size = new Size(width, this.Height);
+                using (Graphics g = Graphics.FromHwnd(IntPtr.Zero))
+                {
+                    int width = (int)g.MeasureString("480", this.Font).Width + SystemInformation.VerticalScrollBarWidth;
+                    base.Size = new Size(width, this.Height);
+                }
             }
         }
 		
