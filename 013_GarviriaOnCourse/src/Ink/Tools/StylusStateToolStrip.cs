@@ -99,15 +99,15 @@ namespace Garviria.OnCourse.Ink.Tools
 				if (fShowSaveButton != value)
 				{
 					fShowSaveButton = value;
-					// A re-enabled save button and its separator are appended after the existing
-					// items rather than put back at the front.
+					// A re-enabled save button and its separator are put back at the front,
+					// ahead of the existing items.
 					if (value && Items.Count > 0)
 					{
 						fSaveButton = new CommandButton();
 						fSaveButton.CommandButtonType = CommandButtonType.Save;
 						fSaveButton.DisplayStyle = ToolStripItemDisplayStyle.Image;
-						Items.Add(fSaveButton);
-						Items.Add(new ToolStripSeparator());
+						Items.Insert(0, fSaveButton);
+						Items.Insert(1, new ToolStripSeparator());
 					}
 					else if (fSaveButton != null)
 					{
