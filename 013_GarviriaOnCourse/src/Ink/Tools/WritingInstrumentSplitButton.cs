@@ -140,7 +140,16 @@ namespace Garviria.OnCourse.Ink.Tools
         {
             // The list is rebuilt on every open, so it reflects instruments edited through the
             // definition dialog.
+            ToolStripItem[] oldItems = new ToolStripItem[this.DropDownItems.Count];
+            this.DropDownItems.CopyTo(oldItems, 0);
             this.DropDownItems.Clear();
+            foreach (ToolStripItem oldItem in oldItems)
+            {
+                Image oldImage = oldItem.Image;
+                oldItem.Dispose();
+                if (oldImage != null)
+                    oldImage.Dispose();
+            }
             if (this.fPen)
             {
                 foreach (PenMode pen in NoteSettings.WritingInstruments.Pens)
@@ -188,13 +197,15 @@ namespace Garviria.OnCourse.Ink.Tools
             {
                 graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
                 graphics.SmoothingMode = SmoothingMode.AntiAlias;
-                Pen pen = new Pen(color, (float) width);
-                // Widths up to 6 draw a wavy Bézier whose ends lie outside the bitmap (-2 and 17)
-                // and are clipped. Wider strokes draw a straight line through the middle row.
-                if (width <= 6)
-                    graphics.DrawBezier(pen, -2f, 8f, 10f, 20f, 5f, -10f, 17f, 8f);
-                else
-                    graphics.DrawLine(pen, 0, 8, 16, 8);
+                using (Pen pen = new Pen(color, (float) width))
+                {
+                    // Widths up to 6 draw a wavy Bézier whose ends lie outside the bitmap (-2 and 17)
+                    // and are clipped. Wider strokes draw a straight line through the middle row.
+                    if (width <= 6)
+                        graphics.DrawBezier(pen, -2f, 8f, 10f, 20f, 5f, -10f, 17f, 8f);
+                    else
+                        graphics.DrawLine(pen, 0, 8, 16, 8);
+                }
             }
             return (Image) bitmap;
         }
@@ -224,10 +235,10 @@ namespace Garviria.OnCourse.Ink.Tools
                 return;
             // Records the colour drawn so that Update can later detect a change.
             this.fColor = writingInstrumentMode.Attributes.Color;
-            Pen pen = new Pen(this.fColor, (float) (this.fPen ? 1 : 3));
             // The stripe runs along row 15 of the icon area, 1 pixel thick for pens and 3 for
             // highlighters.
-            e.Graphics.DrawLine(pen, destRect.X, destRect.Y + 15, destRect.X + 15, destRect.Y + 15);
+            using (Pen pen = new Pen(this.fColor, (float) (this.fPen ? 1 : 3)))
+                e.Graphics.DrawLine(pen, destRect.X, destRect.Y + 15, destRect.X + 15, destRect.Y + 15);
         }
 
         protected override void OnButtonClick(EventArgs e)
