@@ -138,7 +138,10 @@ namespace Garviria.OnCourse.Ink.Tools {
       if (Parent != null) {
         // The width fits the sample text "8000%" in the current font plus room for the drop-down
         // button.
-        int width = (int)(Graphics.FromHwnd(IntPtr.Zero).MeasureString("8000%", Font).Width + SystemInformation.VerticalScrollBarWidth);
+        int width;
+        using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero)) {
+          width = (int)(graphics.MeasureString("8000%", Font).Width + SystemInformation.VerticalScrollBarWidth);
+        }
         base.Size = new Size(width, Height);
       }
     }
