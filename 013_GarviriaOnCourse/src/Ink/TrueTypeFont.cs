@@ -234,8 +234,10 @@ namespace Garviria.OnCourse.Ink
 		{
 			// FileShare.ReadWrite allows a font file that another process has open for writing to
 			// still be read.
-			FileStream stream = new FileStream(path,FileMode.Open,FileAccess.Read,FileShare.ReadWrite);
-			Load(stream);
+			using (FileStream stream = new FileStream(path,FileMode.Open,FileAccess.Read,FileShare.ReadWrite))
+			{
+				Load(stream);
+			}
 		}
 
 		/// <summary>
@@ -327,6 +329,7 @@ namespace Garviria.OnCourse.Ink
 					continue;
 
 				//name
+				stream.Seek(tableOffset + nameTable.wStringOffset + nameRec[i].wOffsetFromStringOffset,SeekOrigin.Begin);
 				string name = EmfImage.ReadAsciiString(stream,nameRec[i].wLength);
 
 				//see http://developer.apple.com/fonts/TTRefMan/RM06/Chap6name.html
@@ -383,7 +386,7 @@ namespace Garviria.OnCourse.Ink
 						//look for transitions in the following order
 						idx = name.IndexOf(',',li);
 						if (idx == -1) 
-							idx = name.LastIndexOf(' ', li); //not sure about names with a space before a cap
+							idx = name.IndexOf(' ', li); //not sure about names with a space before a cap
 						if (idx == -1)
 						{
 							idx = name.IndexOf('-',li);
