@@ -301,7 +301,7 @@ namespace Garviria.OnCourse.Ink
 		{
 			// ArrayList.ToArray copies into a new typed array, so the resulting collection does
 			// not change when the builder is modified afterwards.
-			return new WebParts( (WebPart[]) fList.ToArray( typeof(WebPart) ), fSize );
+			return new WebParts( (WebPart[]) fList.ToArray( typeof(WebPart) ), fSize, fSwizzled );
 		}
 
 		public bool Contains(
