@@ -723,16 +723,21 @@ namespace Garviria.OnCourse.Ink {
 
 			// The pen is 100 units wide. AdjustableArrowCap sizes scale with pen width, so each
 			// arrowhead is about three pen widths wide and tall.
-			Pen pen = new Pen(LineColor, 100);
-			if (fStartArrow) {
-				pen.CustomStartCap = new AdjustableArrowCap(3, 3);
+			using (Pen pen = new Pen(LineColor, 100)) {
+				if (fStartArrow) {
+					using (AdjustableArrowCap startCap = new AdjustableArrowCap(3, 3)) {
+						pen.CustomStartCap = startCap;
+					}
+				}
+				if (fEndArrow) {
+					using (AdjustableArrowCap endCap = new AdjustableArrowCap(3, 3)) {
+						pen.CustomEndCap = endCap;
+					}
+				}
+				// The line is drawn from Start and End instead of the GraphicsPath or box, so arrow
+				// caps point along the line's own direction.
+				args.Graphics.DrawLine( pen, Start, End );
 			}
-			if (fEndArrow) {
-				pen.CustomEndCap = new AdjustableArrowCap(3, 3);
-			}
-			// The line is drawn from Start and End instead of the GraphicsPath or box, so arrow
-			// caps point along the line's own direction.
-			args.Graphics.DrawLine( pen, Start, End );
 
 			// Layer order is highlight flags, then the line, then the selection marks, then the
 			// flags on top.
