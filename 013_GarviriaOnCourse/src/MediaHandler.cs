@@ -200,7 +200,7 @@ namespace Garviria.OnCourse
                         pathName = Path.GetDirectoryName(pathName);
                     }
 
-                    if (pathName != null && pathName.Length > 0)
+                    if (pathName != null && pathName.Length > 0 && File.Exists(pathName))
                     {
                         pathName = pathName.Replace('/', Path.DirectorySeparatorChar);
                         pathExtra = pathExtra.Replace('\\', '/').Trim('/');
