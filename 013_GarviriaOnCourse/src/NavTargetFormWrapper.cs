@@ -10,6 +10,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using Garviria;
 
 using System.Windows.Forms;
@@ -139,7 +140,12 @@ namespace Garviria.OnCourse
             // host.
             if (image is Bitmap)
             {
-                Icon = Icon.FromHandle(((Bitmap)image).GetHicon());
+                IntPtr hIcon = ((Bitmap)image).GetHicon();
+                using (Icon tmpIcon = Icon.FromHandle(hIcon))
+                {
+                    Icon = (Icon)tmpIcon.Clone();
+                }
+                DestroyIcon(hIcon);
             }
 
             if (fHost != null)
@@ -147,6 +153,9 @@ namespace Garviria.OnCourse
                 fHost.ImageChange(image);
             }
         }
+
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
 
         public void StatusTextChange(string statusText)
         {
