@@ -61,6 +61,9 @@ namespace Garviria.OnCourse.Notes
             ref SHFILEINFO psfi,
             UInt32 cbSizeFileInfo,
             UInt32 uFlags);
+
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
         private delegate void VoidDelegate();
         private const UInt32 SHGFI_ICON = 0x100;
         private const UInt32 SHGFI_LARGEICON = 0x0; // 'Large icon
@@ -87,7 +90,7 @@ namespace Garviria.OnCourse.Notes
         /// <summary>
         /// Builds the address that Navigate reads back: the relative folder goes in the path, where
         /// the Uri percent-encodes characters such as spaces, and Navigate reverses this with
-        /// UrlDecode and strips the leading slash. An empty relativePath addresses the root folder.
+        /// Uri.UnescapeDataString and strips the leading slash. An empty relativePath addresses the root folder.
         /// </summary>
         public static Uri CreateListUri(string relativePath)
         {
@@ -539,7 +542,7 @@ namespace Garviria.OnCourse.Notes
         public virtual void Navigate(Uri uri, NavigationArgs args)
         {
             PerformDispose();
-            fSubFolder = HttpUtility.UrlDecode(uri.AbsolutePath);
+            fSubFolder = Uri.UnescapeDataString(uri.AbsolutePath);
             if (fSubFolder.StartsWith("/"))
             {
                 fSubFolder = fSubFolder.Substring(1);
@@ -665,6 +668,7 @@ namespace Garviria.OnCourse.Notes
                                 if (shinfo.hIcon != IntPtr.Zero)
                                 {
                                     bitmap = Icon.FromHandle(shinfo.hIcon).ToBitmap();
+                                    DestroyIcon(shinfo.hIcon);
                                     // The new image's index is the image count before adding it;
                                     // the cache entry and the item both use that index.
                                     int index = fImageList.Images.Count;
@@ -1316,14 +1320,11 @@ namespace Garviria.OnCourse.Notes
 
         private void OpenMenu_Click(object sender, EventArgs e)
         {
-            // Raises ItemDoubleClicked for the first selected item; when no subscriber handles it,
-            // ListView_DoubleClick runs and raises the event once more before opening the item.
+            // Opens the first selected item through ListView_DoubleClick, which raises
+            // ItemDoubleClicked once before opening the item.
             if (fListView.SelectedItems.Count > 0)
             {
-                if (!OnItemDoubleClicked(fListView.SelectedItems[0]))
-                {
-                    ListView_DoubleClick(this, e);
-                }
+                ListView_DoubleClick(this, e);
             }
         }
 
