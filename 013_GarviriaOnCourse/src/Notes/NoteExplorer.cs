@@ -167,7 +167,7 @@ namespace Garviria.OnCourse.Notes
 					{	
 						// The both/ form is what LocationUri produces when tree and list are not
 						// both present; the unescaped remainder is passed on as a URI.
-						fSplitNavTarget.Navigate(new Uri(Uri.UnescapeDataString(uri.PathAndQuery.Substring(1))), args);
+						fSplitNavTarget.Navigate(new Uri(Uri.UnescapeDataString(uri.PathAndQuery.Substring(1)).Substring("both/".Length)), args);
 					}
 					else
 					{
