@@ -59,6 +59,10 @@ namespace Garviria.OnCourse.Notes
         /// </summary>
         private string fSaveDirectory = string.Empty;
         /// <summary>
+        /// Set when the last Save As dialog exported a copy instead of choosing the native file.
+        /// </summary>
+        private bool fExported = false;
+        /// <summary>
         /// The next four fields hold the progress of one print job across PrintPage events: whether
         /// the next event is the first, which document page is printing, which strip of that page
         /// is next, and the strip rectangles for every page.
@@ -394,19 +398,24 @@ namespace Garviria.OnCourse.Notes
                     dialog.Filter = string.Format(CultureInfo.InvariantCulture, Resources.RenameNoteFilter, new object[] { dialog.DefaultExt });
                     dialog.FilterIndex = 0;
                     dialog.InitialDirectory = Path.GetDirectoryName(this.fFileFullPath);
+                    dialog.FileOk += new CancelEventHandler(this.SaveDialog_FileOk);
                     if (DialogResult.OK == dialog.ShowDialog(this))
                     {
                         Document document = new Document();
                         // The note is saved and the editor gets an empty document before the move,
                         // so the file on disk holds every edit when it is moved.
-                        this.Save();
+                        if (!this.Save())
+                        {
+                            return false;
+                        }
                         this.fScribble.Document = new Document();
                         try
                         {
                             File.Move(this.fFileFullPath, dialog.FileName);
                         }
-                        catch
+                        catch (Exception exception)
                         {
+                            MessageBox.Show(this, dialog.FileName + Environment.NewLine + exception.Message, Resources.ErrorSavingNote, MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, 0);
                             document.Load(this.fFileFullPath);
                             this.fScribble.Document = document;
                             return false;
@@ -719,6 +728,7 @@ namespace Garviria.OnCourse.Notes
                     // the note's own path, title and location unchanged.
                     if (dialog.FilterIndex > 1)
                     {
+                        this.fExported = true;
                         return this.Export(dialog.FileName, dialog.FilterIndex);
                     }
                     this.fFileFullPath = dialog.FileName;
@@ -751,7 +761,8 @@ namespace Garviria.OnCourse.Notes
             SaveFileDialog dialog = sender as SaveFileDialog;
             if ((dialog != null) && NoteSettings.LimitSaveToRoot)
             {
-                if (!dialog.FileName.ToLowerInvariant().StartsWith(NoteSettings.RootFilePath.ToLowerInvariant()))
+                string root = NoteSettings.RootFilePath.TrimEnd(new char[] { '/', '\\' }).ToLowerInvariant() + Path.DirectorySeparatorChar;
+                if (!dialog.FileName.ToLowerInvariant().StartsWith(root))
                 {
                     e.Cancel = true;
                     MessageBox.Show(this, string.Format(CultureInfo.CurrentCulture, Resources.SaveNotesRestrictionText, new object[] { NoteSettings.RootFilePath }), Resources.SaveNotesRestrictionCaption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1, 0);
@@ -808,14 +819,19 @@ namespace Garviria.OnCourse.Notes
         }
 
         /// <summary>
-        /// Once the dialog succeeds, Save writes the native file to whatever path is set at that
-        /// point.
+        /// Once the dialog has chosen the native file, Save writes it to the path set at that point;
+        /// an export writes only the exported copy.
         /// </summary>
         public bool SaveAs()
         {
+            this.fExported = false;
             if (!this.ShowSaveDialog(true))
             {
                 return false;
+            }
+            if (this.fExported)
+            {
+                return true;
             }
             return this.Save();
         }
