@@ -143,7 +143,7 @@ namespace Garviria.OnCourse.Notes
 			if( url != null && url.Length > 0 )
 			{
 				if( url.StartsWith("/") )
-					url = string.Format( CultureInfo.InvariantCulture, "http://{0}/{1}", WebServer.DefaultWebServer.LocalEndPoint, url );
+					url = string.Format( CultureInfo.InvariantCulture, "http://{0}{1}", WebServer.DefaultWebServer.LocalEndPoint, url );
 				if( url.StartsWith("Blackboard://") )
 					url = "x-page://course/" + url.Substring("Blackboard://".Length);
 				// fHost is set only by Initialize, so that must have run first. The Uri
