@@ -334,6 +334,9 @@ namespace Garviria.OnCourse.Notes
 					{
 						try
 						{
+							if (document != null) {
+								document.Dispose();
+							}
 							document = new Document();
 							document.Load(e.FullPath);
 							break;
