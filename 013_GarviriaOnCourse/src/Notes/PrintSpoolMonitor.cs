@@ -805,6 +805,10 @@ namespace Garviria.OnCourse.Notes
 
             if (input == null || sCancelJob == true)
             {
+                if (input != null)
+                {
+                    input.Close();
+                }
                 // An open failure reports an error but raises neither started nor finished.
                 OnPrintJobError();
                 RemovePrintJob(path);
@@ -1028,6 +1032,7 @@ namespace Garviria.OnCourse.Notes
 
                     if (pcRet == 0)
                     {
+                        Marshal.FreeHGlobal(jobs);
                         break;
                     }
 
@@ -1114,6 +1119,7 @@ namespace Garviria.OnCourse.Notes
 
                     if (pcRet == 0)
                     {
+                        Marshal.FreeHGlobal(jobs);
                         break;
                     }
 
