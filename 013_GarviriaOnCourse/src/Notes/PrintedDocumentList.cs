@@ -92,6 +92,9 @@ namespace Garviria.OnCourse.Notes {
         if (!File.Exists(fListFilePath)) {
           return;
         }
+        foreach (Document d in fList.Values) {
+          d.Watcher.Dispose();
+        }
         fList.Clear();
 
         try {
@@ -140,6 +143,8 @@ namespace Garviria.OnCourse.Notes {
         // Runs after the lock is released, still on the worker thread; OnChanged inside Save
         // passes the notification to the control's thread.
         Save();
+      } else {
+        OnChanged();
       }
     } // Load
     
@@ -151,7 +156,7 @@ namespace Garviria.OnCourse.Notes {
       FileSystemWatcher w;
 
       lock (fList) {
-        if (File.Exists(path)) {
+        if (File.Exists(path) && !fList.ContainsKey(path.ToLowerInvariant())) {
           // The filter is the file's own name, and NotifyFilters.FileName limits events to name
           // changes, which covers both deletes and renames.
           w = new FileSystemWatcher(Path.GetDirectoryName(path), Path.GetFileName(path));
@@ -160,12 +165,9 @@ namespace Garviria.OnCourse.Notes {
           w.Renamed += new RenamedEventHandler(Watcher_Renamed);
           try {
             w.EnableRaisingEvents = true;
-            // A path already present, ignoring case, makes Add throw, and the empty catch leaves
-            // the existing entry in place.
             fList.Add(path.ToLowerInvariant(), new Document(path, w));
             if (!loading) {
               Save();
-              OnChanged();
             }
           } catch { }
         }
@@ -183,7 +185,6 @@ namespace Garviria.OnCourse.Notes {
           d.Watcher.Dispose();
           fList.Remove(key);
           Save();
-          OnChanged();
         }
       }
     } // RemoveDocument
@@ -191,9 +192,11 @@ namespace Garviria.OnCourse.Notes {
     public void ClearDocuments() {
       lock (fList) {
         if (fList.Count > 0) {
+          foreach (Document d in fList.Values) {
+            d.Watcher.Dispose();
+          }
           fList.Clear();
           Save();
-          OnChanged();
         }
       }
     } // ClearDocuments
