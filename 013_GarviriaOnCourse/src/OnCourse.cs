@@ -359,14 +359,15 @@ namespace Garviria.OnCourse.Notes
     internal enum DragDropKeyState
     {
         /// <summary>
-        /// LeftMouse, RightMouse, Shift and Control are the single bits 1, 2, 4 and 8.
+        /// LeftMouse, RightMouse, Shift, Control, MiddleMouse and Alt are the single bits 1, 2, 4,
+        /// 8, 16 and 32.
         /// </summary>
         LeftMouse = 1,
         RightMouse = 2,
         Shift = 4,
         Control = 8,
-        MiddleMouse = 22,
-        Alt = 50,
+        MiddleMouse = 16,
+        Alt = 32,
     }
 }
 
