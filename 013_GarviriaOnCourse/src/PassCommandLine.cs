@@ -50,15 +50,12 @@ namespace Garviria.OnCourse
 
 			try
 			{
-				RemotingConfiguration.RegisterWellKnownClientType(
-					typeof(CommandLine),
-					string.Format(CultureInfo.InvariantCulture, "ipc://{0}/commandline", channelName + "-" + System.Environment.UserName));
-
 				ArrayList arrayList = new ArrayList(args);
 
-				// With the client type registered, new creates a proxy to the server singleton,
-				// not a local object.
-				CommandLine command = new CommandLine();
+				// Activator.GetObject creates a proxy to the server singleton, not a local object.
+				CommandLine command = (CommandLine)Activator.GetObject(
+					typeof(CommandLine),
+					string.Format(CultureInfo.InvariantCulture, "ipc://{0}/commandline", channelName + "-" + System.Environment.UserName));
 				// If no instance is listening, this call throws. The exception is swallowed, and
 				// the arguments are simply not delivered.
 				command.PassCommandLine(arrayList);
