@@ -168,8 +168,10 @@ namespace Garviria.OnCourse.Scorm {
                                 break;
                             case "adlcp:datafromlms":
                             case "adlcp:dataFromLMS":
-                                xml.Read();
-                                fDataFromLMS = xml.ReadContentAsString();
+                                if(!xml.IsEmptyElement) {
+                                    xml.Read();
+                                    fDataFromLMS = xml.ReadContentAsString();
+                                }
                                 xml.Skip();
                                 break;
                             case "adlcp:completionThreshold":
