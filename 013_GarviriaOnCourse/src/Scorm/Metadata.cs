@@ -640,12 +640,12 @@ namespace Garviria.OnCourse.Scorm
         }
 
         /// <summary>
-        /// True when no schema, version, location, LOM content or custom data is held; Save relies
-        /// on it to decide whether to write a metadata element at all.
+        /// True when no schema, version, location, LOM content, learning objectives or custom data
+        /// is held; Save relies on it to decide whether to write a metadata element at all.
         /// </summary>
         internal bool IsEmpty()
         {
-            return string.IsNullOrEmpty(fSchema) && string.IsNullOrEmpty(fSchemaVersion) && IsLomEmpty() && fLocation == null && fCustomData.Count == 0;
+            return string.IsNullOrEmpty(fSchema) && string.IsNullOrEmpty(fSchemaVersion) && IsLomEmpty() && fLocation == null && fCustomData.Count == 0 && (fLearningObjectives == null || fLearningObjectives.Count == 0);
         }
 
         /// <summary>
