@@ -724,16 +724,16 @@ namespace Garviria.OnCourse.Scorm
             else {
                 CancelUpdateTree();
                 bool forwardOnly = false;
-                if (activity.Parent != null) {
+                if (activity != null && activity.Parent != null) {
                     if (activity.Parent.Item.Sequencing.ControlMode.ForwardOnly) {
                         forwardOnly = true;
                     }
                 }
-                fPreviousItem.Visible = !activity.Item.Presentation.HidePrevious;
+                fPreviousItem.Visible = activity == null || !activity.Item.Presentation.HidePrevious;
                 fPreviousItem.Enabled = !forwardOnly && fSequencer.CanNavigatePrevious();
-                fNextItem.Visible = !activity.Item.Presentation.HideContinue;
+                fNextItem.Visible = activity == null || !activity.Item.Presentation.HideContinue;
                 fNextItem.Enabled = fSequencer.CanNavigateContinue();
-                fExitItem.Visible = !activity.Item.Presentation.HideExit;
+                fExitItem.Visible = activity == null || !activity.Item.Presentation.HideExit;
                 fSeparator.Visible = fExitItem.Visible && (fPreviousItem.Visible || fNextItem.Visible);
                 UpdateTree();
             }
