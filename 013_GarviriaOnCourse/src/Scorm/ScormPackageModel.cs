@@ -641,7 +641,7 @@ namespace Garviria.OnCourse.Scorm
             {
                 using ( new ActivityLock(fActivity) )
                 {
-                    if (!fCurrentDataValid && fActivity.Parent.Item.Sequencing.ControlMode.UseCurrentAttemptObjectiveInfo)
+                    if (!fCurrentDataValid && fActivity.Parent != null && fActivity.Parent.Item.Sequencing.ControlMode.UseCurrentAttemptObjectiveInfo)
 		                return GetGlobalSatisfiedStatus() != SatisfiedStatus.Unknown;
 
                     if (fSequencer != null && fSequencer.InExtendedRollup)
@@ -746,7 +746,7 @@ namespace Garviria.OnCourse.Scorm
             {
                 using ( new ActivityLock(fActivity) )
                 {
-                    if (!fCurrentDataValid && fActivity.Parent.Item.Sequencing.ControlMode.UseCurrentAttemptObjectiveInfo)
+                    if (!fCurrentDataValid && fActivity.Parent != null && fActivity.Parent.Item.Sequencing.ControlMode.UseCurrentAttemptObjectiveInfo)
 		                return GetGlobalSatisfiedStatus();
 
                     SatisfiedStatus status = this.ObjectiveSatisfiedStatus;
@@ -821,7 +821,7 @@ namespace Garviria.OnCourse.Scorm
             {
                 using ( new ActivityLock(fActivity) )
                 {
-                    if (!fCurrentDataValid && fActivity.Parent.Item.Sequencing.ControlMode.UseCurrentAttemptObjectiveInfo)
+                    if (!fCurrentDataValid && fActivity.Parent != null && fActivity.Parent.Item.Sequencing.ControlMode.UseCurrentAttemptObjectiveInfo)
                         return !float.IsNaN(GetGlobalNormalizedMeasure());
 
                     if (fSequencer != null && fSequencer.InExtendedRollup)
