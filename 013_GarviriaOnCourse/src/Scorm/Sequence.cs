@@ -884,6 +884,7 @@ public class Sequence
 							// The current activity is cleared after notifying the player, so a
 							// later Start or ResumeAll sees no current activity.
 							SetCurrentActivity(null);
+							nextActivity = null;
 						}
 				
 						// No delivery means the request only ended something; an Abandon that
@@ -2604,10 +2605,12 @@ public class Sequence
 		else
 		{
 			Activity ancestor = activity;
+			bool entered = false;
 			while (ancestor.Parent != null)
 			{
 				bool endTraversal = true;
-				int i = ancestor.Parent.Children.IndexOf(ancestor) + 1;
+				int i = ancestor.Parent.Children.IndexOf(ancestor) + (entered ? 0 : 1);
+				entered = false;
 				while (i < ancestor.Parent.Children.Count)
 				{
 					Activity se = ancestor.Parent.Children[i];
@@ -2626,6 +2629,7 @@ public class Sequence
 						if (visible)
 						{
 							ancestor = se.Children[0];
+							entered = true;
 							endTraversal = false;
 							break;
 						}
@@ -4279,7 +4283,7 @@ public class Sequence
 				*/
 				case ActualRuleCondition.AttemptLimitExceeded:
 					//RC.1.1.9.2
-					evaluation = (TriState)((activity.ActivityProgress.AttemptCount >= activity.Item.Sequencing.LimitConditions.AttemptLimit) ? (TriState.True) : (TriState.False));
+					evaluation = (TriState)((activity.Item.Sequencing.LimitConditions.AttemptLimit > 0 && activity.ActivityProgress.AttemptCount >= activity.Item.Sequencing.LimitConditions.AttemptLimit) ? (TriState.True) : (TriState.False));
 					break;
 				
 				/*
