@@ -281,8 +281,10 @@ namespace Garviria.OnCourse.Scorm {
                     watcher.EnableRaisingEvents = true;
                     fWatchers.Add(watcherKey, watcher);
                 }
-                catch {
+                catch (Exception ex) {
                     // we ca't read the file so we can't update it
+                    watcher.Dispose();
+                    Trace.WriteLine("Failed to watch package with: " + ex);
                 }
 			}
 		}
