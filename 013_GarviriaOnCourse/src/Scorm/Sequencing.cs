@@ -143,7 +143,8 @@ namespace Garviria.OnCourse.Scorm
 
 			writer.WriteStartElement("imsss:mapInfo");
 
-			writer.WriteAttributeString("targetObjectiveID", fTargetObjectiveId.ToString());
+			writer.WriteAttributeString("targetObjectiveID",
+				(fTargetObjectiveId == null) ? string.Empty : fTargetObjectiveId.ToString());
 
 			if (!fReadSatisfiedStatus)
 			{
