@@ -416,7 +416,8 @@ namespace Garviria.OnCourse.Scorm
         }
 
         /// <summary>
-        /// True when the block has no identifiers and every single-valued part is at its defaults.
+        /// True when the block has no identifiers, no objectives or rules, and every single-valued
+        /// part is at its defaults.
         /// This is the test that makes Save write nothing at all.
         /// </summary>
         internal bool IsEmpty()
@@ -430,7 +431,9 @@ namespace Garviria.OnCourse.Scorm
                 fLimitConditions.IsEmpty() &&
                 fRandomizationControls.IsEmpty() &&
                 fRollupConsiderations.IsEmpty() &&
-                fRollupRules.IsEmpty()
+                fRollupRules.IsEmpty() &&
+                fObjectives.Count == 0 &&
+                fSequencingRules.Count == 0
                 ;
         }
 
