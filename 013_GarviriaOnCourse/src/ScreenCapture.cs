@@ -54,6 +54,7 @@ namespace Garviria.OnCourse
                         image = preview.GetSelection();
                     }
                 }
+                screen.Dispose();
             }
             else
             {
@@ -129,7 +130,11 @@ namespace Garviria.OnCourse
 
             // Image.FromHbitmap copies the GDI bitmap, and the Bitmap constructor makes a further
             // managed copy, so snapshot stays valid after hbDesktop is deleted below.
-            Bitmap snapshot = new Bitmap(Image.FromHbitmap(new IntPtr(hbDesktop)), Image.FromHbitmap(new IntPtr(hbDesktop)).Width, Image.FromHbitmap(new IntPtr(hbDesktop)).Height);
+            Bitmap snapshot;
+            using (Image desktop = Image.FromHbitmap(new IntPtr(hbDesktop)))
+            {
+                snapshot = new Bitmap(desktop, desktop.Width, desktop.Height);
+            }
 
             // Each release matches its acquisition: ReleaseDC for GetWindowDC, DeleteDC for
             // CreateCompatibleDC, DeleteObject for the bitmap. Deleting the DC first means the
@@ -381,7 +386,7 @@ namespace Garviria.OnCourse
                     // selection is clipped first, e.g. a window at (-8,-8,1936,1096) on a
                     // 1920x1080 image becomes (0,0,1920,1080).
                     fBounds.Intersect(new Rectangle(0, 0, b.Width, b.Height));
-                    return b.Clone(fBounds, b.PixelFormat);
+                    return (fBounds.Width > 0 && fBounds.Height > 0) ? b.Clone(fBounds, b.PixelFormat) : null;
                 }
             }
             else if (fSource == CaptureSource.Stroke)
@@ -402,6 +407,8 @@ namespace Garviria.OnCourse
 				{
 					components.Dispose();
 				}
+				fInvalidateTimer.Dispose();
+				if (fCloseTimer != null) fCloseTimer.Dispose();
 			}
 			base.Dispose(disposing);
 		}
@@ -607,13 +614,13 @@ namespace Garviria.OnCourse
 			System.Drawing.Drawing2D.GraphicsPath path = new System.Drawing.Drawing2D.GraphicsPath();
 			// GraphicsPath.AddBeziers needs 3n+1 points, so extras are dropped, e.g. 11 points
 			// give 3 segments and the first 10 are kept.
-			int segments = (points.Length - 1) / 3;
+			int segments = Math.Max(1, (points.Length - 1) / 3);
 			if (points.Length != (segments * 3) + 1)
 			{
 				Point[] temp = new Point[(segments * 3) + 1];
 				for (int i = 0; i < temp.Length; i++)
 				{
-					temp[i] = points[i];
+					temp[i] = points[Math.Min(i, points.Length - 1)];
 				}
 				points = temp;
 			}
@@ -658,6 +665,7 @@ namespace Garviria.OnCourse
         }
 		private void fCloseTimer_Tick(object sender, EventArgs e)
 		{
+			fCloseTimer.Stop();
 			// The overlay is disabled before the dialog closes, so no further strokes arrive.
 			fRtsOverlay.Enabled = false;
 			this.DialogResult = DialogResult.OK;
