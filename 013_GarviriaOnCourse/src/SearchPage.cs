@@ -49,7 +49,7 @@ div.n{margin-top:1ex}
 
         const string Template = @"<p class=g><a class=l href=""{0}"">{1}</a><table cellpadding=0 cellspacing=0 border=0><tr><td class=j><font size=-1>{2}<br><font size-1 color=#008000>{3}</font>{4}</td></tr></table></p>";
 
-        const string LinkTemplate = " - <a href={0} style='size:1;color:#77c'>{1}</a>";
+        const string LinkTemplate = " - <a href=\"{0}\" style='size:1;color:#77c'>{1}</a>";
 
         private string fSearchingTail = string.Format(CultureInfo.InvariantCulture, @"<p id=""Tail"" class=g>{0}</p>", Resources.SearchingTail);
         private string fSearchedTail = string.Format(CultureInfo.InvariantCulture, @"<p class=g>{0}</p>", Resources.SearchedTail);
@@ -472,7 +472,7 @@ div.n{margin-top:1ex}
             {
                 foreach (DocumentLink link in result.Fields.Links)
                 {
-                    links += string.Format(CultureInfo.InvariantCulture, LinkTemplate, link.Url, link.Title);
+                    links += string.Format(CultureInfo.InvariantCulture, LinkTemplate, HttpUtility.HtmlAttributeEncode(link.Url), HttpUtility.HtmlEncode(link.Title));
                 }
             }
 
