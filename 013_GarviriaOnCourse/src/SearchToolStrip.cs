@@ -116,9 +116,22 @@ namespace Garviria.OnCourse
         protected override void OnDropDownShow(EventArgs e)
         {
             base.OnDropDownShow(e);
+            ToolStripItem[] oldItems = new ToolStripItem[DropDown.Items.Count];
+            DropDown.Items.CopyTo(oldItems, 0);
             DropDown.Items.Clear();
+            foreach (ToolStripItem oldItem in oldItems)
+            {
+                Image oldImage = oldItem.Image;
+                oldItem.Dispose();
+                if (oldImage != null)
+                {
+                    oldImage.Dispose();
+                }
+            }
             Image image = Resources.view;
+            Image sourceImage = image;
             image = image.GetThumbnailImage(16, 16, new System.Drawing.Image.GetThumbnailImageAbort(GetThumbnailAbort), IntPtr.Zero);
+            sourceImage.Dispose();
             ToolStripItem item = DropDown.Items.Add(Resources.SearchMenu, image, new EventHandler(Search_Click));
             item.ImageScaling = ToolStripItemImageScaling.None;
 
