@@ -656,7 +656,7 @@ namespace Garviria.OnCourse
 
         /// <summary>
         /// Compares the token with each term in turn. Characters in the token that are not letters
-        /// or digits are skipped, and the rest are lowercased with the current culture. The whole
+        /// or digits are skipped, and the rest are lowercased invariantly, like the terms. The whole
         /// token must be used up, so "Don't," matches "dont" but "dontcare" does not. Only the
         /// first matching term's count is raised, so one token counts toward at most one term.
         /// </summary>
@@ -672,7 +672,7 @@ namespace Garviria.OnCourse
                 {
                     while (k < token.Length && !Char.IsLetterOrDigit(token, k)) k++;
 
-                    if (k == token.Length || Char.ToLower(token[k], CultureInfo.CurrentCulture) != term[j])
+                    if (k == token.Length || Char.ToLowerInvariant(token[k]) != term[j])
                         break;
 
                     k++;
@@ -933,7 +933,15 @@ namespace Garviria.OnCourse
                     provider = fQueue.Dequeue();
                 }
 
-                provider.ProvideDocuments(this);
+                try
+                {
+                    provider.ProvideDocuments(this);
+                }
+                catch (Exception ex)
+                {
+                    Debug.WriteLine(string.Format(CultureInfo.InvariantCulture,
+                        "Error in ProvideDocuments: {0}", ex.Message));
+                }
             }
 
             OnSearched(EventArgs.Empty);
