@@ -231,7 +231,7 @@ namespace Garviria.OnCourse {
 			}
 
 			if(target.Equals(TARGET_EXTERNAL, StringComparison.InvariantCultureIgnoreCase)) {
-				if(uri.Scheme == "http" || uri.Scheme == "https") {
+				if(uri != null && (uri.Scheme == "http" || uri.Scheme == "https")) {
 					Process.Start(uri.AbsoluteUri);
 					return true;
 				}
@@ -443,7 +443,11 @@ namespace Garviria.OnCourse {
 				if(type != null) {
 					// Create an instance of given type and add to our list of opened forms...
 
-					Form form = Activator.CreateInstance(type) as Form;
+					object instance = Activator.CreateInstance(type);
+					Form form = instance as Form;
+					if(form == null && instance is IDisposable) {
+						((IDisposable)instance).Dispose();
+					}
 					if(form == null && (args.Flags & NavigationFlags.OpenInWindow) == NavigationFlags.OpenInWindow) {
 						// If type is not a form and flag is set that it has to open 
 						// in a window, then we will wrap it within such a form...
@@ -952,6 +956,8 @@ namespace Garviria.OnCourse {
 		/// </summary>
 		/// <param name="tab">Tab to be closed.</param>
 		internal void CloseTab(TabbedBrowserTab tab) {
+			RemoveTab(tab);
+
 			foreach(TabPage page in fTabs.TabPages) {
 				if(page.Tag == tab) {
 					if(tab == fActiveTab) {
@@ -983,8 +989,6 @@ namespace Garviria.OnCourse {
 					break;
 				}
 			}
-
-			RemoveTab(tab);
 
 			fTabPanel.Visible = (fTabs.TabPages.Count > 1);
 
@@ -1416,11 +1420,27 @@ namespace Garviria.OnCourse {
 			foreach(TabPage p in fTabs.TabPages) {
 				if(p.Tag == tab) {
 					imageIndex = -1;
+					if(p.ImageIndex != -1) {
+						RemoveImage(p.ImageIndex);
+					}
 					if(tab.NavTarget.Image != null && fDisplayImages) {
 						imageIndex = fImageList.Images.Add(tab.NavTarget.Image, Color.Transparent);
 					}
 					p.ImageIndex = imageIndex;
 					break;
+				}
+			}
+		}
+
+		private void RemoveImage(int imageIndex) {
+			fImageList.Images.RemoveAt(imageIndex);
+
+			foreach(TabPage page in fTabs.TabPages) {
+				if(page.ImageIndex == imageIndex) {
+					page.ImageIndex = -1;
+				}
+				else if(page.ImageIndex > imageIndex) {
+					page.ImageIndex -= 1;
 				}
 			}
 		}
@@ -1780,7 +1800,9 @@ namespace Garviria.OnCourse {
 		/// <param name="option">Tab operation option.</param>
 		public void Close(TabOperationOption option) {
 			if(option == TabOperationOption.Current) {
-				CloseTab(fActiveTab);
+				if(fActiveTab != null) {
+					CloseTab(fActiveTab);
+				}
 			}
 			else {
 				foreach(TabPage page in fTabs.TabPages) {
