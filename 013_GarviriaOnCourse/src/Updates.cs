@@ -54,45 +54,50 @@ namespace Garviria.OnCourse
             string username, string password, IDictionary<string, string> extendedProperties)
         {
             string tempPath = Path.GetTempFileName();
-            XmlTextWriter xtw = new XmlTextWriter(tempPath, Encoding.UTF8);
-            xtw.Formatting = Formatting.Indented;
-
             Assembly asm = Assembly.GetEntryAssembly();
-            AssemblyName an = asm.GetName();
-
-            string updateId = UserSettings.ReadString("General", "UpdateId", String.Empty);
-            if (updateId.Length == 0)
+            XmlTextWriter xtw = new XmlTextWriter(tempPath, Encoding.UTF8);
+            try
             {
-                updateId = Guid.NewGuid().ToString("N");
-                UserSettings.Write("General", "UpdateId", updateId);
-            }
+                xtw.Formatting = Formatting.Indented;
 
-            xtw.WriteStartElement("update");
-            xtw.WriteAttributeString("name", productName);
-            xtw.WriteAttributeString("version", an.Version.ToString());
-            xtw.WriteAttributeString("updateid", updateId);
+                AssemblyName an = asm.GetName();
 
-            if (extendedProperties != null && extendedProperties.Count != 0)
-            {
-                xtw.WriteStartElement("properties");
-                foreach (KeyValuePair<string, string> pair in extendedProperties)
+                string updateId = UserSettings.ReadString("General", "UpdateId", String.Empty);
+                if (updateId.Length == 0)
                 {
-                    xtw.WriteAttributeString(pair.Key, pair.Value);
+                    updateId = Guid.NewGuid().ToString("N");
+                    UserSettings.Write("General", "UpdateId", updateId);
                 }
-                xtw.WriteEndElement(); // properties
+
+                xtw.WriteStartElement("update");
+                xtw.WriteAttributeString("name", productName);
+                xtw.WriteAttributeString("version", an.Version.ToString());
+                xtw.WriteAttributeString("updateid", updateId);
+
+                if (extendedProperties != null && extendedProperties.Count != 0)
+                {
+                    xtw.WriteStartElement("properties");
+                    foreach (KeyValuePair<string, string> pair in extendedProperties)
+                    {
+                        xtw.WriteAttributeString(pair.Key, pair.Value);
+                    }
+                    xtw.WriteEndElement(); // properties
+                }
+
+                xtw.WriteStartElement("versions");
+
+                // OnCourse
+                xtw.WriteStartElement("oncourse");
+                xtw.WriteAttributeString("version", typeof(Updates).Assembly.GetName().Version.ToString());
+                xtw.WriteEndElement(); // oncourse
+
+                xtw.WriteEndElement(); // versions
+                xtw.WriteEndElement(); // update
             }
-
-            xtw.WriteStartElement("versions");
-
-            // OnCourse
-            xtw.WriteStartElement("oncourse");
-            xtw.WriteAttributeString("version", typeof(Updates).Assembly.GetName().Version.ToString());
-            xtw.WriteEndElement(); // oncourse
-
-            xtw.WriteEndElement(); // versions
-            xtw.WriteEndElement(); // update
-
-            xtw.Close();
+            finally
+            {
+                xtw.Close();
+            }
 
             string execPath = asm.CodeBase;
             execPath = new Uri(execPath).LocalPath;
