@@ -244,7 +244,8 @@ namespace Garviria.OnCourse
         /// </summary>
         void FlushXml()
         {
-            if( fXml != null && Directory.Exists( Path.GetDirectoryName( XmlPath ) ) )
+            string directory = Path.GetDirectoryName( XmlPath );
+            if( fXml != null && ( string.IsNullOrEmpty( directory ) || Directory.Exists( directory ) ) )
             {
                 fXml.Save( XmlPath );
             }
@@ -256,17 +257,17 @@ namespace Garviria.OnCourse
         }
         /// <summary>
         /// A null or empty key removes the whole section; otherwise only that one value is removed.
-        /// Names are converted only when a key is given.
+        /// Names are converted in both cases.
         /// </summary>
         void InternalRemove( string section, string key )
         {
-            if( key != null && key.Length > 0 )
+            char[] invalid = Path.GetInvalidPathChars();
+            for( int i = 0; i < invalid.Length; i++ )
             {
-                char[] invalid = Path.GetInvalidPathChars();
-                for( int i = 0; i < invalid.Length; i++ )
+                char ch = invalid[i];
+                section = section.Replace( ch, '-' );
+                if( key != null )
                 {
-                    char ch = invalid[i];
-                    section = section.Replace( ch, '-' );
                     key = key.Replace( ch, '-' );
                 }
             }
