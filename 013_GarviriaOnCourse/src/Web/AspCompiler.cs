@@ -139,7 +139,7 @@ namespace Garviria.OnCourse.Web {
 						"#line {0} \"{1}\"\n", lineNumber, path));
 					// Each case advances i and may change state; the loop ends when the line is
 					// used up, and the state is kept for the next line.
-					for (int i = 0; i < line.Length; ) {
+					for (int i = 0; i < line.Length || state == State.Include; ) {
 						switch (state) {
 						case State.Html:
 							{
