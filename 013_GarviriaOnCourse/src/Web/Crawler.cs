@@ -328,7 +328,13 @@ namespace Garviria.OnCourse.Web
 											break;
 
 										case HtmlNodeType.Text:
+										case HtmlNodeType.Script:
+										case HtmlNodeType.Style:
 											text.Append(reader.Char);
+											break;
+
+										case HtmlNodeType.Comment:
+											text.Append("<!--" + reader.String + "-->");
 											break;
 									}
 								}
@@ -490,11 +496,12 @@ namespace Garviria.OnCourse.Web
 				{
 					// Remember what the string is quoted with.
 					char quote = ch;
+					int start = i - 1;
 
 					StringBuilder str = new StringBuilder();
 					// Only the same quote character ends the string, so "it's" keeps its
 					// apostrophe.
-					while (i < javascript.Length && javascript[i] != quote)
+					while (i < javascript.Length && javascript[i] != quote && javascript[i] != '\n' && javascript[i] != '\r')
 					{
 						ch = javascript[i++];
 
@@ -532,25 +539,23 @@ namespace Garviria.OnCourse.Web
 									str.Append('\v');
 									i++;
 									break;
-								// \0 followed by up to ten decimal digits is read as a decimal
-								// character code, e.g. \065 gives digits 65, which is 'A'. A value
-								// above 65535 makes Convert.ToChar throw, and ten digits can
-								// overflow Int32.Parse. With no digits, the two characters \0 are
-								// kept.
+								// \0 followed by up to two octal digits is read as an octal
+								// character code, e.g. \065 gives 53, which is '5'. With no
+								// octal digits, \0 gives the NUL character.
 								case '0':
 									i++;
 									int b = i;
-									while (i < javascript.Length && Char.IsDigit(javascript, i) && i - b < 10)
+									while (i < javascript.Length && javascript[i] >= '0' && javascript[i] <= '7' && i - b < 2)
 									{
 										i++;
 									}
 									if (i > b)
 									{
-										str.Append(Convert.ToChar(Int32.Parse(javascript.Substring(b, i - b), CultureInfo.InvariantCulture)));
+										str.Append(Convert.ToChar(Convert.ToInt32(javascript.Substring(b, i - b), 8)));
 									}
 									else
 									{
-										str.Append("\\0");
+										str.Append('\0');
 									}
 									break;
 								case 'x':
@@ -591,6 +596,14 @@ namespace Garviria.OnCourse.Web
 						{
 							str.Append(ch);
 						}
+					}
+
+					// A line break or the end of the script before the closing quote means this was
+					// not a string, e.g. an apostrophe in a comment, so the text is copied as it is.
+					if (i >= javascript.Length || javascript[i] != quote)
+					{
+						sb.Append(javascript, start, i - start);
+						continue;
 					}
 
 					// Jump over closing quote.
@@ -859,8 +872,8 @@ namespace Garviria.OnCourse.Web
 			if (url.StartsWith("#")) { return url; }
 
 			// See if the desired href goes to the master page by comparing the URLs with any fragments removed.
-			Uri uri = new Uri(baseUri, url);
-			if (String.Compare(RemoveFragment(uri).AbsoluteUri, sourceUri.AbsoluteUri, true, CultureInfo.InvariantCulture) == 0)
+			Uri uri;
+			if (Uri.TryCreate(baseUri, url, out uri) && String.Compare(RemoveFragment(uri).AbsoluteUri, sourceUri.AbsoluteUri, true, CultureInfo.InvariantCulture) == 0)
 			{
 				return uri.Fragment;
 			}
