@@ -29,17 +29,17 @@ namespace Garviria.OnCourse.Web
                 @"	var allTextAreas = document.getElementsByTagName('textarea');" + Environment.NewLine +
                 @"	for (var i=0; i < allTextAreas.length; i++) {" + Environment.NewLine +
                 @"		var oFCKeditor = new FCKeditor( allTextAreas[i].name ) ;" + Environment.NewLine +
-                @"		if(allTextAreas[i].width != null)" + Environment.NewLine +
+                @"		if(allTextAreas[i].getAttribute('width') != null)" + Environment.NewLine +
                 @"		{" + Environment.NewLine + // Support width="100%" and width="500px" and width="500"
-                @"			oFCKeditor.Width = allTextAreas[i].width;" + Environment.NewLine +
+                @"			oFCKeditor.Width = allTextAreas[i].getAttribute('width');" + Environment.NewLine +
                 @"		}" + Environment.NewLine +
                 @"		else" + Environment.NewLine +
                 @"		{" + Environment.NewLine + // Support width="100%" and width="500px"
                 @"			oFCKeditor.Width = '100%';" + Environment.NewLine +
                 @"		}" + Environment.NewLine +
-                @"		if(allTextAreas[i].height != null)" + Environment.NewLine +
+                @"		if(allTextAreas[i].getAttribute('height') != null)" + Environment.NewLine +
                 @"		{" + Environment.NewLine + // Support height="100%" and height="500px" and height="500"
-                @"			oFCKeditor.Height = allTextAreas[i].height;" + Environment.NewLine +
+                @"			oFCKeditor.Height = allTextAreas[i].getAttribute('height');" + Environment.NewLine +
                 @"		}" + Environment.NewLine +
                 @"		else" + Environment.NewLine +
                 @"		{" + Environment.NewLine + // Support height="100%" and height="500px"
