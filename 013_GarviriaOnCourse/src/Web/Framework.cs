@@ -264,8 +264,8 @@ namespace Garviria.OnCourse.Web
 
         /// <summary>
         /// Hands every accepted socket to the thread pool, so a slow request never holds up the
-        /// next Accept. Only the Interrupted error ends the loop; other failures are traced and
-        /// accepting goes on.
+        /// next Accept. Only the Interrupted error or a closed or cleared socket ends the loop;
+        /// other failures are traced and accepting goes on.
         /// </summary>
         private void AcceptThread()
         {
@@ -287,6 +287,9 @@ namespace Garviria.OnCourse.Web
                 }
                 catch (Exception ex)
                 {
+                    if (ex is ObjectDisposedException || fSocket == null)
+                        return;
+
                     Trace.WriteLine(String.Format(CultureInfo.InvariantCulture, "Exception in AcceptThread: {0}", ex.ToString()));
                 }
             }
@@ -340,6 +343,8 @@ namespace Garviria.OnCourse.Web
                         {
                             count = socket.Receive(data);
                             position = 0;
+                            if (count <= 0)
+                                goto Cleanup;
                         }
 
                         char ch = (char)data[position++];
@@ -451,7 +456,7 @@ namespace Garviria.OnCourse.Web
                                     response.SendError(HttpStatusCode.BadRequest, "Bad Request");
                                     goto Cleanup;
                                 }
-                                else if (ch != ' ')
+                                else if (ch != ' ' || sbValue.Length > 0)
                                 {
                                     sbValue.Append(ch);
                                 }
@@ -591,7 +596,7 @@ namespace Garviria.OnCourse.Web
         {
             Uri uri = new Uri(url);
             // Decoding comes before matching, so "/docs%20a/x" is matched as "/docs a/x".
-            string path = HttpUtility.UrlDecode(uri.AbsolutePath);
+            string path = Uri.UnescapeDataString(uri.AbsolutePath);
 
             string virtualPath = null;
 
@@ -611,6 +616,9 @@ namespace Garviria.OnCourse.Web
                     }
                 }
             }
+
+            if (handler == null)
+                virtualPath = String.Empty;
 
             // When a handler matched, virtualPath is its registered key and the request's
             // LocalPath is the rest of the path.
