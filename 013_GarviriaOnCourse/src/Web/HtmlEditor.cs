@@ -167,7 +167,10 @@ namespace Garviria.OnCourse.Web
             string path = Path.ChangeExtension(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), ".png");
             while (File.Exists(path))
                 path = Path.ChangeExtension(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), ".png");
-            image.Save(path, ImageFormat.Png);
+            using (image)
+            {
+                image.Save(path, ImageFormat.Png);
+            }
 
             // Queue this file to be removed later, so it stays available during editing.
             sTempFileList.AddFile(path); 
