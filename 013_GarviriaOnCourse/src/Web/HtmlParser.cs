@@ -125,7 +125,7 @@ namespace Garviria.OnCourse.Web
 				EatWhiteSpace();
 				// Each pass parses one attribute with ParseAttributeName and ParseAttributeValue
 				// and then appends it with AddAttribute.
-				while (!(GetCurrentChar() == '>')) 
+				while (!Eof() && !(GetCurrentChar() == '>')) 
 				{
 					// Clear for next pass
 					ParseName = "";
@@ -202,13 +202,18 @@ namespace Garviria.OnCourse.Web
 								Advance();
 							}
 							num = num.Substring(2);
+							bool parsed;
 							if (num[0] == 'x' || num[0] == 'X')
 							{
-								n = System.UInt32.Parse(num.Substring(1), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture);
+								parsed = System.UInt32.TryParse(num.Substring(1), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out n);
 							}
 							else
 							{
-								n = System.UInt32.Parse(num, CultureInfo.InvariantCulture);
+								parsed = System.UInt32.TryParse(num, NumberStyles.Integer, CultureInfo.InvariantCulture, out n);
+							}
+							if (!parsed)
+							{
+								return '\uFFFD';
 							}
 							// Values below 256 are read as Windows-1252 bytes, so 128 to 159 map
 							// to that code page's characters, not to control codes. Larger values
