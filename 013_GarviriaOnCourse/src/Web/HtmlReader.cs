@@ -773,8 +773,8 @@ namespace Garviria.OnCourse.Web {
                         }
                         key += c;
                     }
-                    if (key.Length > 0) {
-                        uint code = Convert.ToUInt32(key, 16);
+                    uint code;
+                    if (key.Length > 0 && uint.TryParse(key, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out code)) {
                         // Code values below 256 are decoded as single bytes through code page
                         // 1252; larger values are cast straight to char.
                         if (code < 256) {
@@ -808,8 +808,8 @@ namespace Garviria.OnCourse.Web {
                         }
                         key += c;
                     }
-                    if (key.Length > 0) {
-                        uint code = Convert.ToUInt32(key, 10);
+                    uint code;
+                    if (key.Length > 0 && uint.TryParse(key, NumberStyles.None, CultureInfo.InvariantCulture, out code)) {
                         if (code < 256) {
                             val = Encoding.GetEncoding(1252).GetString(new byte[] { (byte)code })[0];
                         } else {
@@ -834,7 +834,7 @@ namespace Garviria.OnCourse.Web {
             // alphanumeric entity
             for (index = 1; index < 13; ++index) {
                 c = GetChar(index);
-                if (!char.IsLetter(c)) {
+                if (!char.IsLetterOrDigit(c)) {
                     break;
                 }
                 key += c;
