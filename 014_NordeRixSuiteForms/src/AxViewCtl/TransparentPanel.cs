@@ -66,9 +66,9 @@ namespace NordeRixSuiteForms.AxViewCtl
         void HomePageHelper_DropPanelActivation()
         {
                 Visible = true;
-                // Copies the parent's Location and Size, then brings the panel to the front so
-                // drags land on it.
-                Location = this.Parent.Location;
+                // Places the panel at the parent's client origin with the parent's Size, then
+                // brings the panel to the front so drags land on it.
+                Location = System.Drawing.Point.Empty;
                 Size = this.Parent.Size;
                 BringToFront();
                 Invalidate();
