@@ -194,9 +194,9 @@ namespace NordeRixSuiteForms
       // before a drag begins, and dragging over another calendar does not switch it.
       if (Control.MouseButtons == MouseButtons.None)
       {
-        // Converts the hooked point with PointToClient and tests it against Bounds before marking
-        // this instance active.
-        if (this.Bounds.Contains(this.PointToClient(e.Location)))
+        // Converts the hooked point with PointToClient and tests it against ClientRectangle before
+        // marking this instance active.
+        if (this.ClientRectangle.Contains(this.PointToClient(e.Location)))
         {
           HomePageHelper.ActiveAxViewCtlId = m_instanceId;
         }
@@ -240,9 +240,9 @@ namespace NordeRixSuiteForms
     }
 
     /// <summary>
-    /// Cleanup runs here when the window is destroyed, and Dispose calls it again. The activity
-    /// hook is set to null after it stops so that step runs once, and the other steps are wrapped
-    /// in try/catch.
+    /// Cleanup runs here when the window is destroyed, and Dispose calls it again. The keyboard-hook
+    /// flag is cleared and the activity hook set to null after it stops, so those steps run once,
+    /// and the other steps are wrapped in try/catch.
     /// </summary>
     protected override void WndProc(ref System.Windows.Forms.Message m)
     {
@@ -265,6 +265,7 @@ namespace NordeRixSuiteForms
       // restore the original window procedure.
       if (m_usingKeyboardHooks)
       {
+        m_usingKeyboardHooks = false;
         this.DisableKeyboardHooks();
       }
 
