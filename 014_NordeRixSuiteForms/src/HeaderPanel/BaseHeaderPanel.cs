@@ -108,11 +108,12 @@ namespace NordeRixSuiteForms.HeaderPanel
 			this.dayHeaderLabel.Text = iNumDays.ToString() + GetDateSuffix(iNumDays) + " day";
 			
 			int iPageDay = 365;
-			// A year divisible by 4 counts 366 days unless its number ends in 00. For example, day
+			// A year divisible by 4 counts 366 days unless its number ends in 00 and it is not
+			// divisible by 400. For example, day
 			// 60 of 2024 leaves 306, and the last day of a 365-day year leaves 0.
 			if ( (dtCurDate.Year % 4)==0 ) //then it's a leap year
 			{
-				if ( !dtCurDate.Year.ToString().EndsWith("00") )
+				if ( !dtCurDate.Year.ToString().EndsWith("00") || (dtCurDate.Year % 400)==0 )
 					iPageDay = 366;
 			}
 
