@@ -25,6 +25,12 @@ namespace NordeRixSuiteForms
         [DllImport("user32.dll", EntryPoint = "GetWindowLongPtr")]
         public static extern int GetWindowLongPtr(IntPtr window, int index);
 
+        [DllImport("user32.dll", EntryPoint = "SetWindowLong")]
+        private static extern int SetWindowLong32(IntPtr window, int index, int value);
+
+        [DllImport("user32.dll", EntryPoint = "GetWindowLong")]
+        private static extern int GetWindowLong32(IntPtr window, int index);
+
 		public HomeSaver()
 		{
             MakeToolWindow();
@@ -32,8 +38,12 @@ namespace NordeRixSuiteForms
 
         private void MakeToolWindow()
         {
-            int exStyle = GetWindowLongPtr(this.Handle, GWL_EXSTYLE);
-            SetWindowLongPtr(this.Handle, GWL_EXSTYLE, (exStyle & ~WS_EX_APPWINDOW) | WS_EX_TOOLWINDOW);
+            int exStyle = IntPtr.Size == 8 ? GetWindowLongPtr(this.Handle, GWL_EXSTYLE) : GetWindowLong32(this.Handle, GWL_EXSTYLE);
+            int newStyle = (exStyle & ~WS_EX_APPWINDOW) | WS_EX_TOOLWINDOW;
+            if (IntPtr.Size == 8)
+                SetWindowLongPtr(this.Handle, GWL_EXSTYLE, newStyle);
+            else
+                SetWindowLong32(this.Handle, GWL_EXSTYLE, newStyle);
             this.Width = 0;
             this.Height = 0;
         }
