@@ -469,6 +469,7 @@ namespace NordeRixSuiteForms
 
             // Static event shared by every instance; the handler filters on m_instanceId.
             HomePageHelper.AxViewCtlDragSelectionRequested += new NordeRixSuiteAddIn.HelperClasses.HomePageHelper.EmptyDelegate(HomePageHelper_AxViewCtlDragSelectionRequested);
+            Connect.InfinoteSaved += new Connect.InfinoteSavedDelegate(this.InfinoteSaved);
 
             // Turn on raw keystroke processing for Delete.
             if (Connect.OutlookVersion >= 11)
@@ -533,7 +534,7 @@ namespace NordeRixSuiteForms
 
         /// <summary>
         /// Called for global mouse activity. When no button is held and the location, converted to
-        /// client coordinates, lies inside this control's Bounds, this instance becomes the active
+        /// client coordinates, lies inside this control's ClientRectangle, this instance becomes the active
         /// one that answers drag-selection requests.
         /// </summary>
         private void m_userActivityHook_OnMouseActivity(object sender, System.Windows.Forms.MouseEventArgs e)
@@ -542,7 +543,7 @@ namespace NordeRixSuiteForms
             if (MouseButtons == System.Windows.Forms.MouseButtons.None)
             {
                 // Check if mouse clicked within the bounds of this control.
-                if (this.Bounds.Contains(this.PointToClient(e.Location)))
+                if (this.ClientRectangle.Contains(this.PointToClient(e.Location)))
                 {
                     // Set this instance as the active id.
                     HomePageHelper.ActiveAxViewCtlId = m_instanceId;
@@ -1518,6 +1519,7 @@ namespace NordeRixSuiteForms
                                     MapiFields.Field_PR_ORIGINAL_SUBMIT_TIME,
                                     MapiFields.Field_PR_REPORT_TIME,
                                     MapiFields.Field_PR_DELIVER_TIME,
+                                    MapiFields.Field_PR_ORIGINAL_DELIVERY_TIME,
                                     MapiFields.Field_PR_DISPLAY_TO));
 
                             String szMsgClass = (string)mailRow.GetField(MapiFields.Field_PR_MESSAGE_CLASS, @"");
