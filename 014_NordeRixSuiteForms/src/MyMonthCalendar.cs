@@ -258,12 +258,12 @@ namespace NordeRixSuiteForms
             else if ( hti.HitArea == System.Windows.Forms.MonthCalendar.HitArea.PrevMonthDate )
             {
                 // Scans down one pixel at a time in the same column until a current-month date is
-                // hit or the point leaves Bounds.
+                // hit or the point leaves ClientRectangle.
                 int xx = pt.X;
                 int yy = pt.Y;
 
                 while ( HitTest(xx, yy).HitArea != System.Windows.Forms.MonthCalendar.HitArea.Date &&
-                        this.Bounds.Contains( xx, yy ) )
+                        this.ClientRectangle.Contains( xx, yy ) )
                     yy += 1;
 
                 if ( HitTest(xx, yy).HitArea == System.Windows.Forms.MonthCalendar.HitArea.Date )
@@ -283,7 +283,7 @@ namespace NordeRixSuiteForms
                 // Same search upward for trailing next-month days. For example, the cell above 2
                 // April in a March grid is 26 March, and adding 7 days gives 2 April.
                 while ( HitTest(xx, yy).HitArea != System.Windows.Forms.MonthCalendar.HitArea.Date &&
-                        this.Bounds.Contains( xx, yy ) )
+                        this.ClientRectangle.Contains( xx, yy ) )
                     yy -= 1;
 
                 if ( HitTest(xx, yy).HitArea == System.Windows.Forms.MonthCalendar.HitArea.Date )
@@ -305,6 +305,7 @@ namespace NordeRixSuiteForms
         {
             if (disposing)
             {
+                HomePageHelper.HomePageDateChange -= new HomePageHelper.HomePageDateChangeDelegate(HomePageHelper_HomePageDateChange);
                 if (components != null)
                 {
                     components.Dispose();
