@@ -1716,14 +1716,14 @@ namespace NordeRixSuiteForms {
                 // Finds the toolbar and the combo by their index in Controls, so the z-order of
                 // the children decides which controls are read. Each button rectangle is converted
                 // to screen coordinates.
-                System.Windows.Forms.ToolBar tbAppts = (System.Windows.Forms.ToolBar)this.Controls[3];
+                System.Windows.Forms.ToolBar tbAppts = (System.Windows.Forms.ToolBar)this.Controls[2];
                 Rectangle rectDaily = tbAppts.RectangleToScreen(tbAppts.Buttons[0].Rectangle);
                 Rectangle rectMaster = tbAppts.RectangleToScreen(tbAppts.Buttons[1].Rectangle);
                 Rectangle rectProject = tbAppts.RectangleToScreen(tbAppts.Buttons[2].Rectangle);
                 Rectangle rectChangeDue = tbAppts.RectangleToScreen(tbAppts.Buttons[3].Rectangle);
                 Rectangle rectQuickPrioritize = tbAppts.RectangleToScreen(tbAppts.Buttons[4].Rectangle);
 
-                NordeRixSuiteForms.Outliner.ProjectCombo comboControl = (NordeRixSuiteForms.Outliner.ProjectCombo)this.Controls[2];
+                NordeRixSuiteForms.Outliner.ProjectCombo comboControl = (this.Controls[0] as NordeRixSuiteForms.Outliner.ProjectCombo) ?? (NordeRixSuiteForms.Outliner.ProjectCombo)this.Controls[1];
                 Rectangle rectProjectCombo = comboControl.RectangleToScreen(comboControl.ClientRectangle);
 
                 string xml;
@@ -2279,8 +2279,6 @@ namespace NordeRixSuiteForms {
             this.MinMaxToolbar.Appearance = System.Windows.Forms.ToolBarAppearance.Flat;
             this.MinMaxToolbar.AutoSize = false;
             this.MinMaxToolbar.Buttons.AddRange(new System.Windows.Forms.ToolBarButton[] {
-            this.MinimizeButton,
-            this.MaximizeButton,
             this.MinimizeButton,
             this.MaximizeButton});
             this.MinMaxToolbar.ButtonSize = new System.Drawing.Size(26, 26);
