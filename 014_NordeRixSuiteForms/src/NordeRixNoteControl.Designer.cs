@@ -658,9 +658,11 @@ namespace NordeRixSuiteForms
                                 Garviria.OnCourse.Ink.Converters.Image.ExportPage(
                                     fScribble.Document, i, stream);
 
-                                System.Drawing.Image image = System.Drawing.Image.FromStream(stream);
-
-                                rtfImage.AddImageToMultipleImageWrap(image);
+                                stream.Position = 0;
+                                using (System.Drawing.Image image = System.Drawing.Image.FromStream(stream))
+                                {
+                                    rtfImage.AddImageToMultipleImageWrap(image);
+                                }
                             }
                         }
 
