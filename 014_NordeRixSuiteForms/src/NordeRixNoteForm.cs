@@ -2,8 +2,8 @@
  * Opens a note by entry id in its own window and closes that window once the note leaves its
  * folder. The constructor records the note's parent folder id, and a two-second timer rereads it.
  * A different result, including a failed read, forces the window closed. The note control decides
- * whether any close goes ahead; the form registers with Connect when created and unregisters only
- * when a close succeeds.
+ * whether any close goes ahead; the form registers with Connect when created and unregisters when
+ * a close succeeds or when the note cannot be opened during construction.
  */
 using System;
 using System.Drawing;
@@ -38,12 +38,20 @@ namespace NordeRixSuiteForms
       InitializeComponent();
 
       m_entryID = entryID;
-      // Nothing catches an open failure here, so a note that cannot be opened makes the
+      // An open failure is rethrown after unregistering, so a note that cannot be opened makes the
       // constructor throw.
+      try
+      {
       using (Garviria.Mapi.Message m = (Garviria.Mapi.Message)Connect.MessageStore.OpenEntry(OutlookHelper.GetByteEntryID(m_entryID), Garviria.Mapi.AccessFlags.Write))
       {
         Garviria.Data.Row r = m.GetProps(new Garviria.Data.ColumnMap(true, Garviria.Mapi.MapiFields.Field_PR_PARENT_ENTRYID));
         m_parentID = OutlookHelper.GetStringEntryID((byte[])r.GetField(Garviria.Mapi.MapiFields.Field_PR_PARENT_ENTRYID, new byte[] { }));
+      }
+      }
+      catch
+      {
+        Connect.UnRegisterInfinoteForm(this);
+        throw;
       }
 
       fNordeRixNoteControl.EntryID = entryID;
@@ -98,6 +106,8 @@ namespace NordeRixSuiteForms
     {
       if( disposing )
       {
+        m_deleteWatchTimer.Stop();
+        m_deleteWatchTimer.Dispose();
         if (components != null) 
         {
           components.Dispose();
