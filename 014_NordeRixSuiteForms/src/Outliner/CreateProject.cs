@@ -468,6 +468,7 @@ namespace NordeRixSuiteForms.Outliner
                 fTemplate.Text = "";
                 HideFieldsToImport();
             }
+            dialogBrowse.Dispose();
         }
 
         /// <summary>
