@@ -152,6 +152,11 @@ namespace NordeRixSuiteForms.Outliner
 					taskData = new ProjectTaskData(subj, category, flag, start, due, prog, id, myid, fullpath, oType, status, sortKey, ownership, expanded, owner, categories);
 				}
 
+				if (taskData == null)
+				{
+					return;
+				}
+
 				if (this.InvokeRequired)
 				{
 					ItemChangeDelegate d = new ItemChangeDelegate(_ItemChange);
@@ -657,8 +662,8 @@ namespace NordeRixSuiteForms.Outliner
 
 		/// <summary>
 		/// Raises TaskOpening for each selected task, then defers the actual display to a timer
-		/// tick, so the item opens after the current event has finished. Each pass overwrites
-		/// openingTaskEntryID, so the tick shows the entry ID stored last.
+		/// tick, so the item opens after the current event has finished. Each entry ID is
+		/// queued, so the tick shows every selected task.
 		/// </summary>
 		private void OnOpenTask()
 		{
@@ -671,7 +676,7 @@ namespace NordeRixSuiteForms.Outliner
 				{
 					this.OpeningTask(entryID);
 				}
-				openingTaskEntryID = entryID;
+				openingTaskEntryIDs.Enqueue(entryID);
 				openingTaskTimer.Start();
 			}
 		}
@@ -679,7 +684,10 @@ namespace NordeRixSuiteForms.Outliner
 		void openingTaskTimer_Tick(object sender, EventArgs e)
 		{
 			openingTaskTimer.Stop();
-			outlookHelper.DisplayItem(openingTaskEntryID);
+			while (openingTaskEntryIDs.Count > 0)
+			{
+				outlookHelper.DisplayItem(openingTaskEntryIDs.Dequeue());
+			}
 
 		}
 

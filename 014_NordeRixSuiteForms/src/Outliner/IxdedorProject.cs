@@ -84,7 +84,7 @@ namespace NordeRixSuiteForms.Outliner
 		/// Initialize gives this timer a 150 ms interval and wires its Tick handler.
 		/// </summary>
 		private Timer openingTaskTimer = new Timer();
-		private string openingTaskEntryID = "";
+		private System.Collections.Generic.Queue<string> openingTaskEntryIDs = new System.Collections.Generic.Queue<string>();
 		private DevExpress.XtraTreeList.Columns.TreeListColumn Outline;
 		private DevExpress.XtraTreeList.Columns.TreeListColumn PriorityAndRank;
 		private DevExpress.XtraTreeList.Columns.TreeListColumn Owner;
