@@ -726,8 +726,6 @@ namespace NordeRixSuiteForms.Outliner
 		{
 			TreeListNode current = treeList.FocusedNode;
 
-			TreeListNode parentNode = current.ParentNode;
-
 			string newSortKey = "";
 			int visibleIndex = treeList.GetVisibleIndexByNode(current);
 			TreeListNode nextNode = treeList.GetNodeByVisibleIndex(visibleIndex + 1);
@@ -755,7 +753,7 @@ namespace NordeRixSuiteForms.Outliner
 
 			SetFocusAndSelection(newNode);
 
-			UpdateCascadingFields(parentNode);
+			UpdateCascadingFields(newNode.ParentNode);
 
 			// If focus did not land on the new node, focus is cleared and set again to force the
 			// change.
@@ -784,6 +782,7 @@ namespace NordeRixSuiteForms.Outliner
 
 			attributes.SetRemapTable(CM);
 			grfx.DrawImage(baseImage, rect, 0, 0, rect.Width, rect.Height, GraphicsUnit.Pixel, attributes);
+			attributes.Dispose();
 		}
 		#endregion
 
@@ -882,6 +881,7 @@ namespace NordeRixSuiteForms.Outliner
 					Rectangle resultRect = r;
 					resultRect.Width = ourWidth;
 					e.Graphics.FillRectangle(fillColor, resultRect);
+					fillColor.Dispose();
 				}
 				else
 				{
@@ -889,6 +889,7 @@ namespace NordeRixSuiteForms.Outliner
 				}
 				Pen linePen = new Pen(Color.FromArgb(0, 0, 0), 1);
 				e.Graphics.DrawRectangle(linePen, r);
+				linePen.Dispose();
 			}
 			else if (nodeType == OutlookHelper.OutlinerType.FCHeading)
 			{
