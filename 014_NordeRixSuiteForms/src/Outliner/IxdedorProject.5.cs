@@ -563,6 +563,7 @@ namespace NordeRixSuiteForms.Outliner
 		{
 			outlookHelper.SuspendEvents();
 			treeList.BeginUpdate();
+			bool bUpdating = true;
 			TreeListNode topNode = null;
 
 			try
@@ -778,6 +779,7 @@ namespace NordeRixSuiteForms.Outliner
 				// first node is always selected, and the rest only when bShowMultiSelection is
 				// set.
 				treeList.EndUpdate();
+				bUpdating = false;
 				treeList.Selection.Clear();
 				if (topNode != null)
 				{
@@ -806,6 +808,11 @@ namespace NordeRixSuiteForms.Outliner
 			{
 				// Focus and refresh run even when the paste failed; topNode is null if nothing was
 				// placed.
+				if (bUpdating)
+				{
+					Cursor.Current = Cursors.Default;
+					treeList.EndUpdate();
+				}
 				treeList.SetFocusedNode(topNode);
 				treeList.Refresh();
 				outlookHelper.ResumeEvents();
