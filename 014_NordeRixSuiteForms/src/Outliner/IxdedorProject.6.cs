@@ -117,6 +117,9 @@ namespace NordeRixSuiteForms.Outliner
 				Pen myPen = new Pen( Color.FromArgb( 255, 0, 0 ), 4 );
 				System.Drawing.Brush myBrush = new SolidBrush( Color.FromArgb( 255, 0, 0 ) );
 				graphics.FillRectangle( myBrush, lineBounds );
+				myBrush.Dispose();
+				myPen.Dispose();
+				graphics.Dispose();
 			}
 
 			if ( bDrop && bValid )
@@ -660,6 +663,7 @@ namespace NordeRixSuiteForms.Outliner
 			// Example: 2 not started, 5 in process and 3 completed give 10 tasks and shares of
 			// 20%, 50% and 30%. Integer division truncates, so 1 task of 3 shows 33%.
 			int totalTasks = notStartedCount + inProcessCount + completedCount;
+			int percentBase = Math.Max( totalTasks, 1 );
 
 			summary += string.Format(
 				@"
@@ -693,9 +697,9 @@ namespace NordeRixSuiteForms.Outliner
 					<td nowrap width='20%'><div align='right'><font size='2' face='Verdana, Arial, Helvetica, sans-serif'>{6}</font></div></td>
 					<td nowrap colspan='3'>&nbsp;</td>
 				</tr>",
-				notStartedCount, (notStartedCount * 100) / totalTasks,
-				inProcessCount, ( inProcessCount * 100) / totalTasks,
-				completedCount, ( completedCount * 100) / totalTasks,
+				notStartedCount, (notStartedCount * 100) / percentBase,
+				inProcessCount, ( inProcessCount * 100) / percentBase,
+				completedCount, ( completedCount * 100) / percentBase,
 				totalTasks );
 
 			// The red, yellow and green counts are divided by the same status total, so their
@@ -727,9 +731,9 @@ namespace NordeRixSuiteForms.Outliner
 					<td nowrap width='20%'><div align='right'><font size='2' face='Verdana, Arial, Helvetica, sans-serif'>{5}%</font></div></td>
 					<td nowrap colspan='2'>&nbsp;</td>
 				</tr>",
-				redCount, ( redCount * 100) / totalTasks,
-				yellowCount, ( yellowCount * 100) / totalTasks,
-				greenCount, ( greenCount * 100) / totalTasks );
+				redCount, ( redCount * 100) / percentBase,
+				yellowCount, ( yellowCount * 100) / percentBase,
+				greenCount, ( greenCount * 100) / percentBase );
 
 			// Closes the second table, which the Dates fragment opened.
 			summary += @"</table>";
