@@ -43,11 +43,20 @@ namespace NordeRixSuiteForms.Outliner
         /// </summary>
         static System.Diagnostics.TraceSwitch TraceSwitch = new System.Diagnostics.TraceSwitch("IxdedorProject", "A trace switch for Projects");
 
+        private static string HtmlText(string text)
+        {
+            if (text == null)
+            {
+                return ("");
+            }
+            return (text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;"));
+        }
+
         /// <summary>
         /// Builds a bare table with two fixed columns (status and percent) followed by one column
         /// per visible tree column, in visible order. Rows come from SelectionFillInGaps(false)
         /// when justSelectedNodes is true, otherwise from EntireProjectToArrayList. Cell text is
-        /// concatenated straight from task values.
+        /// taken from task values with markup characters escaped.
         /// </summary>
         public string GenerateDetailHtml(bool justSelectedNodes)
         {
@@ -139,12 +148,12 @@ namespace NordeRixSuiteForms.Outliner
 
                         if (colName.Equals("Outline"))
                         {
-                            detailsHtmlText += "<td nowrap>" + ((String)taskData.GetValue(TaskField.Subject)) + "</td>";
+                            detailsHtmlText += "<td nowrap>" + HtmlText((String)taskData.GetValue(TaskField.Subject)) + "</td>";
                         }
 
                         else if (colName.Equals("A1"))
                         {
-                            detailsHtmlText += "<td nowrap>" + ((String)taskData.GetValue(TaskField.PriorityAndRank)) + "</td>";
+                            detailsHtmlText += "<td nowrap>" + HtmlText((String)taskData.GetValue(TaskField.PriorityAndRank)) + "</td>";
                         }
 
                         else if (colName.Equals("Flag"))
@@ -173,12 +182,12 @@ namespace NordeRixSuiteForms.Outliner
 
                         else if (colName.Equals("Owner"))
                         {
-                            detailsHtmlText += "<td nowrap>" + ((String)taskData.GetValue(TaskField.Owner)) + "</td>";
+                            detailsHtmlText += "<td nowrap>" + HtmlText((String)taskData.GetValue(TaskField.Owner)) + "</td>";
                         }
 
                         else if (colName.Equals("Categories"))
                         {
-                            detailsHtmlText += "<td nowrap>" + ((String)taskData.GetValue(TaskField.Categories)) + "</td>";
+                            detailsHtmlText += "<td nowrap>" + HtmlText((String)taskData.GetValue(TaskField.Categories)) + "</td>";
                         }
 
                         else if (colName.Equals("Start Date") &&
