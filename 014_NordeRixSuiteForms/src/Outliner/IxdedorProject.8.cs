@@ -607,12 +607,12 @@ namespace NordeRixSuiteForms.Outliner
 				// still carries the tree shape. PriorityAndRank, Flag, Owner and Categories are
 				// not written.
 				fItems += string.Format("Subject=\"{0}\" StartDate=\"{1}\" DueDate=\"{2}\" Duration=\"{3}\" Status=\"{4}\" PercentComplete=\"{5}\" EntryID=\"{6}\" MyID=\"{7}\" Type=\"{8}\" SortKey=\"{9}\" FullPath=\"{10}\" Ownership=\"{11}\" Expanded=\"{12}\" Level=\"{13}\" HasChildren=\"{14}\"  />\r\n", 
-					rowData.GetValue(TaskField.Subject), rowData.GetValue(TaskField.StartDate), 
+					System.Security.SecurityElement.Escape((string)rowData.GetValue(TaskField.Subject)), rowData.GetValue(TaskField.StartDate), 
 					rowData.GetValue(TaskField.DueDate), rowData.GetValue(TaskField.Duration), 
 					rowData.GetValue(TaskField.Status), rowData.GetValue(TaskField.PercentComplete), 
 					rowData.GetValue(TaskField.EntryID), rowData.GetValue(TaskField.MyID), 
-					rowData.GetValue(TaskField.Type), rowData.GetValue(TaskField.SortKey), 
-					rowData.GetValue(TaskField.FullPath), rowData.GetValue(TaskField.Ownership),
+					rowData.GetValue(TaskField.Type), System.Security.SecurityElement.Escape((string)rowData.GetValue(TaskField.SortKey)), 
+					System.Security.SecurityElement.Escape((string)rowData.GetValue(TaskField.FullPath)), rowData.GetValue(TaskField.Ownership),
 					rowData.GetValue(TaskField.Expanded), node.Level, node.HasChildren);
 			}
 		}
