@@ -308,7 +308,7 @@ namespace NordeRixSuiteForms.Outliner {
             // spinEditDuration
             // 
             this.spinEditDuration.Buttons.AddRange(new DevExpress.XtraEditors.Controls.EditorButton[] {
-            new DevExpress.XtraEditors.Controls.EditorButton(DevExpress.XtraEditors.Controls.ButtonPredefines.Glyph)});
+            new DevExpress.XtraEditors.Controls.EditorButton()});
             this.spinEditDuration.IsFloatValue = false;
             this.spinEditDuration.Mask.EditMask = "N00";
             this.spinEditDuration.MaxValue = new decimal(new int[] {
