@@ -154,10 +154,11 @@ namespace NordeRixSuiteForms.Outliner
 
 		/// <summary>
 		/// Static, so every instance shares one tracker, and each OpenProject replaces it.
-		/// CreateTemplate indexes it, so a project must have been opened before a template is
-		/// written.
+		/// CreateTemplate indexes this control's own tracker, so a project must have been opened
+		/// before a template is written.
 		/// </summary>
 		public static ExpandedStateTracker s_expandedStateTracker;
+		private ExpandedStateTracker fExpandedStateTracker;
 
 		/// <summary>
 		/// Returns true only for the four fields that carry outline structure and state (expansion,
@@ -394,7 +395,8 @@ namespace NordeRixSuiteForms.Outliner
 			// Load the expanded state from an xml file, if it exists.
 			// You can only have a Project selected in Home/Projects/Task Views so the
 			// projectID is sufficient to identify their xml files.
-			IxdedorProject.s_expandedStateTracker  = new ExpandedStateTracker(projectID);
+			fExpandedStateTracker = new ExpandedStateTracker(projectID);
+			IxdedorProject.s_expandedStateTracker  = fExpandedStateTracker;
 
 			// Everything LoadTree adds is batched until EndUnboundLoad below.
 			treeList.BeginUnboundLoad();
@@ -600,9 +602,9 @@ namespace NordeRixSuiteForms.Outliner
 					newRow["status"] = (OlTaskStatus)row.GetField(MapiFields.Field_Task_Status, OlTaskStatus.olTaskNotStarted);
 					newRow["complete"] = (bool)row.GetField(MapiFields.Field_Task_Completed, false);
 					newRow["percentComplete"] = (double)row.GetField(MapiFields.Field_Task_FractionComplete, 0.0);
-					// Expansion is taken from the shared tracker, keyed by the ID extracted from
+					// Expansion is taken from this control's tracker, keyed by the ID extracted from
 					// the task's full path, and not from the task store.
-					newRow["expanded"] = IxdedorProject.s_expandedStateTracker[TaskHelper.GetMyIDFromFullpath(fullpath)];
+					newRow["expanded"] = fExpandedStateTracker[TaskHelper.GetMyIDFromFullpath(fullpath)];
 					newRow["workToDate"] = (int)row.GetField(MapiFields.Field_Task_ActualWork, 0);
 					newRow["totalWork"] = (int)row.GetField(MapiFields.Field_Task_TotalWork, 0);
 					newRow["flag"] = (int)(double)row.GetField(MapiFields.Field_QuadeLin_FLAG, 0.0);
@@ -930,7 +932,7 @@ namespace NordeRixSuiteForms.Outliner
 		protected override void WndProc(ref System.Windows.Forms.Message m)
 		{
 			// Note: Message is really a structure, not a class, so you can't compare with null
-			if (m.Msg == s_msgNordeRixTesting)
+			if (m.Msg == s_msgNordeRixTesting && m.WParam != IntPtr.Zero)
 			{
 				// Overwrite the section of memory pointed to by m.WParam
 				string xml = GetXml();
