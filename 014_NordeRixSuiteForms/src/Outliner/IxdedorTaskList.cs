@@ -386,7 +386,7 @@ namespace NordeRixSuiteForms.Outliner
 				TaskListTaskData taskData = (TaskListTaskData) node.Tag;
 				fItems += "\t<Item ";
 				fItems += string.Format("Subject=\"{0}\" Date=\"{1}\" Status=\"{2}\" PercentComplete=\"{3}\" EntryID=\"{4}\" Ownership=\"{5}\" />\r\n",
-					taskData.GetValue(TaskField.Subject),
+					System.Security.SecurityElement.Escape((string) taskData.GetValue(TaskField.Subject)),
 					taskData.GetValue(TaskField.DueDate),
 					taskData.GetValue(TaskField.Status),
 					taskData.GetValue(TaskField.PercentComplete),
@@ -794,7 +794,7 @@ namespace NordeRixSuiteForms.Outliner
 		public void LoadTaskList()
 		{
 			// The cursor is set back to Default at the end; an exception part-way would leave the
-			// wait cursor and fNotLoadingTaskList false.
+			// wait cursor.
 			System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
 
 			// Restores the grey prompt in the quick-add box unless the user is typing in it.
@@ -818,13 +818,15 @@ namespace NordeRixSuiteForms.Outliner
 			}
 
 			// Remembers the focused row's visible index so focus returns to the same position
-			// after the rebuild, clamped to the new node count: index 7 with 5 nodes after the
-			// reload becomes 5.
+			// after the rebuild, clamped to the new last row: index 7 with 5 nodes after the
+			// reload becomes 4.
 			int index = 0;
 			if (treeList.FocusedNode != null)
 				index = treeList.GetVisibleIndexByNode( treeList.FocusedNode );
 			treeList.BeginUpdate();
 			fNotLoadingTaskList = false;
+			try
+			{
 			// Clear also deletes the focused task from Outlook when its subject is empty, before
 			// the nodes are dropped.
 			Clear();
@@ -838,10 +840,13 @@ namespace NordeRixSuiteForms.Outliner
 			RowCollection rows = outlookHelper.GetItems(sQWPQuery, sortString);
 			foreach( Row row in rows )
 				NewNode( row );
-
+			}
+			finally
+			{
 			fNotLoadingTaskList = true;
 			treeList.EndUpdate();
-			index = index < treeList.Nodes.Count ? index : treeList.Nodes.Count;
+			}
+			index = index < treeList.Nodes.Count ? index : treeList.Nodes.Count - 1;
 			SetFocusAndSelection( treeList.GetNodeByVisibleIndex(index) );
 			// Keyboard focus starts in the Status column, which has AllowFocus off in the
 			// designer.
@@ -2440,8 +2445,8 @@ namespace NordeRixSuiteForms.Outliner
 
 		/// <summary>
 		/// Asks for confirmation only when more than one task is selected, defaulting to No. Focus
-		/// then returns to the visible index of the first deleted node, clamped to the remaining
-		/// count, and its editor opens.
+		/// then returns to the visible index of the first deleted node, clamped to the last
+		/// remaining row, and its editor opens.
 		/// </summary>
 		private void OnDeleteItem()
 		{
@@ -2466,7 +2471,7 @@ namespace NordeRixSuiteForms.Outliner
 					{
 						DeleteNode( node );
 					}
-					index = index < treeList.Nodes.Count ? index : treeList.Nodes.Count;
+					index = index < treeList.Nodes.Count ? index : treeList.Nodes.Count - 1;
 					if (treeList.Nodes.Count > 0)
 					{
 						treeList.ShowEditor();
@@ -2881,13 +2886,13 @@ namespace NordeRixSuiteForms.Outliner
 		private string[] InsertTaskClipboardData(string [] entryIDs, bool bCopy)
 		{
 			this.outlookHelper.SuspendEvents();
+			ArrayList newIDList = new ArrayList();
 			try
 			{
 				if( bCopy )
 				{
 					// Loop to copy the tasks
 					Hashtable trackOldEntryToNewEntryByID = new Hashtable();
-					ArrayList newIDList = new ArrayList();
 					for( int i = 0; i < entryIDs.Length; ++i)
 					{
 						TaskItem task = null;
@@ -2948,6 +2953,8 @@ namespace NordeRixSuiteForms.Outliner
 			catch( Exception exception )
 			{
 				ShowUnhandledException( exception, "Unable to Copy/Paste Tasks into Task List.");
+				if( bCopy )
+					entryIDs = (string[]) newIDList.ToArray(typeof(string));
 			}
 			finally
 			{
@@ -3199,13 +3206,18 @@ namespace NordeRixSuiteForms.Outliner
 				// sameNode means the pointer is in the lower half of its row: over B2's lower half
 				// the drop gets B3, over its upper half B2; a drop below the last node shows A1.
 				priorityAndRank = dragTopBelowLastNode ? "A1" : CalculateDragDropPriorityAndRank( sameNode, hitInfoPointOnTree.Node );
-				Graphics grfx = tree.CreateGraphics();
-				SolidBrush sBrush = new SolidBrush(Color.FromArgb(255,0,0));
+				using (Graphics grfx = tree.CreateGraphics())
+				using (SolidBrush sBrush = new SolidBrush(Color.FromArgb(255,0,0)))
+				using (SolidBrush labelBrush = new SolidBrush(Color.FromArgb(150,200,255)))
+				using (SolidBrush textBrush = new SolidBrush(Color.FromArgb(0,0,0)))
+				using (Font labelFont = new Font( "Microsoft Sans Serif", 8.5f,FontStyle.Regular, GraphicsUnit.Point, ((System.Byte)(0))))
+				{
 				grfx.FillRectangle( sBrush, thickLine );
 				// 17 pixels make room for the vertical scrollbar when more nodes exist than fit.
 				int adjust = tree.ViewInfo.VisibleRowCount < tree.VisibleNodesCount ? 17 : 0;	// vertical scrollbar
-				grfx.FillRectangle( new SolidBrush(Color.FromArgb(150,200,255)), thickLine.X + thickLine.Width-48-adjust, thickLine.Y-9, 48+adjust, 20);
-				grfx.DrawString( priorityAndRank, new Font( "Microsoft Sans Serif", 8.5f,FontStyle.Regular, GraphicsUnit.Point, ((System.Byte)(0))), new SolidBrush(Color.FromArgb(0,0,0)), thickLine.X + thickLine.Width-48+16-adjust, thickLine.Y-5 );
+				grfx.FillRectangle( labelBrush, thickLine.X + thickLine.Width-48-adjust, thickLine.Y-9, 48+adjust, 20);
+				grfx.DrawString( priorityAndRank, labelFont, textBrush, thickLine.X + thickLine.Width-48+16-adjust, thickLine.Y-5 );
+				}
 			}
 
 			// Handle drop!
