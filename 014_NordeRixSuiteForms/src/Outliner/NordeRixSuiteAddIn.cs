@@ -50,22 +50,26 @@ namespace NordeRixSuiteForms.Outliner
 
                 // Selecting in a copy leaves the user's own selection in the original box
                 // untouched.
-                RichTextBox temp = new RichTextBox();
-                temp.Rtf = richTextBox.Rtf;
-                temp.Select(start, 1);
-                string rtf = temp.SelectedRtf;
+                string rtf;
+                using (RichTextBox temp = new RichTextBox())
+                {
+                    temp.Rtf = richTextBox.Rtf;
+                    temp.Select(start, 1);
+                    rtf = temp.SelectedRtf;
+                }
                 if (rtf == null) rtf = "";
 
-                // The family name is the text after the first "fcharset0 " up to the next
+                // The family name is the text after the first "fcharsetN " up to the next
                 // semicolon, e.g. "fcharset0 Arial;" gives "Arial".
-                string fontFamilyName = rtf.Substring(rtf.IndexOf("fcharset0 ") + 10);
+                int charsetIndex = rtf.IndexOf("fcharset");
+                string fontFamilyName = rtf.Substring(rtf.IndexOf(" ", charsetIndex) + 1);
                 fontFamilyName = fontFamilyName.Substring(0, fontFamilyName.IndexOf(";"));
 
                 string theSize = rtf.Substring(rtf.IndexOf(@"\fs") + 3);
 
                 // Skips \fs matches that are not followed by a digit by jumping to the next \fs in
                 // the remaining text.
-                while (!IsNumeric(theSize[0]) && rtf.IndexOf(@"\fs") != 0)
+                while (!IsNumeric(theSize[0]) && theSize.IndexOf(@"\fs") != -1)
                 {
                     theSize = theSize.Substring(theSize.IndexOf(@"\fs") + 3);
                 }
