@@ -251,6 +251,8 @@ namespace NordeRixSuiteForms.Outliner
 					catch (Exception ex)
 					{
 						fEntered = false;
+						projectID = fCurrentID;
+						comboProjects.Text = fCurrentName;
 						System.Windows.Forms.MessageBox.Show(string.Format("Failed to create new project.\r\n\r\nDetails: {0}", ex.Message), "Create Project Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
 					}
 				}
