@@ -80,7 +80,7 @@ namespace NordeRixSuiteForms.Outliner
             EventHandler pasteHandler = new EventHandler(ContextMenuPaste);
             EventHandler undoHandler = new EventHandler(ContextMenuUndo);
             // Initiailze the context menu for the text box            
-            this.ami = new MenuItem[]{new MenuItem("&Undo", undoHandler, Shortcut.CtrlU),
+            this.ami = new MenuItem[]{new MenuItem("&Undo", undoHandler, Shortcut.CtrlZ),
 									  new MenuItem("-"),
                                       new MenuItem("Cu&t", cutHandler, Shortcut.CtrlX),
 									  new MenuItem("&Copy", copyHandler, Shortcut.CtrlC),
@@ -554,6 +554,10 @@ namespace NordeRixSuiteForms.Outliner
         {
             // Get the font and style of the font so we can see what to do with the toolbar buttons
             Font current = FontHelper.GetFontDetails(rtbNotes);
+            if (current == null)
+            {
+                return;
+            }
             FontStyle aggregateStyle = current.Style;
 
             // Set the boldedness
@@ -723,6 +727,8 @@ namespace NordeRixSuiteForms.Outliner
 			// The container is released only on an explicit dispose, not from the finalizer path.
 			if( disposing )
 			{
+				this.m_saveTimer.Stop();
+				this.m_saveTimer.Dispose();
 				if(components != null)
 				{
 					components.Dispose();
