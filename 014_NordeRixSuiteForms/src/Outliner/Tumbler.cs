@@ -89,7 +89,7 @@ namespace NordeRixSuiteForms.Outliner
 
 			// Set up to decrement the first digit
 			int nDigit=_GetAdjustedValueAtOffset(strTumblerHigh, 0)-MIN_VALUE;
-			if (nDigit==0) return strResult;
+			if (nDigit==0 && strTumblerHigh.TrimEnd(MIN_VALUE).Length==0) { strResult.Length=0; return strResult; }
 
 			// Expand all leading minimal tubmers
 			Int32 nIndx=0;
@@ -305,7 +305,7 @@ namespace NordeRixSuiteForms.Outliner
 					}else
 					{
 						// copy the existing array items out of the way
-						for (int j=(int)i; j>=num1; --j)
+						for (int j=(int)i-1; j>=num1; --j)
 							Tumblers[j+1]=Tumblers[j];
 					
 						Tumblers[num1]="";
