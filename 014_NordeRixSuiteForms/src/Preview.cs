@@ -50,10 +50,13 @@ namespace NordeRixSuiteForms
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
-			if( disposing && components != null )
+			if( disposing )
 			{
 				DeleteObjectFiles();
-				components.Dispose();
+				if (components != null)
+				{
+					components.Dispose();
+				}
 			}
 			base.Dispose( disposing );
 		}
@@ -120,8 +123,10 @@ namespace NordeRixSuiteForms
 		{
 			if (m_infinoteRenderer == null)
 			{
-				Font font = new Font("Arial", 12);
-				e.Graphics.DrawString("No item specified", font, Brushes.Black, 10, 10);
+				using (Font font = new Font("Arial", 12))
+				{
+					e.Graphics.DrawString("No item specified", font, Brushes.Black, 10, 10);
+				}
 				return;
 			}
 
@@ -495,7 +500,7 @@ namespace NordeRixSuiteForms
 					Row row = mp.GetProps(new ColumnMap(true, MapiFields.Field_PR_BODY_HTML));
 					Blob blob = (Blob)row[MapiFields.Field_PR_BODY_HTML];
 					using (StreamReader reader = new StreamReader(blob.Open(BlobAccess.Read, FileShare.Read),
-						Encoding.ASCII))
+						Encoding.Default, true))
 					{
 						return reader.ReadToEnd();
 					}
@@ -656,7 +661,8 @@ namespace NordeRixSuiteForms
 
 		private bool SkipMatch(string rtf, ref int index, string match)
 		{
-			if (rtf.Substring(index, match.Length).Equals(match))
+			if (index >= 0 && index + match.Length <= rtf.Length &&
+				rtf.Substring(index, match.Length).Equals(match))
 			{
 				index = index + match.Length;
 				return true;
@@ -710,9 +716,15 @@ namespace NordeRixSuiteForms
 			// Open any other navigation outside the preview
 			if (!(e.uRL.ToString().StartsWith("about:blank")))
 			{
-				Process childProcess = new Process();
-				childProcess.StartInfo.FileName = e.uRL.ToString();
-				childProcess.Start();
+				Uri uri;
+				if (Uri.TryCreate(e.uRL.ToString(), UriKind.Absolute, out uri) &&
+					(uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps ||
+					uri.Scheme == Uri.UriSchemeMailto))
+				{
+					Process childProcess = new Process();
+					childProcess.StartInfo.FileName = uri.AbsoluteUri;
+					childProcess.Start();
+				}
 				e.cancel = true;
 			}
 		}
