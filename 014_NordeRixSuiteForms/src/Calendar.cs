@@ -422,10 +422,10 @@ namespace NordeRixSuiteForms
     /// (DLGC_WANTARROWS) when lParam is zero, so the control claims arrow keys; every other message
     /// goes to the saved original procedure.
     /// </summary>
-    private int HandleKeystrokes(IntPtr wHwnd, int wmsg, int wp_id, int lp_id)
+    private int HandleKeystrokes(IntPtr wHwnd, int wmsg, IntPtr wp_id, IntPtr lp_id)
     {
       // WM_GETDLGCODE
-      if ((wmsg == 0x87) && (lp_id == 0))
+      if ((wmsg == 0x87) && (lp_id == IntPtr.Zero))
       {
         return 1;
       }

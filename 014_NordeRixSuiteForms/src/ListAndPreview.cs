@@ -949,11 +949,11 @@ namespace NordeRixSuiteForms
         /// covers arrow-key navigation, and Delete also deletes the selection at once. The message
         /// always goes on to the original procedure, so the list still handles the key itself.
         /// </summary>
-        private int CallbackForViewControlSubwindow(System.IntPtr wHwnd, int wmsg, int wParam, int lParam)
+        private int CallbackForViewControlSubwindow(System.IntPtr wHwnd, int wmsg, System.IntPtr wParam, System.IntPtr lParam)
         {
             if (wmsg == Win32.WM_KEYDOWN)
             {
-                if (wParam == Win32.VK_DELETE)
+                if (wParam.ToInt64() == Win32.VK_DELETE)
                 {
                     DeleteCurrentListItem();
                 }
@@ -967,7 +967,7 @@ namespace NordeRixSuiteForms
         /// subclass and restore it, answers one form of the dialog-code query directly, and chains
         /// everything else to the original procedure.
         /// </summary>
-        private int CallbackForViewControl(System.IntPtr wHwnd, int wmsg, int wParam, int lParam)
+        private int CallbackForViewControl(System.IntPtr wHwnd, int wmsg, System.IntPtr wParam, System.IntPtr lParam)
         {
             // Hook the AxViewCtl's child window when it is created and
             // unhook it when it is destroyed.
@@ -975,9 +975,9 @@ namespace NordeRixSuiteForms
             {
                 // In a parent notification the low word of wParam names the child event and lParam
                 // carries the child window's handle.
-                if ((wParam & 0xFFFF) == 1)
+                if ((wParam.ToInt64() & 0xFFFF) == 1)
                 {
-                    m_viewControlChildWindowHandle = new System.IntPtr(lParam);
+                    m_viewControlChildWindowHandle = lParam;
 
                     // The comparison keeps a repeated create notification from wrapping this
                     // callback around itself as its own original procedure.
@@ -993,7 +993,7 @@ namespace NordeRixSuiteForms
                 }
                 // Only the child recorded above is restored; destroy notices from other children
                 // pass straight through.
-                if ((wParam & 0xFFFF) == 2 && m_viewControlChildWindowHandle.ToInt32() == lParam)
+                if ((wParam.ToInt64() & 0xFFFF) == 2 && m_viewControlChildWindowHandle == lParam)
                 {
                     // Close, return to default.
                     Win32.SetWindowLongPtr(m_viewControlChildWindowHandle, Win32.GWLP_WNDPROC, m_existingCallbackForViewControlSubwindow);
@@ -1003,7 +1003,7 @@ namespace NordeRixSuiteForms
             }
             // A dialog-code query that carries no message is answered with 1 here; queries for a
             // specific message still reach the original procedure.
-            if (wmsg == WM_GETDLGCODE && lParam == 0)
+            if (wmsg == WM_GETDLGCODE && lParam == System.IntPtr.Zero)
             {
                 return 1;
             }

@@ -178,7 +178,7 @@ namespace NordeRixSuiteForms
         /// Replacement window procedure; while it is installed the caller must hold a reference to
         /// the delegate so the garbage collector does not reclaim it.
         /// </summary>
-        public delegate int Callback(IntPtr wHwnd, int wmsg, int wParam, int lParam);
+        public delegate int Callback(IntPtr wHwnd, int wmsg, IntPtr wParam, IntPtr lParam);
 
         /// <summary>
         /// With GWLP_WNDPROC, installs the delegate as the window procedure and returns the
@@ -188,7 +188,7 @@ namespace NordeRixSuiteForms
         public static extern Callback SetWindowLongPtr(IntPtr hwnd, int nIndex, Callback dwNewLong);
 
         [DllImport("user32.dll", CharSet=CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
-        public static extern int CallWindowProc(Callback lpPrevWndFunc, IntPtr hwnd, int msg, int wParam, int lParam);
+        public static extern int CallWindowProc(Callback lpPrevWndFunc, IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam);
 
         [DllImport("user32.dll")]
         public static extern uint RegisterWindowMessage(string lpString);

@@ -190,9 +190,9 @@ int GetClassName(HANDLE window, char *name, int size)
     return 0;
 }
 
-typedef int (*WNDPROC)(HANDLE, int, int, int);
+typedef int (*WNDPROC)(HANDLE, int, intptr_t, intptr_t);
 
-int CallWindowProc(WNDPROC procedure, HANDLE window, int message, int wParam, int lParam)
+int CallWindowProc(WNDPROC procedure, HANDLE window, int message, intptr_t wParam, intptr_t lParam)
 {
     return procedure != NULL ? procedure(window, message, wParam, lParam) : 0;
 }
