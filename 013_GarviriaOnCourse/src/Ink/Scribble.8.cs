@@ -725,6 +725,7 @@ public partial class Scribble : Doodle
 						Win32.DrawFocusRect(hdc, ref rect);	
 						
 						graphics.ReleaseHdc(hdc);					
+						graphics.Dispose();
 					}
 					else if (bubble.SizeHit)
 					{
@@ -914,6 +915,7 @@ public partial class Scribble : Doodle
 							// offsetLeft.
 							Point	a			= new Point(((int)((mode.Anchor.X * graphics.DpiX)/2540f)) + body.offsetLeft,((int)((mode.Anchor.Y * graphics.DpiY)/2540f)) + body.offsetTop);
 							Point	b			= new Point(((int)((point.X * graphics.DpiX)/2540f)) + body.offsetLeft, ((int)((point.Y * graphics.DpiY)/2540f)) + body.offsetTop);
+							graphics.Dispose();
 							range1.moveToPoint(a.X, a.Y);
 
 							IHTMLTxtRange		range2		= fDocument2.selection.createRange() as IHTMLTxtRange;
