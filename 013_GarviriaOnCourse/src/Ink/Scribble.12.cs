@@ -201,6 +201,7 @@ namespace Garviria.OnCourse.Ink
 					// body's offsets; at 96 DPI an x of 2540 becomes 96 plus offsetLeft.
 					Point point = new Point((int)(x * graphics.DpiX / 2540.0F) + element.offsetLeft,
 											(int)(y * graphics.DpiY / 2540.0F) + element.offsetTop);
+					graphics.Dispose();
 					
 					IHTMLTextRangeMetrics2 p2 = fTxtRange as IHTMLTextRangeMetrics2;
 
