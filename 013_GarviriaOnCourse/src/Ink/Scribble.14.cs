@@ -376,6 +376,7 @@ namespace Garviria.OnCourse.Ink
 					// pixels.
 					Size size = new Size(fWebParts.Width * (int)g.DpiX / 2540, fWebParts.Height * (int)g.DpiY / 2540);
 					fWebBrowser.Size = size;
+					g.Dispose();
 				}
 				// The counters are reset before the timer starts, so WebTimer_Tick waits for
 				// HttpHandler to report the new page's requests.
