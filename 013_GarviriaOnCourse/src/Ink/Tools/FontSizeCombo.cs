@@ -21,6 +21,11 @@ namespace Garviria.OnCourse.Ink.Tools
     {
         protected override void Dispose(bool disposing)
 		{
+			if (disposing && fTarget is Control)
+			{
+				Scribble scribble = FindScribble(fTarget as Control);
+				if (scribble != null) { scribble.KeyDown -= new KeyEventHandler(Scribble_KeyDown); }
+			}
 			if (disposing && components != null) {components.Dispose();}
 			base.Dispose(disposing);
 		}
