@@ -30,6 +30,12 @@ namespace Garviria.OnCourse.Ink.Tools {
     /// Clean up any resources being used.
     /// </summary>
     protected override void Dispose(bool disposing) {
+      if (disposing && fTarget is Control) {
+        Scribble scribble = FindScribble(fTarget as Control);
+        if (scribble != null) {
+          scribble.KeyDown -= new KeyEventHandler(Scribble_KeyDown);
+        }
+      }
       if (disposing && components != null) {
         components.Dispose();
       }
