@@ -430,7 +430,7 @@ namespace Garviria.OnCourse.Scorm
             }
             // The leading slash is dropped and the rest is decoded. For example,
             // "/My%20Course.zip" gives "My Course.zip", which is then combined with the root path.
-            fRelativePath = HttpUtility.UrlDecode(uri.AbsolutePath.Substring(1));
+            fRelativePath = Uri.UnescapeDataString(uri.AbsolutePath.Substring(1));
             string path = Path.Combine(Settings.ScormRootPath, fRelativePath);
             // Accepted packages are a folder containing the manifest file or an existing .zip
             // file; && binds tighter than ||, so these are the two alternatives. Any other path
