@@ -2059,7 +2059,7 @@ public class Sequence
 					case RollupConditionCondition.AttemptLimitExceeded:
 						// The limit test is count >= limit, so 3 attempts against a limit of 3
 						// counts as exceeded.
-						evaluation = (activity.ActivityProgress.AttemptCount >= activity.Item.Sequencing.LimitConditions.AttemptLimit) ? TriState.True : TriState.False;
+						evaluation = (activity.Item.Sequencing.LimitConditions.AttemptLimit > 0 && activity.ActivityProgress.AttemptCount >= activity.Item.Sequencing.LimitConditions.AttemptLimit) ? TriState.True : TriState.False;
 						break;
 			
 					case RollupConditionCondition.TimeLimitExceeded:
