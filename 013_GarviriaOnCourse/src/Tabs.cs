@@ -403,7 +403,7 @@ namespace Garviria.OnCourse {
             set {
                 fMaxLabelLength = value;
                 for(int i = 0; i < fTabs.Count; i++) {
-                    SetTabLabel(i, ((TabInformation) fTabs[i]).Label);
+                    SetTabLabel(i, ((TabInformation) fTabs[i]).Label, false);
                 }
                 UpdateTabPaths();
             }
@@ -780,6 +780,9 @@ namespace Garviria.OnCourse {
                 } else {
                     strSize = measureStringEventArgs.Graphics.MeasureString(newLabel, f);
                 }
+                measureStringEventArgs.Graphics.Dispose();
+                f.Dispose();
+                format.Dispose();
                 int length = Math.Max(TAB_MINSIZE, (int) strSize.Width + TAB_SMALLPAD);
                 // Side-docked tabs with horizontal text all take TabWidth as their length instead
                 // of their label's width.
@@ -943,14 +946,13 @@ namespace Garviria.OnCourse {
             Point pt = new Point(x, y);
             Graphics g = Graphics.FromHwnd(IntPtr.Zero);
             int i;
-            GraphicsPath gp;
 
             // Last Selected
             if(Selection.LastSelection != -1) {
                 i = GetIndexFromVisible(Selection.LastSelection);
                 if(i >= fFirstVisible && i <= fLastVisible && i != -1) {
-                    gp = OffsetPath(((TabInformation) fTabs[i]).Path);
-                    if(gp.IsVisible(pt, g)) {
+                    if(HitsTab(i, pt, g)) {
+                        g.Dispose();
                         return Selection.LastSelection;
                     }
                 }
@@ -962,8 +964,8 @@ namespace Garviria.OnCourse {
                 if(fFirstVisible > actIndex || fLastVisible < actIndex || actIndex == -1) {
                     continue;
                 }
-                gp = OffsetPath(((TabInformation) fTabs[actIndex]).Path);
-                if(gp.IsVisible(pt, g)) {
+                if(HitsTab(actIndex, pt, g)) {
+                    g.Dispose();
                     return i;
                 }
             }
@@ -973,12 +975,21 @@ namespace Garviria.OnCourse {
                 if(fFirstVisible > actIndex || fLastVisible < actIndex || actIndex == -1) {
                     continue;
                 }
-                gp = OffsetPath(((TabInformation) fTabs[actIndex]).Path);
-                if(gp.IsVisible(pt, g)) {
+                if(HitsTab(actIndex, pt, g)) {
+                    g.Dispose();
                     return i;
                 }
             }
+            g.Dispose();
             return -1;
+        }
+        /// <summary>
+        /// Tests the point against the tab's outline shifted by Offset, disposing the shifted copy.
+        /// </summary>
+        private bool HitsTab(int index, Point pt, Graphics g) {
+            using(GraphicsPath gp = OffsetPath(((TabInformation) fTabs[index]).Path)) {
+                return gp.IsVisible(pt, g);
+            }
         }
         #endregion
         #region Overrides
@@ -1346,6 +1357,7 @@ namespace Garviria.OnCourse {
                 move.Translate(-Offset, 0);
             }
             newPath.Transform(move);
+            move.Dispose();
             return newPath;
         }
         /// <summary>
@@ -1378,7 +1390,7 @@ namespace Garviria.OnCourse {
                 // First the path
                 GraphicsPath tabPath = OffsetPath(ti.Path);
                 RectangleF bounds = tabPath.GetBounds();
-                if(bounds.IsEmpty) return;
+                if(bounds.IsEmpty) { tabPath.Dispose(); return; }
                 Point start, end;
                 PointF shadowOffset = new PointF(1, 1);
                 // The gradient runs across the tab's depth, with startColor at the side facing the
@@ -1440,6 +1452,10 @@ namespace Garviria.OnCourse {
                 graphics.TranslateTransform(shadowOffset.X, -shadowOffset.Y);
                 graphics.DrawPath(outline, tabPath);
                 graphics.Restore(state);
+                tabPath.Dispose();
+                outline.Dispose();
+                shadow.Dispose();
+                brush.Dispose();
 
                 // Now the text
                 if(OverlapTabs && index == fFirstVisible) {
@@ -1482,8 +1498,10 @@ namespace Garviria.OnCourse {
                 // Text colour follows the same precedence as the fill: hot, then selected, then
                 // ForeColor, each override used only when its colour is not Empty.
                 if(HighlightHotTab && fLastHotTab != -1 && vi == fLastHotTab && !HotForeColor.IsEmpty) {
+                    textBrush.Dispose();
                     textBrush = new SolidBrush(HotForeColor);
                 } else if(Selection.Contains(vi) && HighlightOnSelection && !HighlightForeColor.IsEmpty) {
+                    textBrush.Dispose();
                     textBrush = new SolidBrush(HighlightForeColor);
                 }
                 DrawStringEventArgs drawStringEventArgs = new DrawStringEventArgs(graphics, f, textBrush, bounds, format, newLabel);
@@ -1492,6 +1510,10 @@ namespace Garviria.OnCourse {
                     graphics.DrawString(newLabel, f, textBrush, bounds, format);
                 }
                 graphics.Restore(state);
+                format.Dispose();
+                transfrom.Dispose();
+                textBrush.Dispose();
+                if(f != Font) f.Dispose();
             }
         }
         /// <summary>
@@ -1908,7 +1930,9 @@ namespace Garviria.OnCourse {
             e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
             Rectangle rect = fNextTabs.ClientRectangle;
             if(BackgroundImage == null) {
-                e.Graphics.FillRectangle(new SolidBrush(BackColor), rect);
+                using(Brush back = new SolidBrush(BackColor)) {
+                    e.Graphics.FillRectangle(back, rect);
+                }
             }
             rect.Inflate(-2, -2);
             Point[] pts;
@@ -1934,16 +1958,20 @@ namespace Garviria.OnCourse {
             if(fNextTabs.Enabled) {
                 brush = new LinearGradientBrush(rect, BlendColor, ArrowColor, 90);
                 if(!fUseGradients) {
+                    brush.Dispose();
                     brush = new SolidBrush(ArrowColor);
                 }
                 scrollBtnPoint = fNextTabs.PointToClient(Cursor.Position);
                 if(fNextTabs.ClientRectangle.Contains(scrollBtnPoint)) {
+                    brush.Dispose();
                     brush = new SolidBrush(HotColor);
                 }
                 e.Graphics.FillPolygon(brush, pts);
+                brush.Dispose();
             }
             Pen pen = new Pen(Color.Black);
             e.Graphics.DrawPolygon(pen, pts);
+            pen.Dispose();
         }
         /// <summary>
         /// Same as NextTabs_Paint with the triangle pointing up or left.
@@ -1952,7 +1980,9 @@ namespace Garviria.OnCourse {
             e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
             Rectangle rect = fPrevTabs.ClientRectangle;
             if(BackgroundImage == null) {
-                e.Graphics.FillRectangle(new SolidBrush(BackColor), rect);
+                using(Brush back = new SolidBrush(BackColor)) {
+                    e.Graphics.FillRectangle(back, rect);
+                }
             }
             rect.Inflate(-2, -2);
             Point[] pts;
@@ -1978,16 +2008,20 @@ namespace Garviria.OnCourse {
             if(fPrevTabs.Enabled) {
                 brush = new LinearGradientBrush(rect, BlendColor, ArrowColor, 90);
                 if(!fUseGradients) {
+                    brush.Dispose();
                     brush = new SolidBrush(ArrowColor);
                 }
                 scrollBtnPoint = fPrevTabs.PointToClient(Cursor.Position);
                 if(fPrevTabs.ClientRectangle.Contains(scrollBtnPoint)) {
+                    brush.Dispose();
                     brush = new SolidBrush(HotColor);
                 }
                 e.Graphics.FillPolygon(brush, pts);
+                brush.Dispose();
             }
             Pen pen = new Pen(Color.Black);
             e.Graphics.DrawPolygon(pen, pts);
+            pen.Dispose();
         }
         /// <summary>
         /// Pressing scrolls one step at once, captures the mouse so the release comes back to this
