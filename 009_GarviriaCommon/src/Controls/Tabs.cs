@@ -1216,6 +1216,7 @@ namespace Garviria.Common.Controls
 				graphics.Restore(graphicsState);
 				if (BoldTextOnSelection && index == Selection) { font.Dispose(); }
 				path.Dispose();
+				format.Dispose();
 			}
 		}
 
