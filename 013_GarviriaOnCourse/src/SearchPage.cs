@@ -476,7 +476,7 @@ div.n{margin-top:1ex}
                 }
             }
 
-            return string.Format(CultureInfo.InvariantCulture, Template, result.Fields.Url, HttpUtility.HtmlEncode(result.Fields.Title), result.Kwic, HttpUtility.HtmlEncode(result.Fields.Context), links);
+            return string.Format(CultureInfo.InvariantCulture, Template, HttpUtility.HtmlAttributeEncode(result.Fields.Url), HttpUtility.HtmlEncode(result.Fields.Title), result.Kwic, HttpUtility.HtmlEncode(result.Fields.Context), links);
         }
 
         private void WebBrowser_StatusTextChanged(object sender, Garviria.Win32.StatusTextChangedEventArgs e)
