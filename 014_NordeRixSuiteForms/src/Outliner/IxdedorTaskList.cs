@@ -1099,7 +1099,7 @@ namespace NordeRixSuiteForms.Outliner
 		/// </summary>
 		protected override void WndProc(ref System.Windows.Forms.Message m)
 		{
-			if (m.Msg == s_msgNordeRixTesting)
+			if (m.Msg == s_msgNordeRixTesting && m.WParam != IntPtr.Zero)
 			{
 				string XMLstring = GetXml();
 				Win32.SetWindowText(m.WParam, XMLstring);
