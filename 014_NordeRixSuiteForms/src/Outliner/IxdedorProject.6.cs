@@ -544,7 +544,7 @@ namespace NordeRixSuiteForms.Outliner
 				<tr><td nowrap width='60'><strong><font size='2' face='Verdana, Arial, Helvetica, sans-serif'>Project:</font></strong></td>
 					<td nowrap width='25'>&nbsp;</td>
 					<td nowrap><div align='left'><font size='2' face='Verdana, Arial, Helvetica, sans-serif'>{0}</font></div></td>
-				</tr>", ProjectName );
+				</tr>", HtmlText( ProjectName ) );
 
 			string taskSubject;
 
@@ -558,7 +558,7 @@ namespace NordeRixSuiteForms.Outliner
 						<td nowrap><strong><font size='2' face='Verdana, Arial, Helvetica, sans-serif'>Item:</font></strong></td>
 						<td nowrap width='15'>&nbsp;</td>
 						<td nowrap> <div align='left'><font face='Verdana, Arial, Helvetica, sans-serif'><font size='2'>{0}</font></font></div></td>
-					</tr>", taskSubject );
+					</tr>", HtmlText( taskSubject ) );
 			}
 
 			summary +=
