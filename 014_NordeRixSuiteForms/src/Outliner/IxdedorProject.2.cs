@@ -140,8 +140,8 @@ namespace NordeRixSuiteForms.Outliner
 
 					// The expanded state is not stored on the item. It comes from the tracker,
 					// keyed by the ID taken from the full path, so a refreshed node keeps the
-					// user's expand and collapse state.
-					bool expanded = s_expandedStateTracker[TaskHelper.GetMyIDFromFullpath(fullpath)];
+					// user's expand and collapse state. A control with no project open has no tracker.
+					bool expanded = fExpandedStateTracker != null && fExpandedStateTracker[TaskHelper.GetMyIDFromFullpath(fullpath)];
 
 					string owner = (string)row.GetField(MapiFields.Field_PR_SENDER_NAME, "");
 
