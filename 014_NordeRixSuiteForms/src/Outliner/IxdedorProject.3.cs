@@ -619,7 +619,7 @@ namespace NordeRixSuiteForms.Outliner {
             String fullPath = (String)row.GetField(MapiFields.Field_QuadeLin_FULLPATH, "");
             // The expanded state is looked up by MyID, the last segment of the path, so it
             // survives a reload of the tree.
-            bool bExpanded = s_expandedStateTracker[TaskHelper.GetMyIDFromFullpath(fullPath)];
+            bool bExpanded = fExpandedStateTracker[TaskHelper.GetMyIDFromFullpath(fullPath)];
             String priorityAndRank = (String)row.GetField(MapiFields.Field_QuadeLin_A1, "");
             TaskHelper.FlagType flags = (TaskHelper.FlagType)(Int32)((double)row.GetField(MapiFields.Field_QuadeLin_FLAG, 0.0));
             String owner = (String)row.GetField(MapiFields.Field_PR_SENDER_NAME, "");
