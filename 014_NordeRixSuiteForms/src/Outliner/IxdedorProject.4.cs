@@ -598,7 +598,7 @@ namespace NordeRixSuiteForms.Outliner
 
 				string myID = (string)((ProjectTaskData)node.Tag).GetValue(TaskField.MyID);
 				// The expanded-state entry kept under this MyID is dropped along with the item.
-				s_expandedStateTracker.Remove(myID);
+				fExpandedStateTracker.Remove(myID);
 
 				// Tree removal is skipped when FindMyID finds no node with this MyID; the Outlook
 				// item is deleted either way.
