@@ -324,13 +324,13 @@ namespace NordeRixSuiteForms.Outliner
 					case TaskField.SortKey:
 						outlookHelper.UpdateMAPIProperty(entryId, MapiFields.Field_QuadeLin_SEQUENCE, (string)newValue);
 						break;
-					// Expanded state is kept in the shared s_expandedStateTracker, keyed by MyID
+					// Expanded state is kept in this control's tracker, keyed by MyID
 					// and saved at once, instead of on the task.
 					case TaskField.Expanded:
 					{
 						string myId = (string)data.GetValue(TaskField.MyID);
-						s_expandedStateTracker[myId] = (bool)newValue;
-						s_expandedStateTracker.Save();
+						fExpandedStateTracker[myId] = (bool)newValue;
+						fExpandedStateTracker.Save();
 					}
 						break;
 				}
