@@ -1332,6 +1332,10 @@ namespace NordeRixSuiteForms
 		public void UpdateToolbar()
 		{
 			Font curFont = FontHelper.GetFontDetails(this.EditBox);
+			if (curFont == null)
+			{
+				return;
+			}
 			FontStyle curStyle = curFont.Style;
 			this.tbbBold.Pushed = curFont.Bold;
 			this.tbbItalic.Pushed = curFont.Italic;
