@@ -171,8 +171,19 @@ namespace NordeRixSuiteForms
         [DllImport("User32.dll")]
         public static extern bool EnumChildWindows(IntPtr window, EnumWindowProc callback, IntPtr i);
 
-        [DllImport("user32.dll")]
-        public static extern IntPtr GetWindowLongPtr(IntPtr hWnd, int nIndex);
+        [DllImport("user32.dll", EntryPoint = "GetWindowLongPtr")]
+        private static extern IntPtr GetWindowLongPtr64(IntPtr hWnd, int nIndex);
+
+        [DllImport("user32.dll", EntryPoint = "GetWindowLong")]
+        private static extern IntPtr GetWindowLong32(IntPtr hWnd, int nIndex);
+
+        /// <summary>
+        /// A 32-bit process has no pointer-sized export, so GetWindowLong is called there.
+        /// </summary>
+        public static IntPtr GetWindowLongPtr(IntPtr hWnd, int nIndex)
+        {
+            return IntPtr.Size == 8 ? GetWindowLongPtr64(hWnd, nIndex) : GetWindowLong32(hWnd, nIndex);
+        }
 
         /// <summary>
         /// Replacement window procedure; while it is installed the caller must hold a reference to
@@ -182,10 +193,19 @@ namespace NordeRixSuiteForms
 
         /// <summary>
         /// With GWLP_WNDPROC, installs the delegate as the window procedure and returns the
-        /// previous one, which the new procedure needs for CallWindowProc.
+        /// previous one, which the new procedure needs for CallWindowProc. A 32-bit process has no
+        /// pointer-sized export, so SetWindowLong is called there.
         /// </summary>
-        [DllImport("user32.dll", CharSet=CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
-        public static extern Callback SetWindowLongPtr(IntPtr hwnd, int nIndex, Callback dwNewLong);
+        public static Callback SetWindowLongPtr(IntPtr hwnd, int nIndex, Callback dwNewLong)
+        {
+            return IntPtr.Size == 8 ? SetWindowLongPtr64(hwnd, nIndex, dwNewLong) : SetWindowLong32(hwnd, nIndex, dwNewLong);
+        }
+
+        [DllImport("user32.dll", EntryPoint = "SetWindowLongPtr", CharSet=CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
+        private static extern Callback SetWindowLongPtr64(IntPtr hwnd, int nIndex, Callback dwNewLong);
+
+        [DllImport("user32.dll", EntryPoint = "SetWindowLong", CharSet=CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
+        private static extern Callback SetWindowLong32(IntPtr hwnd, int nIndex, Callback dwNewLong);
 
         [DllImport("user32.dll", CharSet=CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
         public static extern int CallWindowProc(Callback lpPrevWndFunc, IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam);
