@@ -383,7 +383,7 @@ public class FileTree : System.Windows.Forms.UserControl, INavTarget, ICommandTa
 
     public void Navigate(Uri uri, NavigationArgs args)
     {
-        fSubFolder = System.Web.HttpUtility.UrlDecode(uri.AbsolutePath);
+        fSubFolder = Uri.UnescapeDataString(uri.AbsolutePath);
         if (fSubFolder.StartsWith("/"))
             fSubFolder = fSubFolder.Substring(1);
 
@@ -488,7 +488,7 @@ public class FileTree : System.Windows.Forms.UserControl, INavTarget, ICommandTa
         // Relative paths arrive URL-escaped with forward slashes, while TreeNode.FullPath starts
         // with the top label and uses backslashes. For example, "/Math/Week1" under the top label
         // "Notes" becomes "Notes\Math\Week1".
-        string unescapedPath = System.Web.HttpUtility.UrlDecode(relativePath);
+        string unescapedPath = Uri.UnescapeDataString(relativePath);
         if (unescapedPath.StartsWith("/"))
             unescapedPath = unescapedPath.Substring(1);
         
