@@ -291,11 +291,11 @@ namespace Garviria.OnCourse.Notes
                     // becomes ':'. For example "/C|/Notes/a.ant" becomes "C:\Notes\a.ant", which
                     // is rooted, while "/Math/a.ant" becomes "Math\a.ant" and is joined to the
                     // notes root.
-                    this.fFileRelativePath = HttpUtility.UrlDecode(uri.AbsolutePath).Replace('/', '\\').Replace('|', ':').Trim(new char[] { '/', '\\' });
+                    this.fFileRelativePath = Uri.UnescapeDataString(uri.AbsolutePath).Replace('/', '\\').Replace('|', ':').Trim(new char[] { '/', '\\' });
                     // Where paths start at '/', a path that names an existing file from the root is that file.
-                    if ((Path.DirectorySeparatorChar == '/') && File.Exists(HttpUtility.UrlDecode(uri.AbsolutePath)))
+                    if ((Path.DirectorySeparatorChar == '/') && File.Exists(Uri.UnescapeDataString(uri.AbsolutePath)))
                     {
-                        this.fFileRelativePath = HttpUtility.UrlDecode(uri.AbsolutePath);
+                        this.fFileRelativePath = Uri.UnescapeDataString(uri.AbsolutePath);
                     }
                     if (Path.IsPathRooted(this.fFileRelativePath))
                     {
