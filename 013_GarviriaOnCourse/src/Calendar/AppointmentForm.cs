@@ -33,7 +33,12 @@ namespace Garviria.OnCourse.Calendar
             InitializeComponent();
             I18N.LocalizeControl(this);
             //We need an icon for the taskbar
-            this.Icon = Icon.FromHandle((fDetail.Image as Bitmap).GetHicon());
+            IntPtr hIcon = (fDetail.Image as Bitmap).GetHicon();
+            using (Icon icon = Icon.FromHandle(hIcon))
+            {
+                this.Icon = (Icon)icon.Clone();
+            }
+            Win32.DestroyIcon(hIcon);
             // The title is set once here because Detail_TextChanged runs only on later changes.
             this.Text = fDetail.Text;
         }
