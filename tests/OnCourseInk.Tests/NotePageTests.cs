@@ -564,6 +564,31 @@ namespace OnCourseInk.Tests
 		}
 
 		[Fact]
+		public void AWordOfAWebPartIsMarkedOnceWhenTwoSearchTermsMatchIt()
+		{
+			Garviria.OnCourse.Web.WebServer.StartDefaultWebServer();
+			try
+			{
+				using (NotePad pad = new NotePad())
+				{
+					WebPartsBuilder parts = new WebPartsBuilder();
+					parts.Size = new Size(10000, 5000);
+					parts.Add(new WebPart("<p>A cell divides.</p>", "text/html", "utf-8", "page.htm"));
+					pad.Page.WebParts = parts.ToWebParts();
+					pad.Scribble.Highlight(new object[] { new Garviria.OnCourse.HighlightHit("cell", Color.Yellow), new Garviria.OnCourse.HighlightHit("Cell", Color.Green) });
+					Garviria.Win32.WebBrowser browser = NotePad.Find<Garviria.Win32.WebBrowser>(pad.Scribble);
+					DateTime end = DateTime.Now.AddSeconds(10);
+					while (browser.GetSource().Length == 0 && DateTime.Now < end) NotePad.Pump(50);
+					Assert.Equal("<p>A <span class=\"garviria-scribble-keyword-marker\">cell</span> divides.</p>", browser.GetSource().TrimStart('\uFEFF'));
+				}
+			}
+			finally
+			{
+				Garviria.OnCourse.Web.WebServer.StopDefaultWebServer();
+			}
+		}
+
+		[Fact]
 		public void AGroupMovedAndResizedTakesItsContentAlong()
 		{
 			Document document = new Document();
