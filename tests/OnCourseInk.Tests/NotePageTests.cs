@@ -589,6 +589,23 @@ namespace OnCourseInk.Tests
 		}
 
 		[Fact]
+		public void ActionButtonsHiddenAndShownOnAPageWithoutWebPartsStayInPlace()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				CheckBox gear = NotePad.Find<CheckBox>(pad.Container);
+				int[] lefts = new int[pad.Container.Controls.Count];
+				for (int i = 0; i < lefts.Length; i++) lefts[i] = pad.Container.Controls[i].Left;
+				pad.Container.ShowActionButtons = false;
+				pad.Container.ShowActionButtons = true;
+				Assert.False(gear.Visible);
+				pad.Document.Pages.Add(new Page(pad.Document));
+				pad.Container.PageIndex = 1;
+				for (int i = 0; i < lefts.Length; i++) Assert.Equal(lefts[i], pad.Container.Controls[i].Left);
+			}
+		}
+
+		[Fact]
 		public void AGroupMovedAndResizedTakesItsContentAlong()
 		{
 			Document document = new Document();
