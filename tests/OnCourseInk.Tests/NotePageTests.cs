@@ -538,6 +538,22 @@ namespace OnCourseInk.Tests
 		}
 
 		[Fact]
+		public void CopiedTextAsHtmlKeepsAParagraphInTheColumnItWasMovedTo()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				TextElement text = new TextElement(pad.Page, 1270, 4000, 0, TextAttributes.Default);
+				text.Insert(0, "Name\nAge", TextAttributes.Default);
+				text.ShiftColumn(text.GetStartOfParagraphCursor(1), 0, 2);
+				pad.Page.DrawElements.Add(text);
+				pad.Scribble.Selection = ElementSelection.CreateSelection(pad.Page, text, 0, text.Length);
+				pad.Scribble.Copy();
+				// The third cell holds "Age"; the second stays empty.
+				Assert.Contains("</td><td/><td>Age", (string)Clipboard.GetData(DataFormats.Html));
+			}
+		}
+
+		[Fact]
 		public void TypedTextIsFoundFormattedAndTheFormatUndone()
 		{
 			using (NotePad pad = new NotePad())
