@@ -122,6 +122,15 @@ namespace CoursePlayer.Tests
                 player = Open(frame, "x-page://scorm/pkg.zip", "I1");
                 Assert.Contains("Page one", Shown(player, "/pkg.zip/one.html"));
                 Assert.Contains("/embedded-media/", Find<Garviria.OnCourse.Scorm.BrowserPage>(player).LocationUri.AbsolutePath);
+
+                // The content abandons its attempt; Next still shows the following page.
+                DataModel api = player.Sequencer.CurrentActivity.Data;
+                api.Initialize("");
+                api.SetValue("adl.nav.request", "abandon");
+                api.Terminate("");
+                Application.DoEvents();
+                Click(player, "fNextItem");
+                Assert.Contains("Page two", Shown(player, "/pkg.zip/two.html"));
                 frame.Close();
             }
         }
