@@ -59,6 +59,28 @@ namespace CoursePlayer.Tests
         }
 
         [Fact]
+        public void WebServer_ServesANameWithAPlusAndAnswers404WhereNoHandlerIs()
+        {
+            string root = Packages.NewRoot();
+            File.WriteAllText(Path.Combine(root, "c++.html"), "<p>plus</p>");
+            WebServer server = new WebServer();
+            server.RegisterHttpHandler("/scorm", root);
+            server.Start();
+            try
+            {
+                HttpStatusCode status;
+                Assert.Equal("<p>plus</p>", Get(server, "/scorm/c++.html", out status));
+                Get(server, "/", out status);
+                Assert.Equal(HttpStatusCode.NotFound, status);
+            }
+            finally
+            {
+                server.Stop();
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
         public void HtmlParser_ReadsTagsAttributesAndEntities()
         {
             HtmlParser parser = new HtmlParser();
