@@ -124,6 +124,15 @@ namespace CoursePlayer.Tests
         }
 
         [Fact]
+        public void Manifest_EmptyDataFromLMS_KeepsTheSequencingAfterIt()
+        {
+            string manifest = Packages.Manifest.Replace("<title>One</title></item>",
+                "<title>One</title><adlcp:dataFromLMS/><imsss:sequencing><imsss:controlMode forwardOnly=\"true\"/></imsss:sequencing></item>");
+            Item one = Manifest.Load(Packages.Folder(fRoot, "pkg", manifest), string.Empty).Organizations.GetDefault().Items[0];
+            Assert.True(one.Sequencing.ControlMode.ForwardOnly);
+        }
+
+        [Fact]
         public void DataModel_ValuesValidationAndErrorCodes()
         {
             Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));
