@@ -133,6 +133,22 @@ namespace CoursePlayer.Tests
         }
 
         [Fact]
+        public void Sequencer_ContinueEntersAClusterAndEndsTheSessionAfterTheLastItem()
+        {
+            string manifest = Packages.Manifest
+                .Replace("<item identifier=\"I2\" identifierref=\"R2\"><title>Two</title></item>",
+                    "<item identifier=\"C\"><title>Cluster</title><item identifier=\"I2\" identifierref=\"R2\"><title>Two</title></item>"
+                    + "<imsss:sequencing><imsss:controlMode flow=\"true\"/></imsss:sequencing></item>");
+            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg", manifest), string.Empty));
+            player.SequenceRequest(NavigationRequest.Start, null);
+            player.SequenceRequest(NavigationRequest.Continue, null);
+            Assert.Equal(new[] { "I1", "I2" }, player.Started);
+            player.SequenceRequest(NavigationRequest.Continue, null);
+            Assert.True(player.Closed);
+            Assert.Equal(new[] { "I1", "I2" }, player.Started);
+        }
+
+        [Fact]
         public void DataModel_ValuesValidationAndErrorCodes()
         {
             Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));
