@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using Garviria.OnCourse;
 using Garviria.OnCourse.Notes;
@@ -58,6 +60,34 @@ namespace OnCourse.Tests
 			}
 			finally
 			{
+				Searcher.UnregisterDocumentProvider(provider);
+				Garviria.OnCourse.Web.WebServer.StopDefaultWebServer();
+			}
+		}
+
+		/// <summary>
+		/// Under a Turkish culture a word written with a capital I is found by that word.
+		/// </summary>
+		[Fact]
+		public void SearchFindsAWordWithCapitalIUnderATurkishCulture()
+		{
+			Garviria.OnCourse.Web.WebServer.StartDefaultWebServer();
+			TextProvider provider = new TextProvider(new DocumentFields("about:blank", "Trip", string.Empty), "Istanbul in spring");
+			Searcher.RegisterDocumentProvider(provider);
+			CultureInfo culture = CultureInfo.DefaultThreadCurrentCulture;
+			CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("tr-TR");
+			try
+			{
+				Searcher searcher = new Searcher();
+				ManualResetEvent searched = new ManualResetEvent(false);
+				searcher.Searched += delegate { searched.Set(); };
+				searcher.BeginSearch("Istanbul");
+				Assert.True(searched.WaitOne(10000));
+				Assert.Equal(1, searcher.Count);
+			}
+			finally
+			{
+				CultureInfo.DefaultThreadCurrentCulture = culture;
 				Searcher.UnregisterDocumentProvider(provider);
 				Garviria.OnCourse.Web.WebServer.StopDefaultWebServer();
 			}
