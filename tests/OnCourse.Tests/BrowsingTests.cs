@@ -64,6 +64,12 @@ namespace OnCourse.Tests
 				// Split view shows two pages side by side in one tab.
 				browser.Navigate(SplitNavTarget.CreateUriFromTwo(new Uri(a), new Uri(c)));
 				Assert.True(Ui.PumpUntil(delegate { return browser.NavTarget is SplitNavTarget; }, 10000));
+
+				// Once the last tab is closed, closing the current tab again does nothing.
+				browser.Close(TabOperationOption.Current);
+				Ui.Pump(200);
+				Assert.Empty(browser.GetNavTargets());
+				browser.Close(TabOperationOption.Current);
 				frame.Close();
 			}
 		}
