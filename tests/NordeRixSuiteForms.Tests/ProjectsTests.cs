@@ -236,6 +236,41 @@ namespace NordeRixSuiteForms.Tests
 		}
 
 		[Fact]
+		public void AStepAddedUnderAnOpenRowCountsInThatRowsPercent()
+		{
+			using (Pages pages = new Pages())
+			{
+				IxdedorProjectBox box = pages.Show<IxdedorProjectBox>("Projects");
+				MAPIFolder tasks = pages.Folder(OlDefaultFolders.olFolderTasks);
+				IxdedorProject pad = (IxdedorProject)Pages.Field(box, "fProjectPad");
+				TreeList tree = (TreeList)Pages.Field(pad, "treeList");
+				pages.Answer = Fill("fName", "Move House");
+				pages.Modal(() => Pages.Call(box, "OnCreateProject"));
+				pages.Modal(() => Pages.Call(pad, "labelStartClickHere_Click", null, EventArgs.Empty));
+				tree.ActiveEditor.Text = "Pack";
+				Key(pages, pad, Keys.Return);
+				tree.ActiveEditor.Text = "Books";
+				Key(pages, pad, Keys.Tab);
+				pages.Modal(() => tree.CloseEditor());
+				TreeListNode pack = tree.Nodes.Cast<TreeListNode>().Single();
+				pages.Modal(() => Pages.Call(box, "btnProgress_Click", null, EventArgs.Empty));
+				Select(pages, tree, pack.Nodes[0]);
+				((TrackBar)Pages.Field(Pages.Field(box, "fPreviewProgressLeaf"), "percentCompleteBar")).Value = 100;
+				pages.Pump(300);
+				Assert.Equal(100, Task(tasks, "Pack").PercentComplete);
+
+				// Enter on the open row "Pack" puts the new step above "Books", under "Pack".
+				pages.Modal(() => { tree.FocusedNode = pack; tree.FocusedColumn = (TreeListColumn)Pages.Field(pad, "Outline"); tree.ShowEditor(); });
+				Key(pages, pad, Keys.Return);
+				tree.ActiveEditor.Text = "Kitchen";
+				pages.Modal(() => tree.CloseEditor());
+				Assert.Equal(new[] { "Kitchen", "Books" }, pack.Nodes.Cast<TreeListNode>().Select(n => (string)n.GetValue("Outline")));
+				Assert.Equal(50, Task(tasks, "Pack").PercentComplete);
+				Assert.Empty(pages.Dialogs);
+			}
+		}
+
+		[Fact]
 		public void TheProjectChosenLastIsOpenWhenProjectsIsShownAgain()
 		{
 			using (Pages pages = new Pages())
