@@ -188,6 +188,28 @@ namespace NordeRixSuiteForms.Tests
 		}
 
 		[Fact]
+		public void FolderListPreviewShowsAnHtmlMailWithItsAccentedLetters()
+		{
+			using (Pages pages = new Pages())
+			{
+				MailItem mail = (MailItem)pages.Folder(OlDefaultFolders.olFolderInbox).Items.Add(OlItemType.olMailItem);
+				mail.Subject = "Greetings";
+				mail.HTMLBody = "<html><body><p>Gr\u00fc\u00dfe aus K\u00f6ln, Jos\u00e9</p></body></html>";
+				mail.Save();
+
+				object page = Pages.Field(pages.Show<NordeRixHome>("Home"), "control");
+				Click(page, "BottomToolbar", "FolderButton1");
+				ListAndPreview list = (ListAndPreview)Pages.Field(page, "ListAndPreview");
+				ListView rows = (ListView)Pages.Field(Pages.Field(Pages.Field(list, "FolderItemList"), "ocx"), "m_list");
+				rows.Items.Cast<ListViewItem>().Single(row => row.Text == "Greetings").Selected = true;
+				list.RefreshSelection();
+				pages.Pump(800);
+				Assert.Contains("Gr\u00fc\u00dfe aus K\u00f6ln, Jos\u00e9", Pages.Texts((Control)Pages.Field(list, "ItemPreview")));
+				Assert.Empty(pages.Dialogs);
+			}
+		}
+
+		[Fact]
 		public void CalendarPressedTakesTheFocusEachTimeItsPageComesBack()
 		{
 			using (Pages pages = new Pages())
