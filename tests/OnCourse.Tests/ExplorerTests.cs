@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Garviria.OnCourse;
 using Garviria.OnCourse.Dialogs;
+using Garviria.OnCourse.Ink;
 using Garviria.OnCourse.Notes;
 using Xunit;
 
@@ -257,6 +258,41 @@ namespace OnCourse.Tests
 				Rectangle row = ideas.Bounds;
 				Assert.Same(ideas, tree.GetNodeAt(row.X + 5, row.Y + row.Height / 2));
 				Assert.Null(errors.Thrown);
+				frame.Close();
+			}
+		}
+
+		[Fact]
+		public void AFolderWithAPlusInItsNameOpensInTheListAndTheTreeAndSoDoesItsNote()
+		{
+			string root = Ui.TempFolder("Notes");
+			string folder = Path.Combine(root, "C++");
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, "loops.txt"), "for");
+			Document document = new Document();
+			document.Pages.Add(new Page(document, Stationery.CreateStockStationery(StationeryStockType.College)));
+			document.Save(Path.Combine(folder, "pointers.ant"), true);
+			NoteSettings.Initialize(root);
+
+			using (MainFrame frame = new MainFrame())
+			{
+				NoteExplorer explorer = Ui.ShowExplorer(frame);
+				TreeView tree = Ui.Find<TreeView>(Ui.Find<FileTree>(explorer));
+				FileList files = Ui.Find<FileList>(explorer);
+				ListView list = Ui.Find<ListView>(files);
+				Assert.True(Ui.PumpUntil(delegate { return Item(list, "C++") != null; }, 10000));
+
+				// Opened from the list: the list shows what the folder holds, and the tree selects it.
+				Item(list, "C++").Selected = true;
+				files.ExecuteCommand(new OpenItemCommand());
+				Assert.True(Ui.PumpUntil(delegate { return Item(list, "loops.txt") != null; }, 10000));
+				Assert.True(Ui.PumpUntil(delegate { return tree.SelectedNode != null && tree.SelectedNode.Text == "C++"; }, 10000));
+
+				// The note in it opens from its file.
+				Item(list, "pointers.ant").Selected = true;
+				files.ExecuteCommand(new OpenItemCommand());
+				Assert.True(Ui.PumpUntil(delegate { return frame.Browser.NavTarget is NotePage; }, 10000));
+				Assert.True(File.Exists(((NotePage)frame.Browser.NavTarget).FileFullPath));
 				frame.Close();
 			}
 		}
