@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 using Garviria.OnCourse;
 using Garviria.OnCourse.Ink;
@@ -45,6 +46,70 @@ namespace OnCourseInk.Tests
 			reopened.Load(file);
 			PictureElement picture = Assert.IsType<PictureElement>(Assert.Single(reopened.Pages[0].DrawElements));
 			Assert.True(picture.BoundingBox.Width > picture.BoundingBox.Height);
+		}
+
+		/// <summary>
+		/// Captures with the preview, where the mouse does what input does once the preview shows; a
+		/// preview still open 5 seconds later is closed and counts as a failure.
+		/// </summary>
+		private static Bitmap CaptureWith(CaptureSource source, Point[] input)
+		{
+			DisplayLock.Hold();
+			ScreenCapture.CaptureConfiguration config = new ScreenCapture.CaptureConfiguration();
+			config.Source = source;
+			Exception thrown = null;
+			bool stayedOpen = false;
+			DateTime given = DateTime.MaxValue;
+			Timer timer = new Timer();
+			timer.Interval = 100;
+			timer.Tick += delegate
+			{
+				foreach (Form preview in Application.OpenForms)
+				{
+					if (preview.Modal && preview.Visible)
+					{
+						if (given == DateTime.MaxValue)
+						{
+							given = DateTime.Now;
+							try
+							{
+								for (int i = 0; i < input.Length; i++)
+								{
+									string name = i == 0 ? "OnMouseDown" : i == input.Length - 1 ? "OnMouseUp" : "OnMouseMove";
+									typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(preview,
+										new object[] { new MouseEventArgs(MouseButtons.Left, 1, input[i].X, input[i].Y, 0) });
+								}
+							}
+							catch (TargetInvocationException e)
+							{
+								thrown = e.InnerException;
+								preview.Close();
+							}
+						}
+						else if (DateTime.Now > given.AddSeconds(5))
+						{
+							stayedOpen = true;
+							preview.Close();
+						}
+						return;
+					}
+				}
+			};
+			timer.Start();
+			Bitmap image = new ScreenCapture().Capture(config);
+			timer.Dispose();
+			Assert.Null(thrown);
+			Assert.False(stayedOpen);
+			return image;
+		}
+
+		[Fact]
+		public void AStraightDragOrAPenTapOnThePreviewEndsTheCaptureWithoutAnError()
+		{
+			// A rectangle dragged straight across has no height: nothing is captured.
+			Assert.Null(CaptureWith(CaptureSource.Rectangle, new Point[] { new Point(100, 100), new Point(300, 100), new Point(300, 100) }));
+			// A tap in stroke mode cuts out the spot it covers.
+			Assert.NotNull(CaptureWith(CaptureSource.Stroke, new Point[] { new Point(200, 200), new Point(200, 200) }));
 		}
 	}
 }
