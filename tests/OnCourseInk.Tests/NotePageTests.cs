@@ -618,6 +618,9 @@ namespace OnCourseInk.Tests
 				pad.Document.Pages.Add(new Page(pad.Document));
 				pad.Container.PageIndex = 1;
 				for (int i = 0; i < lefts.Length; i++) Assert.Equal(lefts[i], pad.Container.Controls[i].Left);
+				foreach (Control a in pad.Container.Controls)
+					foreach (Control b in pad.Container.Controls)
+						Assert.False(a != b && a is ButtonBase && b is ButtonBase && a.Visible && b.Visible && a.Bounds.IntersectsWith(b.Bounds));
 			}
 		}
 
