@@ -469,6 +469,7 @@ namespace NordeRixSuiteForms
 
             // Static event shared by every instance; the handler filters on m_instanceId.
             HomePageHelper.AxViewCtlDragSelectionRequested += new NordeRixSuiteAddIn.HelperClasses.HomePageHelper.EmptyDelegate(HomePageHelper_AxViewCtlDragSelectionRequested);
+            Connect.InfinoteSaved += new Connect.InfinoteSavedDelegate(this.InfinoteSaved);
 
             // Turn on raw keystroke processing for Delete.
             if (Connect.OutlookVersion >= 11)
@@ -533,7 +534,7 @@ namespace NordeRixSuiteForms
 
         /// <summary>
         /// Called for global mouse activity. When no button is held and the location, converted to
-        /// client coordinates, lies inside this control's Bounds, this instance becomes the active
+        /// client coordinates, lies inside this control's ClientRectangle, this instance becomes the active
         /// one that answers drag-selection requests.
         /// </summary>
         private void m_userActivityHook_OnMouseActivity(object sender, System.Windows.Forms.MouseEventArgs e)
@@ -542,7 +543,7 @@ namespace NordeRixSuiteForms
             if (MouseButtons == System.Windows.Forms.MouseButtons.None)
             {
                 // Check if mouse clicked within the bounds of this control.
-                if (this.Bounds.Contains(this.PointToClient(e.Location)))
+                if (this.ClientRectangle.Contains(this.PointToClient(e.Location)))
                 {
                     // Set this instance as the active id.
                     HomePageHelper.ActiveAxViewCtlId = m_instanceId;
@@ -948,11 +949,11 @@ namespace NordeRixSuiteForms
         /// covers arrow-key navigation, and Delete also deletes the selection at once. The message
         /// always goes on to the original procedure, so the list still handles the key itself.
         /// </summary>
-        private int CallbackForViewControlSubwindow(System.IntPtr wHwnd, int wmsg, int wParam, int lParam)
+        private int CallbackForViewControlSubwindow(System.IntPtr wHwnd, int wmsg, System.IntPtr wParam, System.IntPtr lParam)
         {
             if (wmsg == Win32.WM_KEYDOWN)
             {
-                if (wParam == Win32.VK_DELETE)
+                if (wParam.ToInt64() == Win32.VK_DELETE)
                 {
                     DeleteCurrentListItem();
                 }
@@ -966,7 +967,7 @@ namespace NordeRixSuiteForms
         /// subclass and restore it, answers one form of the dialog-code query directly, and chains
         /// everything else to the original procedure.
         /// </summary>
-        private int CallbackForViewControl(System.IntPtr wHwnd, int wmsg, int wParam, int lParam)
+        private int CallbackForViewControl(System.IntPtr wHwnd, int wmsg, System.IntPtr wParam, System.IntPtr lParam)
         {
             // Hook the AxViewCtl's child window when it is created and
             // unhook it when it is destroyed.
@@ -974,9 +975,9 @@ namespace NordeRixSuiteForms
             {
                 // In a parent notification the low word of wParam names the child event and lParam
                 // carries the child window's handle.
-                if ((wParam & 0xFFFF) == 1)
+                if ((wParam.ToInt64() & 0xFFFF) == 1)
                 {
-                    m_viewControlChildWindowHandle = new System.IntPtr(lParam);
+                    m_viewControlChildWindowHandle = lParam;
 
                     // The comparison keeps a repeated create notification from wrapping this
                     // callback around itself as its own original procedure.
@@ -992,7 +993,7 @@ namespace NordeRixSuiteForms
                 }
                 // Only the child recorded above is restored; destroy notices from other children
                 // pass straight through.
-                if ((wParam & 0xFFFF) == 2 && m_viewControlChildWindowHandle.ToInt32() == lParam)
+                if ((wParam.ToInt64() & 0xFFFF) == 2 && m_viewControlChildWindowHandle == lParam)
                 {
                     // Close, return to default.
                     Win32.SetWindowLongPtr(m_viewControlChildWindowHandle, Win32.GWLP_WNDPROC, m_existingCallbackForViewControlSubwindow);
@@ -1002,7 +1003,7 @@ namespace NordeRixSuiteForms
             }
             // A dialog-code query that carries no message is answered with 1 here; queries for a
             // specific message still reach the original procedure.
-            if (wmsg == WM_GETDLGCODE && lParam == 0)
+            if (wmsg == WM_GETDLGCODE && lParam == System.IntPtr.Zero)
             {
                 return 1;
             }
@@ -1518,6 +1519,7 @@ namespace NordeRixSuiteForms
                                     MapiFields.Field_PR_ORIGINAL_SUBMIT_TIME,
                                     MapiFields.Field_PR_REPORT_TIME,
                                     MapiFields.Field_PR_DELIVER_TIME,
+                                    MapiFields.Field_PR_ORIGINAL_DELIVERY_TIME,
                                     MapiFields.Field_PR_DISPLAY_TO));
 
                             String szMsgClass = (string)mailRow.GetField(MapiFields.Field_PR_MESSAGE_CLASS, @"");

@@ -124,6 +124,31 @@ namespace CoursePlayer.Tests
         }
 
         [Fact]
+        public void Manifest_EmptyDataFromLMS_KeepsTheSequencingAfterIt()
+        {
+            string manifest = Packages.Manifest.Replace("<title>One</title></item>",
+                "<title>One</title><adlcp:dataFromLMS/><imsss:sequencing><imsss:controlMode forwardOnly=\"true\"/></imsss:sequencing></item>");
+            Item one = Manifest.Load(Packages.Folder(fRoot, "pkg", manifest), string.Empty).Organizations.GetDefault().Items[0];
+            Assert.True(one.Sequencing.ControlMode.ForwardOnly);
+        }
+
+        [Fact]
+        public void Sequencer_ContinueEntersAClusterAndEndsTheSessionAfterTheLastItem()
+        {
+            string manifest = Packages.Manifest
+                .Replace("<item identifier=\"I2\" identifierref=\"R2\"><title>Two</title></item>",
+                    "<item identifier=\"C\"><title>Cluster</title><item identifier=\"I2\" identifierref=\"R2\"><title>Two</title></item>"
+                    + "<imsss:sequencing><imsss:controlMode flow=\"true\"/></imsss:sequencing></item>");
+            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg", manifest), string.Empty));
+            player.SequenceRequest(NavigationRequest.Start, null);
+            player.SequenceRequest(NavigationRequest.Continue, null);
+            Assert.Equal(new[] { "I1", "I2" }, player.Started);
+            player.SequenceRequest(NavigationRequest.Continue, null);
+            Assert.True(player.Closed);
+            Assert.Equal(new[] { "I1", "I2" }, player.Started);
+        }
+
+        [Fact]
         public void DataModel_ValuesValidationAndErrorCodes()
         {
             Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));

@@ -538,6 +538,22 @@ namespace OnCourseInk.Tests
 		}
 
 		[Fact]
+		public void CopiedTextAsHtmlKeepsAParagraphInTheColumnItWasMovedTo()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				TextElement text = new TextElement(pad.Page, 1270, 4000, 0, TextAttributes.Default);
+				text.Insert(0, "Name\nAge", TextAttributes.Default);
+				text.ShiftColumn(text.GetStartOfParagraphCursor(1), 0, 2);
+				pad.Page.DrawElements.Add(text);
+				pad.Scribble.Selection = ElementSelection.CreateSelection(pad.Page, text, 0, text.Length);
+				pad.Scribble.Copy();
+				// The third cell holds "Age"; the second stays empty.
+				Assert.Contains("</td><td/><td>Age", (string)Clipboard.GetData(DataFormats.Html));
+			}
+		}
+
+		[Fact]
 		public void TypedTextIsFoundFormattedAndTheFormatUndone()
 		{
 			using (NotePad pad = new NotePad())
@@ -560,6 +576,51 @@ namespace OnCourseInk.Tests
 				Assert.True(text.GetCursorAttributes(3).Font.Bold);
 				scribble.Undo();
 				Assert.False(text.GetCursorAttributes(3).Font.Bold);
+			}
+		}
+
+		[Fact]
+		public void AWordOfAWebPartIsMarkedOnceWhenTwoSearchTermsMatchIt()
+		{
+			Garviria.OnCourse.Web.WebServer.StartDefaultWebServer();
+			try
+			{
+				using (NotePad pad = new NotePad())
+				{
+					WebPartsBuilder parts = new WebPartsBuilder();
+					parts.Size = new Size(10000, 5000);
+					parts.Add(new WebPart("<p>A cell divides.</p>", "text/html", "utf-8", "page.htm"));
+					pad.Page.WebParts = parts.ToWebParts();
+					pad.Scribble.Highlight(new object[] { new Garviria.OnCourse.HighlightHit("cell", Color.Yellow), new Garviria.OnCourse.HighlightHit("Cell", Color.Green) });
+					Garviria.Win32.WebBrowser browser = NotePad.Find<Garviria.Win32.WebBrowser>(pad.Scribble);
+					DateTime end = DateTime.Now.AddSeconds(10);
+					while (browser.GetSource().Length == 0 && DateTime.Now < end) NotePad.Pump(50);
+					Assert.Equal("<p>A <span class=\"garviria-scribble-keyword-marker\">cell</span> divides.</p>", browser.GetSource().TrimStart('\uFEFF'));
+				}
+			}
+			finally
+			{
+				Garviria.OnCourse.Web.WebServer.StopDefaultWebServer();
+			}
+		}
+
+		[Fact]
+		public void ActionButtonsHiddenAndShownOnAPageWithoutWebPartsStayInPlace()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				CheckBox gear = NotePad.Find<CheckBox>(pad.Container);
+				int[] lefts = new int[pad.Container.Controls.Count];
+				for (int i = 0; i < lefts.Length; i++) lefts[i] = pad.Container.Controls[i].Left;
+				pad.Container.ShowActionButtons = false;
+				pad.Container.ShowActionButtons = true;
+				Assert.False(gear.Visible);
+				pad.Document.Pages.Add(new Page(pad.Document));
+				pad.Container.PageIndex = 1;
+				for (int i = 0; i < lefts.Length; i++) Assert.Equal(lefts[i], pad.Container.Controls[i].Left);
+				foreach (Control a in pad.Container.Controls)
+					foreach (Control b in pad.Container.Controls)
+						Assert.False(a != b && a is ButtonBase && b is ButtonBase && a.Visible && b.Visible && a.Bounds.IntersectsWith(b.Bounds));
 			}
 		}
 

@@ -430,7 +430,7 @@ namespace Garviria.OnCourse.Scorm
             }
             // The leading slash is dropped and the rest is decoded. For example,
             // "/My%20Course.zip" gives "My Course.zip", which is then combined with the root path.
-            fRelativePath = HttpUtility.UrlDecode(uri.AbsolutePath.Substring(1));
+            fRelativePath = Uri.UnescapeDataString(uri.AbsolutePath.Substring(1));
             string path = Path.Combine(Settings.ScormRootPath, fRelativePath);
             // Accepted packages are a folder containing the manifest file or an existing .zip
             // file; && binds tighter than ||, so these are the two alternatives. Any other path
@@ -724,16 +724,16 @@ namespace Garviria.OnCourse.Scorm
             else {
                 CancelUpdateTree();
                 bool forwardOnly = false;
-                if (activity.Parent != null) {
+                if (activity != null && activity.Parent != null) {
                     if (activity.Parent.Item.Sequencing.ControlMode.ForwardOnly) {
                         forwardOnly = true;
                     }
                 }
-                fPreviousItem.Visible = !activity.Item.Presentation.HidePrevious;
+                fPreviousItem.Visible = activity == null || !activity.Item.Presentation.HidePrevious;
                 fPreviousItem.Enabled = !forwardOnly && fSequencer.CanNavigatePrevious();
-                fNextItem.Visible = !activity.Item.Presentation.HideContinue;
+                fNextItem.Visible = activity == null || !activity.Item.Presentation.HideContinue;
                 fNextItem.Enabled = fSequencer.CanNavigateContinue();
-                fExitItem.Visible = !activity.Item.Presentation.HideExit;
+                fExitItem.Visible = activity == null || !activity.Item.Presentation.HideExit;
                 fSeparator.Visible = fExitItem.Visible && (fPreviousItem.Visible || fNextItem.Visible);
                 UpdateTree();
             }

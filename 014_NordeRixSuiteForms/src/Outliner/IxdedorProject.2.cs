@@ -140,8 +140,8 @@ namespace NordeRixSuiteForms.Outliner
 
 					// The expanded state is not stored on the item. It comes from the tracker,
 					// keyed by the ID taken from the full path, so a refreshed node keeps the
-					// user's expand and collapse state.
-					bool expanded = s_expandedStateTracker[TaskHelper.GetMyIDFromFullpath(fullpath)];
+					// user's expand and collapse state. A control with no project open has no tracker.
+					bool expanded = fExpandedStateTracker != null && fExpandedStateTracker[TaskHelper.GetMyIDFromFullpath(fullpath)];
 
 					string owner = (string)row.GetField(MapiFields.Field_PR_SENDER_NAME, "");
 
@@ -150,6 +150,11 @@ namespace NordeRixSuiteForms.Outliner
 					string projectID = (string)row.GetField(MapiFields.Field_QuadeLin_PROJECTID, "");
 
 					taskData = new ProjectTaskData(subj, category, flag, start, due, prog, id, myid, fullpath, oType, status, sortKey, ownership, expanded, owner, categories);
+				}
+
+				if (taskData == null)
+				{
+					return;
 				}
 
 				if (this.InvokeRequired)
@@ -657,8 +662,8 @@ namespace NordeRixSuiteForms.Outliner
 
 		/// <summary>
 		/// Raises TaskOpening for each selected task, then defers the actual display to a timer
-		/// tick, so the item opens after the current event has finished. Each pass overwrites
-		/// openingTaskEntryID, so the tick shows the entry ID stored last.
+		/// tick, so the item opens after the current event has finished. Each entry ID is
+		/// queued, so the tick shows every selected task.
 		/// </summary>
 		private void OnOpenTask()
 		{
@@ -671,7 +676,7 @@ namespace NordeRixSuiteForms.Outliner
 				{
 					this.OpeningTask(entryID);
 				}
-				openingTaskEntryID = entryID;
+				openingTaskEntryIDs.Enqueue(entryID);
 				openingTaskTimer.Start();
 			}
 		}
@@ -679,7 +684,10 @@ namespace NordeRixSuiteForms.Outliner
 		void openingTaskTimer_Tick(object sender, EventArgs e)
 		{
 			openingTaskTimer.Stop();
-			outlookHelper.DisplayItem(openingTaskEntryID);
+			while (openingTaskEntryIDs.Count > 0)
+			{
+				outlookHelper.DisplayItem(openingTaskEntryIDs.Dequeue());
+			}
 
 		}
 

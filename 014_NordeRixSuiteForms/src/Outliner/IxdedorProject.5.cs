@@ -324,13 +324,13 @@ namespace NordeRixSuiteForms.Outliner
 					case TaskField.SortKey:
 						outlookHelper.UpdateMAPIProperty(entryId, MapiFields.Field_QuadeLin_SEQUENCE, (string)newValue);
 						break;
-					// Expanded state is kept in the shared s_expandedStateTracker, keyed by MyID
+					// Expanded state is kept in this control's tracker, keyed by MyID
 					// and saved at once, instead of on the task.
 					case TaskField.Expanded:
 					{
 						string myId = (string)data.GetValue(TaskField.MyID);
-						s_expandedStateTracker[myId] = (bool)newValue;
-						s_expandedStateTracker.Save();
+						fExpandedStateTracker[myId] = (bool)newValue;
+						fExpandedStateTracker.Save();
 					}
 						break;
 				}
@@ -563,6 +563,7 @@ namespace NordeRixSuiteForms.Outliner
 		{
 			outlookHelper.SuspendEvents();
 			treeList.BeginUpdate();
+			bool bUpdating = true;
 			TreeListNode topNode = null;
 
 			try
@@ -778,6 +779,7 @@ namespace NordeRixSuiteForms.Outliner
 				// first node is always selected, and the rest only when bShowMultiSelection is
 				// set.
 				treeList.EndUpdate();
+				bUpdating = false;
 				treeList.Selection.Clear();
 				if (topNode != null)
 				{
@@ -806,6 +808,11 @@ namespace NordeRixSuiteForms.Outliner
 			{
 				// Focus and refresh run even when the paste failed; topNode is null if nothing was
 				// placed.
+				if (bUpdating)
+				{
+					Cursor.Current = Cursors.Default;
+					treeList.EndUpdate();
+				}
 				treeList.SetFocusedNode(topNode);
 				treeList.Refresh();
 				outlookHelper.ResumeEvents();

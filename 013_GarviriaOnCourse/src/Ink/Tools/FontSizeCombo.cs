@@ -21,6 +21,11 @@ namespace Garviria.OnCourse.Ink.Tools
     {
         protected override void Dispose(bool disposing)
 		{
+			if (disposing && fTarget is Control)
+			{
+				Scribble scribble = FindScribble(fTarget as Control);
+				if (scribble != null) { scribble.KeyDown -= new KeyEventHandler(Scribble_KeyDown); }
+			}
 			if (disposing && components != null) {components.Dispose();}
 			base.Dispose(disposing);
 		}
@@ -161,8 +166,11 @@ namespace Garviria.OnCourse.Ink.Tools
             {
                 // The width fits the text "480" in the current font plus a vertical scroll bar's
                 // width, enough for three-digit sizes.
-                int width = (int)Graphics.FromHwnd(IntPtr.Zero).MeasureString("480", this.Font).Width + SystemInformation.VerticalScrollBarWidth;
-                base.Size = new Size(width, this.Height);
+                using (Graphics g = Graphics.FromHwnd(IntPtr.Zero))
+                {
+                    int width = (int)g.MeasureString("480", this.Font).Width + SystemInformation.VerticalScrollBarWidth;
+                    base.Size = new Size(width, this.Height);
+                }
             }
         }
 		

@@ -30,6 +30,12 @@ namespace Garviria.OnCourse.Ink.Tools {
     /// Clean up any resources being used.
     /// </summary>
     protected override void Dispose(bool disposing) {
+      if (disposing && fTarget is Control) {
+        Scribble scribble = FindScribble(fTarget as Control);
+        if (scribble != null) {
+          scribble.KeyDown -= new KeyEventHandler(Scribble_KeyDown);
+        }
+      }
       if (disposing && components != null) {
         components.Dispose();
       }
@@ -138,7 +144,10 @@ namespace Garviria.OnCourse.Ink.Tools {
       if (Parent != null) {
         // The width fits the sample text "8000%" in the current font plus room for the drop-down
         // button.
-        int width = (int)(Graphics.FromHwnd(IntPtr.Zero).MeasureString("8000%", Font).Width + SystemInformation.VerticalScrollBarWidth);
+        int width;
+        using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero)) {
+          width = (int)(graphics.MeasureString("8000%", Font).Width + SystemInformation.VerticalScrollBarWidth);
+        }
         base.Size = new Size(width, Height);
       }
     }
