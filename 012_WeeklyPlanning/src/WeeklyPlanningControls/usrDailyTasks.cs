@@ -227,13 +227,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             ((GridView)m_Grid.Views[0]).DeleteSelectedRows();
             // Rebinding after the delete reloads every day from the store, so the moved task
             // reappears in the target grid.
-            _BindDataGrid(m_dtStartDate, gridControlSun);
-            _BindDataGrid(m_dtStartDate.AddDays(1), gridControMON);
-            _BindDataGrid(m_dtStartDate.AddDays(2), gridControlTue);
-            _BindDataGrid(m_dtStartDate.AddDays(3), gridControlWed);
-            _BindDataGrid(m_dtStartDate.AddDays(4), gridControlThu);
-            _BindDataGrid(m_dtStartDate.AddDays(5), gridControlFri);
-            _BindDataGrid(m_dtStartDate.AddDays(6), gridControlSat);
+            _BindGrid();
             
         }
 
