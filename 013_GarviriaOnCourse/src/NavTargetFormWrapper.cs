@@ -10,7 +10,6 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
 using Garviria;
 
 using System.Windows.Forms;
@@ -145,7 +144,7 @@ namespace Garviria.OnCourse
                 {
                     Icon = (Icon)tmpIcon.Clone();
                 }
-                DestroyIcon(hIcon);
+                Win32.DestroyIcon(hIcon);
             }
 
             if (fHost != null)
@@ -153,9 +152,6 @@ namespace Garviria.OnCourse
                 fHost.ImageChange(image);
             }
         }
-
-        [DllImport("user32.dll")]
-        private static extern bool DestroyIcon(IntPtr hIcon);
 
         public void StatusTextChange(string statusText)
         {
