@@ -906,18 +906,7 @@ namespace Garviria.OnCourse {
 			}
 
 			if(imageIndex != -1) {
-				fImageList.Images.RemoveAt(imageIndex);
-
-				foreach(object o in fTabs.TabPages) {
-					TabPage page = (TabPage)o;
-
-					if(page.ImageIndex == imageIndex) {
-						page.ImageIndex = -1;
-					}
-					else if(page.ImageIndex > imageIndex) {
-						page.ImageIndex -= 1;
-					}
-				}
+				RemoveImage(imageIndex);
 			}
 
 			if(tab.NavTarget is Control) {
@@ -1432,6 +1421,9 @@ namespace Garviria.OnCourse {
 			}
 		}
 
+		/// <summary>
+		/// Removes a tab image from the list; tabs showing it lose their image, later ones move down.
+		/// </summary>
 		private void RemoveImage(int imageIndex) {
 			fImageList.Images.RemoveAt(imageIndex);
 
