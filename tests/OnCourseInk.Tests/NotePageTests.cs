@@ -310,15 +310,26 @@ namespace OnCourseInk.Tests
 				Application.ThreadException += painting;
 				using (Bitmap screen = new Bitmap(scribble.Width, scribble.Height))
 				{
+					Rectangle box = ((DrawElement)pad.Page.DrawElements[0]).BoundingBox;
+					int y = scribble.InkSpaceToPixel(new Point(box.X, box.Y + 150)).Y;
+					int left = Math.Max(0, scribble.InkSpaceToPixel(box.Location).X) + 2;
 					try
 					{
 						Cursor.Position = scribble.PointToScreen(new Point(200, 420));
 						NotePad.Pump(300);
-						pad.Form.BringToFront();
-						scribble.Refresh();
-						using (Graphics graphics = Graphics.FromImage(screen))
+						// A window of another test project may cover the page for a moment, so the
+						// screen is read again, for up to five seconds, until the bar shows.
+						for (int attempt = 0; attempt < 20; attempt++)
 						{
-							graphics.CopyFromScreen(scribble.PointToScreen(Point.Empty), Point.Empty, screen.Size);
+							pad.Form.BringToFront();
+							scribble.Refresh();
+							using (Graphics graphics = Graphics.FromImage(screen))
+							{
+								graphics.CopyFromScreen(scribble.PointToScreen(Point.Empty), Point.Empty, screen.Size);
+							}
+							Color first = screen.GetPixel(left, y);
+							if (first.B - first.R > 40) break;
+							NotePad.Pump(250);
 						}
 					}
 					finally
@@ -327,9 +338,7 @@ namespace OnCourseInk.Tests
 					}
 					Assert.Null(error);
 					// The bar is blue across the window, not streaked with the page under it.
-					Rectangle box = ((DrawElement)pad.Page.DrawElements[0]).BoundingBox;
-					int y = scribble.InkSpaceToPixel(new Point(box.X, box.Y + 150)).Y;
-					for (int x = Math.Max(0, scribble.InkSpaceToPixel(box.Location).X) + 2; x < scribble.Width - 20; x += 10)
+					for (int x = left; x < scribble.Width - 20; x += 10)
 					{
 						Color pixel = screen.GetPixel(x, y);
 						Assert.True(pixel.B - pixel.R > 40, "the bar at " + x + "," + y + " is " + pixel);
