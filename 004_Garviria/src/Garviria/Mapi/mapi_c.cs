@@ -341,7 +341,7 @@ internal struct LayoutRecord {
 }
 #endregion
 
-namespace b {
+namespace CrtImplementationDetails {
     #region ActivationContext Structure
     /// <summary>
     /// Opaque storage for a native activation context.
