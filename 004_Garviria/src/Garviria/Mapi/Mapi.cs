@@ -959,8 +959,7 @@ namespace Garviria.Mapi
         {
             // Uses a null start folder; special '@' names are handled exactly as in the
             // two-argument overload.
-            byte[] entryId = GetFolderId(null, path);
-            return entryId;
+            return GetFolderId(null, path);
         }
 
         //

@@ -58,8 +58,7 @@ namespace Garviria.Mapi
             get
             {
                 // Forwards to the worker, so it is true on any thread other than the worker.
-                bool retval = m_pThread.InvokeRequired;
-                return retval;
+                return m_pThread.InvokeRequired;
             }
         }
         #endregion
@@ -74,8 +73,7 @@ namespace Garviria.Mapi
         {
             // Because of params, a call with no extra arguments passes an empty array. A call made
             // on the worker runs directly, and an exception from the delegate is rethrown here.
-            object retval = m_pThread.Invoke(@delegate, arguments);
-            return retval;
+            return m_pThread.Invoke(@delegate, arguments);
         }
 
         void InternalFinalize()
@@ -188,8 +186,7 @@ namespace Garviria.Mapi
         {
             get
             {
-                IMAPIProp* RetVal = (IMAPIProp*)m_pIUnknown;
-                return RetVal;
+                return (IMAPIProp*)m_pIUnknown;
             }
         }
         #endregion
@@ -243,8 +240,7 @@ namespace Garviria.Mapi
         {
             get
             {
-                int RetVal = m_nAttachNum;
-                return RetVal;
+                return m_nAttachNum;
             }
         }
         #endregion
@@ -290,8 +286,7 @@ namespace Garviria.Mapi
             get
             {
                 // The stored pointer is read back as an IMAPITable pointer.
-                IMAPITable* RetVal = (IMAPITable*)m_pIUnknown;
-                return RetVal;
+                return (IMAPITable*)m_pIUnknown;
             }
         }
         #endregion
@@ -328,8 +323,7 @@ namespace Garviria.Mapi
             {
                 // The constructor passes the IMessage pointer through IMAPIProp to the base, so
                 // reading it back as IMessage gives the original pointer.
-                IMessage* RetVal = (IMessage*)m_pIUnknown;
-                return RetVal;
+                return (IMessage*)m_pIUnknown;
             }
         }
         #endregion
