@@ -574,8 +574,7 @@ namespace Garviria.Win32
         unsafe virtual public IntPtr WebBrowserHandle
         {
             get {
-                IntPtr h = new IntPtr(m_pControlSite->hWebBrowser);
-                return h; 
+                return new IntPtr(m_pControlSite->hWebBrowser);
             }
         }
 
