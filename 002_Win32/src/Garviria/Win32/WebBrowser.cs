@@ -1203,12 +1203,12 @@ namespace Garviria.Win32
         /// <summary> 
         /// Clean up any resources being used.
         /// </summary>
-        protected override void Dispose([MarshalAs (UnmanagedType.U1)] bool b)
+        protected override void Dispose([MarshalAs (UnmanagedType.U1)] bool disposing)
         {
             // The disposing path releases managed resources before the base cleanup, and the
             // finally block makes base.Dispose run even if that throws. The finalizer path calls
             // only OnDispose, because other managed objects may already be finalized.
-            if (b)
+            if (disposing)
             {
                 try
                 {
