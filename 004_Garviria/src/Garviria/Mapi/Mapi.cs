@@ -450,7 +450,7 @@ namespace Garviria.Mapi
                 uint propId = propTag>>16;
                 // HybridDictionary returns null for a missing key, so an unmapped named id yields
                 // a null FieldId rather than throwing.
-                object pvObject = m_pPropTagToFieldIdMap[(object)propId];
+                object pvObject = m_pPropTagToFieldIdMap[propId];
                 fieldId = (FieldId)pvObject;
             }
             return fieldId;
