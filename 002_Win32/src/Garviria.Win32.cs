@@ -157,49 +157,49 @@ internal partial class Module1 {
     /// Sets the first pointer-sized word to null, so a later DestroyBstr, FreeBstr or
     /// GetBstrAddress finds nothing to free.
     /// </summary>
-    internal static unsafe Tx.CBstr* ConstructBstr(Tx.CBstr* a) {
-        *(char**)a = null;
-        return a;
+    internal static unsafe Tx.CBstr* ConstructBstr(Tx.CBstr* pThis) {
+        *(char**)pThis = null;
+        return pThis;
     }
 
     /// <summary>
-    /// Copy form: allocates a fresh copy of the string held by r, so each slot owns a separate
+    /// Copy form: allocates a fresh copy of the string held by source, so each slot owns a separate
     /// string and each can be freed on its own.
     /// </summary>
     [SpecialName]
-    internal static unsafe Tx.CBstr* ConstructBstr(Tx.CBstr* a, Tx.CBstr* r) {
-        *(char**)a = SysAllocString(*(char**)r);
-        return a;
+    internal static unsafe Tx.CBstr* ConstructBstr(Tx.CBstr* pThis, Tx.CBstr* source) {
+        *(char**)pThis = SysAllocString(*(char**)source);
+        return pThis;
     }
 
     /// <summary>
     /// bCopy decides ownership. True allocates a copy and the caller keeps its own string; false
     /// adopts the given pointer, so a later DestroyBstr frees the caller's string.
     /// </summary>
-    internal static unsafe Tx.CBstr* ConstructBstr(Tx.CBstr* a, char* bstr, [MarshalAs(UnmanagedType.U1)] bool bCopy) {
+    internal static unsafe Tx.CBstr* ConstructBstr(Tx.CBstr* pThis, char* bstr, [MarshalAs(UnmanagedType.U1)] bool bCopy) {
         if (bCopy) {
-            *(char**)a = SysAllocString(bstr);
+            *(char**)pThis = SysAllocString(bstr);
         } else {
-            *(char**)a = bstr;
+            *(char**)pThis = bstr;
         }
-        return a;
+        return pThis;
     }
 
     /// <summary>
     /// Marshal.StringToBSTR allocates a new BSTR from the managed string, and this slot owns it
     /// until DestroyBstr, FreeBstr or DetachBstr.
     /// </summary>
-    internal static unsafe Tx.CBstr* ConstructBstr(Tx.CBstr* a, string str) {
-        *(char**)a = (char*)Marshal.StringToBSTR(str).ToPointer();
-        return a;
+    internal static unsafe Tx.CBstr* ConstructBstr(Tx.CBstr* pThis, string str) {
+        *(char**)pThis = (char*)Marshal.StringToBSTR(str).ToPointer();
+        return pThis;
     }
 
     /// <summary>
     /// Frees only a non-null string, so a default-constructed or detached slot is fine here. The
     /// pointer is left in the slot, so the slot must not be freed or read again afterwards.
     /// </summary>
-    internal static unsafe void DestroyBstr(Tx.CBstr* a) {
-        char* bstr = *(char**)a;
+    internal static unsafe void DestroyBstr(Tx.CBstr* pThis) {
+        char* bstr = *(char**)pThis;
         if (bstr != null) {
             SysFreeString(bstr);
         }
@@ -208,8 +208,8 @@ internal partial class Module1 {
     /// <summary>
     /// Same body as DestroyBstr: it releases the string held in the slot when there is one.
     /// </summary>
-    internal static unsafe void FreeBstr(Tx.CBstr* a) {
-        char* bstr = *(char**)a;
+    internal static unsafe void FreeBstr(Tx.CBstr* pThis) {
+        char* bstr = *(char**)pThis;
         if (bstr != null) {
             SysFreeString(bstr);
         }
@@ -219,8 +219,8 @@ internal partial class Module1 {
     /// Returns the raw pointer without handing over ownership; it stays valid only while the slot
     /// still owns the string.
     /// </summary>
-    internal static unsafe char* GetBstr(Tx.CBstr* a) {
-        return *(char**)a;
+    internal static unsafe char* GetBstr(Tx.CBstr* pThis) {
+        return *(char**)pThis;
     }
 
     /// <summary>
@@ -228,21 +228,21 @@ internal partial class Module1 {
     /// address does not leak the old one. The freed pointer stays in the slot until the callee
     /// overwrites it, so the callee must write before the slot is read or destroyed again.
     /// </summary>
-    internal static unsafe char** GetBstrAddress(Tx.CBstr* a) {
-        char* bstr = *(char**)a;
+    internal static unsafe char** GetBstrAddress(Tx.CBstr* pThis) {
+        char* bstr = *(char**)pThis;
         if (bstr != null) {
             SysFreeString(bstr);
         }
-        return (char**)a;
+        return (char**)pThis;
     }
 
     /// <summary>
     /// VariantInit marks the VARIANT as empty. DestroyVariant can then run on it without freeing
     /// anything.
     /// </summary>
-    internal static unsafe Tx.CVariant* ConstructVariant(Tx.CVariant* a) {
-        VariantInit((tagVARIANT*)a);
-        return a;
+    internal static unsafe Tx.CVariant* ConstructVariant(Tx.CVariant* pThis) {
+        VariantInit((tagVARIANT*)pThis);
+        return pThis;
     }
 
     /// <summary>
@@ -250,10 +250,10 @@ internal partial class Module1 {
     /// A managed string, for example, becomes a BSTR owned by this VARIANT, which DestroyVariant
     /// releases.
     /// </summary>
-    internal static unsafe Tx.CVariant* ConstructVariant(Tx.CVariant* a, object obj) {
-        VariantInit((tagVARIANT*)a);
-        Marshal.GetNativeVariantForObject(obj, new IntPtr(a));
-        return a;
+    internal static unsafe Tx.CVariant* ConstructVariant(Tx.CVariant* pThis, object obj) {
+        VariantInit((tagVARIANT*)pThis);
+        Marshal.GetNativeVariantForObject(obj, new IntPtr(pThis));
+        return pThis;
     }
 
     /// <summary>
@@ -262,102 +262,102 @@ internal partial class Module1 {
     /// VT_I2 stores 4464. Any other vt, VT_BOOL included, falls to the default and is stored as a
     /// full VT_I4.
     /// </summary>
-    internal static unsafe Tx.CVariant* ConstructVariant(Tx.CVariant* a, int nVal, ushort vt) {
-        byte* value = (byte*)a + VariantValueOffset;
+    internal static unsafe Tx.CVariant* ConstructVariant(Tx.CVariant* pThis, int nVal, ushort vt) {
+        byte* value = (byte*)pThis + VariantValueOffset;
         switch (vt) {
         case VT_I2:
-            *(ushort*)a = VT_I2;
+            *(ushort*)pThis = VT_I2;
             *(short*)value = (short)nVal;
             break;
         case VT_I1:
-            *(ushort*)a = VT_I1;
+            *(ushort*)pThis = VT_I1;
             *(sbyte*)value = (sbyte)nVal;
             break;
         case VT_INT:
-            *(ushort*)a = VT_INT;
+            *(ushort*)pThis = VT_INT;
             *(int*)value = nVal;
             break;
         default:
-            *(ushort*)a = VT_I4;
+            *(ushort*)pThis = VT_I4;
             *(int*)value = nVal;
             break;
         }
-        return a;
+        return pThis;
     }
 
     /// <summary>
     /// VariantClear releases whatever the VARIANT owns, such as a BSTR or an interface reference,
     /// and leaves it empty.
     /// </summary>
-    internal static unsafe void DestroyVariant(Tx.CVariant* a) {
-        VariantClear((tagVARIANT*)a);
+    internal static unsafe void DestroyVariant(Tx.CVariant* pThis) {
+        VariantClear((tagVARIANT*)pThis);
     }
 
     /// <summary>
     /// Builds a managed object from the native VARIANT without changing or freeing the VARIANT
     /// itself; the caller still owns it.
     /// </summary>
-    internal static unsafe object VariantToObject(Tx.CVariant* a) {
-        return Marshal.GetObjectForNativeVariant(new IntPtr(a));
+    internal static unsafe object VariantToObject(Tx.CVariant* pThis) {
+        return Marshal.GetObjectForNativeVariant(new IntPtr(pThis));
     }
 
     /// <summary>
     /// Atomically increments the 4-byte count at RefCountOffset and returns the new value, so
     /// concurrent AddRef calls cannot lose an increment.
     /// </summary>
-    internal static unsafe uint InternalAddRef(Tx.CComObjectRoot* a) {
-        return (uint)InterlockedIncrement((int*)((byte*)a + RefCountOffset));
+    internal static unsafe uint InternalAddRef(Tx.CComObjectRoot* pThis) {
+        return (uint)InterlockedIncrement((int*)((byte*)pThis + RefCountOffset));
     }
 
     /// <summary>
     /// Identity conversion: it returns the same pointer unchanged, with no AddRef and no
     /// QueryInterface.
     /// </summary>
-    internal static unsafe IUnknown* AsInterface(IUnknown* a) {
-        return a;
+    internal static unsafe IUnknown* AsInterface(IUnknown* pThis) {
+        return pThis;
     }
 
     // IOleClientSite
-    internal static unsafe int SaveObject(Garviria.Win32.CControlSite* a) {
+    internal static unsafe int SaveObject(Garviria.Win32.CControlSite* pThis) {
         // Reports success without saving anything.
         return S_OK;
     }
 
-    internal static unsafe int GetMoniker(Garviria.Win32.CControlSite* a, uint dwAssign, uint dwWhichMoniker, IMoniker** ppmk) {
+    internal static unsafe int GetMoniker(Garviria.Win32.CControlSite* pThis, uint dwAssign, uint dwWhichMoniker, IMoniker** ppmk) {
         // The site offers no moniker and no container, so both requests return E_NOTIMPL.
         return E_NOTIMPL;
     }
 
-    internal static unsafe int GetContainer(Garviria.Win32.CControlSite* a, IOleContainer** ppContainer) {
+    internal static unsafe int GetContainer(Garviria.Win32.CControlSite* pThis, IOleContainer** ppContainer) {
         return E_NOTIMPL;
     }
 
-    internal static unsafe int ShowObject(Garviria.Win32.CControlSite* a) {
+    internal static unsafe int ShowObject(Garviria.Win32.CControlSite* pThis) {
         // Reports success without changing any site state or window.
         return S_OK;
     }
 
-    internal static unsafe int OnShowWindow(Garviria.Win32.CControlSite* a, int fShow) {
+    internal static unsafe int OnShowWindow(Garviria.Win32.CControlSite* pThis, int fShow) {
         return E_NOTIMPL;
     }
 
-    internal static unsafe int RequestNewObjectLayout(Garviria.Win32.CControlSite* a) {
+    internal static unsafe int RequestNewObjectLayout(Garviria.Win32.CControlSite* pThis) {
         return E_NOTIMPL;
     }
 
     // IOleWindow / IOleInPlaceSite
-    internal static unsafe int GetWindow(Garviria.Win32.CControlSite* a, HWND__** phwnd) {
-        *phwnd = *(HWND__**)((byte*)a + WindowOffset);
+    internal static unsafe int GetWindow(Garviria.Win32.CControlSite* pThis, HWND__** phwnd) {
+        *phwnd = *(HWND__**)((byte*)pThis + WindowOffset);
         // The handle returned is whatever the pointer-sized field at WindowOffset holds; if that
         // field is still null, the caller receives null together with S_OK.
         return S_OK;
     }
 
-    internal static unsafe int ContextSensitiveHelp(Garviria.Win32.CControlSite* a, int fEnterMode) {
+    internal static unsafe int ContextSensitiveHelp(Garviria.Win32.CControlSite* pThis, int fEnterMode) {
         return E_NOTIMPL;
     }
 
-    internal static unsafe int CanInPlaceActivate(Garviria.Win32.CControlSite* a) {
+    internal static unsafe int CanInPlaceActivate(Garviria.Win32.CControlSite* pThis) {
         // The site always allows in-place activation; no state is checked.
         return S_OK;
     }
@@ -366,44 +366,44 @@ internal partial class Module1 {
     /// Sets the byte at InPlaceActiveOffset to 1; OnInPlaceDeactivate writes 0 to the same byte, so
     /// the byte follows the last notification received.
     /// </summary>
-    internal static unsafe int OnInPlaceActivate(Garviria.Win32.CControlSite* a) {
-        *((byte*)a + InPlaceActiveOffset) = 1;
+    internal static unsafe int OnInPlaceActivate(Garviria.Win32.CControlSite* pThis) {
+        *((byte*)pThis + InPlaceActiveOffset) = 1;
         return S_OK;
     }
 
     /// <summary>
     /// Sets the byte at UIActiveOffset; OnUIDeactivate clears it and ignores fUndoable.
     /// </summary>
-    internal static unsafe int OnUIActivate(Garviria.Win32.CControlSite* a) {
-        *((byte*)a + UIActiveOffset) = 1;
+    internal static unsafe int OnUIActivate(Garviria.Win32.CControlSite* pThis) {
+        *((byte*)pThis + UIActiveOffset) = 1;
         return S_OK;
     }
 
-    internal static unsafe int Scroll(Garviria.Win32.CControlSite* a, tagSIZE scrollExtant) {
+    internal static unsafe int Scroll(Garviria.Win32.CControlSite* pThis, tagSIZE scrollExtant) {
         return E_NOTIMPL;
     }
 
-    internal static unsafe int OnUIDeactivate(Garviria.Win32.CControlSite* a, int fUndoable) {
-        *((byte*)a + UIActiveOffset) = 0;
+    internal static unsafe int OnUIDeactivate(Garviria.Win32.CControlSite* pThis, int fUndoable) {
+        *((byte*)pThis + UIActiveOffset) = 0;
         return S_OK;
     }
 
-    internal static unsafe int OnInPlaceDeactivate(Garviria.Win32.CControlSite* a) {
-        *((byte*)a + InPlaceActiveOffset) = 0;
+    internal static unsafe int OnInPlaceDeactivate(Garviria.Win32.CControlSite* pThis) {
+        *((byte*)pThis + InPlaceActiveOffset) = 0;
         return S_OK;
     }
 
-    internal static unsafe int DiscardUndoState(Garviria.Win32.CControlSite* a) {
+    internal static unsafe int DiscardUndoState(Garviria.Win32.CControlSite* pThis) {
         // Nothing is kept for undo, so there is nothing to discard and the call reports success.
         return S_OK;
     }
 
-    internal static unsafe int DeactivateAndUndo(Garviria.Win32.CControlSite* a) {
+    internal static unsafe int DeactivateAndUndo(Garviria.Win32.CControlSite* pThis) {
         try {
             // The pointer is moved back by SiteBaseAdjustment (12 bytes) before InPlaceDeactivate
             // is called, so that method gets an address 12 bytes below the one this callback
             // received. Every other callback here uses its pointer unadjusted.
-            InPlaceDeactivate((Garviria.Win32.CControlSite*)((byte*)a - SiteBaseAdjustment));
+            InPlaceDeactivate((Garviria.Win32.CControlSite*)((byte*)pThis - SiteBaseAdjustment));
             return S_OK;
         } catch (Exception ex) {
             // The exception is converted to an HRESULT so that no managed exception escapes into
@@ -413,21 +413,21 @@ internal partial class Module1 {
     }
 
     // IOleControlSite
-    internal static unsafe int OnControlInfoChanged(Garviria.Win32.CControlSite* a) {
+    internal static unsafe int OnControlInfoChanged(Garviria.Win32.CControlSite* pThis) {
         // The IOleControlSite members below return E_NOTIMPL, except OnFocus, which reports
         // success and ignores fGotFocus.
         return E_NOTIMPL;
     }
 
-    internal static unsafe int LockInPlaceActive(Garviria.Win32.CControlSite* a, int fLock) {
+    internal static unsafe int LockInPlaceActive(Garviria.Win32.CControlSite* pThis, int fLock) {
         return E_NOTIMPL;
     }
 
-    internal static unsafe int GetExtendedControl(Garviria.Win32.CControlSite* a, IDispatch** ppDisp) {
+    internal static unsafe int GetExtendedControl(Garviria.Win32.CControlSite* pThis, IDispatch** ppDisp) {
         return E_NOTIMPL;
     }
 
-    internal static unsafe int TransformCoords(Garviria.Win32.CControlSite* a, _POINTL* pPtlHimetric, tagPOINTF* pPtfContainer, uint dwFlags) {
+    internal static unsafe int TransformCoords(Garviria.Win32.CControlSite* pThis, _POINTL* pPtlHimetric, tagPOINTF* pPtfContainer, uint dwFlags) {
         return E_NOTIMPL;
     }
 
@@ -435,48 +435,48 @@ internal partial class Module1 {
     /// Control-site accelerator hook: it always returns E_NOTIMPL and never reaches the managed
     /// handler. The UI-handler overload with a command-group parameter is the one that forwards.
     /// </summary>
-    internal static unsafe int TranslateAccelerator(Garviria.Win32.CControlSite* a, tagMSG* pMsg, uint grfModifiers) {
+    internal static unsafe int TranslateAccelerator(Garviria.Win32.CControlSite* pThis, tagMSG* pMsg, uint grfModifiers) {
         return E_NOTIMPL;
     }
 
-    internal static unsafe int OnFocus(Garviria.Win32.CControlSite* a, int fGotFocus) {
+    internal static unsafe int OnFocus(Garviria.Win32.CControlSite* pThis, int fGotFocus) {
         return S_OK;
     }
 
-    internal static unsafe int ShowPropertyFrame(Garviria.Win32.CControlSite* a) {
+    internal static unsafe int ShowPropertyFrame(Garviria.Win32.CControlSite* pThis) {
         return E_NOTIMPL;
     }
 
     // IDispatch (ambient properties)
-    internal static unsafe int GetTypeInfoCount(Garviria.Win32.CControlSite* a, uint* pctinfo) {
+    internal static unsafe int GetTypeInfoCount(Garviria.Win32.CControlSite* pThis, uint* pctinfo) {
         // No type information is offered, so callers cannot look up names. Invoke works only with
         // the two DISPIDs it tests directly.
         return E_NOTIMPL;
     }
 
-    internal static unsafe int GetTypeInfo(Garviria.Win32.CControlSite* a, uint iTInfo, uint lcid, ITypeInfo** ppTInfo) {
+    internal static unsafe int GetTypeInfo(Garviria.Win32.CControlSite* pThis, uint iTInfo, uint lcid, ITypeInfo** ppTInfo) {
         return E_NOTIMPL;
     }
 
-    internal static unsafe int GetIDsOfNames(Garviria.Win32.CControlSite* a, _GUID* riid, char** rgszNames, uint cNames, uint lcid, int* rgDispId) {
+    internal static unsafe int GetIDsOfNames(Garviria.Win32.CControlSite* pThis, _GUID* riid, char** rgszNames, uint cNames, uint lcid, int* rgDispId) {
         return E_NOTIMPL;
     }
 
-    internal static unsafe int Invoke(Garviria.Win32.CControlSite* a, int dispIdMember, _GUID* riid, uint lcid, ushort wFlags, tagDISPPARAMS* pDispParams, tagVARIANT* pVarResult, tagEXCEPINFO* pExcepInfo, uint* puArgErr) {
+    internal static unsafe int Invoke(Garviria.Win32.CControlSite* pThis, int dispIdMember, _GUID* riid, uint lcid, ushort wFlags, tagDISPPARAMS* pDispParams, tagVARIANT* pVarResult, tagEXCEPINFO* pExcepInfo, uint* puArgErr) {
         // riid, lcid, wFlags and pDispParams are ignored. The result VARIANT is written directly,
         // tag first and then the value at offset 8, without being cleared first.
         byte* value = (byte*)pVarResult + VariantValueOffset;
         // Download control: the 4-byte int at DownloadControlOffset is copied as a VT_I4.
         if (dispIdMember == DISPID_AMBIENT_DLCONTROL) {
             *(ushort*)pVarResult = VT_I4;
-            *(int*)value = *(int*)((byte*)a + DownloadControlOffset);
+            *(int*)value = *(int*)((byte*)pThis + DownloadControlOffset);
             return S_OK;
         }
         // User mode: VARIANT_BOOL uses -1 for true and 0 for false. Any non-zero byte, for example
         // 2, becomes -1; 0 becomes 0.
         if (dispIdMember == DISPID_AMBIENT_USERMODE) {
             *(ushort*)pVarResult = VT_BOOL;
-            *(short*)value = (short)(*((byte*)a + UserModeOffset) != 0 ? -1 : 0);
+            *(short*)value = (short)(*((byte*)pThis + UserModeOffset) != 0 ? -1 : 0);
             return S_OK;
         }
         // The result VARIANT is not written for any other DISPID.
@@ -484,109 +484,109 @@ internal partial class Module1 {
     }
 
     // IDocHostUIHandler
-    internal static unsafe int ShowContextMenu(Garviria.Win32.CControlSite* a, uint dwID, tagPOINT* ppt, IUnknown* pcmdtReserved, IDispatch* pdispReserved) {
+    internal static unsafe int ShowContextMenu(Garviria.Win32.CControlSite* pThis, uint dwID, tagPOINT* ppt, IUnknown* pcmdtReserved, IDispatch* pdispReserved) {
         try {
             // GetRoot resolves the GCHandle at HandlerOffset to the managed handler; true becomes
             // S_OK and false becomes S_FALSE. If the handle's target is still null, the call
             // throws NullReferenceException, which the catch turns into a failure HRESULT.
-            return GetRoot((UIHandlerRoot*)((byte*)a + HandlerOffset))._ShowContextMenu(dwID, ppt, pcmdtReserved, pdispReserved) ? S_OK : S_FALSE;
+            return GetRoot((UIHandlerRoot*)((byte*)pThis + HandlerOffset))._ShowContextMenu(dwID, ppt, pcmdtReserved, pdispReserved) ? S_OK : S_FALSE;
         } catch (Exception ex) {
             return Marshal.GetHRForException(ex);
         }
     }
 
-    internal static unsafe int GetHostInfo(Garviria.Win32.CControlSite* a, _DOCHOSTUIINFO* pInfo) {
+    internal static unsafe int GetHostInfo(Garviria.Win32.CControlSite* pThis, _DOCHOSTUIINFO* pInfo) {
         try {
             // The handler fills the native _DOCHOSTUIINFO in place; the wrapper returns S_OK
             // unless the handler throws.
-            GetRoot((UIHandlerRoot*)((byte*)a + HandlerOffset))._GetHostInfo(pInfo);
+            GetRoot((UIHandlerRoot*)((byte*)pThis + HandlerOffset))._GetHostInfo(pInfo);
             return S_OK;
         } catch (Exception ex) {
             return Marshal.GetHRForException(ex);
         }
     }
 
-    internal static unsafe int ShowUI(Garviria.Win32.CControlSite* a, uint dwID, IOleInPlaceActiveObject* pActiveObject, IOleCommandTarget* pCommandTarget, IOleInPlaceFrame* pFrame, IOleInPlaceUIWindow* pDoc) {
+    internal static unsafe int ShowUI(Garviria.Win32.CControlSite* pThis, uint dwID, IOleInPlaceActiveObject* pActiveObject, IOleCommandTarget* pCommandTarget, IOleInPlaceFrame* pFrame, IOleInPlaceUIWindow* pDoc) {
         try {
             // The handler's bool is mapped the same way as in ShowContextMenu: true becomes S_OK
             // and false becomes S_FALSE.
-            return GetRoot((UIHandlerRoot*)((byte*)a + HandlerOffset))._ShowUI(dwID, pActiveObject, pCommandTarget, pFrame, pDoc) ? S_OK : S_FALSE;
+            return GetRoot((UIHandlerRoot*)((byte*)pThis + HandlerOffset))._ShowUI(dwID, pActiveObject, pCommandTarget, pFrame, pDoc) ? S_OK : S_FALSE;
         } catch (Exception ex) {
             return Marshal.GetHRForException(ex);
         }
     }
 
-    internal static unsafe int HideUI(Garviria.Win32.CControlSite* a) {
+    internal static unsafe int HideUI(Garviria.Win32.CControlSite* pThis) {
         try {
             // HideUI, UpdateUI, EnableModeless, both window-activation calls and ResizeBorder
             // forward their arguments unchanged, return nothing from the handler, and report S_OK
             // unless it throws.
-            GetRoot((UIHandlerRoot*)((byte*)a + HandlerOffset))._HideUI();
+            GetRoot((UIHandlerRoot*)((byte*)pThis + HandlerOffset))._HideUI();
             return S_OK;
         } catch (Exception ex) {
             return Marshal.GetHRForException(ex);
         }
     }
 
-    internal static unsafe int UpdateUI(Garviria.Win32.CControlSite* a) {
+    internal static unsafe int UpdateUI(Garviria.Win32.CControlSite* pThis) {
         try {
-            GetRoot((UIHandlerRoot*)((byte*)a + HandlerOffset))._UpdateUI();
+            GetRoot((UIHandlerRoot*)((byte*)pThis + HandlerOffset))._UpdateUI();
             return S_OK;
         } catch (Exception ex) {
             return Marshal.GetHRForException(ex);
         }
     }
 
-    internal static unsafe int EnableModeless(Garviria.Win32.CControlSite* a, int fEnable) {
+    internal static unsafe int EnableModeless(Garviria.Win32.CControlSite* pThis, int fEnable) {
         try {
-            GetRoot((UIHandlerRoot*)((byte*)a + HandlerOffset))._EnableModeless(fEnable);
+            GetRoot((UIHandlerRoot*)((byte*)pThis + HandlerOffset))._EnableModeless(fEnable);
             return S_OK;
         } catch (Exception ex) {
             return Marshal.GetHRForException(ex);
         }
     }
 
-    internal static unsafe int OnDocWindowActivate(Garviria.Win32.CControlSite* a, int fActivate) {
+    internal static unsafe int OnDocWindowActivate(Garviria.Win32.CControlSite* pThis, int fActivate) {
         try {
-            GetRoot((UIHandlerRoot*)((byte*)a + HandlerOffset))._OnDocWindowActivate(fActivate);
+            GetRoot((UIHandlerRoot*)((byte*)pThis + HandlerOffset))._OnDocWindowActivate(fActivate);
             return S_OK;
         } catch (Exception ex) {
             return Marshal.GetHRForException(ex);
         }
     }
 
-    internal static unsafe int OnFrameWindowActivate(Garviria.Win32.CControlSite* a, int fActivate) {
+    internal static unsafe int OnFrameWindowActivate(Garviria.Win32.CControlSite* pThis, int fActivate) {
         try {
-            GetRoot((UIHandlerRoot*)((byte*)a + HandlerOffset))._OnFrameWindowActivate(fActivate);
+            GetRoot((UIHandlerRoot*)((byte*)pThis + HandlerOffset))._OnFrameWindowActivate(fActivate);
             return S_OK;
         } catch (Exception ex) {
             return Marshal.GetHRForException(ex);
         }
     }
 
-    internal static unsafe int ResizeBorder(Garviria.Win32.CControlSite* a, tagRECT* prcBorder, IOleInPlaceUIWindow* pUIWindow, int fRameWindow) {
+    internal static unsafe int ResizeBorder(Garviria.Win32.CControlSite* pThis, tagRECT* prcBorder, IOleInPlaceUIWindow* pUIWindow, int fRameWindow) {
         try {
-            GetRoot((UIHandlerRoot*)((byte*)a + HandlerOffset))._ResizeBorder(prcBorder, pUIWindow, fRameWindow);
+            GetRoot((UIHandlerRoot*)((byte*)pThis + HandlerOffset))._ResizeBorder(prcBorder, pUIWindow, fRameWindow);
             return S_OK;
         } catch (Exception ex) {
             return Marshal.GetHRForException(ex);
         }
     }
 
-    internal static unsafe int TranslateAccelerator(Garviria.Win32.CControlSite* a, tagMSG* lpMsg, _GUID* pguidCmdGroup, uint nCmdID) {
+    internal static unsafe int TranslateAccelerator(Garviria.Win32.CControlSite* pThis, tagMSG* lpMsg, _GUID* pguidCmdGroup, uint nCmdID) {
         try {
             // The handler returns true when it handled the key, which becomes S_OK; false becomes
             // S_FALSE.
-            return GetRoot((UIHandlerRoot*)((byte*)a + HandlerOffset))._TranslateAccelerator(lpMsg, pguidCmdGroup, nCmdID) ? S_OK : S_FALSE;
+            return GetRoot((UIHandlerRoot*)((byte*)pThis + HandlerOffset))._TranslateAccelerator(lpMsg, pguidCmdGroup, nCmdID) ? S_OK : S_FALSE;
         } catch (Exception ex) {
             return Marshal.GetHRForException(ex);
         }
     }
 
-    internal static unsafe int GetOptionKeyPath(Garviria.Win32.CControlSite* a, char** pchKey, uint dw) {
+    internal static unsafe int GetOptionKeyPath(Garviria.Win32.CControlSite* pThis, char** pchKey, uint dw) {
         try {
             // dw is not passed on; only the handler's string matters.
-            string keyPath = GetRoot((UIHandlerRoot*)((byte*)a + HandlerOffset))._GetOptionKeyPath();
+            string keyPath = GetRoot((UIHandlerRoot*)((byte*)pThis + HandlerOffset))._GetOptionKeyPath();
             if (keyPath != null) {
                 *pchKey = (char*)Marshal.StringToCoTaskMemAuto(keyPath).ToPointer();
                 return S_OK;
@@ -598,11 +598,11 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe int GetDropTarget(Garviria.Win32.CControlSite* a, IDropTarget* pDropTarget, IDropTarget** ppDropTarget) {
+    internal static unsafe int GetDropTarget(Garviria.Win32.CControlSite* pThis, IDropTarget* pDropTarget, IDropTarget** ppDropTarget) {
         try {
             // The pointer from the handler is stored as is, with no AddRef here. A null pointer
             // gives S_FALSE, and any other value gives S_OK.
-            IDropTarget* target = GetRoot((UIHandlerRoot*)((byte*)a + HandlerOffset))._GetDropTarget(pDropTarget);
+            IDropTarget* target = GetRoot((UIHandlerRoot*)((byte*)pThis + HandlerOffset))._GetDropTarget(pDropTarget);
             *ppDropTarget = target;
             return target == null ? S_FALSE : S_OK;
         } catch (Exception ex) {
@@ -610,11 +610,11 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe int GetExternal(Garviria.Win32.CControlSite* a, IDispatch** ppDispatch) {
+    internal static unsafe int GetExternal(Garviria.Win32.CControlSite* pThis, IDispatch** ppDispatch) {
         try {
             // Same mapping as GetDropTarget: a null IDispatch gives S_FALSE and a null
             // out-pointer, and a non-null one gives S_OK with no AddRef.
-            IDispatch* external = GetRoot((UIHandlerRoot*)((byte*)a + HandlerOffset))._GetExternal();
+            IDispatch* external = GetRoot((UIHandlerRoot*)((byte*)pThis + HandlerOffset))._GetExternal();
             *ppDispatch = external;
             return external == null ? S_FALSE : S_OK;
         } catch (Exception ex) {
@@ -622,11 +622,11 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe int TranslateUrl(Garviria.Win32.CControlSite* a, uint dwTranslate, char* pchURLIn, char** ppchURLOut) {
+    internal static unsafe int TranslateUrl(Garviria.Win32.CControlSite* pThis, uint dwTranslate, char* pchURLIn, char** ppchURLOut) {
         try {
             // dwTranslate is ignored, and the handler gets only the incoming URL. A null result
             // means "no translation", which becomes S_FALSE and a null out-pointer.
-            string url = GetRoot((UIHandlerRoot*)((byte*)a + HandlerOffset))._TranslateUrl(pchURLIn);
+            string url = GetRoot((UIHandlerRoot*)((byte*)pThis + HandlerOffset))._TranslateUrl(pchURLIn);
             if (url != null) {
                 *ppchURLOut = (char*)Marshal.StringToCoTaskMemAuto(url).ToPointer();
                 return S_OK;
@@ -638,11 +638,11 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe int FilterDataObject(Garviria.Win32.CControlSite* a, IDataObject* pDO, IDataObject** ppDORet) {
+    internal static unsafe int FilterDataObject(Garviria.Win32.CControlSite* pThis, IDataObject* pDO, IDataObject** ppDORet) {
         try {
             // A null result gives S_FALSE; otherwise the filtered data object is returned with
             // S_OK and no AddRef.
-            IDataObject* filtered = GetRoot((UIHandlerRoot*)((byte*)a + HandlerOffset))._FilterDataObject(pDO);
+            IDataObject* filtered = GetRoot((UIHandlerRoot*)((byte*)pThis + HandlerOffset))._FilterDataObject(pDO);
             *ppDORet = filtered;
             return filtered == null ? S_FALSE : S_OK;
         } catch (Exception ex) {
@@ -651,25 +651,25 @@ internal partial class Module1 {
     }
 
     // IInternetSecurityManager
-    internal static unsafe int SetSecuritySite(Garviria.Win32.CControlSite* a, IInternetSecurityMgrSite* pSite) {
+    internal static unsafe int SetSecuritySite(Garviria.Win32.CControlSite* pThis, IInternetSecurityMgrSite* pSite) {
         // Every IInternetSecurityManager member except ProcessUrlAction returns
         // INET_E_DEFAULT_ACTION and writes no out-parameter, so the default manager decides.
         return INET_E_DEFAULT_ACTION;
     }
 
-    internal static unsafe int GetSecuritySite(Garviria.Win32.CControlSite* a, IInternetSecurityMgrSite** ppSite) {
+    internal static unsafe int GetSecuritySite(Garviria.Win32.CControlSite* pThis, IInternetSecurityMgrSite** ppSite) {
         return INET_E_DEFAULT_ACTION;
     }
 
-    internal static unsafe int MapUrlToZone(Garviria.Win32.CControlSite* a, char* pwszUrl, uint* pdwZone, uint dwFlags) {
+    internal static unsafe int MapUrlToZone(Garviria.Win32.CControlSite* pThis, char* pwszUrl, uint* pdwZone, uint dwFlags) {
         return INET_E_DEFAULT_ACTION;
     }
 
-    internal static unsafe int GetSecurityId(Garviria.Win32.CControlSite* a, char* pwszUrl, byte* pbSecurityId, uint* pcbSecurityId, uint dwReserved) {
+    internal static unsafe int GetSecurityId(Garviria.Win32.CControlSite* pThis, char* pwszUrl, byte* pbSecurityId, uint* pcbSecurityId, uint dwReserved) {
         return INET_E_DEFAULT_ACTION;
     }
 
-    internal static unsafe int ProcessUrlAction(Garviria.Win32.CControlSite* a, char* pwszUrl, uint dwAction, byte* pPolicy, uint cbPolicy, byte* pContext, uint cbContext, uint dwFlags, uint dwReserved) {
+    internal static unsafe int ProcessUrlAction(Garviria.Win32.CControlSite* pThis, char* pwszUrl, uint dwAction, byte* pPolicy, uint cbPolicy, byte* pContext, uint cbContext, uint dwFlags, uint dwReserved) {
         // A grant needs both conditions: the policy buffer must be exactly 4 bytes and dwAction
         // must be one of the two listed codes. Any other size, for example 8 bytes, defers even
         // for those two actions. The URL, context and flags never affect the answer.
@@ -681,20 +681,20 @@ internal partial class Module1 {
         return INET_E_DEFAULT_ACTION;
     }
 
-    internal static unsafe int QueryCustomPolicy(Garviria.Win32.CControlSite* a, char* pwszUrl, _GUID* guidKey, byte** ppPolicy, uint* pcbPolicy, byte* pContext, uint cbContext, uint dwReserved) {
+    internal static unsafe int QueryCustomPolicy(Garviria.Win32.CControlSite* pThis, char* pwszUrl, _GUID* guidKey, byte** ppPolicy, uint* pcbPolicy, byte* pContext, uint cbContext, uint dwReserved) {
         return INET_E_DEFAULT_ACTION;
     }
 
-    internal static unsafe int SetZoneMapping(Garviria.Win32.CControlSite* a, uint dwZone, char* lpszPattern, uint dwFlags) {
+    internal static unsafe int SetZoneMapping(Garviria.Win32.CControlSite* pThis, uint dwZone, char* lpszPattern, uint dwFlags) {
         return INET_E_DEFAULT_ACTION;
     }
 
-    internal static unsafe int GetZoneMappings(Garviria.Win32.CControlSite* a, uint dwZone, IEnumString** ppenumString, uint dwFlags) {
+    internal static unsafe int GetZoneMappings(Garviria.Win32.CControlSite* pThis, uint dwZone, IEnumString** ppenumString, uint dwFlags) {
         return INET_E_DEFAULT_ACTION;
     }
 
     // IOleCommandTarget
-    internal static unsafe int QueryStatus(Garviria.Win32.CControlSite* a, _GUID* pguidCmdGroup, uint cCmds, _tagOLECMD* prgCmds, _tagOLECMDTEXT* pCmdText) {
+    internal static unsafe int QueryStatus(Garviria.Win32.CControlSite* pThis, _GUID* pguidCmdGroup, uint cCmds, _tagOLECMD* prgCmds, _tagOLECMDTEXT* pCmdText) {
         // Every command group, including a null group pointer, is reported as unknown, and prgCmds
         // and pCmdText are not written.
         return OLECMDERR_E_UNKNOWNGROUP;
@@ -704,40 +704,40 @@ internal partial class Module1 {
     /// Identity conversions like the IUnknown one: the pointer is returned unchanged, with no
     /// AddRef and no pointer adjustment.
     /// </summary>
-    internal static unsafe IOleClientSite* AsInterface(IOleClientSite* a) {
-        return a;
+    internal static unsafe IOleClientSite* AsInterface(IOleClientSite* pThis) {
+        return pThis;
     }
 
-    internal static unsafe IOleInPlaceSite* AsInterface(IOleInPlaceSite* a) {
-        return a;
+    internal static unsafe IOleInPlaceSite* AsInterface(IOleInPlaceSite* pThis) {
+        return pThis;
     }
 
-    internal static unsafe IOleControlSite* AsInterface(IOleControlSite* a) {
-        return a;
+    internal static unsafe IOleControlSite* AsInterface(IOleControlSite* pThis) {
+        return pThis;
     }
 
-    internal static unsafe IDispatch* AsInterface(IDispatch* a) {
-        return a;
+    internal static unsafe IDispatch* AsInterface(IDispatch* pThis) {
+        return pThis;
     }
 
-    internal static unsafe IDocHostUIHandler* AsInterface(IDocHostUIHandler* a) {
-        return a;
+    internal static unsafe IDocHostUIHandler* AsInterface(IDocHostUIHandler* pThis) {
+        return pThis;
     }
 
-    internal static unsafe IServiceProvider* AsInterface(IServiceProvider* a) {
-        return a;
+    internal static unsafe IServiceProvider* AsInterface(IServiceProvider* pThis) {
+        return pThis;
     }
 
-    internal static unsafe IInternetSecurityManager* AsInterface(IInternetSecurityManager* a) {
-        return a;
+    internal static unsafe IInternetSecurityManager* AsInterface(IInternetSecurityManager* pThis) {
+        return pThis;
     }
 
-    internal static unsafe IOleCommandTarget* AsInterface(IOleCommandTarget* a) {
-        return a;
+    internal static unsafe IOleCommandTarget* AsInterface(IOleCommandTarget* pThis) {
+        return pThis;
     }
 
-    internal static unsafe IOleWindow* AsInterface(IOleWindow* a) {
-        return a;
+    internal static unsafe IOleWindow* AsInterface(IOleWindow* pThis) {
+        return pThis;
     }
 
     /// <summary>
@@ -745,163 +745,163 @@ internal partial class Module1 {
     /// for native callers.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool GetStateFlag(Garviria.Win32.CControlSite* a) {
-        return *((byte*)a + StateFlagOffset) != 0;
+    internal static unsafe bool GetStateFlag(Garviria.Win32.CControlSite* pThis) {
+        return *((byte*)pThis + StateFlagOffset) != 0;
     }
 
-    internal static unsafe IWebBrowser2* GetWebBrowser(Garviria.Win32.CControlSite* a) {
+    internal static unsafe IWebBrowser2* GetWebBrowser(Garviria.Win32.CControlSite* pThis) {
         // Returns the stored pointer without AddRef and without a null check.
-        return *(IWebBrowser2**)((byte*)a + WebBrowserOffset);
+        return *(IWebBrowser2**)((byte*)pThis + WebBrowserOffset);
     }
 
     /// <summary>
     /// Every pointer-slot type keeps a raw interface pointer in its first pointer-sized word.
     /// InitPtr sets it to null; GetPtr and Deref read it back without AddRef or null checks.
     /// </summary>
-    internal static unsafe Tx.DispatchPtr* InitPtr(Tx.DispatchPtr* a) {
-        *(void**)a = null;
-        return a;
+    internal static unsafe Tx.DispatchPtr* InitPtr(Tx.DispatchPtr* pThis) {
+        *(void**)pThis = null;
+        return pThis;
     }
 
-    internal static unsafe IDispatch* GetPtr(Tx.DispatchPtr* a) {
-        return *(IDispatch**)a;
-    }
-
-    [DebuggerStepThrough]
-    internal static unsafe UIHandlerRoot* InitRoot(UIHandlerRoot* a) {
-        *(IntPtr*)a = (IntPtr)GCHandle.Alloc(null);
-        return a;
-    }
-
-    internal static unsafe UIHandlerRoot* InitRoot(UIHandlerRoot* a, Garviria.Win32._IDocHostUIHandler t) {
-        *(IntPtr*)a = (IntPtr)GCHandle.Alloc(t);
-        return a;
+    internal static unsafe IDispatch* GetPtr(Tx.DispatchPtr* pThis) {
+        return *(IDispatch**)pThis;
     }
 
     [DebuggerStepThrough]
-    internal static unsafe void FreeRoot(UIHandlerRoot* a) {
+    internal static unsafe UIHandlerRoot* InitRoot(UIHandlerRoot* pThis) {
+        *(IntPtr*)pThis = (IntPtr)GCHandle.Alloc(null);
+        return pThis;
+    }
+
+    internal static unsafe UIHandlerRoot* InitRoot(UIHandlerRoot* pThis, Garviria.Win32._IDocHostUIHandler target) {
+        *(IntPtr*)pThis = (IntPtr)GCHandle.Alloc(target);
+        return pThis;
+    }
+
+    [DebuggerStepThrough]
+    internal static unsafe void FreeRoot(UIHandlerRoot* pThis) {
         // Frees the handle allocated by InitRoot. It must run once per InitRoot, or the handle and
         // its target stay alive.
-        GCHandle handle = (GCHandle)(*(IntPtr*)a);
+        GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         handle.Free();
-        *(IntPtr*)a = IntPtr.Zero;
+        *(IntPtr*)pThis = IntPtr.Zero;
     }
 
     [DebuggerStepThrough]
-    internal static unsafe UIHandlerRoot* SetRoot(UIHandlerRoot* a, Garviria.Win32._IDocHostUIHandler t) {
+    internal static unsafe UIHandlerRoot* SetRoot(UIHandlerRoot* pThis, Garviria.Win32._IDocHostUIHandler target) {
         // Changes the target of the existing handle instead of allocating a new one, so InitRoot
         // must already have run on this slot.
-        GCHandle handle = (GCHandle)(*(IntPtr*)a);
-        handle.Target = t;
-        return a;
+        GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
+        handle.Target = target;
+        return pThis;
     }
 
-    internal static unsafe UIHandlerRoot* SetRoot(UIHandlerRoot* a, UIHandlerRoot* r) {
-        // Copies the handler from r's handle into a's handle. The two slots keep separate handles
+    internal static unsafe UIHandlerRoot* SetRoot(UIHandlerRoot* pThis, UIHandlerRoot* source) {
+        // Copies the handler from source's handle into pThis's handle. The two slots keep separate handles
         // to the same handler, and each must be freed on its own.
-        Garviria.Win32._IDocHostUIHandler handler = GetRoot(r);
-        GCHandle handle = (GCHandle)(*(IntPtr*)a);
+        Garviria.Win32._IDocHostUIHandler handler = GetRoot(source);
+        GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         handle.Target = handler;
-        return a;
+        return pThis;
     }
 
-    internal static unsafe Garviria.Win32._IDocHostUIHandler GetRoot(UIHandlerRoot* a) {
-        GCHandle handle = (GCHandle)(*(IntPtr*)a);
+    internal static unsafe Garviria.Win32._IDocHostUIHandler GetRoot(UIHandlerRoot* pThis) {
+        GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         // A null target returns null; a target that is not an _IDocHostUIHandler throws
         // InvalidCastException.
         return (Garviria.Win32._IDocHostUIHandler)handle.Target;
     }
 
-    internal static unsafe Tx.OleObjectPtr* InitPtr(Tx.OleObjectPtr* a) {
-        *(void**)a = null;
-        return a;
+    internal static unsafe Tx.OleObjectPtr* InitPtr(Tx.OleObjectPtr* pThis) {
+        *(void**)pThis = null;
+        return pThis;
     }
 
-    internal static unsafe IOleObject* GetPtr(Tx.OleObjectPtr* a) {
+    internal static unsafe IOleObject* GetPtr(Tx.OleObjectPtr* pThis) {
         // GetPtr and Deref have identical bodies and both return the raw IOleObject pointer.
-        return *(IOleObject**)a;
+        return *(IOleObject**)pThis;
     }
 
-    internal static unsafe IOleObject* Deref(Tx.OleObjectPtr* a) {
-        return *(IOleObject**)a;
+    internal static unsafe IOleObject* Deref(Tx.OleObjectPtr* pThis) {
+        return *(IOleObject**)pThis;
     }
 
-    internal static unsafe Tx.InPlaceObjectPtr* InitPtr(Tx.InPlaceObjectPtr* a) {
-        *(void**)a = null;
-        return a;
+    internal static unsafe Tx.InPlaceObjectPtr* InitPtr(Tx.InPlaceObjectPtr* pThis) {
+        *(void**)pThis = null;
+        return pThis;
     }
 
-    internal static unsafe IOleInPlaceObject* GetPtr(Tx.InPlaceObjectPtr* a) {
-        return *(IOleInPlaceObject**)a;
+    internal static unsafe IOleInPlaceObject* GetPtr(Tx.InPlaceObjectPtr* pThis) {
+        return *(IOleInPlaceObject**)pThis;
     }
 
-    internal static unsafe Tx.InPlaceActiveObjectPtr* InitPtr(Tx.InPlaceActiveObjectPtr* a) {
-        *(void**)a = null;
-        return a;
+    internal static unsafe Tx.InPlaceActiveObjectPtr* InitPtr(Tx.InPlaceActiveObjectPtr* pThis) {
+        *(void**)pThis = null;
+        return pThis;
     }
 
-    internal static unsafe IOleInPlaceActiveObject* GetPtr(Tx.InPlaceActiveObjectPtr* a) {
-        return *(IOleInPlaceActiveObject**)a;
+    internal static unsafe IOleInPlaceActiveObject* GetPtr(Tx.InPlaceActiveObjectPtr* pThis) {
+        return *(IOleInPlaceActiveObject**)pThis;
     }
 
-    internal static unsafe Tx.OleControlPtr* InitPtr(Tx.OleControlPtr* a) {
-        *(void**)a = null;
-        return a;
+    internal static unsafe Tx.OleControlPtr* InitPtr(Tx.OleControlPtr* pThis) {
+        *(void**)pThis = null;
+        return pThis;
     }
 
-    internal static unsafe Tx.WebBrowser2Ptr* InitPtr(Tx.WebBrowser2Ptr* a) {
-        *(void**)a = null;
-        return a;
+    internal static unsafe Tx.WebBrowser2Ptr* InitPtr(Tx.WebBrowser2Ptr* pThis) {
+        *(void**)pThis = null;
+        return pThis;
     }
 
-    internal static unsafe IWebBrowser2* GetPtr(Tx.WebBrowser2Ptr* a) {
-        return *(IWebBrowser2**)a;
+    internal static unsafe IWebBrowser2* GetPtr(Tx.WebBrowser2Ptr* pThis) {
+        return *(IWebBrowser2**)pThis;
     }
 
-    internal static unsafe IWebBrowser2* Deref(Tx.WebBrowser2Ptr* a) {
-        return *(IWebBrowser2**)a;
+    internal static unsafe IWebBrowser2* Deref(Tx.WebBrowser2Ptr* pThis) {
+        return *(IWebBrowser2**)pThis;
     }
 
-    internal static unsafe Tx.AggObjectPtr* InitPtr(Tx.AggObjectPtr* a) {
-        *(void**)a = null;
-        return a;
+    internal static unsafe Tx.AggObjectPtr* InitPtr(Tx.AggObjectPtr* pThis) {
+        *(void**)pThis = null;
+        return pThis;
     }
 
-    internal static unsafe Tx.AggObject* GetPtr(Tx.AggObjectPtr* a) {
-        return *(Tx.AggObject**)a;
+    internal static unsafe Tx.AggObject* GetPtr(Tx.AggObjectPtr* pThis) {
+        return *(Tx.AggObject**)pThis;
     }
 
-    internal static unsafe Tx.AggObject* Deref(Tx.AggObjectPtr* a) {
-        return *(Tx.AggObject**)a;
+    internal static unsafe Tx.AggObject* Deref(Tx.AggObjectPtr* pThis) {
+        return *(Tx.AggObject**)pThis;
     }
 
-    internal static unsafe Tx.AggObject.CContainedObject* GetContainedObject(Tx.AggObject* a) {
+    internal static unsafe Tx.AggObject.CContainedObject* GetContainedObject(Tx.AggObject* pThis) {
         // Pointer arithmetic only: the result is an address 8 bytes inside the same AggObject
         // allocation, not a value read from it, and it is valid only while that object lives.
-        return (Tx.AggObject.CContainedObject*)((byte*)a + ContainedObjectOffset);
+        return (Tx.AggObject.CContainedObject*)((byte*)pThis + ContainedObjectOffset);
     }
 
-    internal static unsafe Tx.ConnectionPointContainerPtr* InitPtr(Tx.ConnectionPointContainerPtr* a) {
-        *(void**)a = null;
-        return a;
+    internal static unsafe Tx.ConnectionPointContainerPtr* InitPtr(Tx.ConnectionPointContainerPtr* pThis) {
+        *(void**)pThis = null;
+        return pThis;
     }
 
-    internal static unsafe IConnectionPointContainer* GetPtr(Tx.ConnectionPointContainerPtr* a) {
-        return *(IConnectionPointContainer**)a;
+    internal static unsafe IConnectionPointContainer* GetPtr(Tx.ConnectionPointContainerPtr* pThis) {
+        return *(IConnectionPointContainer**)pThis;
     }
 
-    internal static unsafe Tx.ConnectionPointPtr* InitPtr(Tx.ConnectionPointPtr* a) {
-        *(void**)a = null;
-        return a;
+    internal static unsafe Tx.ConnectionPointPtr* InitPtr(Tx.ConnectionPointPtr* pThis) {
+        *(void**)pThis = null;
+        return pThis;
     }
 
-    internal static unsafe IConnectionPoint* GetPtr(Tx.ConnectionPointPtr* a) {
-        return *(IConnectionPoint**)a;
+    internal static unsafe IConnectionPoint* GetPtr(Tx.ConnectionPointPtr* pThis) {
+        return *(IConnectionPoint**)pThis;
     }
 
-    internal static unsafe Garviria.Win32._IDocHostUIHandler DerefRoot(UIHandlerRoot* a) {
+    internal static unsafe Garviria.Win32._IDocHostUIHandler DerefRoot(UIHandlerRoot* pThis) {
         // Same body as GetRoot for this slot type.
-        GCHandle handle = (GCHandle)(*(IntPtr*)a);
+        GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         return (Garviria.Win32._IDocHostUIHandler)handle.Target;
     }
 
@@ -941,67 +941,67 @@ internal partial class Module1 {
     }
 
     // CEventSink
-    internal static unsafe int GetTypeInfoCount(Garviria.Win32.CEventSink* a, uint* pctinfo) {
+    internal static unsafe int GetTypeInfoCount(Garviria.Win32.CEventSink* pThis, uint* pctinfo) {
         // The event sink answers no type-information or name queries.
         return E_NOTIMPL;
     }
 
-    internal static unsafe int GetTypeInfo(Garviria.Win32.CEventSink* a, uint iTInfo, uint lcid, ITypeInfo** ppTInfo) {
+    internal static unsafe int GetTypeInfo(Garviria.Win32.CEventSink* pThis, uint iTInfo, uint lcid, ITypeInfo** ppTInfo) {
         return E_NOTIMPL;
     }
 
-    internal static unsafe int GetIDsOfNames(Garviria.Win32.CEventSink* a, _GUID* riid, char** rgszNames, uint cNames, uint lcid, int* rgDispId) {
+    internal static unsafe int GetIDsOfNames(Garviria.Win32.CEventSink* pThis, _GUID* riid, char** rgszNames, uint cNames, uint lcid, int* rgDispId) {
         return E_NOTIMPL;
     }
 
-    internal static unsafe DWebBrowserEvents2* AsInterface(DWebBrowserEvents2* a) {
-        return a;
+    internal static unsafe DWebBrowserEvents2* AsInterface(DWebBrowserEvents2* pThis) {
+        return pThis;
     }
 
-    internal static unsafe void SetEvents(Garviria.Win32.CEventSink* a, Garviria.Win32._DWebBrowserEvents2 events) {
+    internal static unsafe void SetEvents(Garviria.Win32.CEventSink* pThis, Garviria.Win32._DWebBrowserEvents2 events) {
         // The EventsRoot slot lies 12 bytes into the CEventSink. SetRoot only replaces the target,
         // so InitRoot must already have run on that slot.
-        SetRoot((EventsRoot*)((byte*)a + EventsOffset), events);
+        SetRoot((EventsRoot*)((byte*)pThis + EventsOffset), events);
     }
 
     [DebuggerStepThrough]
-    internal static unsafe EventsRoot* InitRoot(EventsRoot* a) {
-        *(IntPtr*)a = (IntPtr)GCHandle.Alloc(null);
-        return a;
+    internal static unsafe EventsRoot* InitRoot(EventsRoot* pThis) {
+        *(IntPtr*)pThis = (IntPtr)GCHandle.Alloc(null);
+        return pThis;
     }
 
     [DebuggerStepThrough]
-    internal static unsafe void FreeRoot(EventsRoot* a) {
-        GCHandle handle = (GCHandle)(*(IntPtr*)a);
+    internal static unsafe void FreeRoot(EventsRoot* pThis) {
+        GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         handle.Free();
-        *(IntPtr*)a = IntPtr.Zero;
+        *(IntPtr*)pThis = IntPtr.Zero;
     }
 
     [DebuggerStepThrough]
-    internal static unsafe EventsRoot* SetRoot(EventsRoot* a, Garviria.Win32._DWebBrowserEvents2 t) {
-        GCHandle handle = (GCHandle)(*(IntPtr*)a);
-        handle.Target = t;
-        return a;
+    internal static unsafe EventsRoot* SetRoot(EventsRoot* pThis, Garviria.Win32._DWebBrowserEvents2 target) {
+        GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
+        handle.Target = target;
+        return pThis;
     }
 
-    internal static unsafe Garviria.Win32._DWebBrowserEvents2 GetRoot(EventsRoot* a) {
-        GCHandle handle = (GCHandle)(*(IntPtr*)a);
+    internal static unsafe Garviria.Win32._DWebBrowserEvents2 GetRoot(EventsRoot* pThis) {
+        GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         // A null target returns null; any other type throws InvalidCastException.
         return (Garviria.Win32._DWebBrowserEvents2)handle.Target;
     }
 
-    internal static unsafe Tx.FilterPtr* InitPtr(Tx.FilterPtr* a) {
-        *(void**)a = null;
-        return a;
+    internal static unsafe Tx.FilterPtr* InitPtr(Tx.FilterPtr* pThis) {
+        *(void**)pThis = null;
+        return pThis;
     }
 
-    internal static unsafe IFilter* GetPtr(Tx.FilterPtr* a) {
+    internal static unsafe IFilter* GetPtr(Tx.FilterPtr* pThis) {
         // Raw IFilter pointer, read without AddRef; GetPtr and Deref behave the same.
-        return *(IFilter**)a;
+        return *(IFilter**)pThis;
     }
 
-    internal static unsafe IFilter* Deref(Tx.FilterPtr* a) {
-        return *(IFilter**)a;
+    internal static unsafe IFilter* Deref(Tx.FilterPtr* pThis) {
+        return *(IFilter**)pThis;
     }
 
     internal static unsafe int StringCbCopyW(char* pszDest, uint cbDest, char* pszSrc) {
@@ -1052,224 +1052,224 @@ internal partial class Module1 {
         return FormatMessageW(dwFlags, lpSource, dwMessageId, dwLanguageId, lpBuffer, nSize, Arguments);
     }
 
-    internal static unsafe char* DetachBstr(Tx.CBstr* a) {
+    internal static unsafe char* DetachBstr(Tx.CBstr* pThis) {
         // Hands ownership to the caller and nulls the slot, so a later DestroyBstr on this slot
         // frees nothing. The caller must free the returned BSTR.
-        char* bstr = *(char**)a;
-        *(char**)a = null;
+        char* bstr = *(char**)pThis;
+        *(char**)pThis = null;
         return bstr;
     }
 
     // CComStreamOnManagedStream
-    internal static unsafe int Write(Tx.CComStreamOnManagedStream* a, void* pv, uint cb, uint* pcbWritten) {
+    internal static unsafe int Write(Tx.CComStreamOnManagedStream* pThis, void* pv, uint cb, uint* pcbWritten) {
         // Every IStream member in this group returns E_NOTIMPL without touching its
         // out-parameters, so the wrapper cannot be written to, seeked, resized, copied, committed,
         // locked, queried with Stat or cloned.
         return E_NOTIMPL;
     }
 
-    internal static unsafe int Seek(Tx.CComStreamOnManagedStream* a, _LARGE_INTEGER dlibMove, uint dwOrigin, _ULARGE_INTEGER* plibNewPosition) {
+    internal static unsafe int Seek(Tx.CComStreamOnManagedStream* pThis, _LARGE_INTEGER dlibMove, uint dwOrigin, _ULARGE_INTEGER* plibNewPosition) {
         return E_NOTIMPL;
     }
 
-    internal static unsafe int SetSize(Tx.CComStreamOnManagedStream* a, _ULARGE_INTEGER libNewSize) {
+    internal static unsafe int SetSize(Tx.CComStreamOnManagedStream* pThis, _ULARGE_INTEGER libNewSize) {
         return E_NOTIMPL;
     }
 
-    internal static unsafe int CopyTo(Tx.CComStreamOnManagedStream* a, IStream* pstm, _ULARGE_INTEGER cb, _ULARGE_INTEGER* pcbRead, _ULARGE_INTEGER* pcbWritten) {
+    internal static unsafe int CopyTo(Tx.CComStreamOnManagedStream* pThis, IStream* pstm, _ULARGE_INTEGER cb, _ULARGE_INTEGER* pcbRead, _ULARGE_INTEGER* pcbWritten) {
         return E_NOTIMPL;
     }
 
-    internal static unsafe int Commit(Tx.CComStreamOnManagedStream* a, uint grfCommitFlags) {
+    internal static unsafe int Commit(Tx.CComStreamOnManagedStream* pThis, uint grfCommitFlags) {
         return E_NOTIMPL;
     }
 
-    internal static unsafe int Revert(Tx.CComStreamOnManagedStream* a) {
+    internal static unsafe int Revert(Tx.CComStreamOnManagedStream* pThis) {
         return E_NOTIMPL;
     }
 
-    internal static unsafe int LockRegion(Tx.CComStreamOnManagedStream* a, _ULARGE_INTEGER libOffset, _ULARGE_INTEGER cb, uint dwLockType) {
+    internal static unsafe int LockRegion(Tx.CComStreamOnManagedStream* pThis, _ULARGE_INTEGER libOffset, _ULARGE_INTEGER cb, uint dwLockType) {
         return E_NOTIMPL;
     }
 
-    internal static unsafe int UnlockRegion(Tx.CComStreamOnManagedStream* a, _ULARGE_INTEGER libOffset, _ULARGE_INTEGER cb, uint dwLockType) {
+    internal static unsafe int UnlockRegion(Tx.CComStreamOnManagedStream* pThis, _ULARGE_INTEGER libOffset, _ULARGE_INTEGER cb, uint dwLockType) {
         return E_NOTIMPL;
     }
 
-    internal static unsafe int Stat(Tx.CComStreamOnManagedStream* a, tagSTATSTG* pstatstg, uint grfStatFlag) {
+    internal static unsafe int Stat(Tx.CComStreamOnManagedStream* pThis, tagSTATSTG* pstatstg, uint grfStatFlag) {
         return E_NOTIMPL;
     }
 
-    internal static unsafe int Clone(Tx.CComStreamOnManagedStream* a, IStream** ppstm) {
+    internal static unsafe int Clone(Tx.CComStreamOnManagedStream* pThis, IStream** ppstm) {
         return E_NOTIMPL;
     }
 
-    internal static unsafe void InitStream(Tx.CComStreamOnManagedStream* a, Stream stream) {
+    internal static unsafe void InitStream(Tx.CComStreamOnManagedStream* pThis, Stream stream) {
         // Each call allocates a new 4096-byte buffer. SetRoot replaces the targets in the existing
         // handles, so InitRoot must already have run on both slots, at offsets 12 and 16.
         byte[] buffer = new byte[StreamBufferSize];
-        SetRoot((BufferRoot*)((byte*)a + BufferRootOffset), buffer);
+        SetRoot((BufferRoot*)((byte*)pThis + BufferRootOffset), buffer);
         // The Stream is kept alive only by this handle until FreeRoot or another InitStream
         // replaces it.
-        SetRoot((StreamRoot*)((byte*)a + StreamRootOffset), stream);
+        SetRoot((StreamRoot*)((byte*)pThis + StreamRootOffset), stream);
     }
 
-    internal static unsafe IStream* AsInterface(IStream* a) {
-        return a;
+    internal static unsafe IStream* AsInterface(IStream* pThis) {
+        return pThis;
     }
 
-    internal static unsafe ISequentialStream* AsInterface(ISequentialStream* a) {
-        return a;
+    internal static unsafe ISequentialStream* AsInterface(ISequentialStream* pThis) {
+        return pThis;
     }
 
-    internal static unsafe uint GetStateValue(Garviria.Win32.CControlSite* a) {
+    internal static unsafe uint GetStateValue(Garviria.Win32.CControlSite* pThis) {
         // Reads the 4-byte value at StateValueOffset directly; nothing here writes it.
-        return *(uint*)((byte*)a + StateValueOffset);
+        return *(uint*)((byte*)pThis + StateValueOffset);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool GetExtraFlag(Garviria.Win32.CControlSite* a) {
+    internal static unsafe bool GetExtraFlag(Garviria.Win32.CControlSite* pThis) {
         // True when the byte at ExtraFlagOffset is non-zero, returned as a one-byte bool.
-        return *((byte*)a + ExtraFlagOffset) != 0;
+        return *((byte*)pThis + ExtraFlagOffset) != 0;
     }
 
     [DebuggerStepThrough]
-    internal static unsafe BufferRoot* InitRoot(BufferRoot* a) {
-        *(IntPtr*)a = (IntPtr)GCHandle.Alloc(null);
-        return a;
+    internal static unsafe BufferRoot* InitRoot(BufferRoot* pThis) {
+        *(IntPtr*)pThis = (IntPtr)GCHandle.Alloc(null);
+        return pThis;
     }
 
     [DebuggerStepThrough]
-    internal static unsafe void FreeRoot(BufferRoot* a) {
-        GCHandle handle = (GCHandle)(*(IntPtr*)a);
+    internal static unsafe void FreeRoot(BufferRoot* pThis) {
+        GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         handle.Free();
-        *(IntPtr*)a = IntPtr.Zero;
+        *(IntPtr*)pThis = IntPtr.Zero;
     }
 
     [DebuggerStepThrough]
-    internal static unsafe BufferRoot* SetRoot(BufferRoot* a, byte[] t) {
-        GCHandle handle = (GCHandle)(*(IntPtr*)a);
-        handle.Target = t;
-        return a;
+    internal static unsafe BufferRoot* SetRoot(BufferRoot* pThis, byte[] target) {
+        GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
+        handle.Target = target;
+        return pThis;
     }
 
-    internal static unsafe byte[] GetRoot(BufferRoot* a) {
-        GCHandle handle = (GCHandle)(*(IntPtr*)a);
+    internal static unsafe byte[] GetRoot(BufferRoot* pThis) {
+        GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         // Throws InvalidCastException if the handle holds something other than a byte array; a
         // null target returns null.
         return (byte[])handle.Target;
     }
 
-    internal static unsafe byte[] DerefRoot(BufferRoot* a) {
-        GCHandle handle = (GCHandle)(*(IntPtr*)a);
+    internal static unsafe byte[] DerefRoot(BufferRoot* pThis) {
+        GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         return (byte[])handle.Target;
     }
 
     [DebuggerStepThrough]
-    internal static unsafe StreamRoot* InitRoot(StreamRoot* a) {
-        *(IntPtr*)a = (IntPtr)GCHandle.Alloc(null);
-        return a;
+    internal static unsafe StreamRoot* InitRoot(StreamRoot* pThis) {
+        *(IntPtr*)pThis = (IntPtr)GCHandle.Alloc(null);
+        return pThis;
     }
 
     [DebuggerStepThrough]
-    internal static unsafe void FreeRoot(StreamRoot* a) {
-        GCHandle handle = (GCHandle)(*(IntPtr*)a);
+    internal static unsafe void FreeRoot(StreamRoot* pThis) {
+        GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         handle.Free();
-        *(IntPtr*)a = IntPtr.Zero;
+        *(IntPtr*)pThis = IntPtr.Zero;
     }
 
     [DebuggerStepThrough]
-    internal static unsafe StreamRoot* SetRoot(StreamRoot* a, Stream t) {
-        GCHandle handle = (GCHandle)(*(IntPtr*)a);
-        handle.Target = t;
-        return a;
+    internal static unsafe StreamRoot* SetRoot(StreamRoot* pThis, Stream target) {
+        GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
+        handle.Target = target;
+        return pThis;
     }
 
-    internal static unsafe Stream GetRoot(StreamRoot* a) {
-        GCHandle handle = (GCHandle)(*(IntPtr*)a);
+    internal static unsafe Stream GetRoot(StreamRoot* pThis) {
+        GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         // Same cast rule for the Stream slot: a null target returns null, and any other type
         // throws.
         return (Stream)handle.Target;
     }
 
-    internal static unsafe IDispatch* Deref(Tx.DispatchPtr* a) {
-        return *(IDispatch**)a;
+    internal static unsafe IDispatch* Deref(Tx.DispatchPtr* pThis) {
+        return *(IDispatch**)pThis;
     }
 
-    internal static unsafe IOleControl* GetPtr(Tx.OleControlPtr* a) {
-        return *(IOleControl**)a;
+    internal static unsafe IOleControl* GetPtr(Tx.OleControlPtr* pThis) {
+        return *(IOleControl**)pThis;
     }
 
-    internal static unsafe Tx.CComStreamOnManagedStream* GetPtr(Tx.StreamObjectPtr* a) {
+    internal static unsafe Tx.CComStreamOnManagedStream* GetPtr(Tx.StreamObjectPtr* pThis) {
         // Returns the stored wrapper pointer itself; Deref has the same body.
-        return *(Tx.CComStreamOnManagedStream**)a;
+        return *(Tx.CComStreamOnManagedStream**)pThis;
     }
 
-    internal static unsafe Tx.CComStreamOnManagedStream* Deref(Tx.StreamObjectPtr* a) {
-        return *(Tx.CComStreamOnManagedStream**)a;
+    internal static unsafe Tx.CComStreamOnManagedStream* Deref(Tx.StreamObjectPtr* pThis) {
+        return *(Tx.CComStreamOnManagedStream**)pThis;
     }
 
-    internal static unsafe Tx.PersistStreamInitPtr* InitPtr(Tx.PersistStreamInitPtr* a) {
-        *(void**)a = null;
-        return a;
+    internal static unsafe Tx.PersistStreamInitPtr* InitPtr(Tx.PersistStreamInitPtr* pThis) {
+        *(void**)pThis = null;
+        return pThis;
     }
 
-    internal static unsafe IPersistStreamInit* GetPtr(Tx.PersistStreamInitPtr* a) {
-        return *(IPersistStreamInit**)a;
+    internal static unsafe IPersistStreamInit* GetPtr(Tx.PersistStreamInitPtr* pThis) {
+        return *(IPersistStreamInit**)pThis;
     }
 
-    internal static unsafe Tx.ViewObjectPtr* InitPtr(Tx.ViewObjectPtr* a) {
-        *(void**)a = null;
-        return a;
+    internal static unsafe Tx.ViewObjectPtr* InitPtr(Tx.ViewObjectPtr* pThis) {
+        *(void**)pThis = null;
+        return pThis;
     }
 
-    internal static unsafe IViewObject* GetPtr(Tx.ViewObjectPtr* a) {
-        return *(IViewObject**)a;
+    internal static unsafe IViewObject* GetPtr(Tx.ViewObjectPtr* pThis) {
+        return *(IViewObject**)pThis;
     }
 
-    internal static unsafe Tx.ServiceProviderPtr* InitPtr(Tx.ServiceProviderPtr* a) {
-        *(void**)a = null;
-        return a;
+    internal static unsafe Tx.ServiceProviderPtr* InitPtr(Tx.ServiceProviderPtr* pThis) {
+        *(void**)pThis = null;
+        return pThis;
     }
 
-    internal static unsafe IServiceProvider* GetPtr(Tx.ServiceProviderPtr* a) {
-        return *(IServiceProvider**)a;
+    internal static unsafe IServiceProvider* GetPtr(Tx.ServiceProviderPtr* pThis) {
+        return *(IServiceProvider**)pThis;
     }
 
-    internal static unsafe Tx.WebBrowserPtr* InitPtr(Tx.WebBrowserPtr* a) {
-        *(void**)a = null;
-        return a;
+    internal static unsafe Tx.WebBrowserPtr* InitPtr(Tx.WebBrowserPtr* pThis) {
+        *(void**)pThis = null;
+        return pThis;
     }
 
-    internal static unsafe IWebBrowser* GetPtr(Tx.WebBrowserPtr* a) {
-        return *(IWebBrowser**)a;
+    internal static unsafe IWebBrowser* GetPtr(Tx.WebBrowserPtr* pThis) {
+        return *(IWebBrowser**)pThis;
     }
 
-    internal static unsafe Tx.HtmlDocumentPtr* InitPtr(Tx.HtmlDocumentPtr* a) {
-        *(void**)a = null;
-        return a;
+    internal static unsafe Tx.HtmlDocumentPtr* InitPtr(Tx.HtmlDocumentPtr* pThis) {
+        *(void**)pThis = null;
+        return pThis;
     }
 
-    internal static unsafe IHTMLDocument* GetPtr(Tx.HtmlDocumentPtr* a) {
-        return *(IHTMLDocument**)a;
+    internal static unsafe IHTMLDocument* GetPtr(Tx.HtmlDocumentPtr* pThis) {
+        return *(IHTMLDocument**)pThis;
     }
 
-    internal static unsafe Tx.DispatchExPtr* InitPtr(Tx.DispatchExPtr* a) {
-        *(void**)a = null;
-        return a;
+    internal static unsafe Tx.DispatchExPtr* InitPtr(Tx.DispatchExPtr* pThis) {
+        *(void**)pThis = null;
+        return pThis;
     }
 
-    internal static unsafe IDispatchEx* GetPtr(Tx.DispatchExPtr* a) {
-        return *(IDispatchEx**)a;
+    internal static unsafe IDispatchEx* GetPtr(Tx.DispatchExPtr* pThis) {
+        return *(IDispatchEx**)pThis;
     }
 
-    internal static unsafe Tx.CommandTargetPtr* InitPtr(Tx.CommandTargetPtr* a) {
-        *(void**)a = null;
-        return a;
+    internal static unsafe Tx.CommandTargetPtr* InitPtr(Tx.CommandTargetPtr* pThis) {
+        *(void**)pThis = null;
+        return pThis;
     }
 
-    internal static unsafe IOleCommandTarget* GetPtr(Tx.CommandTargetPtr* a) {
-        return *(IOleCommandTarget**)a;
+    internal static unsafe IOleCommandTarget* GetPtr(Tx.CommandTargetPtr* pThis) {
+        return *(IOleCommandTarget**)pThis;
     }
 
     /// <summary>
