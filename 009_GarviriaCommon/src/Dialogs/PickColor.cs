@@ -171,8 +171,8 @@ namespace Garviria.Common.Dialogs
 			}
 
 			// draw line
-			int top = 4 + ROWSIZE * fRows;
-			e.Graphics.DrawLine(Pens.Gray, SPACE, top, 20 * fColumns, top);
+			int top = SPACE + ROWSIZE * fRows;
+			e.Graphics.DrawLine(Pens.Gray, SPACE, top, ROWSIZE * fColumns, top);
 
 			// draw continue
 			DrawMore(fMoreSelected);
