@@ -697,22 +697,22 @@ namespace Garviria.Common.Controls
 			// searching. The result suits InsertionIndicator, and -1 means no end strip was hit.
 			for (int i = 0; i < fTabs.Count; i++)
 			{
-				Rectangle rect = GetTabRectangle(i), rect1 = rect, rect2 = rect;
+				Rectangle rect = GetTabRectangle(i), leadingRect = rect, trailingRect = rect;
 				if (Dock == DockStyle.Left || Dock == DockStyle.Right)
 				{
-					rect1.Height = insertOverlap;
-					rect2.Height = insertOverlap;
-					rect2.Y = rect.Bottom - insertOverlap;
+					leadingRect.Height = insertOverlap;
+					trailingRect.Height = insertOverlap;
+					trailingRect.Y = rect.Bottom - insertOverlap;
 				}
 				else
 				{
-					rect1.Width = insertOverlap;
-					rect2.Width = insertOverlap;
-					rect2.X = rect.Right - insertOverlap;
+					leadingRect.Width = insertOverlap;
+					trailingRect.Width = insertOverlap;
+					trailingRect.X = rect.Right - insertOverlap;
 				}
 
-				if (rect1.Contains(point)) { return i; }
-				if (rect2.Contains(point)) { return i + 1; }
+				if (leadingRect.Contains(point)) { return i; }
+				if (trailingRect.Contains(point)) { return i + 1; }
 			}
 			return -1;
 		}
@@ -843,8 +843,8 @@ namespace Garviria.Common.Controls
 			{
 				// Drag coordinates arrive in screen space, so they are converted to client space
 				// before hit testing.
-				Point p1 = PointToClient(new Point(drgevent.X, drgevent.Y));
-				fLastHotTab = HitTest(p1.X, p1.Y);
+				Point clientPoint = PointToClient(new Point(drgevent.X, drgevent.Y));
+				fLastHotTab = HitTest(clientPoint.X, clientPoint.Y);
 				fDragHover.Interval = 1000;
 				fDragHover.Start();
 			}
@@ -856,8 +856,8 @@ namespace Garviria.Common.Controls
 			base.OnDragOver (drgevent);
 			if (SelectOnDragHover)
 			{
-				Point p1 = PointToClient(new Point(drgevent.X, drgevent.Y));
-				int tab = HitTest(p1.X, p1.Y);
+				Point clientPoint = PointToClient(new Point(drgevent.X, drgevent.Y));
+				int tab = HitTest(clientPoint.X, clientPoint.Y);
 
 				// The timer restarts only when the pointer moves to a different tab or into a gap,
 				// so a tab is selected only after the pointer has stayed on it for the full
@@ -1099,21 +1099,21 @@ namespace Garviria.Common.Controls
 				switch (Dock)
 				{
 					case DockStyle.Bottom:
-						start = new Point ((int)tab.Start, (int)rect.Top);
-						end = new Point ((int)tab.Start, (int)rect.Bottom);
+						start = new Point (tab.Start, (int)rect.Top);
+						end = new Point (tab.Start, (int)rect.Bottom);
 						break;
 					case DockStyle.Left:
-						start = new Point ((int)rect.Right, (int)tab.End);
-						end = new Point ((int)rect.Left, (int)tab.End);
+						start = new Point ((int)rect.Right, tab.End);
+						end = new Point ((int)rect.Left, tab.End);
 						break;
 					case DockStyle.Right:
-						start = new Point ((int)rect.Left, (int)tab.End);
-						end = new Point ((int)rect.Right, (int)tab.End);
+						start = new Point ((int)rect.Left, tab.End);
+						end = new Point ((int)rect.Right, tab.End);
 						offset.X = -1;
 						break;
 					default:
-						start = new Point ((int)tab.Start, (int)rect.Bottom);
-						end = new Point ((int)tab.Start, (int)rect.Top);
+						start = new Point (tab.Start, (int)rect.Bottom);
+						end = new Point (tab.Start, (int)rect.Top);
 						break;
 				}
 				// draw the background of the tab.
