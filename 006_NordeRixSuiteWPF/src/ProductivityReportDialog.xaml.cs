@@ -34,8 +34,8 @@ namespace NordeRixSuiteWPF
         {
             this.InitializeComponent();
             this.m_filename.Text = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "ProductivityReport.htm");
-            this.m_startDatePicker.SelectedDate = new DateTime?(DateTime.Today);
-            this.m_endDatePicker.SelectedDate = new DateTime?(DateTime.Today);
+            this.m_startDatePicker.SelectedDate = DateTime.Today;
+            this.m_endDatePicker.SelectedDate = DateTime.Today;
         }
 
         /// <summary>
@@ -52,16 +52,16 @@ namespace NordeRixSuiteWPF
                 }
                 else
                 {
-                    DateTime date = this.m_startDatePicker.SelectedDate.Value;
-                    DateTime time2 = this.m_endDatePicker.SelectedDate.Value;
-                    bool flag = true;
+                    DateTime startDate = this.m_startDatePicker.SelectedDate.Value;
+                    DateTime endDate = this.m_endDatePicker.SelectedDate.Value;
+                    bool fileCreated = true;
                     // Equal start and end dates are allowed. Days counts whole days, so a span of
                     // exactly 120 days passes and 121 is refused.
-                    if (date > time2)
+                    if (startDate > endDate)
                     {
                         MessageBox.Show("Start date cannot be greater than the end date");
                     }
-                    else if (time2.Subtract(date).Days > 120)
+                    else if (endDate.Subtract(startDate).Days > 120)
                     {
                         MessageBox.Show("Unable to process date ranges greater than 120 days.");
                     }
@@ -79,59 +79,57 @@ namespace NordeRixSuiteWPF
                         catch
                         {
                             MessageBox.Show("Unable to create file at the specified location.");
-                            flag = false;
+                            fileCreated = false;
                         }
-                        if (flag)
+                        if (fileCreated)
                         {
-                            // num, num2 and num3 hold the completed counts for priorities A, B and
-                            // C.
-                            int num = 0;
-                            int num2 = 0;
-                            int num3 = 0;
+                            // Completed counts for priorities A, B and C.
+                            int completedA = 0;
+                            int completedB = 0;
+                            int completedC = 0;
                             OutlookFolderHelper helper = new OutlookFolderHelper(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderTasks);
                             Garviria.Data.SqlQueryWithParameters parms = null;
-                            QueryHelper.GetTasksCompletedInDateRange(date, time2, out parms);
+                            QueryHelper.GetTasksCompletedInDateRange(startDate, endDate, out parms);
                             Garviria.Data.RowCollection items = helper.GetItems(parms);
                             foreach (Garviria.Data.Row row in items)
                             {
                                 // Only the first letter matters, and case is ignored. Anything not
                                 // starting with A or C counts as B; for example, "a2" is A, and an
                                 // empty value or "X" is B.
-                                string str = (string)row.GetField(Garviria.Mapi.MapiFields.Field_QuadeLin_A1, "B");
-                                if (str.ToUpper().StartsWith("A"))
+                                string priority = (string)row.GetField(Garviria.Mapi.MapiFields.Field_QuadeLin_A1, "B");
+                                if (priority.ToUpper().StartsWith("A"))
                                 {
-                                    num++;
+                                    completedA++;
                                 }
-                                else if (str.ToUpper().StartsWith("C"))
+                                else if (priority.ToUpper().StartsWith("C"))
                                 {
-                                    num3++;
+                                    completedC++;
                                 }
                                 else
                                 {
-                                    num2++;
+                                    completedB++;
                                 }
                             }
-                            // num4, num5 and num6 hold the due counts for A, B and C. The parms
-                            // variable is reused for this second query.
-                            int num4 = 0;
-                            int num5 = 0;
-                            int num6 = 0;
-                            QueryHelper.GetTasksDueInDateRange(date, time2, out parms);
+                            // Due counts for A, B and C. The parms variable is reused for this second query.
+                            int dueA = 0;
+                            int dueB = 0;
+                            int dueC = 0;
+                            QueryHelper.GetTasksDueInDateRange(startDate, endDate, out parms);
                             items = helper.GetItems(parms);
-                            foreach (Garviria.Data.Row row2 in items)
+                            foreach (Garviria.Data.Row row in items)
                             {
-                                string str2 = (string)row2.GetField(Garviria.Mapi.MapiFields.Field_QuadeLin_A1, "B");
-                                if (str2.ToUpper().StartsWith("A"))
+                                string priority = (string)row.GetField(Garviria.Mapi.MapiFields.Field_QuadeLin_A1, "B");
+                                if (priority.ToUpper().StartsWith("A"))
                                 {
-                                    num4++;
+                                    dueA++;
                                 }
-                                else if (str2.ToUpper().StartsWith("C"))
+                                else if (priority.ToUpper().StartsWith("C"))
                                 {
-                                    num6++;
+                                    dueC++;
                                 }
                                 else
                                 {
-                                    num5++;
+                                    dueB++;
                                 }
                             }
                             // Placeholders are: {0} total due, {1} total completed, {2}-{4} due
@@ -140,12 +138,12 @@ namespace NordeRixSuiteWPF
                             // percentage uses integer division, truncated, so 2 completed of 3 due
                             // shows 66. Zero due shows N/A. Because the two counts come from
                             // separate queries, a percentage can exceed 100.
-                            string str3 = string.Format("\r\n<head>\r\n    <style type='text/css'>\r\n        .style1\r\n        {{\r\n            color: #FF0000;\r\n            font-weight: normal;\r\n            font-family: Tahoma;\r\n            font-size: medium;\r\n        }}\r\n        .style2\r\n        {{\r\n            color: #256486;\r\n            font-weight: normal;\r\n            font-family: Tahoma;\r\n            font-size: medium;\r\n        }}\r\n        .style3\r\n        {{\r\n            color: #256486;\r\n            font-weight: normal;\r\n            font-family: Tahoma;\r\n            font-size: medium;\r\n            background-color: #D2EAF1;\r\n        }}\r\n        .style4\r\n        {{\r\n            color: #256486;\r\n            font-family: Tahoma;\r\n            font-size: large;\r\n        }}\r\n    </style>\r\n</head>\r\n<span class='style4'>Productivity Report</span><br />\r\n<br />\r\n<table>\r\n    <tr>\r\n        <td class='style3'>\r\n            Total Tasks\r\n        </td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{0}</span>\r\n        </td>\r\n    </tr>\r\n    <tr>\r\n        <td class='style3'>\r\n            Total Completed\r\n        </td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{1}</span>\r\n        </td>\r\n    </tr>\r\n</table>\r\n<br />\r\n<br />\r\n<table>\r\n    <tr>\r\n        <td class='style3'>\r\n            Task Priority</td>\r\n        <td class='style3'>\r\n            Due</td>\r\n        <td class='style3'>\r\n            Completed</td>\r\n        <td class='style3'>\r\n            Productivity Level</td>\r\n    </tr>\r\n    <tr>\r\n        <td class='style3'>\r\n            A</td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{2}</span></td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{5}</span></td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{8}</span><span class='style2'>%</span></td>\r\n    </tr>\r\n    <tr>\r\n        <td class='style3'>\r\n            B</td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{3}</span></td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{6}</span></td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{9}</span><span class='style2'>%</span></td>\r\n    </tr>\r\n    <tr>\r\n        <td class='style3'>\r\n            C</td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{4}</span></td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{7}</span></td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{10}</span><span class='style2'>%</span></td>\r\n    </tr>\r\n</table>", new object[] { 
-                                num4 + num5 + num6, num + num2 + num3, num4, num5, num6, num, num2, num3, (num4 > 0) ? ((100 * num) / num4).ToString() : "N/A", (num5 > 0) ? ((100 * num2) / num5).ToString() : "N/A", (num6 > 0) ? ((100 * num3) / num6).ToString() : "N/A"
+                            string report = string.Format("\r\n<head>\r\n    <style type='text/css'>\r\n        .style1\r\n        {{\r\n            color: #FF0000;\r\n            font-weight: normal;\r\n            font-family: Tahoma;\r\n            font-size: medium;\r\n        }}\r\n        .style2\r\n        {{\r\n            color: #256486;\r\n            font-weight: normal;\r\n            font-family: Tahoma;\r\n            font-size: medium;\r\n        }}\r\n        .style3\r\n        {{\r\n            color: #256486;\r\n            font-weight: normal;\r\n            font-family: Tahoma;\r\n            font-size: medium;\r\n            background-color: #D2EAF1;\r\n        }}\r\n        .style4\r\n        {{\r\n            color: #256486;\r\n            font-family: Tahoma;\r\n            font-size: large;\r\n        }}\r\n    </style>\r\n</head>\r\n<span class='style4'>Productivity Report</span><br />\r\n<br />\r\n<table>\r\n    <tr>\r\n        <td class='style3'>\r\n            Total Tasks\r\n        </td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{0}</span>\r\n        </td>\r\n    </tr>\r\n    <tr>\r\n        <td class='style3'>\r\n            Total Completed\r\n        </td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{1}</span>\r\n        </td>\r\n    </tr>\r\n</table>\r\n<br />\r\n<br />\r\n<table>\r\n    <tr>\r\n        <td class='style3'>\r\n            Task Priority</td>\r\n        <td class='style3'>\r\n            Due</td>\r\n        <td class='style3'>\r\n            Completed</td>\r\n        <td class='style3'>\r\n            Productivity Level</td>\r\n    </tr>\r\n    <tr>\r\n        <td class='style3'>\r\n            A</td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{2}</span></td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{5}</span></td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{8}</span><span class='style2'>%</span></td>\r\n    </tr>\r\n    <tr>\r\n        <td class='style3'>\r\n            B</td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{3}</span></td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{6}</span></td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{9}</span><span class='style2'>%</span></td>\r\n    </tr>\r\n    <tr>\r\n        <td class='style3'>\r\n            C</td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{4}</span></td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{7}</span></td>\r\n        <td>\r\n            &nbsp;<span class='style1'>{10}</span><span class='style2'>%</span></td>\r\n    </tr>\r\n</table>", new object[] { 
+                                dueA + dueB + dueC, completedA + completedB + completedC, dueA, dueB, dueC, completedA, completedB, completedC, (dueA > 0) ? ((100 * completedA) / dueA).ToString() : "N/A", (dueB > 0) ? ((100 * completedB) / dueB).ToString() : "N/A", (dueC > 0) ? ((100 * completedC) / dueC).ToString() : "N/A"
                              });
                             // WriteAllText replaces the emptied file, and Process.Start opens it
                             // with the program registered for .htm files.
-                            File.WriteAllText(this.m_filename.Text, str3);
+                            File.WriteAllText(this.m_filename.Text, report);
                             Process.Start(this.m_filename.Text);
                             base.Close();
                         }
