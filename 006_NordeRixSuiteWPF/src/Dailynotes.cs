@@ -169,13 +169,13 @@ namespace NordeRixSuiteWPF
                         // checks below pass.
                         string globalStringEntryID = OutlookHelper.GetGlobalStringEntryID(items[0]);
                         Microsoft.Office.Interop.Outlook.JournalItem item = null;
-                        bool flag = false;
+                        bool itemOpened = false;
                         // The item is opened only to prove that the entry id resolves. It is
-                        // released straight away, and flag records whether the open succeeded.
+                        // released straight away, and itemOpened records whether the open succeeded.
                         try
                         {
                             item = (Microsoft.Office.Interop.Outlook.JournalItem)this.m_folderHelper.GetItemByID(globalStringEntryID);
-                            flag = true;
+                            itemOpened = true;
                         }
                         catch
                         {
@@ -188,15 +188,15 @@ namespace NordeRixSuiteWPF
                         // when the date is before the fixed cutoff, where the first row is used
                         // even if duplicates exist. For example, two rows for a later date show
                         // the conflict text instead.
-                        if (flag && ((items.Count < 2) || (this.Date < new DateTime(2004, 8, 5))))
+                        if (itemOpened && ((items.Count < 2) || (this.Date < new DateTime(2004, 8, 5))))
                         {
                             this.m_currentEntryID = globalStringEntryID;
                             this.fNotes.IsReadOnly = false;
-                            string rTFBody = OutlookHelper.GetRTFBody(globalStringEntryID);
+                            string rtfBody = OutlookHelper.GetRTFBody(globalStringEntryID);
                             // The RTF string is converted to bytes as ASCII and loaded into a
                             // range spanning the whole document, which replaces the previous day's
                             // content.
-                            using (MemoryStream stream = new MemoryStream(Encoding.ASCII.GetBytes(rTFBody)))
+                            using (MemoryStream stream = new MemoryStream(Encoding.ASCII.GetBytes(rtfBody)))
                             {
                                 new TextRange(this.fNotes.Document.ContentStart, this.fNotes.Document.ContentEnd).Load(stream, DataFormats.Rtf);
                             }
@@ -206,7 +206,7 @@ namespace NordeRixSuiteWPF
                             // The first message covers duplicate rows whose first item opened; the
                             // second covers an entry id that could not be opened. Making the box
                             // read-only stops Save from writing this message over the stored note.
-                            string text = flag ? "A daily note has been modified on this computer and the handheld device. Outlook requires that you manually resolve the conflict by following these steps: 1) Open this Daily Record item from the Journal folder, 2) Copy and paste the information to the duplicate record, 3) Delete the incomplete duplicate, 4) Set the FC Daily Notes conduit in your HotSync manager to 'Desktop overwrites handheld', 5) Synchronize the handheld with Outlook. For more information please visit: www.quadelin.com/support" : "This daily note was changed on more than one computer. Outlook requires that you manually resolve the conflict by opening this Daily Record item from the Journal folder. Also ensure that there is only one Daily Record entry for this date in that folder.";
+                            string text = itemOpened ? "A daily note has been modified on this computer and the handheld device. Outlook requires that you manually resolve the conflict by following these steps: 1) Open this Daily Record item from the Journal folder, 2) Copy and paste the information to the duplicate record, 3) Delete the incomplete duplicate, 4) Set the FC Daily Notes conduit in your HotSync manager to 'Desktop overwrites handheld', 5) Synchronize the handheld with Outlook. For more information please visit: www.quadelin.com/support" : "This daily note was changed on more than one computer. Outlook requires that you manually resolve the conflict by opening this Daily Record item from the Journal folder. Also ensure that there is only one Daily Record entry for this date in that folder.";
                             new TextRange(this.fNotes.Document.ContentStart, this.fNotes.Document.ContentEnd).Text = text;
                             this.fNotes.IsReadOnly = true;
                         }
@@ -252,13 +252,13 @@ namespace NordeRixSuiteWPF
             if (!(this.Date == DateTime.MinValue || this.fNotes.IsReadOnly))
             {
                 item = null;
-                bool flag = false;
+                bool itemOpened = false;
                 // Tests whether the current entry id still opens. An empty id, or an item deleted
                 // meanwhile, sends control to the creation branch below.
                 try
                 {
                     item = (Microsoft.Office.Interop.Outlook.JournalItem)this.m_folderHelper.GetItemByID(this.m_currentEntryID);
-                    flag = true;
+                    itemOpened = true;
                 }
                 catch
                 {
@@ -267,7 +267,7 @@ namespace NordeRixSuiteWPF
                 {
                     Connect.CleanlyReleaseComObject(item);
                 }
-                if (!flag)
+                if (!itemOpened)
                 {
                     item = null;
                     try
