@@ -35,14 +35,14 @@ namespace NordeRixSuiteWPF
             param.ExtendedWindowStyle = 0;
             param.WindowClassStyle = 0;
 
-            IntPtr cw = IntPtr.Zero;
-            // Follows GetParent until it returns zero, so cw ends as the top-level window; for a
-            // chain A to B to C, cw becomes C.
+            IntPtr topLevelWindow = IntPtr.Zero;
+            // Follows GetParent until it returns zero; for a chain A to B to C,
+            // topLevelWindow becomes C.
             IntPtr findParent = parentWindow;
             while (findParent != IntPtr.Zero)
             {
-                cw = findParent;
-                findParent = Win32.GetParent(cw);
+                topLevelWindow = findParent;
+                findParent = Win32.GetParent(topLevelWindow);
             }
 
             hwndSource = new System.Windows.Interop.HwndSource(param);
@@ -52,7 +52,7 @@ namespace NordeRixSuiteWPF
             switch (userControlIndex)
             {
                 case 2:
-                    hwndSource.RootVisual = new NordeRixHomeLoader(cw);
+                    hwndSource.RootVisual = new NordeRixHomeLoader(topLevelWindow);
                     break;
                 case 4:
                     hwndSource.RootVisual = new NordeRixSuiteWPF.WeeklyPlanning.GoalsWithNotes();
