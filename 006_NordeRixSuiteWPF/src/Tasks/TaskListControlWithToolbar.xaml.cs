@@ -74,26 +74,26 @@ namespace NordeRixSuiteWPF.Tasks
 
             // Each binding has this control as target and the inner list as source, mirroring
             // IsDaily, SelectedDate, IncludeCompletedTasks and LayoutFilename in both directions.
-            Binding b = new Binding();
-            b.Source = m_taskListControl;
-            b.Path = new PropertyPath("IsDaily");
-            b.Mode = BindingMode.TwoWay;
-            this.SetBinding(IsDailyProperty, b);
-            Binding b1 = new Binding();
-            b1.Source = m_taskListControl;
-            b1.Path = new PropertyPath("SelectedDate");
-            b1.Mode = BindingMode.TwoWay;
-            this.SetBinding(SelectedDateProperty, b1);
-            Binding b2 = new Binding();
-            b2.Source = m_taskListControl;
-            b2.Path = new PropertyPath("IncludeCompletedTasks");
-            b2.Mode = BindingMode.TwoWay;
-            this.SetBinding(IncludeCompletedTasksProperty, b2);
-            Binding b3 = new Binding();
-            b3.Source = m_taskListControl;
-            b3.Path = new PropertyPath("LayoutFilename");
-            b3.Mode = BindingMode.TwoWay;
-            this.SetBinding(LayoutFilenameProperty, b3);
+            Binding isDailyBinding = new Binding();
+            isDailyBinding.Source = m_taskListControl;
+            isDailyBinding.Path = new PropertyPath("IsDaily");
+            isDailyBinding.Mode = BindingMode.TwoWay;
+            this.SetBinding(IsDailyProperty, isDailyBinding);
+            Binding selectedDateBinding = new Binding();
+            selectedDateBinding.Source = m_taskListControl;
+            selectedDateBinding.Path = new PropertyPath("SelectedDate");
+            selectedDateBinding.Mode = BindingMode.TwoWay;
+            this.SetBinding(SelectedDateProperty, selectedDateBinding);
+            Binding includeCompletedTasksBinding = new Binding();
+            includeCompletedTasksBinding.Source = m_taskListControl;
+            includeCompletedTasksBinding.Path = new PropertyPath("IncludeCompletedTasks");
+            includeCompletedTasksBinding.Mode = BindingMode.TwoWay;
+            this.SetBinding(IncludeCompletedTasksProperty, includeCompletedTasksBinding);
+            Binding layoutFilenameBinding = new Binding();
+            layoutFilenameBinding.Source = m_taskListControl;
+            layoutFilenameBinding.Path = new PropertyPath("LayoutFilename");
+            layoutFilenameBinding.Mode = BindingMode.TwoWay;
+            this.SetBinding(LayoutFilenameProperty, layoutFilenameBinding);
 
             this.Loaded += new RoutedEventHandler(TaskListControlWithToolbar_Loaded);
         }
