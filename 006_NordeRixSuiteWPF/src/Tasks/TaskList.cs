@@ -289,7 +289,7 @@ namespace NordeRixSuiteWPF.Tasks
 		/// </summary>
 		public bool TaskListFilter(object value)
 		{
-			bool v = false;
+			bool isVisible = false;
 
             TaskItem taskItem = (value as TaskItem);
 			if (taskItem != null)
@@ -317,7 +317,7 @@ namespace NordeRixSuiteWPF.Tasks
 					if (SelectedDate == DateTime.Today)
 					{
 						//order here intentional -- want to filter by due or start of today first, to make sure we show everything
-						v = (
+						isVisible = (
 	                            (sd < tomorrow) ||
 	                            ((sd == OutlookHelper.NULL_DATE) && (dd < tomorrow))
 	                           )
@@ -337,7 +337,7 @@ namespace NordeRixSuiteWPF.Tasks
 						// or after that date. A completed task needs the same start rule and a
 						// completion on that day. Example: with the 3rd selected, an open task
 						// starting the 1st and due the 5th shows, but one due the 2nd does not.
-						v = ((sd <= SelectedDate) ||
+						isVisible = ((sd <= SelectedDate) ||
 						(sd == OutlookHelper.NULL_DATE  && dd < SelectedDate.AddDays(1))) &&
 						((dd >= SelectedDate &&
 						! isCompleted && dd != OutlookHelper.NULL_DATE)
@@ -349,7 +349,7 @@ namespace NordeRixSuiteWPF.Tasks
 				else
 				{
 					// The master list shows only tasks with neither a start nor a due date.
-					v = (taskItem.StartDate == OutlookHelper.NULL_DATE &&
+					isVisible = (taskItem.StartDate == OutlookHelper.NULL_DATE &&
 						taskItem.DueDate == OutlookHelper.NULL_DATE);
 				}
 
@@ -357,7 +357,7 @@ namespace NordeRixSuiteWPF.Tasks
 					// even when they were completed on the selected day.
 					if (! IncludeCompletedTasks)
 					{
-						v &= ! isCompleted;
+						isVisible &= ! isCompleted;
 					}
 
 					if (! String.IsNullOrEmpty(CategoryFilter))
@@ -368,17 +368,17 @@ namespace NordeRixSuiteWPF.Tasks
 
                         //sometimes a "contains" also captures "category with additional name", where category = "Master Tasks" but filter = "Master", so instead we need to get more "explicit" about the full category name
                         //the actual category in question may be the first, the last, or in the middle of the list of other categories, so we need to consider these cases
- 						v &= (itemCategory == CategoryFilter || itemCategory.StartsWith(CategoryFilter + ",") ||
+ 						isVisible &= (itemCategory == CategoryFilter || itemCategory.StartsWith(CategoryFilter + ",") ||
 						      itemCategory.EndsWith(", " + CategoryFilter) || itemCategory.Contains(", " + CategoryFilter + ","));
 					}
 
 
 				// Some summary messages had their message class changed,
 				// so they are excluded from the task list.
-				v &= (taskItem.MessageClass != "IPM.Task.FCSummary");
+				isVisible &= (taskItem.MessageClass != "IPM.Task.FCSummary");
 			}
 
-			return v;
+			return isVisible;
 		}
 
         /// <summary>
