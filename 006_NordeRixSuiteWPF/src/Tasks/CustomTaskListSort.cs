@@ -39,11 +39,11 @@ namespace NordeRixSuiteWPF.Tasks
 
 		int IComparer.Compare(object X, object Y)
 		{
-            TaskItem txSubject = (TaskItem)X;
-            TaskItem tySubject = (TaskItem)Y;
+            TaskItem xTask = (TaskItem)X;
+            TaskItem yTask = (TaskItem)Y;
 
 			//Check for nulls.....
-			if ( txSubject == tySubject )
+			if ( xTask == yTask )
 			{
 				return 0;  // x and y are the same instance (or both null).
 			}
@@ -51,8 +51,8 @@ namespace NordeRixSuiteWPF.Tasks
 			int result = 0;
 
             //save the subjects for "fallback sorting" as noted below
-            string xSubject = (SetToEmptyStringIfNull(txSubject.Subject));
-            string ySubject = (SetToEmptyStringIfNull(tySubject.Subject));
+            string xSubject = (SetToEmptyStringIfNull(xTask.Subject));
+            string ySubject = (SetToEmptyStringIfNull(yTask.Subject));
 
 			switch (PropertyName)
 			{
@@ -71,8 +71,8 @@ namespace NordeRixSuiteWPF.Tasks
 						string yPriority;
 						int yRank;
 						
-						TaskHelper.SeparatePriorityAndRank(txSubject.PriorityAndRank, out xPriority, out xRank);
-						TaskHelper.SeparatePriorityAndRank(tySubject.PriorityAndRank, out yPriority, out yRank);
+						TaskHelper.SeparatePriorityAndRank(xTask.PriorityAndRank, out xPriority, out xRank);
+						TaskHelper.SeparatePriorityAndRank(yTask.PriorityAndRank, out yPriority, out yRank);
                         
 						// A rank of zero becomes 100, so it sorts after ranks 1 to 99 within the
 						// same priority. Example: with the same priority, x rank 0 and y rank 3
@@ -111,15 +111,15 @@ namespace NordeRixSuiteWPF.Tasks
 					break;
                 case "Owner":
                     {
-                        string xOwner = SetToEmptyStringIfNull(txSubject.Owner);
-                        string yOwner = SetToEmptyStringIfNull(tySubject.Owner);
+                        string xOwner = SetToEmptyStringIfNull(xTask.Owner);
+                        string yOwner = SetToEmptyStringIfNull(yTask.Owner);
                         
                         result = xOwner.CompareTo(yOwner);
                     }
                     break;
 				case "DueDate":
 					{
-						result = txSubject.DueDate.CompareTo(tySubject.DueDate);
+						result = xTask.DueDate.CompareTo(yTask.DueDate);
 					}
 					break;
                 case "ProjectID":
@@ -129,17 +129,17 @@ namespace NordeRixSuiteWPF.Tasks
                         // A ProjectList is opened only when at least one task has a project. It is
                         // opened once per comparison and closed afterwards. A missing project ID
                         // counts as an empty name, which sorts first in ascending order.
-                        if (!String.IsNullOrEmpty(txSubject.ProjectId) || 
-                            !String.IsNullOrEmpty(tySubject.ProjectId))
+                        if (!String.IsNullOrEmpty(xTask.ProjectId) || 
+                            !String.IsNullOrEmpty(yTask.ProjectId))
                         {
                             ProjectList m_projectList = new ProjectList();
-                            if (!String.IsNullOrEmpty(txSubject.ProjectId))
+                            if (!String.IsNullOrEmpty(xTask.ProjectId))
                             {
-                                xProjectName = m_projectList.GetProjectName(txSubject.ProjectId);
+                                xProjectName = m_projectList.GetProjectName(xTask.ProjectId);
                             }
-                            if (!String.IsNullOrEmpty(tySubject.ProjectId))
+                            if (!String.IsNullOrEmpty(yTask.ProjectId))
                             {
-                                yProjectName = m_projectList.GetProjectName(tySubject.ProjectId);
+                                yProjectName = m_projectList.GetProjectName(yTask.ProjectId);
                             }
                             m_projectList.Close();                            
                         }
@@ -148,8 +148,8 @@ namespace NordeRixSuiteWPF.Tasks
                     break;
 				case "Categories":
 					{
-                        string xCategories = SetToEmptyStringIfNull(txSubject.Categories);
-                        string yCategories = SetToEmptyStringIfNull(tySubject.Categories);
+                        string xCategories = SetToEmptyStringIfNull(xTask.Categories);
+                        string yCategories = SetToEmptyStringIfNull(yTask.Categories);
 						
 						result = xCategories.CompareTo(yCategories);
 					}
@@ -165,14 +165,14 @@ namespace NordeRixSuiteWPF.Tasks
 			
     		// Completion overrides the property result, so completed tasks always follow open
     		// ones.
-    		if ((txSubject.Complete &&
-    		     ! tySubject.Complete))
+    		if ((xTask.Complete &&
+    		     ! yTask.Complete))
     		{
     			result = 1;
     		}
 
-    		if ((! txSubject.Complete &&
-    		     tySubject.Complete))
+    		if ((! xTask.Complete &&
+    		     yTask.Complete))
     		{
     			result = -1;
     		}
