@@ -177,12 +177,12 @@ namespace QuickPrioritize
         }
 
         /// <summary>
-        /// Key value 46 is the Delete key. m_Grid is pointed at this list first so the shared
-        /// delete removes from the right grid.
+        /// Only the Delete key acts. m_Grid is pointed at this list first so the shared delete
+        /// removes from the right grid.
         /// </summary>
         private void gridATask_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyValue.Equals(46))
+            if (e.KeyValue.Equals((int)Keys.Delete))
             {
                 m_Grid = gridATask;
                 _DeleteTask();
@@ -273,7 +273,7 @@ namespace QuickPrioritize
 
         private void gridBTask_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyValue.Equals(46))
+            if (e.KeyValue.Equals((int)Keys.Delete))
             {
                 m_Grid = gridBTask;
                 _DeleteTask();
@@ -367,7 +367,7 @@ namespace QuickPrioritize
 
         private void gridCTask_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyValue.Equals(46))
+            if (e.KeyValue.Equals((int)Keys.Delete))
             {
                 m_Grid = gridCTask;
                 _DeleteTask();
@@ -780,7 +780,7 @@ namespace QuickPrioritize
                     }
                 }
                 //If no rows in the view, then drop after a row, and rank changes to the new listview
-                else if (hi.RowHandle.Equals(-999999))
+                else if (hi.RowHandle.Equals(GridControl.InvalidRowHandle))
                 {
                     if ((e.KeyState & 8) != 0)
                     {
@@ -803,7 +803,7 @@ namespace QuickPrioritize
 
                 // HitLoc and prevHitLoc start at 0 on every call, so the values computed here do
                 // not carry over to the next drag-over event.
-                if (hi.HitTest.Equals(GridHitTest.RowCell) || ((hi.RowHandle.Equals(-999999)) && (hi.HitTest.Equals(GridHitTest.EmptyRow))))
+                if (hi.HitTest.Equals(GridHitTest.RowCell) || ((hi.RowHandle.Equals(GridControl.InvalidRowHandle)) && (hi.HitTest.Equals(GridHitTest.EmptyRow))))
                 {
                     if ((prevHitLoc - hi.HitPoint.Y) < 10 || HitLoc < hi.HitPoint.Y)
                     {
@@ -828,11 +828,11 @@ namespace QuickPrioritize
                 // Num is the 1-based position shown in the label. It is 1 over the column header
                 // and RowCount + 1 over the empty area below the rows, for example 5 with 4 rows.
                 // Over a row it is that row handle + 1.
-                if ((hi.RowHandle.Equals(-999999)) && (hi.HitTest.Equals(GridHitTest.Column)))
+                if ((hi.RowHandle.Equals(GridControl.InvalidRowHandle)) && (hi.HitTest.Equals(GridHitTest.Column)))
                 {
                     Num = 1;
                 }
-                else if ((hi.RowHandle.Equals(-999999)) && (hi.HitTest.Equals(GridHitTest.EmptyRow)))
+                else if ((hi.RowHandle.Equals(GridControl.InvalidRowHandle)) && (hi.HitTest.Equals(GridHitTest.EmptyRow)))
                 {
                     Num = grdView.RowCount + 1;
                 }
@@ -851,7 +851,7 @@ namespace QuickPrioritize
                     // insertion point, minus its first character. If that cell reads "B7", the
                     // label is the grid prefix plus "7". At the top, " 1" gives "1".
                     int lastHandle = 0;
-                    if (hi.RowHandle.Equals(-999999))
+                    if (hi.RowHandle.Equals(GridControl.InvalidRowHandle))
                     {
                        lastHandle = grdView.RowCount;
                     }
