@@ -69,8 +69,8 @@ namespace WeeklyPlanning
 		/// </summary>
 		private string _DateSuffix(int Day)
 		{
-			object Days;
-			object suffix;
+			object Digits;
+			object LastDigit;
 
 			if (Day.Equals(11) || Day.Equals(12) || Day.Equals(13))
 			{
@@ -78,15 +78,15 @@ namespace WeeklyPlanning
 			}
 			else
 			{
-				Days = Day.ToString().Length;
-				if (Days.Equals(2))
+				Digits = Day.ToString().Length;
+				if (Digits.Equals(2))
 				{
 					Day = Day % 10;
 				}
 				else
 				{
-					Days = Day.ToString().Length;
-					if (Days.Equals(3))
+					Digits = Day.ToString().Length;
+					if (Digits.Equals(3))
 					{
 						if (Day.ToString().EndsWith("11") || Day.ToString().EndsWith("12") || Day.ToString().EndsWith("13"))
 						{
@@ -99,12 +99,12 @@ namespace WeeklyPlanning
 					}
 				}
 			}
-			suffix = Day;
-			if (suffix.Equals(1)) 
+			LastDigit = Day;
+			if (LastDigit.Equals(1)) 
 			return "st";
-			if (suffix.Equals(2)) 
+			if (LastDigit.Equals(2)) 
 			return "nd";
-			if (suffix.Equals(3)) 
+			if (LastDigit.Equals(3)) 
 			return "rd";
 			return "th";
 		}
