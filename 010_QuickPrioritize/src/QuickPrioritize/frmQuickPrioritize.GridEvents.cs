@@ -950,43 +950,43 @@ namespace QuickPrioritize
                     string rank = grdView.GetRowCellValue(e.RowHandle, grdView.Columns["Rank"]).ToString();
                     // Maps the Rank text to an image slot: Normal 0, Completed 1, Delegate 2, In
                     // Process 3, Forward 4. Any other text falls back to slot 1.
-                    int imgCount = 1;
+                    int imgIndex = 1;
 
                     if (rank.Equals("Normal"))
                     {
-                        imgCount = 0;
+                        imgIndex = 0;
                     }
                     else if (rank.Equals("Completed"))
                     {
-                        imgCount = 1;
+                        imgIndex = 1;
                     }
                     else if (rank.Equals("Delegate"))
                     {
-                        imgCount = 2;
+                        imgIndex = 2;
                     }
                     else if (rank.Equals("In Process"))
                     {
-                        imgCount = 3;
+                        imgIndex = 3;
                     }
                     else if (rank.Equals("Forward"))
                     {
-                        imgCount = 4;
+                        imgIndex = 4;
                     }
 
                     // The bounds check needs the image list to hold more slots than the chosen
                     // index. Slot 4 then draws a separate toolbar image instead of one from
                     // imageList1.
-                    if (imgCount >= 0 && imgCount < imageList1.Images.Count)
+                    if (imgIndex >= 0 && imgIndex < imageList1.Images.Count)
                     {
                         Image img = imageList1.Images[0];
                         
-                        if (imgCount.Equals(4))
+                        if (imgIndex.Equals(4))
                         {
                             img = NordeRixSuiteAddIn.Images.ToolbarImages.GetSmallImage(NordeRixSuiteAddIn.Images.ToolbarImages.ImageIndex.ImgGestureForward);
                         }
                         else
                         {
-                            img = imageList1.Images[imgCount];
+                            img = imageList1.Images[imgIndex];
                         }
 
                         // Centres the icon vertically in the cell. For example, a 20-pixel-high

@@ -303,32 +303,32 @@ namespace QuickPrioritize
             // the grids, which replaces any unsaved in-memory ordering.
             try
             {
-                DataTable dt = new DataTable();
-                DataTable dt1 = new DataTable();
-                DataTable dt2 = new DataTable();
+                DataTable dtHigh = new DataTable();
+                DataTable dtNormal = new DataTable();
+                DataTable dtLow = new DataTable();
 
                 // All three tables get the same column layout, which the drag-drop code reads by
                 // position.
-                _CreateDataTableColumns(dt);
-                _CreateDataTableColumns(dt1);
-                _CreateDataTableColumns(dt2);
+                _CreateDataTableColumns(dtHigh);
+                _CreateDataTableColumns(dtNormal);
+                _CreateDataTableColumns(dtLow);
 
                 // The first argument to GetOutlookTask is true only while the add box still shows
                 // its placeholder text; once anything else is typed it is false.
                 if (textBoxAddATask.Text == "Click here to add a new Master Task")
                 {
-                    OutLook.GetOutlookTask(true, dt, dt1, dt2, this.planCalendar.CurrentDate.Date);
+                    OutLook.GetOutlookTask(true, dtHigh, dtNormal, dtLow, this.planCalendar.CurrentDate.Date);
                 }
                 else
                 {
-                    OutLook.GetOutlookTask(false, dt, dt1, dt2, this.planCalendar.CurrentDate.Date);
+                    OutLook.GetOutlookTask(false, dtHigh, dtNormal, dtLow, this.planCalendar.CurrentDate.Date);
                 }
 
                 // Tables bind in a fixed order: the first to grid A, the second to B, the third to
                 // C.
-                this.gridATask.DataSource = dt;
-                this.gridBTask.DataSource = dt1;
-                this.gridCTask.DataSource = dt2;
+                this.gridATask.DataSource = dtHigh;
+                this.gridBTask.DataSource = dtNormal;
+                this.gridCTask.DataSource = dtLow;
                 _FillProjectCombo();               
 
                 // Sorting by PriorityRank sets the row order that the drop handler walks by row
@@ -733,11 +733,11 @@ namespace QuickPrioritize
                 for (iRow = 0; iRow < iRowsToDrag.Length; iRow++)
                 {
                     DataRow row = dtNew.NewRow();
-                    DataRowView downloadRow = m_Grid.Views[0].GetRow(iRowsToDrag[iRow]) as DataRowView;
+                    DataRowView draggedRow = m_Grid.Views[0].GetRow(iRowsToDrag[iRow]) as DataRowView;
 
                     foreach (DataColumn column in dtNew.Columns)
                     {
-                        row[column.ColumnName] = downloadRow[column.ColumnName];
+                        row[column.ColumnName] = draggedRow[column.ColumnName];
                     }
 
                     if (chkAutoRank.Checked == true)
@@ -840,15 +840,15 @@ namespace QuickPrioritize
         /// prefix "A". An empty or null rank makes Substring throw and falls back to the prefix
         /// plus "1".
         /// </summary>
-        private static void setRank(string sGridRank, DataRow r)
+        private static void setRank(string sGridRank, DataRow row)
         {
             try
             {
-                r[1] = sGridRank + r[1].ToString().Substring(1);
+                row[1] = sGridRank + row[1].ToString().Substring(1);
             }
             catch
             {
-                r[1] = sGridRank + "1";
+                row[1] = sGridRank + "1";
             }
         }
     }
