@@ -122,11 +122,11 @@ namespace NordeRixSuiteAddIn
             // no-argument method must return exactly this list type or the cast throws.
             try
             {
-                Type t = Type.GetType("NordeRixSuiteWPF.NordeRixHomeLoader, NordeRixSuiteWPF", true, false);
-                Reflect.MethodInfo m = t.GetMethod("GetInformationForAllHomePages");
+                Type loaderType = Type.GetType("NordeRixSuiteWPF.NordeRixHomeLoader, NordeRixSuiteWPF", true, false);
+                Reflect.MethodInfo getHomePages = loaderType.GetMethod("GetInformationForAllHomePages");
                 // Binding selects the first item and fires SelectedValueChanged while m_loading is
                 // still true.
-                this.comboBoxSelectedHomePage.DataSource = (List<HomePageInformation>)m.Invoke(null, null);
+                this.comboBoxSelectedHomePage.DataSource = (List<HomePageInformation>)getHomePages.Invoke(null, null);
             }
             catch (System.Exception)
             {
@@ -138,9 +138,9 @@ namespace NordeRixSuiteAddIn
 
             try
             {
-                Type t2 = Type.GetType("NordeRixSuiteWPF.HelperClasses.UIHelper, NordeRixSuiteWPF", true, false);
-                Reflect.MethodInfo m2 = t2.GetMethod("GetThemeInfoForAllThemes");
-                this.comboBoxTheme.DataSource = (List<ThemeInfo>)m2.Invoke(null, null);
+                Type uiHelperType = Type.GetType("NordeRixSuiteWPF.HelperClasses.UIHelper, NordeRixSuiteWPF", true, false);
+                Reflect.MethodInfo getThemes = uiHelperType.GetMethod("GetThemeInfoForAllThemes");
+                this.comboBoxTheme.DataSource = (List<ThemeInfo>)getThemes.Invoke(null, null);
             }
             catch (System.Exception)
             {
@@ -168,11 +168,11 @@ namespace NordeRixSuiteAddIn
                     assemblyCodeBase = Regex.Replace(assemblyCodeBase, "file:///", "");
                     string fullInfo = Reflect.AssemblyName.GetAssemblyName(assemblyCodeBase).FullName;
 
-                    Type t1 = Type.GetType(Reflect.Assembly.CreateQualifiedName(fullInfo, "System.Windows.Forms.UnsafeNativeMethods"));
-                    Type t2 = t1.GetNestedType("IOleObject");
+                    Type unsafeNativeMethodsType = Type.GetType(Reflect.Assembly.CreateQualifiedName(fullInfo, "System.Windows.Forms.UnsafeNativeMethods"));
+                    Type oleObjectType = unsafeNativeMethodsType.GetNestedType("IOleObject");
 
-                    Reflect.MethodInfo m = t2.GetMethod("GetClientSite");
-                    Object o = m.Invoke(this, null);
+                    Reflect.MethodInfo getClientSite = oleObjectType.GetMethod("GetClientSite");
+                    Object o = getClientSite.Invoke(this, null);
                     m_propertyPageSite = (PropertyPageSite)o;
                 }
                 catch (System.Exception)
@@ -218,20 +218,20 @@ namespace NordeRixSuiteAddIn
 
             // save HomePage and Theme, then if changed, reload any open home pages.
             //
-            string s1 = RegistryHelper.GetStringUserValue("SelectedHomePage", "");
+            string oldHomePage = RegistryHelper.GetStringUserValue("SelectedHomePage", "");
             // The old value was read above before this overwrite so the two can be compared. A
             // missing key reads as an empty string, so the first save of a non-empty selection
             // always counts as a change.
-            string s2 = (string)comboBoxSelectedHomePage.SelectedValue;
-            RegistryHelper.SetStringUserValue("SelectedHomePage", s2);
+            string newHomePage = (string)comboBoxSelectedHomePage.SelectedValue;
+            RegistryHelper.SetStringUserValue("SelectedHomePage", newHomePage);
 
-            string t1 = RegistryHelper.GetStringUserValue("Theme", "");
-            string t2 = (string)comboBoxTheme.SelectedValue;
-            RegistryHelper.SetStringUserValue("Theme", t2);
+            string oldTheme = RegistryHelper.GetStringUserValue("Theme", "");
+            string newTheme = (string)comboBoxTheme.SelectedValue;
+            RegistryHelper.SetStringUserValue("Theme", newTheme);
 
             // For example, if the theme changes from one path to another and the home page stays
             // the same, the second test is true and every open home page reloads once.
-            if (s1 != s2 || t1 != t2)
+            if (oldHomePage != newHomePage || oldTheme != newTheme)
             {
                 HomePageHelper.ReloadAllOpenHomePages();
             }
