@@ -172,8 +172,7 @@ namespace NordeRixSuiteAddIn
                     Type oleObjectType = unsafeNativeMethodsType.GetNestedType("IOleObject");
 
                     Reflect.MethodInfo getClientSite = oleObjectType.GetMethod("GetClientSite");
-                    Object o = getClientSite.Invoke(this, null);
-                    m_propertyPageSite = (PropertyPageSite)o;
+                    m_propertyPageSite = (PropertyPageSite)getClientSite.Invoke(this, null);
                 }
                 catch (System.Exception)
                 {
