@@ -265,8 +265,7 @@ namespace NordeRixSuiteAddIn.HelperClasses
       // doubled so the value stays inside the filter: a"b becomes [prop] = "a""b", and a null
       // value gives an empty pair of quotes. Find returns the first match or null, and the caller
       // owns the result.
-      object item = this.fFolder.Items.Find(string.Format("[{0}] = \"{1}\"", OutlookHelper.GetOutlookObjectModelPropertyName(fieldId), escapedValue));
-      return item;
+      return this.fFolder.Items.Find(string.Format("[{0}] = \"{1}\"", OutlookHelper.GetOutlookObjectModelPropertyName(fieldId), escapedValue));
     }
 
     public object GetPropertyByName(string entryID, Garviria.Data.FieldId fieldId, object vtDefault)
