@@ -102,8 +102,8 @@ namespace NordeRixSuiteAddIn.HelperClasses
             byte[] effectiveEntryId = new byte[entryID.Length / 2];
             // Each pair is parsed as base 16, e.g. "0A1F" gives { 0x0A, 0x1F }; a non-hex pair
             // makes Convert.ToByte throw a FormatException, which is not caught here.
-            for (int num = 0; num < effectiveEntryId.Length; num++)
-                effectiveEntryId[num] = Convert.ToByte(entryID.Substring(num * 2, 2), 16);
+            for (int index = 0; index < effectiveEntryId.Length; index++)
+                effectiveEntryId[index] = Convert.ToByte(entryID.Substring(index * 2, 2), 16);
             return effectiveEntryId;
         }
 
