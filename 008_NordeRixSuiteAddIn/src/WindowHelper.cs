@@ -12,31 +12,31 @@ namespace NordeRixSuiteAddIn
   {
     public static IntPtr GetOutlookWindow()
     {
-      IntPtr currentHWND = NordeRixSuiteAddIn.Win32.GetDesktopWindow();
-      IntPtr firstHWND = NordeRixSuiteAddIn.Win32.GetWindow(currentHWND, Win32.GW_CHILD);
-      IntPtr nextHWND = IntPtr.Zero;
+      IntPtr desktopHWND = NordeRixSuiteAddIn.Win32.GetDesktopWindow();
+      IntPtr childHWND = NordeRixSuiteAddIn.Win32.GetWindow(desktopHWND, Win32.GW_CHILD);
+      IntPtr parentHWND = IntPtr.Zero;
       StringBuilder windowName;
       int iter = 0;
 
-      for (; firstHWND != IntPtr.Zero; firstHWND = Win32.GetWindow(firstHWND, Win32.GW_HWNDNEXT))
+      for (; childHWND != IntPtr.Zero; childHWND = Win32.GetWindow(childHWND, Win32.GW_HWNDNEXT))
       {
         iter++;
 
-        int length = Win32.GetWindowTextLength(firstHWND);
+        int length = Win32.GetWindowTextLength(childHWND);
         // One extra character leaves room for the terminating null that GetWindowText writes, so
         // the whole title fits.
         windowName = new StringBuilder(length + 1);
-        Win32.GetWindowText(firstHWND, windowName, windowName.Capacity);
-        nextHWND = Win32.GetParent(firstHWND);
+        Win32.GetWindowText(childHWND, windowName, windowName.Capacity);
+        parentHWND = Win32.GetParent(childHWND);
 
 
         //check for text length greater than zero
-        if ((windowName.Length > 0) && nextHWND == IntPtr.Zero)
+        if ((windowName.Length > 0) && parentHWND == IntPtr.Zero)
         {
           //and then check for the localized Outlook main window title to confirm it is main window
           if (windowName.ToString().Contains(NordeRixSuiteAddIn.Properties.Resources.LocalizedOutlookWindowTitle))
           {
-            return firstHWND;
+            return childHWND;
           }
         }
       }
