@@ -644,7 +644,7 @@ namespace NordeRixSuiteAddIn
 
 					// GetField is given the default name as a fallback for a row without a display
 					// name.
-					profileName = (string)rows[0].GetField ( MapiFields.Field_PR_DISPLAY_NAME, Resources.Default );
+					profileName = rows[0].GetField ( MapiFields.Field_PR_DISPLAY_NAME, Resources.Default );
 				}
 			}
 			catch ( Exception exc )

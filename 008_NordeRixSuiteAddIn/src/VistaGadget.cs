@@ -464,7 +464,7 @@ namespace NordeRixSuiteAddIn
             // when a change must be applied.
             foreach (Garviria.Data.Row r in outlookItems)
             {
-                String messageClass = (String)r.GetField(MapiFields.Field_PR_MESSAGE_CLASS, "");
+                String messageClass = r.GetField(MapiFields.Field_PR_MESSAGE_CLASS, "");
 
                 //must be a task item, we can't yet handle other outliner items
                 if (messageClass.ToUpper().StartsWith("IPM.TASK"))
@@ -474,8 +474,8 @@ namespace NordeRixSuiteAddIn
                     string globalEntryID = NordeRixSuiteAddIn.HelperClasses.OutlookHelper.GetGlobalStringEntryID(r);
 
                     //get some other info from the task
-                    string task_subject = (string)r.GetField(MapiFields.Field_PR_SUBJECT, "");
-                    DateTime task_DateModified = (DateTime)r.GetField(MapiFields.Field_PR_LAST_MODIFICATION_TIME, DateTime.MinValue);
+                    string task_subject = r.GetField(MapiFields.Field_PR_SUBJECT, "");
+                    DateTime task_DateModified = r.GetField(MapiFields.Field_PR_LAST_MODIFICATION_TIME, DateTime.MinValue);
 
                     //lookup the filename
                     string filename = m_entryIdToFilename[globalEntryID] as string;
@@ -1434,7 +1434,7 @@ namespace NordeRixSuiteAddIn
             //add the list of entryIds to our hashtable
             foreach (Garviria.Data.Row r in tasks)
             {
-                String messageClass = (String)r.GetField(MapiFields.Field_PR_MESSAGE_CLASS, "");
+                String messageClass = r.GetField(MapiFields.Field_PR_MESSAGE_CLASS, "");
 
                 //must be a task item, we can't yet handle other outliner items
                 if (messageClass.ToUpper().StartsWith("IPM.TASK"))

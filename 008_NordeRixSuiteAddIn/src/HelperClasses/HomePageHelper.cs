@@ -361,8 +361,8 @@ namespace NordeRixSuiteAddIn.HelperClasses
             // The owner name and body are read through OutlookHelper.GetItemProperties by entry
             // id, with an empty string as the fallback for each field.
             Row iItemDescription = OutlookHelper.GetItemProperties(taskItem.EntryID, new FieldId[] { MapiFields.Field_PR_SENDER_NAME, MapiFields.Field_PR_BODY });
-            string senderName = (string)iItemDescription.GetField(MapiFields.Field_PR_SENDER_NAME, "");
-            string body = (string)iItemDescription.GetField(MapiFields.Field_PR_BODY, "");
+            string senderName = iItemDescription.GetField(MapiFields.Field_PR_SENDER_NAME, "");
+            string body = iItemDescription.GetField(MapiFields.Field_PR_BODY, "");
             string importance = "";
             string status = "";
 

@@ -230,7 +230,7 @@ namespace NordeRixSuiteAddIn.HelperClasses
                         {
                             // A row without an entry ID yields an empty array rather than null, so
                             // the message open below is still attempted.
-                            id = (byte[])row.GetField(MapiFields.Field_PR_ENTRYID, new byte[] { });
+                            id = row.GetField(MapiFields.Field_PR_ENTRYID, new byte[] { });
                         }
 
                         if (id != null)
@@ -334,7 +334,7 @@ namespace NordeRixSuiteAddIn.HelperClasses
                 //Get the sender name for the message
                 Garviria.Data.Row props = message.GetProps(new Garviria.Data.ColumnMap(true, new FieldId[] { MapiFields.Field_PR_SENDER_NAME }));
                 // A message without a sender name yields an empty string rather than null.
-                userName = (string)props.GetField(MapiFields.Field_PR_SENDER_NAME, "");
+                userName = props.GetField(MapiFields.Field_PR_SENDER_NAME, "");
             }
 
             return userName;
@@ -817,7 +817,7 @@ namespace NordeRixSuiteAddIn.HelperClasses
                 Garviria.Data.Row row = message.GetProps(new Garviria.Data.ColumnMap(true, new FieldId[] { MapiFields.Field_PR_BODY }));
                 // A missing plain-text body yields "" through the GetField default instead of an
                 // exception.
-                return (string)row.GetField(MapiFields.Field_PR_BODY, "");
+                return row.GetField(MapiFields.Field_PR_BODY, "");
             }//End Using "using" Block
         }
 
@@ -1008,7 +1008,7 @@ namespace NordeRixSuiteAddIn.HelperClasses
         {
             // A row without PR_ENTRYID gives an empty array, and indexing it below throws
             // IndexOutOfRangeException.
-            byte[] entryIdContainer = (byte[])row.GetField(MapiFields.Field_PR_ENTRYID, new byte[] { });
+            byte[] entryIdContainer = row.GetField(MapiFields.Field_PR_ENTRYID, new byte[] { });
 
             //already a valid global entry id
             if (entryIdContainer[0].Equals(Convert.ToByte(0)))
@@ -1045,7 +1045,7 @@ namespace NordeRixSuiteAddIn.HelperClasses
         public static DateTime GetTaskDateCompleted(Garviria.Data.Row row)
         {
             // A missing column yields NULL_DATE as the default.
-            DateTime date = (DateTime)row.GetField(MapiFields.Field_Task_DateTimeCompleted, NULL_DATE);
+            DateTime date = row.GetField(MapiFields.Field_Task_DateTimeCompleted, NULL_DATE);
 
             if (date.Equals(NULL_DATE))
                 return NULL_DATE;
