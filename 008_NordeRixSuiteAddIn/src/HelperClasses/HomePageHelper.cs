@@ -399,7 +399,7 @@ namespace NordeRixSuiteAddIn.HelperClasses
 
             // Outlook stores 1 January 4501 at midnight for a task date that is not set, and these
             // comparisons need an exact match to print None.
-            DateTime noDate = new DateTime(4501, 1, 1, 0, 0, 0);
+            DateTime noDate = OutlookHelper.NULL_DATE;
 
             plainBody = "\r\n---------------\r\n";
             plainBody += "Subject: \t" + taskItem.Subject + "\r\n";
