@@ -34,7 +34,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
 		public delegate void DataDropedDate (DateTime dtDeadLine);
 
 		/// <summary>
-		/// Backing delegates of the events declared in usrDailyTasks.2.Designer.cs: o and q the
+		/// Backing delegates of the events declared in usrDailyTasks.WeekBinding.cs: o and q the
 		/// toolbar and paste enabling, r and s the task and compass drops, t the goals drop, u the
 		/// drop between day grids and v the start of a drag. The control raises them unchecked and
 		/// each page subscribes to some only, so each starts with a handler that does nothing.
