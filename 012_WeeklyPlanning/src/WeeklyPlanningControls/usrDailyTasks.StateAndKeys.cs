@@ -34,16 +34,15 @@ namespace WeeklyPlanning.WeeklyPlanningControls
 		public delegate void DataDropedDate (DateTime dtDeadLine);
 
 		/// <summary>
-		/// Backing delegates of the events declared in usrDailyTasks.WeekBinding.cs: o and q the
-		/// toolbar and paste enabling, r and s the task and compass drops, t the goals drop, u the
-		/// drop between day grids and v the start of a drag. The control raises them unchecked and
+		/// Backing delegates of the events declared in usrDailyTasks.WeekBinding.cs, one for each
+		/// event and named after it. The control raises them unchecked and
 		/// each page subscribes to some only, so each starts with a handler that does nothing.
 		/// </summary>
-		private MasterEnableToolbar o = delegate { }, q = delegate { };
-		private DataDroped r = delegate { }, s = delegate { };
-		private DataDropedDate t = delegate { };
-		private DailyTaskDropFired u = delegate { };
-		private DragItem v = delegate { };
+		private MasterEnableToolbar masterEnableToolbarHandlers = delegate { }, masterEnableToolbarPasteHandlers = delegate { };
+		private DataDroped dataDropedHandlers = delegate { }, compassDropedHandlers = delegate { };
+		private DataDropedDate goalsDropedHandlers = delegate { };
+		private DailyTaskDropFired dailyTaskDropFiredHandlers = delegate { };
+		private DragItem dragItemHandlers = delegate { };
 
 		/// <summary>
 		/// The folder of the tasks, the grid, view and hit info of the last click or drag,

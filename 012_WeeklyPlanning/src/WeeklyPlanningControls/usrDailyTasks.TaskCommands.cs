@@ -182,7 +182,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 // click leaves the values from the previous click in place.
                 if (r != null)
                 {
-                    v.Invoke(r[2].ToString(), _Grid_Default_Date(m_GridView));
+                    dragItemHandlers.Invoke(r[2].ToString(), _Grid_Default_Date(m_GridView));
                     Constants.DAILYTASKENTRY_ID = r[4].ToString();
                     Constants.Grid_Date = _Grid_Default_Date(m_GridView);
                 }

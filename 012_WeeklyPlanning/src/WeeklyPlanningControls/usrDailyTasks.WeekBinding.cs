@@ -11,38 +11,38 @@ namespace WeeklyPlanning.WeeklyPlanningControls
     {
         public event usrDailyTasks.MasterEnableToolbar MasterEnableToolbarEvent_Daily
         {
-            add { o += value; }
-            remove { o -= value; }
+            add { masterEnableToolbarHandlers += value; }
+            remove { masterEnableToolbarHandlers -= value; }
         }
         public event usrDailyTasks.MasterEnableToolbar MasterEnableToolbarEventPaste_Daily
         {
-            add { q += value; }
-            remove { q -= value; }
+            add { masterEnableToolbarPasteHandlers += value; }
+            remove { masterEnableToolbarPasteHandlers -= value; }
         }
         public event usrDailyTasks.DataDroped DataDropedEvent
         {
-            add { r += value; }
-            remove { r -= value; }
+            add { dataDropedHandlers += value; }
+            remove { dataDropedHandlers -= value; }
         }
         public event usrDailyTasks.DataDroped CompassDropedEvent
         {
-            add { s += value; }
-            remove { s -= value; }
+            add { compassDropedHandlers += value; }
+            remove { compassDropedHandlers -= value; }
         }
         public event usrDailyTasks.DataDropedDate GoalsDropedEvent
         {
-            add { t += value; }
-            remove { t -= value; }
+            add { goalsDropedHandlers += value; }
+            remove { goalsDropedHandlers -= value; }
         }
         public event usrDailyTasks.DailyTaskDropFired DailyTaskDropFiredEvent
         {
-            add { u += value; }
-            remove { u -= value; }
+            add { dailyTaskDropFiredHandlers += value; }
+            remove { dailyTaskDropFiredHandlers -= value; }
         }
         public event usrDailyTasks.DragItem DragItemEvent
         {
-            add { v += value; }
-            remove { v -= value; }
+            add { dragItemHandlers += value; }
+            remove { dragItemHandlers -= value; }
         }
         
         private global::System.DateTime dtControlCurrentDate = global::System.DateTime.Now.Date;
@@ -478,7 +478,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             ClearSelection();
             m_HitInfo = new DevExpress.XtraGrid.Views.Grid.ViewInfo.GridHitInfo();
 
-            this.o(false);
+            this.masterEnableToolbarHandlers(false);
         }
 
         public void _LoadPage()

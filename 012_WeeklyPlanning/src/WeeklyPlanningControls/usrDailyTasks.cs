@@ -193,20 +193,20 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 // the drop day.
                 if (strDragFrom.Trim().Equals("dailytask"))
                 {
-                    r();
+                    dataDropedHandlers();
                 }
                 if (strDragFrom.Trim().Equals("goals"))
                 {
-                    t(_Grid_Default_Date(view));
+                    goalsDropedHandlers(_Grid_Default_Date(view));
                 }
                 if (strDragFrom.Trim().Equals("compass"))
                 {
-                    s();
+                    compassDropedHandlers();
                 }
                 // strDragItem is cleared so that the next drop, unless it sets a new item, takes
                 // the row-move path.
                 strDragItem = "";
-                u();
+                dailyTaskDropFiredHandlers();
 
                 return;
             }
