@@ -1363,7 +1363,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 else
                     e.Effect = DragDropEffects.Move;
             }
-            else if (hitInfo.RowHandle.Equals((int)-999999))
+            else if (hitInfo.RowHandle.Equals(DevExpress.XtraGrid.GridControl.InvalidRowHandle))
             {
                 if ((e.KeyState & 8) != 0)
                     e.Effect = DragDropEffects.Copy;

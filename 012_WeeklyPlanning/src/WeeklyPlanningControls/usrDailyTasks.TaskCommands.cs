@@ -191,7 +191,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 {
                     // A right-click on the footer offers only New Task. A right-click on a task
                     // cell gets the full task menu, and other areas show no menu.
-                    if (m_HitInfo.RowHandle.Equals(-999999) && m_HitInfo.HitTest.Equals(GridHitTest.Footer))
+                    if (m_HitInfo.RowHandle.Equals(GridControl.InvalidRowHandle) && m_HitInfo.HitTest.Equals(GridHitTest.Footer))
                         _ContextMenu_AddTask(new Point(e.X, e.Y), senderGrid);
                     else if (m_HitInfo.RowHandle >= 0 && m_HitInfo.HitTest.Equals(GridHitTest.RowCell))  //Click on Task
                         _ContextMenu_ControlTask(new Point(e.X, e.Y), senderGrid);
@@ -472,11 +472,11 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         #region Grid Events
         /// <summary>
         /// When an editor opens in column 4 of a data row, the cell's current subject is kept in
-        /// m_sSubject before the user changes it. A hit row handle of -999998 returns at once.
+        /// m_sSubject before the user changes it. A hit on the new-item row returns at once.
         /// </summary>
         private void gridView_ShowingEditor(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            if (m_HitInfo.RowHandle.Equals(-999998))
+            if (m_HitInfo.RowHandle.Equals(GridControl.NewItemRowHandle))
                 return;
             if (m_HitInfo.RowHandle >= 0)
             {
@@ -491,11 +491,11 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         /// <summary>
         /// Deletes the focused task from the store and removes its row from the grid. The row
         /// removal is outside the try block, so it runs whether or not the store delete succeeded.
-        /// A focused handle of -999998 returns at once.
+        /// A focused new-item row returns at once.
         /// </summary>
         private void _DeleteTask()
         {
-            if (m_GridView.FocusedRowHandle.Equals(-999998))
+            if (m_GridView.FocusedRowHandle.Equals(GridControl.NewItemRowHandle))
                 return;
             TaskItem objTaskItem;
             try
@@ -566,7 +566,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             System.Windows.Forms.Clipboard.Clear();
 
             GridView _gridView = (GridView)m_Grid.Views[0];
-            if (_gridView.FocusedRowHandle >= 0 || _gridView.FocusedRowHandle.Equals(-999998))
+            if (_gridView.FocusedRowHandle >= 0 || _gridView.FocusedRowHandle.Equals(GridControl.NewItemRowHandle))
                 if (_gridView.ActiveEditor != null && !((DevExpress.XtraEditors.TextEdit)_gridView.ActiveEditor).SelectedText.Equals(""))
                 {
                     System.Windows.Forms.Clipboard.SetText(((DevExpress.XtraEditors.TextEdit)_gridView.ActiveEditor).SelectedText);
@@ -584,7 +584,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             if (activeGrid == null)
                 return;
             GridView _gridView = (GridView)activeGrid.Views[0];
-            if (_gridView.FocusedRowHandle >= 0 || _gridView.FocusedRowHandle.Equals(-999998))
+            if (_gridView.FocusedRowHandle >= 0 || _gridView.FocusedRowHandle.Equals(GridControl.NewItemRowHandle))
                 if (_gridView.ActiveEditor != null)
                     ((DevExpress.XtraEditors.TextEdit)_gridView.ActiveEditor).Paste();
         }
@@ -596,7 +596,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         public void tsbCopy_Click()
         {
             GridView _gridView = (GridView)m_Grid.Views[0];
-            if (_gridView.FocusedRowHandle >= 0 || _gridView.FocusedRowHandle.Equals(-999998))
+            if (_gridView.FocusedRowHandle >= 0 || _gridView.FocusedRowHandle.Equals(GridControl.NewItemRowHandle))
                 if (_gridView.ActiveEditor != null && ((DevExpress.XtraEditors.TextEdit)_gridView.ActiveEditor).SelectedText != "")
                 {
                     System.Windows.Forms.Clipboard.SetText(((DevExpress.XtraEditors.TextEdit)_gridView.ActiveEditor).SelectedText);

@@ -76,7 +76,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             var view = (GridView)m_Grid.Views[0];
             var bRetVal = false;
 
-            if (view.FocusedRowHandle >= 0 || view.FocusedRowHandle.Equals(-999998))
+            if (view.FocusedRowHandle >= 0 || view.FocusedRowHandle.Equals(GridControl.NewItemRowHandle))
             {
                 var edit = view.ActiveEditor as TextEdit;
                 if (edit != null && edit.SelectionLength > 0)
@@ -93,7 +93,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         public Boolean CanDelete()
         {
             var view = (GridView)m_Grid.Views[0];
-            if (view.FocusedRowHandle >= 0 || view.FocusedRowHandle.Equals(-999998))
+            if (view.FocusedRowHandle >= 0 || view.FocusedRowHandle.Equals(GridControl.NewItemRowHandle))
             { 
                 return true; 
             }

@@ -338,7 +338,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         
         /// <summary>
         /// Chooses the drag effect. Bit 8 of KeyState is the Ctrl key, which turns Move into Copy
-        /// when over a row other than the dragged one, or over a row handle of -999999. Every other
+        /// when over a row other than the dragged one, or over the invalid row handle. Every other
         /// position shows Move. Data with no object[] payload counts as row handle 0 here.
         /// </summary>
         private void grid_DragOver(object sender, DragEventArgs e)
@@ -352,7 +352,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             {
                 e.Effect = (e.KeyState & 8) != 0 ? System.Windows.Forms.DragDropEffects.Copy : System.Windows.Forms.DragDropEffects.Move;
             }
-            else if (hitInfo.RowHandle.Equals(-999999))
+            else if (hitInfo.RowHandle.Equals(GridControl.InvalidRowHandle))
             {
                 e.Effect = (e.KeyState & 8) != 0 ? System.Windows.Forms.DragDropEffects.Copy : System.Windows.Forms.DragDropEffects.Move;
             }

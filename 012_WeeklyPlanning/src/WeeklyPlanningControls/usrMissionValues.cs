@@ -1108,7 +1108,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         private void grdViewMission_FocusedRowChanged(object sender, DevExpress.XtraGrid.Views.Base.FocusedRowChangedEventArgs e)
         {
             // Any handle but this one refreshes the detail pane from the newly focused row.
-            if (e.FocusedRowHandle != -999999)
+            if (e.FocusedRowHandle != DevExpress.XtraGrid.GridControl.InvalidRowHandle)
             {
                 _SetSubject(e.FocusedRowHandle);
             }
