@@ -754,7 +754,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             else
             {
                 if (myscheduler.SelectedAppointments.Count != 0)
-                { aptSelectedAppoinment = (ScheduleAppointment)myscheduler.SelectedAppointments[0]; }
+                { aptSelectedAppoinment = myscheduler.SelectedAppointments[0]; }
             }
         }
 
@@ -769,9 +769,9 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         {
             try
             {
-                if ((object)aptSelectedAppoinment != null)
+                if (aptSelectedAppoinment != null)
                 {
-                    ScheduleAppointment selAptmt = (ScheduleAppointment)aptSelectedAppoinment;
+                    ScheduleAppointment selAptmt = aptSelectedAppoinment;
                     if (selAptmt.Key.ToString() == "")
                     { oAptTask = EditScheduleData(selAptmt.StartTime, selAptmt.EndTime, selAptmt.MasterAppointment.Key, true, false); }
                     else
@@ -821,7 +821,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         {
             if (aptSelectedAppoinment != null)
             {
-                ScheduleAppointment selAptmt = (ScheduleAppointment)aptSelectedAppoinment;
+                ScheduleAppointment selAptmt = aptSelectedAppoinment;
                 if (selAptmt.IsRecurring)
                 {
                     PrintScheduleData(selAptmt.MasterAppointment.Key);
@@ -846,7 +846,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             {
                 if (aptSelectedAppoinment != null)
                 {
-                    ScheduleAppointment selAptmt = (ScheduleAppointment)aptSelectedAppoinment;
+                    ScheduleAppointment selAptmt = aptSelectedAppoinment;
                     bool blnRecurance = selAptmt.IsRecurring;
                     DateTime dtStart = selAptmt.StartTime;
                     String entryId = "";
@@ -912,7 +912,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         /// </summary>
         private Janus.Windows.Schedule.ScheduleDayOfWeek GetScheduleDayOfWeek(Microsoft.Office.Interop.Outlook.OlDaysOfWeek daysOfWeek)
         {
-            Janus.Windows.Schedule.ScheduleDayOfWeek scheduleDayOfWeek = (Janus.Windows.Schedule.ScheduleDayOfWeek)0;
+            Janus.Windows.Schedule.ScheduleDayOfWeek scheduleDayOfWeek = 0;
             if (((daysOfWeek) & OlDaysOfWeek.olSunday) == OlDaysOfWeek.olSunday)
             {
                 scheduleDayOfWeek |= Janus.Windows.Schedule.ScheduleDayOfWeek.Sunday;
@@ -1066,7 +1066,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         /// </summary>
         private void fnDragnDrop(System.Drawing.Point p1)
         {
-            ScheduleAppointment oAptSelected = (ScheduleAppointment)aptSelectedAppoinment;
+            ScheduleAppointment oAptSelected = aptSelectedAppoinment;
             String entryId = "";
             entryId = (oAptSelected.Key.ToString() == "") ? oAptSelected.MasterAppointment.Key : oAptSelected.Key;
             Microsoft.Office.Interop.Outlook.AppointmentItem item = m_folderHelper.GetItemByID(entryId) as Microsoft.Office.Interop.Outlook.AppointmentItem;
@@ -1140,7 +1140,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 aptSelectedAppoinment=null;
             }
             bIsDragEnter = false;
-            Connect.CleanlyReleaseComObject((object)item);
+            Connect.CleanlyReleaseComObject(item);
         }
 
         /// <summary>
@@ -1211,7 +1211,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         private void myscheduler_Click(object sender, EventArgs e)
         {
             if (myscheduler.SelectedAppointments.Count == 1)
-            { aptSelectedAppoinment = (ScheduleAppointment)myscheduler.SelectedAppointments[0]; }
+            { aptSelectedAppoinment = myscheduler.SelectedAppointments[0]; }
         }
 
         /// <summary>
@@ -1344,14 +1344,14 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 foreach (Garviria.Data.Row rowTask in rcolTasks)
                 {
                     ScheduleAppointment aptSchedule = new ScheduleAppointment();
-                    aptSchedule.Reminder.Enabled = (bool)rowTask.GetField(MapiFields.Field_Appointment_ReminderOn, false);
+                    aptSchedule.Reminder.Enabled = rowTask.GetField(MapiFields.Field_Appointment_ReminderOn, false);
                     // One all-day row is enough to turn on the all-day area; nothing here turns it
                     // off again.
-                    if ((bool)rowTask.GetField(MapiFields.Field_Appointment_AllDay, false))
+                    if (rowTask.GetField(MapiFields.Field_Appointment_AllDay, false))
                     {
                         myscheduler.ShowAllDayArea = true;
                     }
-                    isEdited = (bool)rowTask.GetField(MapiFields.Field_Appointment_AllDay, false);
+                    isEdited = rowTask.GetField(MapiFields.Field_Appointment_AllDay, false);
                     aptSchedule.Key = OutlookHelper.GetGlobalStringEntryID(rowTask);
                     aptSchedule.Text = rowTask.GetField(MapiFields.Field_PR_SUBJECT, "").ToString();
                     // A missing start or end defaults to today's midnight; the parsed values are
@@ -1426,7 +1426,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                         }
                         recurancePattern.RecurrenceType = fnRecurranceType(aptRecurancePattern.RecurrenceType);
                         aptSchedule.RecurrencePattern = recurancePattern;
-                        Connect.CleanlyReleaseComObject((object)item);
+                        Connect.CleanlyReleaseComObject(item);
                     }
                     myscheduler.Appointments.Add(aptSchedule);
                 }
@@ -1477,7 +1477,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                     taskItem.Display(0);
                     // Relies on the item just displayed being the active inspector, whose Standard
                     // command bar holds the Recurrence button.
-                    NewInspector = (Microsoft.Office.Interop.Outlook.Inspector)Connect.ApplicationObject.ActiveInspector();
+                    NewInspector = Connect.ApplicationObject.ActiveInspector();
                     cmdbar = NewInspector.CommandBars["Standard"];
                     cmdbarbutton = cmdbar.Controls["Rec&urrence..."] as Microsoft.Office.Core.CommandBarButton;
                     cmdbarbutton.Execute();
@@ -1523,14 +1523,14 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                     // occurrence throws and lands in the catch.
                     aptItems = aptRecurancePattern.GetOccurrence(dtStart);
                     aptItems.Delete();
-                    Connect.CleanlyReleaseComObject((object)aptRecurancePattern);
-                    Connect.CleanlyReleaseComObject((object)aptItems);
+                    Connect.CleanlyReleaseComObject(aptRecurancePattern);
+                    Connect.CleanlyReleaseComObject(aptItems);
                 }
                 else
                 {
                     item.Delete();
                 }
-                Connect.CleanlyReleaseComObject((object)item);
+                Connect.CleanlyReleaseComObject(item);
             }
             catch (Exception ex)
             {
@@ -1558,10 +1558,10 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                     AppointmentItem aptItems = null;
                     aptRecurancePattern = item.GetRecurrencePattern();
                     aptItems = aptRecurancePattern.GetOccurrence(dtStart);
-                    Connect.CleanlyReleaseComObject((object)aptRecurancePattern);
-                    Connect.CleanlyReleaseComObject((object)aptItems);
+                    Connect.CleanlyReleaseComObject(aptRecurancePattern);
+                    Connect.CleanlyReleaseComObject(aptItems);
                 }
-                Connect.CleanlyReleaseComObject((object)item);
+                Connect.CleanlyReleaseComObject(item);
                 return true;
             }
             catch (Exception ex)
@@ -1584,7 +1584,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 }
                 Microsoft.Office.Interop.Outlook.AppointmentItem item = m_folderHelper.GetItemByID(sEntryID) as Microsoft.Office.Interop.Outlook.AppointmentItem;
                 item.PrintOut();
-                Connect.CleanlyReleaseComObject((object)item);
+                Connect.CleanlyReleaseComObject(item);
             }
             catch (Exception ex)
             {
@@ -1611,7 +1611,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 {
                     item.Save();
                 }
-                Connect.CleanlyReleaseComObject((object)item);
+                Connect.CleanlyReleaseComObject(item);
             }
             catch (Exception ex)
             { Common.ReportErrorToGarviria(ex, "Exception in WeeklyPlanningControls/usrCalender/ChangeScheduleData"); }

@@ -1312,7 +1312,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             if (e.RowHandle >= 0)
             {
                 if (grdViewCompass.GetRowCellValue(e.RowHandle, this.Static).ToString().Equals("            Role:"))
-                    e.Appearance.Font = new Font("Arial", (int)8, FontStyle.Bold);
+                    e.Appearance.Font = new Font("Arial", 8, FontStyle.Bold);
             }
         }
         private void gridView1_MouseMove(object sender, MouseEventArgs e)

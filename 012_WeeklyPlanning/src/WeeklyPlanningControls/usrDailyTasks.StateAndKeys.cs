@@ -256,7 +256,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
 		private JanusSchedule.ScheduleDayOfWeek GetWeekDays()
 		{
 			int iWorkDayResultCheck = 0;
-			JanusSchedule.ScheduleDayOfWeek returnvalue = (JanusSchedule.ScheduleDayOfWeek)0;
+			JanusSchedule.ScheduleDayOfWeek returnvalue = 0;
 
 			RegistryKey rkey;
 			RegistryKey baseKey = Registry.CurrentUser;

@@ -941,9 +941,9 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 // m_bIsNewRow tells RowUpdated to create the task.
                 if (m_IsNewTaskItem)
                 {
-                    this.gridViewMasterTask.SetRowCellValue(e.RowHandle, this.Subject, ((TaskItem)oTaskItem).Subject);
+                    this.gridViewMasterTask.SetRowCellValue(e.RowHandle, this.Subject, oTaskItem.Subject);
 
-                    string sImportance = ((TaskItem)oTaskItem).Importance.ToString();
+                    string sImportance = oTaskItem.Importance.ToString();
                     // The rank starts at A and drops to B for normal importance or C for low,
                     // comparing the enum names as text. This is the reverse of the
                     // rank-to-importance rule in _UpdateTask.
@@ -959,22 +959,22 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                     }
 
                     this.gridViewMasterTask.SetRowCellValue(e.RowHandle, this.Rank, sRank);
-                    this.gridViewMasterTask.SetRowCellValue(e.RowHandle, this.EntryID, ((TaskItem)oTaskItem).EntryID);
+                    this.gridViewMasterTask.SetRowCellValue(e.RowHandle, this.EntryID, oTaskItem.EntryID);
                     this.gridViewMasterTask.SetRowCellValue(e.RowHandle, this.DueDate, Constants.NULL_DATE);
-                    this.gridViewMasterTask.SetRowCellValue(e.RowHandle, this.IsCompleted, ((TaskItem)oTaskItem).Complete);
+                    this.gridViewMasterTask.SetRowCellValue(e.RowHandle, this.IsCompleted, oTaskItem.Complete);
 
                     // Outlook status names become the grid's status words: complete gives
                     // Completed, waiting gives Delegate, in progress gives In Process, and
                     // anything else gives Normal.
-                    if (((TaskItem)oTaskItem).Status.ToString().Equals("olTaskComplete"))
+                    if (oTaskItem.Status.ToString().Equals("olTaskComplete"))
                     {
                         this.gridViewMasterTask.SetRowCellValue(e.RowHandle, this.Status, "Completed");
                     }
-                    else if (((TaskItem)oTaskItem).Status.ToString().Equals("olTaskWaiting"))
+                    else if (oTaskItem.Status.ToString().Equals("olTaskWaiting"))
                     {
                         this.gridViewMasterTask.SetRowCellValue(e.RowHandle, this.Status, "Delegate");
                     }
-                    else if (((TaskItem)oTaskItem).Status.ToString().Equals("olTaskInProgress"))
+                    else if (oTaskItem.Status.ToString().Equals("olTaskInProgress"))
                     {
                         this.gridViewMasterTask.SetRowCellValue(e.RowHandle, this.Status, "In Process");
                     }
@@ -1246,7 +1246,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 oNewTask.MessageClass = "IPM.Task";
                 // Categories, start date and due date are set through the object model before the
                 // first Save. The other properties are written through MAPI afterwards.
-                oNewTask.Categories = ((TaskItem)oTaskMaster).Categories;
+                oNewTask.Categories = oTaskMaster.Categories;
                 oNewTask.StartDate = dtDueDate;
                 oNewTask.DueDate = dtDueDate;
                 oNewTask.Save();
@@ -1284,16 +1284,16 @@ namespace WeeklyPlanning.WeeklyPlanningControls
 
                     // Importance and subject come from the master task and the rank from the grid.
                     // Status and completion follow bIsComplete, as in the other create paths.
-                    row[MapiFields.Field_PR_IMPORTANCE] = ((TaskItem)oTaskMaster).Importance;
+                    row[MapiFields.Field_PR_IMPORTANCE] = oTaskMaster.Importance;
                     row[MapiFields.Field_PR_MESSAGE_CLASS] = "IPM.Task";
-                    row[MapiFields.Field_PR_SUBJECT] = ((TaskItem)oTaskMaster).Subject;
+                    row[MapiFields.Field_PR_SUBJECT] = oTaskMaster.Subject;
                     row[MapiFields.Field_QuadeLin_A1] = rank;
 
                     // Save
                     om.UpdateProps(row, SaveChangesFlags.SaveChanges);
 
                     // Delete the master task
-                    ((TaskItem)oTaskMaster).Delete();
+                    oTaskMaster.Delete();
                 }
 
             } 
@@ -1376,7 +1376,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
 
                 // Importance as it stands before the window opens. It is compared below with the
                 // value read after the window closes.
-                var oldPriority = ((TaskItem)oTask).Importance.ToString();
+                var oldPriority = oTask.Importance.ToString();
 
                 // Display is given a modal argument, so the lines after it run once the window
                 // closes. Focus then returns to this control.
@@ -1493,7 +1493,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 // A task without a subject is deleted from the store. Otherwise a grid row is
                 // added and committed, and InitNewRow fills it from oTaskItem.
                 if (oTaskItem.Subject == null || oTaskItem.Subject.ToString().Equals(string.Empty)) {
-                    ((TaskItem)oTaskItem).Delete();
+                    oTaskItem.Delete();
                 } else {
                     // PostEditor commits any open cell first, so AddNewRow starts from a clean
                     // state. UpdateCurrentRow then commits the added row.
@@ -1664,7 +1664,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                         this.gridViewMasterTask.UpdateCurrentRow();
 
                         // Delete the corresponding task from daily task folder.
-                        ((TaskItem)oTaskItem).Delete();
+                        oTaskItem.Delete();
 
                         NordeRixSuiteAddIn.Connect.CleanlyReleaseComObject(oTaskItem);
                         // Clearing the shared entry ID ends this drag, so a later drop does not
