@@ -165,13 +165,12 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                         arrDays.Add(arr[j].Trim());
                     }
 
-                    int i = OutlookClassLibraries.Common.GetFirstIntDayOfWeek();
+                    int iFirstDayofWeek = OutlookClassLibraries.Common.GetFirstIntDayOfWeek();
 
                     this.m_ArrLength = arrDays.Count;
 
                     var arrShifted = new System.Collections.ArrayList();
 
-                    var iFirstDayofWeek = i;
                     switch (iFirstDayofWeek)
                     {
                         case 1:

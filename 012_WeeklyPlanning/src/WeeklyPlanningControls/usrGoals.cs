@@ -1379,13 +1379,12 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         /// </summary>
         private void repositoryItemDateEdit1_DateTimeChanged(object sender, EventArgs e)
         {
-            DateTime date = DateTime.Now;
+            DateTime dtDate = DateTime.Now;
             if (((DevExpress.XtraEditors.DateEdit)(sender)).Text.Equals("None") || ((DevExpress.XtraEditors.DateEdit)(sender)).Text.Equals(OutlookClassLibraries.Constants.NULL_DATE))
-                date = OutlookClassLibraries.Constants.NULL_DATE;
+                dtDate = OutlookClassLibraries.Constants.NULL_DATE;
             else
-                date = OutlookClassLibraries.Common.ManageDate(((DevExpress.XtraEditors.DateEdit)(sender)).Text);
+                dtDate = OutlookClassLibraries.Common.ManageDate(((DevExpress.XtraEditors.DateEdit)(sender)).Text);
 
-            DateTime dtDate = date;
             // Dates compare by day only, so today is accepted without a prompt.
             if (dtDate.Date < DateTime.Now.Date)
             {
