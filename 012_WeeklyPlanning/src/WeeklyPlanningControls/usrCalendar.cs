@@ -47,7 +47,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         ScheduleAppointment aptSelectedAppoinment = null;
 
         /// <summary>
-        /// Raised with the shared obj instance whenever the week mode or date changes. It is
+        /// Raised with the shared weekValues instance whenever the week mode or date changes. It is
         /// invoked without a null check, so the host must subscribe before Load runs.
         /// </summary>
         public delegate void DateHoursChange(SetValues eSetValues);
@@ -89,7 +89,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         /// One SetValues instance is reused for every DateHoursChangeEvent, so a handler that keeps
         /// the reference will see later updates.
         /// </summary>
-        SetValues obj = new SetValues();
+        SetValues weekValues = new SetValues();
         public string tsbLabelValue
         { get { return strtsbLableString; } set { strtsbLableString = value; } }
 
@@ -305,9 +305,9 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 mnuViewFullWeek.Checked = true;
             }
 
-            obj.FullWeek = mnuViewFullWeek.Checked;
-            obj.ControlCurrentDate = m_dtCurrentDate;
-            DateHoursChangeEvent(obj);
+            weekValues.FullWeek = mnuViewFullWeek.Checked;
+            weekValues.ControlCurrentDate = m_dtCurrentDate;
+            DateHoursChangeEvent(weekValues);
             // The interval, hour-format and week-mode menu items get their click handlers here
             // rather than in InitializeComponent, so they are live only once the control has
             // loaded.
@@ -380,7 +380,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         {
             try
             {
-                obj.FullWeek = mnuViewFullWeek.Checked;
+                weekValues.FullWeek = mnuViewFullWeek.Checked;
                 myscheduler.Dates.Clear();
                 // intWeek maps the first-weekday name to 0 for Sunday through 6 for Saturday,
                 // which matches DayOfWeek's numbering.
@@ -542,9 +542,9 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             AddDates(m_dtCurrentDate);
             SetScheduler();
             GetScheduleData();
-            obj.FullWeek = mnuViewFullWeek.Checked;
-            obj.ControlCurrentDate = m_dtCurrentDate;
-            DateHoursChangeEvent(obj);
+            weekValues.FullWeek = mnuViewFullWeek.Checked;
+            weekValues.ControlCurrentDate = m_dtCurrentDate;
+            DateHoursChangeEvent(weekValues);
         }
 
         /// <summary>

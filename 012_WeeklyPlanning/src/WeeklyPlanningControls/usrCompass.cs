@@ -1354,9 +1354,9 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             Point eventPoint = grid.PointToClient(new Point(e.X, e.Y));
             DevExpress.XtraGrid.Views.Grid.ViewInfo.GridHitInfo hitInfo = view.CalcHitInfo(eventPoint);
             m_HitInfo = hitInfo;
-            int obj = GetDragObject(grid, e.Data);
+            int nDragObject = GetDragObject(grid, e.Data);
 
-            if (hitInfo.InRow && obj >= 0 && (obj != hitInfo.RowHandle))
+            if (hitInfo.InRow && nDragObject >= 0 && (nDragObject != hitInfo.RowHandle))
             {
                 if ((e.KeyState & 8) != 0)
                     e.Effect = DragDropEffects.Copy;

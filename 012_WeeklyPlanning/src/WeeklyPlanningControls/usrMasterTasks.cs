@@ -1515,16 +1515,16 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         int GetDragObject(object sender, IDataObject data) {
             // The drag payload built in MouseMove is an object array whose first element is the
             // source row handle.
-            var obj = data.GetData(typeof(object[])) as object[];
+            var dragObject = data.GetData(typeof(object[])) as object[];
 
             // No object array gives 0. An array whose first element is not an int gives -1, which
             // DragOver treats as no row.
-            if (obj == null) {
+            if (dragObject == null) {
                 return 0;
             }
 
-            if (obj[0] is int) {
-                return (int)obj[0];
+            if (dragObject[0] is int) {
+                return (int)dragObject[0];
             }
 
             return -1;
@@ -2122,22 +2122,22 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             // rank text, a fixed not-started status and its subject, and the keys are compared
             // with string.CompareTo. A failed subject lookup leaves an empty subject, and
             // e.Handled makes the grid use this result.
-            var text1 = e.Value1 as string;
+            var rankText1 = e.Value1 as string;
             var subject1 = "";
             try {
                 var view = (GridView)sender;
                 subject1 = (string)view.GetRowCellValue(e.RowHandle1, "Subject");
             } catch {}
 
-            var text2 = e.Value2 as string;
+            var rankText2 = e.Value2 as string;
             var subject2 = "";
             try {
                 var view = (GridView)sender;
                 subject2 = (string)view.GetRowCellValue(e.RowHandle2, "Subject");
             } catch {}
 
-            var rank1 = TaskHelper.GetSortString(text1, OlTaskStatus.olTaskNotStarted, subject1);
-            var rank2 = TaskHelper.GetSortString(text2, OlTaskStatus.olTaskNotStarted, subject2);
+            var rank1 = TaskHelper.GetSortString(rankText1, OlTaskStatus.olTaskNotStarted, subject1);
+            var rank2 = TaskHelper.GetSortString(rankText2, OlTaskStatus.olTaskNotStarted, subject2);
 
             e.Handled = true;
             e.Result = rank1.CompareTo(rank2);
