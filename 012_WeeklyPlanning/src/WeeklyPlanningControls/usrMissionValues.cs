@@ -766,8 +766,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         private void menuItem_Click(object sender, EventArgs e)
         {
             MenuItem i = (MenuItem)sender;
-            int x = i.Index;
-            if (x.Equals(1))
+            if (i.Index.Equals(1))
                 _DeleteTask();
             else if (i.Index.Equals(0))
                 _AddNewMision();
