@@ -246,8 +246,7 @@ namespace NordeRixSuiteForms
     /// </summary>
     protected override void WndProc(ref System.Windows.Forms.Message m)
     {
-      // WM_DESTROY
-      if (m.Msg == 2)
+      if (m.Msg == Win32.WM_DESTROY)
       {
         Cleanup();
       }
@@ -424,10 +423,9 @@ namespace NordeRixSuiteForms
     /// </summary>
     private int HandleKeystrokes(IntPtr wHwnd, int wmsg, IntPtr wp_id, IntPtr lp_id)
     {
-      // WM_GETDLGCODE
-      if ((wmsg == 0x87) && (lp_id == IntPtr.Zero))
+      if ((wmsg == Win32.WM_GETDLGCODE) && (lp_id == IntPtr.Zero))
       {
-        return 1;
+        return Win32.DLGC_WANTARROWS;
       }
       //  Handle all other keystrokes and mouse commands in the standard way
 

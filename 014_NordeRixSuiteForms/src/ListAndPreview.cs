@@ -975,7 +975,7 @@ namespace NordeRixSuiteForms
             {
                 // In a parent notification the low word of wParam names the child event and lParam
                 // carries the child window's handle.
-                if ((wParam.ToInt64() & 0xFFFF) == 1)
+                if ((wParam.ToInt64() & 0xFFFF) == Win32.WM_CREATE)
                 {
                     m_viewControlChildWindowHandle = lParam;
 
@@ -993,7 +993,7 @@ namespace NordeRixSuiteForms
                 }
                 // Only the child recorded above is restored; destroy notices from other children
                 // pass straight through.
-                if ((wParam.ToInt64() & 0xFFFF) == 2 && m_viewControlChildWindowHandle == lParam)
+                if ((wParam.ToInt64() & 0xFFFF) == Win32.WM_DESTROY && m_viewControlChildWindowHandle == lParam)
                 {
                     // Close, return to default.
                     Win32.SetWindowLongPtr(m_viewControlChildWindowHandle, Win32.GWLP_WNDPROC, m_existingCallbackForViewControlSubwindow);

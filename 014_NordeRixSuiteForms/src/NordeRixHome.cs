@@ -139,7 +139,7 @@ namespace NordeRixSuiteForms
         {
             // Dropping the reference here means a later Dispose does not move a destroyed page
             // into the cache.
-            if (m.Msg == 2/*WM_DESTROY*/)
+            if (m.Msg == Win32.WM_DESTROY)
                 control = null;
 
             base.WndProc (ref m);

@@ -514,7 +514,7 @@ namespace NordeRixSuiteForms {
 		#region Protected and Public methods
 		protected override void WndProc(ref System.Windows.Forms.Message m) {
 			// Settings are saved when the window is destroyed.
-			if (m.Msg == 0x0002 && this.TaskPad != null) { // WM_DESTROY
+			if (m.Msg == Win32.WM_DESTROY && this.TaskPad != null) {
 				SaveSettings();
 			}
 			base.WndProc(ref m);

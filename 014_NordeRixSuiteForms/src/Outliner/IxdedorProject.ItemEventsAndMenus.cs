@@ -358,7 +358,7 @@ namespace NordeRixSuiteForms.Outliner
 										}
 										else
 										{
-											Win32.MessageBeep(0xffffffff);
+											Win32.MessageBeep(Win32.MB_DEFAULT);
 										}
 										return (true);
 									}
@@ -373,7 +373,7 @@ namespace NordeRixSuiteForms.Outliner
 										}
 										else
 										{
-											Win32.MessageBeep(0xffffffff);
+											Win32.MessageBeep(Win32.MB_DEFAULT);
 										}
 										return (true);
 									}

@@ -748,7 +748,7 @@ namespace NordeRixSuiteForms.Outliner
 				m.Result =  (IntPtr)1;
 				return;
 			}  
-			else if (m.Msg == 0x0002)	// WM_DESTROY
+			else if (m.Msg == Win32.WM_DESTROY)
 			{
 				try
 				{		
