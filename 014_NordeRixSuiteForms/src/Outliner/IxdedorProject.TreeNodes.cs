@@ -292,7 +292,7 @@ namespace NordeRixSuiteForms.Outliner {
                 TreeListNode node = nodes[i];
                 ProjectTaskData data = (ProjectTaskData)node.Tag;
                 String sortKey = (String)data.GetValue(TaskField.SortKey);
-                String H = (String)data.GetValue(TaskField.Subject);
+                String nodeSubject = (String)data.GetValue(TaskField.Subject);
                 String EntryID = (String)data.GetValue(TaskField.EntryID);
                 int ret = string.CompareOrdinal(sort, sortKey);
                 // An equal key counts as out of order, just like a smaller one, and an invalid key
@@ -310,7 +310,7 @@ namespace NordeRixSuiteForms.Outliner {
                 // Whether or not it was replaced, this key becomes the lower bound for the next
                 // node in display order, including this node's own children.
                 sort = sortKey; // sortKey is ok, remember it
-                subject = H;
+                subject = nodeSubject;
                 // A blank EntryID marks a node that has no Outlook task yet, such as a placeholder
                 // ancestor made by InsertNodeInTree; a task is created for it here.
                 if (bMakeChanges && EntryID.Length == 0) { // if EntryID is blank, it means we are adding a new item/row to the tree

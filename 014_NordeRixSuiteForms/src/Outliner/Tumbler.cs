@@ -285,44 +285,44 @@ namespace NordeRixSuiteForms.Outliner
 			for (long i=5; i<c_nTestTumblers; ++i)
 			{
 				Console.Write("Loop {0} ", i);
-				Int32 num1=random.Next((Int32)i);
-				Int32 num2=random.Next(99);
+				Int32 position=random.Next((Int32)i);
+				Int32 roll=random.Next(99);
 
 				// 10% chance to collapse the array else 90% chance to expand it
 				// note that the random number result range is 0 to range but
 				// exclusive of the range.
-				if (num2<10)
+				if (roll<10)
 				{
-					Tumblers[num1]="";
-					for (int j=num1; j<i; ++j) Tumblers[j]=Tumblers[j+1];
+					Tumblers[position]="";
+					for (int j=position; j<i; ++j) Tumblers[j]=Tumblers[j+1];
 					i-=2;
 				}else
 				{
-					if (num1==i)
+					if (position==i)
 					{
 						Console.Write("Append to .{0}: ", Tumblers[i-1].ToString());
-						Tumblers[num1]=TumblerSplit(Tumblers[i-1], "");
+						Tumblers[position]=TumblerSplit(Tumblers[i-1], "");
 					}else
 					{
 						// copy the existing array items out of the way
-						for (int j=(int)i-1; j>=num1; --j)
+						for (int j=(int)i-1; j>=position; --j)
 							Tumblers[j+1]=Tumblers[j];
 					
-						Tumblers[num1]="";
+						Tumblers[position]="";
 
 						// make sure the tumbler does not collide with the last tumber
-						if (num1==0)
+						if (position==0)
 						{
-							Console.Write("Prepending to .{0}: ", Tumblers[num1+1].ToString());
-							Tumblers[num1]=TumblerSplit("", Tumblers[num1+1]);
+							Console.Write("Prepending to .{0}: ", Tumblers[position+1].ToString());
+							Tumblers[position]=TumblerSplit("", Tumblers[position+1]);
 						}else
 						{
-							Console.Write("Splitting between .{0} and .{1}: ", Tumblers[num1-1].ToString(), Tumblers[num1+1].ToString());
-							Tumblers[num1]=TumblerSplit(Tumblers[num1-1], Tumblers[num1+1]);
+							Console.Write("Splitting between .{0} and .{1}: ", Tumblers[position-1].ToString(), Tumblers[position+1].ToString());
+							Tumblers[position]=TumblerSplit(Tumblers[position-1], Tumblers[position+1]);
 						}
 					}
 
-					Console.Write(".{0}\n", Tumblers[num1].ToString());
+					Console.Write(".{0}\n", Tumblers[position].ToString());
 				}
 			}
 		}
