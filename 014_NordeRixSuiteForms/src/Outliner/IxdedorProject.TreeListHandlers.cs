@@ -260,10 +260,9 @@ namespace NordeRixSuiteForms.Outliner
             // We need to know how many bytes are used to describe the header, but
             // this itself could vary depending on how long the numbers turn out to be
             // and what features are in use.
-            string temp = HTML_FORMAT_DESCRIPTION;
             // Formatting with zeros gives a header exactly as long as the real one, since every
             // number is padded to six digits.
-            string header = string.Format(temp, 0, 0, 0, 0);
+            string header = string.Format(HTML_FORMAT_DESCRIPTION, 0, 0, 0, 0);
             int headerBytes = e.GetByteCount(header);
             int prefixBytes = e.GetByteCount(prefix);
             // Byte counts are taken in UTF-8, not in characters, because the header offsets are
@@ -272,11 +271,10 @@ namespace NordeRixSuiteForms.Outliner
             int suffixBytes = e.GetByteCount(suffix);
 
             // Finally build the actual html source text.
-            temp = HTML_FORMAT_DESCRIPTION;
             // With header H, prefix P, details D and suffix S bytes: StartHTML = H, EndHTML =
             // H+P+D+S, StartFragment = H+P and EndFragment = H+P+D. For example, H=105, P=150 and
             // D=400 give a fragment at bytes 255 to 655.
-            string htmlDetailsText = string.Format(temp, headerBytes,
+            string htmlDetailsText = string.Format(HTML_FORMAT_DESCRIPTION, headerBytes,
                 headerBytes + prefixBytes + detailsBytes + suffixBytes,
                 headerBytes + prefixBytes,
                 headerBytes + prefixBytes + detailsBytes) +
