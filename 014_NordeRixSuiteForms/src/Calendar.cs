@@ -214,8 +214,8 @@ namespace NordeRixSuiteForms
       {
         Row r = OutlookHelper.GetItemProperties(entryId, new FieldId[] { MapiFields.Field_PR_SUBJECT, MapiFields.Field_PR_BODY });
         Outlook.AppointmentItem appointmentItem = (Outlook.AppointmentItem)Connect.ApplicationObject.CreateItem(Outlook.OlItemType.olAppointmentItem);
-        appointmentItem.Subject = (string)r.GetField(MapiFields.Field_PR_SUBJECT, "");
-        appointmentItem.Body = (string)r.GetField(MapiFields.Field_PR_BODY, "");
+        appointmentItem.Subject = r.GetField(MapiFields.Field_PR_SUBJECT, "");
+        appointmentItem.Body = r.GetField(MapiFields.Field_PR_BODY, "");
         DateTime dt = DateTime.Now;
         // Drops minutes and seconds, then rounds up to the next full hour when minutes remain. At
         // 14:20 the start is 15:00 and the end is 16:00; at 14:00:40 the start is 14:00 and the

@@ -507,7 +507,7 @@ namespace NordeRixSuiteForms
                 Microsoft.Office.Interop.Outlook.MAPIFolder folder = null;
                 try
                 {
-                    folder = (Microsoft.Office.Interop.Outlook.MAPIFolder)Connect.OutlookNamespace.GetFolderFromID(value, null);
+                    folder = Connect.OutlookNamespace.GetFolderFromID(value, null);
                 }
                 catch
                 {
@@ -563,7 +563,7 @@ namespace NordeRixSuiteForms
             Microsoft.Office.Interop.Outlook.MAPIFolder tasksFolder = null;
             try
             {
-                tasksFolder = (Microsoft.Office.Interop.Outlook.MAPIFolder)Connect.OutlookNamespace.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderTasks);
+                tasksFolder = Connect.OutlookNamespace.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderTasks);
                 tasksStoreID = tasksFolder.StoreID;
             }
             finally
@@ -657,12 +657,12 @@ namespace NordeRixSuiteForms
             if (bDefer)
             {
                 this.FolderItemList.DeferUpdate = bDefer;
-                this.FolderItemList.Folder = (object)""; // turn off the sticky selection
+                this.FolderItemList.Folder = ""; // turn off the sticky selection
             }
             else
             {
-                this.FolderItemList.Folder = (object)m_strDeferredFolder;
-                this.FolderItemList.View = (object)m_strDeferredView;
+                this.FolderItemList.Folder = m_strDeferredFolder;
+                this.FolderItemList.View = m_strDeferredView;
                 this.FolderItemList.DeferUpdate = bDefer;                   // the deferred operations will kick in here
                 this.FolderItemList.ForceUpdate();
             }
@@ -739,7 +739,7 @@ namespace NordeRixSuiteForms
 
             if (folder == null)
             {
-                Microsoft.Office.Interop.Outlook.Explorer explorer = (Microsoft.Office.Interop.Outlook.Explorer)
+                Microsoft.Office.Interop.Outlook.Explorer explorer =
                     Connect.ApplicationObject.ActiveExplorer();
                 folder = explorer.CurrentFolder;
                 ObjInfo.CleanlyReleaseComObject(explorer);
@@ -756,7 +756,7 @@ namespace NordeRixSuiteForms
             m_strDeferredView = GetDefaultView(folder);
             try
             {
-                FolderItemList.Folder = (object)strFolderPath;         
+                FolderItemList.Folder = strFolderPath;         
             }
             catch (System.Exception ex)
             {
@@ -768,21 +768,21 @@ namespace NordeRixSuiteForms
                 // Otherwise the list is emptied, and the deferred folder cleared so DeferViewCtl
                 // does not apply the failing path again.
                 m_strDeferredFolder = "";
-                FolderItemList.Folder = (object)"";
+                FolderItemList.Folder = "";
             }
             // The view falls back in steps: the type's default view, then a fixed mail view, then,
             // if a folder is set, the control's current view through an empty name; a final
             // failure is ignored.
             try
             {
-                FolderItemList.View = (object)m_strDeferredView;        
+                FolderItemList.View = m_strDeferredView;        
             }
             catch
             {
                 try
                 {
                     m_strDeferredView = @"Messages with AutoPreview";
-                    FolderItemList.View = (object)m_strDeferredView;    // Attempt to just display with a different view
+                    FolderItemList.View = m_strDeferredView;    // Attempt to just display with a different view
                 }
                 catch (System.Exception ex)
                 {
@@ -792,7 +792,7 @@ namespace NordeRixSuiteForms
                         if (FolderItemList.Folder != "")
                         {
                             m_strDeferredView = "";
-                            FolderItemList.View = (object)m_strDeferredView;    // Attempt to just display with the current view
+                            FolderItemList.View = m_strDeferredView;    // Attempt to just display with the current view
                         }
                     }
                     catch { }
@@ -827,7 +827,7 @@ namespace NordeRixSuiteForms
         {
             if (folder == null)
             {
-                Microsoft.Office.Interop.Outlook.Explorer explorer = (Microsoft.Office.Interop.Outlook.Explorer)
+                Microsoft.Office.Interop.Outlook.Explorer explorer =
                     Connect.ApplicationObject.ActiveExplorer();
                 folder = explorer.CurrentFolder;
                 ObjInfo.CleanlyReleaseComObject(explorer);
@@ -837,7 +837,7 @@ namespace NordeRixSuiteForms
 
             string strFolderPath = folder.FolderPath;
             m_strFolderPath = strFolderPath;
-            FolderItemList.Folder = (object)strFolderPath;
+            FolderItemList.Folder = strFolderPath;
         }
 
         /// <summary>
@@ -1199,7 +1199,7 @@ namespace NordeRixSuiteForms
                             // The first e-mail display string is read through MAPI; a missing
                             // value becomes an empty string.
                             Row mailRow = mProp.GetProps(new ColumnMap(true, MapiFields.Field_Contact_EMail1_Display));
-                            strEmail = (string)mailRow.GetField(MapiFields.Field_Contact_EMail1_Display, @"");
+                            strEmail = mailRow.GetField(MapiFields.Field_Contact_EMail1_Display, @"");
                         }
 
                         string strName = contactItem.FullName;
@@ -1224,7 +1224,7 @@ namespace NordeRixSuiteForms
                         // Unset start dates show as None, others as a long date.
                         string strStart = (!dt.Equals(OutlookHelper.NULL_DATE)) ? journalItem.Start.ToLongDateString() : "None";
                         // Duration is taken as minutes; 90 becomes a TimeSpan shown as 01:30:00.
-                        TimeSpan ts = new TimeSpan(0, 0, (int)journalItem.Duration, 0, 0);
+                        TimeSpan ts = new TimeSpan(0, 0, journalItem.Duration, 0, 0);
                         string strDuration = ts.ToString();
                         preview = preview.Replace(@"FCSubject", strSubject);
                         preview = preview.Replace(@"FCEntryType", strEntryType);
@@ -1247,10 +1247,10 @@ namespace NordeRixSuiteForms
                         try
                         {
                             Row cols = props.GetProps(new ColumnMap(true, MapiFields.Field_PR_SENDER_NAME, MapiFields.Field_Appointment_StartTime, MapiFields.Field_Appointment_Location, MapiFields.Field_Suppress_Attachment_Paperclip));
-                            strFrom = (string)cols.GetField(MapiFields.Field_PR_SENDER_NAME, @"");
-                            strWhen = (string)cols.GetField(MapiFields.Field_Appointment_StartTime, @"");
-                            strLocation = (string)cols.GetField(MapiFields.Field_Appointment_Location, @"");
-                            bool suppressAttachmentPaperClip = (bool)cols.GetField(MapiFields.Field_Suppress_Attachment_Paperclip, false);
+                            strFrom = cols.GetField(MapiFields.Field_PR_SENDER_NAME, @"");
+                            strWhen = cols.GetField(MapiFields.Field_Appointment_StartTime, @"");
+                            strLocation = cols.GetField(MapiFields.Field_Appointment_Location, @"");
+                            bool suppressAttachmentPaperClip = cols.GetField(MapiFields.Field_Suppress_Attachment_Paperclip, false);
                             if (meetingItem.Attachments.Count > 0 && !suppressAttachmentPaperClip)
                             {
                                 for (int index = 1; index <= meetingItem.Attachments.Count; index++)
@@ -1294,10 +1294,10 @@ namespace NordeRixSuiteForms
                         try
                         {
                             Row cols = props.GetProps(new ColumnMap(true, MapiFields.Field_PR_SENDER_NAME, MapiFields.Field_PR_DISPLAY_TO, MapiFields.Field_PR_DISPLAY_CC, MapiFields.Field_Suppress_Attachment_Paperclip));
-                            strSender = (string)cols.GetField(MapiFields.Field_PR_SENDER_NAME, @"");
-                            strTo = (string)cols.GetField(MapiFields.Field_PR_DISPLAY_TO, @"");
-                            strCc = (string)cols.GetField(MapiFields.Field_PR_DISPLAY_CC, @"");
-                            bool suppressAttachmentPaperClip = (bool)cols.GetField(MapiFields.Field_Suppress_Attachment_Paperclip, false);
+                            strSender = cols.GetField(MapiFields.Field_PR_SENDER_NAME, @"");
+                            strTo = cols.GetField(MapiFields.Field_PR_DISPLAY_TO, @"");
+                            strCc = cols.GetField(MapiFields.Field_PR_DISPLAY_CC, @"");
+                            bool suppressAttachmentPaperClip = cols.GetField(MapiFields.Field_Suppress_Attachment_Paperclip, false);
                             if (mailItem.Attachments.Count > 0 && !suppressAttachmentPaperClip)
                             {
                                 for (int index = 1; index <= mailItem.Attachments.Count; index++)
@@ -1336,16 +1336,16 @@ namespace NordeRixSuiteForms
                             // reports get a summary; other report classes leave preview empty, so
                             // the header stays cleared.
                             Row cols = props.GetProps(new ColumnMap(true, MapiFields.Field_PR_MESSAGE_CLASS, MapiFields.Field_PR_SENDER_NAME, MapiFields.Field_PR_CLIENT_SUBMIT_TIME, MapiFields.Field_PR_DISPLAY_TO, MapiFields.Field_PR_DELIVERYREPORT_DISPLAY_TO));
-                            string messageClass = (string)cols.GetField(MapiFields.Field_PR_MESSAGE_CLASS, @"");
+                            string messageClass = cols.GetField(MapiFields.Field_PR_MESSAGE_CLASS, @"");
                             if (messageClass == @"REPORT.IPM.Note.IPNNRN" || messageClass == @"REPORT.IPM.Note.IPNRN" ||
                                 messageClass == @"REPORT.IPM.Note.DR" || messageClass == @"REPORT.IPM.Note.NDR")
                             {
                                 string strSubject = reportItem.Subject;
-                                string strSender = (string)cols.GetField(MapiFields.Field_PR_SENDER_NAME, @"");
+                                string strSender = cols.GetField(MapiFields.Field_PR_SENDER_NAME, @"");
                                 // A missing submit time falls back to the current time. The
                                 // weekday uses invariant three-letter names, while date and time
                                 // follow the current culture.
-                                DateTime utcSent = (DateTime)cols.GetField(MapiFields.Field_PR_CLIENT_SUBMIT_TIME, DateTime.UtcNow);
+                                DateTime utcSent = cols.GetField(MapiFields.Field_PR_CLIENT_SUBMIT_TIME, DateTime.UtcNow);
                                 DateTime sent = utcSent.ToLocalTime();
                                 string strDate = sent.ToString("ddd", System.Globalization.DateTimeFormatInfo.InvariantInfo) +
                                                  " " + sent.ToShortDateString() + " " + sent.ToShortTimeString();
@@ -1355,11 +1355,11 @@ namespace NordeRixSuiteForms
                                 // the plain display-to.
                                 if (messageClass.EndsWith(@"DR"))
                                 {
-                                    strTo = (string)cols.GetField(MapiFields.Field_PR_DELIVERYREPORT_DISPLAY_TO, @"");
+                                    strTo = cols.GetField(MapiFields.Field_PR_DELIVERYREPORT_DISPLAY_TO, @"");
                                 }
                                 else
                                 {
-                                    strTo = (string)cols.GetField(MapiFields.Field_PR_DISPLAY_TO, @"");
+                                    strTo = cols.GetField(MapiFields.Field_PR_DISPLAY_TO, @"");
                                 }
                                 preview = preview.Replace(@"FCSubject", strSubject);
                                 preview = preview.Replace(@"FCFrom", strSender);
@@ -1522,17 +1522,17 @@ namespace NordeRixSuiteForms
                                     MapiFields.Field_PR_ORIGINAL_DELIVERY_TIME,
                                     MapiFields.Field_PR_DISPLAY_TO));
 
-                            String szMsgClass = (string)mailRow.GetField(MapiFields.Field_PR_MESSAGE_CLASS, @"");
+                            String szMsgClass = mailRow.GetField(MapiFields.Field_PR_MESSAGE_CLASS, @"");
                             // Read notice: the report time falls back to the delivery time, which
                             // itself falls back to the current time.
                             if (szMsgClass == @"REPORT.IPM.Note.IPNRN")
                             {
-                                DateTime utcSubmit = (DateTime)mailRow.GetField(MapiFields.Field_PR_ORIGINAL_SUBMIT_TIME, DateTime.UtcNow);
+                                DateTime utcSubmit = mailRow.GetField(MapiFields.Field_PR_ORIGINAL_SUBMIT_TIME, DateTime.UtcNow);
                                 string strOriginalSubmit = DateTimeToString(utcSubmit.ToLocalTime());
-                                string strSubject = (string)mailRow.GetField(MapiFields.Field_PR_ORIGINAL_SUBJECT, @"");
-                                string strDisplayTo = (string)mailRow.GetField(MapiFields.Field_PR_ORIGINAL_DISPLAY_TO, @"");
-                                DateTime utcDeliver = (DateTime)mailRow.GetField(MapiFields.Field_PR_DELIVER_TIME, DateTime.UtcNow);
-                                DateTime utcReport = (DateTime)mailRow.GetField(MapiFields.Field_PR_REPORT_TIME, utcDeliver);
+                                string strSubject = mailRow.GetField(MapiFields.Field_PR_ORIGINAL_SUBJECT, @"");
+                                string strDisplayTo = mailRow.GetField(MapiFields.Field_PR_ORIGINAL_DISPLAY_TO, @"");
+                                DateTime utcDeliver = mailRow.GetField(MapiFields.Field_PR_DELIVER_TIME, DateTime.UtcNow);
+                                DateTime utcReport = mailRow.GetField(MapiFields.Field_PR_REPORT_TIME, utcDeliver);
                                 string strReport = DateTimeToString(utcReport.ToLocalTime());
                                 if (strDisplayTo == null) strDisplayTo = "";
                                 ItemPreview.BodyRTF = "Your message\n\n\tTo:\t" + strDisplayTo +
@@ -1542,12 +1542,12 @@ namespace NordeRixSuiteForms
                             }
                             else if (szMsgClass == @"REPORT.IPM.Note.IPNNRN")
                             {
-                                DateTime utcSubmit = (DateTime)mailRow.GetField(MapiFields.Field_PR_ORIGINAL_SUBMIT_TIME, DateTime.UtcNow);
+                                DateTime utcSubmit = mailRow.GetField(MapiFields.Field_PR_ORIGINAL_SUBMIT_TIME, DateTime.UtcNow);
                                 string strOriginalSubmit = DateTimeToString(utcSubmit.ToLocalTime());
-                                string strSubject = (string)mailRow.GetField(MapiFields.Field_PR_ORIGINAL_SUBJECT, @"");
-                                string strDisplayTo = (string)mailRow.GetField(MapiFields.Field_PR_ORIGINAL_DISPLAY_TO, @"");
-                                DateTime utcDeliver = (DateTime)mailRow.GetField(MapiFields.Field_PR_DELIVER_TIME, DateTime.UtcNow);
-                                DateTime utcReport = (DateTime)mailRow.GetField(MapiFields.Field_PR_ORIGINAL_DELIVERY_TIME, utcDeliver);
+                                string strSubject = mailRow.GetField(MapiFields.Field_PR_ORIGINAL_SUBJECT, @"");
+                                string strDisplayTo = mailRow.GetField(MapiFields.Field_PR_ORIGINAL_DISPLAY_TO, @"");
+                                DateTime utcDeliver = mailRow.GetField(MapiFields.Field_PR_DELIVER_TIME, DateTime.UtcNow);
+                                DateTime utcReport = mailRow.GetField(MapiFields.Field_PR_ORIGINAL_DELIVERY_TIME, utcDeliver);
                                 string strReport = DateTimeToString(utcReport.ToLocalTime());
                                 if (strDisplayTo == null) strDisplayTo = "";
                                 ItemPreview.BodyRTF = "Your message\n\n\tTo:\t" + strDisplayTo +
@@ -1557,13 +1557,13 @@ namespace NordeRixSuiteForms
                             }
                             else if (szMsgClass == @"REPORT.IPM.Note.DR")
                             {
-                                DateTime utcSubmit = (DateTime)mailRow.GetField(MapiFields.Field_PR_ORIGINAL_SUBMIT_TIME, DateTime.UtcNow);
+                                DateTime utcSubmit = mailRow.GetField(MapiFields.Field_PR_ORIGINAL_SUBMIT_TIME, DateTime.UtcNow);
                                 string strOriginalSubmit = DateTimeToString(utcSubmit.ToLocalTime());
-                                string strSubject = (string)mailRow.GetField(MapiFields.Field_PR_ORIGINAL_SUBJECT, @"");
-                                string strOriginalTo = (string)mailRow.GetField(MapiFields.Field_PR_ORIGINAL_DISPLAY_TO, @"");
-                                DateTime utcDeliver = (DateTime)mailRow.GetField(MapiFields.Field_PR_DELIVER_TIME, DateTime.UtcNow);
+                                string strSubject = mailRow.GetField(MapiFields.Field_PR_ORIGINAL_SUBJECT, @"");
+                                string strOriginalTo = mailRow.GetField(MapiFields.Field_PR_ORIGINAL_DISPLAY_TO, @"");
+                                DateTime utcDeliver = mailRow.GetField(MapiFields.Field_PR_DELIVER_TIME, DateTime.UtcNow);
                                 string strDelivered = DateTimeToString(utcDeliver.ToLocalTime());
-                                string strDeliverTo = (string)mailRow.GetField(MapiFields.Field_PR_DISPLAY_TO, @"");
+                                string strDeliverTo = mailRow.GetField(MapiFields.Field_PR_DISPLAY_TO, @"");
                                 if (strDeliverTo == null) strDeliverTo = "";
                                 if (strOriginalTo == null) strOriginalTo = "";
                                 ItemPreview.BodyRTF = "Your message\n\n\tTo:\t" + strOriginalTo +
@@ -1573,10 +1573,10 @@ namespace NordeRixSuiteForms
                             }
                             else if (szMsgClass == @"REPORT.IPM.Note.NDR")
                             {
-                                DateTime utcSubmit = (DateTime)mailRow.GetField(MapiFields.Field_PR_ORIGINAL_SUBMIT_TIME, DateTime.UtcNow);
+                                DateTime utcSubmit = mailRow.GetField(MapiFields.Field_PR_ORIGINAL_SUBMIT_TIME, DateTime.UtcNow);
                                 string strOriginalSubmit = DateTimeToString(utcSubmit.ToLocalTime());
-                                string strSubject = (string)mailRow.GetField(MapiFields.Field_PR_ORIGINAL_SUBJECT, @"");
-                                string strTo = (string)mailRow.GetField(MapiFields.Field_PR_DISPLAY_TO, @"");
+                                string strSubject = mailRow.GetField(MapiFields.Field_PR_ORIGINAL_SUBJECT, @"");
+                                string strTo = mailRow.GetField(MapiFields.Field_PR_DISPLAY_TO, @"");
                                 if (strTo == null) strTo = "";
                                 ItemPreview.BodyRTF = "Your message did not reach some or all of the intended recipients.\n\n\tSubject:\t" + strSubject +
                                     "\n\tSent:\t" + strOriginalSubmit +
@@ -1821,7 +1821,7 @@ namespace NordeRixSuiteForms
             {
                 Row propsRow = mMessage.GetProps(new ColumnMap(true, MapiFields.Field_QuadeLin_Infinote, MapiFields.Field_PR_SUBJECT));
                 {
-                    infinoteTitle = (string)propsRow.GetField(MapiFields.Field_PR_SUBJECT, "");
+                    infinoteTitle = propsRow.GetField(MapiFields.Field_PR_SUBJECT, "");
                     // A missing property defaults to a new empty TempBlob, which the length test
                     // then treats as a blank note.
                     Blob outBlob = (Blob)propsRow.GetField(MapiFields.Field_QuadeLin_Infinote, (object)new TempBlob());
@@ -1833,7 +1833,7 @@ namespace NordeRixSuiteForms
                         if (tempBlob == null)
                         {
                             tempBlob = new TempBlob();
-                            outBlob.CopyTo((Blob)tempBlob);
+                            outBlob.CopyTo(tempBlob);
                         }
                         fFileName = tempBlob.Detach();
                         this.fScribbleDocument = new Garviria.OnCourse.Ink.Document();
@@ -1860,7 +1860,7 @@ namespace NordeRixSuiteForms
                     // Margins become the graphics origin; PrintPage removes that offset and
                     // applies it again in its own units.
                     printDocument1.OriginAtMargins = true;
-                    if (printDialog1.ShowDialog((IWin32Window)this) == System.Windows.Forms.DialogResult.OK)
+                    if (printDialog1.ShowDialog(this) == System.Windows.Forms.DialogResult.OK)
                     {
                         this.fPrintPhysicalRectangles.Clear();
                         // FromPage is 1-based and the page index 0-based, so printing pages 2 to 4
@@ -1874,7 +1874,7 @@ namespace NordeRixSuiteForms
                         }
                         catch (System.Exception ex)
                         {
-                            MessageBox.Show((IWin32Window)this, ex.Message, "Error Printing Infinote", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                            MessageBox.Show(this, ex.Message, "Error Printing Infinote", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
                         }
                     }
                 }
@@ -1959,19 +1959,19 @@ namespace NordeRixSuiteForms
             Rectangle rectangle = physicalRectangle[this.fPrintRectangle];
             Rectangle adjustedSize1 = this.GetAdjustedSize(this.fScribbleDocument.Pages[this.fCurrentPageNumber], bounds);
             System.Drawing.Drawing2D.GraphicsState gstate = e.Graphics.Save();
-            float num = (float)adjustedSize1.Width / (float)rectangle.Width;
+            float num = (float)adjustedSize1.Width / rectangle.Width;
             // The existing offset is removed, then applied again after switching to pixels and
             // scaling, converted by 25.4 and combined with the adjusted origin; dividing by num
             // offsets the scale that the prepended translation passes through.
             SizeF sizeF = new SizeF(e.Graphics.Transform.OffsetX, e.Graphics.Transform.OffsetY);
             e.Graphics.TranslateTransform(-sizeF.Width, -sizeF.Height);
             if (header > 0 && this.fCurrentPageNumber == 0 && this.fPrintRectangle == 0)
-                sizeF.Height += (float)header;
+                sizeF.Height += header;
             e.Graphics.PageUnit = GraphicsUnit.Pixel;
             e.Graphics.ScaleTransform(e.Graphics.DpiX / 2540f * num, e.Graphics.DpiY / 2540f * num);
             e.Graphics.TranslateTransform((sizeF.Width * 25.4f + adjustedSize1.X) / num, (sizeF.Height * 25.4f + adjustedSize1.Y) / num, System.Drawing.Drawing2D.MatrixOrder.Prepend);
             // Shifts up by the slice's top so the slice starts at the top of the sheet.
-            e.Graphics.TranslateTransform(0f, (float)(-rectangle.Top));
+            e.Graphics.TranslateTransform(0f, -rectangle.Top);
             renderer.Draw(e.Graphics, this.fCurrentPageNumber, rectangle, this.fScribbleDocument.Pages[this.fCurrentPageNumber].Size);
             e.Graphics.Restore(gstate);
             // Moves to the next slice; past the last one, moves to the first slice of the next

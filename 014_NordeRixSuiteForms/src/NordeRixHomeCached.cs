@@ -466,13 +466,13 @@ namespace NordeRixSuiteForms {
             MAPIFolder folder = null;
 
             try {
-                folder = ((NameSpace)Connect.OutlookNamespace).GetFolderFromID(EntryID, null);
+                folder = Connect.OutlookNamespace.GetFolderFromID(EntryID, null);
                 return folder;
             } catch {
                 if (nButton == 1) {
-                    folder = ((NameSpace)Connect.OutlookNamespace).GetDefaultFolder(OlDefaultFolders.olFolderInbox);
+                    folder = Connect.OutlookNamespace.GetDefaultFolder(OlDefaultFolders.olFolderInbox);
                 } else {
-                    folder = ((NameSpace)Connect.OutlookNamespace).GetDefaultFolder(OlDefaultFolders.olFolderInbox);
+                    folder = Connect.OutlookNamespace.GetDefaultFolder(OlDefaultFolders.olFolderInbox);
                     folder = (MAPIFolder)folder.Parent;
                     folder = folder.Folders["QuadeLin"];
                 }
@@ -970,14 +970,14 @@ namespace NordeRixSuiteForms {
         /// </summary>
         private void BottomToolbar_ButtonDropDown(object sender, System.Windows.Forms.ToolBarButtonClickEventArgs e) {
             if (e.Button == this.FolderButton1) {
-                Microsoft.Office.Interop.Outlook.MAPIFolder folder = ((NameSpace)Connect.OutlookNamespace).PickFolder();
+                Microsoft.Office.Interop.Outlook.MAPIFolder folder = Connect.OutlookNamespace.PickFolder();
                 if (folder != null) {
                     this.m_strFolderID1 = folder.EntryID;
                     this.m_nActiveFolderButton = 1;
                     this.SetFolder(folder, FolderButton1, true, false);
                 }
             } else if (e.Button == this.FolderButton2) {
-                Microsoft.Office.Interop.Outlook.MAPIFolder folder = ((NameSpace)Connect.OutlookNamespace).PickFolder();
+                Microsoft.Office.Interop.Outlook.MAPIFolder folder = Connect.OutlookNamespace.PickFolder();
                 if (folder != null) {
                     this.m_strFolderID2 = folder.EntryID;
                     this.m_nActiveFolderButton = 2;
@@ -1105,7 +1105,7 @@ namespace NordeRixSuiteForms {
                     this.m_strFolderID1 = folder1.EntryID;
                     this.SetFolder(folder1, this.FolderButton1, this.m_nActiveFolderButton == 1, true);
                 } catch {
-                    MAPIFolder folder = ((NameSpace)Connect.OutlookNamespace).GetDefaultFolder(OlDefaultFolders.olFolderInbox);
+                    MAPIFolder folder = Connect.OutlookNamespace.GetDefaultFolder(OlDefaultFolders.olFolderInbox);
                     this.m_strFolderID1 = folder.EntryID;
                     this.SetFolder(folder, this.FolderButton1, this.m_nActiveFolderButton == 1, false);
                 }
@@ -1115,7 +1115,7 @@ namespace NordeRixSuiteForms {
                     this.m_strFolderID2 = folder2.EntryID;
                     this.SetFolder(folder2, this.FolderButton2, this.m_nActiveFolderButton == 2, true);
                 } catch {
-                    MAPIFolder folder = ((NameSpace)Connect.OutlookNamespace).GetDefaultFolder(OlDefaultFolders.olFolderInbox);
+                    MAPIFolder folder = Connect.OutlookNamespace.GetDefaultFolder(OlDefaultFolders.olFolderInbox);
                     this.m_strFolderID2 = folder.EntryID;
                     this.SetFolder(folder, this.FolderButton2, this.m_nActiveFolderButton == 2, false);
                 }
@@ -1231,7 +1231,7 @@ namespace NordeRixSuiteForms {
             int count = oSelection.Count;
             appts = new AppointmentItem[count];
             for (int i=1;i<=count;i++) {
-                Microsoft.Office.Interop.Outlook.AppointmentItem appt = (Microsoft.Office.Interop.Outlook.AppointmentItem)(Microsoft.Office.Interop.Outlook.AppointmentItem)oSelection[i];
+                Microsoft.Office.Interop.Outlook.AppointmentItem appt = (Microsoft.Office.Interop.Outlook.AppointmentItem)oSelection[i];
                 appts[i-1] = appt;
                 string s = appt.Subject.ToString();
 
@@ -1329,13 +1329,13 @@ namespace NordeRixSuiteForms {
 
                 // check for dragged tasks
                 string[] itemArray = null;
-                MAPIFolder folder = ((NameSpace)Connect.OutlookNamespace).GetDefaultFolder(OlDefaultFolders.olFolderTasks);
+                MAPIFolder folder = Connect.OutlookNamespace.GetDefaultFolder(OlDefaultFolders.olFolderTasks);
                 // GetFCTaskDataObject fills itemArray with task entry IDs when the drag carries
                 // them for the default task store.
                 if (HomePageHelper.GetFCTaskDataObject(e.Data, ref itemArray, folder.StoreID)) {
                     if (bDrop) {
                         foreach (string strItemId in itemArray) {
-                            TaskItem pOneTask = (TaskItem)((NameSpace)Connect.OutlookNamespace).GetItemFromID(strItemId, folder.StoreID);
+                            TaskItem pOneTask = (TaskItem)Connect.OutlookNamespace.GetItemFromID(strItemId, folder.StoreID);
                             // The new due date is the dropped day at the task's start time. When a
                             // start is set, the start-to-due span is kept. For example, a start 2
                             // days before the due date becomes 2 days before the new due date.
@@ -1482,15 +1482,15 @@ namespace NordeRixSuiteForms {
         // extra drop container
         private System.Windows.Forms.DragDropEffects DragApptPanelHelper_Drag(object sender, bool bDrop, System.Windows.Forms.DragEventArgs e) {
             string[] itemArray = null;
-            MAPIFolder folder = ((NameSpace)Connect.OutlookNamespace).GetDefaultFolder(OlDefaultFolders.olFolderTasks);
+            MAPIFolder folder = Connect.OutlookNamespace.GetDefaultFolder(OlDefaultFolders.olFolderTasks);
 
             if (HomePageHelper.GetFCTaskDataObject(e.Data, ref itemArray, folder.StoreID)) {
                 if (bDrop) {
                     foreach (string strItemId in itemArray) {
                         Garviria.Data.Row row = OutlookHelper.GetItemProperties(strItemId, new FieldId[] {MapiFields.Field_PR_SUBJECT, MapiFields.Field_PR_BODY});
-                        AppointmentItem pOneAppt = (AppointmentItem)((Outlook.Application)Connect.ApplicationObject).CreateItem(OlItemType.olAppointmentItem);
-                        pOneAppt.Subject = (string)row.GetField(MapiFields.Field_PR_SUBJECT, "");
-                        pOneAppt.Body = (string)row.GetField(MapiFields.Field_PR_BODY, "");
+                        AppointmentItem pOneAppt = (AppointmentItem)Connect.ApplicationObject.CreateItem(OlItemType.olAppointmentItem);
+                        pOneAppt.Subject = row.GetField(MapiFields.Field_PR_SUBJECT, "");
+                        pOneAppt.Body = row.GetField(MapiFields.Field_PR_BODY, "");
                         System.DateTime thedate = System.DateTime.Now;
                         System.DateTime newTime = new System.DateTime(thedate.Year, thedate.Month, thedate.Day, thedate.Hour, 0, 0, 0);
                         if (thedate.Minute > 0) newTime = newTime.AddHours(1);
@@ -1524,12 +1524,12 @@ namespace NordeRixSuiteForms {
         /// </summary>
         private System.Windows.Forms.DragDropEffects DragEmailPanelHelper_Drag(object sender, bool bDrop, System.Windows.Forms.DragEventArgs e) {
             string[] itemArray = null;
-            MAPIFolder folder = ((NameSpace)Connect.OutlookNamespace).GetDefaultFolder(OlDefaultFolders.olFolderTasks);
+            MAPIFolder folder = Connect.OutlookNamespace.GetDefaultFolder(OlDefaultFolders.olFolderTasks);
 
             if (HomePageHelper.GetFCTaskDataObject(e.Data, ref itemArray, folder.StoreID)) {
                 if (bDrop) {
                     foreach (string strItemId in itemArray) {
-                        TaskItem pOneTask = (TaskItem)((NameSpace)Connect.OutlookNamespace).GetItemFromID(strItemId, folder.StoreID);
+                        TaskItem pOneTask = (TaskItem)Connect.OutlookNamespace.GetItemFromID(strItemId, folder.StoreID);
                         this.ListAndPreview.DropNewItem(pOneTask.Subject, HomePageHelper.BodyHeaderOfTask(pOneTask));
                     }
                     return System.Windows.Forms.DragDropEffects.Copy;
@@ -1558,12 +1558,12 @@ namespace NordeRixSuiteForms {
         /// </summary>
         public System.Windows.Forms.DragDropEffects DailyNoteHelper_Drag(object sender, bool bDrop, ref System.Windows.Forms.DragEventArgs e) {
             string[] itemArray = null;
-            MAPIFolder folder = ((NameSpace)Connect.OutlookNamespace).GetDefaultFolder(OlDefaultFolders.olFolderTasks);
+            MAPIFolder folder = Connect.OutlookNamespace.GetDefaultFolder(OlDefaultFolders.olFolderTasks);
 
             if (HomePageHelper.GetFCTaskDataObject(e.Data, ref itemArray, folder.StoreID)) {
                 if (bDrop) {
                     foreach (string strItemId in itemArray) {
-                        TaskItem pOneTask = (TaskItem)((NameSpace)Connect.OutlookNamespace).GetItemFromID(strItemId, folder.StoreID);
+                        TaskItem pOneTask = (TaskItem)Connect.OutlookNamespace.GetItemFromID(strItemId, folder.StoreID);
                         this.DailyNote.BodyText = HomePageHelper.BodyHeaderOfTask(pOneTask);
                     }
                     return System.Windows.Forms.DragDropEffects.Copy;

@@ -45,7 +45,7 @@ namespace NordeRixSuiteForms
       using (Garviria.Mapi.Message m = (Garviria.Mapi.Message)Connect.MessageStore.OpenEntry(OutlookHelper.GetByteEntryID(m_entryID), Garviria.Mapi.AccessFlags.Write))
       {
         Garviria.Data.Row r = m.GetProps(new Garviria.Data.ColumnMap(true, Garviria.Mapi.MapiFields.Field_PR_PARENT_ENTRYID));
-        m_parentID = OutlookHelper.GetStringEntryID((byte[])r.GetField(Garviria.Mapi.MapiFields.Field_PR_PARENT_ENTRYID, new byte[] { }));
+        m_parentID = OutlookHelper.GetStringEntryID(r.GetField(Garviria.Mapi.MapiFields.Field_PR_PARENT_ENTRYID, new byte[] { }));
       }
       }
       catch
@@ -70,7 +70,7 @@ namespace NordeRixSuiteForms
         using (Garviria.Mapi.Message m = (Garviria.Mapi.Message)Connect.MessageStore.OpenEntry(OutlookHelper.GetByteEntryID(m_entryID), Garviria.Mapi.AccessFlags.Write))
         {
           Garviria.Data.Row r = m.GetProps(new Garviria.Data.ColumnMap(true, Garviria.Mapi.MapiFields.Field_PR_PARENT_ENTRYID));
-          parent = OutlookHelper.GetStringEntryID((byte[])r.GetField(Garviria.Mapi.MapiFields.Field_PR_PARENT_ENTRYID, new byte[] { }));
+          parent = OutlookHelper.GetStringEntryID(r.GetField(Garviria.Mapi.MapiFields.Field_PR_PARENT_ENTRYID, new byte[] { }));
         }
       }
       catch {}

@@ -517,7 +517,7 @@ namespace NordeRixSuiteForms
 			using (MapiProp mp = OutlookHelper.GetMapiPropFromOutlookObject(obj))
 			{
 				Row row = mp.GetProps(new ColumnMap(true, MapiFields.Field_PR_BODY));
-				return (string)row.GetField(MapiFields.Field_PR_BODY, "");
+				return row.GetField(MapiFields.Field_PR_BODY, "");
 			}
 		}
 

@@ -629,8 +629,8 @@ namespace NordeRixSuiteForms {
 						MapiFields.Field_PR_BODY);
 
 					AppointmentItem item = (AppointmentItem)Connect.ApplicationObject.CreateItem(OlItemType.olAppointmentItem);
-					item.Subject = (string)properties.GetField(MapiFields.Field_PR_SUBJECT, "");
-					item.Body = (string)properties.GetField(MapiFields.Field_PR_BODY, "");
+					item.Subject = properties.GetField(MapiFields.Field_PR_SUBJECT, "");
+					item.Body = properties.GetField(MapiFields.Field_PR_BODY, "");
 
 					System.DateTime now = System.DateTime.Now;
 					System.DateTime nowAnHourBetter = new System.DateTime(

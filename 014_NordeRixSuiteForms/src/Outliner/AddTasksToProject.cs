@@ -60,8 +60,8 @@ namespace NordeRixSuiteForms.Outliner
 				fTaskList.BeginUpdate();
 				foreach (Row row in helper.GetItems(query))
 				{
-					string subject = (string)row.GetField(MapiFields.Field_PR_SUBJECT, "");
-					DateTime due = (DateTime)row.GetField(MapiFields.Field_Task_DateDue, OutlookHelper.NULL_DATE);
+					string subject = row.GetField(MapiFields.Field_PR_SUBJECT, "");
+					DateTime due = row.GetField(MapiFields.Field_Task_DateDue, OutlookHelper.NULL_DATE);
 					ListViewItem item = new ListViewItem(subject);
 					item.SubItems.Add(due == OutlookHelper.NULL_DATE ? "None" : due.ToShortDateString());
 					item.Tag = new TaskTag(OutlookHelper.GetGlobalStringEntryID(row));

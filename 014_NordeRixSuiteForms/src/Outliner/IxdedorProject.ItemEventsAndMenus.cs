@@ -102,18 +102,18 @@ namespace NordeRixSuiteForms.Outliner
 				// wins.
 				foreach (Row row in projects)
 				{
-					string subj = (string)row.GetField(MapiFields.Field_PR_SUBJECT, "");
-					string category = (string)row.GetField(MapiFields.Field_QuadeLin_A1, "");
+					string subj = row.GetField(MapiFields.Field_PR_SUBJECT, "");
+					string category = row.GetField(MapiFields.Field_QuadeLin_A1, "");
 					// The flag is stored as a double, so it is unboxed as double before the enum
 					// cast. A stored 2.0 becomes the FlagType member with value 2.
 					TaskHelper.FlagType flag = (TaskHelper.FlagType)(double)row.GetField(MapiFields.Field_QuadeLin_FLAG, 0.0);
-					DateTime start = (DateTime)row.GetField(MapiFields.Field_Task_DateStart, OutlookHelper.NULL_DATE);
-					DateTime due = (DateTime)row.GetField(MapiFields.Field_Task_DateDue, OutlookHelper.NULL_DATE);
+					DateTime start = row.GetField(MapiFields.Field_Task_DateStart, OutlookHelper.NULL_DATE);
+					DateTime due = row.GetField(MapiFields.Field_Task_DateDue, OutlookHelper.NULL_DATE);
 					// Completion is stored as a fraction and converted to a truncated percentage.
 					// For example, 0.456 gives 45.6, which becomes 45.
 					int prog = (int)(100.0 * (double)row.GetField(MapiFields.Field_Task_FractionComplete, 0.0));
 					string id = OutlookHelper.GetGlobalStringEntryID(row);
-					OlTaskStatus status = (OlTaskStatus)(int)row.GetField(MapiFields.Field_Task_Status, 0);
+					OlTaskStatus status = (OlTaskStatus)row.GetField(MapiFields.Field_Task_Status, 0);
 					OutlookHelper.OutlinerType oType = OutlookHelper.OutlinerType.FCTask;
 					try
 					{
@@ -126,13 +126,13 @@ namespace NordeRixSuiteForms.Outliner
 					{
 
 					}
-					string fullpath = (string)row.GetField(MapiFields.Field_QuadeLin_FULLPATH, "");
+					string fullpath = row.GetField(MapiFields.Field_QuadeLin_FULLPATH, "");
 
 					string myid = TaskHelper.GetMyIDFromFullpath(fullpath);
 
-					string sortKey = (string)row.GetField(MapiFields.Field_QuadeLin_SEQUENCE, "");
+					string sortKey = row.GetField(MapiFields.Field_QuadeLin_SEQUENCE, "");
 					
-					string assignedTo = (string)row.GetField(MapiFields.Field_PR_DISPLAY_TO, "");
+					string assignedTo = row.GetField(MapiFields.Field_PR_DISPLAY_TO, "");
 
 					// Any recipient display text marks the task as delegated; an empty string
 					// means the task is the user's own.
@@ -143,11 +143,11 @@ namespace NordeRixSuiteForms.Outliner
 					// user's expand and collapse state. A control with no project open has no tracker.
 					bool expanded = fExpandedStateTracker != null && fExpandedStateTracker[TaskHelper.GetMyIDFromFullpath(fullpath)];
 
-					string owner = (string)row.GetField(MapiFields.Field_PR_SENDER_NAME, "");
+					string owner = row.GetField(MapiFields.Field_PR_SENDER_NAME, "");
 
 					string categories = OutlookHelper.TurnObjectIntoCategoriesString(row.GetField(MapiFields.Field_Categories, null));
 
-					string projectID = (string)row.GetField(MapiFields.Field_QuadeLin_PROJECTID, "");
+					string projectID = row.GetField(MapiFields.Field_QuadeLin_PROJECTID, "");
 
 					taskData = new ProjectTaskData(subj, category, flag, start, due, prog, id, myid, fullpath, oType, status, sortKey, ownership, expanded, owner, categories);
 				}
@@ -654,7 +654,7 @@ namespace NordeRixSuiteForms.Outliner
 		private void OnShowAs(ShowAs showAs)
 		{
 			TreeListNode node = this.treeList.FocusedNode;
-			if (((OutlookHelper.OutlinerType)showAs.OutlinerType) != ((OutlookHelper.OutlinerType)((ProjectTaskData)node.Tag).GetValue(TaskField.Type)))
+			if (showAs.OutlinerType != ((OutlookHelper.OutlinerType)((ProjectTaskData)node.Tag).GetValue(TaskField.Type)))
 			{
 				this.UpdateItem(TaskField.Type, node, showAs.OutlinerType);
 			}

@@ -587,7 +587,7 @@ namespace NordeRixSuiteForms.Outliner
 
             string path = Tumbler.TumblerSplit("", "");
             this.SetWindowState(WindowState.Project);
-            TreeListNode newnode = this.NewNode(null, (string)path);
+            TreeListNode newnode = this.NewNode(null, path);
             this.SetFocusAndSelection(newnode);
 
             this.treeList.ShowEditor();

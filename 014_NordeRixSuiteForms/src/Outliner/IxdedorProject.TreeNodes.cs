@@ -607,24 +607,24 @@ namespace NordeRixSuiteForms.Outliner {
         /// them to InsertNodeInTree.
         /// </summary>
         private TreeListNode NewNode(Garviria.Data.Row row, string newSortKey, TreeListNode parent) {
-            String subject = (String)row.GetField(MapiFields.Field_PR_SUBJECT, "");
-            System.DateTime startDate = (System.DateTime)row.GetField(MapiFields.Field_Task_DateStart, OutlookHelper.NULL_DATE);
-            System.DateTime dueDate = (System.DateTime)row.GetField(MapiFields.Field_Task_DateDue, OutlookHelper.NULL_DATE);
-            bool bCompleted = (bool)row.GetField(MapiFields.Field_Task_Completed, false);
+            String subject = row.GetField(MapiFields.Field_PR_SUBJECT, "");
+            System.DateTime startDate = row.GetField(MapiFields.Field_Task_DateStart, OutlookHelper.NULL_DATE);
+            System.DateTime dueDate = row.GetField(MapiFields.Field_Task_DateDue, OutlookHelper.NULL_DATE);
+            bool bCompleted = row.GetField(MapiFields.Field_Task_Completed, false);
             string EntryID = OutlookHelper.GetGlobalStringEntryID(row);
-            OlTaskStatus status = (OlTaskStatus)(Int32)row.GetField(MapiFields.Field_Task_Status, 0);
+            OlTaskStatus status = (OlTaskStatus)row.GetField(MapiFields.Field_Task_Status, 0);
             // The fraction is scaled and truncated, so 0.755 becomes 75.
             int percentComplete = (Int32)(100 * (Double)row.GetField(MapiFields.Field_Task_FractionComplete, 0.0));
-            String sortKey = (String)row.GetField(MapiFields.Field_QuadeLin_SEQUENCE, "");
-            String fullPath = (String)row.GetField(MapiFields.Field_QuadeLin_FULLPATH, "");
+            String sortKey = row.GetField(MapiFields.Field_QuadeLin_SEQUENCE, "");
+            String fullPath = row.GetField(MapiFields.Field_QuadeLin_FULLPATH, "");
             // The expanded state is looked up by MyID, the last segment of the path, so it
             // survives a reload of the tree.
             bool bExpanded = fExpandedStateTracker[TaskHelper.GetMyIDFromFullpath(fullPath)];
-            String priorityAndRank = (String)row.GetField(MapiFields.Field_QuadeLin_A1, "");
+            String priorityAndRank = row.GetField(MapiFields.Field_QuadeLin_A1, "");
             TaskHelper.FlagType flags = (TaskHelper.FlagType)(Int32)((double)row.GetField(MapiFields.Field_QuadeLin_FLAG, 0.0));
-            String owner = (String)row.GetField(MapiFields.Field_PR_SENDER_NAME, "");
-            String categories = OutlookHelper.TurnObjectIntoCategoriesString((Object)row.GetField(MapiFields.Field_Categories, null));
-            String assignedTo = (String)row.GetField(MapiFields.Field_PR_DISPLAY_TO, "");
+            String owner = row.GetField(MapiFields.Field_PR_SENDER_NAME, "");
+            String categories = OutlookHelper.TurnObjectIntoCategoriesString(row.GetField(MapiFields.Field_Categories, null));
+            String assignedTo = row.GetField(MapiFields.Field_PR_DISPLAY_TO, "");
             // A task counts as delegated exactly when its display-to field is non-empty.
             OlTaskOwnership ownership = (assignedTo == "" ? OlTaskOwnership.olOwnTask : OlTaskOwnership.olDelegatedTask);
 

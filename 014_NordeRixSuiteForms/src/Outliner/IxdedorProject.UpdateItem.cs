@@ -703,15 +703,15 @@ namespace NordeRixSuiteForms.Outliner
 						{
 							continue;
 						}
-						string subject = (string)foundRow.GetField(MapiFields.Field_PR_SUBJECT, "");
+						string subject = foundRow.GetField(MapiFields.Field_PR_SUBJECT, "");
 						IxdedorProjectTrace("Pasting: " + subject, "Outliner");
  
-						string fullPath = (string)foundRow.GetField(MapiFields.Field_QuadeLin_FULLPATH, "");
+						string fullPath = foundRow.GetField(MapiFields.Field_QuadeLin_FULLPATH, "");
 						string[] fullPathArr = fullPath.Split(new char[] { '.' });
 						string myID = fullPathArr[fullPathArr.Length-1];
-						string itemProjectID = (string)foundRow.GetField(MapiFields.Field_QuadeLin_PROJECTID, "");
+						string itemProjectID = foundRow.GetField(MapiFields.Field_QuadeLin_PROJECTID, "");
 						string entryID = OutlookHelper.GetGlobalStringEntryID(foundRow);
-						string name = (string)foundRow.GetField(MapiFields.Field_PR_SENDER_NAME, "");
+						string name = foundRow.GetField(MapiFields.Field_PR_SENDER_NAME, "");
 						string categories = OutlookHelper.TurnObjectIntoCategoriesString(foundRow.GetField(MapiFields.Field_Categories, null));
 						// Items from another project are moved into this one.
 						if (itemProjectID != ProjectID)

@@ -586,27 +586,27 @@ namespace NordeRixSuiteForms.Outliner
 					DataRow newRow;
 					newRow = dataSet.Tables[0].NewRow();
 
-					newRow["subject"] = (string)row.GetField(MapiFields.Field_PR_SUBJECT, "");
-					newRow["sortKey"] = (string)row.GetField(MapiFields.Field_QuadeLin_SEQUENCE, "");
-					string fullpath = (string)row.GetField(MapiFields.Field_QuadeLin_FULLPATH, "");
+					newRow["subject"] = row.GetField(MapiFields.Field_PR_SUBJECT, "");
+					newRow["sortKey"] = row.GetField(MapiFields.Field_QuadeLin_SEQUENCE, "");
+					string fullpath = row.GetField(MapiFields.Field_QuadeLin_FULLPATH, "");
 					newRow["fullpath"] = fullpath;
 					// Type is stored as a double, and the cast through int drops any fraction
 					// before the value goes back into the double column.
 					newRow["type"] = (int)(double)row.GetField(MapiFields.Field_QuadeLin_TYPE, OutlookHelper.OutlinerType.FCTask);
 					// A task without a start or due date falls back to NULL_DATE, which is written
 					// in the same yyyy-MM-dd form as a real date.
-					newRow["startDate"] = ((DateTime)row.GetField(MapiFields.Field_Task_DateStart, OutlookHelper.NULL_DATE)).ToString("yyyy-MM-dd");
-					newRow["dueDate"] = ((DateTime)row.GetField(MapiFields.Field_Task_DateDue, OutlookHelper.NULL_DATE)).ToString("yyyy-MM-dd");
-					newRow["priorityAndRank"] = (string)row.GetField(MapiFields.Field_QuadeLin_A1, "");
+					newRow["startDate"] = row.GetField(MapiFields.Field_Task_DateStart, OutlookHelper.NULL_DATE).ToString("yyyy-MM-dd");
+					newRow["dueDate"] = row.GetField(MapiFields.Field_Task_DateDue, OutlookHelper.NULL_DATE).ToString("yyyy-MM-dd");
+					newRow["priorityAndRank"] = row.GetField(MapiFields.Field_QuadeLin_A1, "");
 					newRow["categories"] = OutlookHelper.TurnObjectIntoCategoriesString(row.GetField(MapiFields.Field_Categories, null));
-					newRow["status"] = (OlTaskStatus)row.GetField(MapiFields.Field_Task_Status, OlTaskStatus.olTaskNotStarted);
-					newRow["complete"] = (bool)row.GetField(MapiFields.Field_Task_Completed, false);
-					newRow["percentComplete"] = (double)row.GetField(MapiFields.Field_Task_FractionComplete, 0.0);
+					newRow["status"] = row.GetField(MapiFields.Field_Task_Status, OlTaskStatus.olTaskNotStarted);
+					newRow["complete"] = row.GetField(MapiFields.Field_Task_Completed, false);
+					newRow["percentComplete"] = row.GetField(MapiFields.Field_Task_FractionComplete, 0.0);
 					// Expansion is taken from this control's tracker, keyed by the ID extracted from
 					// the task's full path, and not from the task store.
 					newRow["expanded"] = fExpandedStateTracker[TaskHelper.GetMyIDFromFullpath(fullpath)];
-					newRow["workToDate"] = (int)row.GetField(MapiFields.Field_Task_ActualWork, 0);
-					newRow["totalWork"] = (int)row.GetField(MapiFields.Field_Task_TotalWork, 0);
+					newRow["workToDate"] = row.GetField(MapiFields.Field_Task_ActualWork, 0);
+					newRow["totalWork"] = row.GetField(MapiFields.Field_Task_TotalWork, 0);
 					newRow["flag"] = (int)(double)row.GetField(MapiFields.Field_QuadeLin_FLAG, 0.0);
 
 					// Read notes
@@ -667,7 +667,7 @@ namespace NordeRixSuiteForms.Outliner
 			// Walks indexes 0, 1, 2 and so on until the first missing one, so the columns come out
 			// in on-screen order and stop at the first gap.
 			for (int index = 0; indexToWidth[index] != null; index++)
-				exporter.AddColumn((double)((int)indexToWidth[index]));
+				exporter.AddColumn((int)indexToWidth[index]);
 			ArrayList treeListNodes = EntireProjectToArrayList();
 			// One row per collected node plus the header row.
 			exporter.Open(treeListNodes.Count + 1, fProject.Name);

@@ -545,12 +545,12 @@ namespace NordeRixSuiteForms.Outliner
                     {
                         // A missing field reads as 0, so a task without work values adds nothing
                         // to either total.
-                        actualWork = actualWork + (Int32)row.GetField(Mapi.MapiFields.Field_Task_ActualWork, 0);
-                        estimatedWork = estimatedWork + (Int32)row.GetField(Mapi.MapiFields.Field_Task_TotalWork, 0);
-                        string subject = (string)row.GetField(Mapi.MapiFields.Field_PR_SUBJECT, "");
-                        string senderName = (string)row.GetField(Mapi.MapiFields.Field_PR_SENDER_NAME, "");
+                        actualWork = actualWork + row.GetField(Mapi.MapiFields.Field_Task_ActualWork, 0);
+                        estimatedWork = estimatedWork + row.GetField(Mapi.MapiFields.Field_Task_TotalWork, 0);
+                        string subject = row.GetField(Mapi.MapiFields.Field_PR_SUBJECT, "");
+                        string senderName = row.GetField(Mapi.MapiFields.Field_PR_SENDER_NAME, "");
                         string entryID = AddIn.HelperClasses.OutlookHelper.GetGlobalStringEntryID(row);
-                        string assignee = (string)row.GetField(Mapi.MapiFields.Field_PR_DISPLAY_TO, "");
+                        string assignee = row.GetField(Mapi.MapiFields.Field_PR_DISPLAY_TO, "");
                         Outlook.OlTaskStatus status = (Outlook.OlTaskStatus)row.GetField(Mapi.MapiFields.Field_Task_Status, 0);
                         // The flag field is read as a double and converted to int before the enum
                         // cast. A missing value becomes 0.
@@ -565,12 +565,12 @@ namespace NordeRixSuiteForms.Outliner
                         // wins.
                         if (notStartedLeafIDs.Contains(entryID))
                         {
-                            DateTime date = (DateTime)row.GetField(Mapi.MapiFields.Field_Task_DateDue, AddIn.HelperClasses.OutlookHelper.NULL_DATE);
+                            DateTime date = row.GetField(Mapi.MapiFields.Field_Task_DateDue, AddIn.HelperClasses.OutlookHelper.NULL_DATE);
                             fPreviewProgressInternal.AddNotStartedTask(imageIndex, subject, date, senderName);
                         }
                         else if (inProgressLeafIDs.Contains(entryID))
                         {
-                            DateTime date = (DateTime)row.GetField(Mapi.MapiFields.Field_Task_DateDue, AddIn.HelperClasses.OutlookHelper.NULL_DATE);
+                            DateTime date = row.GetField(Mapi.MapiFields.Field_Task_DateDue, AddIn.HelperClasses.OutlookHelper.NULL_DATE);
                             fPreviewProgressInternal.AddInProgressTask(imageIndex, subject, date, senderName);
                         }
                         else if (completeLeafIDs.Contains(entryID))

@@ -814,7 +814,7 @@ namespace NordeRixSuiteForms.Outliner
 			ArrayList master = fProjectList.GetProjects(false);
 			comboBoxProject.Items.Add(string.Empty);
 			if (master.Count > 0)
-				comboBoxProject.Items.AddRange((object[])master.ToArray());
+				comboBoxProject.Items.AddRange(master.ToArray());
 			}
 
 			// Remembers the focused row's visible index so focus returns to the same position
@@ -1694,20 +1694,20 @@ namespace NordeRixSuiteForms.Outliner
 				RowCollection rows = outlookHelper.GetItems(sQWPQuery);
 				foreach( Row row in rows )
 				{
-					string subject = (string) row.GetField( MapiFields.Field_PR_SUBJECT, "" );
-					string priorityAndRank = (string) row.GetField( MapiFields.Field_QuadeLin_A1, "" );
-					DateTime dueDate = (DateTime) row.GetField( MapiFields.Field_Task_DateDue, OutlookHelper.NULL_DATE );
+					string subject = row.GetField( MapiFields.Field_PR_SUBJECT, "" );
+					string priorityAndRank = row.GetField( MapiFields.Field_QuadeLin_A1, "" );
+					DateTime dueDate = row.GetField( MapiFields.Field_Task_DateDue, OutlookHelper.NULL_DATE );
 					// The store keeps a fraction; 0.755 becomes 75 because the cast truncates.
 					int percentComplete = (int)(100.0 * (double) row.GetField( MapiFields.Field_Task_FractionComplete, 0.0 ));
 					string entryID = OutlookHelper.GetGlobalStringEntryID( row);
-					OlTaskStatus outlookStatus = (OlTaskStatus) (int) row.GetField( MapiFields.Field_Task_Status, 0 );
-					string owner = (string) row.GetField( MapiFields.Field_PR_DISPLAY_TO, "" ); 
+					OlTaskStatus outlookStatus = (OlTaskStatus) row.GetField( MapiFields.Field_Task_Status, 0 );
+					string owner = row.GetField( MapiFields.Field_PR_DISPLAY_TO, "" ); 
 					// A non-empty display-to field marks the task as delegated, while the Owner
 					// column shows the sender name read on the next line.
 					OlTaskOwnership ownership = owner == "" ? OlTaskOwnership.olNewTask : OlTaskOwnership.olDelegatedTask;
-					string delegee = (string) row.GetField( MapiFields.Field_PR_SENDER_NAME, "" );
+					string delegee = row.GetField( MapiFields.Field_PR_SENDER_NAME, "" );
 					string categories = OutlookHelper.TurnObjectIntoCategoriesString(row.GetField(MapiFields.Field_Categories, null));
-					string projectID = (string) row.GetField( MapiFields.Field_QuadeLin_PROJECTID, "" );
+					string projectID = row.GetField( MapiFields.Field_QuadeLin_PROJECTID, "" );
 					taskData = new TaskListTaskData( subject, priorityAndRank, dueDate, percentComplete, entryID, outlookStatus, ownership, delegee, categories, projectID );
 				}
 
@@ -2318,17 +2318,17 @@ namespace NordeRixSuiteForms.Outliner
 		/// </summary>
 		private TreeListNode NewNode(Garviria.Data.Row row)
 		{
-			string subject = (string) row.GetField( MapiFields.Field_PR_SUBJECT, "" );
-			DateTime dueDate = (DateTime) row.GetField( MapiFields.Field_Task_DateDue, OutlookHelper.NULL_DATE );
-			bool complete = (bool) row.GetField( MapiFields.Field_Task_Completed, false );
+			string subject = row.GetField( MapiFields.Field_PR_SUBJECT, "" );
+			DateTime dueDate = row.GetField( MapiFields.Field_Task_DateDue, OutlookHelper.NULL_DATE );
+			bool complete = row.GetField( MapiFields.Field_Task_Completed, false );
 			string entryID = OutlookHelper.GetGlobalStringEntryID( row );
-			OlTaskStatus status = (OlTaskStatus) (int) row.GetField( MapiFields.Field_Task_Status, 0 );
+			OlTaskStatus status = (OlTaskStatus) row.GetField( MapiFields.Field_Task_Status, 0 );
 			int percentComplete = (int)(100.0 * (double) row.GetField( MapiFields.Field_Task_FractionComplete, 0.0 ));
-			string priorityAndRank = (string) row.GetField( MapiFields.Field_QuadeLin_A1, "" );
-			string delegee = (string) row.GetField( MapiFields.Field_PR_SENDER_NAME, "" );
+			string priorityAndRank = row.GetField( MapiFields.Field_QuadeLin_A1, "" );
+			string delegee = row.GetField( MapiFields.Field_PR_SENDER_NAME, "" );
 			string categories = OutlookHelper.TurnObjectIntoCategoriesString(row.GetField(MapiFields.Field_Categories, null));
-			string projectID = (string) row.GetField( MapiFields.Field_QuadeLin_PROJECTID, "" );
-			string owner = (string) row.GetField( MapiFields.Field_PR_DISPLAY_TO, "" ); 
+			string projectID = row.GetField( MapiFields.Field_QuadeLin_PROJECTID, "" );
+			string owner = row.GetField( MapiFields.Field_PR_DISPLAY_TO, "" ); 
 			OlTaskOwnership ownership = owner == "" ? OlTaskOwnership.olNewTask : OlTaskOwnership.olDelegatedTask;
 			TreeListNode newNode = InsertNodeInTree(subject, priorityAndRank, dueDate, percentComplete, entryID, status, ownership, delegee, categories, projectID);
 			return newNode;
@@ -2868,11 +2868,11 @@ namespace NordeRixSuiteForms.Outliner
 			{
 				using (Garviria.Mapi.Message destMessage = ( Garviria.Mapi.Message ) Connect.MessageStore.OpenEntry( OutlookHelper.GetByteEntryID(destinationEntryID), AccessFlags.Modify ))
 				{
-					Row messageRow = ((MapiProp) sourceMessage).GetProps( new ColumnMap( true, new FieldId[]{ Garviria.Mapi.MapiFields.Field_PR_BODY, Garviria.Mapi.MapiFields.FieldBody_Rtf} ) );
+					Row messageRow = sourceMessage.GetProps( new ColumnMap( true, new FieldId[]{ Garviria.Mapi.MapiFields.Field_PR_BODY, Garviria.Mapi.MapiFields.FieldBody_Rtf} ) );
 					messageRow[ Garviria.Mapi.MapiFields.FieldBody_Rtf, ValueInstance.Instance1 ] = messageRow[ Garviria.Mapi.MapiFields.FieldBody_Rtf, ValueInstance.Instance0 ];
 					messageRow[ Garviria.Mapi.MapiFields.Field_PR_BODY, ValueInstance.Instance1 ] = messageRow[ Garviria.Mapi.MapiFields.Field_PR_BODY, ValueInstance.Instance0 ];
 
-					((MapiProp) destMessage).UpdateProps( messageRow, SaveChangesFlags.UpdateForce);
+					destMessage.UpdateProps( messageRow, SaveChangesFlags.UpdateForce);
 				}
 			}
 		}
@@ -3032,7 +3032,7 @@ namespace NordeRixSuiteForms.Outliner
 							string entryId = OutlookHelper.GetGlobalStringEntryID( row );
 							if (id == entryId ) 
 							{
-								string subject = (string) row.GetField( MapiFields.Field_PR_SUBJECT, "" );
+								string subject = row.GetField( MapiFields.Field_PR_SUBJECT, "" );
 								IxdedorTaskListTrace("Pasting: " + subject, "Outliner");
 								TreeListNode newNode = NewNode( row );
 								newNodeList.Add( newNode );
@@ -3388,7 +3388,7 @@ namespace NordeRixSuiteForms.Outliner
 		{
 			// Selected text in the editor is cut as text; otherwise the selected tasks go to the
 			// clipboard.
-			if (GetTextEditIfAny() is TextEdit && ((TextEdit)GetTextEditIfAny()).SelectionLength > 0)
+			if (GetTextEditIfAny() is TextEdit && GetTextEditIfAny().SelectionLength > 0)
 			{
 				TextEdit textedit = GetTextEditIfAny() as TextEdit;
 				textedit.Cut();
@@ -3402,7 +3402,7 @@ namespace NordeRixSuiteForms.Outliner
 		/// </summary>
 		private void OnCopy()
 		{
-			if (GetTextEditIfAny() is TextEdit && ((TextEdit)GetTextEditIfAny()).SelectionLength > 0)
+			if (GetTextEditIfAny() is TextEdit && GetTextEditIfAny().SelectionLength > 0)
 			{
 				TextEdit textedit = GetTextEditIfAny() as TextEdit;
 				textedit.Copy();

@@ -457,13 +457,13 @@ namespace NordeRixSuiteForms.Outliner
 
 				foreach (Row row in rows)
 				{
-					string name = (string)row.GetField(MapiFields.Field_PR_SUBJECT, "");
+					string name = row.GetField(MapiFields.Field_PR_SUBJECT, "");
 					string id = OutlookHelper.GetGlobalStringEntryID(row);	// note we can't use the global property value for this
 					// This flag is read from the task's completed property, which HideProject sets
 					// when a project is hidden.
-					bool visible = (bool)row.GetField(MapiFields.Field_Task_Completed, false);
-					string sequence = (string)row.GetField(MapiFields.Field_QuadeLin_SEQUENCE, "");
-					string projectID = (string)row.GetField(MapiFields.Field_QuadeLin_PROJECTID, "");
+					bool visible = row.GetField(MapiFields.Field_Task_Completed, false);
+					string sequence = row.GetField(MapiFields.Field_QuadeLin_SEQUENCE, "");
+					string projectID = row.GetField(MapiFields.Field_QuadeLin_PROJECTID, "");
 
 					if (((id != null) && (id.Length > 0)) &&
 						((projectID != null) && (projectID.Length > 0)))
