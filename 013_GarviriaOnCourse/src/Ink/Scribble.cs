@@ -214,7 +214,7 @@ namespace Garviria.OnCourse.Ink
         private Size fLastPageSize = Size.Empty;
         private bool fInModalDialog = false;
 
-        // Handler lists of the public events declared in Scribble.10.cs.
+        // Handler lists of the public events declared in Scribble.DocumentAndScrolling.cs.
         private EventHandler da;
         private EventHandler db;
         private EventHandler dc;
