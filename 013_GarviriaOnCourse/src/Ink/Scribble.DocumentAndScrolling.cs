@@ -320,51 +320,51 @@ namespace Garviria.OnCourse.Ink
 		/// attached.
 		/// </summary>
 		public event EventHandler DocumentChanging {
-			add { da += value; }
-			remove { da -= value; }
+			add { fDocumentChanging += value; }
+			remove { fDocumentChanging -= value; }
 		}
 		protected virtual void OnDocumentChanging( EventArgs e ){
-			if( da != null ) da( this, e );
+			if( fDocumentChanging != null ) fDocumentChanging( this, e );
 		}
 
 		public event EventHandler DocumentChanged {
-			add { db += value; }
-			remove { db -= value; }
+			add { fDocumentChanged += value; }
+			remove { fDocumentChanged -= value; }
 		}
 		protected virtual void OnDocumentChanged( EventArgs e ){
-			if( db != null ) db( this, e );
+			if( fDocumentChanged != null ) fDocumentChanged( this, e );
 		}
 
 		public event EventHandler PageChanging {
-			add { dc += value; }
-			remove { dc -= value; }
+			add { fPageChanging += value; }
+			remove { fPageChanging -= value; }
 		}
 		protected virtual void OnPageChanging( EventArgs e ){
-			if( dc != null ) dc( this, e );
+			if( fPageChanging != null ) fPageChanging( this, e );
 		}
 
 		public event EventHandler PageChanged {
-			add { dd += value; }
-			remove { dd -= value; }
+			add { fPageChanged += value; }
+			remove { fPageChanged -= value; }
 		}
 		protected virtual void OnPageChanged( EventArgs e ){
-			if( dd != null ) dd( this, e );
+			if( fPageChanged != null ) fPageChanged( this, e );
 		}
 
 		public event HyperlinkCancelEventHandler LaunchingHyperlink {
-			add { de += value; }
-			remove { de -= value; }
+			add { fLaunchingHyperlink += value; }
+			remove { fLaunchingHyperlink -= value; }
 		}
 		protected virtual void OnLaunchingHyperlink( HyperlinkCancelEventArgs e ){
-			if( de != null ) de( this, e );
+			if( fLaunchingHyperlink != null ) fLaunchingHyperlink( this, e );
 		}
 
 		public event EventHandler ActiveContentModeChanged {
-			add { df += value; }
-			remove { df -= value; }
+			add { fActiveContentModeChanged += value; }
+			remove { fActiveContentModeChanged -= value; }
 		}
 		protected virtual void OnActiveContentModeChanged( EventArgs e ){
-			if( df != null ) df( this, e );
+			if( fActiveContentModeChanged != null ) fActiveContentModeChanged( this, e );
 		}
 
 		/// <summary>

@@ -215,12 +215,12 @@ namespace Garviria.OnCourse.Ink
         private bool fInModalDialog = false;
 
         // Handler lists of the public events declared in Scribble.DocumentAndScrolling.cs.
-        private EventHandler da;
-        private EventHandler db;
-        private EventHandler dc;
-        private EventHandler dd;
-        private HyperlinkCancelEventHandler de;
-        private EventHandler df;
+        private EventHandler fDocumentChanging;
+        private EventHandler fDocumentChanged;
+        private EventHandler fPageChanging;
+        private EventHandler fPageChanged;
+        private HyperlinkCancelEventHandler fLaunchingHyperlink;
+        private EventHandler fActiveContentModeChanged;
 
         // Ink space units (HIMETRIC) in one inch.
         internal const int HIMETRIC_PER_INCH = 2540;
