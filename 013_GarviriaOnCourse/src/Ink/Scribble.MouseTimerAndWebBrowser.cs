@@ -374,7 +374,7 @@ namespace Garviria.OnCourse.Ink
 					// fWebParts sizes are in ink units of 2540 per inch, so multiplying by DPI and
 					// dividing by 2540 gives pixels; at 96 DPI a width of 25400 becomes 960
 					// pixels.
-					Size size = new Size(fWebParts.Width * (int)g.DpiX / 2540, fWebParts.Height * (int)g.DpiY / 2540);
+					Size size = new Size(fWebParts.Width * (int)g.DpiX / HIMETRIC_PER_INCH, fWebParts.Height * (int)g.DpiY / HIMETRIC_PER_INCH);
 					fWebBrowser.Size = size;
 					g.Dispose();
 				}
@@ -634,8 +634,8 @@ namespace Garviria.OnCourse.Ink
 							Graphics g = this.CreateGraphics();
 							mshtml.IHTMLElement ele = fDocument2.body;
 							Point pt = new Point(
-								(int)(location.X * g.DpiX / 2540.0f) + ele.offsetLeft,
-								(int)(location.Y * g.DpiY / 2540.0f) + ele.offsetTop);
+								(int)(location.X * g.DpiX / HIMETRIC_PER_INCH) + ele.offsetLeft,
+								(int)(location.Y * g.DpiY / HIMETRIC_PER_INCH) + ele.offsetTop);
 							g.Dispose();
 							ele = fDocument2.elementFromPoint(pt.X, pt.Y);
 							while (ele != null)
@@ -798,8 +798,8 @@ namespace Garviria.OnCourse.Ink
 								{
 									mshtml.IHTMLTxtRange r1 = fDocument2.selection.createRange() as mshtml.IHTMLTxtRange;
 									mshtml.IHTMLElement ele = fDocument2.body;
-									Point pt1 = new Point((int)(m.Anchor.X * g.DpiX / 2540.0f) + ele.offsetLeft, (int)(m.Anchor.Y * g.DpiY / 2540.0f) + ele.offsetTop);
-									Point pt2 = new Point((int)(location.X * g.DpiX / 2540.0f) + ele.offsetLeft, (int)(location.Y * g.DpiY / 2540.0f) + ele.offsetTop);
+									Point pt1 = new Point((int)(m.Anchor.X * g.DpiX / HIMETRIC_PER_INCH) + ele.offsetLeft, (int)(m.Anchor.Y * g.DpiY / HIMETRIC_PER_INCH) + ele.offsetTop);
+									Point pt2 = new Point((int)(location.X * g.DpiX / HIMETRIC_PER_INCH) + ele.offsetLeft, (int)(location.Y * g.DpiY / HIMETRIC_PER_INCH) + ele.offsetTop);
 									r1.moveToPoint(pt1.X, pt1.Y);
 									mshtml.IHTMLTxtRange r2 = fDocument2.selection.createRange() as mshtml.IHTMLTxtRange;
 									r2.moveToPoint(pt2.X, pt2.Y);

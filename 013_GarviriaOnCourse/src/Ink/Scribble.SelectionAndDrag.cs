@@ -678,8 +678,8 @@ namespace Garviria.OnCourse.Ink {
                             // Ascent and descent are in pixels and become hundredths of a
                             // millimetre, 2540 per inch: an ascent of 16 pixels at 96 dpi gives 16
                             // * 2540 / 96 = 423.
-                            caret.Ascent = (int)((lptm.tmAscent * 2540) / graphics.DpiY);
-                            caret.Descent = (int)((lptm.tmDescent * 2540) / graphics.DpiY);
+                            caret.Ascent = (int)((lptm.tmAscent * HIMETRIC_PER_INCH) / graphics.DpiY);
+                            caret.Descent = (int)((lptm.tmDescent * HIMETRIC_PER_INCH) / graphics.DpiY);
                         }
                     }
                     // The caret becomes a thin bar that rises by Ascent above the baseline Y and
@@ -730,8 +730,8 @@ namespace Garviria.OnCourse.Ink {
                             graphics.ReleaseHdc(handle);
                             Size cursorSize = PixelToInkSpace(Cursor.Current.Size);
                             appendCaret = SnapCaret(Page, appendElement.BoundingBox.X, point.Y);
-                            appendCaret.Ascent = (int)((metrics.tmAscent * 2540) / graphics.DpiY);
-                            appendCaret.Descent = (int)((metrics.tmDescent * 2540) / graphics.DpiY);
+                            appendCaret.Ascent = (int)((metrics.tmAscent * HIMETRIC_PER_INCH) / graphics.DpiY);
+                            appendCaret.Descent = (int)((metrics.tmDescent * HIMETRIC_PER_INCH) / graphics.DpiY);
                         }
                     }
                     Rectangle caretRectangle = new Rectangle();

@@ -1035,10 +1035,10 @@ namespace Garviria.OnCourse.Ink
 
                 // Pixels become ink space units at 2540 per inch using the control's DPI; at 96
                 // DPI, X = 48 becomes 48 * 2540 / 96 = 1270.
-                rect.X = rect.X * 2540 / (int)grfx.DpiX;
-                rect.Y = rect.Y * 2540 / (int)grfx.DpiY;
-                rect.Width = rect.Width * 2540 / (int)grfx.DpiX;
-                rect.Height = rect.Height * 2540 / (int)grfx.DpiY;
+                rect.X = rect.X * HIMETRIC_PER_INCH / (int)grfx.DpiX;
+                rect.Y = rect.Y * HIMETRIC_PER_INCH / (int)grfx.DpiY;
+                rect.Width = rect.Width * HIMETRIC_PER_INCH / (int)grfx.DpiX;
+                rect.Height = rect.Height * HIMETRIC_PER_INCH / (int)grfx.DpiY;
 
                 // The color defaults to fHighlightColor; when a text node is obtained, its
                 // normalized data is compared with each HighlightHit term and the first match's
