@@ -629,7 +629,7 @@ namespace Garviria.OnCourse.Ink {
         protected override void OnDragOver(DragEventArgs drgevent) {
             fDragPoint = new Point(drgevent.X, drgevent.Y);
             base.OnDragOver(drgevent);
-            bool flag = false;
+            bool appendCaretShown = false;
             Point point = new Point(drgevent.X, drgevent.Y);
             point = PointToClient(point);
             point = Overlay.PixelToInkSpace(point);
@@ -741,9 +741,9 @@ namespace Garviria.OnCourse.Ink {
                     caretRectangle.Height = appendCaret.Ascent + appendCaret.Descent;
                     TrackingRectangle = caretRectangle;
                     StartDrawingTrackingRectangle();
-                    flag = true;
+                    appendCaretShown = true;
                 }
-            } else if (!flag && drgevent.Data.GetDataPresent(ElementData.MetaDataFormat.Name)) {
+            } else if (!appendCaretShown && drgevent.Data.GetDataPresent(ElementData.MetaDataFormat.Name)) {
                 // Dragged elements carry metadata with their original bounding box and the point
                 // the drag started from, and that start point becomes the tracking point.
                 fDragMetaData = ElementData.MetaData.FromString((string) drgevent.Data.GetData(ElementData.MetaDataFormat.Name));
