@@ -215,11 +215,11 @@ namespace Garviria.OnCourse.Ink.Tools
             base.OnPaint(e);
             // The flag is true when the active global mode belongs to this button's family. A
             // temporary ToolStripButton then makes the renderer draw the checked background.
-            bool flag = false;
+            bool active = false;
             if (this.fPen && NoteSettings.StylusState.StylusMode is PenMode || !this.fPen && NoteSettings.StylusState.StylusMode is HighlighterMode)
-                flag = true;
+                active = true;
             ToolStripButton button = new ToolStripButton();
-            button.Checked = flag;
+            button.Checked = active;
             button.Size = this.ButtonBounds.Size;
             ToolStripManager.Renderer.DrawButtonBackground(new ToolStripItemRenderEventArgs(e.Graphics, (ToolStripItem) button));
             Image image = this.fPen ? Resources.Pen : Resources.highlighter;
@@ -294,15 +294,15 @@ namespace Garviria.OnCourse.Ink.Tools
             // If fMode's colour differs from the last painted colour, the button repaints. For
             // example, an instrument edited in place keeps the same object but gets a new colour.
             // A mode that is not a WritingInstrumentMode never triggers a repaint.
-            bool flag;
+            bool unchanged;
             if (this.fMode is WritingInstrumentMode)
             {
                 Color color = (this.fMode as WritingInstrumentMode).Attributes.Color;
-                flag = color.ToArgb() == this.fColor.ToArgb();
+                unchanged = color.ToArgb() == this.fColor.ToArgb();
             }
             else
-                flag = true;
-            if (flag)
+                unchanged = true;
+            if (unchanged)
                 return;
             this.fColor = (this.fMode as WritingInstrumentMode).Attributes.Color;
             this.Invalidate();
