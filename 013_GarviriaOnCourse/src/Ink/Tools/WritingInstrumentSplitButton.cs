@@ -122,7 +122,7 @@ namespace Garviria.OnCourse.Ink.Tools
 
         private void Initialize()
         {
-            base.Image = !this.fPen ? (Image) Resources.highlighter : (Image) Resources.Pen;
+            base.Image = !this.fPen ? Resources.highlighter : Resources.Pen;
             if (this.fPen)
             {
                 // Falls back to Pens[0], so at least one pen must be defined or the indexer fails.
@@ -155,7 +155,7 @@ namespace Garviria.OnCourse.Ink.Tools
                 foreach (PenMode pen in NoteSettings.WritingInstruments.Pens)
                 {
                     ToolStripItem toolStripItem = this.DropDownItems.Add(pen.GetDisplayName());
-                    toolStripItem.Tag = (object) pen;
+                    toolStripItem.Tag = pen;
                     // The instrument's height is mapped to a menu-sized width, which is used as
                     // the sample's stroke width.
                     toolStripItem.Image = this.GetPenImage(PenWidth.GetInfoByHeight(pen.Size.Height).MenuSize, pen.Attributes.Color);
@@ -166,21 +166,21 @@ namespace Garviria.OnCourse.Ink.Tools
                 foreach (HighlighterMode highlighter in NoteSettings.WritingInstruments.Highlighters)
                 {
                     ToolStripItem toolStripItem = this.DropDownItems.Add(highlighter.GetDisplayName());
-                    toolStripItem.Tag = (object) highlighter;
+                    toolStripItem.Tag = highlighter;
                     toolStripItem.Image = this.GetPenImage(PenWidth.GetInfoByHeight(highlighter.Size.Height).MenuSize, highlighter.Attributes.Color);
                 }
             }
             if (this.fShowDefineInstruments)
             {
-                this.DropDownItems.Add((ToolStripItem) new ToolStripSeparator());
+                this.DropDownItems.Add(new ToolStripSeparator());
                 ToolStripItem toolStripItem = this.DropDownItems.Add(this.fPen ? Resources.DefinePens : Resources.DefineHighlighters);
                 // The string tag marks this item apart from the StylusMode tags handled in
                 // OnDropDownItemClicked.
-                toolStripItem.Tag = (object) "Define";
+                toolStripItem.Tag = "Define";
             }
             // Tag is typed as object, so the comparison is by reference; only the item holding the
             // active mode object gets checked, and the "Define" item never does.
-            foreach (object obj in (ToolStripItemCollection) this.DropDownItems)
+            foreach (object obj in this.DropDownItems)
             {
                 ToolStripItem toolStripItem = (ToolStripItem) obj;
                 if (toolStripItem is ToolStripMenuItem)
@@ -193,11 +193,11 @@ namespace Garviria.OnCourse.Ink.Tools
         {
             // The caller owns the returned 16x16 bitmap.
             Bitmap bitmap = new Bitmap(16, 16);
-            using (Graphics graphics = Graphics.FromImage((Image) bitmap))
+            using (Graphics graphics = Graphics.FromImage(bitmap))
             {
                 graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
                 graphics.SmoothingMode = SmoothingMode.AntiAlias;
-                using (Pen pen = new Pen(color, (float) width))
+                using (Pen pen = new Pen(color, width))
                 {
                     // Widths up to 6 draw a wavy Bézier whose ends lie outside the bitmap (-2 and 17)
                     // and are clipped. Wider strokes draw a straight line through the middle row.
@@ -207,7 +207,7 @@ namespace Garviria.OnCourse.Ink.Tools
                         graphics.DrawLine(pen, 0, 8, 16, 8);
                 }
             }
-            return (Image) bitmap;
+            return bitmap;
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -221,7 +221,7 @@ namespace Garviria.OnCourse.Ink.Tools
             ToolStripButton button = new ToolStripButton();
             button.Checked = active;
             button.Size = this.ButtonBounds.Size;
-            ToolStripManager.Renderer.DrawButtonBackground(new ToolStripItemRenderEventArgs(e.Graphics, (ToolStripItem) button));
+            ToolStripManager.Renderer.DrawButtonBackground(new ToolStripItemRenderEventArgs(e.Graphics, button));
             Image image = this.fPen ? Resources.Pen : Resources.highlighter;
             GraphicsUnit pageUnit = GraphicsUnit.Pixel;
             RectangleF bounds = image.GetBounds(ref pageUnit);
@@ -229,7 +229,7 @@ namespace Garviria.OnCourse.Ink.Tools
             // Centres the icon using integer division; for example, a 23x22 button with a 16x16
             // image gives an offset of (3, 3).
             destRect.Offset(button.Bounds.Width / 2 - image.Width / 2, button.Bounds.Height / 2 - image.Height / 2);
-            ToolStripManager.Renderer.DrawItemImage(new ToolStripItemImageRenderEventArgs(e.Graphics, (ToolStripItem) button, image, destRect));
+            ToolStripManager.Renderer.DrawItemImage(new ToolStripItemImageRenderEventArgs(e.Graphics, button, image, destRect));
             WritingInstrumentMode writingInstrumentMode = this.fMode as WritingInstrumentMode;
             if (writingInstrumentMode == null)
                 return;
@@ -237,7 +237,7 @@ namespace Garviria.OnCourse.Ink.Tools
             this.fColor = writingInstrumentMode.Attributes.Color;
             // The stripe runs along row 15 of the icon area, 1 pixel thick for pens and 3 for
             // highlighters.
-            using (Pen pen = new Pen(this.fColor, (float) (this.fPen ? 1 : 3)))
+            using (Pen pen = new Pen(this.fColor, this.fPen ? 1 : 3))
                 e.Graphics.DrawLine(pen, destRect.X, destRect.Y + 15, destRect.X + 15, destRect.Y + 15);
         }
 
