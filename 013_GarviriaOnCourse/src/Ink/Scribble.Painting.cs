@@ -652,7 +652,7 @@ namespace Garviria.OnCourse.Ink
 			// change shows.
 			if (fWebBrowser != null)
 			{
-				((Control) fWebBrowser).ForeColor = ForeColor;
+				fWebBrowser.ForeColor = ForeColor;
 				LoadWebParts();
 			}
 		}
@@ -663,7 +663,7 @@ namespace Garviria.OnCourse.Ink
 
 			if (fWebBrowser != null)
 			{
-				((Control) fWebBrowser).BackColor = BackColor;
+				fWebBrowser.BackColor = BackColor;
 				LoadWebParts();
 			}
 		}

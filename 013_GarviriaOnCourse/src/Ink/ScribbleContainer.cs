@@ -544,7 +544,7 @@ namespace Garviria.OnCourse.Ink
       // The bitmap is first a scaled copy of the whole image at tab size, then overdrawn with the
       // part of the image that lies under the tabs, taken in the image's own pixels, so the strip
       // shows the slice of background behind it.
-      Image backgroundImage = (Image) new Bitmap( BackgroundImage, r.Width, r.Height );
+      Image backgroundImage = new Bitmap( BackgroundImage, r.Width, r.Height );
       using ( Graphics g = Graphics.FromImage( backgroundImage ) )
       {
         Rectangle c2 = new Rectangle( 0, 0, r.Width, r.Height );
