@@ -313,8 +313,7 @@ internal class ElementData: Data {
             return htmlReader.ReadToEnd();
         }
         if (format == DataFormats.Bitmap.ToString()) {
-            Bitmap bitmap = GetBitmap();
-            return bitmap;
+            return GetBitmap();
         }
         if (format == Microsoft.Ink.Ink.InkSerializedFormat) {
             Microsoft.Ink.Ink ink = GetInk();

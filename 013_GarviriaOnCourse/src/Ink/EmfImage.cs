@@ -176,8 +176,7 @@ namespace Garviria.OnCourse.Ink
 		{
 			System.IO.BinaryReader br = new System.IO.BinaryReader(stream, System.Text.Encoding.ASCII);
 			Char[] chars = br.ReadChars(length);
-			string str = new String(chars);
-			return str;
+			return new String(chars);
 		}
 
 		/// <summary>

@@ -130,8 +130,7 @@ namespace Garviria.OnCourse.Ink
 						break;
 
 					case SpoolCommand.Emf_record:
-						int emfSize = fSpoolStream.ReadInt32();
-						return emfSize;
+						return fSpoolStream.ReadInt32();
 
 					case SpoolCommand.Prev_link:
 					case SpoolCommand.Prev_link2:

@@ -62,8 +62,7 @@ namespace Garviria.OnCourse.Ink.EditOperations
             {
                 return null;
             }
-            EditOperation opr = fEdits[fEdits.Count - 1] as EditOperation;
-            return opr;
+            return fEdits[fEdits.Count - 1] as EditOperation;
         }
 
         /// <summary>

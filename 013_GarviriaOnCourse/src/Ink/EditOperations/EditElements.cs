@@ -1040,8 +1040,7 @@ namespace Garviria.OnCourse.Ink.EditOperations
 				{
 					// Copy element selection.
 					ElementSelectionPage[] pages = selection2.ToArray();
-					ElementData data = new ElementData(pages, metaData);
-					return data;
+					return new ElementData(pages, metaData);
 				}
 			}
 			return null;

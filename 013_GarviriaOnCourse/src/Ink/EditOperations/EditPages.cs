@@ -149,8 +149,7 @@ namespace Garviria.OnCourse.Ink.EditOperations
 		{
 			ArrayList list=new ArrayList((ICollection)(selection as PageSelection));
 			list.Sort();
-			PageData data=new PageData(list.ToArray(typeof(Page)) as Page[]);
-			return data;
+			return new PageData(list.ToArray(typeof(Page)) as Page[]);
 		}
 
 		/// <summary>
