@@ -108,7 +108,7 @@ namespace OnCourse.Tests
 		}
 
 		/// <summary>
-		/// Issue 31: in a note, "beta" is selected with Shift+Left, copied with Ctrl+C and pasted
+		/// In a note, "beta" is selected with Shift+Left, copied with Ctrl+C and pasted
 		/// after End with Ctrl+V, each key with Ctrl pressed as a person does: Ctrl goes down, the
 		/// program goes idle, and the letter comes with Ctrl's release. An idle pass that asked the
 		/// clipboard read those keys ahead (Mono runs an X event loop for it), so the letter came
