@@ -316,18 +316,18 @@ namespace Garviria.OnCourse
                     throw new InvalidOperationException("A search is already in progress.");
             }
 
-            string query2 = query;
+            string historyQuery = query;
 
             // Removes every context: word from the history copy, e.g. "rivers context:notes/geo"
             // is stored as "rivers". Replace removes every occurrence of that word, and fQuery
             // keeps the full text for parsing.
-            foreach (string context in query2.Split(' '))
+            foreach (string context in historyQuery.Split(' '))
             {
                 if (context.StartsWith("context:"))
-                    query2 = query2.Replace(context, "");
+                    historyQuery = historyQuery.Replace(context, "");
             }
 
-            query2 = query2.Trim();
+            historyQuery = historyQuery.Trim();
 
             // Add to UserSettings history list.
 
@@ -337,11 +337,11 @@ namespace Garviria.OnCourse
             // equal to it when case is ignored. So at most ten are kept and a repeated query moves
             // to the top. E.g. history [b, a] with new query A becomes [A, b].
             int j = 0;
-            UserSettings.Write("Search History", (j++).ToString(CultureInfo.InvariantCulture), query2);
+            UserSettings.Write("Search History", (j++).ToString(CultureInfo.InvariantCulture), historyQuery);
 
             for (int i = 0; j < 10 && i < history.Length; i++)
             {
-                if (string.Compare(history[i], query2, true, CultureInfo.CurrentCulture) != 0)
+                if (string.Compare(history[i], historyQuery, true, CultureInfo.CurrentCulture) != 0)
                     UserSettings.Write("Search History", (j++).ToString(CultureInfo.InvariantCulture), history[i]);
             }
 

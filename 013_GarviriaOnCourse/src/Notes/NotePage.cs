@@ -274,7 +274,7 @@ namespace Garviria.OnCourse.Notes
         /// </summary>
         public void Navigate(Uri uri, NavigationArgs args)
         {
-            bool flag = false;
+            bool loaded = false;
             Document document = new Document();
             Stationery stationery = (Stationery)NoteSettings.Stationeries[Resources.CollegeRuledStationery];
             if (NoteSettings.Stationeries.ContainsKey(NoteSettings.DefaultStationeryName))
@@ -311,9 +311,9 @@ namespace Garviria.OnCourse.Notes
                     // so the first save writes there.
                     if (File.Exists(this.fFileFullPath))
                     {
-                        Document document2 = new Document();
-                        document2.Load(this.fFileFullPath);
-                        this.fScribble.Document = document2;
+                        Document loadedDocument = new Document();
+                        loadedDocument.Load(this.fFileFullPath);
+                        this.fScribble.Document = loadedDocument;
                         this.fSaveDirectory = Path.GetDirectoryName(this.fFileFullPath);
                     }
                     else
@@ -329,7 +329,7 @@ namespace Garviria.OnCourse.Notes
                     // Set before the saved state is restored, so an exception while restoring
                     // still keeps the loaded document, whereas a load failure falls through to the
                     // blank-document reset below.
-                    flag = true;
+                    loaded = true;
                     if (args.State is NotePageState)
                     {
                         NotePageState state = (NotePageState)args.State;
@@ -350,7 +350,7 @@ namespace Garviria.OnCourse.Notes
             }
             // Reached when the URI path is empty or loading threw; the page then shows an untitled
             // blank note.
-            if (!flag)
+            if (!loaded)
             {
                 this.fFileFullPath = string.Empty;
                 this.fFileRelativePath = string.Empty;
@@ -621,10 +621,10 @@ namespace Garviria.OnCourse.Notes
                                 // typed text.
                                 if (element.Elements.Count > 0)
                                 {
-                                    InkLineElement element2 = element.Elements[0] as InkLineElement;
-                                    foreach (InkWordElement element3 in element2.Elements)
+                                    InkLineElement firstLine = element.Elements[0] as InkLineElement;
+                                    foreach (InkWordElement word in firstLine.Elements)
                                     {
-                                        children.Add(element3);
+                                        children.Add(word);
                                         children.Add(" ");
                                     }
                                     if ((children.Count > 0) && (children[children.Count - 1].ToString() != " "))
@@ -637,9 +637,9 @@ namespace Garviria.OnCourse.Notes
                             {
                                 if (element is InkLineElement)
                                 {
-                                    foreach (InkWordElement element4 in element.Elements)
+                                    foreach (InkWordElement word in element.Elements)
                                     {
-                                        children.Add(element4);
+                                        children.Add(word);
                                         children.Add(" ");
                                     }
                                     // A bare ink line contributes its words and then ends the
@@ -695,9 +695,9 @@ namespace Garviria.OnCourse.Notes
                 // Crawler.GetSafeFileName; a note with a file keeps its current name.
                 if (((this.fFileFullPath == null) || (this.fFileFullPath.Length == 0)) || (this.fFileFullPath == NoteSettings.RootFilePath))
                 {
-                    string str = this.GetFilenameFromDocument();
-                    str = Crawler.GetSafeFileName(str);
-                    dialog.FileName = str;
+                    string fileName = this.GetFilenameFromDocument();
+                    fileName = Crawler.GetSafeFileName(fileName);
+                    dialog.FileName = fileName;
                 }
                 else
                 {
@@ -846,7 +846,7 @@ namespace Garviria.OnCourse.Notes
             {
                 return false;
             }
-            bool flag = true;
+            bool saved = true;
             Cursor.Current = Cursors.WaitCursor;
             try
             {
@@ -871,10 +871,10 @@ namespace Garviria.OnCourse.Notes
             catch
             {
                 MessageBox.Show(this, this.fFileFullPath, Resources.ErrorSavingNote, MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, 0);
-                flag = false;
+                saved = false;
             }
             Cursor.Current = Cursors.Default;
-            return flag;
+            return saved;
         }
 
         /// <summary>
@@ -1112,35 +1112,35 @@ namespace Garviria.OnCourse.Notes
                     this.fPrintPhysicalRectangles.Add(renderer.GetPhysicalPages(i, size, adjustedSize.Size));
                 }
             }
-            Rectangle[] rectangleArray2 = (Rectangle[])this.fPrintPhysicalRectangles[this.fCurrentPageNumber];
-            Rectangle rectangle2 = rectangleArray2[this.fPrintRectangle];
-            Rectangle rectangle3 = this.GetAdjustedSize(this.fScribble.Document.Pages[this.fCurrentPageNumber], originalSize);
+            Rectangle[] pageStrips = (Rectangle[])this.fPrintPhysicalRectangles[this.fCurrentPageNumber];
+            Rectangle strip = pageStrips[this.fPrintRectangle];
+            Rectangle pageBounds = this.GetAdjustedSize(this.fScribble.Document.Pages[this.fCurrentPageNumber], originalSize);
             GraphicsState gstate = e.Graphics.Save();
             // Scale that stretches the strip to the width of the adjusted page: an adjusted width
             // of 16510 and a strip 20000 wide give 0.8255.
-            float num2 = ((float)rectangle3.Width) / ((float)rectangle2.Width);
+            float scale = ((float)pageBounds.Width) / ((float)strip.Width);
             // With OriginAtMargins the graphics come already offset by the margins. That offset is
             // removed and then applied again inside the scaled space, times 25.4, so margins and
             // drawing share one unit.
-            SizeF ef = new SizeF(e.Graphics.Transform.OffsetX, e.Graphics.Transform.OffsetY);
-            e.Graphics.TranslateTransform(-ef.Width, -ef.Height);
+            SizeF marginOffset = new SizeF(e.Graphics.Transform.OffsetX, e.Graphics.Transform.OffsetY);
+            e.Graphics.TranslateTransform(-marginOffset.Width, -marginOffset.Height);
             if (((header > 0) && (this.fCurrentPageNumber == 0)) && (this.fPrintRectangle == 0))
             {
-                ef.Height += header;
+                marginOffset.Height += header;
             }
             e.Graphics.PageUnit = GraphicsUnit.Pixel;
             // One hundredth of a millimetre is Dpi/2540 pixels, so the drawing units print at
             // their physical size before the strip scale is applied.
-            e.Graphics.ScaleTransform((e.Graphics.DpiX / 2540f) * num2, (e.Graphics.DpiY / 2540f) * num2);
-            e.Graphics.TranslateTransform(((ef.Width * 25.4f) + rectangle3.X) / num2, ((ef.Height * 25.4f) + rectangle3.Y) / num2, MatrixOrder.Prepend);
+            e.Graphics.ScaleTransform((e.Graphics.DpiX / 2540f) * scale, (e.Graphics.DpiY / 2540f) * scale);
+            e.Graphics.TranslateTransform(((marginOffset.Width * 25.4f) + pageBounds.X) / scale, ((marginOffset.Height * 25.4f) + pageBounds.Y) / scale, MatrixOrder.Prepend);
             // Shifts the strip's top to the printable origin, so the second strip of a tall page
             // starts at the top of the next sheet.
-            e.Graphics.TranslateTransform(0f, (float)-rectangle2.Top);
-            renderer.Draw(e.Graphics, this.fCurrentPageNumber, rectangle2, this.fScribble.Document.Pages[this.fCurrentPageNumber].Size);
+            e.Graphics.TranslateTransform(0f, (float)-strip.Top);
+            renderer.Draw(e.Graphics, this.fCurrentPageNumber, strip, this.fScribble.Document.Pages[this.fCurrentPageNumber].Size);
             e.Graphics.Restore(gstate);
             // Moves to the next strip, or to the first strip of the next page once the current
             // page's strips are used up.
-            if (++this.fPrintRectangle >= rectangleArray2.Length)
+            if (++this.fPrintRectangle >= pageStrips.Length)
             {
                 this.fPrintRectangle = 0;
                 this.fCurrentPageNumber++;

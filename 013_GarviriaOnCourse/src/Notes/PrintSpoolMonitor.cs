@@ -568,8 +568,8 @@ namespace Garviria.OnCourse.Notes
                 return;
             }
 
-            String[] names2 = printers.GetSubKeyNames();
-            foreach (String printerName in names2)
+            String[] printerNames = printers.GetSubKeyNames();
+            foreach (String printerName in printerNames)
             {
                 // Is this from GoBinder?
                 RegistryKey printer = printers.OpenSubKey(printerName);

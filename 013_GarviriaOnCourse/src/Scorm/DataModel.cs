@@ -3162,10 +3162,10 @@ namespace Garviria.OnCourse.Scorm
         /// </summary>
         private bool CheckCMIDecimalOrCMIBlank(string val)
         {
-            bool result = CheckCMIBlank(val);
-            bool result1 = CheckCMIDecimal(val);
+            bool isBlank = CheckCMIBlank(val);
+            bool isDecimal = CheckCMIDecimal(val);
 
-            if (result || result1)
+            if (isBlank || isDecimal)
             {
                 double value;
                 if (double.TryParse(val, out value) && (value > 100 || value < 0))
