@@ -448,7 +448,7 @@ namespace Garviria.OnCourse {
                     }
                     if (icon != null) {
                         try {
-                            Uri imgUri = new Uri(new Uri(((IHTMLLocation)doc.location).href), icon);
+                            Uri imgUri = new Uri(new Uri(doc.location.href), icon);
                             // Downloaded synchronously on the UI thread. Any failure in building
                             // the URI, downloading or decoding is swallowed, which leaves fImage
                             // null and the host unnotified.

@@ -77,7 +77,7 @@ namespace Garviria.OnCourse
 			}
 		}
 		void ICollection.CopyTo( Array array, int index ) { lock( fRoot ) { fList.CopyTo( array, index ); } }
-		public void CopyTo( Element[] array, int index ) { ((ICollection)this).CopyTo( (Array)array, index ); }
+		public void CopyTo( Element[] array, int index ) { ((ICollection)this).CopyTo( array, index ); }
 	
 		public bool Contains( Element element )
 		{

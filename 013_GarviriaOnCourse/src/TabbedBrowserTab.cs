@@ -592,7 +592,7 @@ namespace Garviria.OnCourse
                         fTarget = target;
                         // The target receives this tab as its host before its first Navigate, so
                         // it can report title, status and location changes during that navigation.
-                        fTarget.Initialize(this as INavHost);
+                        fTarget.Initialize(this);
                         fTarget.Navigate(uri, args);
                         this.UpdateTargetName(args.Target);
 
@@ -631,7 +631,7 @@ namespace Garviria.OnCourse
                             // Setup target
                             this.StatusTextChange(string.Empty);
                             fTarget = target;
-                            fTarget.Initialize(this as INavHost);
+                            fTarget.Initialize(this);
                             fTarget.Navigate(uri, args);
                             this.UpdateTargetName(args.Target);
 

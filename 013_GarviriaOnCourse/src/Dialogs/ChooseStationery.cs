@@ -312,8 +312,8 @@ namespace Garviria.OnCourse.Dialogs
 
             // Dividing by zoom turns the panel size into zoomed units, so s.Width becomes w, the
             // stationery's width fills the panel and the height keeps its proportion.
-            s.Width = (int)((float)s.Width / zoom);
-            s.Height = (int)((float)s.Height / zoom);
+            s.Width = (int)(s.Width / zoom);
+            s.Height = (int)(s.Height / zoom);
 
             // Render the chosen stationery as if it is the only content.
             fRenderer.Draw(e.Graphics, 0, new Rectangle(0, 0, s.Width, s.Height),

@@ -656,7 +656,7 @@ namespace Garviria.OnCourse.Notes
                                 // the file.
                                 UInt32 uFlags = SHGFI_ICON | SHGFI_SMALLICON | SHGFI_USEFILEATTRIBUTES;
                                 IntPtr ImgList = SHGetFileInfo(file,
-                                       (uint)0,
+                                       0,
                                        ref shinfo,
                                        (uint)Marshal.SizeOf(shinfo),
                                        uFlags);

@@ -276,10 +276,10 @@ namespace Garviria.OnCourse.Notes
         {
             bool loaded = false;
             Document document = new Document();
-            Stationery stationery = (Stationery)NoteSettings.Stationeries[Resources.CollegeRuledStationery];
+            Stationery stationery = NoteSettings.Stationeries[Resources.CollegeRuledStationery];
             if (NoteSettings.Stationeries.ContainsKey(NoteSettings.DefaultStationeryName))
             {
-                stationery = (Stationery)NoteSettings.Stationeries[NoteSettings.DefaultStationeryName];
+                stationery = NoteSettings.Stationeries[NoteSettings.DefaultStationeryName];
             }
             document.Pages.Add(new Garviria.OnCourse.Ink.Page(document, stationery));
             this.fSaveDirectory = string.Empty;
@@ -1135,7 +1135,7 @@ namespace Garviria.OnCourse.Notes
             e.Graphics.TranslateTransform(((marginOffset.Width * 25.4f) + pageBounds.X) / scale, ((marginOffset.Height * 25.4f) + pageBounds.Y) / scale, MatrixOrder.Prepend);
             // Shifts the strip's top to the printable origin, so the second strip of a tall page
             // starts at the top of the next sheet.
-            e.Graphics.TranslateTransform(0f, (float)-strip.Top);
+            e.Graphics.TranslateTransform(0f, -strip.Top);
             renderer.Draw(e.Graphics, this.fCurrentPageNumber, strip, this.fScribble.Document.Pages[this.fCurrentPageNumber].Size);
             e.Graphics.Restore(gstate);
             // Moves to the next strip, or to the first strip of the next page once the current

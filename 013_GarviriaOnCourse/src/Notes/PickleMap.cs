@@ -98,7 +98,7 @@ namespace Garviria.OnCourse.Notes
 							OnChanged();
 							};
 
-				fInvokeControl.BeginInvoke((Delegate) action);
+				fInvokeControl.BeginInvoke(action);
 			}
 			else
 			{

@@ -247,9 +247,8 @@ namespace Garviria.OnCourse.Scorm
 				target.fAvailableChildren.Clear();
 				// Each child is cloned with a null parent, so while it is being built its own lock
 				// covers only itself; the parent link is set afterwards.
-				foreach (Activity child in fAllChildren)
+				foreach (Activity cloneChild in fAllChildren)
 				{
-					Activity cloneChild = child as Activity;
 					Activity newChild = cloneChild.Clone() as Activity;
 					newChild.fParent = target;
 					target.fAllChildren.Add(newChild);
@@ -257,9 +256,8 @@ namespace Garviria.OnCourse.Scorm
 				// Maps each available child to its clone by item id, so the available list holds
 				// references into the cloned fAllChildren; for example, children A, B and C with B
 				// removed give clones A', B', C' and an available list of A' and C'.
-				foreach (Activity availChild in fAvailableChildren)
+				foreach (Activity cloneChild in fAvailableChildren)
 				{
-					Activity cloneChild = availChild as Activity;
 					foreach (Activity newChild in target.fAllChildren)
 					{
 						if (cloneChild.Item.Id == newChild.Item.Id)
@@ -635,9 +633,8 @@ namespace Garviria.OnCourse.Scorm
 
 				// See if we have any dirty objectives
 				bool outcomeDirty = false;
-				foreach (ObjectiveProgress info in fObjectives)
+				foreach (ObjectiveProgress progress in fObjectives)
 				{
-					ObjectiveProgress progress = info as ObjectiveProgress;
 					if (progress.NeedsSave())
 						outcomeDirty = true;
 				}
@@ -686,9 +683,8 @@ namespace Garviria.OnCourse.Scorm
 					}
 
 					// Save any local objectives
-					foreach (ObjectiveProgress info in fObjectives)
+					foreach (ObjectiveProgress progress in fObjectives)
 					{
-						ObjectiveProgress progress = info as ObjectiveProgress;
 						progress.Save(writer);
 					}
 

@@ -421,9 +421,8 @@ namespace Garviria.OnCourse.Scorm
                 // Finds the first objective flagged primary; its measure settings feed
                 // cmi.scaled_passing_score below.
                 Objective primary = null;
-                foreach (Objective o in fActivity.Item.Sequencing.Objectives)
+                foreach (Objective obj in fActivity.Item.Sequencing.Objectives)
                 {
-                    Objective obj = (Objective)o;
                     if (obj.Primary)
                     {
                         primary = obj;
@@ -634,9 +633,8 @@ namespace Garviria.OnCourse.Scorm
                 // objectives A, an unnamed one, and B, the table gets slot 0 for A, slot 1 for B
                 // and a count of "2".
                 int objectiveCount = 0;
-                foreach (Objective o in fActivity.Item.Sequencing.Objectives)
+                foreach (Objective obj in fActivity.Item.Sequencing.Objectives)
                 {
-                    Objective obj = (Objective)o;
                     if (!string.IsNullOrEmpty(obj.Id))
                     {
                         if (obj.Primary)

@@ -1934,7 +1934,7 @@ public class Sequence
 		TriState retval = state;
 		if (retval != TriState.Unknown)
 		{
-			retval = (TriState)((retval == TriState.False) ? (TriState.True) : (TriState.False));
+			retval = ((retval == TriState.False) ? (TriState.True) : (TriState.False));
 		}
 		
 		return retval;
@@ -4070,7 +4070,7 @@ public class Sequence
 								}
 								else
 								{
-									evaluation = (TriState)((tracking.NormalizedMeasure > objective.MinNormalizedMeasure) ? (TriState.True) : (TriState.False));
+									evaluation = ((tracking.NormalizedMeasure > objective.MinNormalizedMeasure) ? (TriState.True) : (TriState.False));
 								}
 								
 								break;
@@ -4107,7 +4107,7 @@ public class Sequence
 						if (!objectiveProgress.ProgressStatus)
 							evaluation = TriState.Unknown;
 						else
-							evaluation = (TriState)((objectiveProgress.ObjectiveSatisfiedStatus == SatisfiedStatus.Satisfied) ? (TriState.True) : (TriState.False));
+							evaluation = ((objectiveProgress.ObjectiveSatisfiedStatus == SatisfiedStatus.Satisfied) ? (TriState.True) : (TriState.False));
 					}
 					break;
 				
@@ -4130,7 +4130,7 @@ public class Sequence
 							if (mapInfo.ReadSatisfiedStatus)
 							{
 								GlobalObjectiveProgress tracking = GlobalObjectiveProgress.FindGlobalObjective(mapInfo, this);
-								evaluation = (TriState)(tracking.Satisfied != SatisfiedStatus.Unknown ? (TriState.True) : (TriState.False));
+								evaluation = (tracking.Satisfied != SatisfiedStatus.Unknown ? (TriState.True) : (TriState.False));
 								break;
 							}
 						}
@@ -4138,7 +4138,7 @@ public class Sequence
 					//RC.1.1.2.3
 					else if (objectiveProgress != null)
 					{
-						evaluation = (TriState)((objectiveProgress.ProgressStatus) ? (TriState.True) : (TriState.False));
+						evaluation = ((objectiveProgress.ProgressStatus) ? (TriState.True) : (TriState.False));
 					}
 					else
 					{
@@ -4161,7 +4161,7 @@ public class Sequence
 							if (mapInfo.ReadNormalizedMeasure)
 							{
 								GlobalObjectiveProgress tracking = GlobalObjectiveProgress.FindGlobalObjective(mapInfo, this);
-								evaluation = (TriState)(!float.IsNaN(tracking.NormalizedMeasure) ? (TriState.True) : (TriState.False));
+								evaluation = (!float.IsNaN(tracking.NormalizedMeasure) ? (TriState.True) : (TriState.False));
 								break;
 							}
 						}
@@ -4169,7 +4169,7 @@ public class Sequence
 					//RC.1.1.3.3
 					else if (objectiveProgress != null)
 					{
-						evaluation = (TriState)((objectiveProgress.MeasureStatus) ? (TriState.True) : (TriState.False));
+						evaluation = ((objectiveProgress.MeasureStatus) ? (TriState.True) : (TriState.False));
 					}
 					else
 					{
@@ -4197,7 +4197,7 @@ public class Sequence
 								}
 								else
 								{
-									evaluation = (TriState)((tracking.NormalizedMeasure > condition.MeasureThreshold) ? (TriState.True) : (TriState.False));
+									evaluation = ((tracking.NormalizedMeasure > condition.MeasureThreshold) ? (TriState.True) : (TriState.False));
 								}
 								
 								break;
@@ -4207,7 +4207,7 @@ public class Sequence
 					//RC.1.1.4.3
 					else if (objectiveProgress != null && objectiveProgress.MeasureStatus)
 					{
-						evaluation = (TriState)((objectiveProgress.NormalizedMeasure > condition.MeasureThreshold) ? (TriState.True) : (TriState.False));
+						evaluation = ((objectiveProgress.NormalizedMeasure > condition.MeasureThreshold) ? (TriState.True) : (TriState.False));
 					}
 					break;
 				
@@ -4231,7 +4231,7 @@ public class Sequence
 								}
 								else
 								{
-									evaluation = (TriState)((tracking.NormalizedMeasure < condition.MeasureThreshold) ? (TriState.True) : (TriState.False));
+									evaluation = ((tracking.NormalizedMeasure < condition.MeasureThreshold) ? (TriState.True) : (TriState.False));
 								}
 								break;
 							}
@@ -4240,7 +4240,7 @@ public class Sequence
 					//RC.1.1.5.3
 					else if (objectiveProgress != null && objectiveProgress.MeasureStatus)
 					{
-						evaluation = (TriState)((objectiveProgress.NormalizedMeasure < condition.MeasureThreshold) ? (TriState.True) : (TriState.False));
+						evaluation = ((objectiveProgress.NormalizedMeasure < condition.MeasureThreshold) ? (TriState.True) : (TriState.False));
 					}
 					break;
 				
@@ -4255,7 +4255,7 @@ public class Sequence
 					{
 						// Reached only when attempt progress is known; otherwise the evaluation
 						// stays Unknown.
-						evaluation = (TriState)((attemptProgress.AttemptCompletionStatus == CompletionStatus.Completed) ? (TriState.True) : (TriState.False));
+						evaluation = ((attemptProgress.AttemptCompletionStatus == CompletionStatus.Completed) ? (TriState.True) : (TriState.False));
 					}
 					break;
 				
@@ -4265,7 +4265,7 @@ public class Sequence
 				*/
 				case ActualRuleCondition.ActivityProgressKnown:
 					//RC.1.1.7.3
-					evaluation = (TriState)((activity.ActivityProgress.ProgressStatus) ? (TriState.True) : (TriState.False));
+					evaluation = ((activity.ActivityProgress.ProgressStatus) ? (TriState.True) : (TriState.False));
 					break;
 				
 				/*
@@ -4274,7 +4274,7 @@ public class Sequence
 				*/
 				case ActualRuleCondition.Attempted:
 					//RC.1.1.8.2
-					evaluation = (TriState)((activity.ActivityProgress.AttemptCount > 0) ? (TriState.True) : (TriState.False));
+					evaluation = ((activity.ActivityProgress.AttemptCount > 0) ? (TriState.True) : (TriState.False));
 					break;
 				
 				/*
@@ -4283,7 +4283,7 @@ public class Sequence
 				*/
 				case ActualRuleCondition.AttemptLimitExceeded:
 					//RC.1.1.9.2
-					evaluation = (TriState)((activity.Item.Sequencing.LimitConditions.AttemptLimit > 0 && activity.ActivityProgress.AttemptCount >= activity.Item.Sequencing.LimitConditions.AttemptLimit) ? (TriState.True) : (TriState.False));
+					evaluation = ((activity.Item.Sequencing.LimitConditions.AttemptLimit > 0 && activity.ActivityProgress.AttemptCount >= activity.Item.Sequencing.LimitConditions.AttemptLimit) ? (TriState.True) : (TriState.False));
 					break;
 				
 				/*
@@ -4294,7 +4294,7 @@ public class Sequence
 					//RC.1.1.10.2
 					if (attemptProgress != null)
 					{
-						evaluation = (TriState)((attemptProgress.AbsoluteDuration >= activity.Item.Sequencing.LimitConditions.AttemptAbsoluteDurationLimit) ? (TriState.True) : (TriState.False));
+						evaluation = ((attemptProgress.AbsoluteDuration >= activity.Item.Sequencing.LimitConditions.AttemptAbsoluteDurationLimit) ? (TriState.True) : (TriState.False));
 					}
 					break;
 				
