@@ -211,8 +211,7 @@ namespace Garviria.OnCourse.Dialogs
 			{
 				// Reads the filtered fFont.Style, not fFontStyle. The casts in both directions
 				// treat FormatFlags style bits as FontStyle values bit for bit.
-				FormatFlags flags = (FormatFlags) fFont.Style;
-				return flags;
+				return (FormatFlags) fFont.Style;
 			}
 			set
 			{
