@@ -228,7 +228,7 @@ namespace Garviria.OnCourse {
             // 
             // fScrollTimer
             // 
-            this.fScrollTimer.Interval = 500;
+            this.fScrollTimer.Interval = INITIAL_SCROLL_INTERVAL;
             this.fScrollTimer.Tick += new System.EventHandler(this.ScrollTimer_Tick);
             // 
             // fDragHover
