@@ -525,10 +525,10 @@ namespace Garviria.OnCourse
               if (int.TryParse(paramValue, out distance)) {
                 // Clears the fixed flag while the splitter moves, then restores the flag's earlier
                 // value, so a fixed option in the same query keeps its effect.
-                bool fixedTemp2 = IsSplitterFixed;
+                bool wasFixed = IsSplitterFixed;
                 IsSplitterFixed = false;
                 SplitterDistance = distance;
-                IsSplitterFixed = fixedTemp2;
+                IsSplitterFixed = wasFixed;
               }
               break;
 

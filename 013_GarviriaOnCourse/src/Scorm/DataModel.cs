@@ -2131,8 +2131,8 @@ namespace Garviria.OnCourse.Scorm
                         /// if the id for this item has already been set, it has changed
                         if (!Is133())
                         {
-                            string val1 = fComponents[name].Value;
-                            if (!string.IsNullOrEmpty(val1) && val1 != val)
+                            string currentValue = fComponents[name].Value;
+                            if (!string.IsNullOrEmpty(currentValue) && currentValue != val)
                             {
                                 fLastError = ErrorCode.GeneralSetFailure;
                                 return "false";
