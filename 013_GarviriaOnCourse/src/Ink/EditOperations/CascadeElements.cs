@@ -84,16 +84,16 @@ namespace Garviria.OnCourse.Ink.EditOperations
 			// The band runs from the old bottom to the new bottom and is at least 1904 wide. Its
 			// height minus 2 is rounded up to the next multiple of the line spacing: old bottom
 			// 500, new bottom 620 and spacing 50 give 118, then (118/50+1)*50 = 150.
-			Rectangle rectangle2 = newRectangle;
-			rectangle2.Y = oldRectangle.Bottom;
-			rectangle2.Height = newRectangle.Bottom - oldRectangle.Bottom;
-			rectangle2.Width = Math.Max(rectangle2.Width, 1904);
+			Rectangle band = newRectangle;
+			band.Y = oldRectangle.Bottom;
+			band.Height = newRectangle.Bottom - oldRectangle.Bottom;
+			band.Width = Math.Max(band.Width, 1904);
 			int lineSpaceBetween = page.Stationery.HorizontalLineSpaceBetween;
-			int height = rectangle2.Height - 2;
+			int height = band.Height - 2;
 			if (lineSpaceBetween != 0)
 				height = ((height / lineSpaceBetween) + 1) * lineSpaceBetween;
 
-			rectangle2.Height = Math.Max(height, rectangle2.Height);
+			band.Height = Math.Max(height, band.Height);
 		
 			// generate a list of items to move
 			foreach (DrawElement item in page.DrawElements)
@@ -101,7 +101,7 @@ namespace Garviria.OnCourse.Ink.EditOperations
 				// Chooses the grown element, plus every element that overlaps the band and whose
 				// top is at or below the old top and above the new bottom. Text elements are never
 				// chosen.
-				if (rectangle2.IntersectsWith(item.BoundingBox)
+				if (band.IntersectsWith(item.BoundingBox)
 					&& (item == changedElement 
 					|| ((item.BoundingBox.Y >= oldRectangle.Bottom 
 					|| item.BoundingBox.Y >= oldRectangle.Top && item.BoundingBox.Y < oldRectangle.Bottom)
@@ -112,7 +112,7 @@ namespace Garviria.OnCourse.Ink.EditOperations
 				}
 			}
 
-			int offset = rectangle2.Height;
+			int offset = band.Height;
 
 			ArrayList finalList = new ArrayList();
 
@@ -166,21 +166,21 @@ namespace Garviria.OnCourse.Ink.EditOperations
 			{
 				// All remaining elements move as one: their union rectangle is mapped onto the
 				// same rectangle shifted down by offset.
-				Rectangle rectangle3 = Rectangle.Empty;
-				foreach (DrawElement item1 in infos)
+				Rectangle oldBounds = Rectangle.Empty;
+				foreach (DrawElement item in infos)
 				{
-					rectangle3 = rectangle3.IsEmpty ? item1.BoundingBox : Rectangle.Union(item1.BoundingBox, rectangle3);
+					oldBounds = oldBounds.IsEmpty ? item.BoundingBox : Rectangle.Union(item.BoundingBox, oldBounds);
 				}
 
-				Rectangle rectangle4 = rectangle3;
-				rectangle4.Offset(0, offset);
+				Rectangle newBounds = oldBounds;
+				newBounds.Offset(0, offset);
 
 				MoveElements moveOperation = new MoveElements(fScribble);
 
 				ElementSelection moveSelection = ElementSelection.CreateSelection(page, null, (DrawElement[])infos.ToArray(typeof(DrawElement)));
 												
 				moveOperation.Do(
-					moveSelection, new Rectangle[] {rectangle3}, new Rectangle[]{rectangle4});
+					moveSelection, new Rectangle[] {oldBounds}, new Rectangle[]{newBounds});
 
 				fBatch.PushBack(moveOperation);
 			}
