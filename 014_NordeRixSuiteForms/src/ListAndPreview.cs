@@ -1953,23 +1953,23 @@ namespace NordeRixSuiteForms
                     this.fPrintPhysicalRectangles.Add(renderer.GetPhysicalPages(index, size, adjustedSize.Size));
                 }
             }
-            // Picks the current slice and scales it to fill the adjusted page width: num is the
+            // Picks the current slice and scales it to fill the adjusted page width: scale is the
             // adjusted width divided by the slice width.
             Rectangle[] physicalRectangle = (Rectangle[])this.fPrintPhysicalRectangles[this.fCurrentPageNumber];
             Rectangle rectangle = physicalRectangle[this.fPrintRectangle];
-            Rectangle adjustedSize1 = this.GetAdjustedSize(this.fScribbleDocument.Pages[this.fCurrentPageNumber], bounds);
+            Rectangle pageBounds = this.GetAdjustedSize(this.fScribbleDocument.Pages[this.fCurrentPageNumber], bounds);
             System.Drawing.Drawing2D.GraphicsState gstate = e.Graphics.Save();
-            float num = (float)adjustedSize1.Width / rectangle.Width;
+            float scale = (float)pageBounds.Width / rectangle.Width;
             // The existing offset is removed, then applied again after switching to pixels and
-            // scaling, converted by 25.4 and combined with the adjusted origin; dividing by num
+            // scaling, converted by 25.4 and combined with the adjusted origin; dividing by scale
             // offsets the scale that the prepended translation passes through.
             SizeF sizeF = new SizeF(e.Graphics.Transform.OffsetX, e.Graphics.Transform.OffsetY);
             e.Graphics.TranslateTransform(-sizeF.Width, -sizeF.Height);
             if (header > 0 && this.fCurrentPageNumber == 0 && this.fPrintRectangle == 0)
                 sizeF.Height += header;
             e.Graphics.PageUnit = GraphicsUnit.Pixel;
-            e.Graphics.ScaleTransform(e.Graphics.DpiX / 2540f * num, e.Graphics.DpiY / 2540f * num);
-            e.Graphics.TranslateTransform((sizeF.Width * 25.4f + adjustedSize1.X) / num, (sizeF.Height * 25.4f + adjustedSize1.Y) / num, System.Drawing.Drawing2D.MatrixOrder.Prepend);
+            e.Graphics.ScaleTransform(e.Graphics.DpiX / 2540f * scale, e.Graphics.DpiY / 2540f * scale);
+            e.Graphics.TranslateTransform((sizeF.Width * 25.4f + pageBounds.X) / scale, (sizeF.Height * 25.4f + pageBounds.Y) / scale, System.Drawing.Drawing2D.MatrixOrder.Prepend);
             // Shifts up by the slice's top so the slice starts at the top of the sheet.
             e.Graphics.TranslateTransform(0f, -rectangle.Top);
             renderer.Draw(e.Graphics, this.fCurrentPageNumber, rectangle, this.fScribbleDocument.Pages[this.fCurrentPageNumber].Size);
