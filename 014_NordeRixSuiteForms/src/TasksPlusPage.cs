@@ -514,7 +514,7 @@ namespace NordeRixSuiteForms {
 		#region Protected and Public methods
 		protected override void WndProc(ref System.Windows.Forms.Message m) {
 			// Settings are saved when the window is destroyed.
-			if (m.Msg == 0x0002 && this.TaskPad != null) { // WM_DESTROY
+			if (m.Msg == Win32.WM_DESTROY && this.TaskPad != null) {
 				SaveSettings();
 			}
 			base.WndProc(ref m);
@@ -629,8 +629,8 @@ namespace NordeRixSuiteForms {
 						MapiFields.Field_PR_BODY);
 
 					AppointmentItem item = (AppointmentItem)Connect.ApplicationObject.CreateItem(OlItemType.olAppointmentItem);
-					item.Subject = (string)properties.GetField(MapiFields.Field_PR_SUBJECT, "");
-					item.Body = (string)properties.GetField(MapiFields.Field_PR_BODY, "");
+					item.Subject = properties.GetField(MapiFields.Field_PR_SUBJECT, "");
+					item.Body = properties.GetField(MapiFields.Field_PR_BODY, "");
 
 					System.DateTime now = System.DateTime.Now;
 					System.DateTime nowAnHourBetter = new System.DateTime(

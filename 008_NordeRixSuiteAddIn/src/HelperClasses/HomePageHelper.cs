@@ -361,8 +361,8 @@ namespace NordeRixSuiteAddIn.HelperClasses
             // The owner name and body are read through OutlookHelper.GetItemProperties by entry
             // id, with an empty string as the fallback for each field.
             Row iItemDescription = OutlookHelper.GetItemProperties(taskItem.EntryID, new FieldId[] { MapiFields.Field_PR_SENDER_NAME, MapiFields.Field_PR_BODY });
-            string senderName = (string)iItemDescription.GetField(MapiFields.Field_PR_SENDER_NAME, "");
-            string body = (string)iItemDescription.GetField(MapiFields.Field_PR_BODY, "");
+            string senderName = iItemDescription.GetField(MapiFields.Field_PR_SENDER_NAME, "");
+            string body = iItemDescription.GetField(MapiFields.Field_PR_BODY, "");
             string importance = "";
             string status = "";
 
@@ -399,7 +399,7 @@ namespace NordeRixSuiteAddIn.HelperClasses
 
             // Outlook stores 1 January 4501 at midnight for a task date that is not set, and these
             // comparisons need an exact match to print None.
-            DateTime noDate = new DateTime(4501, 1, 1, 0, 0, 0);
+            DateTime noDate = OutlookHelper.NULL_DATE;
 
             plainBody = "\r\n---------------\r\n";
             plainBody += "Subject: \t" + taskItem.Subject + "\r\n";

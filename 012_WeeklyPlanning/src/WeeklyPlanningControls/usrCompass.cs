@@ -1312,7 +1312,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             if (e.RowHandle >= 0)
             {
                 if (grdViewCompass.GetRowCellValue(e.RowHandle, this.Static).ToString().Equals("            Role:"))
-                    e.Appearance.Font = new Font("Arial", (int)8, FontStyle.Bold);
+                    e.Appearance.Font = new Font("Arial", 8, FontStyle.Bold);
             }
         }
         private void gridView1_MouseMove(object sender, MouseEventArgs e)
@@ -1354,16 +1354,16 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             Point eventPoint = grid.PointToClient(new Point(e.X, e.Y));
             DevExpress.XtraGrid.Views.Grid.ViewInfo.GridHitInfo hitInfo = view.CalcHitInfo(eventPoint);
             m_HitInfo = hitInfo;
-            int obj = GetDragObject(grid, e.Data);
+            int nDragObject = GetDragObject(grid, e.Data);
 
-            if (hitInfo.InRow && obj >= 0 && (obj != hitInfo.RowHandle))
+            if (hitInfo.InRow && nDragObject >= 0 && (nDragObject != hitInfo.RowHandle))
             {
                 if ((e.KeyState & 8) != 0)
                     e.Effect = DragDropEffects.Copy;
                 else
                     e.Effect = DragDropEffects.Move;
             }
-            else if (hitInfo.RowHandle.Equals((int)-999999))
+            else if (hitInfo.RowHandle.Equals(DevExpress.XtraGrid.GridControl.InvalidRowHandle))
             {
                 if ((e.KeyState & 8) != 0)
                     e.Effect = DragDropEffects.Copy;

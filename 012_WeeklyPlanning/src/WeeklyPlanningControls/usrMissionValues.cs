@@ -766,8 +766,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         private void menuItem_Click(object sender, EventArgs e)
         {
             MenuItem i = (MenuItem)sender;
-            int x = i.Index;
-            if (x.Equals(1))
+            if (i.Index.Equals(1))
                 _DeleteTask();
             else if (i.Index.Equals(0))
                 _AddNewMision();
@@ -1108,7 +1107,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         private void grdViewMission_FocusedRowChanged(object sender, DevExpress.XtraGrid.Views.Base.FocusedRowChangedEventArgs e)
         {
             // Any handle but this one refreshes the detail pane from the newly focused row.
-            if (e.FocusedRowHandle != -999999)
+            if (e.FocusedRowHandle != DevExpress.XtraGrid.GridControl.InvalidRowHandle)
             {
                 _SetSubject(e.FocusedRowHandle);
             }

@@ -421,9 +421,8 @@ namespace Garviria.OnCourse.Scorm
                 // Finds the first objective flagged primary; its measure settings feed
                 // cmi.scaled_passing_score below.
                 Objective primary = null;
-                foreach (Objective o in fActivity.Item.Sequencing.Objectives)
+                foreach (Objective obj in fActivity.Item.Sequencing.Objectives)
                 {
-                    Objective obj = (Objective)o;
                     if (obj.Primary)
                     {
                         primary = obj;
@@ -634,9 +633,8 @@ namespace Garviria.OnCourse.Scorm
                 // objectives A, an unnamed one, and B, the table gets slot 0 for A, slot 1 for B
                 // and a count of "2".
                 int objectiveCount = 0;
-                foreach (Objective o in fActivity.Item.Sequencing.Objectives)
+                foreach (Objective obj in fActivity.Item.Sequencing.Objectives)
                 {
-                    Objective obj = (Objective)o;
                     if (!string.IsNullOrEmpty(obj.Id))
                     {
                         if (obj.Primary)
@@ -2133,8 +2131,8 @@ namespace Garviria.OnCourse.Scorm
                         /// if the id for this item has already been set, it has changed
                         if (!Is133())
                         {
-                            string val1 = fComponents[name].Value;
-                            if (!string.IsNullOrEmpty(val1) && val1 != val)
+                            string currentValue = fComponents[name].Value;
+                            if (!string.IsNullOrEmpty(currentValue) && currentValue != val)
                             {
                                 fLastError = ErrorCode.GeneralSetFailure;
                                 return "false";
@@ -3162,10 +3160,10 @@ namespace Garviria.OnCourse.Scorm
         /// </summary>
         private bool CheckCMIDecimalOrCMIBlank(string val)
         {
-            bool result = CheckCMIBlank(val);
-            bool result1 = CheckCMIDecimal(val);
+            bool isBlank = CheckCMIBlank(val);
+            bool isDecimal = CheckCMIDecimal(val);
 
-            if (result || result1)
+            if (isBlank || isDecimal)
             {
                 double value;
                 if (double.TryParse(val, out value) && (value > 100 || value < 0))

@@ -450,7 +450,7 @@ namespace Garviria.Mapi
                 uint propId = propTag>>16;
                 // HybridDictionary returns null for a missing key, so an unmapped named id yields
                 // a null FieldId rather than throwing.
-                object pvObject = m_pPropTagToFieldIdMap[(object)propId];
+                object pvObject = m_pPropTagToFieldIdMap[propId];
                 fieldId = (FieldId)pvObject;
             }
             return fieldId;
@@ -959,8 +959,7 @@ namespace Garviria.Mapi
         {
             // Uses a null start folder; special '@' names are handled exactly as in the
             // two-argument overload.
-            byte[] entryId = GetFolderId(null, path);
-            return entryId;
+            return GetFolderId(null, path);
         }
 
         //

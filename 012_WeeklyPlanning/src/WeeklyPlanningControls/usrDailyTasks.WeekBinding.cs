@@ -11,38 +11,38 @@ namespace WeeklyPlanning.WeeklyPlanningControls
     {
         public event usrDailyTasks.MasterEnableToolbar MasterEnableToolbarEvent_Daily
         {
-            add { o += value; }
-            remove { o -= value; }
+            add { masterEnableToolbarHandlers += value; }
+            remove { masterEnableToolbarHandlers -= value; }
         }
         public event usrDailyTasks.MasterEnableToolbar MasterEnableToolbarEventPaste_Daily
         {
-            add { q += value; }
-            remove { q -= value; }
+            add { masterEnableToolbarPasteHandlers += value; }
+            remove { masterEnableToolbarPasteHandlers -= value; }
         }
         public event usrDailyTasks.DataDroped DataDropedEvent
         {
-            add { r += value; }
-            remove { r -= value; }
+            add { dataDropedHandlers += value; }
+            remove { dataDropedHandlers -= value; }
         }
         public event usrDailyTasks.DataDroped CompassDropedEvent
         {
-            add { s += value; }
-            remove { s -= value; }
+            add { compassDropedHandlers += value; }
+            remove { compassDropedHandlers -= value; }
         }
         public event usrDailyTasks.DataDropedDate GoalsDropedEvent
         {
-            add { t += value; }
-            remove { t -= value; }
+            add { goalsDropedHandlers += value; }
+            remove { goalsDropedHandlers -= value; }
         }
         public event usrDailyTasks.DailyTaskDropFired DailyTaskDropFiredEvent
         {
-            add { u += value; }
-            remove { u -= value; }
+            add { dailyTaskDropFiredHandlers += value; }
+            remove { dailyTaskDropFiredHandlers -= value; }
         }
         public event usrDailyTasks.DragItem DragItemEvent
         {
-            add { v += value; }
-            remove { v -= value; }
+            add { dragItemHandlers += value; }
+            remove { dragItemHandlers -= value; }
         }
         
         private global::System.DateTime dtControlCurrentDate = global::System.DateTime.Now.Date;
@@ -76,7 +76,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             var view = (GridView)m_Grid.Views[0];
             var bRetVal = false;
 
-            if (view.FocusedRowHandle >= 0 || view.FocusedRowHandle.Equals(-999998))
+            if (view.FocusedRowHandle >= 0 || view.FocusedRowHandle.Equals(GridControl.NewItemRowHandle))
             {
                 var edit = view.ActiveEditor as TextEdit;
                 if (edit != null && edit.SelectionLength > 0)
@@ -93,7 +93,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         public Boolean CanDelete()
         {
             var view = (GridView)m_Grid.Views[0];
-            if (view.FocusedRowHandle >= 0 || view.FocusedRowHandle.Equals(-999998))
+            if (view.FocusedRowHandle >= 0 || view.FocusedRowHandle.Equals(GridControl.NewItemRowHandle))
             { 
                 return true; 
             }
@@ -165,13 +165,12 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                         arrDays.Add(arr[j].Trim());
                     }
 
-                    int i = OutlookClassLibraries.Common.GetFirstIntDayOfWeek();
+                    int iFirstDayofWeek = OutlookClassLibraries.Common.GetFirstIntDayOfWeek();
 
                     this.m_ArrLength = arrDays.Count;
 
                     var arrShifted = new System.Collections.ArrayList();
 
-                    var iFirstDayofWeek = i;
                     switch (iFirstDayofWeek)
                     {
                         case 1:
@@ -478,7 +477,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             ClearSelection();
             m_HitInfo = new DevExpress.XtraGrid.Views.Grid.ViewInfo.GridHitInfo();
 
-            this.o(false);
+            this.masterEnableToolbarHandlers(false);
         }
 
         public void _LoadPage()

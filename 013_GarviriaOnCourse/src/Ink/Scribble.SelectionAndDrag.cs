@@ -629,7 +629,7 @@ namespace Garviria.OnCourse.Ink {
         protected override void OnDragOver(DragEventArgs drgevent) {
             fDragPoint = new Point(drgevent.X, drgevent.Y);
             base.OnDragOver(drgevent);
-            bool flag = false;
+            bool appendCaretShown = false;
             Point point = new Point(drgevent.X, drgevent.Y);
             point = PointToClient(point);
             point = Overlay.PixelToInkSpace(point);
@@ -678,8 +678,8 @@ namespace Garviria.OnCourse.Ink {
                             // Ascent and descent are in pixels and become hundredths of a
                             // millimetre, 2540 per inch: an ascent of 16 pixels at 96 dpi gives 16
                             // * 2540 / 96 = 423.
-                            caret.Ascent = (int)((lptm.tmAscent * 2540) / graphics.DpiY);
-                            caret.Descent = (int)((lptm.tmDescent * 2540) / graphics.DpiY);
+                            caret.Ascent = (int)((lptm.tmAscent * HIMETRIC_PER_INCH) / graphics.DpiY);
+                            caret.Descent = (int)((lptm.tmDescent * HIMETRIC_PER_INCH) / graphics.DpiY);
                         }
                     }
                     // The caret becomes a thin bar that rises by Ascent above the baseline Y and
@@ -730,8 +730,8 @@ namespace Garviria.OnCourse.Ink {
                             graphics.ReleaseHdc(handle);
                             Size cursorSize = PixelToInkSpace(Cursor.Current.Size);
                             appendCaret = SnapCaret(Page, appendElement.BoundingBox.X, point.Y);
-                            appendCaret.Ascent = (int)((metrics.tmAscent * 2540) / graphics.DpiY);
-                            appendCaret.Descent = (int)((metrics.tmDescent * 2540) / graphics.DpiY);
+                            appendCaret.Ascent = (int)((metrics.tmAscent * HIMETRIC_PER_INCH) / graphics.DpiY);
+                            appendCaret.Descent = (int)((metrics.tmDescent * HIMETRIC_PER_INCH) / graphics.DpiY);
                         }
                     }
                     Rectangle caretRectangle = new Rectangle();
@@ -741,9 +741,9 @@ namespace Garviria.OnCourse.Ink {
                     caretRectangle.Height = appendCaret.Ascent + appendCaret.Descent;
                     TrackingRectangle = caretRectangle;
                     StartDrawingTrackingRectangle();
-                    flag = true;
+                    appendCaretShown = true;
                 }
-            } else if (!flag && drgevent.Data.GetDataPresent(ElementData.MetaDataFormat.Name)) {
+            } else if (!appendCaretShown && drgevent.Data.GetDataPresent(ElementData.MetaDataFormat.Name)) {
                 // Dragged elements carry metadata with their original bounding box and the point
                 // the drag started from, and that start point becomes the tracking point.
                 fDragMetaData = ElementData.MetaData.FromString((string) drgevent.Data.GetData(ElementData.MetaDataFormat.Name));
