@@ -258,17 +258,17 @@ namespace Garviria.OnCourse.Ink.EditOperations
 								boundingBox, inkElement.BoundingBox);
 							convertedStrokes.Add(inkElement.GetStrokes());
 						}
-						if(text != null)
-						{
-							// The group's flags are copied onto the text, so tags on the
-							// handwriting carry over to the typed result.
-							text.SetFlags(currentGroup.GetFlags());
-							EditElements editElements;
-							editElements = new EditElements(fScribble);
-							editElements.Insert(fScribble.CreateSelection(page), page.DrawElements.Count, new DrawElement[] { text });
-							fBatch.PushBack(editElements);
-							pageSelection.Add(new ElementSelectionElement(text));
-						}
+					}
+					if(text != null)
+					{
+						// The group's flags are copied onto the text, so tags on the
+						// handwriting carry over to the typed result.
+						text.SetFlags(currentGroup.GetFlags());
+						EditElements editElements;
+						editElements = new EditElements(fScribble);
+						editElements.Insert(fScribble.CreateSelection(page), page.DrawElements.Count, new DrawElement[] { text });
+						fBatch.PushBack(editElements);
+						pageSelection.Add(new ElementSelectionElement(text));
 					}
 
 					// remove ourselves from the new selection, we no longer exist
