@@ -647,6 +647,52 @@ namespace OnCourseInk.Tests
 			Assert.Equal(new Rectangle(1000, 1000, 4000, 2000), box.BoundingBox);
 		}
 
+		/// <summary>An automatic group as a note keeps it, of one stroke recognised as each word given.</summary>
+		private static GroupElement RecognisedGroup(Page page, params string[] words)
+		{
+			Garviria.OnCourse.Elements elements = new Garviria.OnCourse.Elements(page.Document, typeof(Element));
+			for (int i = 0; i < words.Length; i++)
+			{
+				Strokes strokes = page.Ink.CreateStrokes();
+				strokes.Add(page.Ink.CreateStroke(new Point[] { new Point(2000 + 3000 * i, 5000), new Point(4000 + 3000 * i, 5600) }));
+				StrokeIds ids = page.InkIds.CreateStrokeIds(strokes);
+				Alternates alternates = new Alternates(page.Document);
+				alternates.Add(new Alternate(page.Document, words[i], RecognitionConfidence.Strong));
+				elements.Add(new InkWordElement(page.Document, strokes.GetBoundingBox(), ids, alternates));
+			}
+			GroupElement group = new GroupElement(page, Rectangle.Empty, elements);
+			group.Automatic = true;
+			page.DrawElements.Add(group);
+			return group;
+		}
+
+		private static int Count<T>(Page page)
+		{
+			int count = 0;
+			foreach (object element in page.DrawElements)
+			{
+				if (element is T) count++;
+			}
+			return count;
+		}
+
+		[Fact]
+		public void AnAutomaticGroupOfWordsConvertsToOneTextAndIsUndone()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				GroupElement words = RecognisedGroup(pad.Page, "Hello", "there", "world");
+				pad.Scribble.Selection = ElementSelection.CreateSelection(pad.Page, null, new DrawElement[] { words });
+				pad.Scribble.ConvertToText();
+				Assert.Equal(1, Count<TextElement>(pad.Page));
+				Assert.Equal("Hello there world", pad.Text);
+				Assert.Equal(0, Count<GroupElement>(pad.Page));
+				pad.Scribble.Undo();
+				Assert.Equal(0, Count<TextElement>(pad.Page));
+				Assert.Same(words, pad.Page.DrawElements[0]);
+			}
+		}
+
 		[Fact]
 		public void ACopiedPictureOrGroupKeepsItsFlags()
 		{
