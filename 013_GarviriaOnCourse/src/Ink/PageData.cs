@@ -1,10 +1,11 @@
 /*
  * Snapshots a set of notebook pages for the clipboard and builds each offered format only when
- * GetDelayedData asks for it. The constructor deep-copies every page through an XML save and load,
- * and records each source page's position in its document. GetDelayedData returns the copies
+ * GetDelayedData asks for it. The constructor deep-copies every page through an XML save and load
+ * into a snapshot document of their own, and records each source page's position in its document.
+ * GetDelayedData returns the copies
  * serialized to a string, a TIFF with one frame per page, or one bitmap with every page image
  * stacked top to bottom on white. GetPageBounds gives each page's size, and GetPageImage renders
- * one page through a GDI memory bitmap, choosing the page by its recorded index.
+ * one page copy through a GDI memory bitmap, with the title only where its recorded index is 0.
  */
 using System;
 using System.IO;
@@ -34,6 +35,7 @@ namespace Garviria.OnCourse.Ink
 		public PageData(Page[] pages)
 		{
 			ArrayList copies = new ArrayList();
+			Document snapshot = new Document();
 			foreach (Page page in pages)
 			{
 				// The same one-item list is passed to both Save and Load, so the copy is written
@@ -42,14 +44,14 @@ namespace Garviria.OnCourse.Ink
 				stationeries.Add(page.Stationery);
 
 				// The round trip through an invariant-culture string yields a separate Page object
-				// bound to the same Document.
+				// bound to the snapshot, which later edits of the document leave as it was.
 				TextWriter writer = new StringWriter(CultureInfo.InvariantCulture);
 				XmlWriter xmlWriter = new XmlTextWriter(writer);
 				page.Save(xmlWriter, stationeries);
 
 				TextReader reader = new StringReader(writer.ToString());
 				XmlReader xmlReader = new XmlTextReader(reader);
-				Page newPage = new Page(page.Document);
+				Page newPage = new Page(snapshot);
 				xmlReader.MoveToContent();
 				// If the serialized root is empty or is not a page element, the blank new Page is
 				// still added, so fPages and fPageIndexes stay the same length.
@@ -59,6 +61,8 @@ namespace Garviria.OnCourse.Ink
 				}
 			
 				copies.Add(newPage);
+				snapshot.Pages.Add(newPage);
+				snapshot.Date = page.Document.Date;
 				fPageIndexes.Add(page.Document.Pages.IndexOf(page));
 			}
 			
@@ -250,9 +254,10 @@ namespace Garviria.OnCourse.Ink
 						bitmapGraphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
 
 						Renderer renderer = new Renderer(page.Document);
-						// Draws the page at the recorded index of the copy's document, passing the page
-						// bounds both as the area and as the size.
-						renderer.Draw(bitmapGraphics, pageIndex, bounds, bounds.Size);
+						// Draws the copy from the snapshot, with the title only for the document's
+						// first page, passing the page bounds both as the area and as the size.
+						renderer.RenderStationeryTitle = (pageIndex == 0);
+						renderer.Draw(bitmapGraphics, page.Document.Pages.IndexOf(page), bounds, bounds.Size);
 					}
 				}
 				finally
