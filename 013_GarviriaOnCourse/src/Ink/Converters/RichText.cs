@@ -870,7 +870,7 @@ namespace Garviria.OnCourse.Ink.Converters
 					case 178:
 					case 179:
 					case 180:
-						codePage = 864;
+						codePage = 1256;
 						break;
 					
 					case 186:
@@ -878,7 +878,7 @@ namespace Garviria.OnCourse.Ink.Converters
 						break;
 					
 					case 204:
-						codePage = 866;
+						codePage = 1251;
 						break;
 					
 					case 222:
@@ -886,7 +886,7 @@ namespace Garviria.OnCourse.Ink.Converters
 						break;
 					
 					case 238:
-						codePage = 852;
+						codePage = 1250;
 						break;
 					
 					case 254:
