@@ -47,6 +47,11 @@ namespace OnCourseInk.Tests
 			rtf.Position = 0;
 			Assert.Contains("All agreed", Text(RichText.ImportScribble(rtf, new Size(18850, 25000), null)));
 
+			// Escaped bytes in a Cyrillic, Central European or Arabic font read in its Windows code page.
+			byte[] national = Encoding.ASCII.GetBytes(@"{\rtf1\ansi\ansicpg1252{\fonttbl{\f0 Arial;}{\f1\fcharset204 Arial;}{\f2\fcharset238 Arial;}{\f3\fcharset178 Arial;}}"
+				+ @"\f1 \'cf\'f0\'e8\'e2\'e5\'f2 \f2 \'a3\'f3d\'9f \f3 \'d3\'e1\'c7\'e3\par}");
+			Assert.Contains("\u041f\u0440\u0438\u0432\u0435\u0442 \u0141\u00f3d\u017a \u0633\u0644\u0627\u0645", Text(RichText.ImportScribble(new MemoryStream(national), new Size(18850, 25000), null)));
+
 			MemoryStream txt = new MemoryStream();
 			PlainText.ExportScribble(note, txt);
 			txt = new MemoryStream(txt.ToArray());
