@@ -130,6 +130,7 @@ namespace Garviria.OnCourse.Ink
 
 					Win32.DeleteDC(hsrcDesc);
 					e.Graphics.ReleaseHdc(hDestDC);
+					e.Graphics.Transform = transform;
 				}
 				else
 				{
