@@ -1015,10 +1015,9 @@ namespace Garviria.OnCourse.Ink
 
 						initialized |= FormatFlags.PenTip;
 					}
-					else
+					else if (format.PenTip != stroke.DrawingAttributes.PenTip)
 					{
-						// After the first stroke PenTipValid is cleared for every further stroke,
-						// whatever its pen tip.
+						// Any later stroke with another pen tip clears PenTipValid.
 						format.PenTipValid = false;
 					}
 				}
