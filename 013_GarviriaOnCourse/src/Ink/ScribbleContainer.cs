@@ -1073,6 +1073,7 @@ namespace Garviria.OnCourse.Ink
             fPrevPage.Visible        = true;
             fNextPage.Visible        = true;
             fNewPage.Visible         = true;
+            fInsertSpace.Visible     = true;
             fExtendRight.Visible     = true;
             fExtendDown.Visible      = true;
             if ( !fActiveContentMode.Visible && fScribble.Page.WebParts != null && fScribble.Page.WebParts.Count > 0 )
@@ -1099,6 +1100,7 @@ namespace Garviria.OnCourse.Ink
             fPrevPage.Visible        = false;
             fNextPage.Visible        = false;
             fNewPage.Visible         = false;
+            fInsertSpace.Visible     = false;
             fExtendRight.Visible     = false;
             fExtendDown.Visible      = false;
             if ( fActiveContentMode.Visible )
