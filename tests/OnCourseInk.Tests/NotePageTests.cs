@@ -451,6 +451,21 @@ namespace OnCourseInk.Tests
 		}
 
 		[Fact]
+		public void StrokesWithOneTipReportThatTip()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				pad.Scribble.StylusMode = new PenMode();
+				pad.Stroke(new Point(200, 100), new Point(200, 200));
+				pad.Stroke(new Point(300, 100), new Point(300, 200));
+				pad.Scribble.SelectAll();
+				Garviria.OnCourse.FormatCommand command = new Garviria.OnCourse.FormatCommand();
+				pad.Scribble.GetCommandStatus(command);
+				Assert.True(command.State.PenTipValid);
+			}
+		}
+
+		[Fact]
 		public void AStrokeErasedInTwoInAGroupIsUndoneAfterARedo()
 		{
 			using (NotePad pad = new NotePad())
