@@ -649,6 +649,17 @@ namespace OnCourseInk.Tests
 		}
 
 		[Fact]
+		public void HiddenActionButtonsLeaveNoButtonOverTheTabs()
+		{
+			using (NotePad pad = new NotePad())
+			{
+				pad.Container.ShowActionButtons = false;
+				foreach (Control control in pad.Container.Controls)
+					Assert.False(control is ButtonBase && control.Visible, control.Name + " is shown");
+			}
+		}
+
+		[Fact]
 		public void AGroupMovedAndResizedTakesItsContentAlong()
 		{
 			Document document = new Document();
