@@ -285,15 +285,19 @@ namespace Garviria.OnCourse.Scorm
                                 {
                                     if (!fComponents.ContainsKey(name))
                                     {
-                                        // An interaction sub-objective name needs both the parent
-                                        // interaction's fields and its own id slot, hence the two
-                                        // creation calls.
+                                        // An interaction sub-objective or correct-response name
+                                        // needs both the parent interaction's fields and its own
+                                        // slot, hence the two creation calls.
                                         if (name.StartsWith("cmi.interactions"))
                                         {
                                             CreateInteraction(name, true);
                                             if (name.Contains(".objectives."))
                                             {
                                                 CreateObjectivesInteraction(name, true);
+                                            }
+                                            else if (name.Contains(".correct_responses."))
+                                            {
+                                                CreateCorrectResponsesInteraction(name, true);
                                             }
                                         }
                                         else if (name.StartsWith("cmi.objectives"))
@@ -2487,8 +2491,9 @@ namespace Garviria.OnCourse.Scorm
 
         /// <summary>
         /// Adds one interaction: the id as "", the other fields unset, and two sub-collection
-        /// counts set to "0". A slot is created when the index equals the count or when forced, and
-        /// the count rises to index + 1 only if the index lies beyond it.
+        /// counts set to "0". A slot is created when the index equals the count or when forced, unless
+        /// that interaction's id already exists, and the count rises to index + 1 only if the index
+        /// lies beyond it.
         /// </summary>
         private void CreateInteraction(string name, bool force)
         {
@@ -2507,7 +2512,7 @@ namespace Garviria.OnCourse.Scorm
                 int size = int.Parse(fComponents["cmi.interactions._count"].Value,
                     CultureInfo.InvariantCulture);
 
-                if (index == size || force)
+                if ((index == size || force) && !fComponents.ContainsKey(prefix + "id"))
                 {
                     fComponents.Add(prefix + "id",
                     new CMIComponent(prefix + "id", "", ReadStatus.Both, "CMIIdentifier"));
@@ -2880,7 +2885,7 @@ namespace Garviria.OnCourse.Scorm
 
             // Adds the pattern slot only for the next index; DoSetValue then runs the feedback
             // check again against the stored CMIFeedback type.
-            CreateCorrectResponsesInteraction(name);
+            CreateCorrectResponsesInteraction(name, false);
 
             return DoSetValue(name, val);
         }
@@ -2933,10 +2938,10 @@ namespace Garviria.OnCourse.Scorm
 
         /// <summary>
         /// Adds the pattern field at the next index, creating interaction N first if its count
-        /// entry is missing. There is no force parameter, so only the index equal to the count is
-        /// ever added.
+        /// entry is missing. Without force, only the index equal to the count is added; Load forces
+        /// the saved indexes.
         /// </summary>
-        private void CreateCorrectResponsesInteraction(string name)
+        private void CreateCorrectResponsesInteraction(string name, bool force)
         {
             string rule = name;
             if (name.StartsWith("cmi.interactions."))
@@ -2960,9 +2965,9 @@ namespace Garviria.OnCourse.Scorm
                 int size = int.Parse(fComponents["cmi.interactions." + parts[0] + ".correct_responses._count"].Value,
                     CultureInfo.InvariantCulture);
 
-                if (index > size - 1)
+                if (index > size - 1 || force)
                 {
-                    if (index == size)
+                    if (index == size || force)
                     {
                         fComponents.Add(prefix + "pattern",
                             new CMIComponent(prefix + "pattern", null, ReadStatus.Both, "CMIFeedback"));
