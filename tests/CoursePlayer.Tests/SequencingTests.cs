@@ -214,6 +214,10 @@ namespace CoursePlayer.Tests
             api.Initialize("");
             api.SetValue("cmi.location", "p2");
             api.SetValue("cmi.suspend_data", "state");
+            Assert.Equal("true", api.SetValue("cmi.interactions.0.id", "q1"));
+            Assert.Equal("true", api.SetValue("cmi.interactions.0.type", "choice"));
+            Assert.Equal("true", api.SetValue("cmi.interactions.0.objectives.0.id", "o1"));
+            Assert.Equal("true", api.SetValue("cmi.interactions.0.correct_responses.0.pattern", "a"));
             api.SetValue("cmi.exit", "suspend");
             api.SetValue("adl.nav.request", "suspendAll");
             api.Terminate("");
@@ -233,6 +237,8 @@ namespace CoursePlayer.Tests
             Assert.Equal("resume", api.GetValue("cmi.entry"));
             Assert.Equal("p2", api.GetValue("cmi.location"));
             Assert.Equal("state", api.GetValue("cmi.suspend_data"));
+            Assert.Equal("o1", api.GetValue("cmi.interactions.0.objectives.0.id"));
+            Assert.Equal("a", api.GetValue("cmi.interactions.0.correct_responses.0.pattern"));
             Activity one = Sequence.FindActivity(stored.RootActivity, "I1");
             Assert.Equal(CompletionStatus.Completed, one.GetAttemptProgress(stored).AttemptCompletionStatus);
         }
