@@ -1348,8 +1348,8 @@ namespace Garviria.OnCourse.Scorm
             // If either number fails to parse, the stored value is returned unchanged, even when
             // it is empty.
             double measure, threshold;
-            if (double.TryParse(progressMeasure, out measure) &&
-                double.TryParse(completionThreshold, out threshold))
+            if (double.TryParse(progressMeasure, NumberStyles.Float, CultureInfo.InvariantCulture, out measure) &&
+                double.TryParse(completionThreshold, NumberStyles.Float, CultureInfo.InvariantCulture, out threshold))
             {
                 if (measure >= threshold)
                 {
@@ -1391,8 +1391,8 @@ namespace Garviria.OnCourse.Scorm
             // student data exists, check it
 
             double minimum, actual;
-            if (double.TryParse(satisfiedMeasure, out minimum) &&
-                double.TryParse(actualMeasure, out actual))
+            if (double.TryParse(satisfiedMeasure, NumberStyles.Float, CultureInfo.InvariantCulture, out minimum) &&
+                double.TryParse(actualMeasure, NumberStyles.Float, CultureInfo.InvariantCulture, out actual))
             {
                 if (actual >= minimum)
                 {
@@ -1546,7 +1546,7 @@ namespace Garviria.OnCourse.Scorm
                 // every decimal variant the same.
                 if (type == "CMIDecimalZeroToOne")
                 {
-                    if (!double.TryParse(val, out value) || value < 0 || value > 1)
+                    if (!double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out value) || value < 0 || value > 1)
                     {
                         fLastError = ErrorCode.DataModelElementValueOutOfRange;
                         return "false";
@@ -1554,7 +1554,7 @@ namespace Garviria.OnCourse.Scorm
                 }
                 if (type == "CMIDecimalMinusOneToOne")
                 {
-                    if (!double.TryParse(val, out value) || value < -1 || value > 1)
+                    if (!double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out value) || value < -1 || value > 1)
                     {
                         fLastError = ErrorCode.DataModelElementValueOutOfRange;
                         return "false";
@@ -1562,7 +1562,7 @@ namespace Garviria.OnCourse.Scorm
                 }
                 if (type == "CMIDecimalPositive")
                 {
-                    if (!double.TryParse(val, out value) || value < 0)
+                    if (!double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out value) || value < 0)
                     {
                         fLastError = ErrorCode.DataModelElementValueOutOfRange;
                         return "false";
@@ -3171,7 +3171,7 @@ namespace Garviria.OnCourse.Scorm
             if (isBlank || isDecimal)
             {
                 double value;
-                if (double.TryParse(val, out value) && (value > 100 || value < 0))
+                if (double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out value) && (value > 100 || value < 0))
                 {
                     return false;
                 }
