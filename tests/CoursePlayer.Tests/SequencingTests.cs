@@ -181,6 +181,28 @@ namespace CoursePlayer.Tests
         }
 
         [Fact]
+        public void DataModel_DecimalsReadTheSameInACommaCulture()
+        {
+            string manifest = Packages.Manifest.Replace("<title>One</title>", "<title>One</title><adlcp:completionThreshold>0.5</adlcp:completionThreshold>");
+            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg", manifest), string.Empty));
+            player.SequenceRequest(NavigationRequest.Start, null);
+            DataModel api = player.Current.Data;
+            api.Initialize("");
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("true", api.SetValue("cmi.progress_measure", "0.5"));
+                Assert.Equal("completed", api.GetValue("cmi.completion_status"));
+                Assert.Equal("true", api.SetValue("cmi.score.scaled", "0.5"));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void DataModel_TerminateWithNavRequest_ContinuesAndCompletionRollsUp()
         {
             Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));
