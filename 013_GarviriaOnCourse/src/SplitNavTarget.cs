@@ -635,8 +635,8 @@ namespace Garviria.OnCourse
     /// <summary>
     /// A prefixed absolute name goes to the matching child with the prefix stripped, and the prefix
     /// is put back on the answer. If that child is absent, or the name is not absolute, each child
-    /// is searched, Panel1 first. A hit is returned with "_x" and that panel host's TargetName in
-    /// front; the result is null when neither child knows the name.
+    /// is searched, Panel1 first. A hit is returned with that panel host's TargetName, the panel's
+    /// prefix, in front; the result is null when neither child knows the name.
     /// </summary>
     public virtual string Find(string targetName)
     {
@@ -651,13 +651,13 @@ namespace Garviria.OnCourse
       if (fTarget1 != null && fHost1 != null) {
         result = fTarget1.Find(targetName);
         if ((result != null) && (result.Length > 0)) {
-          return "_x" + fHost1.TargetName + result;
+          return fHost1.TargetName + result;
         }
       }
       if (fTarget2 != null && fHost2 != null) {
         result = fTarget2.Find(targetName);
         if ((result != null) && (result.Length > 0)) {
-          return "_x" + fHost2.TargetName + result;
+          return fHost2.TargetName + result;
         }
       }
       return null;
