@@ -74,6 +74,35 @@ namespace OnCourse.Tests
 			}
 		}
 
+		/// <summary>A page that knows the name "notes" when it shows x-page://knower/b.</summary>
+		public class Knower : UserControl, INavTarget
+		{
+			public Uri Shown;
+			public string Title { get { return "Knower"; } }
+			public System.Drawing.Image Image { get { return null; } }
+			public Uri LocationUri { get { return Shown; } }
+			public void Initialize(INavHost navHost) { }
+			public bool CanNavigateAway() { return true; }
+			public void Navigate(Uri uri, NavigationArgs args) { Shown = uri; }
+			public void PerformRefresh() { }
+			public string Find(string targetName) { return targetName == "notes" && Shown.AbsolutePath == "/b" ? "_x" : null; }
+			public object GetState() { return null; }
+		}
+
+		[Fact]
+		public void SplitViewFindGivesATargetThatReachesThePanelThatKnowsTheName()
+		{
+			TabbedBrowser.MapHost("knower", typeof(Knower));
+			using (SplitNavTarget split = new SplitNavTarget())
+			{
+				split.Navigate(SplitNavTarget.CreateUriFromTwo(new Uri("x-page://knower/a"), new Uri("x-page://knower/b")), new NavigationArgs(string.Empty));
+				string found = split.Find("notes");
+				Assert.Equal(SplitNavTarget.Target2Name + "_x", found);
+				split.Navigate(new Uri("x-page://knower/c"), new NavigationArgs(found));
+				Assert.Equal("/c", ((Knower)split.Target2).Shown.AbsolutePath);
+			}
+		}
+
 		[StructLayout(LayoutKind.Sequential, Size = 192)]
 		private struct XKeyEvent
 		{
