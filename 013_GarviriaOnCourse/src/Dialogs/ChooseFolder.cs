@@ -191,21 +191,29 @@ namespace Garviria.OnCourse.Dialogs
                             if (DialogResult.OK == rn.ShowDialog(this))
                             {
                                 // The folder is created under the selected path using the name
-                                // typed in the dialog.
-                                string folder = Path.Combine(fSelectedPath, rn.Value);
-                                if (!Directory.Exists(folder))
+                                // typed in the dialog. A name or folder the file system refuses
+                                // is reported, and no node is added.
+                                try
                                 {
-                                    Directory.CreateDirectory(folder);
-                                    TreeNode newNode = node.Nodes.Add(rn.Value);
-                                    // Selecting the new node raises Tree_AfterSelect, so
-                                    // SelectedPath moves to the new folder.
-                                    fTree.SelectedNode = newNode;
+                                    string folder = Path.Combine(fSelectedPath, rn.Value);
+                                    if (!Directory.Exists(folder))
+                                    {
+                                        Directory.CreateDirectory(folder);
+                                        TreeNode newNode = node.Nodes.Add(rn.Value);
+                                        // Selecting the new node raises Tree_AfterSelect, so
+                                        // SelectedPath moves to the new folder.
+                                        fTree.SelectedNode = newNode;
+                                    }
+                                    else
+                                    {
+                                        // If a folder of that name already exists, no node is added
+                                        // and only the selected node is expanded.
+                                        node.Expand();
+                                    }
                                 }
-                                else
+                                catch (System.Exception exception) when (exception is IOException || exception is System.UnauthorizedAccessException || exception is System.ArgumentException || exception is System.NotSupportedException)
                                 {
-                                    // If a folder of that name already exists, no node is added
-                                    // and only the selected node is expanded.
-                                    node.Expand();
+                                    MessageBox.Show(this, exception.Message, rn.Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                                 }
                             }
                         }
