@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Garviria.OnCourse;
@@ -151,6 +152,50 @@ namespace OnCourseInk.Tests
 				pad.Stroke(new Point(200, 100), new Point(220, 120), new Point(240, 100));
 				pad.Document.WaitForBackgroundAnalysis();
 				Assert.Equal("? ?", Converted(ElementSelection.CreateSelection(pad.Page, pad.Page.Ink.Strokes), pad.Scribble));
+			}
+		}
+
+		[Fact]
+		public void ChooseFolderTellsWhyANewFolderCannotBeMade()
+		{
+			// A file of the typed name already lies in the selected folder.
+			string root = NotePad.TempFile("choose");
+			Directory.CreateDirectory(root);
+			File.WriteAllText(Path.Combine(root, "Plan"), "");
+			using (ChooseFolder folder = new ChooseFolder())
+			{
+				folder.RootFolder = folder.SelectedPath = root;
+				folder.Show();
+				List<string> told = new List<string>();
+				Timer answer = new Timer();
+				answer.Interval = 20;
+				answer.Tick += delegate
+				{
+					foreach (Form form in new List<Form>(Application.OpenForms.Cast<Form>()))
+					{
+						if (form is RenameDialog && form.Visible)
+						{
+							((RenameDialog)form).Value = "Plan";
+							form.DialogResult = DialogResult.OK;
+						}
+						else if (form != folder && form.Visible)
+						{
+							told.Add(form.Text);
+							form.Close();
+						}
+					}
+				};
+				answer.Start();
+				try
+				{
+					((Button)typeof(ChooseFolder).GetField("fNewFolder", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(folder)).PerformClick();
+				}
+				finally
+				{
+					answer.Dispose();
+				}
+				Assert.Single(told);
+				Assert.Equal(root, folder.SelectedPath);
 			}
 		}
 
