@@ -721,8 +721,8 @@ namespace Garviria.OnCourse
       /// A URI in the TabbedBrowser target scheme names its target in the host part. Absolute
       /// targets get this panel's prefix, and self becomes the prefix alone so the link stays in
       /// this panel. _PARENT, in any case, becomes _SELF for the outer host. Other custom names are
-      /// looked up in this panel's child, then in the other child, and prefixed with this panel's
-      /// name when found. An unknown name passes through unchanged.
+      /// looked up in this panel's child, then in the other child, and prefixed with the name of
+      /// the panel whose child found it. An unknown name passes through unchanged.
       /// </summary>
       public void Navigate(Uri uri, NavigationArgs args)
       {
@@ -767,7 +767,7 @@ namespace Garviria.OnCourse
                 found = ss.Find(target);
                 if ((found != null) && (found.Length > 0))
                 {
-                  actualTarget = fTargetName + found;
+                  actualTarget = ((!fIsPanel1) ? fContainer.fHost1 : fContainer.fHost2).TargetName + found;
                   break;
                 }
               }
