@@ -78,10 +78,11 @@ namespace OnCourse.Tests
 		public class Knower : UserControl, INavTarget
 		{
 			public Uri Shown;
+			public INavHost Host;
 			public string Title { get { return "Knower"; } }
 			public System.Drawing.Image Image { get { return null; } }
 			public Uri LocationUri { get { return Shown; } }
-			public void Initialize(INavHost navHost) { }
+			public void Initialize(INavHost navHost) { Host = navHost; }
 			public bool CanNavigateAway() { return true; }
 			public void Navigate(Uri uri, NavigationArgs args) { Shown = uri; }
 			public void PerformRefresh() { }
@@ -100,6 +101,21 @@ namespace OnCourse.Tests
 				Assert.Equal(SplitNavTarget.Target2Name + "_x", found);
 				split.Navigate(new Uri("x-page://knower/c"), new NavigationArgs(found));
 				Assert.Equal("/c", ((Knower)split.Target2).Shown.AbsolutePath);
+			}
+
+			// A link in the left page aimed at the name the right page knows opens in the right page.
+			using (MainFrame frame = new MainFrame())
+			{
+				frame.Show();
+				TabbedBrowser browser = frame.Browser;
+				browser.Navigate(SplitNavTarget.CreateUriFromTwo(new Uri("x-page://knower/a"), new Uri("x-page://knower/b")));
+				Assert.True(Ui.PumpUntil(delegate { return browser.NavTarget is SplitNavTarget; }, 10000));
+				SplitNavTarget split = (SplitNavTarget)browser.NavTarget;
+				((Knower)split.Target1).Host.Navigate(new Uri("x-page://knower/c"), new NavigationArgs("notes"));
+				Ui.Pump(200);
+				Assert.Equal("/a", ((Knower)split.Target1).Shown.AbsolutePath);
+				Assert.Equal("/c", ((Knower)split.Target2).Shown.AbsolutePath);
+				frame.Close();
 			}
 		}
 
