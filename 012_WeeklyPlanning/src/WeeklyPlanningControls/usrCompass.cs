@@ -912,7 +912,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             Microsoft.Office.Interop.Outlook.TaskItem oTaskItem = null;
             try
             {
-                Microsoft.Office.Interop.Outlook.MAPIFolder Apptsfolder = NordeRixSuiteAddIn.Connect.GetFolderThatMustBeReleased(NordeRixSuiteAddIn.Connect.Folder.Compass);
+                Microsoft.Office.Interop.Outlook.MAPIFolder Apptsfolder = NordeRixSuiteAddIn.Connect.GetFolderThatMustBeReleased(NordeRixSuiteAddIn.Connect.Folder.Calendar);
                 oTaskItem = m_folderHelper.GetItemByID(sEntryID) as Microsoft.Office.Interop.Outlook.TaskItem;
 
                 Microsoft.Office.Interop.Outlook.AppointmentItem apptItem = Apptsfolder.Items.Add(Microsoft.Office.Interop.Outlook.OlItemType.olAppointmentItem) as Microsoft.Office.Interop.Outlook.AppointmentItem;
