@@ -1507,13 +1507,13 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         /// from the last DragOver, and placement follows AddBigRock(): under a category, under a
         /// role, or beside a rock. CompDragItem becomes the subject and CompDragItemType the link
         /// type. After the reload the target row is refocused, and CompDragItem is cleared so each
-        /// drop needs a new value.
+        /// drop needs a new value. A drop off the rows adds nothing.
         /// </summary>
         private void gridControl1_DragDrop(object sender, DragEventArgs e)
         {
             if (strDragItem.Trim() != "")
             {
-                if (m_HitInfo == null)
+                if (m_HitInfo == null || !grdViewCompass.IsValidRowHandle(m_HitInfo.RowHandle))
                     return;
 
                 // if under finished badge, always add new role
