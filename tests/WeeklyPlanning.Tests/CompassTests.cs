@@ -109,6 +109,51 @@ namespace WeeklyPlanning.Tests
 		}
 
 		[Fact]
+		public void BigRockScheduledFromItsMenuGoesToTheCalendarAndADropBelowTheRowsAddsNothing()
+		{
+			using (Planner planner = new Planner())
+			{
+				CompassPage page = planner.Open<CompassPage>(Connect.Folder.Compass);
+				usrCompass compass = Planner.Field<usrCompass>(page, "usrCompass1");
+				GridView view = Planner.Field<GridView>(compass, "grdViewCompass");
+				GridControl grid = Planner.Field<GridControl>(compass, "gridControlCompass");
+				Button(page, "Add Role").PerformClick();
+				Planner.Pump(200);
+				Type(view, view.FocusedRowHandle, "Subject", "Parent");
+				view.FocusedRowHandle = Row(view, "Subject", "Parent");
+				Button(page, "Add Big Rock").PerformClick();
+				Planner.Pump(200);
+				Type(view, view.FocusedRowHandle, "Subject", "Read to the kids");
+
+				// Schedule Appointment on the rock's gesture menu, saved in the inspector: an appointment of the calendar.
+				Planner.Call(compass, "gridControl1_MouseDown", grid, Press(view, Row(view, "Subject", "Read to the kids")));
+				Planner.Call(compass, "InitMenus");
+				planner.Answer = form =>
+				{
+					if (form.GetType().Name != "InspectorForm") return false;
+					form.Controls.OfType<ToolStrip>().SelectMany(s => s.Items.OfType<ToolStripItem>()).First(i => i.Text == "&Save and Close").PerformClick();
+					return true;
+				};
+				Planner.Call(Planner.Field<System.Collections.IEnumerable>(compass, "fCommands").Cast<object>()
+					.First(b => (string)b.GetType().GetProperty("Text").GetValue(b) == "Schedule Appointment"), "PerformClick");
+				Planner.Pump(300);
+				Assert.Contains(planner.Items(planner.DefaultFolder(OlDefaultFolders.olFolderCalendar)).OfType<AppointmentItem>(), a => a.Subject == "Read to the kids");
+				Assert.DoesNotContain(planner.Items(planner.ProductFolder("Compass")), i => i is AppointmentItem);
+
+				// A task of the daily tasks dragged onto the compass's empty space below its rows is not added.
+				int rows = view.RowCount;
+				compass.CompDragItem = "Call the plumber";
+				compass.CompDragItemType = "Task";
+				Point below = new Point(30, grid.Height - 4);
+				Assert.Equal(GridControl.InvalidRowHandle, view.CalcHitInfo(below).RowHandle);
+				Drop(compass, "gridControl1_DragOver", grid, below);
+				Drop(compass, "gridControl1_DragDrop", grid, below);
+				Assert.Equal(rows, view.RowCount);
+				Assert.Empty(planner.Errors);
+			}
+		}
+
+		[Fact]
 		public void CompletedTaskOfTheWeekIsStruckThrough()
 		{
 			using (Planner planner = new Planner())
