@@ -825,6 +825,9 @@ namespace NordeRixSuiteForms
             }
             try
             {
+                // Cleared first, so a load that fails before finding this day's note leaves no
+                // other day's ID for the next save to write into.
+                m_currentEntryID = "";
                 Garviria.Data.SqlQueryWithParameters query;
                 string filter;
                 QueryHelper.GetDailyNotesQueries(this.NoteDateTime, out query, out filter);
