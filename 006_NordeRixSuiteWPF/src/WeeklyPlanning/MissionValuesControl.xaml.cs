@@ -1,7 +1,7 @@
 /*
  * Toolbar and grid panel for mission and values entries. The grid and the New button use the same
  * MissionValuesList created by the ObjectDataProvider resource: New appends through that list, and
- * Delete deletes the selected TaskItem from the store.
+ * Delete deletes the selected TaskItem from the store and removes it from that list.
  */
 using System.Linq;
 using System.Windows;
@@ -57,15 +57,14 @@ namespace NordeRixSuiteWPF.WeeklyPlanning
 
         private void DeleteButton_Click(object sender, RoutedEventArgs e)
         {
-            //This should delete the element from MissionValuesList,
-            //But dailydataprovider doesn't know about MissionValuesList
-            //and doesn't respond to taskItem.delete because it doesn't expect outside events
-            //on its task list.
+            //MissionValuesList doesn't respond to taskItem.delete because it doesn't expect
+            //outside events on its task list, so the element is removed from it here too.
             TaskItem missionItem = m_missionValuesDataGrid.SelectedItem as TaskItem;
             // Nothing happens when no row is selected or the selected row is not a TaskItem.
             if (missionItem != null )
             {
                 missionItem.Delete();
+                ((MissionValuesList)((ObjectDataProvider)FindResource("MissionValuesList")).Data).Remove(missionItem);
             }
 
         }
