@@ -35,8 +35,8 @@ internal partial class Module1 {
     /// </summary>
     private const int DISP_E_MEMBERNOTFOUND = unchecked((int)0x80020003);
     /// <summary>
-    /// Every security-manager member returns this, except ProcessUrlAction when it grants one of
-    /// its two actions, so the decision goes back to the default security manager.
+    /// Every security-manager member returns this, so the decision goes back to the default
+    /// security manager.
     /// </summary>
     private const int INET_E_DEFAULT_ACTION = unchecked((int)0x800C0011);
     /// <summary>
@@ -76,7 +76,7 @@ internal partial class Module1 {
     // Security manager
     private const uint URLZONE_TRUSTED = 2u;
     /// <summary>
-    /// Written into the 4-byte policy buffer by ProcessUrlAction when it grants an action.
+    /// The policy value that grants an action; ProcessUrlAction grants none itself.
     /// </summary>
     private const uint URLPOLICY_ALLOW = 0u;
 
@@ -652,8 +652,8 @@ internal partial class Module1 {
 
     // IInternetSecurityManager
     internal static unsafe int SetSecuritySite(Garviria.Win32.CControlSite* pThis, IInternetSecurityMgrSite* pSite) {
-        // Every IInternetSecurityManager member except ProcessUrlAction returns
-        // INET_E_DEFAULT_ACTION and writes no out-parameter, so the default manager decides.
+        // Every IInternetSecurityManager member returns INET_E_DEFAULT_ACTION and writes no
+        // out-parameter, so the default manager decides.
         return INET_E_DEFAULT_ACTION;
     }
 
@@ -670,14 +670,8 @@ internal partial class Module1 {
     }
 
     internal static unsafe int ProcessUrlAction(Garviria.Win32.CControlSite* pThis, char* pwszUrl, uint dwAction, byte* pPolicy, uint cbPolicy, byte* pContext, uint cbContext, uint dwFlags, uint dwReserved) {
-        // A grant needs both conditions: the policy buffer must be exactly 4 bytes and dwAction
-        // must be one of the two listed codes. Any other size, for example 8 bytes, defers even
-        // for those two actions. The URL, context and flags never affect the answer.
-        if (cbPolicy == sizeof(uint) && (dwAction == 0x1202u || dwAction == 0x2201u)) {
-            *(uint*)pPolicy = URLPOLICY_ALLOW;
-            return S_OK;
-        }
-        // pPolicy is written only in the grant branch; on this path it is left untouched.
+        // Every action, the ActiveX ones too, goes to the default manager and so to the zone's
+        // policy; pPolicy is left untouched.
         return INET_E_DEFAULT_ACTION;
     }
 
