@@ -839,7 +839,7 @@ namespace Garviria.OnCourse.Ink.Converters
 						break;
 					
 					case 130:
-						codePage = 1261;
+						codePage = 1361;
 						break;
 					
 					case 134:
