@@ -181,6 +181,28 @@ namespace CoursePlayer.Tests
         }
 
         [Fact]
+        public void DataModel_DecimalsReadTheSameInACommaCulture()
+        {
+            string manifest = Packages.Manifest.Replace("<title>One</title>", "<title>One</title><adlcp:completionThreshold>0.5</adlcp:completionThreshold>");
+            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg", manifest), string.Empty));
+            player.SequenceRequest(NavigationRequest.Start, null);
+            DataModel api = player.Current.Data;
+            api.Initialize("");
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("true", api.SetValue("cmi.progress_measure", "0.5"));
+                Assert.Equal("completed", api.GetValue("cmi.completion_status"));
+                Assert.Equal("true", api.SetValue("cmi.score.scaled", "0.5"));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void DataModel_TerminateWithNavRequest_ContinuesAndCompletionRollsUp()
         {
             Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));
@@ -214,6 +236,10 @@ namespace CoursePlayer.Tests
             api.Initialize("");
             api.SetValue("cmi.location", "p2");
             api.SetValue("cmi.suspend_data", "state");
+            Assert.Equal("true", api.SetValue("cmi.interactions.0.id", "q1"));
+            Assert.Equal("true", api.SetValue("cmi.interactions.0.type", "choice"));
+            Assert.Equal("true", api.SetValue("cmi.interactions.0.objectives.0.id", "o1"));
+            Assert.Equal("true", api.SetValue("cmi.interactions.0.correct_responses.0.pattern", "a"));
             api.SetValue("cmi.exit", "suspend");
             api.SetValue("adl.nav.request", "suspendAll");
             api.Terminate("");
@@ -233,6 +259,8 @@ namespace CoursePlayer.Tests
             Assert.Equal("resume", api.GetValue("cmi.entry"));
             Assert.Equal("p2", api.GetValue("cmi.location"));
             Assert.Equal("state", api.GetValue("cmi.suspend_data"));
+            Assert.Equal("o1", api.GetValue("cmi.interactions.0.objectives.0.id"));
+            Assert.Equal("a", api.GetValue("cmi.interactions.0.correct_responses.0.pattern"));
             Activity one = Sequence.FindActivity(stored.RootActivity, "I1");
             Assert.Equal(CompletionStatus.Completed, one.GetAttemptProgress(stored).AttemptCompletionStatus);
         }
