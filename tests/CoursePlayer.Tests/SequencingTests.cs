@@ -221,6 +221,20 @@ namespace CoursePlayer.Tests
         }
 
         [Fact]
+        public void DataModel_ZeroOrBareSessionTime_KeepsAValidTotalTime()
+        {
+            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));
+            player.SequenceRequest(NavigationRequest.Start, null);
+            DataModel api = player.Current.Data;
+            api.Initialize("");
+            Assert.Equal("false", api.SetValue("cmi.session_time", "P"));
+            Assert.Equal("406", api.GetLastError());
+            Assert.Equal("true", api.SetValue("cmi.session_time", "PT0S"));
+            Assert.Equal("true", api.Terminate(""));
+            Assert.Equal(TimeSpan.Zero, System.Xml.XmlConvert.ToTimeSpan(api.InternalGetValue("cmi.total_time")));
+        }
+
+        [Fact]
         public void SequenceStore_SuspendAndReopen_ResumesWithValuesAndCompletionKept()
         {
             string path = Packages.Folder(fRoot, "pkg");

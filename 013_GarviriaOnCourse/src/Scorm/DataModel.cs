@@ -1463,13 +1463,18 @@ namespace Garviria.OnCourse.Scorm
         /// <summary>
         /// Formats a duration in the active mode's form. Zero components are left out, and "T" is
         /// added only when a time part follows. For example, 1 day 2 h 3.25 s gives "P1DT2H3.25S":
-        /// 250 ms is written as "250" with trailing zeros trimmed. A zero span gives just "P".
+        /// 250 ms is written as "250" with trailing zeros trimmed. A zero span gives "PT0S".
         /// </summary>
         private string TimeSpanToString(TimeSpan span)
         {
             if (fVersion12)
             {
                 return TimeSpanTo12String(span);
+            }
+
+            if (span == TimeSpan.Zero)
+            {
+                return "PT0S";
             }
 
             string val = "P";
@@ -3316,7 +3321,7 @@ namespace Garviria.OnCourse.Scorm
         /// Newer duration check: "P", then optional years, months and days, then optionally "T"
         /// with hours, minutes and seconds. Each number is a non-negative integer, and seconds
         /// allow up to two fraction digits. "P1DT2H30M5.25S" passes, "PT" fails on the empty time
-        /// part, "PT1.5H" fails on the non-integer hours, and a bare "P" passes.
+        /// part, "PT1.5H" fails on the non-integer hours, and a bare "P" fails as it has no value.
         /// </summary>
         private bool CheckCMITimespan(string val)
         {
@@ -3335,6 +3340,10 @@ namespace Garviria.OnCourse.Scorm
             }
 
             val = val.Substring(1);
+            if (string.IsNullOrEmpty(val))
+            {
+                return false;
+            }
 
             // Splitting on 'T' separates the date designators from the time designators; a second
             // 'T' makes three parts and fails.
