@@ -235,6 +235,26 @@ namespace CoursePlayer.Tests
         }
 
         [Fact]
+        public void Sequencer_NavigationProbe_KeepsTheScoreOfAReadMappedObjective()
+        {
+            string manifest = Packages.Manifest.Replace("<title>One</title></item>", "<title>One</title><imsss:sequencing><imsss:objectives>"
+                + "<imsss:primaryObjective objectiveID=\"p\"><imsss:mapInfo targetObjectiveID=\"g\"/></imsss:primaryObjective>"
+                + "</imsss:objectives></imsss:sequencing></item>");
+            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg", manifest), string.Empty));
+            player.SequenceRequest(NavigationRequest.Start, null);
+            DataModel one = player.Current.Data;
+            one.Initialize("");
+            one.SetValue("cmi.score.scaled", "0.9");
+            one.SetValue("cmi.success_status", "passed");
+            one.SetValue("adl.nav.request", "continue");
+            one.Terminate("");
+            Assert.Equal("I2", player.Current.Item.Id);
+            player.Seq.CanNavigateContinue();
+            Assert.Equal("0.9", one.InternalGetValue("cmi.score.scaled"));
+            Assert.Equal("passed", one.InternalGetValue("cmi.success_status"));
+        }
+
+        [Fact]
         public void SequenceStore_SuspendAndReopen_ResumesWithValuesAndCompletionKept()
         {
             string path = Packages.Folder(fRoot, "pkg");

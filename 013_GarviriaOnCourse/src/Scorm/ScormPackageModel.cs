@@ -90,15 +90,15 @@ namespace Garviria.OnCourse.Scorm
         }
 
         /// <summary>
-        /// The new instance's constructor runs Initialize, and so ReadGlobalValues, before the
-        /// copied fields overwrite its state. The clone shares the same activity, objective, data
-        /// model and sequencer references.
+        /// A member-wise copy, so no constructor runs Initialize and ReadGlobalValues does not
+        /// write the globals into the shared data model. The clone shares the same activity,
+        /// objective, data model and sequencer references.
         /// </summary>
         public Object Clone()
         {
             using ( new ActivityLock(fActivity) )
             {
-                ObjectiveProgress newObjective = new ObjectiveProgress(fActivity, fObjective, fData, fSequencer);
+                ObjectiveProgress newObjective = (ObjectiveProgress) MemberwiseClone();
                 newObjective.fSuccessDirty = fSuccessDirty;
                 newObjective.fMeasureDirty = fMeasureDirty;
                 newObjective.fCurrentDataValid = fCurrentDataValid;
