@@ -235,6 +235,22 @@ namespace CoursePlayer.Tests
         }
 
         [Fact]
+        public void DataModel_Scorm12TotalTime_KeepsHoursPastADayAndHundredths()
+        {
+            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));
+            player.SequenceRequest(NavigationRequest.Start, null);
+            DataModel api = player.Current.Data;
+            foreach (string session in new[] { "25:00:00.50", "00:00:00.6" })
+            {
+                api.ResetState();
+                api.LMSInitialize("");
+                Assert.Equal("true", api.LMSSetValue("cmi.core.session_time", session));
+                api.LMSFinish("");
+            }
+            Assert.Equal(new TimeSpan(0, 25, 0, 1, 100), api.StringToTimeSpan(api.InternalGetValue("cmi.total_time")));
+        }
+
+        [Fact]
         public void Sequencer_NavigationProbe_KeepsTheScoreOfAReadMappedObjective()
         {
             string manifest = Packages.Manifest.Replace("<title>One</title></item>", "<title>One</title><imsss:sequencing><imsss:objectives>"

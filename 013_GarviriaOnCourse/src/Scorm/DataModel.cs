@@ -813,7 +813,7 @@ namespace Garviria.OnCourse.Scorm
             // Session time is added only when content set it. In newer mode, a session of
             // "PT1H30M" on a total of "PT0H0M0S" parses to 1:30:00 and is written back as
             // "PT1H30M". In older mode the initial total "PT0H0M0S" fails the hh:mm:ss check and
-            // counts as zero, so a session of "01:02:03" gives a total of "01:02:03.0".
+            // counts as zero, so a session of "01:02:03" gives a total of "01:02:03.00".
             TimeSpan sessionTime = new TimeSpan(0);
             if (!string.IsNullOrEmpty(fComponents["cmi.session_time"].Value))
             {
@@ -1422,8 +1422,9 @@ namespace Garviria.OnCourse.Scorm
         }
 
         /// <summary>
-        /// Converts "hhhh:mm:ss" by adding up hours, minutes and whole seconds; "01:02:03" gives 1
-        /// h 2 min 3 s. Text that fails Check12Timespan yields zero instead of an error.
+        /// Converts "hhhh:mm:ss[.ff]" by adding up hours, minutes, seconds and the fraction;
+        /// "01:02:03.5" gives 1 h 2 min 3.5 s. Text that fails Check12Timespan yields zero instead
+        /// of an error.
         /// </summary>
         private TimeSpan CMITimespanToTimeSpan(string val)
         {
@@ -1445,8 +1446,8 @@ namespace Garviria.OnCourse.Scorm
                 span += new TimeSpan(0, value, 0);
             }
 
-            // The seconds part is split at the point so whole seconds and the digits after it are
-            // added separately.
+            // The seconds part is split at the point so whole seconds and the digits after it, as
+            // tenths or hundredths, are added separately.
             string[] secondsParts = parts[2].Split('.');
             if (int.TryParse(secondsParts[0], out value))
             {
@@ -1454,7 +1455,7 @@ namespace Garviria.OnCourse.Scorm
             }
             if (secondsParts.Length > 1 && int.TryParse(secondsParts[1], out value))
             {
-                span += new TimeSpan(0, 0, 0, 0, value);
+                span += new TimeSpan(0, 0, 0, 0, value * (secondsParts[1].Length == 1 ? 100 : 10));
             }
 
             return span;
@@ -1511,13 +1512,13 @@ namespace Garviria.OnCourse.Scorm
         }
 
         /// <summary>
-        /// Older form with two-digit hours, minutes and seconds, followed by the millisecond count
-        /// after the point; 1 h 2 min 3 s gives "01:02:03.0".
+        /// Older form with all the hours (at least two digits), two-digit minutes and seconds,
+        /// followed by the hundredths after the point; 25 h 2 min 3.5 s gives "25:02:03.50".
         /// </summary>
         private string TimeSpanTo12String(TimeSpan span)
         {
-            return string.Format(CultureInfo.InvariantCulture, "{0:00}:{1:00}:{2:00}.{3}",
-                span.Hours, span.Minutes, span.Seconds, span.Milliseconds);                
+            return string.Format(CultureInfo.InvariantCulture, "{0:00}:{1:00}:{2:00}.{3:00}",
+                (int) span.TotalHours, span.Minutes, span.Seconds, span.Milliseconds / 10);                
         }
 
         /// <summary>
