@@ -251,6 +251,19 @@ namespace CoursePlayer.Tests
         }
 
         [Fact]
+        public void DataModel_NumericPatternWithoutRange_IsATypeMismatch()
+        {
+            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));
+            player.SequenceRequest(NavigationRequest.Start, null);
+            DataModel api = player.Current.Data;
+            api.Initialize("");
+            api.SetValue("cmi.interactions.0.id", "q1");
+            api.SetValue("cmi.interactions.0.type", "numeric");
+            Assert.Equal("false", api.SetValue("cmi.interactions.0.correct_responses.0.pattern", "5"));
+            Assert.Equal("406", api.GetLastError());
+        }
+
+        [Fact]
         public void Sequencer_NavigationProbe_KeepsTheScoreOfAReadMappedObjective()
         {
             string manifest = Packages.Manifest.Replace("<title>One</title></item>", "<title>One</title><imsss:sequencing><imsss:objectives>"

@@ -3933,7 +3933,7 @@ namespace Garviria.OnCourse.Scorm
 
         /// <summary>
         /// Range pattern "min[:]max", where an empty side means unbounded. "1[:]5" and "[:]5" pass;
-        /// "5[:]1" fails because the lower bound exceeds the upper.
+        /// "5[:]1" fails because the lower bound exceeds the upper, and "5" fails for want of "[:]".
         /// </summary>
         private bool CheckNumericPattern(string val)
         {
@@ -3943,6 +3943,10 @@ namespace Garviria.OnCourse.Scorm
             }
 
             string[] parts = val.Split(new string[] {"[:]"}, StringSplitOptions.None);
+            if (parts.Length < 2)
+            {
+                return false;
+            }
 
             double lower = double.MinValue;
             double upper = double.MaxValue;
