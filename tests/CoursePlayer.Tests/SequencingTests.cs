@@ -235,6 +235,18 @@ namespace CoursePlayer.Tests
         }
 
         [Fact]
+        public void DataModel_SessionTimeWithHundredths_AddsToTheTotalUnchanged()
+        {
+            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));
+            player.SequenceRequest(NavigationRequest.Start, null);
+            DataModel api = player.Current.Data;
+            api.Initialize("");
+            api.SetValue("cmi.session_time", "PT1M5.07S");
+            api.Terminate("");
+            Assert.Equal(new TimeSpan(0, 0, 1, 5, 70), System.Xml.XmlConvert.ToTimeSpan(api.InternalGetValue("cmi.total_time")));
+        }
+
+        [Fact]
         public void DataModel_Scorm12TotalTime_KeepsHoursPastADayAndHundredths()
         {
             Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));

@@ -1464,7 +1464,8 @@ namespace Garviria.OnCourse.Scorm
         /// <summary>
         /// Formats a duration in the active mode's form. Zero components are left out, and "T" is
         /// added only when a time part follows. For example, 1 day 2 h 3.25 s gives "P1DT2H3.25S":
-        /// 250 ms is written as "250" with trailing zeros trimmed. A zero span gives "PT0S".
+        /// 250 ms is written as "250" with trailing zeros trimmed, and 70 ms as "070" trimmed to
+        /// "07". A zero span gives "PT0S".
         /// </summary>
         private string TimeSpanToString(TimeSpan span)
         {
@@ -1504,7 +1505,7 @@ namespace Garviria.OnCourse.Scorm
                 val += span.Seconds.ToString(CultureInfo.InvariantCulture);
                 if (span.Milliseconds > 0)
                 {
-                    val += "." + span.Milliseconds.ToString(CultureInfo.InvariantCulture).TrimEnd(new char[] { '0' });
+                    val += "." + span.Milliseconds.ToString("000", CultureInfo.InvariantCulture).TrimEnd(new char[] { '0' });
                 }
                 val += "S";
             }          
