@@ -66,8 +66,8 @@ namespace Garviria.OnCourse
     /// </summary>
     private PanelNavHost fHost1 = null, fHost2 = null;
     /// <summary>
-    /// Current child of each panel. It is null until the panel is first navigated, and
-    /// NavigatePanel replaces it when a URI of another type arrives.
+    /// Current child of each panel. It is null until the panel is first navigated and after its
+    /// child closes itself, and NavigatePanel replaces it when a URI of another type arrives.
     /// </summary>
     private INavTarget fTarget1 = null, fTarget2 = null;
     private string fTitleFormat = "{0} - {1}";
@@ -829,8 +829,8 @@ namespace Garviria.OnCourse
       }
 
       /// <summary>
-      /// Disposes and removes only the controls of this panel; the container and the other panel
-      /// are left open.
+      /// Disposes and removes only the controls of this panel and forgets its child, so the panel's
+      /// next page creates a new one; the container and the other panel are left open.
       /// </summary>
       public void CloseTarget()
       {
@@ -838,6 +838,7 @@ namespace Garviria.OnCourse
           control.Dispose();
         }
         fPanel.Controls.Clear();
+        if (fIsPanel1) { fContainer.fTarget1 = null; } else { fContainer.fTarget2 = null; }
       }
 
       public void RefreshTarget()

@@ -119,6 +119,19 @@ namespace OnCourse.Tests
 			}
 		}
 
+		[Fact]
+		public void APanelPageThatClosesItselfLeavesItsPanelToTheNextPage()
+		{
+			TabbedBrowser.MapHost("knower", typeof(Knower));
+			using (SplitNavTarget split = new SplitNavTarget())
+			{
+				split.Navigate(SplitNavTarget.CreateUriFromTwo(new Uri("x-page://knower/a"), new Uri("x-page://knower/b")), new NavigationArgs(string.Empty));
+				((Knower)split.Target1).Host.CloseTarget();
+				split.Navigate(new Uri("x-page://knower/c"), new NavigationArgs("a"));
+				Assert.Equal("/c", ((Knower)Assert.Single(split.Panel1.Controls)).Shown.AbsolutePath);
+			}
+		}
+
 		[StructLayout(LayoutKind.Sequential, Size = 192)]
 		private struct XKeyEvent
 		{
