@@ -670,7 +670,7 @@ namespace Garviria.OnCourse
     /// </summary>
     private void Panel1_Enter(object sender, EventArgs e)
     {
-      if (fNavigating && (fFocusedPanel != Panel1)) {
+      if (fNavigating && (fFocusedPanel != null) && (fFocusedPanel != Panel1)) {
         fFocusedPanel.Focus();
       } else {
         fFocusedPanel = Panel1;
@@ -683,7 +683,7 @@ namespace Garviria.OnCourse
     /// </summary>
     private void Panel2_Enter(object sender, EventArgs e)
     {
-      if (fNavigating && (fFocusedPanel != Panel2)) {
+      if (fNavigating && (fFocusedPanel != null) && (fFocusedPanel != Panel2)) {
         fFocusedPanel.Focus();
       } else {
         fFocusedPanel = Panel2;

@@ -132,6 +132,31 @@ namespace OnCourse.Tests
 			}
 		}
 
+		/// <summary>A page that takes the focus as it navigates, as the course player does.</summary>
+		public class Focuser : Knower, INavTarget
+		{
+			public Focuser() { Controls.Add(new TextBox()); }
+			public new void Navigate(Uri uri, NavigationArgs args) { base.Navigate(uri, args); Controls[0].Focus(); }
+		}
+
+		[Fact]
+		public void APanelPageTakesTheFocusAsItNavigatesWhenTheFocusWasOutsideTheSplitView()
+		{
+			TabbedBrowser.MapHost("focuser", typeof(Focuser));
+			using (Form form = new Form())
+			{
+				TextBox box = new TextBox();
+				SplitNavTarget split = new SplitNavTarget();
+				form.Controls.Add(box);
+				form.Controls.Add(split);
+				form.Show();
+				box.Focus();
+				split.Navigate(SplitNavTarget.CreateUriFromTwo(new Uri("x-page://focuser/a"), new Uri("x-page://focuser/b")), new NavigationArgs(string.Empty));
+				split.Navigate(new Uri("x-page://focuser/c"), new NavigationArgs("a"));
+				Assert.True(((Control)split.Target1).ContainsFocus);
+			}
+		}
+
 		[StructLayout(LayoutKind.Sequential, Size = 192)]
 		private struct XKeyEvent
 		{
