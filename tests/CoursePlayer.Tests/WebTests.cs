@@ -108,5 +108,16 @@ namespace CoursePlayer.Tests
             parser.Parse();
             Assert.Equal("<a href=\"u\" x=y>", parser.BuildTag());
         }
+
+        [Fact]
+        public void HtmlParser_DecodesANumericEntityAboveFFFFAsASurrogatePairAndPast10FFFFAsFFFD()
+        {
+            HtmlParser parser = new HtmlParser();
+            parser.Source = "&#128512;x&#x110000;&#x1F600;";
+            string text = "";
+            while (!parser.Eof())
+                text += parser.Parse();
+            Assert.Equal("\U0001F600x\uFFFD\U0001F600", text);
+        }
     }
 }

@@ -24,6 +24,19 @@ namespace Garviria.OnCourse.Web
 	internal class HtmlParser : Parse 
 	{
 		/// <summary>
+		/// Low half of a numeric entity above 0xFFFF, which the next Parse returns; '\0' when none
+		/// </summary>
+		private char fLowSurrogate = '\0';
+
+		/// <summary>
+		/// True once the whole source has been consumed and no low surrogate is still due
+		/// </summary>
+		public new bool Eof()
+		{
+			return fLowSurrogate == '\0' && base.Eof();
+		}
+
+		/// <summary>
 		/// Get a copy of the current Html tag
 		/// </summary>
 		/// <returns>Copy of the current tag</returns>
@@ -158,6 +171,12 @@ namespace Garviria.OnCourse.Web
 		/// The Tag and AttributeList variables are set accordingly.</returns>
 		public char Parse() 
 		{
+			if (fLowSurrogate != '\0')
+			{
+				char low = fLowSurrogate;
+				fLowSurrogate = '\0';
+				return low;
+			}
 			switch (GetCurrentChar()) 
 			{
 				case '<':
@@ -216,15 +235,26 @@ namespace Garviria.OnCourse.Web
 								return '\uFFFD';
 							}
 							// Values below 256 are read as Windows-1252 bytes, so 128 to 159 map
-							// to that code page's characters, not to control codes. Larger values
-							// are cast straight to a char.
+							// to that code page's characters, not to control codes. Values up to
+							// 0xFFFF are cast straight to a char; above it the high surrogate is
+							// returned and the low one on the next call, past 0x10FFFF '\uFFFD'.
 							if (n < 256)
 							{
 								return Encoding.GetEncoding(1252).GetString(new byte[]{(byte)n})[0];		
 							}
-							else
+							else if (n <= 0xFFFF)
 							{
 								return (char)n;
+							}
+							else if (n <= 0x10FFFF)
+							{
+								string pair = Char.ConvertFromUtf32((int)n);
+								fLowSurrogate = pair[1];
+								return pair[0];
+							}
+							else
+							{
+								return '\uFFFD';
 							}
 						}
 						// It's a named character entity. Find the matching character.
