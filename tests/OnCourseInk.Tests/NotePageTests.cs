@@ -752,6 +752,17 @@ namespace OnCourseInk.Tests
 		}
 
 		[Fact]
+		public void APagesListAnsweredAsAListReportsWhetherItHoldsAPage()
+		{
+			Document document = new Document();
+			Page page = new Page(document);
+			IList pages = document.Pages;
+			Assert.False(pages.Contains(page));
+			document.Pages.Add(page);
+			Assert.True(pages.Contains(page));
+		}
+
+		[Fact]
 		public void TextWithInkCharactersReadsBackAsTyped()
 		{
 			Assert.Equal("a|b{c}", InkString.FromPlainText("a|b{c}").ToPlainText());

@@ -204,11 +204,11 @@ namespace Garviria.OnCourse.Ink
 
 		
 		public bool Contains(
-			Element element
+			Page page
 			)
 		{
 			lock ( fDocument )
-				return fList.Contains( element );
+				return fList.Contains( page );
 		}
 
 		
@@ -217,7 +217,7 @@ namespace Garviria.OnCourse.Ink
 			object item
 			)
 		{
-			return Contains( (Element) item );
+			return Contains( (Page) item );
 		}
 
 		
