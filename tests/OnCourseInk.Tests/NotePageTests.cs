@@ -763,6 +763,21 @@ namespace OnCourseInk.Tests
 		}
 
 		[Fact]
+		public void StrokeIdsWithAnErasedStrokeStillGiveTheOtherStrokes()
+		{
+			Microsoft.Ink.Ink ink = new Microsoft.Ink.Ink();
+			Stroke kept = ink.CreateStroke(new Point[] { new Point(0, 0), new Point(100, 100) });
+			Stroke erased = ink.CreateStroke(new Point[] { new Point(0, 100), new Point(100, 0) });
+			StrokeIds ids = new InkIds(ink).CreateStrokeIds();
+			ids.Add(kept.Id);
+			ids.Add(erased.Id);
+			ink.DeleteStroke(erased);
+			Strokes strokes = ids.GetStrokes();
+			Assert.Equal(1, strokes.Count);
+			Assert.Same(kept, strokes[0]);
+		}
+
+		[Fact]
 		public void TextWithInkCharactersReadsBackAsTyped()
 		{
 			Assert.Equal("a|b{c}", InkString.FromPlainText("a|b{c}").ToPlainText());

@@ -586,8 +586,8 @@ namespace Garviria.OnCourse.Ink
 
         /// <summary>
         /// Rebuilds the cache when it is missing or holds any deleted stroke, by asking the Ink for
-        /// strokes with the current IDs. If CreateStrokes throws, an empty collection is cached
-        /// instead.
+        /// strokes with the current IDs. If CreateStrokes throws because a stroke is gone, the
+        /// strokes of the other IDs are cached instead.
         /// </summary>
         public Strokes GetStrokes()
         {
@@ -619,6 +619,16 @@ namespace Garviria.OnCourse.Ink
                     catch (Exception)
                     {
                         fStrokes = fInkIds.Ink.CreateStrokes();
+                        foreach (int id in ids)
+                        {
+                            try
+                            {
+                                fStrokes.Add(fInkIds.Ink.CreateStrokes(new int[] { id }));
+                            }
+                            catch (ArgumentException)
+                            {
+                            }
+                        }
                     }
 
                 }
