@@ -154,6 +154,37 @@ namespace WeeklyPlanning.Tests
 		}
 
 		[Fact]
+		public void CompletedBigRockStaysCompletedWhenItsSubjectIsEdited()
+		{
+			using (Planner planner = new Planner())
+			{
+				CompassPage page = planner.Open<CompassPage>(Connect.Folder.Compass);
+				usrCompass compass = Planner.Field<usrCompass>(page, "usrCompass1");
+				GridView view = Planner.Field<GridView>(compass, "grdViewCompass");
+				Button(page, "Add Role").PerformClick();
+				Planner.Pump(200);
+				Type(view, view.FocusedRowHandle, "Subject", "Parent");
+				view.FocusedRowHandle = Row(view, "Subject", "Parent");
+				Button(page, "Add Big Rock").PerformClick();
+				Planner.Pump(200);
+				Type(view, view.FocusedRowHandle, "Subject", "Read");
+
+				// Mark Completed on the rock's gesture menu, then edit its subject.
+				Planner.Call(compass, "gridControl1_MouseDown", Planner.Field<GridControl>(compass, "gridControlCompass"), Press(view, Row(view, "Subject", "Read")));
+				Planner.Call(compass, "InitMenus");
+				Planner.Call(Planner.Field<System.Collections.IEnumerable>(compass, "fCommands").Cast<object>()
+					.First(b => (string)b.GetType().GetProperty("Text").GetValue(b) == "Mark Completed"), "PerformClick");
+				Type(view, Row(view, "Subject", "Read"), "Subject", "Read to the kids");
+				Assert.True((bool)view.GetRowCellValue(Row(view, "Subject", "Read to the kids"), "IsCompleted"));
+
+				planner.Restart();
+				view = Planner.Field<GridView>(Planner.Field<usrCompass>(planner.Open<CompassPage>(Connect.Folder.Compass), "usrCompass1"), "grdViewCompass");
+				Assert.True((bool)view.GetRowCellValue(Row(view, "Subject", "Read to the kids"), "IsCompleted"), Dump(view));
+				Assert.Empty(planner.Errors);
+			}
+		}
+
+		[Fact]
 		public void CompletedTaskOfTheWeekIsStruckThrough()
 		{
 			using (Planner planner = new Planner())

@@ -1375,8 +1375,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         }
         /// <summary>
         /// Saves the Subject to the store as it changes in the editor, without waiting for the row
-        /// to be posted. The call passes false for completion, so editing a subject also stores the
-        /// item as not completed.
+        /// to be posted. The row's IsCompleted is passed along, so the item keeps its completion.
         /// </summary>
         private void gridView1_CellValueChanging(object sender, DevExpress.XtraGrid.Views.Base.CellValueChangedEventArgs e)
         {
@@ -1388,7 +1387,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 {
                     subject = e.Value.ToString();
                     sEntryID = grdViewCompass.GetRowCellValue(grdViewCompass.FocusedRowHandle, this.EntryID).ToString();
-                    UpdateCompassStatus(sEntryID, false, subject);
+                    UpdateCompassStatus(sEntryID, grdViewCompass.GetRowCellValue(grdViewCompass.FocusedRowHandle, this.IsCompleted).Equals(true), subject);
                 }
             }
         }
