@@ -566,7 +566,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
 
 
             // If last item is a finishedrowheader then add a new row of Tasks for a new role;
-            if (grdViewCompass.GetRowCellValue(grdViewCompass.RowCount - 1, this.FixedFooterRow).Equals(true))
+            if (grdViewCompass.RowCount > 0 && grdViewCompass.GetRowCellValue(grdViewCompass.RowCount - 1, this.FixedFooterRow).Equals(true))
             {
                 AddRole();
             }
