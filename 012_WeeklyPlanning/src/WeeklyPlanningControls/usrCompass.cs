@@ -1447,15 +1447,18 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             {
                 if (MessageBox.Show("Clear all Big Rocks from this Role", "Clear Big Rocks", MessageBoxButtons.YesNo, MessageBoxIcon.Question).Equals(DialogResult.Yes))
                 {
-                    // The handle is not advanced inside the loop because each deletion shifts the
-                    // next row up into the same handle; the loop stops at a labelled row or when
-                    // the handle reaches RowCount.
+                    // Each deletion shifts the next row up into the same handle; only a row whose
+                    // deletion failed stays, and the handle then moves past it. The loop stops at
+                    // a labelled row or when the handle reaches RowCount.
                     iRowHandle++;
 
                     while (grdViewCompass.GetRowCellValue(iRowHandle, Static) == null || grdViewCompass.GetRowCellValue(iRowHandle, Static).ToString().Trim().Equals(""))
                     {
+                        int iRowCount = grdViewCompass.RowCount;
                         // delete badge
                         DeleteCompass(grdViewCompass.GetRowCellValue(iRowHandle, EntryID).ToString(), iRowHandle);
+                        if (grdViewCompass.RowCount == iRowCount)
+                            iRowHandle++;
                         if (iRowHandle >= grdViewCompass.RowCount)
                             break;
                     }
