@@ -837,8 +837,8 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         /// Removes the remembered appointment from the schedule first. If the
         /// RemovingRecurrentAppointment handler has already set isRecurranceDeleted, the Outlook
         /// side is handled, and only the flag reset and a reload remain. Otherwise
-        /// DeleteScheduleData deletes the Outlook item; a recurring appointment that reaches this
-        /// call passes true, which deletes the whole series.
+        /// DeleteScheduleData deletes the Outlook item; for an occurrence of a series it deletes
+        /// only that occurrence, as the schedule does when the handler leaves the removal to it.
         /// </summary>
         private void deleteToolStripMenuItem_Click(object sender, EventArgs e)
         {
@@ -854,7 +854,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                     // the Outlook item.
                     entryId = (selAptmt.Key.ToString() == "") ? selAptmt.MasterAppointment.Key : selAptmt.Key;
                     selAptmt.Delete();
-                    if (!isRecurranceDeleted) { DeleteScheduleData(entryId, blnRecurance, dtStart); }
+                    if (!isRecurranceDeleted) { DeleteScheduleData(entryId, false, dtStart); }
                     else { isRecurranceDeleted = false; timer1.Enabled = true; IsRecurringLoad = true; }
                 }
             }
@@ -1196,7 +1196,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 String entryId = "";
                 entryId = (selAptmt.Key.ToString() == "") ? selAptmt.MasterAppointment.Key : selAptmt.Key;
                 selAptmt.Delete();
-                if (!isRecurranceDeleted) { DeleteScheduleData(entryId, blnRecurance, dtStart); }
+                if (!isRecurranceDeleted) { DeleteScheduleData(entryId, false, dtStart); }
                 else { isRecurranceDeleted = false; }
                 // Forgotten afterwards so that later menu commands do not act on the removed
                 // appointment.
