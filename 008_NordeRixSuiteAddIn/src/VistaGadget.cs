@@ -388,9 +388,9 @@ namespace NordeRixSuiteAddIn
                     try
                     {
                         // The maps use task.EntryID as Outlook reports it rather than the stored
-                        // text. If the lookup throws, the error is logged and this file stays
-                        // unmapped, so the second pass treats the Outlook item, if any, as
-                        // unmatched.
+                        // text. If the lookup throws, the error is logged and, unless this is the
+                        // first sync, the task is taken as deleted while the add-in was not
+                        // running and the file is cleared, as fOutlookHelper_ItemRemove does.
                         task = (TaskItem)m_folderHelper.GetItemByID(entryID);
                         lock (m_entryIdToFilename)
                         {
@@ -404,6 +404,8 @@ namespace NordeRixSuiteAddIn
                             String.Format(System.Globalization.CultureInfo.InvariantCulture,
                             "Exception making sure spitfile task exists in PPO: {0}", e),
                             TracingHelper.s_VistaGadget);
+                        if (!m_firstSync)
+                            spitfile[filename] = null;
                     }
                     finally
                     {
