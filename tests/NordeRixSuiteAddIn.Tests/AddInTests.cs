@@ -403,6 +403,30 @@ namespace NordeRixSuiteAddIn.Tests
 		}
 
 		[Fact]
+		public void AGadgetRecordOfATaskDeletedWhileTheAddInWasNotRunningIsRemovedAtStart()
+		{
+			Start();
+			string gadget = Database.GetAllDatabases().Single(d => d != "NordeRixOutlook" && d != "NordeRixWindows");
+			TaskItem task = (TaskItem)m_host.Application.Session.GetDefaultFolder(OlDefaultFolders.olFolderTasks).Items.Add(OlItemType.olTaskItem);
+			task.Subject = "Call the printer";
+			task.Save();
+			using (Database database = new Database(gadget))
+			{
+				WaitFor(() => database.Files.Length == 1);
+				Assert.Single(database.Files);
+			}
+			m_host.Shutdown();
+			task.Delete();
+			Start();
+			object gadgetSync = typeof(Connect).GetField("s_VistaGadget", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			((System.Threading.Thread)gadgetSync.GetType().GetField("m_initialSyncThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gadgetSync)).Join();
+			using (Database database = new Database(gadget))
+			{
+				Assert.Empty(database.Files);
+			}
+		}
+
+		[Fact]
 		public void StartSetsUpTheProductsAndCloseTearsThemDown()
 		{
 			ForgetLicenseFormShownToday();
