@@ -221,6 +221,81 @@ namespace CoursePlayer.Tests
         }
 
         [Fact]
+        public void DataModel_ZeroOrBareSessionTime_KeepsAValidTotalTime()
+        {
+            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));
+            player.SequenceRequest(NavigationRequest.Start, null);
+            DataModel api = player.Current.Data;
+            api.Initialize("");
+            Assert.Equal("false", api.SetValue("cmi.session_time", "P"));
+            Assert.Equal("406", api.GetLastError());
+            Assert.Equal("true", api.SetValue("cmi.session_time", "PT0S"));
+            Assert.Equal("true", api.Terminate(""));
+            Assert.Equal(TimeSpan.Zero, System.Xml.XmlConvert.ToTimeSpan(api.InternalGetValue("cmi.total_time")));
+        }
+
+        [Fact]
+        public void DataModel_SessionTimeWithHundredths_AddsToTheTotalUnchanged()
+        {
+            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));
+            player.SequenceRequest(NavigationRequest.Start, null);
+            DataModel api = player.Current.Data;
+            api.Initialize("");
+            api.SetValue("cmi.session_time", "PT1M5.07S");
+            api.Terminate("");
+            Assert.Equal(new TimeSpan(0, 0, 1, 5, 70), System.Xml.XmlConvert.ToTimeSpan(api.InternalGetValue("cmi.total_time")));
+        }
+
+        [Fact]
+        public void DataModel_Scorm12TotalTime_KeepsHoursPastADayAndHundredths()
+        {
+            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));
+            player.SequenceRequest(NavigationRequest.Start, null);
+            DataModel api = player.Current.Data;
+            foreach (string session in new[] { "25:00:00.50", "00:00:00.6" })
+            {
+                api.ResetState();
+                api.LMSInitialize("");
+                Assert.Equal("true", api.LMSSetValue("cmi.core.session_time", session));
+                api.LMSFinish("");
+            }
+            Assert.Equal(new TimeSpan(0, 25, 0, 1, 100), api.StringToTimeSpan(api.InternalGetValue("cmi.total_time")));
+        }
+
+        [Fact]
+        public void DataModel_NumericPatternWithoutRange_IsATypeMismatch()
+        {
+            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));
+            player.SequenceRequest(NavigationRequest.Start, null);
+            DataModel api = player.Current.Data;
+            api.Initialize("");
+            api.SetValue("cmi.interactions.0.id", "q1");
+            api.SetValue("cmi.interactions.0.type", "numeric");
+            Assert.Equal("false", api.SetValue("cmi.interactions.0.correct_responses.0.pattern", "5"));
+            Assert.Equal("406", api.GetLastError());
+        }
+
+        [Fact]
+        public void Sequencer_NavigationProbe_KeepsTheScoreOfAReadMappedObjective()
+        {
+            string manifest = Packages.Manifest.Replace("<title>One</title></item>", "<title>One</title><imsss:sequencing><imsss:objectives>"
+                + "<imsss:primaryObjective objectiveID=\"p\"><imsss:mapInfo targetObjectiveID=\"g\"/></imsss:primaryObjective>"
+                + "</imsss:objectives></imsss:sequencing></item>");
+            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg", manifest), string.Empty));
+            player.SequenceRequest(NavigationRequest.Start, null);
+            DataModel one = player.Current.Data;
+            one.Initialize("");
+            one.SetValue("cmi.score.scaled", "0.9");
+            one.SetValue("cmi.success_status", "passed");
+            one.SetValue("adl.nav.request", "continue");
+            one.Terminate("");
+            Assert.Equal("I2", player.Current.Item.Id);
+            player.Seq.CanNavigateContinue();
+            Assert.Equal("0.9", one.InternalGetValue("cmi.score.scaled"));
+            Assert.Equal("passed", one.InternalGetValue("cmi.success_status"));
+        }
+
+        [Fact]
         public void SequenceStore_SuspendAndReopen_ResumesWithValuesAndCompletionKept()
         {
             string path = Packages.Folder(fRoot, "pkg");

@@ -566,7 +566,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
 
 
             // If last item is a finishedrowheader then add a new row of Tasks for a new role;
-            if (grdViewCompass.GetRowCellValue(grdViewCompass.RowCount - 1, this.FixedFooterRow).Equals(true))
+            if (grdViewCompass.RowCount > 0 && grdViewCompass.GetRowCellValue(grdViewCompass.RowCount - 1, this.FixedFooterRow).Equals(true))
             {
                 AddRole();
             }
@@ -1375,8 +1375,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
         }
         /// <summary>
         /// Saves the Subject to the store as it changes in the editor, without waiting for the row
-        /// to be posted. The call passes false for completion, so editing a subject also stores the
-        /// item as not completed.
+        /// to be posted. The row's IsCompleted is passed along, so the item keeps its completion.
         /// </summary>
         private void gridView1_CellValueChanging(object sender, DevExpress.XtraGrid.Views.Base.CellValueChangedEventArgs e)
         {
@@ -1388,7 +1387,7 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 {
                     subject = e.Value.ToString();
                     sEntryID = grdViewCompass.GetRowCellValue(grdViewCompass.FocusedRowHandle, this.EntryID).ToString();
-                    UpdateCompassStatus(sEntryID, false, subject);
+                    UpdateCompassStatus(sEntryID, grdViewCompass.GetRowCellValue(grdViewCompass.FocusedRowHandle, this.IsCompleted).Equals(true), subject);
                 }
             }
         }
@@ -1448,15 +1447,18 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             {
                 if (MessageBox.Show("Clear all Big Rocks from this Role", "Clear Big Rocks", MessageBoxButtons.YesNo, MessageBoxIcon.Question).Equals(DialogResult.Yes))
                 {
-                    // The handle is not advanced inside the loop because each deletion shifts the
-                    // next row up into the same handle; the loop stops at a labelled row or when
-                    // the handle reaches RowCount.
+                    // Each deletion shifts the next row up into the same handle; only a row whose
+                    // deletion failed stays, and the handle then moves past it. The loop stops at
+                    // a labelled row or when the handle reaches RowCount.
                     iRowHandle++;
 
                     while (grdViewCompass.GetRowCellValue(iRowHandle, Static) == null || grdViewCompass.GetRowCellValue(iRowHandle, Static).ToString().Trim().Equals(""))
                     {
+                        int iRowCount = grdViewCompass.RowCount;
                         // delete badge
                         DeleteCompass(grdViewCompass.GetRowCellValue(iRowHandle, EntryID).ToString(), iRowHandle);
+                        if (grdViewCompass.RowCount == iRowCount)
+                            iRowHandle++;
                         if (iRowHandle >= grdViewCompass.RowCount)
                             break;
                     }

@@ -813,7 +813,7 @@ namespace Garviria.OnCourse.Scorm
             // Session time is added only when content set it. In newer mode, a session of
             // "PT1H30M" on a total of "PT0H0M0S" parses to 1:30:00 and is written back as
             // "PT1H30M". In older mode the initial total "PT0H0M0S" fails the hh:mm:ss check and
-            // counts as zero, so a session of "01:02:03" gives a total of "01:02:03.0".
+            // counts as zero, so a session of "01:02:03" gives a total of "01:02:03.00".
             TimeSpan sessionTime = new TimeSpan(0);
             if (!string.IsNullOrEmpty(fComponents["cmi.session_time"].Value))
             {
@@ -1422,8 +1422,9 @@ namespace Garviria.OnCourse.Scorm
         }
 
         /// <summary>
-        /// Converts "hhhh:mm:ss" by adding up hours, minutes and whole seconds; "01:02:03" gives 1
-        /// h 2 min 3 s. Text that fails Check12Timespan yields zero instead of an error.
+        /// Converts "hhhh:mm:ss[.ff]" by adding up hours, minutes, seconds and the fraction;
+        /// "01:02:03.5" gives 1 h 2 min 3.5 s. Text that fails Check12Timespan yields zero instead
+        /// of an error.
         /// </summary>
         private TimeSpan CMITimespanToTimeSpan(string val)
         {
@@ -1445,8 +1446,8 @@ namespace Garviria.OnCourse.Scorm
                 span += new TimeSpan(0, value, 0);
             }
 
-            // The seconds part is split at the point so whole seconds and the digits after it are
-            // added separately.
+            // The seconds part is split at the point so whole seconds and the digits after it, as
+            // tenths or hundredths, are added separately.
             string[] secondsParts = parts[2].Split('.');
             if (int.TryParse(secondsParts[0], out value))
             {
@@ -1454,7 +1455,7 @@ namespace Garviria.OnCourse.Scorm
             }
             if (secondsParts.Length > 1 && int.TryParse(secondsParts[1], out value))
             {
-                span += new TimeSpan(0, 0, 0, 0, value);
+                span += new TimeSpan(0, 0, 0, 0, value * (secondsParts[1].Length == 1 ? 100 : 10));
             }
 
             return span;
@@ -1463,13 +1464,19 @@ namespace Garviria.OnCourse.Scorm
         /// <summary>
         /// Formats a duration in the active mode's form. Zero components are left out, and "T" is
         /// added only when a time part follows. For example, 1 day 2 h 3.25 s gives "P1DT2H3.25S":
-        /// 250 ms is written as "250" with trailing zeros trimmed. A zero span gives just "P".
+        /// 250 ms is written as "250" with trailing zeros trimmed, and 70 ms as "070" trimmed to
+        /// "07". A zero span gives "PT0S".
         /// </summary>
         private string TimeSpanToString(TimeSpan span)
         {
             if (fVersion12)
             {
                 return TimeSpanTo12String(span);
+            }
+
+            if (span == TimeSpan.Zero)
+            {
+                return "PT0S";
             }
 
             string val = "P";
@@ -1498,7 +1505,7 @@ namespace Garviria.OnCourse.Scorm
                 val += span.Seconds.ToString(CultureInfo.InvariantCulture);
                 if (span.Milliseconds > 0)
                 {
-                    val += "." + span.Milliseconds.ToString(CultureInfo.InvariantCulture).TrimEnd(new char[] { '0' });
+                    val += "." + span.Milliseconds.ToString("000", CultureInfo.InvariantCulture).TrimEnd(new char[] { '0' });
                 }
                 val += "S";
             }          
@@ -1506,13 +1513,13 @@ namespace Garviria.OnCourse.Scorm
         }
 
         /// <summary>
-        /// Older form with two-digit hours, minutes and seconds, followed by the millisecond count
-        /// after the point; 1 h 2 min 3 s gives "01:02:03.0".
+        /// Older form with all the hours (at least two digits), two-digit minutes and seconds,
+        /// followed by the hundredths after the point; 25 h 2 min 3.5 s gives "25:02:03.50".
         /// </summary>
         private string TimeSpanTo12String(TimeSpan span)
         {
-            return string.Format(CultureInfo.InvariantCulture, "{0:00}:{1:00}:{2:00}.{3}",
-                span.Hours, span.Minutes, span.Seconds, span.Milliseconds);                
+            return string.Format(CultureInfo.InvariantCulture, "{0:00}:{1:00}:{2:00}.{3:00}",
+                (int) span.TotalHours, span.Minutes, span.Seconds, span.Milliseconds / 10);                
         }
 
         /// <summary>
@@ -3316,7 +3323,7 @@ namespace Garviria.OnCourse.Scorm
         /// Newer duration check: "P", then optional years, months and days, then optionally "T"
         /// with hours, minutes and seconds. Each number is a non-negative integer, and seconds
         /// allow up to two fraction digits. "P1DT2H30M5.25S" passes, "PT" fails on the empty time
-        /// part, "PT1.5H" fails on the non-integer hours, and a bare "P" passes.
+        /// part, "PT1.5H" fails on the non-integer hours, and a bare "P" fails as it has no value.
         /// </summary>
         private bool CheckCMITimespan(string val)
         {
@@ -3335,6 +3342,10 @@ namespace Garviria.OnCourse.Scorm
             }
 
             val = val.Substring(1);
+            if (string.IsNullOrEmpty(val))
+            {
+                return false;
+            }
 
             // Splitting on 'T' separates the date designators from the time designators; a second
             // 'T' makes three parts and fails.
@@ -3923,7 +3934,7 @@ namespace Garviria.OnCourse.Scorm
 
         /// <summary>
         /// Range pattern "min[:]max", where an empty side means unbounded. "1[:]5" and "[:]5" pass;
-        /// "5[:]1" fails because the lower bound exceeds the upper.
+        /// "5[:]1" fails because the lower bound exceeds the upper, and "5" fails for want of "[:]".
         /// </summary>
         private bool CheckNumericPattern(string val)
         {
@@ -3933,6 +3944,10 @@ namespace Garviria.OnCourse.Scorm
             }
 
             string[] parts = val.Split(new string[] {"[:]"}, StringSplitOptions.None);
+            if (parts.Length < 2)
+            {
+                return false;
+            }
 
             double lower = double.MinValue;
             double upper = double.MaxValue;
