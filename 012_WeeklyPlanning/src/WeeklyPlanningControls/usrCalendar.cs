@@ -847,7 +847,6 @@ namespace WeeklyPlanning.WeeklyPlanningControls
                 if (aptSelectedAppoinment != null)
                 {
                     ScheduleAppointment selAptmt = aptSelectedAppoinment;
-                    bool blnRecurance = selAptmt.IsRecurring;
                     DateTime dtStart = selAptmt.StartTime;
                     String entryId = "";
                     // An empty key marks an occurrence of a series, so the master's key identifies
@@ -1191,7 +1190,6 @@ namespace WeeklyPlanning.WeeklyPlanningControls
             if (e.KeyValue.Equals(46))
             {
                 ScheduleAppointment selAptmt = myscheduler.SelectedAppointments[0];
-                bool blnRecurance = selAptmt.IsRecurring;
                 DateTime dtStart = selAptmt.StartTime;
                 String entryId = "";
                 entryId = (selAptmt.Key.ToString() == "") ? selAptmt.MasterAppointment.Key : selAptmt.Key;

@@ -98,17 +98,7 @@ namespace Garviria.OnCourse.Scorm
         {
             using ( new ActivityLock(fActivity) )
             {
-                ObjectiveProgress newObjective = (ObjectiveProgress) MemberwiseClone();
-                newObjective.fSuccessDirty = fSuccessDirty;
-                newObjective.fMeasureDirty = fMeasureDirty;
-                newObjective.fCurrentDataValid = fCurrentDataValid;
-                newObjective.fObjectivePrefix = fObjectivePrefix;
-                newObjective.fInitialized = fInitialized;
-                newObjective.fMeasureStatus = fMeasureStatus;
-                newObjective.fProgressStatus = fProgressStatus;
-                newObjective.fSatisfiedStatus = fSatisfiedStatus;
-                newObjective.fNormalizedMeasure = fNormalizedMeasure;
-                return newObjective;
+                return MemberwiseClone();
             }
         }
 
