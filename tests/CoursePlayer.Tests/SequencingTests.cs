@@ -63,6 +63,14 @@ namespace CoursePlayer.Tests
             return player;
         }
 
+        /// <summary>Opens the package "pkg" with this manifest and starts it at its first item.</summary>
+        private Player Start(string manifest)
+        {
+            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg", manifest), string.Empty));
+            player.SequenceRequest(NavigationRequest.Start, null);
+            return player;
+        }
+
         [Fact]
         public void Manifest_LoadsFolderAndZipWithItemsTiedToResources()
         {
@@ -114,8 +122,7 @@ namespace CoursePlayer.Tests
                     + "</imsss:preConditionRule></imsss:sequencingRules></imsss:sequencing></item>"
                     + "<item identifier=\"I3\" identifierref=\"R1\"><title>Three</title></item>")
                 .Replace("flow=\"true\"", "flow=\"true\" forwardOnly=\"true\"");
-            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg", manifest), string.Empty));
-            player.SequenceRequest(NavigationRequest.Start, null);
+            Player player = Start(manifest);
             player.SequenceRequest(NavigationRequest.Continue, null);
             Assert.Equal("I3", player.Current.Item.Id);
             Assert.False(player.PreviousValid);
@@ -139,8 +146,7 @@ namespace CoursePlayer.Tests
                 .Replace("<item identifier=\"I2\" identifierref=\"R2\"><title>Two</title></item>",
                     "<item identifier=\"C\"><title>Cluster</title><item identifier=\"I2\" identifierref=\"R2\"><title>Two</title></item>"
                     + "<imsss:sequencing><imsss:controlMode flow=\"true\"/></imsss:sequencing></item>");
-            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg", manifest), string.Empty));
-            player.SequenceRequest(NavigationRequest.Start, null);
+            Player player = Start(manifest);
             player.SequenceRequest(NavigationRequest.Continue, null);
             Assert.Equal(new[] { "I1", "I2" }, player.Started);
             player.SequenceRequest(NavigationRequest.Continue, null);
@@ -151,8 +157,7 @@ namespace CoursePlayer.Tests
         [Fact]
         public void DataModel_ValuesValidationAndErrorCodes()
         {
-            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));
-            player.SequenceRequest(NavigationRequest.Start, null);
+            Player player = Start(Packages.Manifest);
             DataModel api = player.Current.Data;
 
             Assert.Equal("", api.GetValue("cmi.location"));
@@ -184,8 +189,7 @@ namespace CoursePlayer.Tests
         public void DataModel_DecimalsReadTheSameInACommaCulture()
         {
             string manifest = Packages.Manifest.Replace("<title>One</title>", "<title>One</title><adlcp:completionThreshold>0.5</adlcp:completionThreshold>");
-            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg", manifest), string.Empty));
-            player.SequenceRequest(NavigationRequest.Start, null);
+            Player player = Start(manifest);
             DataModel api = player.Current.Data;
             api.Initialize("");
             System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
@@ -205,8 +209,7 @@ namespace CoursePlayer.Tests
         [Fact]
         public void DataModel_TerminateWithNavRequest_ContinuesAndCompletionRollsUp()
         {
-            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));
-            player.SequenceRequest(NavigationRequest.Start, null);
+            Player player = Start(Packages.Manifest);
             foreach (string id in new[] { "I1", "I2" })
             {
                 Assert.Equal(id, player.Current.Item.Id);
@@ -221,10 +224,9 @@ namespace CoursePlayer.Tests
         }
 
         [Fact]
-        public void DataModel_ZeroOrBareSessionTime_KeepsAValidTotalTime()
+        public void DataModel_SessionTimes_KeepAValidAndExactTotalTime()
         {
-            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));
-            player.SequenceRequest(NavigationRequest.Start, null);
+            Player player = Start(Packages.Manifest);
             DataModel api = player.Current.Data;
             api.Initialize("");
             Assert.Equal("false", api.SetValue("cmi.session_time", "P"));
@@ -232,25 +234,19 @@ namespace CoursePlayer.Tests
             Assert.Equal("true", api.SetValue("cmi.session_time", "PT0S"));
             Assert.Equal("true", api.Terminate(""));
             Assert.Equal(TimeSpan.Zero, System.Xml.XmlConvert.ToTimeSpan(api.InternalGetValue("cmi.total_time")));
-        }
 
-        [Fact]
-        public void DataModel_SessionTimeWithHundredths_AddsToTheTotalUnchanged()
-        {
-            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));
-            player.SequenceRequest(NavigationRequest.Start, null);
-            DataModel api = player.Current.Data;
+            // A later session adds to that total, hundredths under a tenth of a second included.
+            api.ResetState();
             api.Initialize("");
             api.SetValue("cmi.session_time", "PT1M5.07S");
-            api.Terminate("");
+            Assert.Equal("true", api.Terminate(""));
             Assert.Equal(new TimeSpan(0, 0, 1, 5, 70), System.Xml.XmlConvert.ToTimeSpan(api.InternalGetValue("cmi.total_time")));
         }
 
         [Fact]
         public void DataModel_Scorm12TotalTime_KeepsHoursPastADayAndHundredths()
         {
-            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));
-            player.SequenceRequest(NavigationRequest.Start, null);
+            Player player = Start(Packages.Manifest);
             DataModel api = player.Current.Data;
             foreach (string session in new[] { "25:00:00.50", "00:00:00.6" })
             {
@@ -265,8 +261,7 @@ namespace CoursePlayer.Tests
         [Fact]
         public void DataModel_NumericPatternWithoutRange_IsATypeMismatch()
         {
-            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg"), string.Empty));
-            player.SequenceRequest(NavigationRequest.Start, null);
+            Player player = Start(Packages.Manifest);
             DataModel api = player.Current.Data;
             api.Initialize("");
             api.SetValue("cmi.interactions.0.id", "q1");
@@ -281,8 +276,7 @@ namespace CoursePlayer.Tests
             string manifest = Packages.Manifest.Replace("<title>One</title></item>", "<title>One</title><imsss:sequencing><imsss:objectives>"
                 + "<imsss:primaryObjective objectiveID=\"p\"><imsss:mapInfo targetObjectiveID=\"g\"/></imsss:primaryObjective>"
                 + "</imsss:objectives></imsss:sequencing></item>");
-            Player player = Open(Manifest.Load(Packages.Folder(fRoot, "pkg", manifest), string.Empty));
-            player.SequenceRequest(NavigationRequest.Start, null);
+            Player player = Start(manifest);
             DataModel one = player.Current.Data;
             one.Initialize("");
             one.SetValue("cmi.score.scaled", "0.9");

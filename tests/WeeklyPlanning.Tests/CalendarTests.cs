@@ -121,13 +121,7 @@ namespace WeeklyPlanning.Tests
 				CompassPage page = planner.Open<CompassPage>(Connect.Folder.Compass);
 				usrCompass compass = Planner.Field<usrCompass>(page, "usrCompass1");
 				GridView view = Planner.Field<GridView>(compass, "grdViewCompass");
-				CompassTests.Button(page, "Add Role").PerformClick();
-				Planner.Pump(200);
-				CompassTests.Type(view, view.FocusedRowHandle, "Subject", "Parent");
-				view.FocusedRowHandle = CompassTests.Row(view, "Subject", "Parent");
-				CompassTests.Button(page, "Add Big Rock").PerformClick();
-				Planner.Pump(200);
-				CompassTests.Type(view, view.FocusedRowHandle, "Subject", "Call mom");
+				CompassTests.AddRoleAndRock(page, view, "Call mom");
 
 				// The appointment is selected in the calendar; the rock dragged over it is still a new item.
 				usrCalendar calendar = Planner.Field<usrCalendar>(page, "usrCalendar1");

@@ -45,6 +45,27 @@ namespace WeeklyPlanning.Tests
 			return -1;
 		}
 
+		/// <summary>Adds the role "Parent" with one big rock on the compass grid.</summary>
+		internal static void AddRoleAndRock(Control page, GridView view, string rock)
+		{
+			Button(page, "Add Role").PerformClick();
+			Planner.Pump(200);
+			Type(view, view.FocusedRowHandle, "Subject", "Parent");
+			view.FocusedRowHandle = Row(view, "Subject", "Parent");
+			Button(page, "Add Big Rock").PerformClick();
+			Planner.Pump(200);
+			Type(view, view.FocusedRowHandle, "Subject", rock);
+		}
+
+		/// <summary>Clicks a command of a big rock's gesture menu.</summary>
+		internal static void RockCommand(usrCompass compass, GridView view, string rock, string command)
+		{
+			Planner.Call(compass, "gridControl1_MouseDown", Planner.Field<GridControl>(compass, "gridControlCompass"), Press(view, Row(view, "Subject", rock)));
+			Planner.Call(compass, "InitMenus");
+			Planner.Call(Planner.Field<System.Collections.IEnumerable>(compass, "fCommands").Cast<object>()
+				.First(b => (string)b.GetType().GetProperty("Text").GetValue(b) == command), "PerformClick");
+		}
+
 		/// <summary>Drops what the page's controls were told is being dragged at a client point of the target.</summary>
 		internal static void Drop(object control, string handler, Control target, Point point)
 		{
@@ -62,14 +83,7 @@ namespace WeeklyPlanning.Tests
 				usrCompass compass = Planner.Field<usrCompass>(page, "usrCompass1");
 				GridView view = Planner.Field<GridView>(compass, "grdViewCompass");
 
-				Button(page, "Add Role").PerformClick();
-				Planner.Pump(200);
-				int role = view.FocusedRowHandle;
-				Type(view, role, "Subject", "Parent");
-				view.FocusedRowHandle = Row(view, "Subject", "Parent");
-				Button(page, "Add Big Rock").PerformClick();
-				Planner.Pump(200);
-				Type(view, view.FocusedRowHandle, "Subject", "Read to the kids");
+				AddRoleAndRock(page, view, "Read to the kids");
 				int rock = Row(view, "Subject", "Read to the kids");
 				Assert.True(rock > 0, Dump(view) + string.Join(";", planner.Errors));
 
@@ -117,25 +131,16 @@ namespace WeeklyPlanning.Tests
 				usrCompass compass = Planner.Field<usrCompass>(page, "usrCompass1");
 				GridView view = Planner.Field<GridView>(compass, "grdViewCompass");
 				GridControl grid = Planner.Field<GridControl>(compass, "gridControlCompass");
-				Button(page, "Add Role").PerformClick();
-				Planner.Pump(200);
-				Type(view, view.FocusedRowHandle, "Subject", "Parent");
-				view.FocusedRowHandle = Row(view, "Subject", "Parent");
-				Button(page, "Add Big Rock").PerformClick();
-				Planner.Pump(200);
-				Type(view, view.FocusedRowHandle, "Subject", "Read to the kids");
+				AddRoleAndRock(page, view, "Read to the kids");
 
 				// Schedule Appointment on the rock's gesture menu, saved in the inspector: an appointment of the calendar.
-				Planner.Call(compass, "gridControl1_MouseDown", grid, Press(view, Row(view, "Subject", "Read to the kids")));
-				Planner.Call(compass, "InitMenus");
 				planner.Answer = form =>
 				{
 					if (form.GetType().Name != "InspectorForm") return false;
 					form.Controls.OfType<ToolStrip>().SelectMany(s => s.Items.OfType<ToolStripItem>()).First(i => i.Text == "&Save and Close").PerformClick();
 					return true;
 				};
-				Planner.Call(Planner.Field<System.Collections.IEnumerable>(compass, "fCommands").Cast<object>()
-					.First(b => (string)b.GetType().GetProperty("Text").GetValue(b) == "Schedule Appointment"), "PerformClick");
+				RockCommand(compass, view, "Read to the kids", "Schedule Appointment");
 				Planner.Pump(300);
 				Assert.Contains(planner.Items(planner.DefaultFolder(OlDefaultFolders.olFolderCalendar)).OfType<AppointmentItem>(), a => a.Subject == "Read to the kids");
 				Assert.DoesNotContain(planner.Items(planner.ProductFolder("Compass")), i => i is AppointmentItem);
@@ -161,19 +166,10 @@ namespace WeeklyPlanning.Tests
 				CompassPage page = planner.Open<CompassPage>(Connect.Folder.Compass);
 				usrCompass compass = Planner.Field<usrCompass>(page, "usrCompass1");
 				GridView view = Planner.Field<GridView>(compass, "grdViewCompass");
-				Button(page, "Add Role").PerformClick();
-				Planner.Pump(200);
-				Type(view, view.FocusedRowHandle, "Subject", "Parent");
-				view.FocusedRowHandle = Row(view, "Subject", "Parent");
-				Button(page, "Add Big Rock").PerformClick();
-				Planner.Pump(200);
-				Type(view, view.FocusedRowHandle, "Subject", "Read");
+				AddRoleAndRock(page, view, "Read");
 
 				// Mark Completed on the rock's gesture menu, then edit its subject.
-				Planner.Call(compass, "gridControl1_MouseDown", Planner.Field<GridControl>(compass, "gridControlCompass"), Press(view, Row(view, "Subject", "Read")));
-				Planner.Call(compass, "InitMenus");
-				Planner.Call(Planner.Field<System.Collections.IEnumerable>(compass, "fCommands").Cast<object>()
-					.First(b => (string)b.GetType().GetProperty("Text").GetValue(b) == "Mark Completed"), "PerformClick");
+				RockCommand(compass, view, "Read", "Mark Completed");
 				Type(view, Row(view, "Subject", "Read"), "Subject", "Read to the kids");
 				Assert.True((bool)view.GetRowCellValue(Row(view, "Subject", "Read to the kids"), "IsCompleted"));
 
