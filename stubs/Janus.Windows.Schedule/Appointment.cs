@@ -214,7 +214,7 @@ namespace Janus.Windows.Schedule
 			RecurrenceEndMode = RecurrenceEndMode.EndsNever;
 			for (DateTime day = PatternStartDate.Date; day < date && count <= Occurrences; day = day.AddDays(1))
 			{
-				if (OccursOn(day)) count++;
+				if (OccursOn(day) || fExceptions.Contains(day)) count++;
 			}
 			RecurrenceEndMode = mode;
 			return count;
